@@ -1,0 +1,9 @@
+public enum BountyType
+{
+    Arrest,
+    Collect,
+    /// <summary>
+    /// Count is 2 and stays last.
+    /// </summary>
+    Count
+}

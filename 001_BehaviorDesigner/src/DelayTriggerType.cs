@@ -1,0 +1,8 @@
+/// <summary>
+/// Kinds of delayed trigger: Execute or Switch.
+/// </summary>
+public enum DelayTriggerType
+{
+    Execute,
+    Switch
+}

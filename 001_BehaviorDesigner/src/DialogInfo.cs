@@ -1,0 +1,7 @@
+/// <summary>
+/// Holds only a dialog identifier string.
+/// </summary>
+public class DialogInfo
+{
+    public string ID;
+}

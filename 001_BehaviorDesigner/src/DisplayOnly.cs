@@ -1,0 +1,5 @@
+using UnityEngine;
+#if UNITY_EDITOR
+using UnityEditor;
+#endif
+public class DisplayOnly : PropertyAttribute { }

@@ -1,0 +1,21 @@
+using UnityEngine;
+using BehaviorDesigner.Runtime;
+using BehaviorDesigner.Runtime.Tasks;
+
+/// <summary>
+/// Succeeds only when the interaction type picked earlier is Grow.
+/// </summary>
+public class EAIConditionInteractionGrow : Conditional
+{
+	public SharedAIData mAIData;
+
+	public override TaskStatus OnUpdate()
+	{
+		TaskStatus status = TaskStatus.Failure;
+		if (mAIData.Value.AI.InteractionType == (int)InteractionType.Grow)
+		{
+			status = TaskStatus.Success;
+		}
+		return status;
+	}
+}

@@ -1,0 +1,8 @@
+/// <summary>
+/// Pairs a prestige threshold with a random count.
+/// </summary>
+public struct EnrollCount
+{
+    public int MaxPrestige;
+    public RandomValueInt Count;
+}

@@ -1,0 +1,25 @@
+public enum GuideType
+{
+    Hurt,
+    Schedule,
+    Produce,
+    Collect,
+    Inventory,
+    MainHallTips,
+    Travel,
+    Idleman,
+    Bounty = 9,
+    Forest,
+    Stope,
+    FamilyInvade,
+    FamilyBecomeEnemy,
+    Farm,
+    MakePoison,
+    PlasticSurgery,
+    HaveEnrollChr,
+    TreasureMap,
+    CharacterDetail,
+    MartialSpecial,
+    PanelPutInItem = 22,
+    TravelingMerchant
+}

@@ -1,0 +1,55 @@
+using System.ComponentModel;
+
+public enum HotkeyType
+{
+    [Description("暂停/继续游戏")]
+    TimePause,
+    [Description("1倍速度")]
+    Speed0,
+    [Description("2倍速度")]
+    Speed1,
+    [Description("6倍速度")]
+    Speed3,
+    [Description("暂停/继续战斗")]
+    BattlePause,
+    [Description("切换自动战斗")]
+    AutoBattle,
+    [Description("切换战斗速度")]
+    BattleSpeed,
+    [Description("确认")]
+    Confirm,
+    [Description("取消")]
+    Cancel,
+    [Description("游历地图")]
+    MiniMap,
+    [Description("快速存档")]
+    QuickSave,
+    [Description("快速读档")]
+    QuickLoad,
+    [Description("门派建筑总览")]
+    Travel,
+    [Description("包裹")]
+    Item,
+    [Description("角色")]
+    Character,
+    [Description("NPC交互1")]
+    Interaction0,
+    [Description("NPC交互2")]
+    Interaction1,
+    [Description("NPC交互3")]
+    Interaction2,
+    [Description("NPC交互4")]
+    Interaction3,
+    [Description("NPC交互5")]
+    Interaction4,
+    [Description("NPC交互6")]
+    Interaction5,
+    [Description("NPC交互7")]
+    Interaction6,
+    [Description("NPC交互8")]
+    Interaction7,
+    [Description("NPC交互9")]
+    Interaction8,
+    [Description("NPC交互10")]
+    Interaction9
+}

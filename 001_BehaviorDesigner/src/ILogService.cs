@@ -1,0 +1,6 @@
+public interface ILogService
+{
+    void LogInfo(string message);
+    void LogWarning(string message);
+    void LogError(string message);
+}

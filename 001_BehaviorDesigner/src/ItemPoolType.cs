@@ -1,0 +1,8 @@
+public enum ItemPoolType
+{
+    /// <summary>
+    /// RandomEach rolls every entry, while RandomOne picks just one.
+    /// </summary>
+    RandomEach,
+    RandomOne
+}

@@ -1,0 +1,48 @@
+using System.ComponentModel;
+
+public enum LocalizationType
+{
+    [Description("默认")]
+    Default,
+    [Description("武功")]
+    Martial,
+    [Description("物品")]
+    Item,
+    [Description("Modifier")]
+    Modifier,
+    [Description("伤势")]
+    Injury,
+    [Description("地图")]
+    Map,
+    [Description("地图实体")]
+    MapEntity,
+    [Description("环境物")]
+    EnvironmentObj,
+    [Description("角色")]
+    Character,
+    [Description("研究")]
+    TechResearch,
+    [Description("森林区域")]
+    ForestArea,
+    [Description("森林对象")]
+    ForestObject,
+    [Description("任务")]
+    Quest,
+    [Description("触发器")]
+    Trigger,
+    [Description("交互")]
+    Interaction,
+    [Description("悬赏")]
+    Bounty,
+    [Description("随机任务")]
+    RandomQuest,
+    [Description("阵营")]
+    Alliance,
+    [Description("知识")]
+    Knowledge,
+    [Description("毒")]
+    Poison,
+    [Description("地面效果")]
+    TerrainEffect,
+    Count
+}

@@ -1,0 +1,9 @@
+public enum MartialMoveTexts
+{
+    Name,
+    Desc,
+    CastDesc,
+    HitDesc,
+    MissDesc,
+    Count
+}

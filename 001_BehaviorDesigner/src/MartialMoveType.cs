@@ -1,0 +1,6 @@
+public enum MartialMoveType
+{
+    Normal,
+    Active,
+    Passive
+}

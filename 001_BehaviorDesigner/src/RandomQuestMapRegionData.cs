@@ -1,0 +1,6 @@
+/// <summary>
+/// Holds no fields.
+/// </summary>
+public class RandomQuestMapRegionData
+{
+}

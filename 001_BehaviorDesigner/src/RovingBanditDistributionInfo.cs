@@ -1,0 +1,8 @@
+/// <summary>
+/// Highest bandit level allowed at a location.
+/// </summary>
+public class RovingBanditDistributionInfo
+{
+  public string LocationID;
+  public int MaxLevel;
+}
