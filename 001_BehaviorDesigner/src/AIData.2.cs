@@ -29,6 +29,7 @@ public enum AIArgType
 /// </summary>
 public enum AIFlag
 {
+    None = 0,
     HaveRevenger = 1,
     HaveChaser = 1 << 1,
     HaveBreakup = 1 << 3,

@@ -23,7 +23,7 @@ public class ArchiveData
     {
         bool modified = false;
 
-        List<int> fixIdList = ArchiveModel.Instance.ArchiveDataFixIDs;
+        int[] fixIdList = ArchiveModel.Instance.ArchiveDataFixIDs;
         foreach (var fixID in fixIdList)
         {
             if (fixID > FixVersion)

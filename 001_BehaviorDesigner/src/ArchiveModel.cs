@@ -1412,7 +1412,7 @@ public class ArchiveModel : ModelBase<ArchiveModel>, IModel
             var item = keyValuePair.Value;
             if (SingletonMonoBehaviour<ItemModel>.Instance.TryGetItemInfo(item.InfoID, out var info))
             {
-                if(info.Type != (int) ItemDataType.Weapon || info.CheckAttributes(ItemInfoAttributes.NoRandomProperty))
+                if(info.Type != (int)ItemType.Equipment || info.CheckAttributes(ItemInfoAttributes.NoRandomProperty))
                 {
                     //这种情况一般不会出现
                     item.RandomPropertyList?.Clear();
@@ -1464,7 +1464,7 @@ public class ArchiveModel : ModelBase<ArchiveModel>, IModel
             var item = keyValuePair.Value;
             if (SingletonMonoBehaviour<ItemModel>.Instance.TryGetItemInfo(item.InfoID, out var info))
             {
-                if(info.Type != (int) ItemDataType.Weapon || info.CheckAttributes(ItemInfoAttributes.NoRandomProperty))
+                if(info.Type != (int)ItemType.Equipment || info.CheckAttributes(ItemInfoAttributes.NoRandomProperty))
                 {
                     //这种情况不会出现
                     item.RandomPropertyList?.Clear();
@@ -1978,7 +1978,7 @@ public class ArchiveModel : ModelBase<ArchiveModel>, IModel
                     // Bonze characters lose hair, back hair and left eyebrow sprites.
                     if (info.Class == CharacterClass.Bonze)
                     {
-                        if(imageSet.PartDict.TryGetValue((int) CharacterImagePartType.Hair, out var imagePart))
+                        if(imageSet.PartDict.TryGetValue((int) CharacterImagePartType.ForeHair, out var imagePart))
                         {
                             imagePart.SPName = null;
                         }
@@ -1993,7 +1993,7 @@ public class ArchiveModel : ModelBase<ArchiveModel>, IModel
                     }
                     // Males and Half characters aged 30 or more get a random beard when they have
                     // none.
-                    if ((chr.Gender == (int) Gender.Male || chr.Gender == (int) Gender.Half) && chr.GetRealAge() >= 30)
+                    if ((chr.Gender == (int)GenderType.Male || chr.Gender == (int)GenderType.Eunuch) && chr.GetRealAge() >= 30)
                     {
                         if (imageSet.PartDict.TryGetValue((int) CharacterImagePartType.Beard, out var beardInfo)
                             && beardInfo.SPName == null)
@@ -2012,7 +2012,7 @@ public class ArchiveModel : ModelBase<ArchiveModel>, IModel
                         int tryCount = 50 - stat.RawValue;
                         while (tryCount > 9)
                         {
-                            for (CharacterImagePartType imagePartType = CharacterImagePartType.LEyebrow; imagePartType <= CharacterImagePartType.Lip; imagePartType++)
+                            for (CharacterImagePartType imagePartType = CharacterImagePartType.LEyebrow; imagePartType <= CharacterImagePartType.Mouth; imagePartType++)
                             {
                                 var partConfig = CharacterImageManager.StandardConfig.PartConfigDict[imagePartType];
                                 imageSet.PartDict.TryGetValue((int) imagePartType, out var partInfo);
@@ -2480,9 +2480,9 @@ public class ArchiveModel : ModelBase<ArchiveModel>, IModel
             foreach (var pair in SingletonMonoBehaviour<ItemModel>.Instance.mItemListUserData.ItemDataMap)//清理没有在背包里的itemdata
             {
                 // A CharID of -1 marks an item with no owner; the key is removed.
-                if (pair.Value.PropertyMap.TryGetValue((int) ItemProperty.CharID, out var chrID) && chrID == -1)
+                if (pair.Value.PropertyMap.TryGetValue((int) ItemProperty.WearerID, out var chrID) && chrID == -1)
                 {
-                    pair.Value.PropertyMap.Remove((int) ItemProperty.CharID);//道具的主人不存在时，移除道具绑定的数据
+                    pair.Value.PropertyMap.Remove((int) ItemProperty.WearerID);//道具的主人不存在时，移除道具绑定的数据
                 }
                 // Candidates are collected first because ItemDataMap cannot be changed while it is
                 // being enumerated.
@@ -3076,8 +3076,8 @@ public class ArchiveModel : ModelBase<ArchiveModel>, IModel
         foreach (var pair in SingletonMonoBehaviour<CharacterModel>.Instance.CustomChrImageMap.map)
         {
             var imageSet = pair.Value;
-            if (imageSet.PartDict.TryGetValue((int) CharacterImagePartType.RBrow, out var rEbBrowInfo) 
-                && imageSet.PartDict.TryGetValue((int) CharacterImagePartType.RBrowMask, out var lEbBrowInfo))
+            if (imageSet.PartDict.TryGetValue((int) CharacterImagePartType.REyebrow, out var rEbBrowInfo) 
+                && imageSet.PartDict.TryGetValue((int) CharacterImagePartType.LEyebrow, out var lEbBrowInfo))
             {
                 // The mask gets the brow's values with X mirrored. Example: brow offset (0.1, 0.2)
                 // gives mask (-0.1, 0.2).
@@ -3216,7 +3216,7 @@ public class ArchiveModel : ModelBase<ArchiveModel>, IModel
         {
             var shopData = pair.Value;
             var shopInfo = SingletonMonoBehaviour<ShopModel>.Instance.GetShopInfo(shopData.InfoID);
-            if(shopInfo.ModID == 0 && (shopInfo.Type == (int) ShopType.ArmsShop || shopInfo.Type == (int) ShopType.MedicineShop))
+            if(shopInfo.ModID == 0 && (shopInfo.Type == (int) ShopType.Weapon || shopInfo.Type == (int) ShopType.Medicine))
             {
                 shopData.RefreshGoods = true;
             }
@@ -3912,7 +3912,7 @@ public class ArchiveModel : ModelBase<ArchiveModel>, IModel
             foreach (var pair in SingletonMonoBehaviour<ItemModel>.Instance.mItemListUserData.ItemDataMap)
             {
                 if (SingletonMonoBehaviour<ItemModel>.Instance.TryGetItemInfo(pair.Value.InfoID, out var itemInfo)
-                    && itemInfo.Type == (int) ItemDataType.Weapon)
+                    && itemInfo.Type == (int)ItemType.Equipment)
                 {
                     if (pair.Value.RandomPropertyList != null && pair.Value.RandomPropertyList.Count > 0)
                     {
@@ -3988,12 +3988,12 @@ public class ArchiveModel : ModelBase<ArchiveModel>, IModel
                     var regionOverride = new RegionOverride { Id = regionPair.Key, StringValues = new Dictionary<int, string>() };
                     if (regionData.CustomName != null)
                     {
-                        regionOverride.StringValues[(int)RegionInfo.StrValueType.Name] = regionData.CustomName;
+                        regionOverride.StringValues[(int)RegionOverrideStringValue.Name] = regionData.CustomName;
                         regionData.CustomName = null;
                     }
                     if (regionData.CustomDesc != null)
                     {
-                        regionOverride.StringValues[(int)RegionInfo.StrValueType.Desc] = regionData.CustomDesc;
+                        regionOverride.StringValues[(int)RegionOverrideStringValue.Desc] = regionData.CustomDesc;
                         regionData.CustomDesc = null;
                     }
                     mapData.RegionOverrideDict[regionPair.Key] = regionOverride;

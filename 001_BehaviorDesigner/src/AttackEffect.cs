@@ -340,7 +340,7 @@ public class AttackEffect : ICombatEffect
         }
     }
 
-    public bool CheckCondition(Context context, int curChoke)
+    public bool CheckCondition(Context context, int curChoke = -1)
     {
         // A negative curChoke skips the level check. Otherwise the effect needs curChoke to be at
         // least RequiredLevel.
@@ -418,7 +418,7 @@ public class AttackEffect : ICombatEffect
                 {
                     return false;
                 }
-                if (self.CurrentAction.AtkMoveInfo.MoveEffectType == MoveEffectType.NonDamage)
+                if (!self.CurrentAction.AtkMoveInfo.IsDamageMove())
                 {
                     return false;
                 }
@@ -443,7 +443,7 @@ public class AttackEffect : ICombatEffect
                 }
                 if (self.CurrentAction.ActionType == BattleActionType.Martial)
                 {
-                    if (self.CurrentAction.AtkMoveInfo.MoveEffectType == MoveEffectType.NonDamage)
+                    if (!self.CurrentAction.AtkMoveInfo.IsDamageMove())
                     {
                         return false;
                     }
@@ -481,7 +481,7 @@ public class AttackEffect : ICombatEffect
 
             case AttackEffectType.DamageWeapon:
                 // Fists, and weapons marked as unable to take damage, cannot be worn down.
-                if (!target.Chr.TryGetEquipItem(EquipmentCategory.Weapon, out ItemData weapon))
+                if (!target.Chr.TryGetEquipItem((int)EquipmentPosition.Weapon, out ItemData weapon))
                 {
                     return false;
                 }
@@ -489,7 +489,7 @@ public class AttackEffect : ICombatEffect
                 {
                     return false;
                 }
-                if (itemInfo.SubType == (int)ItemType.Fist)
+                if (itemInfo.SubType == (int)ItemSubType.Gloves)
                 {
                     return false;
                 }
@@ -864,9 +864,9 @@ public class AttackEffect : ICombatEffect
 
             case AttackEffectType.AddSelfModifier:
                 if (desc.Length > 0) BattleManager.Instance.AppendBattleDesc(desc);
-                // With no trigger type, or when triggered at move end, the self modifier is added
-                // at once; otherwise it is queued in PostModifierList and applied later.
-                if (TriggerType == AttackEffectTriggerType.None || TriggerType == AttackEffectTriggerType.OnMoveOver)
+                // When triggered at move end the self modifier is added at once; otherwise it is
+                // queued in PostModifierList and applied later.
+                if (TriggerType == AttackEffectTriggerType.OnMoveOver)
                 {
                     self.Chr.AddModifier(self.Chr.ID, ModifierID, self.CurrentTurn, GetIntEffectValue(context, config), stack);
                 }
@@ -991,14 +991,14 @@ public class AttackEffect : ICombatEffect
             case AttackEffectType.DamageWeapon:
                 // 15 is the hardness used when the attacker has no weapon equipped.
                 int selfHardness = 15;
-                if (self.Chr.TryGetEquipItem(EquipmentCategory.Weapon, out ItemData weapon))
+                if (self.Chr.TryGetEquipItem((int)EquipmentPosition.Weapon, out ItemData weapon))
                 {
                     selfHardness = weapon.GetProperty(ItemProperty.Hardness);
                 }
 
                 // CheckCondition already made sure the target holds a weapon that can be damaged,
                 // so the result of this call is not checked again.
-                target.Chr.TryGetEquipItem(EquipmentCategory.Weapon, out ItemData targetWeapon);
+                target.Chr.TryGetEquipItem((int)EquipmentPosition.Weapon, out ItemData targetWeapon);
                 (int durability, int maxDurability) = targetWeapon.GetDurability();
                 int tenacity = targetWeapon.GetProperty(ItemProperty.Tenacity);
 

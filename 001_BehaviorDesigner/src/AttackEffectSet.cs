@@ -22,7 +22,7 @@ public class AttackEffectSet
 	/// <summary>
 	/// 招式特效列表
 	/// </summary>
-	public List<BattleEffect.AttackEffect> EffectList;
+	public List<AttackEffect> EffectList;
 	/// <summary>
 	/// Context args set here are visible to every effect in EffectList and removed afterwards, so
 	/// they never leak into a later set. An unlisted Type sets and removes nothing.

@@ -1,4 +1,3 @@
-using Framework;
 using System;
 using System.ComponentModel;
 using System.Xml.Serialization;

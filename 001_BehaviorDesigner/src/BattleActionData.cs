@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.ComponentModel;
-using GameData;
 
 public enum BattleActionType
 {
@@ -34,6 +33,9 @@ public enum BattleActionTargetType
 /// </summary>
 public enum BattleActionResult
 {
+    None = 0,
+    Null = None,
+    Default = None,
     [Description("闪避")]
     Dodge = 1 << 0,	// 闪避
     [Description("命中")]

@@ -59,7 +59,7 @@ public class TerrainEffectTemplate
                 triggerLanguageData = new LanguageData()
                 {
                     ID = item.Value.ID,
-                    Type = LanguageObjectType.Trigger,
+                    Type = 13,
                     Map = new Dictionary<string, string>()
                 };
                 languageData.ChildMap[item.Value.ID] = triggerLanguageData;

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using DG.Tweening;
-using Events;
 using UnityEngine;
-using UnityEngine.Assertions;
 using UnityEngine.Serialization;
 
 // A BattleEntity represents the data of an entity in battle. Player / NPC / Monster
@@ -651,7 +649,7 @@ public class BattleEntity
     /// and modifiers. Each set is applied to the target and then returned to its pool.
     /// </summary>
     public void TriggerAttackEffect(BattleEntity target, Context context,
-        AttackEffectTriggerType triggerType, CombatEffectTriggerFlag triggerFlag)
+        AttackEffectTriggerType triggerType, CombatEffectTriggerFlag triggerFlag = CombatEffectTriggerFlag.None)
     {
         var attackEffectSetList = ListPool<AttackEffectSet>.Get();
         
@@ -1231,7 +1229,7 @@ public class BattleEntity
     /// healing 0 or negative, which is then skipped. The return value is what was applied before
     /// any clamping that Chr does.
     /// </summary>
-    public int RestoreHP(int healValue, bool ignoreFactor, bool showMsg = true)
+    public int RestoreHP(int healValue, bool ignoreFactor = false, bool showMsg = true)
     {
         if (!ignoreFactor)
         {
@@ -1304,7 +1302,7 @@ public class BattleEntity
     /// <summary>
     /// Mirrors RestoreHP for MP, using MPRecover as a percentage bonus.
     /// </summary>
-    public int RestoreMP(int healValue, bool ignoreFactor, bool showMsg = true)
+    public int RestoreMP(int healValue, bool ignoreFactor = false, bool showMsg = true)
     {
         if (!ignoreFactor)
         {
@@ -1517,7 +1515,7 @@ public class BattleEntity
     /// </summary>
     /// <param name="targetID"></param>
     /// <returns></returns>
-    public int GetTotalDamage(int targetID)
+    public int GetTotalDamage(int targetID = -1)
     {
         int totalDamage = 0;
         // A targetID of -1 sums the damage dealt to all targets.

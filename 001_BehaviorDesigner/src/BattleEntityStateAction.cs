@@ -35,7 +35,7 @@ public class BattleEntityStateAction : State
             ItemData weaponData;
             string entityName = Entity.Chr.GetName();
             string punchName;
-            if(Entity.Chr.TryGetEquipItem((int)ItemType.Weapon, out weaponData))
+            if(Entity.Chr.TryGetEquipItem((int)EquipmentPosition.Weapon, out weaponData))
             {
                 punchName = weaponData.GetName();
             }
@@ -414,11 +414,11 @@ public class BattleEntityStateAction : State
         if(skillType.IsAttackType)
         {
             ItemData weaponData;
-            Entity.Chr.TryGetEquipItem((int)ItemType.Weapon, out weaponData);
+            Entity.Chr.TryGetEquipItem((int)EquipmentPosition.Weapon, out weaponData);
             if(resultData.Result.CheckFlag(BattleActionResult.Parry))
             {
                 ItemData defWeaponData;
-                targetEntity.Chr.TryGetEquipItem((int)ItemType.Weapon, out defWeaponData); // 防御者的武器
+                targetEntity.Chr.TryGetEquipItem((int)EquipmentPosition.Weapon, out defWeaponData); // 防御者的武器
 
                 if(weaponData != null)
                 {
@@ -485,7 +485,7 @@ public class BattleEntityStateAction : State
 
         // The description falls back from the move's MissDesc to the defender's dodge CastDesc to
         // the default dodge message.
-        MartialSkillData targetSkillData = targetEntity.Chr.GetMartialSkillByType((int)SkillType.Dodge, true);
+        MartialSkillData targetSkillData = targetEntity.Chr.GetMartialSkillByType((int)MartialSkillType.Dodge, true);
         MartialSkillInfo targetSkillInfo = SingletonMonoBehaviour<MartialSkillModel>.Instance.GetSkillInfoByID(targetSkillData.ID);
         // 描述可能为
         // 1.武功本身Move的Miss
@@ -494,7 +494,7 @@ public class BattleEntityStateAction : State
         string descID = skillInfo.GetMovesText(moveInfo.ID, "MissDesc");
         if(string.IsNullOrEmpty(descID))
         {
-            descID = targetSkillInfo.GetMovesText(targetSkillData.GetRandomNormalMoveID((int)SkillType.Dodge), "CastDesc");
+            descID = targetSkillInfo.GetMovesText(targetSkillData.GetRandomNormalMoveID((int)MartialSkillType.Dodge), "CastDesc");
             if(string.IsNullOrEmpty(descID))
             {
                 descID = SingletonMonoBehaviour<BattleModel>.Instance.GetDodgeMsg();

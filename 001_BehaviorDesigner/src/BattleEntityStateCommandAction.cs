@@ -67,7 +67,7 @@ public class BattleEntityStateCommandAction :  State
                     mEntity.TurnFaceTo((BattleGridDirection)mEntity.CurrentAction.Direction);
                 }
 
-                if(mEntity.CurrentAction.ActionType == BattleActionType.CommonAttack || mEntity.CurrentAction.ActionType == BattleActionType.Martial)
+                if(mEntity.CurrentAction.ActionType == BattleActionType.Attack || mEntity.CurrentAction.ActionType == BattleActionType.Martial)
                 {
                     mEntity.Attacked = true;
                 }

@@ -1,6 +1,4 @@
-using ProtoBuf;
 using DG.Tweening;
-using Core.Data;
 using ByTheTale.StateMachine;
 
 /// <summary>

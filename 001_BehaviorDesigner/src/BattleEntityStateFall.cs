@@ -1,5 +1,4 @@
 using DG.Tweening;
-using ProtoBuf;
 using System.Collections.Generic;
 using ByTheTale.StateMachine;
 
@@ -125,7 +124,7 @@ public class BattleEntityStateFall : State
                     // under the remaining caster with -1 as its last argument.
                     if (!e.Chr.TryGetFirstModifierID(auraInfo.AttachedModifierID, out var dstModID))
                     {
-                        e.Chr.AddAuraModifier(chrList[^1], auraInfo.AttachedModifierID, e.CurrentTurn, -1);
+                        e.Chr.AddAuraModifier(chrList[^1], auraInfo.AttachedModifierID, e.CurrentTurn, -1, 1);
                         continue;
                     }
 
@@ -136,7 +135,7 @@ public class BattleEntityStateFall : State
                     }
                     else
                     {
-                        e.Chr.AddAuraModifier(chrList[^1], auraInfo.AttachedModifierID, e.CurrentTurn, -1);
+                        e.Chr.AddAuraModifier(chrList[^1], auraInfo.AttachedModifierID, e.CurrentTurn, -1, 1);
                     }
                 }
             }

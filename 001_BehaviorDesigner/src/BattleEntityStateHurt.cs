@@ -1,6 +1,4 @@
-using ProtoBuf;
 using DG.Tweening;
-using Core.Data;
 using ByTheTale.StateMachine;
 
 /// <summary>
@@ -25,9 +23,9 @@ public class BattleEntityStateHurt : State
         EntityView = GetMachine<BattleEntityView>();
         Entity = EntityView.Entity;
 
-        // The hurt animations follow Hurt in enum order; CurHurtType selects one, so Hurt + 2 is
+        // The hurt animations follow Hurt_Up in enum order; CurHurtType selects one, so Hurt_Up + 2 is
         // the third.
-        EntityView.PlayAtkMartialAnim((AvatarAnimType)((int)AvatarAnimType.Hurt + EntityView.CurHurtType));
+        EntityView.PlayAtkMartialAnim((AvatarAnimType)((int)AvatarAnimType.Hurt_Up + EntityView.CurHurtType));
 
         if(EntityView.ShowHitEffect)
         {

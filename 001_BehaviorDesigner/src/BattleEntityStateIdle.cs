@@ -1,4 +1,3 @@
-using ProtoBuf;
 using ByTheTale.StateMachine;
 
 /// <summary>

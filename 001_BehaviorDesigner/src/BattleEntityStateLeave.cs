@@ -1,5 +1,4 @@
 using DG.Tweening;
-using ProtoBuf;
 using ByTheTale.StateMachine;
 
 /// <summary>

@@ -1,7 +1,5 @@
 using DG.Tweening;
 using System.Collections.Generic;
-using ProtoBuf;
-using Sirenix.Utilities;
 using ByTheTale.StateMachine;
 
 /// <summary>

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Sirenix.Utilities;
 using ByTheTale.StateMachine;
 
 /// <summary>

@@ -35,7 +35,7 @@ public class BattleEntityView : MachineBehaviour
         Entity = entity;
         AnimPlayer.transform.localPosition = Vector3.zero;
         SetForward(forward);
-        if (Entity.GetTeam() == EntityTeam.Friend)
+        if (Entity.GetTeam() == (int)BattleTeam.TEAM_PLAYER)
         {
             // The boolean passes the layer change down to child objects as well.
             Util.SetLayer(gameObject, LayerMask.NameToLayer("BattleEntityPlayer"), true);

@@ -8,6 +8,7 @@ using System.ComponentModel;
 [Serializable]
 public enum BattleGridDirection
 {
+    None = -1,
     [Description("右上")]
     RightUp,
     [Description("右方")]

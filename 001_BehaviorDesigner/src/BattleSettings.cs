@@ -8,5 +8,8 @@ public enum BattleSettings
     DisallowEscape = 0x1,
     ContinueOnDefeat = 0x2,
     PlayerInitiated = 0x4,
-    DisallowAssist = 0x8
+    DisallowAssist = 0x8,
+    AggravateEnemy = 0x10,
+    BattleKillerFirst = 0x20,
+    Default = None
 }

@@ -3,7 +3,7 @@ using System.ComponentModel;
 public enum BattleType
 {
     /// <summary>
-    /// Kill is 0, the default; Count is 6 and stays last.
+    /// Kill is 0, the default; Count is 8 and stays last.
     /// </summary>
     [Description("决斗")]
     Kill,
@@ -17,5 +17,9 @@ public enum BattleType
     Wudao,
     [Description("武林大会")]
     WulinCompetition,
+    [Description("固定剧情")]
+    FixedStory,
+    [Description("封锁房间")]
+    Block,
     Count
 }

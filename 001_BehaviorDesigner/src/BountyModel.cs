@@ -197,7 +197,7 @@ public class BountyModel : ModelBase<BountyModel>, IModel
             }
 
             RecordModel.Instance.AddRecord(RecordType.Rumor, Singleton<LocalizationManager>.Instance.GetText("652"));
-            GuideModel.Instance.TryGuide((int)GuideCondType.NewRumorComing);
+            GuideModel.Instance.TryGuide((int)GuideType.Bounty);
         }
 
         // Expiry runs every quarter whether or not a refill happened. Expired bounties are
@@ -265,7 +265,7 @@ public class BountyModel : ModelBase<BountyModel>, IModel
         {
             if (activityInfoPackData.TextMap.TryGetValue(pair.Key, out LanguageData data))
             {
-                data.Type = InfoType.Bounty;
+                data.Type = (int)LocalizationType.Bounty;
                 pair.Value.SetLanguageData(data);
             }
 
@@ -282,7 +282,7 @@ public class BountyModel : ModelBase<BountyModel>, IModel
         BountyInfo bountyInfo = DataManager.Instance.Load<BountyInfo>(commonPath);
         if (bountyInfo != null)
         {
-            LanguageData languageData = Singleton<LocalizationManager>.Instance.LoadLanguageData(InfoType.Bounty, ID, DataType.Game);
+            LanguageData languageData = Singleton<LocalizationManager>.Instance.LoadLanguageData((int)LocalizationType.Bounty, ID, DataType.Game);
             bountyInfo.SetLanguageData(languageData);
             mBountyInfoMap[ID] = bountyInfo;
         }
@@ -297,7 +297,7 @@ public class BountyModel : ModelBase<BountyModel>, IModel
         {
             string commonPath = Singleton<LocalizationManager>.Instance.Format("{0}{1}/{1}", InfoPath, ID);
             DataManager.Instance.Save(commonPath, bountyInfo);
-            Singleton<LocalizationManager>.Instance.SaveLanguageData(InfoType.Bounty, ID, bountyInfo.GetLanguageData());
+            Singleton<LocalizationManager>.Instance.SaveLanguageData((int)LocalizationType.Bounty, ID, bountyInfo.GetLanguageData());
         }
     }
 
@@ -615,7 +615,7 @@ public class BountyModel : ModelBase<BountyModel>, IModel
 
             LanguageData defaultData = new LanguageData
             {
-                Type = InfoType.Bounty,
+                Type = (int)LocalizationType.Bounty,
                 ID = bountyID,
                 Map = new Dictionary<string, string>(),
             };

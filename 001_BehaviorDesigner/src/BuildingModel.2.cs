@@ -1,6 +1,5 @@
 using Custom;
 using Custom.Distribution;
-using Custom.Map;
 using System;
 using System.Collections.Generic;
 

@@ -1,11 +1,7 @@
 using System;
-using Inventory;
-using Custom.Data;
 using DG.Tweening;
 using LitJson;
-using MapGenerator;
 using UnityEngine;
-using Custom.DataStruct;
 using System.Collections.Generic;
 using Custom;
 using Custom.Distribution;

@@ -225,7 +225,7 @@ public partial class Character
 	/// <summary>
 	/// Settings are stored even when not applied, so ApplyCharacterSettings can apply them later.
 	/// </summary>
-	public void AddCharacterSetting(CharacterSettingData chrSettingData, bool apply)
+	public void AddCharacterSetting(CharacterSettingData chrSettingData, bool apply = false)
 	{
 		if (characterSettings == null)
 		{

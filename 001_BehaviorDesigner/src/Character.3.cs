@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using UnityEngine;
-using Assets.Scripts.Misc;
 
 public partial class Character
 {
@@ -265,7 +264,7 @@ public partial class Character
     /// Out-of-battle add, timed in world minutes from TimeModel, with no immunity checks, caster or
     /// triggers. Only one instance per info ID, and a repeat always refreshes it.
     /// </summary>
-    public Modifier AddModifier(string modifierInfoID, int duration, int stack = 1)
+    public Modifier AddModifier(string modifierInfoID, int duration = -1, int stack = 1)
     {
         if (string.IsNullOrEmpty(modifierInfoID))
         {
@@ -613,7 +612,7 @@ public partial class Character
     /// Takes away removeCount stacks from the first instance of this info ID only. Reaching 0
     /// removes it entirely.
     /// </summary>
-    public void RemoveModifier(string modifierInfoID, int removeCount, bool triggerEvent)
+    public void RemoveModifier(string modifierInfoID, int removeCount, bool triggerEvent = true)
     {
         if (string.IsNullOrEmpty(modifierInfoID))
         {
@@ -692,7 +691,7 @@ public partial class Character
     /// Removes every instance of this info ID. It reads index 0 each time because each removal
     /// shifts the list, and loops for the starting count.
     /// </summary>
-    public void RemoveModifier(string modifierInfoID, bool triggerEvent)
+    public void RemoveModifier(string modifierInfoID, bool triggerEvent = true)
     {
         if (string.IsNullOrEmpty(modifierInfoID))
         {
@@ -881,7 +880,7 @@ public partial class Character
     /// block. Poisons are purged only when containPoison is set. Returns true only if something
     /// matched.
     /// </summary>
-    public bool PurgeModifier(int count, bool isBuff, bool containPoison, string purgeMsg)
+    public bool PurgeModifier(int count, bool isBuff, bool containPoison, string purgeMsg = null)
     {
         using (ListPool<int>.Block(out List<int> modifierIDLst))
         {

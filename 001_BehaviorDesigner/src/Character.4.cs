@@ -49,7 +49,7 @@ public partial class Character
         return num;
     }
 
-    public bool PurgePoisonModifier(int count, string dispelMsg)
+    public bool PurgePoisonModifier(int count, string dispelMsg = null)
     {
         List<int> list;
         bool result;

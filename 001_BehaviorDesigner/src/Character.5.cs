@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using BehaviorDesigner.Runtime;
 using TMPro;
-using Map;
 
 public partial class Character
 {
@@ -572,7 +571,7 @@ public partial class Character
     /// mirror image for the two groups: a loss gives Frank and Honest one modifier and Sinister and
     /// Cruel the other, and a gain swaps them. Other natures get no modifier.
     /// </summary>
-    public void ChangeMoral(int value, bool addModifier, MsgShowType msgShowType)
+    public void ChangeMoral(int value, bool addModifier = true, MsgShowType msgShowType = MsgShowType.Record)
     {
         if (value == 0)
         {
@@ -915,7 +914,7 @@ public partial class Character
     /// when it was kept or could not be found, the item's own ID when it was already equipped, and
     /// -1 otherwise. An item whose info cannot be found is ignored and -1 is returned.
     /// </summary>
-    public int EquipItem(ItemData itemData, ItemStorageType storageType, bool reserveItem)
+    public int EquipItem(ItemData itemData, ItemStorageType storageType = ItemStorageType.None, bool reserveItem = false)
     {
         int result = -1;
         if (SingletonMonoBehaviour<ItemModel>.Instance.TryGetItemInfo(itemData?.InfoID, out var itemInfo))

@@ -731,7 +731,7 @@ public partial class Character
         result.Add(2);
     }
 
-    public void CopyMartials(Character target, int martialGroupIndex, bool copyKnowledge)
+    public void CopyMartials(Character target, int martialGroupIndex = -1, bool copyKnowledge = false)
     {
         // Knowledge is cleared only when it will be copied, so the character's own knowledge is
         // kept otherwise.

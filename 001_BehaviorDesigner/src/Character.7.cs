@@ -2,9 +2,6 @@ using System;
 using System.Collections.Generic;
 using ExcelDataReader.Log;
 using UnityEngine;
-using VeltaNia;
-using VeltaNia.Dialogue;
-using VeltaNia.TeamBalancing;
 
 public partial class Character
 {
@@ -618,7 +615,7 @@ public partial class Character
         return null;
     }
 
-    public bool PracticeKnowledge(string knowledgeID, float minute, float expFactor, bool needBook)
+    public bool PracticeKnowledge(string knowledgeID, float minute, float expFactor, bool needBook = true)
     {
         if (string.IsNullOrEmpty(knowledgeID))
             return false;
@@ -814,8 +811,8 @@ public partial class Character
         return false;
     }
 
-    public bool UseItem(ItemData itemData, int useAmount, bool triggerEvent, bool showMsg, bool useBeforeBattle,
-        bool useFromVault)
+    public bool UseItem(ItemData itemData, int useAmount, bool triggerEvent = true, bool showMsg = false, bool useBeforeBattle = false,
+        bool useFromVault = false)
     {
         if (itemData == null)
             return false;

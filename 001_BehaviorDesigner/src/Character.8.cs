@@ -9,7 +9,7 @@ public partial class Character
     /// <summary>
     /// 吃物品增加属性
     /// </summary>
-    public int ApplyItemEffect(ItemData itemData, int availableAmount, bool showMsg = true)
+    public int ApplyItemEffect(ItemData itemData, int availableAmount = 1, bool showMsg = true)
     {
         if (SingletonMonoBehaviour<ItemModel>.Instance.TryGetItemInfo(itemData.InfoID, out ItemInfo itemInfo))
         {

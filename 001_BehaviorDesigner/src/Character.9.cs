@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Framework.Logic;
 using ExcelDataReader;
-using SProject;
 using UnityEngine.Assertions;
 
 public partial class Character

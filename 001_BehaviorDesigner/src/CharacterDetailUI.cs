@@ -4,12 +4,6 @@ using UnityEngine.Events;
 using UnityEngine.UI;
 using System.Collections.Generic;
 using TMPro;
-using GameData;
-using Framework.Data;
-using Framework.Logic;
-using Framework.UI;
-using Framework.ObjectPool;
-using ExcelData;
 using Custom;
 
 public class CharacterDetailUI : MonoBehaviour
@@ -269,7 +263,7 @@ public class CharacterDetailUI : MonoBehaviour
 
         // The training tab needs both sect membership and full access, while the meridian and diet
         // tabs below need only membership.
-        if (!mChr.IsJoinedSchool() || CurUIAccess != UIAccess.All)
+        if (!mChr.IsJoinedSchool() || CurUIAccess != UIAccess.Normal)
         {
             mContainer[TabToggleItemList.GetItem(3)].Toggle.interactable = false;
             if (mContainer[TabToggleItemList.GetItem(3)].Toggle.isOn)

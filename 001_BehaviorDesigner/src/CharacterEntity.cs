@@ -2,12 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using DG.Tweening;
-using Fungus;
 using Custom;
 using LitJson;
 using UnityEngine;
-using Lang;
-using NPinyin;
 
 public class CharacterEntity : MapEntityData
 {
@@ -271,7 +268,7 @@ public class CharacterEntity : MapEntityData
         return Target as T;
     }
 
-    public override List<int> GetBackpackList(bool readOnly)
+    public override List<int> GetBackpackList(bool readOnly = true)
     {
         if (!readOnly)
         {
@@ -405,7 +402,7 @@ public class CharacterEntity : MapEntityData
                         {
                             // A family member attacks in its own family's home map only while the
                             // school relation is below Allies.
-                            catchPlayer = status.GetActualLevel() < EntityRelation.Allies;
+                            catchPlayer = status.GetActualLevel() < AllianceRelationLevel.Closest;
                         }
                         if (catchPlayer)
                         {
@@ -768,7 +765,7 @@ public class CharacterEntity : MapEntityData
         }
     }
 
-    public override void Init(bool firstTime, bool randomBackpack)
+    public override void Init(bool firstTime, bool randomBackpack = true)
     {
         // Without a character, Init stops before the base initialisation.
         Target = CharacterModel.Instance.GetChrByID(TargetID);
@@ -1135,7 +1132,7 @@ public class CharacterEntity : MapEntityData
         return true;
     }
 
-    public bool CanMarry(int wooerID, bool checkLover)
+    public bool CanMarry(int wooerID, bool checkLover = true)
     {
         if (!MapEntityAIManager.Instance.HaveAI(ID))
         {
@@ -1250,7 +1247,7 @@ public class CharacterEntity : MapEntityData
         }
     }
 
-    public void MoveTo(int direction, string destMapID, string destRegionID, bool executeMeetPlayer)
+    public void MoveTo(int direction, string destMapID, string destRegionID, bool executeMeetPlayer = false)
     {
         // Moving to the current position does nothing. An unknown destination is also ignored.
         if (destMapID == LocationID && RegionID == destRegionID)
@@ -1802,7 +1799,7 @@ public class CharacterEntity : MapEntityData
         }
     }
 
-    public void AttemptToKillPlayer(bool activeAttack)
+    public void AttemptToKillPlayer(bool activeAttack = false)
     {
         // A passive (non-active) attack may instead be turned into a provoke battle, which then
         // replaces this one.
@@ -1859,7 +1856,7 @@ public class CharacterEntity : MapEntityData
         }
     }
 
-    public bool CallCoagent(bool playerProvoke)
+    public bool CallCoagent(bool playerProvoke = false)
     {
         using (ListPool<int>.Block(out var attackers))
         {
@@ -2144,7 +2141,7 @@ public class CharacterEntity : MapEntityData
                 {
                     //寻访学识增加
                     player.UpdateSchoolKnowledgeExp("contact", 3, 0, MsgShowType.All);
-                    EnrollAction contactAction = SchoolModel.Instance.mGameData.EnrollActionList[(int)EnrollActionType.Contact];
+                    EnrollAction contactAction = SchoolModel.Instance.mGameData.EnrollActionList[(int)EnrollActionType.Talk];
                     //如果玩家寻访等级更高（越深谙寻访此道人的偏好）：寻访得分的额外加成增加，额外加成增加赞赏度。
                     int playerContact = player.GetKnowledgeLevel("contact");
                     int playerAppearance = player.GetCurrentValue(CharacterPropertyType.Appearance);
@@ -2501,7 +2498,7 @@ public class CharacterEntity : MapEntityData
             else
             {
                 bool itemNeedReserve = true;
-                if (itemInfo.Type == (int)Item1stType.Equip)
+                if (itemInfo.Type == (int)ItemType.Equipment)
                 {
                     ItemModel.Instance.Inventory[InventoryType.Backpack].RemoveItem(itemInfo.Type, itemData);
                     EquipmentTypeInfo equipInfo = ItemModel.Instance.GetEquipmentTypeInfo(itemInfo.GetEquipType());
@@ -2509,11 +2506,11 @@ public class CharacterEntity : MapEntityData
                     // it is kept in the backpack.
                     if (!chr.EquipMap.ContainsKey(equipInfo.equipPos) && Extension.IsMatchGender(itemInfo.GenderFlag, chr.GetGender()))
                     {
-                        if (equipInfo.equipPos == (int)GearType.Weapon)
+                        if (equipInfo.equipPos == (int)EquipmentPosition.Weapon)
                         {
                             int martialType = MartialSkillModel.Instance.GetTypeByEquipType(equipInfo.ID);
                             float currMartialValue = chr.GetMartialLevelPoint(martialType);
-                            float mainMartialValue = chr.GetMartialLevelPoint((int)MainMartialType.SxbFist);
+                            float mainMartialValue = chr.GetMartialLevelPoint((int)MartialSkillType.Fist);
                             // A weapon is equipped at once only if the martial level for its type
                             // is at least the SxbFist level.
                             if (currMartialValue >= mainMartialValue)
@@ -2525,7 +2522,7 @@ public class CharacterEntity : MapEntityData
                                 EventDispatcher.Broadcast("EntityDetail.RefreshDesc", ID);
                             }
                         }
-                        else if (equipInfo.equipPos != (int)GearType.Armor || !chr.LikeNaked())
+                        else if (equipInfo.equipPos != (int)EquipmentPosition.Armor || !chr.LikeNaked())
                         {
                             itemNeedReserve = false;
                             //NPC立马装备上防具，提升战力
@@ -2618,7 +2615,7 @@ public class CharacterEntity : MapEntityData
         }
     }
 
-    public void ChangeImpressionOfLeader(int change, bool ignoreFactor, MsgShowType msgShowType)
+    public void ChangeImpressionOfLeader(int change, bool ignoreFactor = false, MsgShowType msgShowType = MsgShowType.Record)
     {
         if (change == 0)
         {
@@ -2707,7 +2704,7 @@ public class CharacterEntity : MapEntityData
         EventDispatcher.Broadcast("EntityDetail.UpdateFavor");
     }
 
-    public void IncreaseHatredOfLeader(int value, float relativeFactor)
+    public void IncreaseHatredOfLeader(int value, float relativeFactor = 0f)
     {
         ChrSocialData socialData = SocialContactModel.Instance.GetSocialData(TargetID);
         socialData.ChangeHatred(CharacterModel.Instance.mUserData.LeaderChrID, value, relativeFactor);
@@ -2875,7 +2872,7 @@ public class CharacterEntity : MapEntityData
             {
                 bool hasEffect;
                 // Qinggong never counts as having an effect, so it never fills an alternate slot.
-                if (type == (int)MartialSkillType.Qinggong)
+                if (type == (int)MartialSkillType.Dodge)
                 {
                     hasEffect = false;
                 }
@@ -2987,11 +2984,11 @@ public class CharacterEntity : MapEntityData
         }
 
         //获取已装备物品的值作为参考
-        for (int i = 0; i <= (int)GearType.Accessory; i++)
+        for (int i = 0; i < (int)EquipmentPosition.Tool; i++)
         {
             if (chr.TryGetEquipItem(i, out ItemData itemData) && ItemModel.Instance.TryGetItemInfo(itemData?.InfoID, out ItemInfo itemInfo))
             {
-                if (i == (int)GearType.Armor && chr.LikeNaked())
+                if (i == (int)EquipmentPosition.Armor && chr.LikeNaked())
                 {
                     // Armor is removed at once for characters that like being naked.
                     chr.UnEquipItem(i, true);
@@ -3008,7 +3005,7 @@ public class CharacterEntity : MapEntityData
                     equipDatas[i] = null;
                 }
             }
-            else if (i == (int)GearType.Weapon)
+            else if (i == (int)EquipmentPosition.Weapon)
             {
                 equipValue[i] = 0;
                 equipDatas[i] = null;
@@ -3026,7 +3023,7 @@ public class CharacterEntity : MapEntityData
                 if (ItemModel.Instance.TryGetItemInfo(data?.InfoID, out ItemInfo info) && info.Type == (int)ItemType.Equipment)
                 {
                     int pos = ItemModel.Instance.GetEquipPosBySubType(info.SubType);
-                    if (pos == (int)GearType.Armor && chr.LikeNaked())
+                    if (pos == (int)EquipmentPosition.Armor && chr.LikeNaked())
                     {
                         continue;
                     }
@@ -3040,7 +3037,7 @@ public class CharacterEntity : MapEntityData
                         continue;
                     }
                     int value = info.GetProperty(ItemProperty.Value);
-                    if (pos != (int)GearType.Weapon)
+                    if (pos != (int)EquipmentPosition.Weapon)
                     {
                         bool flag = equipValue.TryGetValue(pos, out int oldValue);
                         if(!flag)
@@ -3068,7 +3065,7 @@ public class CharacterEntity : MapEntityData
                         {
                             // An empty weapon slot compares against the preference stored under
                             // the Armor subtype, which is 0 when that key is missing.
-                            martialPref.TryGetValue((int)Item2ndType.Armor, out oldPrefVal);
+                            martialPref.TryGetValue((int)ItemSubType.Armor, out oldPrefVal);
                         }
                         else
                         {

@@ -316,7 +316,7 @@ public class CharacterImageItem
         }
     }
 
-    public void SetCharacterImageSet(CharacterImageSet set, string clothInfoID, int age, bool forceShow = false)
+    public void SetCharacterImageSet(CharacterImageSet set, string clothInfoID = null, int age = 0, bool forceShow = false)
     {
         // With portraits hidden in user settings, a silhouette for the set's gender is shown
         // instead unless forceShow is set; a null set still clears all parts.

@@ -136,7 +136,7 @@ public class CharacterModel : ModelBase<CharacterModel>, IModel
         SortedPropertyList.Clear();
         // Only sort entries whose enum name also parses as a CharacterPropertyType are listed.
         // Their SortId is taken from the sort enum's order.
-        for (CharacterPropertySort i = CharacterPropertySort.HP; i < CharacterPropertySort.MAX; i++)
+        for (CharacterPropertySort i = CharacterPropertySort.HP; i < CharacterPropertySort.Count; i++)
         {
             CharacterPropertyType p;
             if (System.Enum.TryParse(i.ToString(), out p))
@@ -317,7 +317,7 @@ public class CharacterModel : ModelBase<CharacterModel>, IModel
                 }
             }
         }
-        for (var i = ChrSettingType.Family; i < ChrSettingType.Max; i++)
+        for (var i = ChrSettingType.Family; i < ChrSettingType.Count; i++)
         {
             var type = EnumExtension.FastToString(i, (int)i);
             var path = string.Format(ChrSettingPath, type);
@@ -372,7 +372,7 @@ public class CharacterModel : ModelBase<CharacterModel>, IModel
                 mCharacteristicMap.Remove(removeList[i]);
             }
         }
-        for (var type = ChrSettingType.Family; type < ChrSettingType.Max; type++)
+        for (var type = ChrSettingType.Family; type < ChrSettingType.Count; type++)
         {
             var map = mChrSettingMaps[(int)type];
             using (ListPool<string>.Block(out var removeList))
@@ -590,7 +590,7 @@ public class CharacterModel : ModelBase<CharacterModel>, IModel
         {
             return null;
         }
-        if (type < ChrSettingType.Max)
+        if (type < ChrSettingType.Count)
         {
             var map = mChrSettingMaps[(int)type];
             CharacterSetting setting;
@@ -678,7 +678,7 @@ public class CharacterModel : ModelBase<CharacterModel>, IModel
 
     public void Validate(ulong modID)
     {
-        for (int i = (int)ChrSettingType.Family; i < (int)ChrSettingType.Max; i++)
+        for (int i = (int)ChrSettingType.Family; i < (int)ChrSettingType.Count; i++)
         {
             var map = mChrSettingMaps[i];
             foreach (var item in map)
@@ -797,7 +797,7 @@ public class CharacterModel : ModelBase<CharacterModel>, IModel
         string sp;
         // Outside editing, a cloth item with a DisguiseSP overrides the portrait using a pooled
         // temporary set. It takes priority over the custom and template images.
-        if (!editable && character.TryGetEquipItem(EquipType.Cloths, out itemData) && SingletonMonoBehaviour<ItemModel>.Instance.TryGetItemInfo(itemData.InfoID, out itemInfo)
+        if (!editable && character.TryGetEquipItem((int)EquipmentPosition.Body, out itemData) && SingletonMonoBehaviour<ItemModel>.Instance.TryGetItemInfo(itemData.InfoID, out itemInfo)
             && itemInfo.TryGetStringField(ItemInfoStringField.DisguiseSP, out sp))
         {
             imageSet = GetTemporaryImageSet();
@@ -866,7 +866,7 @@ public class CharacterModel : ModelBase<CharacterModel>, IModel
         }
         else
         {
-            srcType = modInfo.IsLocal ? DataType.LocalMod : DataType.SteamMod;
+            srcType = modInfo.IsLocal ? DataType.ModProject : DataType.Mod;
             srcID = modInfo.Id;
             files = modInfo.GetModPaths("Character");
         }
@@ -881,12 +881,12 @@ public class CharacterModel : ModelBase<CharacterModel>, IModel
                 // ModID matches the mod being loaded.
                 mChrInfoMap[file] = info;
 
-                var textData = Singleton<LocalizationManager>.Instance.LoadLanguageData((int)LanguageDataType.CharacterInfo, file, srcType, srcID);
+                var textData = Singleton<LocalizationManager>.Instance.LoadLanguageData((int)LocalizationType.Character, file, srcType, srcID);
                 if (textData == null)
                 {
                     // Missing language data gets placeholder text, so Name, Desc, Title and
                     // NickName always exist.
-                    textData = new LanguageData() { ID = info.ID, Type = (int)LanguageDataType.CharacterInfo, Map = new Dictionary<string, string>() };
+                    textData = new LanguageData() { ID = info.ID, Type = (int)LocalizationType.Character, Map = new Dictionary<string, string>() };
                     textData.SetText("Name", "角色名称");
                     textData.SetText("Desc", "");
                     textData.SetText("Title", string.Empty);
@@ -926,7 +926,7 @@ public class CharacterModel : ModelBase<CharacterModel>, IModel
                 LanguageData data;
                 if (packData.TextMap.TryGetValue(kv.Key, out data))
                 {
-                    data.Type =(int)LanguageDataType.CharacterInfo;
+                    data.Type =(int)LocalizationType.Character;
                     kv.Value.SetLanguageData(data);
                 }
             }
@@ -939,7 +939,7 @@ public class CharacterModel : ModelBase<CharacterModel>, IModel
     /// 打开派遣角色界面
     /// </summary>
     /// <param name="inSchool">若为true显示可派遣的成员；否则显示已派出的成员</param>
-    public void OpenDispatchWorkUI(int dispatchType, int maxChrCount, bool inSchool, bool canCancel, System.Action<List<int>> callback, bool forbidLeader)
+    public void OpenDispatchWorkUI(int dispatchType, int maxChrCount, bool inSchool, bool canCancel, System.Action<List<int>> callback, bool forbidLeader = false)
     {
         System.Func<int, string> extraTextFunc = chrID =>
         {
@@ -1316,7 +1316,7 @@ public class CharacterModel : ModelBase<CharacterModel>, IModel
                     ItemData tool;
                     // When the right tool is not equipped, one is taken from the vault if
                     // available. Otherwise the job's lack-of-tool debuff is applied.
-                    if (!chr.TryGetEquipItem(EquipType.ChrTool, out tool) || dispatchInfo.RequiredTool != tool.InfoID)
+                    if (!chr.TryGetEquipItem((int)EquipmentPosition.Tool, out tool) || dispatchInfo.RequiredTool != tool.InfoID)
                     {
                         var vaultList = SingletonMonoBehaviour<ItemModel>.Instance.Inventory[InventoryType.Vault].GetInventoryList(2);
                         if (vaultList.TryGetItemByInfoId(dispatchInfo.RequiredTool, out tool))
@@ -1656,7 +1656,7 @@ public class CharacterModel : ModelBase<CharacterModel>, IModel
             }
 
             ItemData item;
-            if (chr.TryGetEquipItem(EquipType.ChrTool, out item))
+            if (chr.TryGetEquipItem((int)EquipmentPosition.Tool, out item))
             {
                 // Tool durability only drops when the equipped tool is the one the job requires.
                 // At 0 the tool is unequipped and deleted.
@@ -1894,13 +1894,13 @@ public class CharacterModel : ModelBase<CharacterModel>, IModel
     /// 随机生成一个弟子
     /// </summary>
     /// <returns></returns>
-    public Character GenerateCharacter(string infoID, List<CharacterPointInfo> characterPointsSet)
+    public Character GenerateCharacter(string infoID, List<CharacterPointInfo> characterPointsSet = null)
     {
         CharacterInfo chrInfo = GetChrInfoByID(infoID);
         return GenerateCharacter(chrInfo, chrInfo.gender, true, characterPointsSet);
     }
     
-    public Character GenerateCharacter(string infoID, int gender, List<CharacterPointInfo> characterPointsSet)
+    public Character GenerateCharacter(string infoID, int gender, List<CharacterPointInfo> characterPointsSet = null)
     {
         CharacterInfo chrInfo = GetChrInfoByID(infoID);
         return GenerateCharacter(chrInfo, gender, false, characterPointsSet);
@@ -1935,7 +1935,7 @@ public class CharacterModel : ModelBase<CharacterModel>, IModel
             foreach (var item in chrInfo.EquipMap)
             {
                 ItemData itemData;
-                if (item.Key == EquipType.Weapon || item.Key == EquipType.Pendant)
+                if (item.Key == (int)EquipmentPosition.Weapon || item.Key == (int)EquipmentPosition.Special)
                 {
                     // Weapons and pendants are created with the third argument false, while every
                     // other equip slot passes true.
@@ -2064,7 +2064,7 @@ public class CharacterModel : ModelBase<CharacterModel>, IModel
             }
 
             // 没有衣服时装备一件初始衣服
-            if (!chr.EquipMap.ContainsKey(EquipType.Cloths))
+            if (!chr.EquipMap.ContainsKey((int)EquipmentPosition.Body))
             {
                 List<string> defaultCloth;
                 if (mGameData.DefaultClothsMap.TryGetValue(chr.Gender, out defaultCloth))
@@ -2074,7 +2074,7 @@ public class CharacterModel : ModelBase<CharacterModel>, IModel
                         SingletonMonoBehaviour<ItemModel>.Instance.GenerateItemDataFromInfo(defaultCloth.GetRandomValue(), sameItems, 1, SingletonMonoBehaviour<ItemModel>.Instance.RandomQuality());
                         if (sameItems.Count > 0)
                         {
-                            chr.EquipMap[EquipType.Cloths] = sameItems[0].ID;
+                            chr.EquipMap[(int)EquipmentPosition.Body] = sameItems[0].ID;
                             sameItems[0].SetProperty(ItemProperty.WearerID, chr.ID);
                         }
                     }
@@ -2133,7 +2133,7 @@ public class CharacterModel : ModelBase<CharacterModel>, IModel
             {
                 usage = ChrSettingUsage.Other;
             }
-            for (var i = ChrSettingType.Family; i < ChrSettingType.Max; i++)
+            for (var i = ChrSettingType.Family; i < ChrSettingType.Count; i++)
             {
                 var data = new CharacterSettingData() { type = i, index = GetRandomChrSettingID(i, chr.Gender, usage)};
                 chr.AddCharacterSetting(data, false);
@@ -2223,7 +2223,7 @@ public class CharacterModel : ModelBase<CharacterModel>, IModel
 
         #region 装备属性
         ItemData weaponData;
-        if (chr.TryGetEquipItem(EquipType.Weapon, out weaponData))
+        if (chr.TryGetEquipItem((int)EquipmentPosition.Weapon, out weaponData))
         {
             var bVal = true;
             EditorEquipData edata;
@@ -2242,7 +2242,7 @@ public class CharacterModel : ModelBase<CharacterModel>, IModel
         }
 
         ItemData pendentData;
-        if (chr.TryGetEquipItem(EquipType.Pendant, out pendentData))
+        if (chr.TryGetEquipItem((int)EquipmentPosition.Special, out pendentData))
         {
             var bVal = true;
             EditorEquipData edata;
@@ -2566,7 +2566,7 @@ public class CharacterModel : ModelBase<CharacterModel>, IModel
         SingletonMonoBehaviour<CharacterStatUtility>.Instance.UpdateAllStat(killer);
         killer.UpdateMartialRank();
     }
-    public void RemoveChr(int chrID, bool isDead)
+    public void RemoveChr(int chrID, bool isDead = false)
     {
         var chr = GetChrByID(chrID);
         RemoveChr(chrID, chr, isDead);
@@ -2972,7 +2972,7 @@ public class CharacterModel : ModelBase<CharacterModel>, IModel
     /// <summary>
     /// 获取可派遣成员的列表，dispatchType为-1时不检查能否从事该工作
     /// </summary>
-    public void GetDispatchableChrList(int dispatchType, List<int> chrIDList, bool leaderForbid)
+    public void GetDispatchableChrList(int dispatchType, List<int> chrIDList, bool leaderForbid = false)
     {
         for (int i = 0; i < mUserData.PlayerChrIDList.Count; i++)
         {
@@ -3190,7 +3190,7 @@ public class CharacterModel : ModelBase<CharacterModel>, IModel
     {
         // The array is sized 2, one map for each ChrSettingType before Max: family and experience.
         mChrSettingMaps = new Dictionary<string, CharacterSetting>[2];
-        for (int i = (int)ChrSettingType.Family; i < (int)ChrSettingType.Max; i++)
+        for (int i = (int)ChrSettingType.Family; i < (int)ChrSettingType.Count; i++)
         {
             var type = ((ChrSettingType)i).ToString();
             var file = string.Format(ChrSettingPath, type);
@@ -3208,7 +3208,7 @@ public class CharacterModel : ModelBase<CharacterModel>, IModel
     public void SaveAllChrSettings(ulong modID)
     {
         var srcType = ModManager.GetDataTypeByModID(modID);
-        for (var i = ChrSettingType.Family; i < ChrSettingType.Max; i++)
+        for (var i = ChrSettingType.Family; i < ChrSettingType.Count; i++)
         {
             var type = EnumExtension.FastToString(i, (int)i);
 
@@ -3299,7 +3299,7 @@ public class CharacterModel : ModelBase<CharacterModel>, IModel
         info.EquipMartialSkillMap = new Dictionary<int, string>();
         info.SecondEquipMartialSkillMap = new Dictionary<int, string>();
         mChrInfoMap[chrID] = info;
-        var textData = new LanguageData() { ID = info.ID, Type = (int)LanguageDataType.CharacterInfo, Map = new Dictionary<string, string>() };
+        var textData = new LanguageData() { ID = info.ID, Type = (int)LocalizationType.Character, Map = new Dictionary<string, string>() };
         textData.SetText("Name", "角色名称");
         textData.SetText("Desc", "");
         textData.SetText("Title", string.Empty);
@@ -3489,7 +3489,7 @@ public class CharacterModel : ModelBase<CharacterModel>, IModel
         var path = ChrInfoDir + chrInfo.ID + "/" + chrInfo.ID;
         var srcType = ModManager.GetDataTypeByModID(chrInfo.ModID);
         Singleton<DataManager>.Instance.Save(path, chrInfo, srcType, null, chrInfo.ModID, false);
-        Singleton<LocalizationManager>.Instance.SaveLanguageData((int)LanguageDataType.CharacterInfo, chrInfo.ID, chrInfo.GetLanguageData(), chrInfo.ModID);
+        Singleton<LocalizationManager>.Instance.SaveLanguageData((int)LocalizationType.Character, chrInfo.ID, chrInfo.GetLanguageData(), chrInfo.ModID);
     }
 
     public void SaveAllChrInfo(ulong modID)

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using IFix;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
@@ -59,7 +58,7 @@ public class CharacterPropertyEdit : MonoBehaviour
 	}
 
 	/// <summary>
-	/// extraArg is cast to Config.ChrSettingType and only matters for CharacterSetting. Rows are
+	/// extraArg is cast to ChrSettingType and only matters for CharacterSetting. Rows are
 	/// reused by index, and rows past the list's length are trimmed away.
 	/// </summary>
 	public void Show(string id, int extraArg = -1)
@@ -92,7 +91,7 @@ public class CharacterPropertyEdit : MonoBehaviour
 			case Usage.CharacterSetting:
 			{
 				// ExtraArg keeps its default of -1 unless the caller passes a real setting type.
-				CharacterSetting chrSetting = SingletonMonoBehaviour<CharacterModel>.Instance.GetChrSetting((Config.ChrSettingType)ExtraArg, ItemID);
+				CharacterSetting chrSetting = SingletonMonoBehaviour<CharacterModel>.Instance.GetChrSetting((ChrSettingType)ExtraArg, ItemID);
 				list = chrSetting.Properties;
 				break;
 			}
@@ -180,7 +179,7 @@ public class CharacterPropertyEdit : MonoBehaviour
 			}
 			case Usage.CharacterSetting:
 			{
-				CharacterSetting chrSetting = SingletonMonoBehaviour<CharacterModel>.Instance.GetChrSetting((Config.ChrSettingType)ExtraArg, ItemID);
+				CharacterSetting chrSetting = SingletonMonoBehaviour<CharacterModel>.Instance.GetChrSetting((ChrSettingType)ExtraArg, ItemID);
 				if (chrSetting.Properties == null)
 				{
 					chrSetting.Properties = new List<AdditionalProperty>();
@@ -235,7 +234,7 @@ public class CharacterPropertyEdit : MonoBehaviour
 			}
 			case Usage.CharacterSetting:
 			{
-				CharacterSetting chrSetting = SingletonMonoBehaviour<CharacterModel>.Instance.GetChrSetting((Config.ChrSettingType)ExtraArg, ItemID);
+				CharacterSetting chrSetting = SingletonMonoBehaviour<CharacterModel>.Instance.GetChrSetting((ChrSettingType)ExtraArg, ItemID);
 				list = chrSetting.Properties;
 				break;
 			}
@@ -309,7 +308,7 @@ public class CharacterPropertyEdit : MonoBehaviour
 			}
 			case Usage.CharacterSetting:
 			{
-				CharacterSetting chrSetting = SingletonMonoBehaviour<CharacterModel>.Instance.GetChrSetting((Config.ChrSettingType)ExtraArg, ItemID);
+				CharacterSetting chrSetting = SingletonMonoBehaviour<CharacterModel>.Instance.GetChrSetting((ChrSettingType)ExtraArg, ItemID);
 				list = chrSetting.Properties;
 				break;
 			}
@@ -505,7 +504,7 @@ public class CharacterPropertyEdit : MonoBehaviour
 						}
 						case Usage.CharacterSetting:
 						{
-							CharacterSetting chrSetting = SingletonMonoBehaviour<CharacterModel>.Instance.GetChrSetting((Config.ChrSettingType)ExtraArg, ItemID);
+							CharacterSetting chrSetting = SingletonMonoBehaviour<CharacterModel>.Instance.GetChrSetting((ChrSettingType)ExtraArg, ItemID);
 							chrSetting.Properties.Remove(value2);
 							if (chrSetting.Properties.Count == 0)
 							{

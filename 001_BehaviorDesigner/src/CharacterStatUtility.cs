@@ -122,7 +122,7 @@ public class CharacterStatUtility : SingletonMonoBehaviour<CharacterStatUtility>
     /// 设置增减的额外属性
     /// </summary>
     /// <param name="multiple">效果倍率(Use为1,UnUse为-1)</param>
-    public void SetProperties(Character character, List<AdditionalProperty> properties, StatAction action, StatSource source, bool updateRelateProperty, int multiple = 1)
+    public void SetProperties(Character character, List<AdditionalProperty> properties, StatAction action, StatSource source, bool updateRelateProperty = true, int multiple = 1)
     {
         if (properties != null && properties.Count > 0)
         {
@@ -641,7 +641,7 @@ public class CharacterStatUtility : SingletonMonoBehaviour<CharacterStatUtility>
     {
         switch (character.GetNature())
         {
-            case ChrNature.Thick:
+            case (int)ChrNature.Honest:
             {
                 var damageReturn = character.GetStat(CharacterPropertyType.DamageReturn);
                 damageReturn?.ChangeConstant(StatSource.ChrNature, 10);
@@ -650,7 +650,7 @@ public class CharacterStatUtility : SingletonMonoBehaviour<CharacterStatUtility>
                 maxHP?.ChangeFactor(StatSource.ChrNature, 10);
                 break;
             }
-            case ChrNature.Alert:
+            case (int)ChrNature.Sinister:
             {
                 var critHit = character.GetStat(CharacterPropertyType.CritHitChance);
                 critHit?.ChangeConstant(StatSource.ChrNature, 10);
@@ -659,7 +659,7 @@ public class CharacterStatUtility : SingletonMonoBehaviour<CharacterStatUtility>
                 valueHitChance?.ChangeConstant(StatSource.ChrNature, 100);
                 break;
             }
-            case ChrNature.Nimble:
+            case (int)ChrNature.Cunning:
             {
                 var valueDodgeChance = character.GetStat(CharacterPropertyType.DodgeChance);
                 valueDodgeChance?.ChangeConstant(StatSource.ChrNature, 100);
@@ -668,7 +668,7 @@ public class CharacterStatUtility : SingletonMonoBehaviour<CharacterStatUtility>
                 atkSpeed?.ChangeFactor(StatSource.ChrNature, 10);
                 break;
             }
-            case ChrNature.Strong:
+            case (int)ChrNature.Cruel:
             {
                 var atk = character.GetStat(CharacterPropertyType.Atk);
                 atk?.ChangeFactor(StatSource.ChrNature, 10);
@@ -680,7 +680,7 @@ public class CharacterStatUtility : SingletonMonoBehaviour<CharacterStatUtility>
                 critHitDamage?.ChangeConstant(StatSource.ChrNature, 20);
                 break;
             }
-            case ChrNature.Wary:
+            case (int)ChrNature.Frank:
             {
                 var valueCounterAttackChance = character.GetStat(CharacterPropertyType.CounterAttack);
                 valueCounterAttackChance?.ChangeConstant(StatSource.ChrNature, 10);

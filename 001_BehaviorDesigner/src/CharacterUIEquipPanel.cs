@@ -141,7 +141,7 @@ public class CharacterUIEquipPanel : CharacterUISubPanel
 		EquipmentItemList.Init();
 		// One row per equipment position; EquipIcons must hold at least EquipType.Max sprites,
 		// indexed by position.
-		for(int i = 0; i < (int)EquipType.Max; i++)
+		for(int i = 0; i < (int)EquipmentPosition.Count; i++)
 		{
 			// Copied so the closures below keep their own position.
 			var equipPos = i;

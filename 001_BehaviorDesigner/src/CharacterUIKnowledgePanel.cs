@@ -126,8 +126,8 @@ public class CharacterUIKnowledgePanel : CharacterUISubPanel
             container.ToolTip.InitFixedPositionPanel(PanelEnum.KnowledgeInfo, func);
             container["TeachBtn"].SetButtonOnClick(() =>
             {
-                // Teaching is only allowed when the panel was opened with UIAccess.None.
-                if (CurUIAccess != UIAccess.None)
+                // Teaching is only allowed when the panel was opened with UIAccess.Normal.
+                if (CurUIAccess != UIAccess.Normal)
                     return;
 
                 string curKnwoledgeID;

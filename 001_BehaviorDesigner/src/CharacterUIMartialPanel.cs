@@ -1,4 +1,3 @@
-using Jing;
 using System;
 using System.Collections.Generic;
 using TMPro;
@@ -81,7 +80,7 @@ public class CharacterUIMartialPanel : CharacterUISubPanel
             // directly would leave every handler seeing 8 after the loop.
             var skillType = i;
             MartialSkillTypeInfo typeInfo = MartialSkillModel.Instance.GetSkillTypeInfo(i);
-            string itemID = mMartialSkillItemList.InstantiateItem(-1, true);
+            var itemID = mMartialSkillItemList.InstantiateItem(-1, true);
             TransformContainer martialItem = Container[itemID];
 
             TransformContainer basicMartialUI = martialItem["BasicMartial"];
@@ -206,7 +205,7 @@ public class CharacterUIMartialPanel : CharacterUISubPanel
             // Per-iteration copy of the loop index so each toggle handler switches to its own
             // loadout.
             var index = i;
-            string itemID = MartialPresetList.InstantiateItem(-1, false);
+            var itemID = MartialPresetList.InstantiateItem(-1, false);
             TransformContainer item = Container[itemID];
             item["Label"].TextMeshProUGUI.SetText("{0}", i + 1);
             // Set without notify so building the list does not run the loadout-switch handler.
@@ -244,7 +243,7 @@ public class CharacterUIMartialPanel : CharacterUISubPanel
         Container["GroupRoot"].Active = Chr.IsJoinedSchool() && CurUIAccess != UIAccess.ReadOnly;
         for (int i = 0; i < 8; i++)
         {
-            string itemID = mMartialSkillItemList.GetItem(i);
+            var itemID = mMartialSkillItemList.GetItem(i);
             TransformContainer martialItem = Container[itemID];
 
             TransformContainer basicMartialUI = martialItem["BasicMartial"];
@@ -455,7 +454,7 @@ public class CharacterUIMartialPanel : CharacterUISubPanel
     {
         for (int i = 0; i < 8; i++)
         {
-            string itemID = mMartialSkillItemList.GetItem(i);
+            var itemID = mMartialSkillItemList.GetItem(i);
             TransformContainer martialItem = Container[itemID];
 
             TransformContainer mainMartialUI = martialItem["MainMartial"];

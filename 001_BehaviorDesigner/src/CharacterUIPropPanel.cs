@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
-using Config;
 
 /// <summary>
 /// Item tab of the character screen. Lists either the shared vault or a backpack, with one toggle
@@ -414,7 +413,7 @@ public class CharacterUIPropPanel : CharacterUISubPanel
             {
                 // The last argument tells UseItem whether the item is taken from the vault, so it
                 // is true when the backpack is not shown.
-                Chr.UseItem(clickedItem, 1, showToast: true, needDelete: true, CurUIAccess == UIAccess.BattlePrepare, !BackpackToggle.isOn);
+                Chr.UseItem(clickedItem, 1, triggerEvent: true, showMsg: true, CurUIAccess == UIAccess.BattlePrepare, !BackpackToggle.isOn);
             }
             else
             {
@@ -442,7 +441,7 @@ public class CharacterUIPropPanel : CharacterUISubPanel
 
                 System.Action<int> callback = (value) =>
                 {
-                    Chr.UseItem(clickedItem, value, showToast: true, needDelete: true, CurUIAccess == UIAccess.BattlePrepare, !BackpackToggle.isOn);
+                    Chr.UseItem(clickedItem, value, triggerEvent: true, showMsg: true, CurUIAccess == UIAccess.BattlePrepare, !BackpackToggle.isOn);
                 };
                 var args = PanelEditAmount.GetArgs();
                 args.CurValue = 1;

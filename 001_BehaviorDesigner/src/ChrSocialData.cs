@@ -544,7 +544,7 @@ public class ChrSocialData
     /// <param name="targetChrID"></param>
     /// <param name="value"></param>
     /// <param name="relativeFactor"></param>
-    public int ChangeHatred(int targetChrID, int value, float relativeFactor)
+    public int ChangeHatred(int targetChrID, int value, float relativeFactor = 0f)
     {
         if (ChrID == targetChrID)
         {
@@ -573,7 +573,7 @@ public class ChrSocialData
     /// <param name="targetChrID"></param>
     /// <param name="value"></param>
     /// <param name="relativeFactor"></param>
-    public void ChangeRelativeHatred(int targetChrID, int value, float relativeFactor)
+    public void ChangeRelativeHatred(int targetChrID, int value, float relativeFactor = 0f)
     {
         int relativeValue = Mathf.CeilToInt(value * relativeFactor);
 
@@ -701,7 +701,7 @@ public class ChrSocialData
         if (!m_Mates.Contains(target.ID))
         {
             m_Mates.Add(target.ID);
-            if (target.GetGender() == (int)Gender.Man)
+            if (target.GetGender() == (int)GenderType.Male)
             {
                 AddRelation(target.ID, ChrRelationType.Husband);
             }
@@ -816,7 +816,7 @@ public class ChrSocialData
         if (!m_Lovers.Contains(target.ID))
         {
             m_Lovers.Add(target.ID);
-            if (target.GetGender() == (int)Gender.Man)
+            if (target.GetGender() == (int)GenderType.Male)
             {
                 AddRelation(target.ID, ChrRelationType.BoyFriend);
             }
@@ -1029,7 +1029,7 @@ public class ChrSocialData
         EventDispatcher.Broadcast("Character.AddContactRecord", ChrID, record);
     }
 
-    public void AddRecord(string text, bool isTextID)
+    public void AddRecord(string text, bool isTextID = false)
     {
         var record = SocialRecord.Get(text, isTextID);
         Records.Add(record);

@@ -334,7 +334,7 @@ public class ClassRoomData
 					{
 						UnscheduleReadingChr(num2);
 					}
-					else if (!chrByID.PracticeKnowledge(chrByID.playerData.KnowledgeID, workData.Progress * 3f, 1f, showMessage: true) && !chrByID.TrySetNextUpgradableKnowledgeID())
+					else if (!chrByID.PracticeKnowledge(chrByID.playerData.KnowledgeID, workData.Progress * 3f, 1f, needBook: true) && !chrByID.TrySetNextUpgradableKnowledgeID())
 					{
 						UnscheduleReadingChr(num2);
 					}

@@ -1,17 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Build.Main;
-using Build.Character;
-using Build.Language;
-using Build.MartialSkill;
-using Build.UI;
-using Build.Knowledge;
-using Build.Map;
-using Build.Schedule;
-using Build.School;
-using Build.Training;
-using Build.Common;
-using Build.Variable;
 
 /// <summary>
 /// Model for classroom buildings: one ClassRoomData per building ID, each doing reading and writing
@@ -36,7 +24,7 @@ public class ClassRoomModel : ModelBase<ClassRoomModel>, IBuildingModel, IModel
 
         // Registration has to happen during init so BuildingModel can route building events and
         // character counts for classrooms here.
-        SingletonMonoBehaviour<BuildingModel>.Instance.AddModel(BuildingType.Buy_ClassRoom, SingletonMonoBehaviour<ClassRoomModel>.Instance);
+        SingletonMonoBehaviour<BuildingModel>.Instance.AddModel((int)BuildingType.ClassRoom, SingletonMonoBehaviour<ClassRoomModel>.Instance);
 
         EventDispatcher.AddListener("GameUpdate", GameUpdate);
         EventDispatcher.AddListener("Time.UpdateQuarter", UpdateQuarter);
@@ -339,7 +327,7 @@ public class ClassRoomModel : ModelBase<ClassRoomModel>, IBuildingModel, IModel
     /// </summary>
     public void ScheduleRecordingManually(Character character)
     {
-        int buildingID = SingletonMonoBehaviour<BuildingModel>.Instance.GetFinishedBuildingID(BuildingType.Buy_ClassRoom);
+        int buildingID = SingletonMonoBehaviour<BuildingModel>.Instance.GetFinishedBuildingID((int)BuildingType.ClassRoom);
         if (buildingID < 0)
         {
             return;
@@ -386,7 +374,7 @@ public class ClassRoomModel : ModelBase<ClassRoomModel>, IBuildingModel, IModel
     /// </summary>
     public void ScheduleSummaryingManually(Character character)
     {
-        int buildingID = SingletonMonoBehaviour<BuildingModel>.Instance.GetFinishedBuildingID(BuildingType.Buy_ClassRoom);
+        int buildingID = SingletonMonoBehaviour<BuildingModel>.Instance.GetFinishedBuildingID((int)BuildingType.ClassRoom);
         if (buildingID < 0)
         {
             return;

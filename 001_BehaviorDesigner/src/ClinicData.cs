@@ -1,11 +1,4 @@
 using System.Collections.Generic;
-using Build.Common;
-using Build.Character;
-using Build.Control;
-using Build.Language;
-using Build.Map;
-using Build.Schedule;
-using Build.Variable;
 
 public class ClinicData
 {

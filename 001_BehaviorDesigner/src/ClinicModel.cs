@@ -263,7 +263,7 @@ public class ClinicModel : ModelBase<ClinicModel>, IBuildingModel, IModel
 					{
 						// The check needs an amount greater than 0 so the single unit consumed
 						// below always exists.
-						if (SingletonMonoBehaviour<ItemModel>.Instance.Inventory[InventoryType.Vault].CompareItemAmount(item2, checkAge: true, 0, CompareType.Greater))
+						if (SingletonMonoBehaviour<ItemModel>.Instance.Inventory[InventoryType.Vault].CompareItemAmount(item2, exceptPoisonedItem: true, 0, CompareType.Greater))
 						{
 							value2.Status = 1;
 							doctorData.Status = 1;
@@ -275,7 +275,7 @@ public class ClinicModel : ModelBase<ClinicModel>, IBuildingModel, IModel
 							value.DoctorID = doctorData.ChrID;
 							flag2 = true;
 							flag = true;
-							SingletonMonoBehaviour<ItemModel>.Instance.Inventory.ConsumeItemByInfoID(InventoryType.Vault, item2, 1, isCheckAge: true);
+							SingletonMonoBehaviour<ItemModel>.Instance.Inventory.ConsumeItemByInfoID(InventoryType.Vault, item2, 1, exceptPoisoned: true);
 							EventDispatcher.Broadcast("Clinic.UpdateDoctor", doctorData.ChrID);
 							EventDispatcher.Broadcast("Character.UpdateDispatch", doctorData.ChrID);
 							EventDispatcher.Broadcast("Clinic.UpdatePatient", doctorData.PatientID);
@@ -301,7 +301,7 @@ public class ClinicModel : ModelBase<ClinicModel>, IBuildingModel, IModel
 					}
 					foreach (string item3 in mGameData.MedicineID)
 					{
-						if (SingletonMonoBehaviour<ItemModel>.Instance.Inventory[InventoryType.Vault].CompareItemAmount(item3, checkAge: true, 0, CompareType.Greater))
+						if (SingletonMonoBehaviour<ItemModel>.Instance.Inventory[InventoryType.Vault].CompareItemAmount(item3, exceptPoisonedItem: true, 0, CompareType.Greater))
 						{
 							poison2.Status = 1;
 							doctorData.Status = 1;
@@ -313,7 +313,7 @@ public class ClinicModel : ModelBase<ClinicModel>, IBuildingModel, IModel
 							value.DoctorID = doctorData.ChrID;
 							flag3 = true;
 							flag = true;
-							SingletonMonoBehaviour<ItemModel>.Instance.Inventory.ConsumeItemByInfoID(InventoryType.Vault, item3, 1, isCheckAge: true);
+							SingletonMonoBehaviour<ItemModel>.Instance.Inventory.ConsumeItemByInfoID(InventoryType.Vault, item3, 1, exceptPoisoned: true);
 							EventDispatcher.Broadcast("Clinic.UpdateDoctor", doctorData.ChrID);
 							EventDispatcher.Broadcast("Character.UpdateDispatch", doctorData.ChrID);
 							EventDispatcher.Broadcast("Clinic.UpdatePatient", doctorData.PatientID);
@@ -380,7 +380,7 @@ public class ClinicModel : ModelBase<ClinicModel>, IBuildingModel, IModel
 					string key = value2.ItemIdList[item];
 					if (mUserData.SpecificPillEnableMap.ContainsKey(key) && SingletonMonoBehaviour<ItemModel>.Instance.Inventory.TryGetItemByInfoId(InventoryType.Vault, key, out var item2))
 					{
-						chrByID2.UseItem(item2, 1, showUI: false, isGift: false, isGive: false, noChangeAmount: true);
+						chrByID2.UseItem(item2, 1, false, false, false, true);
 						break;
 					}
 				}

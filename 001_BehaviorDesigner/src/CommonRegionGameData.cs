@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Custom.Data;
 using Custom;
 using LitJson;
 

@@ -705,7 +705,7 @@ public class DAIActionArgue : Action
                 if (target.GetCurrentValue(CharacterPropertyType.Moral) * chr.GetCurrentValue(CharacterPropertyType.Moral) < 0)
                 {
                     tempList.Add(targetEntity1);
-                } else if (nature is (int)ChrNature.Sinister or (int)ChrNature.Cruel || nature == (int)ChrNature.Neutral)
+                } else if (nature is (int)ChrNature.Sinister or (int)ChrNature.Cruel || nature == (int)ChrNature.Cunning)
                 {
                     tempList.Add(targetEntity1);
                 }
@@ -809,7 +809,7 @@ public class DAIActionInsult : Action
                 if (target.GetCurrentValue(CharacterPropertyType.Moral) * chr.GetCurrentValue(CharacterPropertyType.Moral) < 0)
                 {
                     tempList.Add(targetEntity1);
-                } else if (nature is (int)ChrNature.Sinister or (int)ChrNature.Cruel or (int)ChrNature.Neutral)
+                } else if (nature is (int)ChrNature.Sinister or (int)ChrNature.Cruel or (int)ChrNature.Cunning)
                 {
                     tempList.Add(targetEntity1);
                 }

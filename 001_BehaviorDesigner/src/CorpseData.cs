@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using Custom;
 using UnityEngine.Events;
-using NPinyin;
 
 /// <summary>
 /// Pooled corpse record. Decaying goes 0 (fresh), 1, 2 and beyond; text lookups clamp at 2.
@@ -260,7 +259,7 @@ public class CorpseModel : ModelBase<CorpseModel>, IModel
         {
             decaying = 2;
         }
-        if (gender != (int)Gender.Robot)
+        if (gender != (int)GenderType.Robot)
         {
             return Singleton<LocalizationManager>.Instance.GetText(mGameData.NameIDList[decaying]);
         }
@@ -276,7 +275,7 @@ public class CorpseModel : ModelBase<CorpseModel>, IModel
         {
             decaying = 2;
         }
-        if (gender != (int)Gender.Robot)
+        if (gender != (int)GenderType.Robot)
         {
             return Singleton<LocalizationManager>.Instance.GetText(mGameData.DescIDList[decaying]);
         }
@@ -310,7 +309,7 @@ public class CorpseModel : ModelBase<CorpseModel>, IModel
         {
             decaying = 2;
         }
-        if (gender != (int)Gender.Robot)
+        if (gender != (int)GenderType.Robot)
         {
             return Singleton<LocalizationManager>.Instance.GetText(mGameData.DecayedDescIDList[decaying]);
         }
@@ -366,7 +365,7 @@ public class CorpseModel : ModelBase<CorpseModel>, IModel
                 // beforehand.
                 ListPool<ItemData>.Recycle(list);
                 var chr = SingletonMonoBehaviour<CharacterModel>.Instance.GetLeader();
-                if (!chr.TryGetEquipItem((int)kEquipType.Weapon, out var usedItem))
+                if (!chr.TryGetEquipItem((int)EquipmentPosition.Weapon, out var usedItem))
                 {
                     var headlessDesc = Singleton<LocalizationManager>.Instance.FormatTextID(ConstText.DecapitateWithHand,
                         chr.GetName(), headItem.GetName());

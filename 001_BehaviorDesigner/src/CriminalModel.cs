@@ -361,7 +361,7 @@ public class CriminalModel : ModelBase<CriminalModel>, IModel
     /// <summary>
     /// 在官方角色面前犯罪
     /// </summary>
-    public bool CrimeInFrontOfPolice(string locationID, string regionID, int chrID)
+    public bool CrimeInFrontOfPolice(string locationID, string regionID, int chrID = -1)
     {
         CharacterEntity police = MapModel.Instance.GetGovernmentEntity(locationID, regionID);
         if (police != null)

@@ -176,7 +176,7 @@ public class CustomFunction : ITreeViewData
     /// type default when the index is out of range. GetCompoundValue falls back to CompoundKey.zero
     /// and GetStringValue to an empty string.
     /// </summary>
-    public int GetIntValue(int index, Context context)
+    public int GetIntValue(int index = 0, Context context = null)
     {
         FunctionArg arg;
         if (!this.TryGetArg(index, out arg))

@@ -229,7 +229,7 @@ public class DAIActionCompete : Action
                 {
                     string text = LocalizationManager.Instance.FormatTextID("1133", AIChr.GetName());
                     RecordModel.Instance.AddRecord(CustomColor.Teal, text);
-                    if (targetChr.Nature == (int)ChrNature.Active || targetChr.Nature == (int)ChrNature.Normal)
+                    if (targetChr.Nature == (int)ChrNature.Frank || targetChr.Nature == (int)ChrNature.Honest)
                     {
                         text = LocalizationManager.Instance.FormatTextID("1134", targetName);
                         RecordModel.Instance.AddRecord(CustomColor.Teal, text);
@@ -253,7 +253,7 @@ public class DAIActionCompete : Action
                 {
                     string text = LocalizationManager.Instance.FormatTextID("1133", targetName);
                     RecordModel.Instance.AddRecord(CustomColor.Teal, text);
-                    if (AIChr.Nature == (int)ChrNature.Active || AIChr.Nature == (int)ChrNature.Normal)
+                    if (AIChr.Nature == (int)ChrNature.Frank || AIChr.Nature == (int)ChrNature.Honest)
                     {
                         text = LocalizationManager.Instance.FormatTextID("1134", AIChr.GetName());
                         RecordModel.Instance.AddRecord(CustomColor.Teal, text);

@@ -212,9 +212,9 @@ public class PerformModifierInfo
         int duration = this.Duration.GetValue(context);
         if (!TargetFlag)
         {
-            // At decide-action or move-over time, the modifier is added straight away. At other
+            // At move-start or move-over time, the modifier is added straight away. At other
             // trigger points, it is queued as a pooled PerformModifier to be applied later.
-            if (triggerType == AttackEffectTriggerType.OnChrDecideAction
+            if (triggerType == AttackEffectTriggerType.OnMoveStart
                 || triggerType == AttackEffectTriggerType.OnMoveOver)
             {
                 self.Chr.AddModifier(self.Chr.ID, ModifierID, self.CurrentTurn, duration, stack);
@@ -230,7 +230,7 @@ public class PerformModifierInfo
         }
         else
         {
-            if (triggerType == AttackEffectTriggerType.OnChrDecideAction ||
+            if (triggerType == AttackEffectTriggerType.OnMoveStart ||
                 triggerType == AttackEffectTriggerType.OnMoveOver)
             {
                 foreach (BattleEntity target in self.CurrentAction.Targets)
@@ -826,7 +826,7 @@ public class Modifier
             context.RemoveIntArg(ContextArgType.Modifier);
             if (attackEffectSet.EffectList.Count > 0)
             {
-                attackEffectSet.Type = AttackEffectSetSource.Modifier;
+                attackEffectSet.Type = (int)CombatEffectSource.Modifier;
                 attackEffectSet.IntID = ID;
                 list.Add(attackEffectSet);
             }
@@ -866,7 +866,7 @@ public class Modifier
         context.RemoveIntArg(ContextArgType.Modifier);
         if (defenceEffectSet.EffectList.Count > 0)
         {
-            defenceEffectSet.Type = DefenceEffectSetSource.Modifier;
+            defenceEffectSet.Type = (int)CombatEffectSource.Modifier;
             defenceEffectSet.IntID = ID;
             list.Add(defenceEffectSet);
         }

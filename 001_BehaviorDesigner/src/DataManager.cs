@@ -257,7 +257,7 @@ public class DataManager : Singleton<DataManager>
     /// <param name="dir">文件夹名字</param>
     /// <param name="type">存档类型</param>
     /// <param name="pathRoot">路径为编辑模式(若已经设置编辑器路径，则不需要在设置</param>
-    public void DeleteDir(string dir, DataType type, string pathRoot = null, ulong modID = 0)
+    public void DeleteDir(string dir, DataType type = DataType.User, string pathRoot = null, ulong modID = 0)
     {
         //处理编辑器路径
         if (pathRoot != null)
@@ -302,7 +302,7 @@ public class DataManager : Singleton<DataManager>
         //创建目录结构
         List<string> pathList = new List<string>();
         //获取所有文件列表
-        FileUtil.GetFileList(new DirectoryInfo(srcDir), ref pathList);
+        FileUtil.GetFileList(srcDir, ref pathList);
         //统一计量单位
         srcDir = FileUtil.DealFilePathSlash(srcDir);
         targetDir = FileUtil.DealFilePathSlash(targetDir);
@@ -358,7 +358,7 @@ public class DataManager : Singleton<DataManager>
     /// <param name="result">返回</param>
     /// <param name="dir">文件夹</param>
     /// <param name="type">存档类型</param>
-    public void GetAllDirName(ref List<string> result, string dir, DataType type, int index = -1, ulong modID = 0)
+    public void GetAllDirName(ref List<string> result, string dir = "", DataType type = DataType.User, int index = -1, ulong modID = 0)
     {
         //用于自定义类型路径Mod/Mod0/
         if (index != -1)

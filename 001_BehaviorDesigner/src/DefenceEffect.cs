@@ -2,68 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using Custom;
-using Custom.Data;
 using LitJson;
 using UnityEngine;
-
-public enum DefenceEffectType
-{
-	StealMP = 10,
-	CounterAttack = 20,
-	IgnoreDistanceCounterAttack = 30,
-	//回复生命
-	RecoverHP = 40,
-	//回复内息
-	RecoverMP = 50,
-	//驱散DEBUFF
-	PurgeDebuff = 60,
-	//复生
-	Revive = 70,
-	//不死
-	Undead = 80,
-	//造成伤害
-	DoDamage = 90,
-	//重创转换治愈
-	DamageConvertToHeal = 100,
-	//吸血
-	RecoverHPByDamage = 110,
-	//吸内力
-	RecoverMPByDamage = 120,
-	//死亡伤害改附人
-	FatalDamageRedirection = 130,
-	//死亡伤害无效
-	FatalDamageInvalid = 140,
-	//变更伤害
-	ChangePercentDamage = 150,
-	//c变更固定伤害
-	ChangeConstantDamage = 160,
-	//给自己施加减益
-	AddSelfModifier = 170,
-	//给对方施加减益
-	AddModifier = 180,
-	//闪避
-	Dodge = 190,
-	//变更闪避
-	ChangeDodge = 200,
-	//被攻击必定命中
-	UnavoidableHit = 210,
-	//类似death harvest，伤害占最大生命值百分比
-	DoFactorDamage = 220,
-	//伤害反射
-	ReflectDamage = 230,
-	//伤害上限
-	DamageLimit = 240
-}
-
-public enum DefenceEffectTriggerType
-{
-	None,
-	AfterSelectMove,
-	BeforeHit,
-	AfterHit,
-	AfterDamage,
-	AfterRound,
-}
 
 public class DefenceEffect : ICombatEffect
 {
@@ -421,7 +361,7 @@ public class DefenceEffect : ICombatEffect
 		return string.Empty;
 	}
 
-	public bool CheckCondition(Context context, int curChoke)
+	public bool CheckCondition(Context context, int curChoke = -1)
 	{
 		/// 条件限制
 		BattleEntity self = context.GetObjectArg<BattleEntity>(ContextArgType.TargetBattleEntity);
@@ -728,7 +668,7 @@ public class DefenceEffect : ICombatEffect
 				}
 
 				// All modifiers are purged after revival.
-				self.Chr.PurgeModifier();
+				self.Chr.PurgeModifier(int.MaxValue, false, true);
 				BattleEntityView fx = BattleManager.Instance.GetEntityViewByID(self.ID);
 
 				EditableAssetsManager.GetNativeFX("Heal.prefab", out NativeFX go);

@@ -6,7 +6,7 @@ public class DefenceEffectSet
 	public int Type;
 	public int IntID;
 	public MartialSkillData MartialSkill;
-	public List<BattleEffect.DefenceEffect> EffectList;
+	public List<DefenceEffect> EffectList;
 	/// <summary>
 	/// effectByMove decides whether items and moves record the attacker's technique; the removal
 	/// below runs regardless.

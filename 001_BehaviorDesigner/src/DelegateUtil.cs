@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
-using Zusi;
-using DarkTonic.MasterAudio;
 using BehaviorDesigner.Runtime;
 using ExcelDataReader;
 

@@ -438,7 +438,7 @@ public class DynamicItemList : MonoBehaviour
     /// An empty source recycles every row at once; otherwise rebuilding waits for Update so that
     /// several changes in one frame cost one rebuild.
     /// </summary>
-    public void UpdateList(bool resetPos)
+    public void UpdateList(bool resetPos = false)
     {
         m_total_count = m_DataList != null ? m_DataList.Count : 0;
         if (m_total_count == 0)

@@ -415,7 +415,6 @@ public class DynamicTrigger
                 }
                 break;
             case CustomFunctionType.DialogClickEvent:
-            case CustomFunctionType.CGClickEvent:
                 //1
                 if (matches.Count == 2)
                 {

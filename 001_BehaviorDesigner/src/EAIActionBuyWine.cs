@@ -20,7 +20,7 @@ public class EAIActionBuyWine : Action
         {
             var backpackID = entity.GetBackpackList();
             // Moves exactly one wine into the backpack.
-            SingletonMonoBehaviour<ItemModel>.Instance.MoveItem(wine, 1, null, backpackID);
+            SingletonMonoBehaviour<ItemModel>.Instance.MoveItem(wine, 1, null, backpackID, false);
         }
         return TaskStatus.Success;
     }

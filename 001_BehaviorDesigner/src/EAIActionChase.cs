@@ -41,7 +41,7 @@ public class EAIActionChase : Action
         // changes regardless.
         if (isPlayerPosition)
         {
-            if (chr.GetGender() == GenderType.Male)
+            if (chr.GetGender() == (int)GenderType.Male)
             {
                 string text = Singleton<LocalizationManager>.Instance.FormatTextID(ConstTextID.Id_1123, chr.GetName(), woo.GetName());
                 SingletonMonoBehaviour<RecordModel>.Instance.AddRecord(CustomColor.Teal, text);
@@ -58,7 +58,7 @@ public class EAIActionChase : Action
         {
             if (isPlayerPosition)
             {
-                if (woo.GetGender() == GenderType.Male)
+                if (woo.GetGender() == (int)GenderType.Male)
                 {
                     string text = Singleton<LocalizationManager>.Instance.FormatTextID(ConstTextID.Id_1126, woo.GetName(), chr.GetName());
                     SingletonMonoBehaviour<RecordModel>.Instance.AddRecord(CustomColor.Normal, text);

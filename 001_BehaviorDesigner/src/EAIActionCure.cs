@@ -49,7 +49,7 @@ public class EAIActionCure : Action
                 {
                     if (pair.Value.Status != 0) continue;
                     pair.Value.Progress = (int)(pair.Value.Progress * 0.75f);
-                    pair.Value.Status = InjuryStatus.WaitSettle;
+                    pair.Value.Status = (int)InjuryStatus.Treating;
                     pair.Value.TreatEffect = SingletonMonoBehaviour<ClinicModel>.Instance.CalcTreatEffect(medicineLevel,
                         SingletonMonoBehaviour<ClinicModel>.Instance.mGameData.MedicineID[0]);
                 }
@@ -62,7 +62,7 @@ public class EAIActionCure : Action
                     var poisonData = SingletonMonoBehaviour<PoisonModel>.Instance.GetPoison(poisonID);
                     if (poisonData == null || poisonData.Status != 0) continue;
                     poisonData.Progress = (int)(poisonData.Progress * 0.75f);
-                    poisonData.Status = InjuryStatus.WaitSettle;
+                    poisonData.Status = (int)InjuryStatus.Treating;
                     poisonData.TreatEffect = SingletonMonoBehaviour<ClinicModel>.Instance.CalcTreatEffect(
                         medicineLevel, SingletonMonoBehaviour<ClinicModel>.Instance.mGameData.MedicineID[0]);
                 }

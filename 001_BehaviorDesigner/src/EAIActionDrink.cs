@@ -57,7 +57,7 @@ public class EAIActionDrink : global::BehaviorDesigner.Runtime.Tasks.Action
 			ChrSocialData socialData = SingletonMonoBehaviour<SocialContactModel>.Instance.GetSocialData(aichr.ID);
 			// Drinking counts as an interaction, so the next one waits InteractionCDTime game
 			// minutes from now.
-			socialData.SetTime(SocialTimeEnum.NextInteraction, (float)SingletonMonoBehaviour<TimeModel>.Instance.TotalMinutes + SingletonMonoBehaviour<MapEntityAIModel>.Instance.mGameData.InteractionCDTime);
+			socialData.SetTime(SocialTimeEnum.NextInteraction, SingletonMonoBehaviour<TimeModel>.Instance.TotalMinutes + SingletonMonoBehaviour<MapEntityAIModel>.Instance.mGameData.InteractionCDTime);
 		}
 		return TaskStatus.Success;
 	}
@@ -76,7 +76,7 @@ public class EAIActionDrink : global::BehaviorDesigner.Runtime.Tasks.Action
 		{
 			return false;
 		}
-		if (aichr.GetItemPreferenceFlag(ItemPerferenceType.Wine) == 0)
+		if (aichr.GetItemPreferenceFlag((int)ItemSubType.Wine) == 0)
 		{
 			return false;
 		}

@@ -329,7 +329,7 @@ public class EAIActionEncounter : global::BehaviorDesigner.Runtime.Tasks.Action
 		{
 			int value = SingletonMonoBehaviour<MapEntityAIModel>.Instance.mGameData.EncounterCDTime.GetValue();
 			ChrSocialData socialData2 = SingletonMonoBehaviour<SocialContactModel>.Instance.GetSocialData(aichr.ID);
-			socialData2.SetTime(SocialTimeEnum.NextEncounter, (float)SingletonMonoBehaviour<TimeModel>.Instance.TotalMinutes + (float)value);
+			socialData2.SetTime(SocialTimeEnum.NextEncounter, SingletonMonoBehaviour<TimeModel>.Instance.TotalMinutes + value);
 			result = true;
 		}
 		return result;

@@ -38,7 +38,7 @@ public class EAIActionGamble : global::BehaviorDesigner.Runtime.Tasks.Action
 			return TaskStatus.Running;
 		}
 		ChrSocialData socialData = SingletonMonoBehaviour<SocialContactModel>.Instance.GetSocialData(aichr.ID);
-		socialData.SetTime(SocialTimeEnum.NextInteraction, (float)SingletonMonoBehaviour<TimeModel>.Instance.TotalMinutes + SingletonMonoBehaviour<MapEntityAIModel>.Instance.mGameData.InteractionCDTime);
+		socialData.SetTime(SocialTimeEnum.NextInteraction, SingletonMonoBehaviour<TimeModel>.Instance.TotalMinutes + SingletonMonoBehaviour<MapEntityAIModel>.Instance.mGameData.InteractionCDTime);
 		MapInfo mapInfo = SingletonMonoBehaviour<MapModel>.Instance.GetMapInfo(aientity.LocationID);
 		RegionInfo regionInfo = SingletonMonoBehaviour<MapModel>.Instance.GetRegionInfo(aientity.LocationID, aientity.RegionID);
 		// Roll: up to 0.1 is a big win of 800 to 999, up to 0.4 is a small win of 300 to 499, and
@@ -48,48 +48,38 @@ public class EAIActionGamble : global::BehaviorDesigner.Runtime.Tasks.Action
 		{
 			if (SingletonMonoBehaviour<MapModel>.Instance.IsPlayerPosition(aientity.LocationID, aientity.RegionID))
 			{
-				string s = Singleton<LocalizationManager>.Instance.FormatTextID("1102", new object[]
-				{
-					aichr.GetName()
-				});
+				string s = Singleton<LocalizationManager>.Instance.FormatTextID("1102",
+					aichr.GetName());
 				SingletonMonoBehaviour<RecordModel>.Instance.AddRecord(CustomColor.Teal, s);
 			}
 			int num = UnityEngine.Random.Range(800, 1000);
 			aientity.AddMoney(num);
-			socialData.AddRecord(ConstText.EntityGambleWin, new object[]
-			{
+			socialData.AddRecord(ConstText.EntityGambleWin,
 				mapInfo.GetName(),
 				regionInfo.GetName(),
-				num.ToString()
-			});
+				num.ToString());
 		}
 		else if (value <= 0.4f)
 		{
 			if (SingletonMonoBehaviour<MapModel>.Instance.IsPlayerPosition(aientity.LocationID, aientity.RegionID))
 			{
-				string s2 = Singleton<LocalizationManager>.Instance.FormatTextID("1103", new object[]
-				{
-					aichr.GetName()
-				});
+				string s2 = Singleton<LocalizationManager>.Instance.FormatTextID("1103",
+					aichr.GetName());
 				SingletonMonoBehaviour<RecordModel>.Instance.AddRecord(CustomColor.Teal, s2);
 			}
 			int num2 = UnityEngine.Random.Range(300, 500);
 			aientity.AddMoney(num2);
-			socialData.AddRecord(ConstText.EntityGambleWin, new object[]
-			{
+			socialData.AddRecord(ConstText.EntityGambleWin,
 				mapInfo.GetName(),
 				regionInfo.GetName(),
-				num2.ToString()
-			});
+				num2.ToString());
 		}
 		else
 		{
 			if (SingletonMonoBehaviour<MapModel>.Instance.IsPlayerPosition(aientity.LocationID, aientity.RegionID))
 			{
-				string s3 = Singleton<LocalizationManager>.Instance.FormatTextID("1104", new object[]
-				{
-					aichr.GetName()
-				});
+				string s3 = Singleton<LocalizationManager>.Instance.FormatTextID("1104",
+					aichr.GetName());
 				SingletonMonoBehaviour<RecordModel>.Instance.AddRecord(CustomColor.Teal, s3);
 			}
 			int money = aientity.GetMoney();
@@ -98,12 +88,10 @@ public class EAIActionGamble : global::BehaviorDesigner.Runtime.Tasks.Action
 			if (num3 > 0)
 			{
 				aientity.CostMoney(num3);
-				socialData.AddRecord(ConstText.EntityGambleLose, new object[]
-				{
+				socialData.AddRecord(ConstText.EntityGambleLose,
 					mapInfo.GetName(),
 					regionInfo.GetName(),
-					num3.ToString()
-				});
+					num3.ToString());
 			}
 		}
 		return TaskStatus.Success;

@@ -98,34 +98,28 @@ public class EAIActionGift : global::BehaviorDesigner.Runtime.Tasks.Action
 						ChrSocialData socialData2 = SingletonMonoBehaviour<SocialContactModel>.Instance.GetSocialData(characterEntity.TargetID);
 						// The recipient's impression of the giver rises by a fixed 10000.
 						socialData2.ChangeImpression(aichr.ID, 10000);
-						socialData.AddRecord(ConstText.EntityGift, new object[]
-						{
+						socialData.AddRecord(ConstText.EntityGift,
 							mapInfo.GetName(),
 							regionInfo.GetName(),
 							characterEntity.GetName(),
-							fullName
-						});
-						socialData2.AddRecord(ConstText.EntityGainGift, new object[]
-						{
+							fullName);
+						socialData2.AddRecord(ConstText.EntityGainGift,
 							mapInfo.GetName(),
 							regionInfo.GetName(),
 							aichr.GetName(),
-							fullName
-						});
+							fullName);
 						if (SingletonMonoBehaviour<MapModel>.Instance.IsPlayerPosition(aientity.LocationID, aientity.RegionID))
 						{
-							string s = Singleton<LocalizationManager>.Instance.FormatTextID("1168", new object[]
-							{
+							string s = Singleton<LocalizationManager>.Instance.FormatTextID("1168",
 								aichr.GetName(),
 								characterEntity.GetName(),
-								fullName
-							});
+								fullName);
 							SingletonMonoBehaviour<RecordModel>.Instance.AddRecord(CustomColor.Normal, s);
 						}
 						// Giving sets both the shared interaction cooldown and the separate gift
 						// cooldown.
-						socialData.SetTime(SocialTimeEnum.NextInteraction, (float)SingletonMonoBehaviour<TimeModel>.Instance.TotalMinutes + SingletonMonoBehaviour<MapEntityAIModel>.Instance.mGameData.InteractionCDTime);
-						socialData.SetTime(SocialTimeEnum.NextGift, (float)SingletonMonoBehaviour<TimeModel>.Instance.TotalMinutes + SingletonMonoBehaviour<MapEntityAIModel>.Instance.mGameData.GiftTime.GetValue());
+						socialData.SetTime(SocialTimeEnum.NextInteraction, SingletonMonoBehaviour<TimeModel>.Instance.TotalMinutes + SingletonMonoBehaviour<MapEntityAIModel>.Instance.mGameData.InteractionCDTime);
+						socialData.SetTime(SocialTimeEnum.NextGift, SingletonMonoBehaviour<TimeModel>.Instance.TotalMinutes + SingletonMonoBehaviour<MapEntityAIModel>.Instance.mGameData.GiftTime.GetValue());
 					}
 				}
 			}

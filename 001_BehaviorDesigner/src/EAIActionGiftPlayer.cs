@@ -87,7 +87,7 @@ public class EAIActionGiftPlayer : Action
                     // books use the extra 1 and 2 arguments.
                     if (!hasItem)
                     {
-                        if (itemInfo.Type != ItemType.Book)
+                        if (itemInfo.Type != (int)ItemType.Book)
                         {
                             SingletonMonoBehaviour<ItemModel>.Instance.GenerateItemDataFromInfo(itemInfo.ID,
                                 giftItemList);
@@ -133,8 +133,8 @@ public class EAIActionGiftPlayer : Action
                         }
 
                         var inventoryType = workData.Dispatch == DispatchType.Travel
-                            ? InventoryType.Travel
-                            : InventoryType.DormOrHome;
+                            ? InventoryType.Backpack
+                            : InventoryType.Vault;
                         // A backpack gift is moved out of the backpack; a generated one has no
                         // source inventory, so null is passed.
                         SingletonMonoBehaviour<ItemModel>.Instance.Inventory.MoveItemToInventory(giftItem,

@@ -43,7 +43,7 @@ public class EAIActionHeal : Action
                     // Self-treatment halves progress, e.g. 80 becomes 40, a larger cut than the
                     // 0.75 factor used when treating others.
                     pair.Value.Progress = (int)(pair.Value.Progress * 0.5f);
-                    pair.Value.Status = InjuryStatus.WaitSettle;
+                    pair.Value.Status = (int)InjuryStatus.Treating;
                     pair.Value.TreatEffect = SingletonMonoBehaviour<ClinicModel>.Instance.CalcTreatEffect(medicineLevel,
                         SingletonMonoBehaviour<ClinicModel>.Instance.mGameData.MedicineID[0]);
                 }
@@ -56,7 +56,7 @@ public class EAIActionHeal : Action
                     var poisonData = SingletonMonoBehaviour<PoisonModel>.Instance.GetPoison(poisonID);
                     if (poisonData == null || poisonData.Status != 0) continue;
                     poisonData.Progress = (int)(poisonData.Progress * 0.5f);
-                    poisonData.Status = InjuryStatus.WaitSettle;
+                    poisonData.Status = (int)InjuryStatus.Treating;
                     poisonData.TreatEffect = SingletonMonoBehaviour<ClinicModel>.Instance.CalcTreatEffect(
                         medicineLevel, SingletonMonoBehaviour<ClinicModel>.Instance.mGameData.MedicineID[0]);
                 }

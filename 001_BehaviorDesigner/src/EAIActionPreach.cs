@@ -133,8 +133,8 @@ public class EAIActionPreach : Action
         CharacterEntity entity = mAIData.Value.AIEntity;
         Character chr = mAIData.Value.AIChr;
 
-        // Only masters with at least one buddhism level may preach.
-        if (chr.ChrClass != ChrClassType.Master)
+        // Only monks with at least one buddhism level may preach.
+        if (chr.ChrClass != (int)CharacterClass.Bonze)
         {
             return null;
         }

@@ -28,8 +28,8 @@ public class EAIActionSellGoods : Action
 
                 if (!info.CheckAttributes(ItemInfoAttributes.Salable))
                     continue;
-                // Route marks and mission items are never sold, even when they are marked salable.
-                if (info.SubType == (int)ItemSubTypeType.MapRouteMark || info.SubType == (int)ItemSubTypeType.MissionItem)
+                // Mission items are never sold, even when they are marked salable.
+                if (info.SubType == (int)ItemSubType.Task)
                     continue;
                 string itemName = itemData.GetFullName();
                 // A value of 7 gives ceil(1.4) = 2 money.

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using GameDataEditor;
-using MapData;
 
 /// <summary>
 /// Behaviour-tree action that sends the character either home to its clan or to a random main city

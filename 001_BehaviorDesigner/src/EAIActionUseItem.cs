@@ -1,6 +1,4 @@
 using UnityEngine;
-using GameDataEditor;
-using MapData;
 using Custom;
 
 /// <summary>
@@ -39,7 +37,7 @@ public class EAIActionUseItem : BehaviorDesigner.Runtime.Tasks.Action
                     {
                         continue;
                     }
-                    if (itemInfo.Type != (int)ItemInfoType.Consumable && itemInfo.Type != (int)ItemInfoType.Remedy)
+                    if (itemInfo.Type != (int)ItemType.CookedFood && itemInfo.Type != (int)ItemType.Medicine)
                     {
                         continue;
                     }

@@ -1,4 +1,3 @@
-using GameDataEditor;
 
 [System.Serializable]
 public class EAIActionUseMartialPaper : BehaviorDesigner.Runtime.Tasks.Action
@@ -18,7 +17,7 @@ public class EAIActionUseMartialPaper : BehaviorDesigner.Runtime.Tasks.Action
                 ItemInfo itemInfo;
                 if (SingletonMonoBehaviour<ItemModel>.Instance.TryGetItemInfo(itemData?.InfoID, out itemInfo))
                 {
-                    if (itemInfo.SubType != (int)ItemInfoSubType.MartialPaper)
+                    if (itemInfo.SubType != (int)ItemSubType.MartialPaper)
                     {
                         continue;
                     }

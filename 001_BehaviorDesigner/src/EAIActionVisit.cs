@@ -1,6 +1,4 @@
 using UnityEngine;
-using GameDataEditor;
-using MapData;
 
 /// <summary>
 /// Moves the character straight to a random acquaintance in another city, logs the visit for both,

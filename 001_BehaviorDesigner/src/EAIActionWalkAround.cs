@@ -1,5 +1,4 @@
 using UnityEngine;
-using MapData;
 
 /// <summary>
 /// Half of the time moves to a random neighbour region and picks up at most one item there that a

@@ -1,6 +1,4 @@
 using UnityEngine;
-using GameDataEditor;
-using MapData;
 
 /// <summary>
 /// Pays the amount stored by EAIConditionWhore, spends stamina and logs the visit, then clears the

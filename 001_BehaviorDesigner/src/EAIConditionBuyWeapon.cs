@@ -23,7 +23,7 @@ public class EAIConditionBuyWeapon : Conditional
         MapEntityAI ai = mAIData.Value.AI;
 
         //已经装备武器，则不购买
-        if (chr.EquipMap.ContainsKey(EquipSlot.Weapon))
+        if (chr.EquipMap.ContainsKey((int)EquipmentPosition.Weapon))
         {
             return TaskStatus.Failure;
         }

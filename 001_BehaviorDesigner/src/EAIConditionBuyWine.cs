@@ -18,12 +18,12 @@ public class EAIConditionBuyWine : Conditional
         CharacterEntity entity = mAIData.Value.AIEntity;
         Character chr = mAIData.Value.AIChr;
         MapEntityAI ai = mAIData.Value.AI;
-        if (chr.ChrClass == ChrClassType.Monk)
+        if (chr.ChrClass == (int)CharacterClass.Bonze)
         {
             return TaskStatus.Failure;
         }
         // A flag value of 0 means no wine preference. Any non-zero value allows the purchase.
-        if (chr.GetItemPreferenceFlag(ItemPreferenceFlags.Wine) == 0)
+        if (chr.GetItemPreferenceFlag((int)ItemSubType.Wine) == 0)
         {
             return TaskStatus.Failure;
         }

@@ -9,7 +9,7 @@ public class EAIConditionDoEvil : Conditional
     public override TaskStatus OnUpdate()
     {
         TaskStatus result = TaskStatus.Failure;
-        if (mAIData.Value.AI.InteractionType == (int)InteractionType.Evil)
+        if (mAIData.Value.AI.InteractionType == (int)AIInteractionType.DoEvil)
         {
             result = TaskStatus.Success;
         }

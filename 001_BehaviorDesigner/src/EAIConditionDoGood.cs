@@ -9,7 +9,7 @@ public class EAIConditionDoGood : Conditional
     public override TaskStatus OnUpdate()
     {
         TaskStatus result = TaskStatus.Failure;
-        if (mAIData.Value.AI.InteractionType == (int)InteractionType.Good)
+        if (mAIData.Value.AI.InteractionType == (int)AIInteractionType.DoGood)
         {
             result = TaskStatus.Success;
         }

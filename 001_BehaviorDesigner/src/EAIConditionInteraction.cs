@@ -37,11 +37,11 @@ public class EAIConditionInteraction : Conditional
 				}
 				if (weight > 0f && UnityEngine.Random.value <= weight)
 				{
-					ai.InteractionType = (int)InteractionType.Conflict;
+					ai.InteractionType = (int)AIInteractionType.DoEvil;
 				}
 				else
 				{
-					ai.InteractionType = (int)InteractionType.Social;
+					ai.InteractionType = (int)AIInteractionType.Social;
 				}
 			}
 			else

@@ -12,7 +12,7 @@ public class EAIConditionInteractionEntertainment : Conditional
 	public override TaskStatus OnUpdate()
 	{
 		TaskStatus status = TaskStatus.Failure;
-		if (mAIData.Value.AI.InteractionType == (int)InteractionType.Entertainment)
+		if (mAIData.Value.AI.InteractionType == (int)AIInteractionType.Entertainment)
 		{
 			status = TaskStatus.Success;
 		}

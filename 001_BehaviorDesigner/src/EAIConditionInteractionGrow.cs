@@ -12,7 +12,7 @@ public class EAIConditionInteractionGrow : Conditional
 	public override TaskStatus OnUpdate()
 	{
 		TaskStatus status = TaskStatus.Failure;
-		if (mAIData.Value.AI.InteractionType == (int)InteractionType.Grow)
+		if (mAIData.Value.AI.InteractionType == (int)AIInteractionType.Grow)
 		{
 			status = TaskStatus.Success;
 		}

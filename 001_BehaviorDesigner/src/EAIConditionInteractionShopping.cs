@@ -12,7 +12,7 @@ public class EAIConditionInteractionShopping : Conditional
 	public override TaskStatus OnUpdate()
 	{
 		TaskStatus status = TaskStatus.Failure;
-		if (mAIData.Value.AI.InteractionType == (int)InteractionType.Trade)
+		if (mAIData.Value.AI.InteractionType == (int)AIInteractionType.Shopping)
 		{
 			status = TaskStatus.Success;
 		}

@@ -14,7 +14,7 @@ public class EAIConditionInteractionSocial : Conditional
 	public override TaskStatus OnUpdate()
 	{
 		TaskStatus status = TaskStatus.Failure;
-		if (mAIData.Value.AI.InteractionType == (int)InteractionType.Friend)
+		if (mAIData.Value.AI.InteractionType == (int)AIInteractionType.Social)
 		{
 			status = TaskStatus.Success;
 			ChrSocialData socialData = SingletonMonoBehaviour<SocialContactModel>.Instance.GetSocialData(mAIData.Value.AIChr.ID);

@@ -24,7 +24,7 @@ public class EAIConditionWork : Conditional
 		if (money < 10000)
 		{
 			string nearestCity = SingletonMonoBehaviour<MapEntityModel>.Instance.GetNearestCity(entity);
-			List<string> regions = SingletonMonoBehaviour<MapModel>.Instance.GetMapRegionsByAttribute(nearestCity, new RegionAttributes?(RegionAttributes.CanWork));
+			List<string> regions = SingletonMonoBehaviour<MapModel>.Instance.GetMapRegionsByAttribute(nearestCity, RegionAttributes.CanWork);
 			// If the city has no workable region, the condition fails and no arguments are
 			// written.
 			if (regions != null && regions.Count > 0)

@@ -19,7 +19,7 @@ public class EAIConditionZazen : Conditional
 		{
 			return TaskStatus.Failure;
 		}
-		List<string> regions = SingletonMonoBehaviour<MapModel>.Instance.GetMapRegionsByAttribute(entity.LocationID, new RegionAttributes?(RegionAttributes.CanZazen));
+		List<string> regions = SingletonMonoBehaviour<MapModel>.Instance.GetMapRegionsByAttribute(entity.LocationID, RegionAttributes.CanZazen);
 		if (regions != null && regions.Count > 0)
 		{
 			ai.SetStringArg(AIArgType.MapID, entity.LocationID);

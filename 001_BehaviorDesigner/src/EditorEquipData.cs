@@ -151,14 +151,14 @@ public class EditorEquipData
         {
             if (randomProperty)
             {
-                if(equipPos == (int)EquipPos.Hand)
+                if(equipPos == (int)EquipmentPosition.Weapon)
                 {
                     var matchedId = character.GetMatchedMartialID(InfoID);
                     retValue.GenerateRandomProperty(matchedId);
                 }
                 else
                 {
-                    character.TryGetEquipItem((int)EquipPos.Hand, out var tmp);
+                    character.TryGetEquipItem((int)EquipmentPosition.Weapon, out var tmp);
                     var matchedId = character.GetMatchedMartialID(tmp?.InfoID);
                     retValue.GenerateRandomProperty(matchedId);
                 }
@@ -221,7 +221,7 @@ public class EditorEquipData
 
         if (getActualValue)
         {
-            if (itemInfo.Type == (int)InventoryType.Equipment)
+            if (itemInfo.Type == (int)ItemType.Equipment)
             {
                 if (property == ItemProperty.Value)
                 {

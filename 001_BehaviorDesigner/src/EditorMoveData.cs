@@ -17,7 +17,7 @@ public class EditorMoveData: ITreeViewData
     {
         // Passing false where the category passes true; moves allow delete, update and copy but
         // not adding children.
-        TreeViewData treeViewData = TreeViewData.Get(this, false, TreeViewAttributes.Delete | TreeViewAttributes.Update | TreeViewAttributes.Copy);
+        TreeViewData treeViewData = TreeViewData.Get(this, false, TreeViewAttributes.Remove | TreeViewAttributes.EditText | TreeViewAttributes.Copy);
         return treeViewData;
     }
 

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Framework;
 
 /// <summary>
 /// Tree view root node whose children are the poison effects listed by ID.

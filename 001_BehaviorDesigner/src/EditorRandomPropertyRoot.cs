@@ -15,7 +15,7 @@ public class EditorRandomPropertyRoot : ITreeViewData
         foreach (string RandomPropertyID in RandomPropertyIDList)
         {
             // The indexer throws KeyNotFoundException if an ID is missing from RandomPropertyMap.
-            RandomPropertyInfo RandomPropertyInfo = ItemModel.Instance.mGameData.RandomPropertyMap[RandomPropertyID];
+            BaseRandomProperty RandomPropertyInfo = ItemModel.Instance.mGameData.RandomPropertyMap[RandomPropertyID];
             RandomPropertyInfo.Convert().SetParent(treeView, -1);
         }
         return treeView;

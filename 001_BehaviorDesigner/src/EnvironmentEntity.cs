@@ -216,7 +216,7 @@ public class EnvironmentEntity : MapEntityData
     /// Returns before the base Init when no environment data exists. On first creation it either
     /// rolls a random backpack or drops IDs that no longer resolve to items.
     /// </summary>
-    public override void Init(bool firstTime, bool randomBackpack)
+    public override void Init(bool firstTime, bool randomBackpack = true)
     {
         Target = SingletonMonoBehaviour<EnvironmentObjModel>.Instance.GetEnvObjData(TargetID);
         if (Target == null)

@@ -24,7 +24,7 @@ public class EnvironmentObjInfo
     /// Fetches a localized text; when replaceName is set, its NAME parameter is filled with this
     /// entry's DefaultName text.
     /// </summary>
-    public string GetLanguageText(string name, bool replaceName)
+    public string GetLanguageText(string name, bool replaceName = false)
     {
         string text = mLanguageData.GetText(name);
         if (replaceName)

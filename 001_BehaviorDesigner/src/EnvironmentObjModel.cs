@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Custom.Distribution;
-using Game.UI;
 
 
 /// <summary>
@@ -190,14 +189,14 @@ public class EnvironmentObjModel : ModelBase<EnvironmentObjModel>, IModel
             if (value != null && value.ModID == modID)
             {
                 mEnvObjInfoDict.Add(infoID, value);
-                LanguageData languageData = Singleton<LocalizationManager>.Instance.LoadLanguageData((int)LanguageDataType.EnvironmentObj, infoID, dataType, modID);
+                LanguageData languageData = Singleton<LocalizationManager>.Instance.LoadLanguageData((int)LocalizationType.EnvironmentObj, infoID, dataType, modID);
                 // When no localization file exists, a text entry with a placeholder default name
                 // is created so GetLanguageData never returns null afterwards.
                 if (languageData == null)
                 {
                     languageData = new LanguageData()
                     {
-                        Type = (int)LanguageDataType.EnvironmentObj,
+                        Type = (int)LocalizationType.EnvironmentObj,
                         ID = value.ID,
                         Map = new Dictionary<string, string>()
                     };
@@ -226,7 +225,7 @@ public class EnvironmentObjModel : ModelBase<EnvironmentObjModel>, IModel
             {
                 // The type is set here because the packed text entries are assigned it after
                 // loading.
-                value.Type = (int)LanguageDataType.EnvironmentObj;
+                value.Type = (int)LocalizationType.EnvironmentObj;
                 item.Value.SetLanguageData(value);
             }
         }
@@ -276,7 +275,7 @@ public class EnvironmentObjModel : ModelBase<EnvironmentObjModel>, IModel
         LanguageData languageData = info.GetLanguageData();
         // Empty strings are removed before saving so blank text keys are left out of the
         // localization file. This changes the in-memory map as well.
-        for (EnvironmentObjText textType = EnvironmentObjText.DefaultName; textType < EnvironmentObjText.Max; textType++)
+        for (EnvironmentObjText textType = EnvironmentObjText.DefaultName; textType < EnvironmentObjText.Count; textType++)
         {
             string key = textType.FastToString((int)textType);
             if (languageData.Map.TryGetValue(key, out var value) && value.Length == 0)
@@ -284,7 +283,7 @@ public class EnvironmentObjModel : ModelBase<EnvironmentObjModel>, IModel
                 languageData.Map.Remove(key);
             }
         }
-        Singleton<LocalizationManager>.Instance.SaveLanguageData((int)LanguageDataType.EnvironmentObj, info.ID, languageData, info.ModID);
+        Singleton<LocalizationManager>.Instance.SaveLanguageData((int)LocalizationType.EnvironmentObj, info.ID, languageData, info.ModID);
     }
 
     public EnvironmentObjInfo AddEnvObjInfo(string ID, ulong modID)
@@ -299,7 +298,7 @@ public class EnvironmentObjModel : ModelBase<EnvironmentObjModel>, IModel
             };
             LanguageData languageData = new LanguageData
             {
-                Type = (int)LanguageDataType.EnvironmentObj,
+                Type = (int)LocalizationType.EnvironmentObj,
                 ID = ID,
                 Map = new Dictionary<string, string>()
             };
@@ -383,20 +382,4 @@ public class EnvironmentObjModel : ModelBase<EnvironmentObjModel>, IModel
         }
         return result;
     }
-}
-
-/// <summary>
-/// MaxID is the highest instance ID handed out and only ever grows.
-/// </summary>
-public class EnvironmentObjUserData
-{
-    public Dictionary<int, EnvironmentObjData> mEnvObjDataDict;
-    public int MaxID;
-}
-
-public class EnvironmentObjData
-{
-    public int ID;
-    public string InfoID;
-    public bool IsOn;
 }

@@ -573,7 +573,7 @@ public class EscortAgencyModel : ModelBase<EscortAgencyModel>, IBuildingModel, I
 
         // 计划调度
         SingletonMonoBehaviour<ScheduleModel>.Instance.UnScheduleChr(chrId);
-        SingletonMonoBehaviour<CharacterModel>.Instance.ScheduleChr(chrId, (int)ScheduleType.EscortAgency, mUserData.Data.ID);
+        SingletonMonoBehaviour<CharacterModel>.Instance.ScheduleChr(chrId, (int)DispatchType.Escort, mUserData.Data.ID);
         EventDispatcher.Broadcast(EventString.Building_UpdateBuildingItem, mUserData.Data.ID);
 
         // 刷新已进行中的护卫任务列表

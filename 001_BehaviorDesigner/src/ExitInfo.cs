@@ -1,6 +1,5 @@
 using UnityEngine;
 using Custom;
-using Custom.Data;
 using LitJson;
 using System.Collections.Generic;
 
@@ -105,7 +104,7 @@ public class ExitInfo
     /// Returns false for a null character. Light is checked before the trigger, so a failing light
     /// check never runs the trigger.
     /// </summary>
-    public bool CanMoveTo(Character character, bool showFailedMsg)
+    public bool CanMoveTo(Character character, bool showFailedMsg = false)
     {
         if(character == null)
         {

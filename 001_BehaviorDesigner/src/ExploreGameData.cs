@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using ExcelDataReader;
-using Custom.Tools;
 
 public class StableAreaInfo
 {

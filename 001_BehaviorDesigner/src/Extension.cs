@@ -6,10 +6,7 @@ using System.Dynamic;
 using System.Linq;
 using System.Reflection;
 using System.Text;
-using DG.Tweening.Plugins.Core.PathCore;
-using I2.Loc;
 using UnityEngine;
-using UnityEngine.UIElements;
 using Object = System.Object;
 
 public static class  Extension
@@ -664,5 +661,23 @@ public static class  Extension
     public static bool Contains(this ParamConfigAttributes attributes, ParamConfigAttributes attribute)
     {
         return (attributes & attribute) == attribute;
+    }
+
+    /// <summary>
+    /// The enum member's number, e.g. for indexing a list laid out in enum order.
+    /// </summary>
+    public static int ToInt(this Enum value)
+    {
+        return Convert.ToInt32(value);
+    }
+
+    /// <summary>
+    /// Whether the enum member carries attribute T; a combination of flags that names no single
+    /// member carries none.
+    /// </summary>
+    public static bool HasAttributes<T>(this Enum value) where T : Attribute
+    {
+        FieldInfo field = value.GetType().GetField(value.ToString());
+        return field != null && field.IsDefined(typeof(T), false);
     }
 }

@@ -1,11 +1,6 @@
-using GameDataEditor;
 using System.Collections.Generic;
 using UnityEngine;
-using FarmStorage;
-using Script.UI.Model;
 using System;
-using Script.Base;
-using Script.UI.View;
 using Custom.Distribution;
 using Custom;
 

@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using Quest;
-using Quest.FunctionTree;
 
 
 [Proto]

@@ -246,7 +246,7 @@ public class ForestModel : ModelBase<ForestModel>, IBuildingModel, IModel
     {
         if (mUserData.WorkDataMap.TryGetValue(chrID, out var workData))
         {
-            if (workData.WorkStatus != MD.Forest.WorkStatus.MoveWork)
+            if (workData.WorkStatus != (int)ForestWorkStatus.Head)
             {
                 foreach (int itemID in workData.Backpack)
                 {
@@ -316,7 +316,7 @@ public class ForestModel : ModelBase<ForestModel>, IBuildingModel, IModel
         {
             if (SingletonMonoBehaviour<ScheduleModel>.Instance.IsScheduleExplore(workInfo.Dispatch))
             {
-                if (workData.WorkStatus == MD.Forest.WorkStatus.ForestSearchWork)
+                if (workData.WorkStatus == (int)ForestWorkStatus.Working)
                 {
                     // 正在探索
                     var forestObjInfo = GetForestObjectInfo(workData.FrostObjectID);
@@ -555,7 +555,7 @@ public class ForestModel : ModelBase<ForestModel>, IBuildingModel, IModel
         if (forestAreaInfo != null)
         {
             LanguageData languageData = Singleton<LocalizationManager>.Instance.LoadLanguageData(
-                (int)LanguageType.ForestArea, forestAreaInfoID, DataType.Game);
+                (int)LocalizationType.ForestArea, forestAreaInfoID, DataType.Game);
             forestAreaInfo.SetLanguageData(languageData);
             m_ForestAreaInfoMap.Add(forestAreaInfoID, forestAreaInfo);
         }
@@ -592,7 +592,7 @@ public class ForestModel : ModelBase<ForestModel>, IBuildingModel, IModel
             {
                 // The text type is set here because the packed language data is used as is for
                 // area text.
-                languageData.Type = (int) LanguageType.ForestArea;
+                languageData.Type = (int)LocalizationType.ForestArea;
                 kvp.Value.SetLanguageData(languageData);
             }
         }
@@ -613,7 +613,7 @@ public class ForestModel : ModelBase<ForestModel>, IBuildingModel, IModel
         {
             if (forestObjInfoBuildPackData.TextMap.TryGetValue(kvp.Key, out LanguageData languageData))
             {
-                languageData.Type = (int)LanguageType.ForestObject;
+                languageData.Type = (int)LocalizationType.ForestObject;
                 kvp.Value.SetLanguageData(languageData);
             }
         }
@@ -627,7 +627,7 @@ public class ForestModel : ModelBase<ForestModel>, IBuildingModel, IModel
             string relativePath = Consts.ForestAreaInfoDir + forestAreaInfoID + '/' + forestAreaInfoID;
             Singleton<DataManager>.Instance.Save(relativePath, forestAreaInfo, DataType.Game);
             Singleton<LocalizationManager>.Instance.SaveLanguageData(
-                (int)LanguageType.ForestArea, forestAreaInfoID, forestAreaInfo.GetLanguageData());
+                (int)LocalizationType.ForestArea, forestAreaInfoID, forestAreaInfo.GetLanguageData());
         }
     }
 
@@ -674,7 +674,7 @@ public class ForestModel : ModelBase<ForestModel>, IBuildingModel, IModel
         if (forestObjectInfo != null)
         {
             LanguageData languageData = Singleton<LocalizationManager>.Instance.LoadLanguageData(
-                (int)LanguageType.ForestObject, forestObjInfoID, DataType.Game);
+                (int)LocalizationType.ForestObject, forestObjInfoID, DataType.Game);
             forestObjectInfo.SetLanguageData(languageData);
             mForestObjectInfoMap.Add(forestObjInfoID, forestObjectInfo);
         }
@@ -695,7 +695,7 @@ public class ForestModel : ModelBase<ForestModel>, IBuildingModel, IModel
             string relativePath = Consts.ForestObjectInfoDir + forestObjectInfoID + '/' + forestObjectInfoID;
             Singleton<DataManager>.Instance.Save(relativePath, forestObjectInfo, DataType.Game);
             Singleton<LocalizationManager>.Instance.SaveLanguageData(
-                (int)LanguageType.ForestObject, forestObjectInfoID, forestObjectInfo.GetLanguageData());
+                (int)LocalizationType.ForestObject, forestObjectInfoID, forestObjectInfo.GetLanguageData());
         }
     }
 
@@ -774,7 +774,7 @@ public class ForestModel : ModelBase<ForestModel>, IBuildingModel, IModel
                 {
                     continue;
                 }
-                if (workData.WorkStatus == MD.Forest.WorkStatus.ExploreWork)
+                if (workData.WorkStatus == (int)ForestWorkStatus.Searching)
                 {
                     workData.Progress += SingletonMonoBehaviour<TimeModel>.Instance.DeltaGameTime * chr.GetWorkSpeed(DispatchType.Explore);
                     // Display progress is a fraction, e.g. 30 of a SearchProgress of 60 shows 0.5.
@@ -784,20 +784,20 @@ public class ForestModel : ModelBase<ForestModel>, IBuildingModel, IModel
                         // Can return an empty ID; the gathering branch then finds no object info
                         // and sends the character back to searching.
                         var objID = GetRandomObject(workData.AreaID, workData.ScheduledWork);
-                        workData.WorkStatus = MD.Forest.WorkStatus.ForestSearchWork;
+                        workData.WorkStatus = (int)ForestWorkStatus.Working;
                         workData.FrostObjectID = objID;
                         EventDispatcher.Broadcast("Forest.UpdateWorkerInfo", chr.ID);
                         workData.Progress = 0;
                         EventDispatcher.Broadcast("Character.UpdateDispatch", chr.ID);
                     }
                 }
-                else if (workData.WorkStatus == MD.Forest.WorkStatus.MoveWork)
+                else if (workData.WorkStatus == (int)ForestWorkStatus.Head)
                 {
                     workData.Progress += SingletonMonoBehaviour<TimeModel>.Instance.DeltaGameTime * chr.GetWorkSpeed(DispatchType.Explore);
                     workInfo.Progress = workData.Progress / mGameData.HeadProgress;
                     if (workData.Progress >= mGameData.HeadProgress)
                     {
-                        workData.WorkStatus = MD.Forest.WorkStatus.ExploreWork;
+                        workData.WorkStatus = (int)ForestWorkStatus.Searching;
                         workData.Progress = 0;
                         EventDispatcher.Broadcast("Character.UpdateDispatch", chr.ID);
                         EventDispatcher.Broadcast("Forest.UpdateWorkerInfo", chr.ID);
@@ -815,7 +815,7 @@ public class ForestModel : ModelBase<ForestModel>, IBuildingModel, IModel
                     var forestObjInfo = GetForestObjectInfo(workData.FrostObjectID);
                     if (forestObjInfo == null)
                     {
-                        workData.WorkStatus = MD.Forest.WorkStatus.ExploreWork;
+                        workData.WorkStatus = (int)ForestWorkStatus.Searching;
                         workData.Progress = 0;
                         EventDispatcher.Broadcast("Character.UpdateDispatch", chr.ID);
                         continue;
@@ -882,7 +882,7 @@ public class ForestModel : ModelBase<ForestModel>, IBuildingModel, IModel
                         }
                         else
                         {
-                            workData.WorkStatus = MD.Forest.WorkStatus.ExploreWork;
+                            workData.WorkStatus = (int)ForestWorkStatus.Searching;
                             workData.Progress = 0;
                             EventDispatcher.Broadcast("Character.UpdateDispatch", chr.ID);
                             EventDispatcher.Broadcast("Forest.UpdateWorkerInfo", chr.ID);
@@ -965,7 +965,7 @@ public class ForestModel : ModelBase<ForestModel>, IBuildingModel, IModel
             mUserData.WorkDataMap.Add(chrID, forestWorkData);
         }
         forestWorkData.ChrID = chrID;
-        forestWorkData.WorkStatus = MD.Forest.WorkStatus.MoveWork;
+        forestWorkData.WorkStatus = (int)ForestWorkStatus.Head;
         forestWorkData.Progress = 0;
         forestWorkData.AreaID = areaID;
         forestWorkData.ScheduledWork = GetForestWorkTypeByDispatch(scheduleType);
@@ -1093,7 +1093,7 @@ public class ForestModel : ModelBase<ForestModel>, IBuildingModel, IModel
         {
             ID = forestAreaInfoID,
             Map = new Dictionary<string, string>(),
-            Type = (int) LanguageType.ForestArea,
+            Type = (int)LocalizationType.ForestArea,
         };
 
         languageData.SetText("Name", forestAreaInfoID + "名称");
@@ -1117,7 +1117,7 @@ public class ForestModel : ModelBase<ForestModel>, IBuildingModel, IModel
         {
             ID = forestObjInfoID,
             Map = new Dictionary<string, string>(),
-            Type = (int) LanguageType.ForestObject,
+            Type = (int)LocalizationType.ForestObject,
         };
 
         languageData.SetText("Name", forestObjInfoID + "名称");

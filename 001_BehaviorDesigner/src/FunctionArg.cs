@@ -449,7 +449,7 @@ public class FunctionArg
     /// Builds the readable text shown in the editor, which may contain TextMeshPro color tags. Red
     /// text marks an argument that is unset or does not resolve.
     /// </summary>
-    public string ToDesc(CustomFunction customFunction, bool showFilterColor)
+    public string ToDesc(CustomFunction customFunction, bool showFilterColor = false)
     {
         // 变量特例
         if (ValueType == (int) FunctionValueType.Variable)
@@ -463,9 +463,9 @@ public class FunctionArg
 
             switch (Flag)
             {
-                case VariableFlag.None:
+                case VariableFlag.Common:
                     return $"({triggerVariableInfo.Name})";
-                // Any Flag other than None means the variable is read through ExtraArg, whose
+                // Any Flag other than Common means the variable is read through ExtraArg, whose
                 // nested function description goes in front of the variable's name.
                 default:
                     var extraArgDesc = ExtraArg.FunctionValue.ToDesc(false, showFilterColor);
@@ -938,7 +938,7 @@ public class FunctionArg
         var returnData = SingletonMonoBehaviour<FunctionModel>.Instance.GetReturnData();
         switch (Flag)
         {
-            case VariableFlag.None:
+            case VariableFlag.Common:
                 SingletonMonoBehaviour<TriggerModel>.Instance.GetVariableValue(stringValue, returnData);
                 break;
             default:
@@ -982,7 +982,7 @@ public class FunctionArg
                 returnData = SingletonMonoBehaviour<FunctionModel>.Instance.GetReturnData();
                 switch (Flag)
                 {
-                    case VariableFlag.None:
+                    case VariableFlag.Common:
                         SingletonMonoBehaviour<TriggerModel>.Instance.GetVariableValue(stringValue, returnData);
                         break;
                     default:
@@ -1556,7 +1556,7 @@ public class FunctionArg
         // Each of these formation handlers accepts only formations of its own type. An ID that
         // belongs to a player formation is not described as an enemy formation, and the reverse is
         // also true.
-        if (formation != null && formation.Type == BattleFormationType.Enemy)
+        if (formation != null && formation.Type == (int)BattleTeam.TEAM_ENEMY)
         {
             desc = formation.Name;
         }
@@ -1582,7 +1582,7 @@ public class FunctionArg
         var formation =
             SingletonMonoBehaviour<BattleModel>.Instance.GetFormation(Custom.Distribution.ModManager.CurModID, arg
                 .intValue);
-        if (formation != null && formation.Type == BattleFormationType.Player)
+        if (formation != null && formation.Type == (int)BattleTeam.TEAM_PLAYER)
         {
             desc = formation.Name;
         }
@@ -2802,7 +2802,7 @@ public class FunctionArg
             EventDispatcher.Broadcast(EventEnum.UpdateArgInfo);
         };
         SingletonMonoBehaviour<UIManager>.Instance.OpenUnique(PanelEnum.SelectFormation,
-            BattleFormationType.Enemy, arg.intValue, done);
+            (int)BattleTeam.TEAM_ENEMY, arg.intValue, done);
     }
 
     private static void MartialSpecial_Edit(CustomFunction function, FunctionArg arg)
@@ -2823,7 +2823,7 @@ public class FunctionArg
             EventDispatcher.Broadcast(EventEnum.UpdateArgInfo);
         };
         SingletonMonoBehaviour<UIManager>.Instance.OpenUnique(PanelEnum.SelectFormation,
-            BattleFormationType.Player, arg.intValue, done);
+            (int)BattleTeam.TEAM_PLAYER, arg.intValue, done);
     }
 
     private static void BattleGridCellID_Edit(CustomFunction function, FunctionArg arg)
@@ -3822,7 +3822,7 @@ public class FunctionArg
         var formation =
             SingletonMonoBehaviour<BattleModel>.Instance.GetFormation(Custom.Distribution.ModManager.CurModID, arg
                 .intValue);
-        return formation != null && formation.Type == BattleFormationType.Enemy;
+        return formation != null && formation.Type == (int)BattleTeam.TEAM_ENEMY;
     }
 
     private static bool MartialSpecial_Validate(CustomFunction function, FunctionArg arg)
@@ -3836,7 +3836,7 @@ public class FunctionArg
         var formation =
             SingletonMonoBehaviour<BattleModel>.Instance.GetFormation(Custom.Distribution.ModManager.CurModID, arg
                 .intValue);
-        return formation != null && formation.Type == BattleFormationType.Player;
+        return formation != null && formation.Type == (int)BattleTeam.TEAM_PLAYER;
     }
     
     private static bool BattleGridCellID_Validate(CustomFunction function, FunctionArg arg)
@@ -3932,9 +3932,9 @@ public class FunctionArg
 
     private static bool ValueAlterMode_Validate(CustomFunction function, FunctionArg arg)
     {
-        // Values at or above the ValueAlterMode.Max sentinel fail, so Max itself is never a valid
+        // Values at or above the ValueAlterMode.Count sentinel fail, so Max itself is never a valid
         // choice.
-        if (arg.IntValue >= (int) ValueAlterMode.Max)
+        if (arg.IntValue >= (int) ValueAlterMode.Count)
         {
             return false;
         }

@@ -110,7 +110,7 @@ public partial class FunctionModel : ModelBase<FunctionModel>, IModel
 		// changed was toward the party leader; otherwise the panel would show a stale value.
 		if (targetChrID == SingletonMonoBehaviour<CharacterModel>.Instance.mUserData.LeaderChrID
 			&& SingletonMonoBehaviour<UIManager>.Instance.IsUniquePanelOpened(PanelEnum.EntityDetail)
-			&& SingletonMonoBehaviour<MapModel>.Instance.InteractingEntity.Type == EntityType.Character
+			&& SingletonMonoBehaviour<MapModel>.Instance.InteractingEntity.Type == (int)MapEntityType.Character
 			&& SingletonMonoBehaviour<MapModel>.Instance.InteractingEntity.TargetID == chrID)
 			EventDispatcher.Broadcast("EntityDetail.UpdateHatred");
 
@@ -513,7 +513,7 @@ public partial class FunctionModel : ModelBase<FunctionModel>, IModel
 
 	/// <summary>
 	/// Adds a target to the acting entity's current action, only during its pre-act state and only
-	/// for martial or pass actions. A target already present is not added again, so results are
+	/// for martial or normal attack actions. A target already present is not added again, so results are
 	/// never reset twice for the same target.
 	/// </summary>
 	private FunctionReturnData AddBattleActionTarget(CustomFunction function, Context context)
@@ -527,7 +527,7 @@ public partial class FunctionModel : ModelBase<FunctionModel>, IModel
 
 		BattleEntity currentEntity = BattleManager.Instance.GetEntityByID(BattleManager.Instance.CurrentEntityID);
 		if (currentEntity.CurrentAction.ActionType != BattleActionType.Martial
-			&& currentEntity.CurrentAction.ActionType != BattleActionType.Pass)
+			&& currentEntity.CurrentAction.ActionType != BattleActionType.Attack)
 			return null;
 
 		BattleEntity targetEntity = GetArgObjectValue<BattleEntity>(function, 0, context);

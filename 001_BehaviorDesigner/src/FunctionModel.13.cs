@@ -297,7 +297,7 @@ public partial class FunctionModel : ModelBase<FunctionModel>, IModel
 		RecycleReturnData(value);
 		if (chrByID != null && !BattleManager.Instance.IsBattleEntity(chrByID.ID))
 		{
-			chrByID.Recover(healthRecoverable: true, internalRecoverable: true, externalRecoverable: true, showMsg: true);
+			chrByID.Recover(true, true, true, true);
 		}
 		return null;
 	}

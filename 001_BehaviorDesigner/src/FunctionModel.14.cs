@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using GameDataEditor;
 
 public partial class FunctionModel : ModelBase<FunctionModel>, IModel
 {

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Cinemachine;
 using DG.Tweening;
-using TowerTitans_Tools;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.U2D;

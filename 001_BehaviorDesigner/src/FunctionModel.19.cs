@@ -1,7 +1,5 @@
 using BehaviorDesigner.Runtime;
-using Cinemachine;
 using DG.Tweening;
-using Framework.Data;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Battle;
 using UnityEngine;
-using Wulin;
 
 public partial class FunctionModel : ModelBase<FunctionModel>, IModel
 {

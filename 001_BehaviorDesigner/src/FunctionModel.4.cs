@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using NPBehave;
 
 public partial class FunctionModel : ModelBase<FunctionModel>, IModel
 {

@@ -1,7 +1,4 @@
-using Common;
-using Config;
 using Custom;
-using GameData;
 using System.Collections.Generic;
 using System.Text;
 using UnityEngine;

@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using System;
 using System.Linq;
-using OwnGUI;
-using ProjectDawn.Update;
-using GameTable;
 
 public partial class FunctionModel : ModelBase<FunctionModel>, IModel
 {

@@ -1,5 +1,4 @@
 using Custom;
-using Facepunch.Steamworks;
 using System;
 using System.Linq;
 using UnityEngine;

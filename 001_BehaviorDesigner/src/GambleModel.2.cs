@@ -92,7 +92,7 @@ public class GambleModel : ModelBase<GambleModel>, IModel
     /// </summary>
     public void Bet(int type,int stake)
     {
-        ItemModel.Instance.AddMoney(-stake, Custom.MsgShowType.FloatText);
+        ItemModel.Instance.AddMoney(-stake, MsgShowType.FloatText);
 
         MapEntityData entity = MapModel.Instance.InteractingEntity;
 
@@ -201,7 +201,7 @@ public class GambleModel : ModelBase<GambleModel>, IModel
                     int money = stake * oddsInfo.Odds;
                     msg = LocalizationManager.Instance.FormatTextID("239", LocalizationManager.Instance.GetChineseNumber(money));
                     RecordModel.Instance.AddRecord(CustomColor.Teal, msg);
-                    ItemModel.Instance.AddMoney(money, Custom.MsgShowType.All);
+                    ItemModel.Instance.AddMoney(money, MsgShowType.All);
                 }
                 else
                 {
@@ -272,12 +272,12 @@ public class GambleModel : ModelBase<GambleModel>, IModel
     /// </summary>
     /// <param name="modInfo"></param>
     /// <returns></returns>
-    int IModel.GetModFileCount(Distribution.ModInfo modInfo)
+    int IModel.GetModFileCount(Custom.Distribution.ModInfo modInfo)
     {
         return 0;
     }
 
-    void IModel.LoadModGameData(Distribution.ModInfo modInfo)
+    void IModel.LoadModGameData(Custom.Distribution.ModInfo modInfo)
     {
 
     }

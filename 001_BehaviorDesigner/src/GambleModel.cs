@@ -1,4 +1,4 @@
-using System.Collections.Generic; using NPinyin; using UnityEngine; using Random = UnityEngine.Random;
+using System.Collections.Generic; using UnityEngine; using Random = UnityEngine.Random;
 
 /// <summary>
 /// Keyed by string, with an int array value per key.

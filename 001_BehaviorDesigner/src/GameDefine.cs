@@ -582,7 +582,10 @@ public enum TreeViewAttributes
     Copy = 4,
     EditText = 8,
     Drag = 16,
-    CopyChild = 32
+    CopyChild = 32,
+    HasFoucsBG = 64,
+    CanSelsectTwo = 128,
+    IsLeafNode = 256
 }
 
 public enum TreeViewCustomItemType

@@ -18,7 +18,7 @@ public class GlobalManager : SingletonMonoBehaviour<GlobalManager>
     public static List<IModel> ModelList = new List<IModel>();
     public static List<MonoBehaviour> ModelGOList = new List<MonoBehaviour>();
 
-    public GlobalState mGlobalState= GlobalState.Null;
+    public GlobalState mGlobalState= GlobalState.CheckVersion;
 
     Dictionary<string,BaseGameData> GameDataMap=null;
 
@@ -63,6 +63,7 @@ public class GlobalManager : SingletonMonoBehaviour<GlobalManager>
         Application.wantsToQuit += Quit;
         Application.logMessageReceived += LogCallback;
         FileUtil.Init();
+        LitJson.JsonMapper.RegisterFileHandler(FileUtil.ReadFileText, FileUtil.WriteFileText);
         Debug.developerConsoleVisible = false; 
         DOTween.Init(true, true, DG.Tweening.LogBehaviour.Default);
         DontDestroyOnLoad(gameObject);
@@ -148,7 +149,7 @@ public class GlobalManager : SingletonMonoBehaviour<GlobalManager>
 
             if(checkSave)
             {
-                UserData userData = SchoolModel.Instance.mUserData;
+                SchoolUserData userData = SchoolModel.Instance.mUserData;
                 // Only Master difficulty autosaves before quitting. When no user data is loaded,
                 // the game quits directly.
                 if (userData != null && userData.Difficulty == GameDifficulty.Master)
@@ -521,7 +522,7 @@ public class GlobalManager : SingletonMonoBehaviour<GlobalManager>
         }
 
         mGlobalState = GlobalState.DataLoaded;
-        EventDispatcher.Broadcast(EventArgType.UpdateState);
+        EventDispatcher.Broadcast(Events.Data.UpdateState);
         Util.RecycleStringBuiler(sb);
         Debug.Log("游戏数据读取完成。");
     }
@@ -610,6 +611,7 @@ public class GlobalManager : SingletonMonoBehaviour<GlobalManager>
         AppreciateModel appreciateModel= AppreciateModel.Instance;
         FestivalModel festivalModel = FestivalModel.Instance;
         MusicModel musicModel = MusicModel.Instance;
+        WeiqiModel weiqiModel = WeiqiModel.Instance;
     }
 
 
@@ -665,7 +667,7 @@ public class GlobalManager : SingletonMonoBehaviour<GlobalManager>
         {
             model.UnloadUserData();
         }
-        EventDispatcher.Broadcast(EventArgType.UnloadUserData);
+        EventDispatcher.Broadcast(Events.UnloadUserData);
     }
 
     public void EndGame(bool showPrompt)

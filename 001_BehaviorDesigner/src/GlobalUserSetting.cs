@@ -472,7 +472,7 @@ public class GlobalUserSetting
 
             if (!isShowEscortAgencyPropmt)
             {
-                globalUserSetting.PromptSwitchMap.Remove((int)PromptType.Escort);
+                globalUserSetting.PromptSwitchMap.Remove((int)PromptType.EscortAgency);
             }
         }
 

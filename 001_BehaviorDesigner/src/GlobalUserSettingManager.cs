@@ -1,4 +1,3 @@
-using EasyMod;
 using LitJson;
 using System;
 using System.Collections.Generic;

@@ -277,7 +277,7 @@ public class GuideModel : ModelBase<GuideModel>, IModel
     /// <summary>
     /// 保存帮助信息
     /// </summary>
-    public void SaveInfo(ulong modID)
+    public void SaveInfo(ulong modID = 0)
     {
         // modID 0 saves the base-game guide data; any other ID saves only that mod's data, if it
         // is loaded.

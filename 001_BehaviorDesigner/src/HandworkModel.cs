@@ -7,7 +7,7 @@ using UnityEngine;
 /// Building model for handicraft workshops. Staffing and counts are delegated to ProduceModel under
 /// BuildingType.HandworkRoom.
 /// </summary>
-public class HandworkModel : ModelBase<HandworkModel>, IBuildingModel
+public class HandworkModel : ModelBase<HandworkModel>, IBuildingModel, IModel
 {
     private ILogService mLogService;
     void IModel.InitModel(ILogService logService)

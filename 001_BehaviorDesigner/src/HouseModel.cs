@@ -21,7 +21,7 @@ public class HouseUserData
     public Dictionary<int, HouseData> HouseDataMap;
 }
 
-public class HouseModel : ModelBase<HouseModel>, IBuildingModel
+public class HouseModel : ModelBase<HouseModel>, IBuildingModel, IModel
 {
     private ILogService mLogService;
     public HouseUserData mUserData;

@@ -112,12 +112,12 @@ public class InjuryModel : ModelBase<InjuryModel>, IModel
     /// <param name="injuryInfo">伤势数据</param>
     public void SaveInjury(InjuryInfo injuryInfo)
     {
-        DataManager.Instance.Save<InjuryInfo>(InjuryInfoPath + injuryInfo.ID + "/" + injuryInfo.ID, injuryInfo);
+        DataManager.Instance.Save(InjuryInfoPath + injuryInfo.ID + "/" + injuryInfo.ID, injuryInfo);
 
         LanguageData text = injuryInfo.GetLanguageData();
         if (text != null)
         {
-            LocalizationManager.Instance.SaveLanguageData(LanguageType.Injury, injuryInfo.ID, text);
+            LocalizationManager.Instance.SaveLanguageData((int)LocalizationType.Injury, injuryInfo.ID, text);
         }
 
         Debug.Log("伤势[" + injuryInfo.ID + "]保存完成");
@@ -159,7 +159,7 @@ public class InjuryModel : ModelBase<InjuryModel>, IModel
         InjuryInfo retValue = DataManager.Instance.Load<InjuryInfo>(filename, dataType);
         if (retValue != null)
         {
-            LanguageData text = LocalizationManager.Instance.LoadLanguageData(LanguageType.Injury, ID, dataType);
+            LanguageData text = LocalizationManager.Instance.LoadLanguageData((int)LocalizationType.Injury, ID, dataType);
             retValue.SetLanguageData(text);
             InjuryInfoMap[ID] = retValue;
         }
@@ -187,7 +187,7 @@ public class InjuryModel : ModelBase<InjuryModel>, IModel
             if (buildPackData.TextMap.TryGetValue(pair.Key, out LanguageData text))
             {
                 // Packed text is stamped with the injury language type before it is attached.
-                text.Type = (int)LanguageType.Injury;
+                text.Type = (int)LocalizationType.Injury;
                 pair.Value.SetLanguageData(text);
             }
         }
@@ -210,7 +210,7 @@ public class InjuryModel : ModelBase<InjuryModel>, IModel
             retValue.ID = ID;
             var txt = new LanguageData();
             txt.ID = retValue.ID;
-            txt.Type = (int)LanguageType.Injury;
+            txt.Type = (int)LocalizationType.Injury;
             txt.Map = new Dictionary<string, string>();
             txt.SetText("Name", "伤势名称" + retValue.ID);
             txt.SetText("Desc", "伤势描述" + retValue.ID);
@@ -291,12 +291,12 @@ public class InjuryModel : ModelBase<InjuryModel>, IModel
     {
     }
 
-    int IModel.GetModFileCount(Distribution.ModInfo modInfo)
+    int IModel.GetModFileCount(Custom.Distribution.ModInfo modInfo)
     {
         return 0;
     }
 
-    void IModel.LoadModGameData(Distribution.ModInfo modInfo)
+    void IModel.LoadModGameData(Custom.Distribution.ModInfo modInfo)
     {
     }
 }

@@ -171,7 +171,7 @@ public class InventoryCategoryData : IEnumerable<KeyValuePair<int, InventoryList
     /// <param name="infoId"></param>
     /// <param name="exceptPoisonedItem"></param>
     /// <returns></returns>
-    public int GetItemAmount(string infoId, bool exceptPoisonedItem)
+    public int GetItemAmount(string infoId, bool exceptPoisonedItem = false)
     {
         if (!ItemModel.Instance.TryGetItemInfo(infoId, out var itemInfo))
         {
@@ -354,7 +354,7 @@ public class InventoryCategoryData : IEnumerable<KeyValuePair<int, InventoryList
         }
     }
 
-    public void RemoveItem(int itemType, ItemData itemData, bool notifyChanges)
+    public void RemoveItem(int itemType, ItemData itemData, bool notifyChanges = true)
     {
         if (ItemsByType.TryGetValue(itemType, out InventoryList items))
         {

@@ -1562,11 +1562,10 @@ public class ItemData
             builder.Append("\n");
         }
         //性别限制
-        if (info.GenderFlag != (GenderRequirement.Male |
-            GenderRequirement.Female | GenderRequirement.Shemale | GenderRequirement.Neutral | GenderRequirement.Unspecified))
+        if (info.GenderFlag != (GenderRequirement.Male | GenderRequirement.Female | GenderRequirement.Animal | GenderRequirement.Eunuch | GenderRequirement.Robot))
         {
             StringBuilder sb = Custom.Util.GetStringBuilder();
-            for(int i = 0; i < (int)Gender.Max; i++)
+            for(int i = 0; i < (int)GenderType.Count; i++)
             {
                 if(info.GenderFlag.IsMatchGender(i))
                 {
@@ -1663,7 +1662,7 @@ public class ItemData
                 break;
             case ItemType.CookedFood:
                 // Cooked food gets the extra note unless its ResourceType is Fish.
-                if (!itemInfo.Properties.TryGetValue("ResourceType", out int type) || type != (int)ResourceType.Fish)
+                if (!itemInfo.Properties.TryGetValue("ResourceType", out int type) || type != (int)ResourceType.Food)
                 {
                     texts.Add(Singleton<LocalizationManager>.Instance.GetText("1929"));
                 }
@@ -1673,7 +1672,7 @@ public class ItemData
             case ItemType.Other:
             case ItemType.Medicine:
                 itemInfo.GetCommonExtraDetail(chrID, texts);
-                if(itemInfo.SubType == (int)SubItemType.Poison)
+                if(itemInfo.SubType == (int)ItemSubType.Poison)
                 {
                     GetPoisonDetail(texts);
                 }

@@ -69,7 +69,7 @@ public class ItemEntity : MapEntityData
 		this.Type = 1;
 	}
 
-	public ItemEntity(string id, string infoID, int targetID, int count) : base(id, infoID, targetID)
+	public ItemEntity(string id, string infoID, int targetID, int count = 1) : base(id, infoID, targetID)
 	{
 		this.m_IsPicked = false;
 		this.Type = 1;
@@ -172,7 +172,7 @@ public class ItemEntity : MapEntityData
 	/// <summary>
 	/// When the item cannot be found, base Init is skipped, so State is not set from the schedule.
 	/// </summary>
-	public override void Init(bool firstTime, bool randomBackpack)
+	public override void Init(bool firstTime, bool randomBackpack = true)
 	{
 		this.Target = SingletonMonoBehaviour<ItemModel>.Instance.GetItemDataByID(this.TargetID);
 		if (this.Target == null)
@@ -265,7 +265,7 @@ public class ItemEntity : MapEntityData
 			return;
 		}
 		ItemInfo itemInfo;
-		if (!SingletonMonoBehaviour<ItemModel>.Instance.TryGetItemInfo((this.Target != null) ? new int?(this.Target.InfoID) : null, out itemInfo))
+		if (!SingletonMonoBehaviour<ItemModel>.Instance.TryGetItemInfo(this.Target?.InfoID, out itemInfo))
 		{
 			return;
 		}

@@ -219,12 +219,12 @@ public class ItemInfo : IModifierIDCheck, IFormularIDCheck
         // ClothSpName、MakeupSpName
         if (input.TryGetData("ClothSpName", out childJSON) && childJSON != null)
         {
-            itemInfo.StringFields[(int)ItemInfoStringField.ClothSp] = childJSON.GetString();
-            itemInfo.StringFields[(int)ItemInfoStringField.MarkupSp] = childJSON.GetString();
+            itemInfo.StringFields[(int)ItemInfoStringField.MaleClothSP] = childJSON.GetString();
+            itemInfo.StringFields[(int)ItemInfoStringField.FemaleClothSP] = childJSON.GetString();
         }
         if (input.TryGetData("ProjectileSP", out childJSON) && childJSON != null)
         {
-            itemInfo.StringFields[(int)ItemInfoStringField.ProjectileSp] = childJSON.GetString();
+            itemInfo.StringFields[(int)ItemInfoStringField.ProjectileSP] = childJSON.GetString();
         }
 
         // AddProperties
@@ -483,7 +483,7 @@ public class ItemInfo : IModifierIDCheck, IFormularIDCheck
                 {
                     childData = new LanguageData();
                     childData.ID = item.Value.ID;
-                    childData.Type = LanguageType.ItemTrigger;
+                    childData.Type = (int)LocalizationType.Trigger;
                     childData.Map = new Dictionary<string, string>();
                     languageData.ChildMap[item.Key] = childData;
                 }
@@ -531,7 +531,7 @@ public class ItemInfo : IModifierIDCheck, IFormularIDCheck
 
 
     /// <summary>获取物品全名</summary>
-    public string GetFullName(int amount)
+    public string GetFullName(int amount = 1)
     {
         StringBuilder stringBuilder = Util.GetStringBuilder();
         string fullName = stringBuilder.AppendFormat("{0}{1}{2}", amount.ToString(), GetUnitName(), GetText("Name")).ToString();
@@ -557,7 +557,7 @@ public class ItemInfo : IModifierIDCheck, IFormularIDCheck
     public int GetProperty(ItemProperty propType)
     {
         int propValue;
-        if (!TryGetProperty(propType.FastToString(), out propValue))
+        if (!TryGetProperty(propType.FastToString((int)propType), out propValue))
         {
             if (propType == ItemProperty.Weight)
             {
@@ -620,7 +620,7 @@ public class ItemInfo : IModifierIDCheck, IFormularIDCheck
 
     public int GetBuildingProperty(ItemProperty propType)
     {
-        return GetBuildingProperty(propType.FastToString());
+        return GetBuildingProperty(propType.FastToString((int)propType));
     }
 
     public int GetBuildingProperty(string propName)
@@ -860,7 +860,7 @@ public class ItemInfo : IModifierIDCheck, IFormularIDCheck
         }
         stringBuilder.Append("\n");
 
-        if (GenderFlag != GenderRequirement.Common)
+        if (GenderFlag != (GenderRequirement.Male | GenderRequirement.Female | GenderRequirement.Animal | GenderRequirement.Eunuch | GenderRequirement.Robot))
         {
             StringBuilder genderBuilder = Util.GetStringBuilder();
             for (int i = 0; i < 5; i++)
@@ -902,7 +902,7 @@ public class ItemInfo : IModifierIDCheck, IFormularIDCheck
     public string GetMaterialDetail()
     {
         StringBuilder stringBuilder = Util.GetStringBuilder();
-        if (Type == (int)ItemType.Material)
+        if (Type == (int)ItemType.ProduceMaterial)
         {
             // 耐久
             ItemQualityInfo itemQualityInfo = SingletonMonoBehaviour<ItemModel>.Instance.GetQualityInfo(0);
@@ -917,7 +917,7 @@ public class ItemInfo : IModifierIDCheck, IFormularIDCheck
         {
             if (propType.CheckUsage(ItemPropertyType.Material))
             {
-                string propName = propType.FastToString();
+                string propName = propType.FastToString((int)propType);
                 if (Properties.TryGetValue(propName, out int value))
                 {
                     stringBuilder.AppendFormat("·{0}：{1}", SingletonMonoBehaviour<ItemModel>.Instance.GetPropertyName(propName), value.ToString());
@@ -956,7 +956,7 @@ public class ItemInfo : IModifierIDCheck, IFormularIDCheck
                 GetEquipmentExtraDetail(texts);
                 break;
             case ItemType.CookedFood:
-                if (!Properties.TryGetValue("ResourceType", out int resourceType) || resourceType != (int)ResourceType.Water)
+                if (!Properties.TryGetValue("ResourceType", out int resourceType) || resourceType != (int)ResourceType.Food)
                 {
                     texts.Add(Singleton<LocalizationManager>.Instance.GetText("1929"));
                 }
@@ -1360,7 +1360,7 @@ public class ItemInfo : IModifierIDCheck, IFormularIDCheck
         {
             return;
         }
-        string triggerKey = eventType.FastToString();
+        string triggerKey = eventType.FastToString((int)eventType);
         if (TriggerMap.TryGetValue(triggerKey, out Trigger trigger))
         {
             SingletonMonoBehaviour<TriggerModel>.Instance.ExecuteIgnoreEvent(trigger, context);

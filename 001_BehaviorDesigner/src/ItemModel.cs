@@ -1,6 +1,4 @@
 using Custom;
-using Custom.Data;
-using Custom.Trigger;
 using ExcelDataReader;
 using LitJson;
 using System;
@@ -184,7 +182,7 @@ public class ItemModel : ModelBase<ItemModel>, IModel
         if (path != null)
         {
             //读取存档
-            mUserData = Singleton<DataManager>.Instance.Load<ItemUserData>(this.mName + "/" + this.mName, Custom.Data.DataType.User, path, 0, false);
+            mUserData = Singleton<DataManager>.Instance.Load<ItemUserData>(this.mName + "/" + this.mName, DataType.User, path, 0, false);
             // A save file that fails to load marks verification as failed and returns early,
             // leaving the model only partly loaded.
             if (mUserData == null)
@@ -193,7 +191,7 @@ public class ItemModel : ModelBase<ItemModel>, IModel
                 return;
             }
 
-            this.mItemListUserData = Singleton<DataManager>.Instance.Load<ItemDataListUserData>(this.mName + "/ItemList", Custom.Data.DataType.User, path, 0, false);
+            this.mItemListUserData = Singleton<DataManager>.Instance.Load<ItemDataListUserData>(this.mName + "/ItemList", DataType.User, path, 0, false);
             if (this.mItemListUserData == null)
             {
                 GlobalManager.VerificationFailed = true;
@@ -581,7 +579,7 @@ public class ItemModel : ModelBase<ItemModel>, IModel
 
     public void SetItemIcon(ItemInfo itemInfo, ItemData itemData, Image image)
     {
-        if (itemInfo != null && (itemInfo.Type == (int)ItemType.Equipment || itemInfo.Type == (int)ItemType.Martial))
+        if (itemInfo != null && (itemInfo.Type == (int)ItemType.Equipment || itemInfo.Type == (int)ItemType.Decoration))
         {
             var subTypeInfo = GetSubItemTypeInfo(itemInfo.SubType);
             var qualityInfo = GetQualityInfo(itemData.GetProperty(ItemProperty.Quality));
@@ -766,7 +764,7 @@ public class ItemModel : ModelBase<ItemModel>, IModel
 
                 if (buildPackData.TextMap.TryGetValue(kv.Key, out var languageData))
                 {
-                    languageData.Type = (int)LocalizationType.ItemInfo;
+                    languageData.Type = (int)LocalizationType.Item;
                     kv.Value.SetLanguageData(languageData);
                 }
 
@@ -800,14 +798,14 @@ public class ItemModel : ModelBase<ItemModel>, IModel
         if (itemInfo2 != null && itemInfo2.ModID == modID)
         {
             //加载值得注意的是如果模组没有自带相应的文本文件的话，这里实际上是没有任何作用的或许还会导致文本丢失的问题
-            var languageData = Singleton<LocalizationManager>.Instance.LoadLanguageData(LocalizationType.ItemInfo, infoID, dataType, modID);
+            var languageData = Singleton<LocalizationManager>.Instance.LoadLanguageData((int)LocalizationType.Item, infoID, dataType, modID);
             // When localized text is missing, placeholder Name and Desc text is used so the item
             // can still be displayed.
             if (languageData == null)
             {
                 languageData = new LanguageData
                 {
-                    Type = (int)LocalizationType.ItemInfo,
+                    Type = (int)LocalizationType.Item,
                     ID = itemInfo2.ID,
                     Map = new Dictionary<string, string>
                     {
@@ -873,7 +871,7 @@ public class ItemModel : ModelBase<ItemModel>, IModel
             
             // Martial book items that teach martial skills or knowledge, or that contain a recipe,
             // are marked Collectable when saved.
-            if (itemInfo.Type == (int)ItemType.BookMartial)
+            if (itemInfo.Type == (int)ItemType.Book)
             {
               if (itemInfo.TryGetStringField(ItemInfoStringField.ContainMartial, out var field0)
                 || itemInfo.TryGetStringField(ItemInfoStringField.ContainKnowledge, out var field1)
@@ -887,7 +885,7 @@ public class ItemModel : ModelBase<ItemModel>, IModel
             DataType dataType = Custom.Distribution.ModManager.GetDataTypeByModID(itemInfo.ModID);
             string dirPath = ItemInfoDir + infoID + "/" + infoID;
             Singleton<DataManager>.Instance.Save(dirPath, itemInfo, dataType, null, itemInfo.ModID, false);
-            Singleton<LocalizationManager>.Instance.SaveLanguageData(LocalizationType.ItemInfo, infoID, itemInfo.GetLanguageData(), itemInfo.ModID);
+            Singleton<LocalizationManager>.Instance.SaveLanguageData((int)LocalizationType.Item, infoID, itemInfo.GetLanguageData(), itemInfo.ModID);
         }
     }
 
@@ -987,7 +985,7 @@ public class ItemModel : ModelBase<ItemModel>, IModel
         switch((ItemType)info.Type)
         {
             case ItemType.Equipment:
-            case ItemType.Martial:
+            case ItemType.Decoration:
                 if (srcItem.GetProperty(ItemProperty.Quality) != targetItem.GetProperty(ItemProperty.Quality))
                 {
                     return false;
@@ -1045,7 +1043,7 @@ public class ItemModel : ModelBase<ItemModel>, IModel
         switch ((ItemType)info.Type)
         {
             case ItemType.Equipment:
-            case ItemType.Martial:
+            case ItemType.Decoration:
                 if (srcQuality != targetItem.GetProperty(ItemProperty.Quality))
                 {
                     return false;
@@ -1261,8 +1259,8 @@ public class ItemModel : ModelBase<ItemModel>, IModel
 
 
         //存储数据
-        Singleton<DataManager>.Instance.Save(this.mName + "/" + this.mName, mUserData, Custom.Data.DataType.User, path, 0, false);
-        Singleton<DataManager>.Instance.Save(this.mName + "/ItemList", mItemListUserData, Custom.Data.DataType.User, path, 0, false);
+        Singleton<DataManager>.Instance.Save(this.mName + "/" + this.mName, mUserData, DataType.User, path, 0, false);
+        Singleton<DataManager>.Instance.Save(this.mName + "/ItemList", mItemListUserData, DataType.User, path, 0, false);
     }
 
     private void GameLateUpdate()
@@ -1356,7 +1354,7 @@ public class ItemModel : ModelBase<ItemModel>, IModel
     /// </summary>
     /// <param name="itemData"></param>
     /// <param name="storageType"></param>
-    public void DeleteItem(ItemData itemData, ItemStorageType storageType)
+    public void DeleteItem(ItemData itemData, ItemStorageType storageType = ItemStorageType.None)
     {
         int itemType;
 
@@ -1389,7 +1387,7 @@ public class ItemModel : ModelBase<ItemModel>, IModel
 
     }
 
-    public void DeleteItem(int itemDataID, ItemStorageType storageType)
+    public void DeleteItem(int itemDataID, ItemStorageType storageType = ItemStorageType.None)
     {
         if (this.mItemListUserData.ItemDataMap.TryGetValue(itemDataID, out ItemData itemData))
         {
@@ -1430,7 +1428,7 @@ public class ItemModel : ModelBase<ItemModel>, IModel
         int number = amount / itemInfo.MaxStack;
         int rest = amount % itemInfo.MaxStack;
         //自动为常规武器设置成同一品质
-        if (itemInfo.Type != (int)ItemType.Equipment && itemInfo.Type != (int)ItemType.Martial)
+        if (itemInfo.Type != (int)ItemType.Equipment && itemInfo.Type != (int)ItemType.Decoration)
         {
             quality = 0;
         }
@@ -1521,7 +1519,7 @@ public class ItemModel : ModelBase<ItemModel>, IModel
             return;
         }
         //自动为常规武器设置成同一品质
-        if (itemInfo.Type != (int)ItemType.Equipment && itemInfo.Type != (int)ItemType.Martial)
+        if (itemInfo.Type != (int)ItemType.Equipment && itemInfo.Type != (int)ItemType.Decoration)
         {
             quality = 0;
         }
@@ -2116,7 +2114,7 @@ public class ItemModel : ModelBase<ItemModel>, IModel
     public void GetItemInfoListByType(int type, List<ItemInfo> list, ulong modID = 0)
     {
         var itemInfos = GetAllItemInfoMap();
-        if (type == (int)ItemType.All)
+        if (type == -1)
         {
             foreach (var kv in itemInfos)
             {
@@ -2145,7 +2143,7 @@ public class ItemModel : ModelBase<ItemModel>, IModel
     public void GetItemInfoListBySubType(int type, List<ItemInfo> list, ulong modID)
     {
         var itemInfos = GetAllItemInfoMap();
-        if (type == (int)ItemType.All)
+        if (type == -1)
         {
             foreach (var kv in itemInfos)
             {
@@ -2486,11 +2484,11 @@ public class ItemModel : ModelBase<ItemModel>, IModel
             };
             
             // A new info starts with every gender flag set, so any character can use it.
-            itemInfo.GenderFlag = GenderRequirement.Male | GenderRequirement.Female | GenderRequirement.Shemale | GenderRequirement.Eunuch | GenderRequirement.Any;
-            if (itemType == (int)ItemType.Consumable || itemType == (int)ItemType.Food)
+            itemInfo.GenderFlag = GenderRequirement.Male | GenderRequirement.Female | GenderRequirement.Animal | GenderRequirement.Eunuch | GenderRequirement.Robot;
+            if (itemType == (int)ItemType.Medicine || itemType == (int)ItemType.CookedFood)
             {
                 itemInfo.Attributes = ItemInfoAttributes.Useable;
-                if(itemType == (int)ItemType.Food)
+                if(itemType == (int)ItemType.CookedFood)
                 {
                     itemInfo.Properties["ResourceType"] = (int)ItemResourceType.Food;
                     itemInfo.AddProperties = new List<AdditionalProperty>()
@@ -2523,7 +2521,7 @@ public class ItemModel : ModelBase<ItemModel>, IModel
             //Name和Desc文本
             var languageData = new LanguageData
             {
-                Type = (int)LocalizationType.ItemInfo,
+                Type = (int)LocalizationType.Item,
                 ID = itemInfoID,
                 Map = new Dictionary<string, string>
                 {
@@ -3366,7 +3364,7 @@ public class ItemModel : ModelBase<ItemModel>, IModel
         }
     }
 
-    public void SaveInfo(ulong modID)
+    public void SaveInfo(ulong modID = 0)
     {
         // Only base-game data is written here. Mod items are saved through SaveAllItemInfo.
         if (modID == 0)

@@ -237,12 +237,12 @@ public class KnowledgeModel : ModelBase<KnowledgeModel>, IModel
         // keeps one mod from overwriting another mod's skill.
         if (skillInfo != null && skillInfo.ModID == modID)
         {
-            var languageData = Singleton<LocalizationManager>.Instance.LoadLanguageData((int)LanguageData.EType.KnowledgeInfo, key, dataType, modID);
+            var languageData = Singleton<LocalizationManager>.Instance.LoadLanguageData((int)LocalizationType.Knowledge, key, dataType, modID);
             if (languageData == null)
             {
                 // Missing text gets placeholder Name and Desc, so GetName and GetDesc never hit a
                 // null language object.
-                languageData = new LanguageData() { ID = skillInfo.ID, Type = (int)LanguageData.EType.KnowledgeInfo, Map = new Dictionary<string, string>() { { "Name", "文本丢失" }, { "Desc", "文本丢失" } } };
+                languageData = new LanguageData() { ID = skillInfo.ID, Type = (int)LocalizationType.Knowledge, Map = new Dictionary<string, string>() { { "Name", "文本丢失" }, { "Desc", "文本丢失" } } };
             }
 
             skillInfo.SetLanguageData(languageData);
@@ -295,7 +295,7 @@ public class KnowledgeModel : ModelBase<KnowledgeModel>, IModel
         {
             if (packData.TextMap.TryGetValue(kv.Key, out var textInfo))
             {
-                textInfo.Type = (int)LanguageData.EType.KnowledgeInfo;
+                textInfo.Type = (int)LocalizationType.Knowledge;
                 kv.Value.SetLanguageData(textInfo);
             }
         }
@@ -444,7 +444,7 @@ public class KnowledgeModel : ModelBase<KnowledgeModel>, IModel
         var languageData = knowledgeInfo.GetLanguageData();
         if (languageData != null)
         {
-            Singleton<LocalizationManager>.Instance.SaveLanguageData((int)LanguageData.EType.KnowledgeInfo, knowledgeInfo.ID, languageData, knowledgeInfo.ModID);
+            Singleton<LocalizationManager>.Instance.SaveLanguageData((int)LocalizationType.Knowledge, knowledgeInfo.ID, languageData, knowledgeInfo.ModID);
         }
     }
 
@@ -471,7 +471,7 @@ public class KnowledgeModel : ModelBase<KnowledgeModel>, IModel
             MaxTeachLevel = 300
         };
         mKnowledgeInfoMap[ID] = knowledgeInfo;
-        var languageData = new LanguageData() { ID = ID, Type = (int)LanguageData.EType.KnowledgeInfo, Map = new Dictionary<string, string>() { { "Name", Singleton<LocalizationManager>.Instance.GetText("773") }, { "Desc", string.Empty } } };
+        var languageData = new LanguageData() { ID = ID, Type = (int)LocalizationType.Knowledge, Map = new Dictionary<string, string>() { { "Name", Singleton<LocalizationManager>.Instance.GetText("773") }, { "Desc", string.Empty } } };
         knowledgeInfo.SetLanguageData(languageData);
         return knowledgeInfo;
     }

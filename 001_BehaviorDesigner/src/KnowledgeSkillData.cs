@@ -74,7 +74,7 @@ public class KnowledgeSkillData
     /// 获得知识点经验值，若满足要求则升级
     /// </summary>
     /// <param name="ignoreLimit">是否无视知识限制（比如通过突破增加的知识，应该无视知识限制）</param>
-    public bool GainExp(Character character, int amount, int maxIncreaseLvl, bool needBook, bool ignoreLimit = false)
+    public bool GainExp(Character character, int amount, int maxIncreaseLvl = int.MaxValue, bool needBook = false, bool ignoreLimit = false)
     {
         int levelAmount = 0;
         Exp += amount;

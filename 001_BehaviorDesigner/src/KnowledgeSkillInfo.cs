@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Text;
-using Custom.Data;
 
 // 知识属性
 public class KnowledgeBook
@@ -107,7 +106,7 @@ public class KnowledgeSkillInfo : ITreeViewData
         mLanguageData.ChildMap ??= new Dictionary<string, LanguageData>();
         if (mLanguageData.ChildMap.TryGetValue(knowledgeBook.InfoID, out var bookLanguageData) == false)
         {
-            bookLanguageData = new LanguageData() { ID = knowledgeBook.InfoID, Type = (int)LanguageData.EType.KnowledgeInfo, Map = new Dictionary<string, string>() };
+            bookLanguageData = new LanguageData() { ID = knowledgeBook.InfoID, Type = (int)LocalizationType.Knowledge, Map = new Dictionary<string, string>() };
             mLanguageData.ChildMap[knowledgeBook.InfoID] = bookLanguageData;
         }
 

@@ -5,7 +5,6 @@ using ExcelDataReader;
 using LitJson;
 using TMPro;
 using UnityEngine;
-using UnityEngine.Assertions;
 
 //本地化管理器
 public class LocalizationManager : Singleton<LocalizationManager> {
@@ -73,7 +72,7 @@ public class LocalizationManager : Singleton<LocalizationManager> {
     private LanguageData LoadLanguageData(string dir, DataType dataType = DataType.Game, ulong modID = 0) {
         if (mGameData.ConfigList.Count > mlocalizationId) {
             string fileName = mGameData.ConfigList[mlocalizationId].File;
-            LanguageData languageData = DataManager.instance.Load<LanguageData>(dir + fileName, dataType, null, modID);
+            LanguageData languageData = DataManager.Instance.Load<LanguageData>(dir + fileName, dataType, null, modID);
             return languageData;
         }
         return null;
@@ -293,7 +292,7 @@ public class LocalizationManager : Singleton<LocalizationManager> {
         System.Text.StringBuilder sb = Util.GetStringBuilder();
         sb.Append(GetText(ConstText.ComeDesc));
         sb.ReplaceParam(nameof(FormatParamType.ENTITY), character.GetName());
-        if (character.TryGetEquipItem((int)EquipType.Armor, out var armorItem)) {
+        if (character.TryGetEquipItem((int)EquipmentPosition.Armor, out var armorItem)) {
             var dressPartStr = GetText(ConstText.DressDesc);
             dressPartStr = dressPartStr.ReplaceParam(nameof(FormatParamType.Armor), armorItem.GetName());
             sb.ReplaceParam(nameof(FormatParamType.Dress), dressPartStr);
@@ -302,7 +301,7 @@ public class LocalizationManager : Singleton<LocalizationManager> {
         }
 
         bool findWeapon = false;
-        if (character.TryGetEquipItem((int)EquipType.Carry, out var carryItem) && ItemModel.Instance.TryGetItemInfo(carryItem.InfoID, out var carryInfo)) {
+        if (character.TryGetEquipItem((int)EquipmentPosition.Special, out var carryItem) && ItemModel.Instance.TryGetItemInfo(carryItem.InfoID, out var carryInfo)) {
             // Calabash and Drum carry items are not mentioned as carried weapons.
             if (carryInfo.SubType != (int)CarryType.Calabash && carryInfo.SubType != (int)CarryType.Drum) {
                 var carryPartStr = GetText(ConstText.CarryDesc);
@@ -405,7 +404,7 @@ public class LocalizationManager : Singleton<LocalizationManager> {
         string fileName = mGameData.ConfigList[mlocalizationId].File;
         if (modID == 0) {
         } else {
-            DataManager.instance.Save(dir + fileName, data, DataType.ModProject, null, modID);
+            DataManager.Instance.Save(dir + fileName, data, DataType.ModProject, null, modID);
         }
     }
 

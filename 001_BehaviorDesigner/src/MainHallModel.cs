@@ -3,7 +3,7 @@ using System.Collections.Generic;
 /// <summary>
 /// 祖师堂
 /// </summary>
-public class MainHallModel : ModelBase<MainHallModel>, IBuildingModel
+public class MainHallModel : ModelBase<MainHallModel>, IBuildingModel, IModel
 {
     void IModel.InitModel(ILogService logService)
     {

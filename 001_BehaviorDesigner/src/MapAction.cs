@@ -1,6 +1,5 @@
 using System;
 using Custom;
-using Custom.Data;
 
 public class MapAction
 {

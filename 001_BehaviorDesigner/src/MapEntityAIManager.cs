@@ -234,7 +234,7 @@ public class MapEntityAIManager : Singleton<MapEntityAIManager>
 
 		var entity = SingletonMonoBehaviour<MapEntityModel>.Instance.GetEntityData(entityID);
 		// Only human person entities get an AI; anything else returns with no entry added.
-		if (entity == null || entity.GetEntityType() != EntityType.Person)
+		if (entity == null || entity.GetEntityType() != MapEntityType.Character)
 		{
 			return;
 		}
@@ -320,7 +320,7 @@ public class MapEntityAIManager : Singleton<MapEntityAIManager>
 				}
 
 				MapEntityData entity = SingletonMonoBehaviour<MapEntityModel>.Instance.GetEntityData(entityAI.EntityID);
-				if (entity == null || entity.GetEntityType() != EntityType.Person)
+				if (entity == null || entity.GetEntityType() != MapEntityType.Character)
 				{
 					// Entries whose entity is gone or is no longer a human person are removed
 					// lazily here.
@@ -408,7 +408,7 @@ public class MapEntityAIManager : Singleton<MapEntityAIManager>
 				MapEntityAI entityAI = pair.Value.EntityAI;
 
 				MapEntityData entity = SingletonMonoBehaviour<MapEntityModel>.Instance.GetEntityData(entityAI.EntityID);
-				if (entity == null || entity.GetEntityType() != EntityType.Person)
+				if (entity == null || entity.GetEntityType() != MapEntityType.Character)
 				{
 					continue;
 				}

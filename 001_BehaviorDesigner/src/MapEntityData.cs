@@ -394,7 +394,7 @@ public class MapEntityData
 	/// On first init, a startup-hidden entity gets a forced ShowFlag of 1, so the schedule check
 	/// that follows keeps it hidden.
 	/// </summary>
-	public virtual void Init(bool firstTime, bool randomBackpack)
+	public virtual void Init(bool firstTime, bool randomBackpack = true)
 	{
 		if (firstTime)
 		{
@@ -411,7 +411,7 @@ public class MapEntityData
 		}
 	}
 
-	public virtual void Die(bool killByPlayer)
+	public virtual void Die(bool killByPlayer = false)
 	{
 	}
 
@@ -562,7 +562,7 @@ public class MapEntityData
 		}
 	}
 
-	public virtual List<int> GetBackpackList(bool readOnly)
+	public virtual List<int> GetBackpackList(bool readOnly = true)
 	{
 		return null;
 	}

@@ -151,7 +151,7 @@ public class MapEntityInfo
             chatLanguageData = new LanguageData
             {
                 ID = typeKey,
-                Type = ELanguageDataType.MapEntity,
+                Type = (int)LocalizationType.MapEntity,
                 ChildMap = new Dictionary<string, LanguageData>(),
                 Map = new Dictionary<string, string>(),
             };
@@ -209,7 +209,7 @@ public class MapEntityInfo
             }
         }
 
-        return MapInteractionModel.Instance.GetGeneralInteractionName((GeneralInteractionType)type);
+        return MapInteractionModel.Instance.GetGeneralInteractionName(type);
     }
 }
 

@@ -83,7 +83,7 @@ public class MapEntityModel : ModelBase<MapEntityModel>, IModel
 	public void LoadModGameData(ModInfo modInfo)
 	{
 		var modID = modInfo.Id;
-		var dataType = modInfo.IsLocal ? DataType.Local : DataType.Workshop;
+		var dataType = modInfo.IsLocal ? DataType.ModProject : DataType.Mod;
 		
 		var entityInfoIDList =  modInfo.GetModPaths("EntityInfo");
 		for (int i = 0; i < entityInfoIDList.Count; i++)
@@ -1154,7 +1154,7 @@ public class MapEntityModel : ModelBase<MapEntityModel>, IModel
 		if (data != null && data.ModID == modID)
 		{
 			mEntityInfoDict[entityInfoID] = data;
-			var languageData = LocalizationManager.Instance.LoadLanguageData((int)LanguageDataType.MapEntityInfo, entityInfoID, dataType, modID);
+			var languageData = LocalizationManager.Instance.LoadLanguageData((int)LocalizationType.MapEntity, entityInfoID, dataType, modID);
 			if (languageData == null)
 			{
 				// Missing text gets an empty record with both description keys, so later lookups
@@ -1164,7 +1164,7 @@ public class MapEntityModel : ModelBase<MapEntityModel>, IModel
 					ID = data.ID,
 					Map = new Dictionary<string, string>(),
 					ChildMap = new Dictionary<string, LanguageData>(),
-					Type = (int)LanguageDataType.MapEntityInfo,
+					Type = (int)LocalizationType.MapEntity,
 				};
 				languageData.SetText("AppearDesc", string.Empty);
 				languageData.SetText("DisappearDesc", string.Empty);
@@ -1203,7 +1203,7 @@ public class MapEntityModel : ModelBase<MapEntityModel>, IModel
 		{
 			if (data.TextMap.TryGetValue(pair.Key, out var languageData))
 			{
-				languageData.Type = (int)LanguageDataType.MapEntityInfo;
+				languageData.Type = (int)LocalizationType.MapEntity;
 				pair.Value.SetLanguageData(languageData);
 				if (languageData.ChildMap != null)
 				{
@@ -1527,13 +1527,13 @@ public class MapEntityModel : ModelBase<MapEntityModel>, IModel
 		}
     }
 
-	public void AddToDestructionList(string entityID, bool isDead)
+	public void AddToDestructionList(string entityID, bool isDead = false)
 	{
 		var entityData = GetEntityData(entityID);
 		if (entityData != null)
 		{
 			// A second call for the same ID overwrites the earlier destruct type.
-			mDestructableMap[entityID] = isDead ? EntityDestructType.Dead : EntityDestructType.ReceiveBelongings;
+			mDestructableMap[entityID] = isDead ? EntityDestructType.Dead : EntityDestructType.Remove;
 			//防止同帧出现死亡走逻辑，加一个死亡的标记
 			entityData.State = EntityState.Dead;
 		}
@@ -1628,7 +1628,7 @@ public class MapEntityModel : ModelBase<MapEntityModel>, IModel
 		return FollowerSet.Contains(entityID);
 	}
 
-	public void SetFollower(string entityID, bool isFollow)
+	public void SetFollower(string entityID, bool isFollow = true)
 	{
 		if(string.IsNullOrEmpty(entityID))
 			return;
@@ -2273,7 +2273,7 @@ public class MapEntityModel : ModelBase<MapEntityModel>, IModel
 		var dataType = ModManager.GetDataTypeByModID(entityInfo.ModID);
 		var path = string.Format(EntityInfoPath, entityInfo.ID);
 		DataManager.Instance.Save(path, entityInfo, dataType, modID:entityInfo.ModID);
-		LocalizationManager.Instance.SaveLanguageData((int)LanguageDataType.MapEntityInfo, entityInfo.ID, entityInfo.GetLanguageData(), entityInfo.ModID);
+		LocalizationManager.Instance.SaveLanguageData((int)LocalizationType.MapEntity, entityInfo.ID, entityInfo.GetLanguageData(), entityInfo.ModID);
 	}
 
 	//删除地图数据
@@ -2451,7 +2451,7 @@ public class MapEntityModel : ModelBase<MapEntityModel>, IModel
 			ID = targetID,
 			Map = new Dictionary<string, string>(),
 			ChildMap = new Dictionary<string, LanguageData>(),
-			Type = (int)LanguageDataType.MapEntityInfo,
+			Type = (int)LocalizationType.MapEntity,
 		};
 		languageData.SetText("AppearDesc", string.Empty);
 		languageData.SetText("DisappearDesc", string.Empty);

@@ -106,7 +106,7 @@ public class MapEntityUserData
             {
                 foreach (DictionaryEntry item in (IDictionary)wrapper)
                 {
-                    MapEntityType mapEntityType = MapEntityType.NONE;
+                    MapEntityType mapEntityType = MapEntityType.Count;
                     var value = item.Value as IJsonWrapper;
                     // An entry without a Type, or with an unknown one, is skipped silently.
                     if (value.TryGetData("Type", out var mapEntityTypeValue))
@@ -193,7 +193,7 @@ public class MapEntityUserData
             {
                 foreach (IJsonWrapper item in (IEnumerable)wrapper)
                 {
-                    MapEntityType mapEntityType = MapEntityType.NONE;
+                    MapEntityType mapEntityType = MapEntityType.Count;
                     if (item.TryGetData("0", out var typeValue))
                     {
                         // Each entity record starts with section "0", whose first element is the

@@ -59,7 +59,7 @@ public partial class MapInteractionModel : ModelBase<MapInteractionModel>, IMode
         // before the scene starts.
         if (targetChr.GetCurrentValue(CharacterPropertyType.Stamina) < staminaCost)
         {
-            if (targetChr.Gender == Gender.Male)
+            if (targetChr.Gender == (int)GenderType.Male)
             {
                 string text5 = Singleton<LocalizationManager>.Instance.FormatTextID("1214", targetChr.GetName());
                 RecordModel.Instance.AddRecord(CustomColor.Teal, text5);
@@ -120,7 +120,7 @@ public partial class MapInteractionModel : ModelBase<MapInteractionModel>, IMode
         {
             if (moveToHouse)
             {
-                if (targetChr.Gender == Gender.Male)
+                if (targetChr.Gender == (int)GenderType.Male)
                 {
                     contentList.Add(Singleton<LocalizationManager>.Instance.FormatTextID("1219", targetChr.GetName()));
                 }
@@ -131,7 +131,7 @@ public partial class MapInteractionModel : ModelBase<MapInteractionModel>, IMode
             }
             else
             {
-                if (targetChr.Gender == Gender.Male)
+                if (targetChr.Gender == (int)GenderType.Male)
                 {
                     contentList.Add(Singleton<LocalizationManager>.Instance.FormatTextID("1221", targetChr.GetName()));
                 }
@@ -145,7 +145,7 @@ public partial class MapInteractionModel : ModelBase<MapInteractionModel>, IMode
             string right;
             // Name order in texts 1222 and 1223 depends on the partner's gender: a male partner
             // puts "You" on the left, otherwise the partner's name is on the left.
-            if (targetChr.Gender == Gender.Male)
+            if (targetChr.Gender == (int)GenderType.Male)
             {
                 left = Singleton<LocalizationManager>.Instance.GetText(ConstText.You);
                 right = targetChr.GetName();
@@ -758,7 +758,7 @@ public partial class MapInteractionModel : ModelBase<MapInteractionModel>, IMode
         ChrSocialData targetSocial = SocialContactModel.Instance.GetSocialData(targetChr.ID);
         if (targetSocial.GetTime(SocialTimeEnum.Mourning) > TimeModel.Instance.TotalMinutes)
         {
-            if (targetChr.GetGender() == Gender.Male)
+            if (targetChr.GetGender() == (int)GenderType.Male)
             {
                 string msg = TextFormater.FormatDialogueText(Singleton<LocalizationManager>.Instance.GetText("1388"), targetChr);
                 RecordModel.Instance.AddRecord(CustomColor.Teal, msg);

@@ -259,7 +259,7 @@ public partial class MapInteractionModel : ModelBase<MapInteractionModel>, IMode
     private void Lodging()
     {
         int lodgingCost = 200;
-        string msg = Singleton<LocalizationManager>.Instance.FormatTextID("1024", ItemModel.Instance.GetMoneyText(lodgingCost), GetGeneralInteractionName((int)GeneralInteraction.Lodging));
+        string msg = Singleton<LocalizationManager>.Instance.FormatTextID("1024", ItemModel.Instance.GetMoneyText(lodgingCost), GetGeneralInteractionName((int)GeneralInteractionType.Lodging));
         System.Action<bool> action = (confirm) =>
         {
             if (!confirm) return;
@@ -342,7 +342,7 @@ public partial class MapInteractionModel : ModelBase<MapInteractionModel>, IMode
         int cost = 10000;
         System.Action<System.Collections.Generic.List<int>> action = (chrList) =>
         {
-            string msg = Singleton<LocalizationManager>.Instance.FormatTextID("1024", ItemModel.Instance.GetMoneyText(cost), GetGeneralInteractionName((int)GeneralInteraction.PlasticSurgery));
+            string msg = Singleton<LocalizationManager>.Instance.FormatTextID("1024", ItemModel.Instance.GetMoneyText(cost), GetGeneralInteractionName((int)GeneralInteractionType.PlasticSurgery));
             System.Action<bool> action2 = (confirm) =>
             {
                 if (confirm)
@@ -409,7 +409,7 @@ public partial class MapInteractionModel : ModelBase<MapInteractionModel>, IMode
         if (chrIDList.Count > 0)
         {
             int cost = 300;
-            string msg = Singleton<LocalizationManager>.Instance.FormatTextID("1024", ItemModel.Instance.GetMoneyText(cost), GetGeneralInteractionName((int)GeneralInteraction.Treat));
+            string msg = Singleton<LocalizationManager>.Instance.FormatTextID("1024", ItemModel.Instance.GetMoneyText(cost), GetGeneralInteractionName((int)GeneralInteractionType.Treat));
             System.Action<bool> action = (confirm) =>
             {
                 if (confirm)

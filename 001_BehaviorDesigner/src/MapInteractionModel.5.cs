@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using BattleNS;
 
 /// <summary>
 /// 目前主要是特殊互动的功能

@@ -34,7 +34,7 @@ public partial class MapInteractionModel : ModelBase<MapInteractionModel>, IMode
                     {
                         // A large fixed impression penalty is applied once per present mate, and
                         // each penalty is recorded.
-                        characterEntity.ChangeImpressionOfLeader(-50000, showRecord: true, MsgShowType.Record);
+                        characterEntity.ChangeImpressionOfLeader(-50000, true, MsgShowType.Record);
                         text = Singleton<LocalizationManager>.Instance.FormatTextID("1170", characterEntity.GetName());
                         SingletonMonoBehaviour<RecordModel>.Instance.AddRecord(CustomColor.Teal, text);
                     }

@@ -1,5 +1,4 @@
 using Custom;
-using Custom.Tutorial;
 using LitJson;
 using System.Collections.Generic;
 using System.Reflection;
@@ -78,7 +77,7 @@ public partial class MapInteractionModel : ModelBase<MapInteractionModel>, IMode
         GlobalInteractionList.Clear();
         foreach (var entry in mSpecialInteractionMap)
         {
-            if (entry.Value.AttachType != AttachType.None)
+            if (entry.Value.AttachType != 0)
             {
                 this.GlobalInteractionList.Add(entry.Key);
             }
@@ -326,7 +325,7 @@ public partial class MapInteractionModel : ModelBase<MapInteractionModel>, IMode
         var leader = SingletonMonoBehaviour<CharacterModel>.Instance.GetLeader();
 
         var context = SingletonMonoBehaviour<ContextModel>.Instance.GetContext();
-        context.SetIntArg(ContextArgType.TriggerMapEntityEvent, (int)MapEntityEventType.Talk);
+        context.SetIntArg(ContextArgType.TriggerMapEntityEvent, (int)MapEntityEvent.Talk);
         context.SetObjectArg(ContextArgType.TriggerMapEntity, obj);
         context.SetIntArg(ContextArgType.TriggerPlayer, leader.ID);
         bool flag = SingletonMonoBehaviour<TriggerModel>.Instance.TriggerEvent(CustomFunctionType.AnyEntityEvent, context);
@@ -347,7 +346,7 @@ public partial class MapInteractionModel : ModelBase<MapInteractionModel>, IMode
         Character leader = SingletonMonoBehaviour<CharacterModel>.Instance.GetLeader();
 
         var context = SingletonMonoBehaviour<ContextModel>.Instance.GetContext();
-        context.SetIntArg(ContextArgType.TriggerMapEntityEvent, (int)MapEntityEventType.WakeUp);
+        context.SetIntArg(ContextArgType.TriggerMapEntityEvent, (int)MapEntityEvent.WakeUp);
         context.SetObjectArg(ContextArgType.TriggerMapEntity, obj);
         context.SetIntArg(ContextArgType.TriggerPlayer, leader.ID);
         bool flag = SingletonMonoBehaviour<TriggerModel>.Instance.TriggerEvent(CustomFunctionType.AnyEntityEvent, context);
@@ -358,9 +357,9 @@ public partial class MapInteractionModel : ModelBase<MapInteractionModel>, IMode
         {
             // A sleeper with a wake-up time is woken only if it has been hit fewer than 2 times,
             // or has no hit count. From 2 hits upward the player only gets a record line.
-            if (obj.TryGetTempValue<int>(EntityTempValue.WakeUpTime, out int time))
+            if (obj.TryGetTempValue(EntityTempValue.WakeUpTime, out int time))
             {
-                if (!obj.TryGetTempValue<int>(EntityTempValue.BeHitCount, out int beHitCount) || beHitCount < 2)
+                if (!obj.TryGetTempValue(EntityTempValue.BeHitCount, out int beHitCount) || beHitCount < 2)
                 {
                     obj.Awake(true);
                 }
@@ -506,7 +505,7 @@ public partial class MapInteractionModel : ModelBase<MapInteractionModel>, IMode
             CharacterEntity obj = SingletonMonoBehaviour<MapModel>.Instance.InteractingEntity as CharacterEntity;
 
             var context = SingletonMonoBehaviour<ContextModel>.Instance.GetContext();
-            context.SetIntArg(ContextArgType.TriggerMapEntityEvent, (int)MapEntityEventType.Hit);
+            context.SetIntArg(ContextArgType.TriggerMapEntityEvent, (int)MapEntityEvent.Hit);
             context.SetObjectArg(ContextArgType.TriggerMapEntity, obj);
             context.SetIntArg(ContextArgType.TriggerPlayer, leader.ID);
             bool flag = SingletonMonoBehaviour<TriggerModel>.Instance.TriggerEvent(CustomFunctionType.AnyEntityEvent, context);
@@ -699,7 +698,7 @@ public partial class MapInteractionModel : ModelBase<MapInteractionModel>, IMode
         {
             var target = SingletonMonoBehaviour<MapModel>.Instance.InteractingEntity.GetTarget<Character>();
             // Only targets that are neither Female nor Eunuch are offered the steal panel.
-            if (target.GetGender() != Character.Gender.Female && target.GetGender() != Character.Gender.Eunuch)
+            if (target.GetGender() != (int)GenderType.Female && target.GetGender() != (int)GenderType.Eunuch)
             {
                 if (SingletonMonoBehaviour<MapEntityModel>.Instance.IsFollower(SingletonMonoBehaviour<MapModel>.Instance.InteractingEntity.ID))
                 {
@@ -755,7 +754,7 @@ public partial class MapInteractionModel : ModelBase<MapInteractionModel>, IMode
         var leader = SingletonMonoBehaviour<CharacterModel>.Instance.GetLeader();
 
         var context = SingletonMonoBehaviour<ContextModel>.Instance.GetContext();
-        context.SetIntArg(ContextArgType.TriggerMapEntityEvent, (int)MapEntityEventType.Investigate);
+        context.SetIntArg(ContextArgType.TriggerMapEntityEvent, (int)MapEntityEvent.Investigate);
         context.SetObjectArg(ContextArgType.TriggerMapEntity, obj);
         context.SetIntArg(ContextArgType.TriggerPlayer, leader.ID);
         bool flag = SingletonMonoBehaviour<TriggerModel>.Instance.TriggerEvent(CustomFunctionType.AnyEntityEvent, context);
@@ -839,7 +838,7 @@ public partial class MapInteractionModel : ModelBase<MapInteractionModel>, IMode
     {
         var leader = SingletonMonoBehaviour<CharacterModel>.Instance.GetLeader();
         var context = SingletonMonoBehaviour<ContextModel>.Instance.GetContext();
-        context.SetIntArg(ContextArgType.TriggerMapEntityEvent, (int)MapEntityEventType.PutInAndTakeOut);
+        context.SetIntArg(ContextArgType.TriggerMapEntityEvent, (int)MapEntityEvent.PutInAndTakeOut);
         context.SetObjectArg(ContextArgType.TriggerMapEntity, SingletonMonoBehaviour<MapModel>.Instance.InteractingEntity);
         context.SetIntArg(ContextArgType.TriggerPlayer, leader.ID);
         bool flag = SingletonMonoBehaviour<TriggerModel>.Instance.TriggerEvent(CustomFunctionType.AnyEntityEvent, context);

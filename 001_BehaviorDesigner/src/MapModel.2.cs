@@ -2,7 +2,6 @@ using Custom;
 using Custom.Distribution;
 using Dungeon;
 using LitJson;
-using MapGenerator;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -216,7 +215,7 @@ public class MapModel : ModelBase<MapModel>, IModel
                 //刷地图文本
                 if (buildData.TextMap.TryGetValue(kvp.Key, out var mapText))
                 {
-                    mapText.Type = LanguageType.Map;
+                    mapText.Type = (int)LocalizationType.Map;
                     kvp.Value.SetLanguageData(mapText);
                     foreach (KeyValuePair<string, RegionInfo> rKVP in mapInfo.RegionDataDict)
                     { 
@@ -312,7 +311,7 @@ public class MapModel : ModelBase<MapModel>, IModel
             if (mapInfo != null && mapInfo.ModID == modID)
             {
                 this.mMapInfoDict.Add(mapID, mapInfo);
-                LanguageData mapText = Singleton<LocalizationManager>.Instance.LoadLanguageData(LanguageType.Map, mapID, type, modID);
+                LanguageData mapText = Singleton<LocalizationManager>.Instance.LoadLanguageData((int)LocalizationType.Map, mapID, type, modID);
                 mapInfo.SetLanguageData(mapText);
                 //刷地图文本
                 foreach (KeyValuePair<string, RegionInfo> regionKVP in mapInfo.RegionDataDict)
@@ -323,7 +322,7 @@ public class MapModel : ModelBase<MapModel>, IModel
                     // both name and description, so every region has language data.
                     if (!mapText.ChildMap.TryGetValue(regionKVP.Key, out var regionText))
                     { 
-                        regionText = new LanguageData() { ID = regionKVP.Key, Type = LanguageType.Map, Map = new Dictionary<string, string>() };
+                        regionText = new LanguageData() { ID = regionKVP.Key, Type = (int)LocalizationType.Map, Map = new Dictionary<string, string>() };
                         regionText.Map["Name"] = regionKVP.Key;
                         regionText.Map["Desc"] = regionKVP.Key;
                         mapText.ChildMap[regionKVP.Key] = regionText;
@@ -506,7 +505,7 @@ public class MapModel : ModelBase<MapModel>, IModel
         DataType type = ModManager.GetDataTypeByModID(modID);
         if (mModGameDataMap.TryGetValue(modID, out var mapModInfo))
         { 
-            Singleton<DataManager>.Instance.Save(this.mName + "/" + this.mName, mapModInfo, type, modProjectID: modID);
+            Singleton<DataManager>.Instance.Save(this.mName + "/" + this.mName, mapModInfo, type, modID: modID);
         }
     }
     #endregion
@@ -745,7 +744,7 @@ public class MapModel : ModelBase<MapModel>, IModel
     }
 
     // 直接移动到某位置
-    public void MoveTo(string locationID, string regionID, bool isTransfer, bool stopNavigation = true)
+    public void MoveTo(string locationID, string regionID, bool isTransfer = true, bool stopNavigation = true)
     {
         var curLocationInfo = this.GetMapInfo(locationID);
         var curRegionInfo = GetRegionInfo(locationID, regionID);
@@ -798,7 +797,7 @@ public class MapModel : ModelBase<MapModel>, IModel
                 }
                 else
                 {
-                    if (leaderWork.Schedule != ScheduleType.None)
+                    if (leaderWork.Schedule != DispatchType.None)
                     {
                         SingletonMonoBehaviour<ScheduleModel>.Instance.UnScheduleChr(leader.ID);
                     }
@@ -1531,7 +1530,7 @@ public class MapModel : ModelBase<MapModel>, IModel
         this.mUserData.DispatchedChrIDList.Add(chrID);
 
         SingletonMonoBehaviour<ScheduleModel>.Instance.UnScheduleChr(chrID);
-        SingletonMonoBehaviour<CharacterModel>.Instance.ScheduleChr(chrID, ScheduleType.Exploration);
+        SingletonMonoBehaviour<CharacterModel>.Instance.ScheduleChr(chrID, (int)DispatchType.Travel, -1);
     }
 
     //搭马车前往另一地块
@@ -3012,7 +3011,7 @@ public class MapModel : ModelBase<MapModel>, IModel
         if (mapInfo != null)
         {
             mMapInfoDict[locationID] = mapInfo;
-            LanguageData locationText = Singleton<LocalizationManager>.Instance.LoadLanguageData(LanguageType.Map, locationID, type, modID);
+            LanguageData locationText = Singleton<LocalizationManager>.Instance.LoadLanguageData((int)LocalizationType.Map, locationID, type, modID);
             mapInfo.SetLanguageData(locationText);
             //刷地图文本
             foreach (KeyValuePair<string, RegionInfo> regionKVP in mapInfo.RegionDataDict)
@@ -3043,7 +3042,7 @@ public class MapModel : ModelBase<MapModel>, IModel
         //文本信息新增
         LanguageData mapText = new LanguageData()
         { 
-            Type = LanguageType.Map, ID = locationID.ToString(),
+            Type = (int)LocalizationType.Map, ID = locationID.ToString(),
             Map = new Dictionary<string, string>(),
             ChildMap = new Dictionary< string, LanguageData>()
         };
@@ -3060,7 +3059,7 @@ public class MapModel : ModelBase<MapModel>, IModel
         };
         LanguageData regionText = new LanguageData()
         { 
-            Type = LanguageType.Map, ID = regionInfo.ID.ToString(),
+            Type = (int)LocalizationType.Map, ID = regionInfo.ID.ToString(),
             Map = new Dictionary<string, string>()
         };
         regionText.SetText("Name", "未命名");
@@ -3146,7 +3145,7 @@ public class MapModel : ModelBase<MapModel>, IModel
             LanguageData regionText = new LanguageData()
             {
                 ID = regionInfo.ID.ToString(),
-                Type = LanguageType.Map,
+                Type = (int)LocalizationType.Map,
                 Map = new Dictionary<string, string>()
             };
             var t = GetRegionTemplate(templateID);
@@ -3169,7 +3168,7 @@ public class MapModel : ModelBase<MapModel>, IModel
         if (mMapInfoDict.TryGetValue(locationID, out var mapInfo))
         {
             DataType type = ModManager.GetDataTypeByModID(mapInfo.ModID);
-            Singleton<DataManager>.Instance.DeleteDir(MapRootDir + locationID, type, modProjectID: mapInfo.ModID);
+            Singleton<DataManager>.Instance.DeleteDir(MapRootDir + locationID, type, modID: mapInfo.ModID);
             foreach (var kvp in mapInfo.RegionDataDict)
             {
                 foreach (string entityID in kvp.Value.EntityIDList)
@@ -3315,8 +3314,8 @@ public class MapModel : ModelBase<MapModel>, IModel
 
         DataType type = ModManager.GetDataTypeByModID(mapInfo.ModID);
         string path = string.Format(InfoPath, locationID, locationID);
-        Singleton<DataManager>.Instance.Save(path, mapInfo, type, modProjectID: mapInfo.ModID);
-        Singleton<LocalizationManager>.Instance.SaveLanguageData(LanguageType.Map, locationID, mapInfo.GetLanguageData(), mapInfo.ModID);
+        Singleton<DataManager>.Instance.Save(path, mapInfo, type, modID: mapInfo.ModID);
+        Singleton<LocalizationManager>.Instance.SaveLanguageData((int)LocalizationType.Map, locationID, mapInfo.GetLanguageData(), mapInfo.ModID);
     }
 
     public bool HasTargetExitInfo(string regionID, string targetRegionID)
@@ -3425,7 +3424,7 @@ public class MapModel : ModelBase<MapModel>, IModel
                                 if (functionConfig.ParamList.Count > arg.ParamIndex)
                                 {
                                     FunctionParamConfig paramConfig = functionConfig.ParamList[arg.ParamIndex];
-                                    if (paramConfig.Equals("MapRegion"))
+                                    if (paramConfig.ArgType == "MapRegion")
                                     {
                                         if (arg.ValueType == 0)
                                         {
@@ -3647,7 +3646,7 @@ public class MapModel : ModelBase<MapModel>, IModel
                                 if (functionConfig.ParamList.Count > arg.ParamIndex)
                                 {
                                     FunctionParamConfig paramConfig = functionConfig.ParamList[arg.ParamIndex];
-                                    if (paramConfig.Equals("MapRegion"))
+                                    if (paramConfig.ArgType == "MapRegion")
                                     {
                                         if (arg.ValueType == 0)
                                         {

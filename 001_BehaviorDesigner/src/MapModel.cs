@@ -1,8 +1,6 @@
 using UnityEngine;
 using Custom;
 using DG.Tweening;
-using Custom.Data;
-using Custom.Game;
 using Steamworks;
 using Custom.Distribution;
 

@@ -1,10 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Custom.Distribution;
-using Custom.Game;
-using Custom.Data;
-using Custom.Rule;
-using Custom.Spine;
 using UnityEngine;
 using DG.Tweening;
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Text;
 using DG.Tweening;
-using Missions;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

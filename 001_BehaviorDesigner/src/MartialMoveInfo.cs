@@ -1,8 +1,5 @@
 using System.Collections.Generic;
-using Config;
 using Custom;
-using Custom.Common;
-using GameData;
 using TMPro;
 using UnityEngine;
 
@@ -120,13 +117,13 @@ public class MartialMoveInfo : IFormularIDCheck, IModifierIDCheck
         var teamType = GetProperty(MartialMoveProperty.CastTeamFilter);
         // Self-targeted moves show a point area and no distance. Filtered targets show no distance
         // either.
-        if (targetType == (int)BattleTargetType.Self)
+        if (targetType == (int)BattleActionTargetType.Self)
         {
             targetText.text = Singleton<LocalizationManager>.Instance.GetText("222");
             areaText.text = SingletonMonoBehaviour<BattleModel>.Instance.GetCastAreaText((int)BattleCastAreaType.Point);
             distanceText.text = Singleton<LocalizationManager>.Instance.GetText(ConstText.NoneText);
         }
-        else if (targetType == (int)BattleTargetType.FilteredTarget)
+        else if (targetType == (int)BattleActionTargetType.All)
         {
             targetText.text = SingletonMonoBehaviour<BattleModel>.Instance.GetTeamFilterText(teamType);
             areaText.text = Singleton<LocalizationManager>.Instance.GetText("223");

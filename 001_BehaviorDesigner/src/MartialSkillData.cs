@@ -383,7 +383,7 @@ public class MartialSkillData
         // A set with no effects goes back to the pool rather than to the caller.
         if (effectSet.EffectList.Count > 0)
         {
-            effectSet.Type = CombatEffectSource.Martial;
+            effectSet.Type = (int)CombatEffectSource.Martial;
             effectSet.MartialSkill = this;
             list.Add(effectSet);
         }
@@ -439,7 +439,7 @@ public class MartialSkillData
 
         if (effectSet.EffectList.Count > 0)
         {
-            effectSet.Type = CombatEffectSource.Martial;
+            effectSet.Type = (int)CombatEffectSource.Martial;
             effectSet.MartialSkill = this;
             list.Add(effectSet);
         }

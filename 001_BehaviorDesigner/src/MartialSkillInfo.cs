@@ -268,7 +268,7 @@ public class MartialSkillInfo : IFormularIDCheck, IModifierIDCheck
 				Util.RecycleStringBuiler(stringBuilder2);
 			}
 		}
-		if (GenderFlag != GenderRequirement.All)
+		if (GenderFlag != (GenderRequirement.Male | GenderRequirement.Female | GenderRequirement.Animal | GenderRequirement.Eunuch | GenderRequirement.Robot))
 		{
 			StringBuilder stringBuilder3 = Util.GetStringBuilder();
 			// Checks gender indices 0 to 4 against the flag; this is reached only when the flag is
@@ -289,7 +289,7 @@ public class MartialSkillInfo : IFormularIDCheck, IModifierIDCheck
 			stringBuilder.Append("\n");
 			Util.RecycleStringBuiler(stringBuilder3);
 		}
-		if (NatureFlag != NatureRequirement.All)
+		if (NatureFlag != (NatureRequirement.Frank | NatureRequirement.Sinister | NatureRequirement.Cunning | NatureRequirement.Cruel | NatureRequirement.Honest))
 		{
 			StringBuilder stringBuilder4 = Util.GetStringBuilder();
 			// Same 0 to 4 walk as for gender, here over temperament indices.

@@ -1054,7 +1054,7 @@ public class MartialSkillModel : ModelBase<MartialSkillModel>, IModel
 		List<int> list;
 		using (ListPool<int>.Block(out list))
 		{
-			target.Chr.GetModifierIDListWithFlag(ModifierFlags.Buff, list);
+			target.Chr.GetModifierIDListWithFlag(ModifierFlags.IsBuff, list);
 			if (list.Count == 0)
 			{
 				return;
@@ -1737,31 +1737,31 @@ public class MartialSkillModel : ModelBase<MartialSkillModel>, IModel
 	private bool AutoPerformCheck_liangyicangfengjue_3(BattleEntity self, List<BattleEntity> targets)
 	{
 		// Auto-use check. It performs once HP is at or below 80%.
-		Stat stat = self.Chr.GetStat(CharacterPropertyType.HP);
+		ICharacterStat stat = self.Chr.GetStat(CharacterPropertyType.HP);
 		return stat.CurrentValueNormalized <= 0.8f;
 	}
 
 	private bool AutoPerformCheck_martial0_3(BattleEntity self, List<BattleEntity> targets)
 	{
-		Stat stat = self.Chr.GetStat(CharacterPropertyType.HP);
+		ICharacterStat stat = self.Chr.GetStat(CharacterPropertyType.HP);
 		return stat.CurrentValueNormalized <= 0.8f;
 	}
 
 	private bool AutoPerformCheck_martial3_3(BattleEntity self, List<BattleEntity> targets)
 	{
-		Stat stat = self.Chr.GetStat(CharacterPropertyType.HP);
+		ICharacterStat stat = self.Chr.GetStat(CharacterPropertyType.HP);
 		return stat.CurrentValueNormalized <= 0.8f;
 	}
 
 	private bool AutoPerformCheck_martial4_3(BattleEntity self, List<BattleEntity> targets)
 	{
-		Stat stat = self.Chr.GetStat(CharacterPropertyType.HP);
+		ICharacterStat stat = self.Chr.GetStat(CharacterPropertyType.HP);
 		return stat.CurrentValueNormalized <= 0.8f;
 	}
 
 	private bool AutoPerformCheck_martial5_3(BattleEntity self, List<BattleEntity> targets)
 	{
-		Stat stat = self.Chr.GetStat(CharacterPropertyType.HP);
+		ICharacterStat stat = self.Chr.GetStat(CharacterPropertyType.HP);
 		return stat.CurrentValueNormalized <= 0.8f;
 	}
 

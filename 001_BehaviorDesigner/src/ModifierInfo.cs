@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using Custom;
-using EPOOutline;
-using Skill;
 using UnityEngine;
 using UnityEngine.Rendering;
 using UnityEngine.UI;
@@ -67,7 +65,7 @@ public class ModifierInfo : IFormularIDCheck, IModifierIDCheck
                     triggerLanguageData = new LanguageData
                     {
                         ID = pair.Value.ID,
-                        Type = LanguageType.TriggerEvent,
+                        Type = (int)LocalizationType.Trigger,
                         Map = new Dictionary<string, string>()
                     };
                     languageData.ChildMap[pair.Key] = triggerLanguageData;

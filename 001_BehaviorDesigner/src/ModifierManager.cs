@@ -1,5 +1,4 @@
 using Custom;
-using Skill;
 using UnityEngine;
 using System.Collections.Generic;
 

@@ -1,5 +1,3 @@
-using Cinemachine;
-using Skill;
 using System.Collections.Generic;
 using UnityEngine;
 

@@ -25,4 +25,9 @@ public enum MsgShowType
     /// Combination of both show modes, value 3.
     /// </summary>
     All = Record | FloatText,
+
+    // The other names the callers use: no message, the usual message, a message queued in the record.
+    NoMsg = None,
+    Normal = All,
+    InQueue = Record,
 }

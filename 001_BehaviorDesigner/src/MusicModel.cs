@@ -62,12 +62,12 @@ public class MusicModel : ModelBase<MusicModel>, IModel
     {
     }
 
-    int IModel.GetModFileCount(ModInfo modInfo)
+    int IModel.GetModFileCount(Custom.Distribution.ModInfo modInfo)
     {
         return 0;
     }
 
-    void IModel.LoadModGameData(ModInfo modInfo)
+    void IModel.LoadModGameData(Custom.Distribution.ModInfo modInfo)
     {
     }
     
@@ -366,19 +366,19 @@ public class InstrumentEffectData
             {
                 continue;
             }
-            if (Properties.TryGetValue((int) InstrumentValue.Injury, out var injuryValue))
+            if (Properties.TryGetValue((int) InstrumentValue.TreatValue, out var injuryValue))
             {
                 // Sheet values are scaled by 1000 before use, e.g. 5 becomes 5000.
                 character.RecoverAllInjury(injuryValue * 1000);
             }
-            if (Properties.TryGetValue((int) InstrumentValue.Stamina, out var staminaValue))
+            if (Properties.TryGetValue((int) InstrumentValue.StaminaRecoverValue, out var staminaValue))
             {
                 character.ChangeStatRawValue(CharacterPropertyType.Stamina, staminaValue * 1000);
             }
             if (!string.IsNullOrEmpty(BuffID))
             {
                 // A missing buff or cooldown duration falls back to 0.
-                Properties.TryGetValue((int) InstrumentValue.Buff, out var buffValue);
+                Properties.TryGetValue((int) InstrumentValue.BuffDuration, out var buffValue);
                 character.AddModifier(BuffID, buffValue, 1);
             }
             if (!string.IsNullOrEmpty(CooldownModifierID))

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using TMPro;
-using Events;
 using UnityEngine.UI;
 
 public class PanelAllianceShop : PanelBase

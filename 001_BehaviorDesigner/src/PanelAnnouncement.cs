@@ -43,7 +43,7 @@ public class PanelAnnouncement : PanelBase
                 var versionItem = mContainer[VersionList.InstantiateItem()];
                 versionItem.TextMeshProUGUI.text = item.Version;
                 versionItem.ItemList.Init();
-                for (int i = 0; i < (int)ChangeLogType.Max; ++i)
+                for (int i = 0; i <= (int)ChangeLogType.Fix; ++i)
                 {
                     var typeItem = mContainer[versionItem.ItemList.InstantiateItem()];
                     typeItem.TextMeshProUGUI.text = $"{((ChangeLogType)i).ToChinese()}：";
@@ -57,7 +57,7 @@ public class PanelAnnouncement : PanelBase
                     textItemContainer.TextMeshProUGUI.text = Singleton<LocalizationManager>.Instance.Format("  ·<indent=2em>{0}", textItem.Text);
                 }
 
-                for (int i = 0; i < (int)ChangeLogType.Max; ++i)
+                for (int i = 0; i <= (int)ChangeLogType.Fix; ++i)
                 {
                     var typeItem = mContainer[versionItem.ItemList.GetItem(i)];
                     if(typeItem.ItemList.Count == 0)

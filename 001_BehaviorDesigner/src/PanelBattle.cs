@@ -89,7 +89,7 @@ public class PanelBattle : PanelBase
         FloatingValueMaps = new List<Dictionary<int, int>>();
         // There is one accumulation map per BattleValueType, and the map's index is the enum
         // value. LateUpdate casts the index back to the type.
-        for (int i = 0; i < (int)BattleValueType.Max; i++)
+        for (int i = 0; i < (int)BattleValueType.Count; i++)
         {
             FloatingValueMaps.Add(DictionaryPool<int, int>.Get());
         }
@@ -620,9 +620,9 @@ public class PanelBattle : PanelBase
 
     public void UpdateEntities()
     {
-        // This covers every team from TEAM_PLAYER up to but not including TEAM_MAX, repositioning
+        // This covers every team from TEAM_PLAYER up to but not including Count, repositioning
         // each billboard every frame.
-        for (BattleTeam teamID = BattleTeam.TEAM_PLAYER; teamID < BattleTeam.TEAM_MAX; teamID++)
+        for (BattleTeam teamID = BattleTeam.TEAM_PLAYER; teamID < BattleTeam.Count; teamID++)
         {
             List<BattleEntity> tempList = ListPool<BattleEntity>.Get();
             BattleManager.Instance.GetEntityList((int)teamID, tempList);

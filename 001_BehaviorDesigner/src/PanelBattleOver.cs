@@ -130,7 +130,7 @@ public class PanelBattleOver : PanelBase
 		List<BattleEntity> enemies = ListPool<BattleEntity>.Get();
 		// Enemies are fetched once and reused for both the pair loop and the head count in the
 		// factor below.
-		BattleManager.Instance.GetEntityList((int)BattlePlayerRelation.Enemy, enemies);
+		BattleManager.Instance.GetEntityList((int)BattleTeam.TEAM_ENEMY, enemies);
 		
 		//先算经验
 		//玩家每一个人都和对方的每一个人进行动态数值计算，得到玩家每个人最终获取经验值列表和潜力值列表

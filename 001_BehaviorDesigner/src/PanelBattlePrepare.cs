@@ -65,7 +65,7 @@ public class PanelBattlePrepare : PanelBase
 		MedicineUsedCountMap = DictionaryPool<int, int>.Get();
 		ChrUsedMedicineMap = DictionaryPool<int, int>.Get();
 		//关闭交互弹出界面（除了菜单可用界面
-		UIManager.Instance.CloseAllPopUpExceptFor((int)PanelEnum.MapMenuNew);
+		UIManager.Instance.CloseAllPopUpExceptFor((int)PanelEnum.MapPopMenu);
 		Show();
 	}
 	

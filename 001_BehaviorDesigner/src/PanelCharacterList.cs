@@ -244,7 +244,7 @@ public class PanelCharacterList : PanelBase
 		// Resting characters, and those with neither building ID set (-1), do nothing. The
 		// dispatch building is preferred over the schedule building.
 		var work = SchoolModel.Instance.GetWorkData(id);
-		if (work != null && work.Dispatch != WorkType.Rest)
+		if (work != null && work.Dispatch != DispatchType.None)
 		{
 			if (work.DispatchBuildingID != -1)
 			{

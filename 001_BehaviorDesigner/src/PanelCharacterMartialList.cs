@@ -360,7 +360,7 @@ public class PanelCharacterMartialList : PanelBase
 			for (int i = 0; i < mTypeList.Count; i++)
 			{
 				var container = mContainer[mTypeList.GetItem(i)];
-				if (container.gameObject.activeSelf)
+				if (container.transform.gameObject.activeSelf)
 					typeToggles.Add(container.Toggle);
 			}
 			for (int i = 0; i < typeToggles.Count; i++)
@@ -384,7 +384,7 @@ public class PanelCharacterMartialList : PanelBase
 			for (int i = 0; i < mTypeList.Count; i++)
 			{
 				var container = mContainer[mTypeList.GetItem(i)];
-				if (container.gameObject.activeSelf)
+				if (container.transform.gameObject.activeSelf)
 					typeToggles.Add(container.Toggle);
 			}
 			for (int i = 0; i < typeToggles.Count; i++)

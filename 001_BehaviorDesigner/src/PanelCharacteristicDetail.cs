@@ -1,7 +1,5 @@
-using Config;
 using Custom;
 using Custom.Distribution;
-using IFix;
 using TMPro;
 using UnityEngine;
 

@@ -214,7 +214,7 @@ public class PanelClinic : PanelBase
                 }
                 else
                 {
-                    statusStr = SingletonMonoBehaviour<CharacterModel>.Instance.GetDispatchNameByType((int)WorkType.CultivateInClinic);
+                    statusStr = SingletonMonoBehaviour<CharacterModel>.Instance.GetDispatchNameByType((int)DispatchType.Lying);
                 }
             }
             else

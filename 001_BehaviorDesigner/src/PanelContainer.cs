@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.PlayerLoop;
 using System.Collections.Generic;
 using TMPro;
 

@@ -67,9 +67,9 @@ public class PanelCreateSchool : PanelBase
                 }
             });
             CharacterNature    info = CharacterModel.Instance.GetCharacterNature(index);
-            string textContent = LocalizationManager.Instance.GetText(info.NameID).StripColorTags();
+            string textContent = TextFormater.StripColorTags(LocalizationManager.Instance.GetText(info.NameID));
             container["Text"].TextMeshProUGUI.text = textContent;
-            container["icon"].Image.sprite = info.Icon.GetSprite();
+            container["icon"].Image.sprite = Util.GetSprite(info.Icon);
             container["icon"].Image.color = info.IconColor;
             container.ToolTip.InitFixedPositionPanel(PanelEnum.ToolTip, new object[]{LocalizationManager.Instance.GetText(info.DescID)});
         }
@@ -513,7 +513,7 @@ public class PanelCreateSchool : PanelBase
             var container = mContainer[LevelList.InstantiateItem()];
             GameDifficultyInfo info = SchoolModel.Instance.mGameData.DifficultyInfoList[i];
             container["Name"].TextMeshProUGUI.text = LocalizationManager.Instance.GetText(info.NameId);
-            container["icon"].Image.sprite = info.Icon.GetSprite();
+            container["icon"].Image.sprite = Util.GetSprite(info.Icon);
             container["icon"].Image.color = m_ToggleOffColor;
             container.SetToggleOnValueChanged((isOn) => {
                 if (isOn)
@@ -901,7 +901,7 @@ public class PanelCreateSchool : PanelBase
         // Only the first two characters of the name are shown, so every skill name must be at
         // least two characters long.
         container["Name"].TextMeshProUGUI.text = skillInfo.GetName().Substring(0, 2);
-        container["icon"].Image.sprite = schoolKnowledgeInfo.Icon.GetSprite();
+        container["icon"].Image.sprite = Util.GetSprite(schoolKnowledgeInfo.Icon);
         container.ToolTip.InitFixedPositionPanel(PanelEnum.KnowledgeInfo, skillInfo);
     }
 

@@ -2,13 +2,9 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 using System.Collections.Generic;
-using UniRx;
-using NPCAI;
 using UIWidgets;
 using UnityEngine.Events;
 using TMPro;
-using CustomCharacter;
-using Pathfinding;
 
 public class PanelEditMapEntity : PanelBase
 {
@@ -358,9 +354,9 @@ public class PanelEditMapEntity : PanelBase
 
         mCatalogToggleItemList = mContainer["CatalogToggleGroup"].ItemList;
         mCatalogToggleItemList.Init();
-        // One toggle is made for each type from Character up to, but not including, All. The
+        // One toggle is made for each type from Character up to, but not including, Count. The
         // toggle index therefore equals the type's int value.
-        for (var catalogType = MapEntityType.Character; catalogType < MapEntityType.All; catalogType++)
+        for (var catalogType = MapEntityType.Character; catalogType < MapEntityType.Count; catalogType++)
         {
             int index = (int)catalogType;
             Transform item = mCatalogToggleItemList.InstantiateItem();

@@ -396,7 +396,7 @@ public class PanelEditMapInteraction : PanelBase
 					// swapped for the mod catalog with the same name.
 					if (specialInteraction.ModID > 0 && !treeNode.Item.IsModCatalog())
 					{
-						treeNode = CatalogTree.FindCatalogNode(treeNode.Item.GetName(), detectModAlso: true);
+						treeNode = CatalogTree.FindCatalogNode(treeNode.Item.GetName(), isMod: true);
 					}
 					// The catalog name is stored on the data before the node is created and the
 					// interaction saved, so the saved file and the tree agree.
@@ -449,7 +449,7 @@ public class PanelEditMapInteraction : PanelBase
 					TreeNode<ITreeViewCustomItem> treeNode = CatalogTree.SelectedNode.Parent;
 					if (specialInteraction.ModID > 0 && !treeNode.Item.IsModCatalog())
 					{
-						treeNode = CatalogTree.FindCatalogNode(treeNode.Item.GetName(), detectModAlso: true);
+						treeNode = CatalogTree.FindCatalogNode(treeNode.Item.GetName(), isMod: true);
 					}
 					specialInteraction.Catalog = treeNode.Item.GetName();
 					CatalogTree.CreateNode(TreeViewCustomItemType.MapInteraction, specialInteraction.ModID, specialInteraction.ID, specialInteraction.Name, treeNode);
@@ -587,7 +587,7 @@ public class PanelEditMapInteraction : PanelBase
 	{
 		// The list is cleared immediately so the rebuilt items do not mix with the old ones within
 		// the same frame.
-		DelayTextList.Clear(immediatly: true);
+		DelayTextList.Clear(true);
 		SpecialInteraction interaction = SingletonMonoBehaviour<MapInteractionModel>.Instance.GetSpecialInteraction(mCurID);
 		if (interaction == null || interaction.DelayTexts == null)
 		{

@@ -5,7 +5,6 @@ using Custom.Distribution;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
-using UnityEngine.SocialPlatforms;
 
 public class PanelEditorAccumulatePoint : PanelBase
 {

@@ -175,7 +175,7 @@ public class PanelEditorAlliance : PanelBase
             {
                 ID = newID,
                 Map = new Dictionary<string, string>(),
-                Type = (int)LanguageDataType.Alliance,
+                Type = (int)LocalizationType.Alliance,
             };
             languageData.SetText("Name", "阵营名称");
             languageData.SetText("Desc", "阵营描述");

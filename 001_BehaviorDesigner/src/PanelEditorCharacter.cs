@@ -1,12 +1,9 @@
 using Custom;
-using Custom.Data;
-using Custom.Localize;
 using DG.Tweening;
 using ExcelDataReader;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Custom.UI;
 using TMPro;
 using UIWidgets;
 using UnityEngine;
@@ -318,7 +315,7 @@ public class PanelEditorCharacter : PanelBase
 		ClothList.Init(null);
 		GenderList.Init(null);
 		ClothGenderList.Init(null);
-		for (int i = 0; i < (int)Gender.Count; i++)
+		for (int i = 0; i < (int)GenderType.Count; i++)
 		{
 			var gender = i;
 			TransformContainer container = mContainer[GenderList.InstantiateItem()];
@@ -852,7 +849,7 @@ public class PanelEditorCharacter : PanelBase
 
 		mGenderDropdown = mContainer["GenderRoot"]["Dropdown"].Dropdown;
 		mGenderDropdown.ClearOptions();
-		for (int i = 0; i < (int)Gender.Count; i++)
+		for (int i = 0; i < (int)GenderType.Count; i++)
 		{
 			GenderTypeInfo genderInfo = SingletonMonoBehaviour<CharacterModel>.Instance.GetGenderTypeInfo(i);
 			string s = Singleton<LocalizationManager>.Instance.GetText(genderInfo.NameID);

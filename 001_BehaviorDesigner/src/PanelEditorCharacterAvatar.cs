@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System;
 using TMPro;
 using System.Linq;
-using GameDataEditor;
 
 public class PanelEditorCharacterAvatar : PanelBase
 {
@@ -62,7 +61,7 @@ public class PanelEditorCharacterAvatar : PanelBase
         // Items are created in enum order starting at PreAtkDuration. UpdateAnimInfo reads them
         // back with GetItem((int)property), so this only lines up while PreAtkDuration is the
         // first value (0) and nothing is inserted here.
-        for(AvatarAnimProperty property = AvatarAnimProperty.PreAtkDuration; property < AvatarAnimProperty.MaxNum; property++)
+        for(AvatarAnimProperty property = AvatarAnimProperty.PreAtkDuration; property < AvatarAnimProperty.Count; property++)
         {
             // Captured per iteration, so each input field writes its own property key.
             string propertyKey = property.ToString();
@@ -97,7 +96,7 @@ public class PanelEditorCharacterAvatar : PanelBase
         effectTypeDropDown.ClearOptions();
         //这里直接添加类型，不要修改，我没有找到很好的编辑器内添加类型的方式
         //删除项对结果有影响需要注意，目前不要删除，仅可以添加
-        for(BattleEditableAssetType editableType = BattleEditableAssetType.NativeFX; editableType < BattleEditableAssetType.MaxType; editableType++)
+        for(BattleEditableAssetType editableType = BattleEditableAssetType.NativeFX; editableType < BattleEditableAssetType.Count; editableType++)
         {
             Dropdown.OptionData t = new Dropdown.OptionData(editableType.ToChinese());
             effectTypeDropDown.options.Add(t);
@@ -299,7 +298,7 @@ public class PanelEditorCharacterAvatar : PanelBase
         mContainer["root/AvatarInfoRoot/AnimInfoRoot/IDRoot/Text"].TextMeshProUGUI.text = mCurAnimInfo.ID.ToString();
         mContainer["root/AvatarInfoRoot/AnimInfoRoot/NameRoot/AnimNameInputField"].InputField.text = mCurAnimInfo.Name;
         mContainer["root/AvatarInfoRoot/AnimInfoRoot/ClipNameRoot/ClipNameBtn/Label"].TextMeshProUGUI.text = mCurAnimInfo.ClipName;
-        for(AvatarAnimProperty property = AvatarAnimProperty.PreAtkDuration; property<AvatarAnimProperty.MaxNum; ++property)
+        for(AvatarAnimProperty property = AvatarAnimProperty.PreAtkDuration; property<AvatarAnimProperty.Count; ++property)
         {
             Transform tr = mAnimPropertyItemList.GetItem((int)property);
             var animUI = mContainer[tr];

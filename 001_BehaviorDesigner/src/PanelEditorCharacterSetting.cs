@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Config;
 using Custom;
-using Custom.Enum;
 using DG.Tweening;
 using TMPro;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using Custom.Distribution;
-using Packages.Scripts.UI.Editor._0._0;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Custom.Distribution;
-using Datas;
-using GameMain;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;

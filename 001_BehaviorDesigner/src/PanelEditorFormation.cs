@@ -5,7 +5,6 @@ using TMPro;
 using UnityEngine.UI;
 using ExcelDataReader;
 using UnityEngine.Events;
-using Cinemachine;
 using Custom.Distribution;
 
 /// <summary>
@@ -112,7 +111,7 @@ public class PanelEditorFormation : PanelBase
                         Vector2Int axialPos;
                         // Enemy formations use the doubled coordinates as listed; player
                         // formations mirror x, placing them on the opposite side of the grid.
-                        if (CurrentData.Type == TeamType.Enemy)
+                        if (CurrentData.Type == (int)BattleTeam.TEAM_ENEMY)
                         {
                             axialPos = BattleManager.Instance.mGrid.DoubledCoord2Axial(pos);
                         }
@@ -143,7 +142,7 @@ public class PanelEditorFormation : PanelBase
         {
             if (isOn)
             {
-                CurrentData.Type = TeamType.Enemy;
+                CurrentData.Type = (int)BattleTeam.TEAM_ENEMY;
                 for (int i = 0; i < CurrentData.PosList.Count; i++)
                 {
                     var doublePos = BattleManager.Instance.mGrid.Axial2DoubledCoord(CurrentData.PosList[i]);
@@ -157,7 +156,7 @@ public class PanelEditorFormation : PanelBase
         {
             if (isOn)
             {
-                CurrentData.Type = TeamType.Player;
+                CurrentData.Type = (int)BattleTeam.TEAM_PLAYER;
                 for (int i = 0; i < CurrentData.PosList.Count; i++)
                 {
                     var doublePos = BattleManager.Instance.mGrid.Axial2DoubledCoord(CurrentData.PosList[i]);
@@ -336,8 +335,8 @@ public class PanelEditorFormation : PanelBase
         NameInput.text = CurrentData.Name;
         AmountInput.text = CurrentData.PosList.Count.ToString();
         // SetIsOnWithoutNotify avoids the side listeners, which would mirror the stored slots.
-        ToggleEnemy.SetIsOnWithoutNotify(CurrentData.Type == TeamType.Enemy);
-        TogglePlayer.SetIsOnWithoutNotify(CurrentData.Type != TeamType.Enemy);
+        ToggleEnemy.SetIsOnWithoutNotify(CurrentData.Type == (int)BattleTeam.TEAM_ENEMY);
+        TogglePlayer.SetIsOnWithoutNotify(CurrentData.Type != (int)BattleTeam.TEAM_ENEMY);
 
         UpdatePosList();
     }
@@ -397,7 +396,7 @@ public class PanelEditorFormation : PanelBase
         foreach (var pos in BattleManager.Instance.mEntityDoublePosList)
         {
             Vector2Int axialPos;
-            if (CurrentData.Type == TeamType.Enemy)
+            if (CurrentData.Type == (int)BattleTeam.TEAM_ENEMY)
             {
                 axialPos = BattleManager.Instance.mGrid.DoubledCoord2Axial(pos);
             }

@@ -134,7 +134,7 @@ public class PanelEditorFormular : PanelBase
             FormularItem item = mFormular.GetItem(itemIndex);
             if (inputButton == PointerEventData.InputButton.Left)
             {
-                if (item.Type == FormularItemType.Symbol)
+                if (item.Type == (int)FormularItemType.Symbol)
                 {
                     // Symbols 4 and 5 are the parentheses, which cannot be swapped for another
                     // operator; the other symbols can be changed.
@@ -151,7 +151,7 @@ public class PanelEditorFormular : PanelBase
                         UIManager.Instance.OpenUnique(PanelEnum.EditorEnum, typeof(FormularSymbolType), callback);
                     }
                 }
-                else if (item.Type == FormularItemType.Function || item.Type == FormularItemType.IntFunction)
+                else if (item.Type == (int)FormularItemType.Function || item.Type == (int)FormularItemType.IntFunction)
                 {
                     FunctionConfig cfg = FunctionModel.Instance.GetFunctionConfig(item.Function.FuncType);
                     if (cfg != null)
@@ -172,7 +172,7 @@ public class PanelEditorFormular : PanelBase
                     {
                         // A function item whose type has no config is turned into a constant 0 and
                         // edited as a number.
-                        item.Type = FormularItemType.Constant;
+                        item.Type = (int)FormularItemType.Constant;
                         item.Value = 0;
                         item.Function = null;
 
@@ -186,7 +186,7 @@ public class PanelEditorFormular : PanelBase
                         UIManager.Instance.OpenUnique(PanelEnum.EditorFloat, item.Value, callback);
                     }
                 }
-                else if (item.Type == FormularItemType.IntVariable)
+                else if (item.Type == (int)FormularItemType.IntVariable)
                 {
                     Action<string> cb = (value) =>
                     {
@@ -196,10 +196,10 @@ public class PanelEditorFormular : PanelBase
                         UpdateFormularInfo();
                     };
                     PanelSelectTriggerVariable.SetArgs(ModManager.CurInEditMod?.Id ?? 0, item.VariableID, cb, null);
-                    PanelSelectTriggerVariable.AddFilterType(FunctionVariableType.Int);
+                    PanelSelectTriggerVariable.AddFilterType((int)TriggerVariableValueType.Int);
                     UIManager.Instance.OpenUnique(PanelEnum.SelectTriggerVariable);
                 }
-                else if (item.Type == FormularItemType.FloatVariable)
+                else if (item.Type == (int)FormularItemType.FloatVariable)
                 {
                     Action<string> cb = (value) =>
                     {
@@ -207,7 +207,7 @@ public class PanelEditorFormular : PanelBase
                         UpdateFormularInfo();
                     };
                     PanelSelectTriggerVariable.SetArgs(ModManager.CurInEditMod?.Id ?? 0, item.VariableID, cb, null);
-                    PanelSelectTriggerVariable.AddFilterType(FunctionVariableType.Float);
+                    PanelSelectTriggerVariable.AddFilterType((int)TriggerVariableValueType.Float);
                     UIManager.Instance.OpenUnique(PanelEnum.SelectTriggerVariable);
                 }
                 else
@@ -272,7 +272,7 @@ public class PanelEditorFormular : PanelBase
         // The variable item is only added once a variable is picked, so cancelling the picker
         // leaves the formula unchanged.
         PanelSelectTriggerVariable.SetArgs(ModManager.CurInEditMod?.Id ?? 0, null, cb, null);
-        PanelSelectTriggerVariable.AddFilterType(FunctionVariableType.Int);
+        PanelSelectTriggerVariable.AddFilterType((int)TriggerVariableValueType.Int);
         UIManager.Instance.OpenUnique(PanelEnum.SelectTriggerVariable);
     }
 
@@ -284,7 +284,7 @@ public class PanelEditorFormular : PanelBase
             UpdateFormularInfo();
         };
         PanelSelectTriggerVariable.SetArgs(ModManager.CurInEditMod?.Id ?? 0, null, cb, null);
-        PanelSelectTriggerVariable.AddFilterType(FunctionVariableType.Float);
+        PanelSelectTriggerVariable.AddFilterType((int)TriggerVariableValueType.Float);
         UIManager.Instance.OpenUnique(PanelEnum.SelectTriggerVariable);
     }
 

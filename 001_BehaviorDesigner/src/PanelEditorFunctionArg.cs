@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Cinemachine;
 using DG.Tweening;
 using ExcelDataReader.Log;
 using UnityEngine;
@@ -175,7 +174,7 @@ public class PanelEditorFunctionArg : PanelBase
 			CatalogDropdown.RefreshShownValue();
 		}
 
-		mContainer["ValueRoot"].Active = mArgConfig.ValueType != (int)ValueType.TNone && mArgConfig.CanEditValue;
+		mContainer["ValueRoot"].Active = mArgConfig.ValueType != (int)FunctionValueType.Function && mArgConfig.CanEditValue;
 		mContainer["FunctionRoot"].Active = CurrentConfigList.Count > 0;
 		mContainer["VariableRoot"].Active = mArgConfig.VariableType > -1 || mArgType == "List";
 		LayoutRebuilder.ForceRebuildLayoutImmediate(mContainer["root/InfoRoot"].rectTransform);
@@ -230,7 +229,7 @@ public class PanelEditorFunctionArg : PanelBase
 				}
 				
 				// 方法型参数 如果之前刷过新依赖参数 需要根据依赖参数再初始化一次
-				if (param.ValueType == (int)ValueType.TNone && param.FunctionValue != null)
+				if (param.ValueType == (int)FunctionValueType.Function && param.FunctionValue != null)
 				{
 					FunctionConfig config = SingletonMonoBehaviour<FunctionModel>.Instance.GetFunctionConfig(param.FunctionValue.FuncType);
 					if (config == null)
@@ -281,9 +280,9 @@ public class PanelEditorFunctionArg : PanelBase
 	private void UpdateArgInfo()
 	{
 		// 非函数 重新刷新参数
-		if (mArg.ValueType != (int)ValueType.TNone)
+		if (mArg.ValueType != (int)FunctionValueType.Function)
 		{
-			if (mArg.ValueType == (int)ValueType.TVariable)
+			if (mArg.ValueType == (int)FunctionValueType.Variable)
 			{
 				TriggerVariableInfo info =
 					SingletonMonoBehaviour<TriggerModel>.Instance.GetVariableInfo(mArg.StringValue);
@@ -309,7 +308,7 @@ public class PanelEditorFunctionArg : PanelBase
 
 	private void UpdateToggles()
 	{
-		if (mArg.ValueType == (int)ValueType.TVariable)
+		if (mArg.ValueType == (int)FunctionValueType.Variable)
 		{
 			mContainer["VariableToggle"].Toggle.SetIsOnWithoutNotify(true);
 			// SetIsOnWithoutNotify followed by a manual Invoke runs the handler even when the
@@ -319,7 +318,7 @@ public class PanelEditorFunctionArg : PanelBase
 		else
 		{
 			// 值类型参数
-			if (mArg.ValueType == (int)ValueType.TNone || !mArgConfig.CanEditValue)
+			if (mArg.ValueType == (int)FunctionValueType.Function || !mArgConfig.CanEditValue)
 			{
 				if (mContainer["FunctionRoot"].Active)
 				{
@@ -371,7 +370,7 @@ public class PanelEditorFunctionArg : PanelBase
 			ResetFunctionContent();
 			VariableCanvas.alpha = 1f;
 			VariableCanvas.blocksRaycasts = true;
-			mArg.ValueType = (int)ValueType.TVariable;
+			mArg.ValueType = (int)FunctionValueType.Variable;
 			mArg.StringValue ??= string.Empty;
 			// Any flag other than Common ties the variable to a target, so a default target
 			// function returning Character, ItemData or Modifier is made when none exists.
@@ -384,7 +383,7 @@ public class PanelEditorFunctionArg : PanelBase
 
 					mArg.ExtraArg = new FunctionArg()
 					{
-						ValueType = (int)ValueType.TNone,
+						ValueType = (int)FunctionValueType.Function,
 						FunctionValue = new CustomFunction()
 					};
 					mArg.ExtraArg.FunctionValue.FuncType = SingletonMonoBehaviour<FunctionModel>.Instance.GetFuncListByReturnType(returnType)[0];
@@ -405,7 +404,7 @@ public class PanelEditorFunctionArg : PanelBase
 			{
 				mArg.ExtraArg = new FunctionArg()
 				{
-					ValueType = (int)ValueType.TNone,
+					ValueType = (int)FunctionValueType.Function,
 					FunctionValue = new CustomFunction()
 				};	
 			}
@@ -625,7 +624,7 @@ public class PanelEditorFunctionArg : PanelBase
 			FunctionCanvas.blocksRaycasts = true;
 			KeyWord = string.Empty;
 			SearchInput.SetTextWithoutNotify(string.Empty);
-			mArg.ValueType = (int)ValueType.TNone;
+			mArg.ValueType = (int)FunctionValueType.Function;
 			if (mArg.FunctionValue == null)
 			{
 				mArg.FunctionValue = new CustomFunction()

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Custom.Distribution;
-using Custom.Framework.BaseData;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -183,7 +182,7 @@ public class PanelEditorGoods : PanelBase
             Msg = Items[0].Msg;
 
             ItemModel.Instance.TryGetItemInfo(InfoID, out var itemInfo);
-            mContainer["ItemName"].TextMeshProUGUI.text = itemInfo?.GetText(nameof(ItemInfo.Name));
+            mContainer["ItemName"].TextMeshProUGUI.text = itemInfo?.GetText("Name");
             StockInput.SetTextWithoutNotify(Stock.ToString());
             PointInput.SetTextWithoutNotify(Point.ToString());
             mContainer["FormulaName"].TextMeshProUGUI.text = FormularModel.Instance.GetFormula(FormulaID)?.Name;
@@ -208,7 +207,7 @@ public class PanelEditorGoods : PanelBase
             {
                 //是同一物品
                 ItemModel.Instance.TryGetItemInfo(InfoID, out var itemInfo);
-                mContainer["ItemName"].TextMeshProUGUI.text = itemInfo?.GetText(nameof(ItemInfo.Name));
+                mContainer["ItemName"].TextMeshProUGUI.text = itemInfo?.GetText("Name");
             }
             else
             {
@@ -370,7 +369,7 @@ public class PanelEditorGoods : PanelBase
             // Only the first selected item is used. The selector is opened with a count of 1.
             InfoID = itemInfoList[0];
             ItemModel.Instance.TryGetItemInfo(InfoID, out var itemInfo);
-            mContainer["ItemName"].TextMeshProUGUI.text = itemInfo?.GetText(nameof(ItemInfo.Name));
+            mContainer["ItemName"].TextMeshProUGUI.text = itemInfo?.GetText("Name");
         };
         using (ListPool<ItemInfo>.Block(out var itemInfoList))
         {

@@ -26,7 +26,7 @@ public class EditorHelpRoot : ITreeViewData
             var help = GuideModel.Instance.GetHelpInfo(item);
             // Each id is expected to resolve to a help entry, because the result is dereferenced
             // directly.
-            _ = help.Convert().SetParent(treeViewData);
+            help.Convert().SetParent(treeViewData);
         }
         return treeViewData;
     }

@@ -60,10 +60,10 @@ public class PanelEditorInjury : PanelBase
         mContainer[UIElement.SaveAllBtn].SetButtonOnClick(OnSaveAllBtnClick);
         mContainer[UIElement.CloseBtn].SetButtonOnClick(OnCloseBtnClick);
 
-        // Builds one property row per enum value from RecoverFactor up to Length, in enum order;
+        // Builds one property row per enum value from RecoverFactor up to Count, in enum order;
         // UpdateCurInjuryInfo later reads these rows back by index starting at 0, so row order
         // must match the enum values.
-        for (InjuryInfoProperty prop = InjuryInfoProperty.RecoverFactor; prop < InjuryInfoProperty.Length; ++prop)
+        for (InjuryInfoProperty prop = InjuryInfoProperty.RecoverFactor; prop < InjuryInfoProperty.Count; ++prop)
         {
             // Copies the loop variable so each end-edit handler keeps its own property rather than
             // the final loop value.
@@ -83,7 +83,7 @@ public class PanelEditorInjury : PanelBase
 
         // One factor row per InjuryFactor value; the row index equals the factor's int value,
         // which is also the key used in FactorMap.
-        for (InjuryFactor prop = InjuryFactor.HPFactor; prop < InjuryFactor.Length; ++prop)
+        for (InjuryFactor prop = InjuryFactor.HPFactor; prop < InjuryFactor.Count; ++prop)
         {
             int index = prop.ToInt();
             var item = FactorList.InstantiateItem();
@@ -144,7 +144,7 @@ public class PanelEditorInjury : PanelBase
         foreach (var kv in infoMap)
         {
             string injuryID = kv.Key;
-            var item = mInjuryItemList.InstantiateItem(includeInactive: false);
+            var item = mInjuryItemList.InstantiateItem(active: false);
             var itemContainer = mContainer[item];
 
             mInjuryUIMap[injuryID] = itemContainer;
@@ -190,13 +190,13 @@ public class PanelEditorInjury : PanelBase
         mContainer[UIElement.InjuryDescInputField].InputField.text = mCurInjuryInfo.GetDesc();
 
         // Property rows are fetched by index, which relies on the order they were created in Init.
-        for (int propIndex = 0; propIndex < InjuryInfoProperty.Length.ToInt(); ++propIndex)
+        for (int propIndex = 0; propIndex < InjuryInfoProperty.Count.ToInt(); ++propIndex)
         {
             var propContainer = mContainer[mPropertyItemList.GetItem(propIndex)];
             propContainer["ValueInputField"].InputField.text = mCurInjuryInfo.GetProperty((InjuryInfoProperty)propIndex).ToString();
         }
 
-        for (int factorIndex = 0; factorIndex < InjuryFactor.Length.ToInt(); ++factorIndex)
+        for (int factorIndex = 0; factorIndex < InjuryFactor.Count.ToInt(); ++factorIndex)
         {
             var factorContainer = mContainer[FactorList.GetItem(factorIndex)];
 

@@ -109,7 +109,7 @@ public class PanelEditorItem : PanelBase
 
         ResourceDropdown = mContainer["ResourceTypeDropdown"].Dropdown;
         ResourceDropdown.ClearOptions();
-        for (ResourceType i = ResourceType.None; i < ResourceType.MaxCount; i++)
+        for (ResourceType i = ResourceType.None; i < ResourceType.Count; i++)
         {
             Dropdown.OptionData option = new Dropdown.OptionData(i.ToChinese());
             ResourceDropdown.options.Add(option);
@@ -382,11 +382,11 @@ public class PanelEditorItem : PanelBase
                             mContainer["UseRoot"].Active = show;
                             if (!show)
                             {
-                                mCurrentItemInfo.RemoveText(nameof(ItemInfo.EffectiveUseDesc));
+                                mCurrentItemInfo.RemoveText("EffectiveUseDesc");
                                 mContainer["EffectiveUseDesc"]["Text"].Text.text = string.Empty;
-                                mCurrentItemInfo.Properties.Remove(nameof(ItemInfo.Potential));
+                                mCurrentItemInfo.Properties.Remove("Potential");
                                 mContainer["PotentialInputField"].InputField.text = "-1";
-                                mCurrentItemInfo.Properties.Remove(nameof(ItemInfo.Zhenqi));
+                                mCurrentItemInfo.Properties.Remove("Zhenqi");
                                 mContainer["ZhenqiInputField"].InputField.text = "-1";
                                 mCurrentItemInfo.TreatableInjuries = null;
                                 mHealInjuryList.Clear();
@@ -431,7 +431,7 @@ public class PanelEditorItem : PanelBase
                 RecipeInfo info = SingletonMonoBehaviour<RecipeModel>.Instance.GetRecipeInfoByID(recipeID);
                 if (SingletonMonoBehaviour<ItemModel>.Instance.TryGetItemInfo(info?.ItemInfoID, out ItemInfo itemInfo))
                 {
-                    mContainer["RecipeBtn"]["Name"].Text.text = itemInfo.GetText(nameof(ItemInfo.Name));
+                    mContainer["RecipeBtn"]["Name"].Text.text = itemInfo.GetText("Name");
                 }
                 else
                 {
@@ -471,7 +471,7 @@ public class PanelEditorItem : PanelBase
                     PoisonEffect info = SingletonMonoBehaviour<PoisonModel>.Instance.GetPoisonEffect(effectID);
                     if (info != null)
                     {
-                        container["Button"]["Text"].Text.text = info.GetText(nameof(PoisonEffect.Name));
+                        container["Button"]["Text"].Text.text = info.GetText("Name");
                     }
                     else
                     {
@@ -532,7 +532,7 @@ public class PanelEditorItem : PanelBase
         List<ItemTypeInfo> typeInfoList = SingletonMonoBehaviour<ItemModel>.Instance.GetItemTypeInfoList();
         for (int i = 0; i < typeInfoList.Count; i++)
         {
-            Transform item = mTypeItemList.InstantiateItem(isRefreshSize: false);
+            Transform item = mTypeItemList.InstantiateItem();
             TransformContainer container = mContainer[item];
             int typeIndex = i;
             ItemTypeInfo iti = typeInfoList[i];
@@ -636,7 +636,7 @@ public class PanelEditorItem : PanelBase
             return panel;
         };
         itemUI.ToolTip.InitFixedPositionPanel(PanelEnum.ItemDetail, showExtraInfo);
-        itemUI["ItemNameText"].TextMeshProUGUI.text = Singleton<LocalizationManager>.Instance.Format("{0}（{1}）", itemInfo.GetText(nameof(ItemInfo.Name)), itemInfo.ID);
+        itemUI["ItemNameText"].TextMeshProUGUI.text = Singleton<LocalizationManager>.Instance.Format("{0}（{1}）", itemInfo.GetText("Name"), itemInfo.ID);
         itemUI["Toggle"].SetToggleOnValueChanged(isOn =>
         {
             if (isOn)
@@ -762,12 +762,12 @@ public class PanelEditorItem : PanelBase
     {
         // 基础信息
         mContainer["InfoIDText"].Text.text = mCurrentItemInfo.ID;
-        string name = mCurrentItemInfo.GetText(nameof(ItemInfo.Name));
+        string name = mCurrentItemInfo.GetText("Name");
         mContainer["NameLocalizationIDBtn"]["Text"].Text.text = name;
-        mContainer["ReadableContentBtn"]["Text"].Text.text = mCurrentItemInfo.GetText(nameof(ItemInfo.ReadableContent));
-        mContainer["DescLocalizationIDBtn"]["Text"].Text.text = mCurrentItemInfo.GetText(nameof(ItemInfo.Desc));
-        mContainer["EquipEffectTextBtn"]["Text"].Text.text = mCurrentItemInfo.GetText(nameof(ItemInfo.EquipEffectText));
-        mContainer["EffectiveUseDesc"]["Text"].Text.text = mCurrentItemInfo.GetText(nameof(ItemInfo.EffectiveUseDesc));
+        mContainer["ReadableContentBtn"]["Text"].Text.text = mCurrentItemInfo.GetText("ReadableContent");
+        mContainer["DescLocalizationIDBtn"]["Text"].Text.text = mCurrentItemInfo.GetText("Desc");
+        mContainer["EquipEffectTextBtn"]["Text"].Text.text = mCurrentItemInfo.GetText("EquipEffectText");
+        mContainer["EffectiveUseDesc"]["Text"].Text.text = mCurrentItemInfo.GetText("EffectiveUseDesc");
 
         // 物品栏目
         SubTypeDropdown.ClearOptions();
@@ -801,7 +801,7 @@ public class PanelEditorItem : PanelBase
 
         // 资源类型
         ResourceDropdown.onValueChanged.RemoveAllListeners();
-        mCurrentItemInfo.Properties.TryGetValue(nameof(ItemInfo.ResourceType), out int resourceType);
+        mCurrentItemInfo.Properties.TryGetValue("ResourceType", out int resourceType);
         ResourceDropdown.value = resourceType;
         ResourceDropdown.onValueChanged.AddListener(OnResourceDropdownValueChanged);
 
@@ -822,7 +822,7 @@ public class PanelEditorItem : PanelBase
         RecipeInfo recipeInfo = SingletonMonoBehaviour<RecipeModel>.Instance.GetRecipeInfoByID(recipeID);
         if (SingletonMonoBehaviour<ItemModel>.Instance.TryGetItemInfo(recipeInfo?.ItemInfoID, out ItemInfo itemInfo))
         {
-            mContainer["RecipeBtn"]["Name"].Text.text = itemInfo?.GetText(nameof(ItemInfo.Name));
+            mContainer["RecipeBtn"]["Name"].Text.text = itemInfo?.GetText("Name");
         }
         if (mCurrentItemInfo.Properties.TryGetValue("PaperMartialType", out int typeValue))
         {
@@ -1165,7 +1165,7 @@ public class PanelEditorItem : PanelBase
                 PoisonEffect info = SingletonMonoBehaviour<PoisonModel>.Instance.GetPoisonEffect(mCurrentItemInfo.PoisonEffects[i].EffectID);
                 if (info != null)
                 {
-                    container["Button"]["Text"].Text.text = info.GetText(nameof(PoisonEffect.Name));
+                    container["Button"]["Text"].Text.text = info.GetText("Name");
                     container["InputField"].InputField.text = mCurrentItemInfo.PoisonEffects[i].Factor.ToString();
                 }
                 else
@@ -1188,7 +1188,7 @@ public class PanelEditorItem : PanelBase
                 int duration = item.Value;
                 Transform modifierItem = mModifierItemList.InstantiateItem();
                 TransformContainer modifierUI = mContainer[modifierItem];
-                modifierUI["ModifierText"].TextMeshProUGUI.text = modifierInfo?.GetText(nameof(ModifierInfo.Name));
+                modifierUI["ModifierText"].TextMeshProUGUI.text = modifierInfo?.GetText("Name");
                 modifierUI["ModifierTimeInputField"].InputField.text = duration.ToString();
                 modifierUI["ModifierTimeInputField"].SetInputFieldOnEndEdit(value =>
                 {
@@ -1208,7 +1208,7 @@ public class PanelEditorItem : PanelBase
                 {
                     Action<string> onConfirm = value =>
                     {
-                        mCurrentItemInfo.GetLanguageData()[modifierID].SetText(nameof(ModifierInfo.Desc), value);
+                        mCurrentItemInfo.GetLanguageData()[modifierID].SetText("Desc", value);
                         modifierUI["DescBtn"]["Text"].TextMeshProUGUI.text = value;
                         modifierUI["DescBtn"].ToolTip.Init(PanelEnum.ToolTip, value);
                     };
@@ -1436,8 +1436,8 @@ public class PanelEditorItem : PanelBase
                 // Each modifier gets a language child with an empty Name and Desc. GetModifierDesc
                 // and the description editor expect it to be present.
                 LanguageData child = new LanguageData() { ID = modifierID, Map = new Dictionary<string, string>() };
-                child.SetText(nameof(ModifierInfo.Name), string.Empty);
-                child.SetText(nameof(ModifierInfo.Desc), string.Empty);
+                child.SetText("Name", string.Empty);
+                child.SetText("Desc", string.Empty);
                 data.ChildMap[modifierID] = child;
                 UpdateModifierList();
             }
@@ -1480,33 +1480,33 @@ public class PanelEditorItem : PanelBase
     {
         Action<string> onConfirm = (string value) =>
         {
-            mCurrentItemInfo.SetText(nameof(ItemInfo.Name), value);
+            mCurrentItemInfo.SetText("Name", value);
             // ColorlessName is kept in step with Name because both search and recoloring read it.
             mCurrentItemInfo.ColorlessName = TextFormater.StripColorTags(value);
             UpdateInfoList(false);
             UpdateItemInfo();
         };
-        SingletonMonoBehaviour<UIManager>.Instance.OpenUnique(PanelEnum.EditorString, new EditorStringArgs(mCurrentItemInfo.GetText(nameof(ItemInfo.Name)), onConfirm, TMP_InputField.LineType.MultiLineSubmit));
+        SingletonMonoBehaviour<UIManager>.Instance.OpenUnique(PanelEnum.EditorString, new EditorStringArgs(mCurrentItemInfo.GetText("Name"), onConfirm, TMP_InputField.LineType.MultiLineSubmit));
     }
 
     public void OnDescLocalizationIDBtnClick()
     {
         Action<string> onConfirm = (string value) =>
         {
-            mCurrentItemInfo.SetText(nameof(ItemInfo.Desc), value);
+            mCurrentItemInfo.SetText("Desc", value);
             UpdateItemInfo();
         };
-        SingletonMonoBehaviour<UIManager>.Instance.OpenUnique(PanelEnum.EditorString, new EditorStringArgs(mCurrentItemInfo.GetText(nameof(ItemInfo.Desc)), onConfirm, TMP_InputField.LineType.MultiLineSubmit));
+        SingletonMonoBehaviour<UIManager>.Instance.OpenUnique(PanelEnum.EditorString, new EditorStringArgs(mCurrentItemInfo.GetText("Desc"), onConfirm, TMP_InputField.LineType.MultiLineSubmit));
     }
 
     public void OnEquipEffectTextBtn()
     {
         Action<string> onConfirm = (string value) =>
         {
-            mCurrentItemInfo.SetText(nameof(ItemInfo.EquipEffectText), value);
+            mCurrentItemInfo.SetText("EquipEffectText", value);
             UpdateItemInfo();
         };
-        SingletonMonoBehaviour<UIManager>.Instance.OpenUnique(PanelEnum.EditorString, new EditorStringArgs(mCurrentItemInfo.GetText(nameof(ItemInfo.EquipEffectText)), onConfirm, TMP_InputField.LineType.MultiLineSubmit));
+        SingletonMonoBehaviour<UIManager>.Instance.OpenUnique(PanelEnum.EditorString, new EditorStringArgs(mCurrentItemInfo.GetText("EquipEffectText"), onConfirm, TMP_InputField.LineType.MultiLineSubmit));
     }
 
     public void OnReadableContentBtn()
@@ -1516,15 +1516,15 @@ public class PanelEditorItem : PanelBase
             // An empty text removes the entry instead of storing an empty string.
             if (value.Length > 0)
             {
-                mCurrentItemInfo.SetText(nameof(ItemInfo.ReadableContent), value);
+                mCurrentItemInfo.SetText("ReadableContent", value);
             }
             else
             {
-                mCurrentItemInfo.RemoveText(nameof(ItemInfo.ReadableContent));
+                mCurrentItemInfo.RemoveText("ReadableContent");
             }
             UpdateItemInfo();
         };
-        SingletonMonoBehaviour<UIManager>.Instance.OpenUnique(PanelEnum.EditorString, new EditorStringArgs(mCurrentItemInfo.GetText(nameof(ItemInfo.ReadableContent)), onConfirm, TMP_InputField.LineType.MultiLineNewline));
+        SingletonMonoBehaviour<UIManager>.Instance.OpenUnique(PanelEnum.EditorString, new EditorStringArgs(mCurrentItemInfo.GetText("ReadableContent"), onConfirm, TMP_InputField.LineType.MultiLineNewline));
     }
 
     private void OnEffectiveUseDescEditBtn()
@@ -1533,15 +1533,15 @@ public class PanelEditorItem : PanelBase
         {
             if (value.Length > 0)
             {
-                mCurrentItemInfo.SetText(nameof(ItemInfo.EffectiveUseDesc), value);
+                mCurrentItemInfo.SetText("EffectiveUseDesc", value);
             }
             else
             {
-                mCurrentItemInfo.RemoveText(nameof(ItemInfo.EffectiveUseDesc));
+                mCurrentItemInfo.RemoveText("EffectiveUseDesc");
             }
-            mContainer["EffectiveUseDesc"]["Text"].Text.text = mCurrentItemInfo.GetText(nameof(ItemInfo.EffectiveUseDesc));
+            mContainer["EffectiveUseDesc"]["Text"].Text.text = mCurrentItemInfo.GetText("EffectiveUseDesc");
         };
-        SingletonMonoBehaviour<UIManager>.Instance.OpenUnique(PanelEnum.EditorString, new EditorStringArgs(mCurrentItemInfo.GetText(nameof(ItemInfo.EffectiveUseDesc)), onConfirm, TMP_InputField.LineType.MultiLineSubmit));
+        SingletonMonoBehaviour<UIManager>.Instance.OpenUnique(PanelEnum.EditorString, new EditorStringArgs(mCurrentItemInfo.GetText("EffectiveUseDesc"), onConfirm, TMP_InputField.LineType.MultiLineSubmit));
     }
 
     public void OnItemSubTypeDropdownValueChanged(int optionIndex)
@@ -1640,7 +1640,7 @@ public class PanelEditorItem : PanelBase
         mCurrentItemInfo.TryGetStringField(ItemInfoStringField.ContainerRecipe, out string recipeID);
         RecipeInfo recipeInfo = SingletonMonoBehaviour<RecipeModel>.Instance.GetRecipeInfoByID(recipeID);
         SingletonMonoBehaviour<ItemModel>.Instance.TryGetItemInfo(recipeInfo?.ItemInfoID, out ItemInfo itemInfo);
-        mContainer["RecipeBtn"]["Name"].Text.text = itemInfo?.GetText(nameof(ItemInfo.Name));
+        mContainer["RecipeBtn"]["Name"].Text.text = itemInfo?.GetText("Name");
 
         mContainer["PaperRoot"].Active = mCurrentItemInfo.SubType == (int)ItemSubType.Paper;
         if (!mContainer["PaperRoot"].Active)
@@ -1675,11 +1675,11 @@ public class PanelEditorItem : PanelBase
             mContainer["UseRoot"].Active = show;
             if (!show)
             {
-                mCurrentItemInfo.RemoveText(nameof(ItemInfo.EffectiveUseDesc));
+                mCurrentItemInfo.RemoveText("EffectiveUseDesc");
                 mContainer["EffectiveUseDesc"]["Text"].Text.text = string.Empty;
-                mCurrentItemInfo.Properties.Remove(nameof(ItemInfo.Potential));
+                mCurrentItemInfo.Properties.Remove("Potential");
                 mContainer["PotentialInputField"].InputField.text = "-1";
-                mCurrentItemInfo.Properties.Remove(nameof(ItemInfo.Zhenqi));
+                mCurrentItemInfo.Properties.Remove("Zhenqi");
                 mContainer["ZhenqiInputField"].InputField.text = "-1";
                 mCurrentItemInfo.TreatableInjuries = null;
                 mHealInjuryList.Clear();
@@ -1706,7 +1706,7 @@ public class PanelEditorItem : PanelBase
     public void OnPriceInputFieldEndEdit(string content)
     {
         int.TryParse(content, out int value);
-        mCurrentItemInfo.SetProperty(nameof(ItemInfo.Value), value);
+        mCurrentItemInfo.SetProperty("Value", value);
         mContainer["PriceInputField"].InputField.text = value.ToString();
     }
 
@@ -1771,14 +1771,14 @@ public class PanelEditorItem : PanelBase
     public void OnPotentialInputFieldEndEdit(string content)
     {
         int.TryParse(content, out int value);
-        mCurrentItemInfo.SetProperty(nameof(ItemInfo.Potential), value);
+        mCurrentItemInfo.SetProperty("Potential", value);
         mContainer["PotentialInputField"].InputField.text = value.ToString();
     }
 
     public void OnZhenqiInputFieldEndEdit(string content)
     {
         int.TryParse(content, out int value);
-        mCurrentItemInfo.SetProperty(nameof(ItemInfo.Zhenqi), value);
+        mCurrentItemInfo.SetProperty("Zhenqi", value);
         mContainer["ZhenqiInputField"].InputField.text = value.ToString();
     }
 

@@ -13,7 +13,7 @@ public class EditorKnowledgeRoot : ITreeViewData
 
     public TreeViewData Convert()
     {
-        var result = TreeViewData.Get(this, childAttributes: TreeViewAttributes.AddChild);
+        var result = TreeViewData.Get(this, attributes: TreeViewAttributes.AddChild);
 
         foreach(string id in KnowledgeIDList)
         {

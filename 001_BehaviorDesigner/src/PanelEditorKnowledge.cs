@@ -1,6 +1,5 @@
 using Custom;
 using Custom.Distribution;
-using I2.Loc;
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -258,9 +257,9 @@ public class PanelEditorKnowledge : PanelBase
     {
         mPrerequisiteList.Clear();
 
-        // This loop walks every enum value from KnowledgeLimit to Skill, so it relies on those
+        // This loop walks every enum value from KnowledgeLimit to KnowledgeLevel, so it relies on those
         // values being contiguous. Only values flagged "knowledge" or "all" get a row.
-        for (PrerequisiteType i = PrerequisiteType.KnowledgeLimit; i <= PrerequisiteType.Skill; i++)
+        for (PrerequisiteType i = PrerequisiteType.KnowledgeLimit; i <= PrerequisiteType.KnowledgeLevel; i++)
         {
             string custom = i.GetCustomFlag();
             if (custom == "knowledge" || custom == "all")

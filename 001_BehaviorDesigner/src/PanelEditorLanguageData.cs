@@ -238,9 +238,9 @@ public class PanelEditorLanguageData : PanelBase
     void InitFormatParamList() 
     {
         ParamList.Init();
-        // This walks every enum value from ENTITY up to but not including MAX. Values marked
+        // This walks every enum value from ENTITY up to but not including Count. Values marked
         // HideInEditor get no button.
-        for (FormatParamType formatParamType = FormatParamType.ENTITY; formatParamType < FormatParamType.MAX; formatParamType++)
+        for (FormatParamType formatParamType = FormatParamType.ENTITY; formatParamType < FormatParamType.Count; formatParamType++)
         {
             if (((Enum)formatParamType).HasAttributes<HideInEditorAttribute>())
             {

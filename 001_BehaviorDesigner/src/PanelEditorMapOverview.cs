@@ -2,7 +2,6 @@ using UnityEngine;
 using TMPro;
 using System;
 using System.Collections.Generic;
-using Events;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using System.Text;

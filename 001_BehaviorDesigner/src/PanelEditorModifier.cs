@@ -6,8 +6,6 @@ using System;
 using UnityEngine.Events;
 using TMPro;
 using UnityEngine.EventSystems;
-using SuperScrollView;
-using Custom.Data;
 using Object = UnityEngine.Object;
 
 public class PanelEditorModifier : PanelBase
@@ -896,7 +894,7 @@ public class PanelEditorModifier : PanelBase
         {
             ID = "default",
             Map = new Dictionary<string, string>(),
-            Type = (int)LanguageDataType.TriggerSubData
+            Type = (int)LocalizationType.Trigger
         };
         // Each trigger gets its own language child stored under the event key. Removal and rename
         // code relies on this one-to-one pairing.

@@ -305,7 +305,7 @@ public class PanelEditorPerformEffect : PanelBase
 
         UpdateActionText();
         PerformEffectConfig config = MartialSkillModel.Instance.GetPerformEffectConfig(CurrentEffect.EffectType);
-        TypeDropdown.SetValue(config.SortId, silent: true);
+        TypeDropdown.SetValue(config.SortId, sendCallback: false);
         ValueDropdown.SetValueWithoutNotify((int)CurrentEffect.Value.Type);
         // This is called directly because the dropdown was set without notify; it fills in the
         // value tab.

@@ -5,7 +5,6 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using TMPro;
 using Custom.Distribution;
-using Framework;
 
 /// <summary>
 /// Editor panel for point-exchange shops keyed by map entity ID. The left list shows the current
@@ -340,7 +339,7 @@ public class PanelEditorPointStore : PanelBase
     {
         ItemInfo itemInfo;
         ItemModel.Instance.TryGetItemInfo(goods.ItemInfoID, out itemInfo);
-        container["Name"].TextMeshProUGUI.text = itemInfo?.GetText(nameof(itemInfo.Name)); ;
+        container["Name"].TextMeshProUGUI.text = itemInfo?.GetText("Name"); ;
 
         // A stock of zero or less is shown as unlimited. New goods start at 0.
         if(goods.Stock <= 0)

@@ -5,7 +5,6 @@ using Custom;
 using Custom.Distribution;
 using TMPro;
 using System.Collections;
-using Custom.DataDriven.Databinding;
 
 /// <summary>
 /// Editor panel for poison effects: a catalog tree on the left, detail fields on the right, and an
@@ -150,13 +149,13 @@ public class PanelEditorPoisonEffect : PanelBase
         {
             if (NameInput.wasCanceled) GameTempValue.CanCancel = false;
             // An empty name or an unchanged one restores the stored text instead of writing.
-            if (value.Length > 0 && mPoisonEffect.GetText(nameof(mPoisonEffect.Name)) != value)
+            if (value.Length > 0 && mPoisonEffect.GetText("Name") != value)
             {
-                mPoisonEffect.SetText(nameof(mPoisonEffect.Name), value);
+                mPoisonEffect.SetText("Name", value);
                 CatalogTree.UpdateSelectedNodeText();
             }
             else
-                NameInput.text = mPoisonEffect.GetText(nameof(mPoisonEffect.Name));
+                NameInput.text = mPoisonEffect.GetText("Name");
         });
         // Changing the catalog moves the effect in the tree: it leaves its old root, then joins an
         // existing root whose text matches, or a new root is created. The ID is read first because
@@ -220,7 +219,7 @@ public class PanelEditorPoisonEffect : PanelBase
             }
             else
             {
-                CatalogInput.text = mPoisonEffect.GetText(nameof(mPoisonEffect.Catalog));
+                CatalogInput.text = mPoisonEffect.GetText("Catalog");
             }
         });
         ValueInput.onEndEdit.AddListener((string text) =>
@@ -502,7 +501,7 @@ public class PanelEditorPoisonEffect : PanelBase
                 int index = 0;
                 foreach (TreeViewNode node in nodeList)
                 {
-                    if ((node.Data.mContent as EditorPoisonEffectRoot).Name.Equals(poisonEffect.GetText(nameof(poisonEffect.Catalog))))
+                    if ((node.Data.mContent as EditorPoisonEffectRoot).Name.Equals(poisonEffect.GetText("Catalog")))
                     {
                         node.mCollapseToggle.isOn = true;
                         parent = node.transform;
@@ -649,7 +648,7 @@ public class PanelEditorPoisonEffect : PanelBase
         {
             IDInput.text = mPoisonEffect.ID;
             NameInput.text = mPoisonEffect.GetText("Name");
-            CatalogInput.text = mPoisonEffect.GetText(nameof(mPoisonEffect.Catalog));
+            CatalogInput.text = mPoisonEffect.GetText("Catalog");
             EffectDescText.text = mPoisonEffect.GetText("EffectDesc");
             DeadDescText.text = mPoisonEffect.GetText("DeadDesc");
             ValueInput.text = mPoisonEffect.Value.ToString();

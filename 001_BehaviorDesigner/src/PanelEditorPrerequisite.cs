@@ -80,8 +80,8 @@ public class PanelEditorPrerequisite : PanelBase
         PrerequisiteType type = (PrerequisiteType)mPrerequisite.Type;
         switch (type)
         {
-            case PrerequisiteType.SkillUpPrerequisite:
-            case PrerequisiteType.SkillUpFactorPrerequisite:
+            case PrerequisiteType.MartialLimit:
+            case PrerequisiteType.MartialLevel:
                 {
                     // The pooled list is only valid inside this block; the selector receives it
                     // through SetArgs before the block ends.
@@ -106,8 +106,8 @@ public class PanelEditorPrerequisite : PanelBase
                     }
                 }
                 break;
-            case PrerequisiteType.KnowledgeSkillLevelPrerequisite:
-            case PrerequisiteType.KnowledgeSkillSlotPrerequisite:
+            case PrerequisiteType.KnowledgeLimit:
+            case PrerequisiteType.KnowledgeLevel:
                 {
                     Action<List<string>> callback = (knowledgeIDList) =>
                     {
@@ -157,12 +157,12 @@ public class PanelEditorPrerequisite : PanelBase
             PrerequisiteType type = (PrerequisiteType)mPrerequisite.Type;
             switch (type)
             {
-                case PrerequisiteType.SkillUpPrerequisite:
-                case PrerequisiteType.SkillUpFactorPrerequisite:
+                case PrerequisiteType.MartialLimit:
+                case PrerequisiteType.MartialLevel:
                     instance["Name"].Text.text = MartialSkillModel.Instance.GetSkillInfoByID(item.Key)?.GetName();
                     break;
-                case PrerequisiteType.KnowledgeSkillLevelPrerequisite:
-                case PrerequisiteType.KnowledgeSkillSlotPrerequisite:
+                case PrerequisiteType.KnowledgeLimit:
+                case PrerequisiteType.KnowledgeLevel:
                     instance["Name"].Text.text = KnowledgeModel.Instance.GetKnowledgeInfoByID(item.Key)?.GetName();
                     break;
                 default:
@@ -177,8 +177,8 @@ public class PanelEditorPrerequisite : PanelBase
         PrerequisiteType type = (PrerequisiteType)mPrerequisite.Type;
         switch (type)
         {
-            case PrerequisiteType.SkillUpPrerequisite:
-            case PrerequisiteType.SkillUpFactorPrerequisite:
+            case PrerequisiteType.MartialLimit:
+            case PrerequisiteType.MartialLevel:
                 {
                     using (ListPool<string>.Block(out List<string> skillIDList))
                     {
@@ -200,8 +200,8 @@ public class PanelEditorPrerequisite : PanelBase
                     }
                 }
                 break;
-            case PrerequisiteType.KnowledgeSkillLevelPrerequisite:
-            case PrerequisiteType.KnowledgeSkillSlotPrerequisite:
+            case PrerequisiteType.KnowledgeLimit:
+            case PrerequisiteType.KnowledgeLevel:
                 {
                     Action<List<string>> callback = (knowledgeIDList) =>
                     {

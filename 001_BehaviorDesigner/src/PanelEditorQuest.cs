@@ -4,7 +4,6 @@ using System.Linq;
 using System.IO;
 using Custom.Distribution;
 using Custom;
-using Custom.PoolHelper;
 using UIWidgets;
 using TMPro;
 using UnityEngine;

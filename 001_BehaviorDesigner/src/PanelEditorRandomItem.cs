@@ -220,7 +220,7 @@ public class PanelEditorRandomItem : PanelBase
     {
         ItemInfo itemInfo = CurItemInfoList[index];
         TransformContainer container = mContainer[trans];
-        container["Name"].TextMeshProUGUI.text = itemInfo.GetText(nameof(itemInfo.Name));
+        container["Name"].TextMeshProUGUI.text = itemInfo.GetText("Name");
         Func<PanelBase> showToolTipUIAction = () =>
         {
             ItemDetailUIArgs args = ItemDetailUIArgs.Get();

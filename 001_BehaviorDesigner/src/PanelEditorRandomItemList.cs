@@ -68,7 +68,7 @@ public class PanelEditorRandomItemList : PanelBase
         TransformContainer container = mContainer[mItemList.InstantiateItem(-1, false)];
         ItemInfo info;
         ItemModel.Instance.TryGetItemInfo(randomItem.InfoID, out info);
-        container["Name"].Text.text = info?.GetText(nameof(info.Name));
+        container["Name"].Text.text = info?.GetText("Name");
         container["Amount"].Text.text = randomItem.MinAmount.ToString() + "-" + randomItem.MaxAmount.ToString();
         container["Probability"].Text.text = string.Format("{0:P}", randomItem.Probability);
         // Old listeners are removed before binding, in case a reused row still holds one for
@@ -98,7 +98,7 @@ public class PanelEditorRandomItemList : PanelBase
         {
             ItemInfo info;
             ItemModel.Instance.TryGetItemInfo(mSelectedItem.InfoID, out info);
-            mSelectedContainer["Name"].Text.text = info?.GetText(nameof(info.Name));
+            mSelectedContainer["Name"].Text.text = info?.GetText("Name");
             mSelectedContainer["Amount"].Text.text = mSelectedItem.MinAmount.ToString() + "-" + mSelectedItem.MaxAmount.ToString();
             mSelectedContainer["Probability"].Text.text = string.Format("{0:P}", mSelectedItem.Probability);
         };

@@ -424,9 +424,9 @@ public class PanelEditorRandomQuest : PanelBase
             // The pooled list is returned when the block scope ends. That is why it sits in its
             // own braces, after AddOptions has copied the strings.
             using var block = ListPool<string>.Block(out var optionDatas);
-            // Dropdown rows run from None up to, but not including, Max. The row index equals the
+            // Dropdown rows run from None up to, but not including, Count. The row index equals the
             // enum value, which lets OnItemPlaceTypeDropdownValueChanged cast the index directly.
-            for (RandomQuestItemPlaceType placeType = RandomQuestItemPlaceType.None; placeType < RandomQuestItemPlaceType.Max; placeType++)
+            for (RandomQuestItemPlaceType placeType = RandomQuestItemPlaceType.None; placeType < RandomQuestItemPlaceType.Count; placeType++)
             {
                 optionDatas.Add(placeType.ToChinese());
             }
@@ -460,7 +460,7 @@ public class PanelEditorRandomQuest : PanelBase
         // Rows start at RandomIdleMan. The handler below casts the row index straight to
         // RandomQuestEntityType, so this only lines up if RandomIdleMan is the enum's first value,
         // 0.
-        for (RandomQuestEntityType entityType = RandomQuestEntityType.RandomIdleMan; entityType < RandomQuestEntityType.Max; entityType++)
+        for (RandomQuestEntityType entityType = RandomQuestEntityType.RandomIdleMan; entityType < RandomQuestEntityType.Count; entityType++)
         {
             m_EntityTypeDropdown.options.Add(new TMP_Dropdown.OptionData(entityType.ToChinese()));
         }
@@ -646,9 +646,9 @@ public class PanelEditorRandomQuest : PanelBase
             m_SelectedMapRegion.TracePos = isOn;
         });
         m_DungeonRoomTypeDropdown.ClearOptions();
-        // Room types run from Entry through Boss, both included. The handler casts the row index
+        // Room types run from Entry through Room2, both included. The handler casts the row index
         // to Dungeon.TileType, which matches only when Entry is 0.
-        for (Dungeon.TileType roomType = Dungeon.TileType.Entry; roomType <= Dungeon.TileType.Boss; ++roomType)
+        for (Dungeon.TileType roomType = Dungeon.TileType.Entry; roomType <= Dungeon.TileType.Room2; ++roomType)
         {
             m_DungeonRoomTypeDropdown.options.Add(new TMP_Dropdown.OptionData(roomType.ToChinese()));
         }
@@ -3368,7 +3368,7 @@ public class PanelEditorRandomQuest : PanelBase
         typeDropdown.ClearOptions();
         // Dialog is left out of the type dropdown. AvailableInteractionList maps each dropdown row
         // back to its enum value, because rows no longer match enum values.
-        for (RandomQuestInteractionType type = RandomQuestInteractionType.Talk; type < RandomQuestInteractionType.Max; ++type)
+        for (RandomQuestInteractionType type = RandomQuestInteractionType.Talk; type < RandomQuestInteractionType.Count; ++type)
         {
             if (type == RandomQuestInteractionType.Dialog)
                 continue;

@@ -1,5 +1,4 @@
 using Custom.Distribution;
-using Events;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Custom;
 using Custom.Distribution;
-using Excel;
 using TMPro;
 using UIWidgets;
 using UnityEngine;
@@ -49,9 +48,9 @@ public class PanelEditorRecipe : PanelBase
 
         mTypeDropdown = mContainer["RecipeTypeDropdown"].Dropdown;
         mTypeDropdown.ClearOptions();
-        // Dropdown indices line up with RecipeType values from Cooking up to MaxNum, so RecipeType
+        // Dropdown indices line up with RecipeType values from Cooking up to Count, so RecipeType
         // is stored as the option index (see OnTypeDropdownValueChanged).
-        for (RecipeType type = RecipeType.Cooking; type < RecipeType.MaxNum; type++)
+        for (RecipeType type = RecipeType.Cooking; type < RecipeType.Count; type++)
         {
             var option = new Dropdown.OptionData(type.ToChinese());
             mTypeDropdown.options.Add(option);

@@ -27,9 +27,9 @@ public class PanelEditorRegionEntity : PanelBase
         EntityIDList = ListPool<string>.Get();
         EntityList.Init(InitEntityItem);
         CatalogToggleItemList.Init();
-        // Creates one toggle for each MapEntityType below MAX. Toggle index i equals the enum
+        // Creates one toggle for each MapEntityType below Count. Toggle index i equals the enum
         // value i, and CatalogType stores that index.
-        for (MapEntityType i = 0; i < MapEntityType.MAX; i++)
+        for (MapEntityType i = 0; i < MapEntityType.Count; i++)
         {
             int index = (int)i;
             TransformContainer container = mContainer[CatalogToggleItemList.InstantiateItem(-1, true)];

@@ -1,14 +1,10 @@
 using System;
 using System.Collections.Generic;
 using DG.Tweening;
-using Game.DataStruct;
-using Game.Events;
-using SimpleFramework;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
-using UGCF;
 
 
 /// <summary>
@@ -727,7 +723,7 @@ public class PanelEditorSingleTrigger : PanelBase
             else if(Input.GetKeyDown(KeyCode.V))
             {
                 // Ctrl+V adds the clipboard's function object directly, without cloning it.
-                if (SingletonMonoBehaviour<FunctionModel>.Instance.TryGetFunctionFromClipboard(out var result))
+                if (SingletonMonoBehaviour<FunctionModel>.Instance.TryGetFunctionFromClipboard(out (string ReturnType, CustomFunction Function) result))
                 {
                     switch (result.ReturnType)
                     {

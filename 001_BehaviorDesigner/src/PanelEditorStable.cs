@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine.UI;
 using UnityEngine;
 using TMPro;
-using Cinemachine;
 using DG.Tweening;
 using UnityEngine.Events;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine.UI;
 using UnityEngine;
 using TMPro;
-using Cinemachine;
 using DG.Tweening;
 using UnityEngine.Events;
 using System.Text;
@@ -23,7 +22,7 @@ public class EditorStringArgs
     public bool ReplaceBattleMsg;
     public string Usage;
 
-    public EditorStringArgs(string title, string value, TMP_InputField.LineType lineType, Action<string> confirmAction, Action cancelAction)
+    public EditorStringArgs(string title, string value, TMP_InputField.LineType lineType, Action<string> confirmAction, Action cancelAction = null)
     {
         Title = title;
         Value = value;
@@ -179,9 +178,9 @@ public class PanelEditorString : PanelBase
     {
         using var _ = ListPool<KeyValuePair<string, FormatParamType>>.Block(out var sortedList);
 
-        // Iterates every format type between ENTITY and MAX, skipping those hidden from the
+        // Iterates every format type between ENTITY and Count, skipping those hidden from the
         // editor.
-        for (FormatParamType formatType = FormatParamType.ENTITY; formatType < FormatParamType.MAX; formatType++)
+        for (FormatParamType formatType = FormatParamType.ENTITY; formatType < FormatParamType.Count; formatType++)
         {
             if (formatType.HasAttributes<HideInEditorAttribute>())
             {

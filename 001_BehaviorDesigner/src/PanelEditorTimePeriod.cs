@@ -2,7 +2,6 @@ using System;
 using UnityEngine.UI;
 using UnityEngine;
 using TMPro;
-using Cinemachine;
 using DG.Tweening;
 using UnityEngine.Events;
 using Steamworks;

@@ -1,4 +1,3 @@
-using SonicBloom.Audio;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -206,7 +205,7 @@ public class PanelEnchase : PanelBase
         }
 
         var storageItems = SingletonMonoBehaviour<ItemModel>.Instance.Inventory[InventoryType.Vault]
-            .GetInventoryList(ItemType.Equipment);
+            .GetInventoryList((int)ItemType.Equipment);
         foreach (var dataID in storageItems)
         {
             var itemData = SingletonMonoBehaviour<ItemModel>.Instance.GetItemDataByID(dataID);

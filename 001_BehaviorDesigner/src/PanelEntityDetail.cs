@@ -1,14 +1,11 @@
 using Custom;
 using DG.Tweening;
-using Doozy.Engine.UI;
-using EnumerableTask;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using TMPro;
 using UnityEngine;
-using UnityEngine.Assertions;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
@@ -91,7 +88,7 @@ public class PanelEntityDetail : PanelBase
 		Args.DisplayFunc = displayFunc;
 		Args.Callback = callback;
 
-		EventDispatcher.Broadcast(MapEvent.EntityDetail_ShowCustomList);
+		EventDispatcher.Broadcast(Events.EntityDetail.ShowCustomList);
 	}
 	public override void Init(params object[] args)
 	{
@@ -147,15 +144,15 @@ public class PanelEntityDetail : PanelBase
 		mEntityInfo = null;
 		mEntityData = null;
 
-		EventDispatcher.RemoveListener(MapEvent.EntityDetail_UpdateInteractions, UpdateInteractions);
-		EventDispatcher.RemoveListener(MapEvent.EntityDetail_UpdateFavor, OnUpdateFavor);
-		EventDispatcher.RemoveListener(MapEvent.EntityDetail_UpdateHatred, OnUpdateHatred);
-		EventDispatcher.RemoveListener(MapEvent.EntityDetail_ShowInquiryList, ShowInquiryList);
-		EventDispatcher.RemoveListener(MapEvent.EntityDetail_ShowCustomList, ShowCustomInteractionList);
-		EventDispatcher.RemoveListener<string>(MapEvent.EntityDetail_RefreshDesc, RefreshDesc);
-		EventDispatcher.RemoveListener<int>(MapEvent.EntityDetail_OnInteraction, OnInteraction);
-		EventDispatcher.RemoveListener<int, SocialRecord>(SocialEvent.Character_AddContactRecord, AddExperience);
-		EventDispatcher.RemoveListener<int>(SocialEvent.Character_RemoveFirstContactRecord, RemoveFirstExperience);
+		EventDispatcher.RemoveListener(Events.EntityDetail.UpdateInteractions, UpdateInteractions);
+		EventDispatcher.RemoveListener(Events.EntityDetail.UpdateFavor, OnUpdateFavor);
+		EventDispatcher.RemoveListener(Events.EntityDetail.UpdateHatred, OnUpdateHatred);
+		EventDispatcher.RemoveListener(Events.EntityDetail.ShowInquiryList, ShowInquiryList);
+		EventDispatcher.RemoveListener(Events.EntityDetail.ShowCustomList, ShowCustomInteractionList);
+		EventDispatcher.RemoveListener<string>(Events.EntityDetail.RefreshDesc, RefreshDesc);
+		EventDispatcher.RemoveListener<int>(Events.EntityDetail.OnInteraction, OnInteraction);
+		EventDispatcher.RemoveListener<int, SocialRecord>(Events.Character.AddContactRecord, AddExperience);
+		EventDispatcher.RemoveListener<int>(Events.Character.RemoveFirstContactRecord, RemoveFirstExperience);
 
 		base.StopAllCoroutines();
 	}
@@ -168,15 +165,15 @@ public class PanelEntityDetail : PanelBase
 	{
 		ShowInfo();
 
-		EventDispatcher.AddListener(MapEvent.EntityDetail_UpdateInteractions, UpdateInteractions);
-		EventDispatcher.AddListener(MapEvent.EntityDetail_UpdateFavor, OnUpdateFavor);
-		EventDispatcher.AddListener(MapEvent.EntityDetail_UpdateHatred, OnUpdateHatred);
-		EventDispatcher.AddListener(MapEvent.EntityDetail_ShowInquiryList, ShowInquiryList);
-		EventDispatcher.AddListener(MapEvent.EntityDetail_ShowCustomList, ShowCustomInteractionList);
-		EventDispatcher.AddListener<string>(MapEvent.EntityDetail_RefreshDesc, RefreshDesc);
-		EventDispatcher.AddListener<int>(MapEvent.EntityDetail_OnInteraction, OnInteraction);
-		EventDispatcher.AddListener<int, SocialRecord>(SocialEvent.Character_AddContactRecord, AddExperience);
-		EventDispatcher.AddListener<int>(SocialEvent.Character_RemoveFirstContactRecord, RemoveFirstExperience);
+		EventDispatcher.AddListener(Events.EntityDetail.UpdateInteractions, UpdateInteractions);
+		EventDispatcher.AddListener(Events.EntityDetail.UpdateFavor, OnUpdateFavor);
+		EventDispatcher.AddListener(Events.EntityDetail.UpdateHatred, OnUpdateHatred);
+		EventDispatcher.AddListener(Events.EntityDetail.ShowInquiryList, ShowInquiryList);
+		EventDispatcher.AddListener(Events.EntityDetail.ShowCustomList, ShowCustomInteractionList);
+		EventDispatcher.AddListener<string>(Events.EntityDetail.RefreshDesc, RefreshDesc);
+		EventDispatcher.AddListener<int>(Events.EntityDetail.OnInteraction, OnInteraction);
+		EventDispatcher.AddListener<int, SocialRecord>(Events.Character.AddContactRecord, AddExperience);
+		EventDispatcher.AddListener<int>(Events.Character.RemoveFirstContactRecord, RemoveFirstExperience);
 	}
 
 	public void OnCloseBtn()
@@ -231,7 +228,7 @@ public class PanelEntityDetail : PanelBase
 	private void ShowDesc()
 	{
 		var desc = mEntityData.GetDesc();
-		mContainer[CommonContainerName.Introduction].TextMeshProUGUI.text = desc;
+		mContainer["Introduction"].TextMeshProUGUI.text = desc;
 
 		if (mEntityInfo.Type == MapEntityType.Character)
 		{
@@ -434,26 +431,26 @@ public class PanelEntityDetail : PanelBase
 							if (triggerOk)
 							{
 								var ts = GetInteractionItem(index++);
-								var name = questInfo.GetStageText(pair.Value, FieldName.TriggerEntityText);
+								var name = questInfo.GetStageText(pair.Value, nameof(QuestStageText.TriggerEntityText));
 								// If the stage has no trigger text, the quest name is used
 								// instead. Either way the result is wrapped with the localized
 								// text 1836.
 								if (string.IsNullOrEmpty(name))
 								{
 									name = questInfo.GetName();
-									ts[CommonContainerName.Name].TextMeshProUGUI.text = name;
+									ts["Name"].TextMeshProUGUI.text = name;
 
 								}
 
 								name = Singleton<LocalizationManager>.Instance.FormatTextID("1836", name);
-								ts[CommonContainerName.Name].TextMeshProUGUI.text = name;
+								ts["Name"].TextMeshProUGUI.text = name;
 
 								var interaction = GetUIInteraction(ts);
 								interaction.Type = UIInteractionType.Quest;
 								interaction.QuestID = pair.Key;
 								interaction.QuestStage = pair.Value;
 
-								ts[CommonContainerName.Tips].Active = false;
+								ts["Tips"].Active = false;
 								ts["icon1"].Active = false;
 								ts["icon2"].Active = true;
 							}
@@ -474,13 +471,13 @@ public class PanelEntityDetail : PanelBase
 				// General and special rows share one running number that starts at 1 and skips
 				// quest rows, which is what OnInteraction(int) expects when it counts past the
 				// quests.
-				ts[CommonContainerName.Name].TextMeshProUGUI.SetText(Singleton<LocalizationManager>.Instance.Format("[{0}].{1}", generalIndex.ToString(), mEntityInfo.GetGeneralInteractionName((int)interaction.Type)));
+				ts["Name"].TextMeshProUGUI.SetText(Singleton<LocalizationManager>.Instance.Format("[{0}].{1}", generalIndex.ToString(), mEntityInfo.GetGeneralInteractionName((int)interaction.Type)));
 				var uiInteraction = GetUIInteraction(ts);
 				uiInteraction.Type = UIInteractionType.General;
 				uiInteraction.GeneralInteractionID = (int)interaction.Type;
 				ts["icon1"].Active = true;
 				ts["icon2"].Active = false;
-				ts[CommonContainerName.Tips].Active = interaction.HasTooltip();
+				ts["Tips"].Active = interaction.HasTooltip();
 				generalIndex++;
 			}
 
@@ -494,13 +491,13 @@ public class PanelEntityDetail : PanelBase
 				var ts = GetInteractionItem(index++);
 
 				var info = SingletonMonoBehaviour<MapInteractionModel>.Instance.GetSpecialInteraction(id);
-				ts[CommonContainerName.Name].TextMeshProUGUI.SetText(Singleton<LocalizationManager>.Instance.Format("[{0}].{1}", generalIndex.ToString(), info.Name));
+				ts["Name"].TextMeshProUGUI.SetText(Singleton<LocalizationManager>.Instance.Format("[{0}].{1}", generalIndex.ToString(), info.Name));
 				var uiInteraction = GetUIInteraction(ts);
 				uiInteraction.Type = UIInteractionType.Special;
 				uiInteraction.SpecialInteractionID = id;
 				ts["icon1"].Active = true;
 				ts["icon2"].Active = false;
-				ts[CommonContainerName.Tips].Active = info.HasTooltip();
+				ts["Tips"].Active = info.HasTooltip();
 				generalIndex++;
 			}
 		}
@@ -627,11 +624,11 @@ public class PanelEntityDetail : PanelBase
 				var ts = GetInteractionItem(index++);
 				// Here the number shown is the index after the increment, so the first visible
 				// inquiry reads as 1 even when hidden inquiries before it were skipped.
-				ts[CommonContainerName.Name].TextMeshProUGUI.SetText(Singleton<LocalizationManager>.Instance.Format("[{0}].{1}", index.ToString(), inquiry.Question));
+				ts["Name"].TextMeshProUGUI.SetText(Singleton<LocalizationManager>.Instance.Format("[{0}].{1}", index.ToString(), inquiry.Question));
 				var interaction = GetUIInteraction(ts);
 				interaction.Type = UIInteractionType.Inquiry;
 				interaction.Inquiry = inquiry;
-				ts[CommonContainerName.Tips].Active = false;
+				ts["Tips"].Active = false;
 				ts["icon1"].Active = true;
 				ts["icon2"].Active = false;
 			}
@@ -660,11 +657,11 @@ public class PanelEntityDetail : PanelBase
 		{
 			var item = Args.ItemList[i];
 			var ts = GetInteractionItem(i);
-			ts[CommonContainerName.Name].TextMeshProUGUI.text = Singleton<LocalizationManager>.Instance.Format("[{0}].{1}", (i + 1).ToString(), Args.DisplayFunc(item));
+			ts["Name"].TextMeshProUGUI.text = Singleton<LocalizationManager>.Instance.Format("[{0}].{1}", (i + 1).ToString(), Args.DisplayFunc(item));
 			var interaction = GetUIInteraction(ts);
 			interaction.Type = UIInteractionType.Custom;
 			interaction.CustomID = item;
-			ts[CommonContainerName.Tips].Active = false;
+			ts["Tips"].Active = false;
 			ts["icon1"].Active = true;
 			ts["icon2"].Active = false;
 		}
@@ -687,7 +684,7 @@ public class PanelEntityDetail : PanelBase
 			interaction.mOnPointerClick = OnInteraction;
 			UIInteractionMap[id] = interaction;
 
-			InitItemTooltip(id, container[CommonContainerName.Tips].ToolTip);
+			InitItemTooltip(id, container["Tips"].ToolTip);
 		}
 
 		return interaction;

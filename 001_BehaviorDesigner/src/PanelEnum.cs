@@ -371,7 +371,11 @@ public enum PanelEnum
     MartialSpecialTooltip = 376,
     ItemSorter = 377,
     /// <summary>
-    /// The highest id currently in use.
+    /// The highest id of a screen that exists.
     /// </summary>
     SelectBackStory = 378,
+    // UIManager only compares panels against these; this version has no such screens.
+    RegionMap = 379,
+    SubtabDetail = 380,
+    Confirm = 381,
 }

@@ -83,7 +83,7 @@ public class PanelEnvironmentObjEditor : PanelBase
 
             var itemContainer = mContainer[mTextList.InstantiateItem()];
             itemContainer["Label"].Text.text = i.ToChinese();
-            itemContainer["Label"].ToolTip.Init(UIManager.PanelEnum.ToolTip, i.GetCustomTooltip());
+            itemContainer["Label"].ToolTip.Init(PanelEnum.ToolTip, i.GetCustomTooltip());
             itemContainer["EditBtn"].SetButtonOnClick( () => 
             {
                 // The language data is captured when the dialog opens, so the callback writes to
@@ -121,7 +121,7 @@ public class PanelEnvironmentObjEditor : PanelBase
                     }
                     itemContainer["ContentText"].Text.text = value;
                 };
-                UIManager.Instance.OpenUnique(UIManager.PanelEnum.EditorString, new EditorStringArgs(languageData.GetText(textName), callback, TMPro.TMP_InputField.LineType.MultiLineNewline));
+                UIManager.Instance.OpenUnique(PanelEnum.EditorString, new EditorStringArgs(languageData.GetText(textName), callback, TMPro.TMP_InputField.LineType.MultiLineNewline));
             });
         }
     }
@@ -217,7 +217,7 @@ public class PanelEnvironmentObjEditor : PanelBase
             }
             else
             {
-                UIManager.Instance.OpenUnique(UIManager.PanelEnum.Prompt, new PromptData()
+                UIManager.Instance.OpenUnique(PanelEnum.Prompt, new PromptData()
                 {
                     Content = "已存在相同ID的环境物",
                     YesText = Singleton<LocalizationManager>.Instance.GetText(ConstText.Confirm),
@@ -234,7 +234,7 @@ public class PanelEnvironmentObjEditor : PanelBase
         }
         else
         {
-            UIManager.Instance.OpenUnique(UIManager.PanelEnum.EditorString, new EditorStringArgs("ID", string.Empty, TMPro.TMP_InputField.LineType.MultiLineSubmit, callback));
+            UIManager.Instance.OpenUnique(PanelEnum.EditorString, new EditorStringArgs("ID", string.Empty, TMPro.TMP_InputField.LineType.MultiLineSubmit, callback));
         }
     }
 
@@ -273,7 +273,7 @@ public class PanelEnvironmentObjEditor : PanelBase
             }
             else
             {
-                UIManager.Instance.OpenUnique(UIManager.PanelEnum.Prompt, new PromptData()
+                UIManager.Instance.OpenUnique(PanelEnum.Prompt, new PromptData()
                 {
                     Content = "已存在相同ID的环境物",
                     YesText = Singleton<LocalizationManager>.Instance.GetText(ConstText.Confirm),
@@ -289,7 +289,7 @@ public class PanelEnvironmentObjEditor : PanelBase
         }
         else
         {
-            UIManager.Instance.OpenUnique(UIManager.PanelEnum.EditorString, new EditorStringArgs("ID", mEnvironmentObjInfo.ID, TMPro.TMP_InputField.LineType.MultiLineSubmit, callback));
+            UIManager.Instance.OpenUnique(PanelEnum.EditorString, new EditorStringArgs("ID", mEnvironmentObjInfo.ID, TMPro.TMP_InputField.LineType.MultiLineSubmit, callback));
         }
     }
 
@@ -321,7 +321,7 @@ public class PanelEnvironmentObjEditor : PanelBase
         };
 
         string content = Singleton<LocalizationManager>.Instance.Format("删除后将无法恢复，是否确实要删除{0}？", mEnvironmentObjInfo.ID);
-        UIManager.Instance.OpenUnique(UIManager.PanelEnum.Prompt, new PromptData()
+        UIManager.Instance.OpenUnique(PanelEnum.Prompt, new PromptData()
         {
             Content = content,
             Callback = callback,
@@ -400,7 +400,7 @@ public class PanelEnvironmentObjEditor : PanelBase
                 parentNode.Nodes.Sort(CatalogTree.GetComparison());
             }
         };
-        UIManager.Instance.OpenUnique(UIManager.PanelEnum.EditorString, new EditorStringArgs("ID", mEnvironmentObjInfo.ID, TMPro.TMP_InputField.LineType.MultiLineSubmit, callback));
+        UIManager.Instance.OpenUnique(PanelEnum.EditorString, new EditorStringArgs("ID", mEnvironmentObjInfo.ID, TMPro.TMP_InputField.LineType.MultiLineSubmit, callback));
     }
 
     private void ShowImage()
@@ -422,7 +422,7 @@ public class PanelEnvironmentObjEditor : PanelBase
         if (mEnvironmentObjInfo == null || mEnvironmentObjInfo.ModID != ModManager.CurModID)
             return;
 
-        var panel = UIManager.Instance.OpenUnique(UIManager.PanelEnum.ImagePicker) as PanelImagePicker;
+        var panel = UIManager.Instance.OpenUnique(PanelEnum.ImagePicker) as PanelImagePicker;
         panel.OnSelect = (s) => {
             // The stored path always ends in ".png", for example "tree" becomes "tree.png", while
             // the preview uses the picked sprite directly.
@@ -499,7 +499,7 @@ public class PanelEnvironmentObjEditor : PanelBase
                     CatalogTree.Nodes.Sort(CatalogTree.GetComparison());
                 };
 
-                UIManager.Instance.OpenUnique(UIManager.PanelEnum.EditorString, new EditorStringArgs("修改分类名", catalog.Name, TMPro.TMP_InputField.LineType.MultiLineSubmit, callback));
+                UIManager.Instance.OpenUnique(PanelEnum.EditorString, new EditorStringArgs("修改分类名", catalog.Name, TMPro.TMP_InputField.LineType.MultiLineSubmit, callback));
             }
         }
     }

@@ -1,6 +1,4 @@
 using DG.Tweening;
-using Events;
-using Facepunch.Steamworks;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
@@ -462,8 +460,8 @@ public class PanelFarm : PanelBase
             CropInfo cropInfo = SingletonMonoBehaviour<FarmModel>.Instance.GetCropInfo(fieldData.Crop.ModID, fieldData.Crop.CropType);
             if (cropInfo != null)
             {
-                container["Warning"].Active = fieldData.Crop.Status == CropState.Dead || fieldData.Crop.LackSeed;
-                container["RipeFlag"].Active = fieldData.Crop.Status == CropState.Ripe;
+                container["Warning"].Active = fieldData.Crop.Status == CropState.StopGrowing || fieldData.Crop.LackSeed;
+                container["RipeFlag"].Active = fieldData.Crop.Status == CropState.Riped;
             }
             else
             {
@@ -488,7 +486,7 @@ public class PanelFarm : PanelBase
                     ModID = cropInfo.ModID,
                     CropType = cropInfo.ID,
                     ChrID = -1,
-                    Status = CropState.None,
+                    Status = CropState.WaitSeeding,
                     GrowedTime = 0,
                     WorkProgress = new float[5],
                     EventType = RandomFarmEvent.None,
@@ -538,7 +536,7 @@ public class PanelFarm : PanelBase
                             ModID = cropInfo.ModID,
                             CropType = cropInfo.ID,
                             ChrID = -1,
-                            Status = CropState.None,
+                            Status = CropState.WaitSeeding,
                             GrowedTime = 0,
                             WorkProgress = new float[5],
                             EventType = RandomFarmEvent.None,

@@ -1,5 +1,4 @@
 using DG.Tweening;
-using Events;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

@@ -169,13 +169,13 @@ public class PanelForest : PanelBase
         // Runs every frame while a worker is chosen, so the percent tracks progress without
         // waiting for an event. The branch order differs from UpdateCurChrInfo, but each status
         // maps to the same divisor in both.
-        if (workData.WorkStatus == (int)E_SchedulingType.Forest_Searching)
+        if (workData.WorkStatus == (int)ForestWorkStatus.Searching)
         {
             // Percent of the search phase, e.g. Progress 30 with SearchProgress 120 shows 25%. The
             // cast truncates toward zero, so 119 of 120 shows 99% rather than 100%.
             workPer = (int)(workData.Progress * 100f / ForestModel.Instance.mGameData.SearchProgress);
         }
-        else if (workData.WorkStatus == (int)E_SchedulingType.Forest_Heading)
+        else if (workData.WorkStatus == (int)ForestWorkStatus.Head)
         {
             workPer = (int)(workData.Progress * 100f / ForestModel.Instance.mGameData.HeadProgress);
         }
@@ -374,7 +374,7 @@ public class PanelForest : PanelBase
             int workTypeTextID = ForestModel.Instance.GetWorkTypeNameTextID(workData.ScheduledWork);
             workDataRoot["WorkType"]["Text"].TextMeshProUGUI.SetText(LocalizationManager.Instance.GetText(workTypeTextID));
             int workPer;
-            if (workData.WorkStatus == (int)E_SchedulingType.Forest_Gathering)
+            if (workData.WorkStatus == (int)ForestWorkStatus.Working)
             {
                 ForestObjectInfo objinfo = ForestModel.Instance.GetForestObjectInfo(workData.FrostObjectID);
                 if (objinfo != null)
@@ -386,7 +386,7 @@ public class PanelForest : PanelBase
                     workPer = 0;
                 }
             }
-            else if (workData.WorkStatus == (int)E_SchedulingType.Forest_Searching)
+            else if (workData.WorkStatus == (int)ForestWorkStatus.Searching)
             {
                 workPer = (int)(workData.Progress * 100f / ForestModel.Instance.mGameData.SearchProgress);
             }

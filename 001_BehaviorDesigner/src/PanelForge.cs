@@ -368,7 +368,7 @@ public class PanelForge : PanelBase
         {
             msg = Custom.Util.SetTextColor(color, msg);
         }
-        int index = MsgList.InstantiateItem();
+        var index = MsgList.InstantiateItem();
         var item = mContainer[index];
         item.TextMeshProUGUI.SetText(msg);
         // The scroll to the bottom waits until end of frame, so layout has already grown the list
@@ -382,7 +382,7 @@ public class PanelForge : PanelBase
         {
             msg = Custom.Util.SetTextColor(color, msg);
         }
-        int index = MsgList.InstantiateItem();
+        var index = MsgList.InstantiateItem();
         var item = mContainer[index];
         item.TextMeshProUGUI.SetText(msg);
         item.TextMeshProUGUI.raycastTarget = true;

@@ -140,7 +140,7 @@ public class PanelItemAndRecipeDetail : PanelBase
         int cnt = 0;
         foreach(var v in m_CurRecipe.Materials)
         {
-            int itemInfoID = v.InfoID;
+            string itemInfoID = v.InfoID;
             int amount = v.Amount;
             int ownAmout;
             if (ItemModel.Instance.TryGetItemInfo(itemInfoID, out var item))

@@ -24,7 +24,7 @@ public class PanelItemPopMenu : PanelBase
         public UIAccess Access;
     }
 
-    public static void SetArgs(ItemData targetItem, Character character, bool isBackpackItem, UIAccess access)
+    public static void SetArgs(ItemData targetItem, Character character, bool isBackpackItem, UIAccess access = UIAccess.Normal)
     {
         if (Args == null) Args = new UIArgs();
         Args.Chr = character;
@@ -231,7 +231,7 @@ public class PanelItemPopMenu : PanelBase
         if (Args.Item.Amount == 1 || !Info.CheckAttributes(ItemInfoAttributes.BatchUse))
         {
             // Only items outside the backpack are disposed on use.
-            Args.Chr.UseItem(Args.Item, 1, battle: Args.Access == UIAccess.BattlePrepare, disposeItem: !Args.IsBackpackItem);
+            Args.Chr.UseItem(Args.Item, 1, true, true, Args.Access == UIAccess.BattlePrepare, !Args.IsBackpackItem);
         }
         else
         {
@@ -258,7 +258,7 @@ public class PanelItemPopMenu : PanelBase
             }
             Action<int> useCallback = delegate (int value)
             {
-                Args.Chr.UseItem(Args.Item, value, battle: Args.Access == UIAccess.BattlePrepare, disposeItem: !Args.IsBackpackItem);
+                Args.Chr.UseItem(Args.Item, value, true, true, Args.Access == UIAccess.BattlePrepare, !Args.IsBackpackItem);
             };
             PanelEditAmount.UIArgs editArgs = PanelEditAmount.GetArgs();
             editArgs.CurValue = 1;

@@ -5,8 +5,6 @@ using TMPro;
 using LitJson;
 using System.Collections.Generic;
 using Custom;
-using UnityEngine.Assertions;
-using Events;
 
 public class PanelLogin : PanelBase
 {

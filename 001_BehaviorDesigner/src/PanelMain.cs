@@ -1,9 +1,8 @@
-using Events;
+using Custom;
 using System;
 using System.Text;
 using TMPro;
 using UnityEngine;
-using UnityEngine.Assertions;
 using UnityEngine.EventSystems;
 using UnityEngine.Rendering;
 

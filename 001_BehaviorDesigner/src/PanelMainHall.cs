@@ -202,7 +202,7 @@ public class PanelMainHall : PanelBase
         EventDispatcher.AddListener<int, int>("UpdateChrDispatch", OnUpdateResearchChrDispatch);
         EventDispatcher.AddListener("MainHall.UpdateResearchChrList", UpdateResearchChrList);
 
-        SingletonMonoBehaviour<GuideModel>.Instance.TryGuide((int)GuideNodeDefine.OpenMainHall);
+        SingletonMonoBehaviour<GuideModel>.Instance.TryGuide((int)GuideType.MainHallTips);
     }
 
     public override void Refresh(params object[] args)

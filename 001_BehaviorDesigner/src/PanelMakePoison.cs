@@ -1,5 +1,4 @@
 using Custom;
-using NetMsg;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -85,7 +84,7 @@ public class PanelMakePoison : PanelBase
 			UpdateCharacterInfo();
 		};
 		// Only the first chosen character is used, so the request asks for exactly one.
-		SingletonMonoBehaviour<CharacterModel>.Instance.OpenDispatchWorkUI(32, 1, m_InventoryType == InventoryType.Vault, blockLackTile: false, callback);
+		SingletonMonoBehaviour<CharacterModel>.Instance.OpenDispatchWorkUI(32, 1, m_InventoryType == InventoryType.Vault, canCancel: false, callback);
 		UpdateProductInfo();
 		ShowEffectTypeList();
 	}
@@ -251,7 +250,7 @@ public class PanelMakePoison : PanelBase
 		{
 			// Turns the first tab on silently and then fires its handler directly, so CurEffectID
 			// is set and the item list filled even if the toggle was already on.
-			mContainer[EffectTypeList.GetItem(0)].Toggle.SetIsOnWithoutNotify(isOn: true);
+			mContainer[EffectTypeList.GetItem(0)].Toggle.SetIsOnWithoutNotify(true);
 			mContainer[EffectTypeList.GetItem(0)].Toggle.onValueChanged.Invoke(arg0: true);
 		}
 	}
@@ -576,7 +575,7 @@ public class PanelMakePoison : PanelBase
 			UpdateCharacterInfo();
 			UpdateProductInfo();
 		};
-		SingletonMonoBehaviour<CharacterModel>.Instance.OpenDispatchWorkUI(32, 1, m_InventoryType == InventoryType.Vault, blockLackTile: false, callback);
+		SingletonMonoBehaviour<CharacterModel>.Instance.OpenDispatchWorkUI(32, 1, m_InventoryType == InventoryType.Vault, canCancel: false, callback);
 	}
 
 	private void OnClearMaterialBtn()
@@ -660,7 +659,7 @@ public class PanelMakePoison : PanelBase
 			{
 				if (SingletonMonoBehaviour<ItemModel>.Instance.TryGetItemInfo(selectedItemInfoID, out var info2))
 				{
-					SingletonMonoBehaviour<ItemModel>.Instance.Inventory.ConsumeItemByInfoID(m_InventoryType, selectedItemInfoID, 1, showMessage: true, MsgShowType.None);
+					SingletonMonoBehaviour<ItemModel>.Instance.Inventory.ConsumeItemByInfoID(m_InventoryType, selectedItemInfoID, 1, exceptPoisoned: true, MsgShowType.None);
 				}
 			}
 			foreach (KeyValuePair<string, List<string>> item2 in PoisonMaterialMap)

@@ -316,7 +316,7 @@ public class PanelMapOverview : PanelBase
             }
             else
             {
-                Transform item = m_MarkItemList.InstantiateItem(report:true);
+                Transform item = m_MarkItemList.InstantiateItem();
                 mapMark.SetImage(mContainer[item].Image);
                 item.SetParent(container.transform);
                 item.localPosition = Vector3.zero;

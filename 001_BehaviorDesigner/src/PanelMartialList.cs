@@ -1,4 +1,3 @@
-using Mitevex.UGFUI;
 using DG.Tweening;
 using System;
 using System.Collections.Generic;
@@ -351,7 +350,7 @@ public class PanelMartialList : PanelBase
     /// </summary>
     private void SwitchToNextTab()
     {
-        using (BelnotoPool.ListPool<Toggle>.Block(out List<Toggle> activeTypeToggles))
+        using (ListPool<Toggle>.Block(out List<Toggle> activeTypeToggles))
         {
             for (int i = 0; i < this.mTypeList.Count; i++)
             {
@@ -386,7 +385,7 @@ public class PanelMartialList : PanelBase
     /// </summary>
     private void SwitchToPreviousTab()
     {
-        using (BelnotoPool.ListPool<Toggle>.Block(out List<Toggle> activeTypeToggles))
+        using (ListPool<Toggle>.Block(out List<Toggle> activeTypeToggles))
         {
             for (int i = 0; i < this.mTypeList.Count; i++)
             {

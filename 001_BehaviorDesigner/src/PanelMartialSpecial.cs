@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Mitevex.UGFUI;
 using UnityEngine.Events;
 
 /// <summary>
@@ -244,7 +243,7 @@ public class PanelMartialSpecial : PanelBase
             UpdateList();
         };
         
-        using (BelnotoPool.ListPool<string>.Block(out List<string> outMartialIDList))
+        using (ListPool<string>.Block(out List<string> outMartialIDList))
         {
             if (Chr.MartialSkills != null)
                 foreach (KeyValuePair<string, MartialSkillData> pair in Chr.MartialSkills)

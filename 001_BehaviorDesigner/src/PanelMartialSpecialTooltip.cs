@@ -1,6 +1,5 @@
 using TMPro;
 using UnityEngine;
-using Mitevex.UGFUI;
 
 public class PanelMartialSpecialTooltip : PanelBase
 {

@@ -1,8 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using BelnotoPool;
-using Mitevex.UGFUI;
 using UnityEngine.Events;
 
 public class PanelMessage : PanelBase

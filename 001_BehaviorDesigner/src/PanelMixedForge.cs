@@ -269,14 +269,14 @@ public class PanelMixedForge : PanelBase
         }
 
         SingletonMonoBehaviour<ItemModel>.Instance.Inventory[InventoryType.Vault]
-            .CopyFilteredItemsByTypeTo(ItemType.Equipment, m_MainItemFilterFunc, itemDatas);
+            .CopyFilteredItemsByTypeTo((int)ItemType.Equipment, m_MainItemFilterFunc, itemDatas);
 
         var leader = SingletonMonoBehaviour<CharacterModel>.Instance.GetLeader();
         // The backpack is searched only while the leader is in school.
         if (leader.IsInSchool())
         {
             SingletonMonoBehaviour<ItemModel>.Instance.Inventory[InventoryType.Backpack]
-                .CopyFilteredItemsByTypeTo(ItemType.Equipment, m_MainItemFilterFunc, itemDatas);
+                .CopyFilteredItemsByTypeTo((int)ItemType.Equipment, m_MainItemFilterFunc, itemDatas);
         }
 
         ItemSorter.Sort(itemDatas);
@@ -357,13 +357,13 @@ public class PanelMixedForge : PanelBase
         var itemDatas = ListPool<ItemData>.Get();
 
         SingletonMonoBehaviour<ItemModel>.Instance.Inventory[InventoryType.Vault]
-            .CopyFilteredItemsByTypeTo(ItemType.Equipment, m_SecondItemFilterFunc, itemDatas);
+            .CopyFilteredItemsByTypeTo((int)ItemType.Equipment, m_SecondItemFilterFunc, itemDatas);
 
         var leader = SingletonMonoBehaviour<CharacterModel>.Instance.GetLeader();
         if (leader.IsInSchool())
         {
             SingletonMonoBehaviour<ItemModel>.Instance.Inventory[InventoryType.Backpack]
-                .CopyFilteredItemsByTypeTo(ItemType.Equipment, m_SecondItemFilterFunc, itemDatas);
+                .CopyFilteredItemsByTypeTo((int)ItemType.Equipment, m_SecondItemFilterFunc, itemDatas);
         }
 
         ItemSorter.Sort(itemDatas);
@@ -787,7 +787,7 @@ public class PanelMixedForge : PanelBase
                         // the vault or the backpack.
                         for (inventoryType = InventoryType.Vault; (int)inventoryType < 2; ++inventoryType)
                         {
-                            var itemDatas = SingletonMonoBehaviour<ItemModel>.Instance.Inventory[inventoryType].GetInventoryList(ItemType.Equipment);
+                            var itemDatas = SingletonMonoBehaviour<ItemModel>.Instance.Inventory[inventoryType].GetInventoryList((int)ItemType.Equipment);
                             SingletonMonoBehaviour<ItemModel>.Instance.DeleteItem(itemDatas, m_SecondEquip);
                         }
                         // The material is taken from the vault only, matching the vault-only
@@ -807,7 +807,7 @@ public class PanelMixedForge : PanelBase
                     }
                 };
                 var content = Singleton<LocalizationManager>.Instance.GetText("1977");
-                SingletonMonoBehaviour<UIManager>.Instance.OpenUnique(PanelEnum.Prompt, new PanelBase.PromptData()
+                SingletonMonoBehaviour<UIManager>.Instance.OpenUnique(PanelEnum.Prompt, new PromptData()
                 {
                     Content = content,
                     Callback = confirmCallback,

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using UnityEngine.UI;
-using Custom.UnityUI;
 using Custom.Distribution;
 using System.Collections;
 using System.Collections.Generic;

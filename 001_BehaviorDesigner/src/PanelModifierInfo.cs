@@ -127,7 +127,7 @@ public class PanelModifierInfo : PanelBase
 
         // ContainState is a flag set: every state type in the state map that it contains adds one
         // line.
-        if (mModifierInfo.ContainState != ModifierState.None)
+        if (mModifierInfo.ContainState != (ModifierState)0)
         {
             foreach (var kct in ModifierModel.Instance.mGameData.ModifierStateInfoMap)
             {
@@ -140,7 +140,7 @@ public class PanelModifierInfo : PanelBase
         }
 
         // Avoided states share mEffectList with contained states, so both appear in one list.
-        if (mModifierInfo.AvoidState != ModifierState.None)
+        if (mModifierInfo.AvoidState != (ModifierState)0)
         {
             foreach (var kct in ModifierModel.Instance.mGameData.ModifierStateInfoMap)
             {

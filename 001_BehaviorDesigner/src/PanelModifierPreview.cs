@@ -102,7 +102,7 @@ public class PanelModifierPreview : PanelBase
 
         StackText.SetText(LocalizationManager.Instance.GetText("1456"), 1);
 
-        if (mModifierInfo.ContainState != ModifierState.None)
+        if (mModifierInfo.ContainState != (ModifierState)0)
         {
             foreach (var kct in ModifierModel.Instance.mGameData.ModifierStateInfoMap)
             {
@@ -114,7 +114,7 @@ public class PanelModifierPreview : PanelBase
             }
         }
 
-        if (mModifierInfo.AvoidState != ModifierState.None)
+        if (mModifierInfo.AvoidState != (ModifierState)0)
         {
             foreach (var kct in ModifierModel.Instance.mGameData.ModifierStateInfoMap)
             {

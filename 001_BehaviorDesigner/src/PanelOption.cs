@@ -2,7 +2,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using PathologicalGames;
 
 public class PanelOption : PanelBase
 {

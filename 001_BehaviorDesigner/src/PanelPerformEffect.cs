@@ -1,50 +1,8 @@
 using System;
-using Custom.Data;
-using Custom.Game;
 using DG.Tweening;
-using GameData;
-using MoonSharp.Interpreter;
-using MoonSharp.Interpreter.Interop;
 using TMPro;
 using UnityEngine;
 using Random = UnityEngine.Random;
-
-[Flags]
-public enum AttackEffectTriggerTypeFlag
-{
-    /// <summary>
-    /// 出招前
-    /// </summary>
-    MoveCastPre = 1 << 0,
-    /// <summary>
-    /// 出招前2
-    /// </summary>
-    MoveCastPre2 = 1 << 1,
-    /// <summary>
-    /// 出招后
-    /// </summary>
-    MoveCastPost = 1 << 2,
-    /// <summary>
-    /// 出招后2
-    /// </summary>
-    MoveCastPost2 = 1 << 3,
-    /// <summary>
-    /// 命中前
-    /// </summary>
-    MoveHitPre = 1 << 4,
-    /// <summary>
-    /// 命中后
-    /// </summary>
-    MoveHitPost = 1 << 5,
-    /// <summary>
-    /// 修正伤害结果
-    /// </summary>
-    AdjustDamageResult = 1 << 6,
-    /// <summary>
-    /// 下一轮开始
-    /// </summary>
-    RoundBegin = 1 << 7,
-}
 
 public class PerformEffectConfig
 {

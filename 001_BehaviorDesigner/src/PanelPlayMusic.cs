@@ -136,7 +136,8 @@ public class PanelPlayMusic : PanelBase
     {
         using (HashSetPool<string>.Block(out var itemInfoIDSet))
         {
-            var inventory = SingletonMonoBehaviour<ItemModel>.Instance.Inventory[InventoryType.Backpack].GetInventoryList();
+            var inventory = new List<int>();
+            SingletonMonoBehaviour<ItemModel>.Instance.Inventory[InventoryType.Backpack].CopyAllItemsTo(inventory);
             foreach (var itemDataID in inventory)
             {
                 var itemData = SingletonMonoBehaviour<ItemModel>.Instance.GetItemDataByID(itemDataID);
@@ -152,7 +153,8 @@ public class PanelPlayMusic : PanelBase
             // The vault is only searched when the party is not travelling.
             if (!MapModel.IsTraveling)
             {
-                inventory = SingletonMonoBehaviour<ItemModel>.Instance.Inventory[InventoryType.Vault].GetInventoryList();
+                inventory.Clear();
+                SingletonMonoBehaviour<ItemModel>.Instance.Inventory[InventoryType.Vault].CopyAllItemsTo(inventory);
                 foreach (var itemDataID in inventory)
                 {
                     var itemData = SingletonMonoBehaviour<ItemModel>.Instance.GetItemDataByID(itemDataID);

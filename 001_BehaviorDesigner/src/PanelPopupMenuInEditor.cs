@@ -3,7 +3,6 @@ using UnityEngine.Events;
 using UnityEngine.UI;
 using TMPro;
 
-using Events;
 using UIWidgets;
 
 /// <summary>

@@ -5,7 +5,6 @@ using UnityEngine.UI;
 
 using TMPro;
 
-using Events;
 using Custom;
 using UIWidgets;
 

@@ -36,7 +36,7 @@ public class PanelQuestMessage : PanelBase
     private bool Fading;
     private bool PendingToFade;
 
-    public static QuestMessageData GetQuestMessageData(QuestMessageType type)
+    public static QuestMessageData GetQuestMessageData(QuestMessageType type = QuestMessageType.Common)
     {
         if (DataPool.Count > 0)
         {
@@ -111,7 +111,7 @@ public class PanelQuestMessage : PanelBase
         EventDispatcher.AddListener<QuestMessageData>("AddMessageData", AddMessageData);
         EventDispatcher.AddListener<RecordData>("CacheMessage", CacheMessage);
 
-        UIManager.Instance.CloseAllPopUpExceptFor(PanelEnum.QuestMessage);
+        UIManager.Instance.CloseAllPopUpExceptFor((int)PanelEnum.QuestMessage);
         mContainer.CanvasGroup.alpha = 0;
         // The fade ignores time scale, so it still completes if the game is paused.
         mContainer.CanvasGroup.DOFade(1f, 0.5f).SetUpdate(isIndependentUpdate: true).SetAutoKill(true).OnComplete(SetClick);

@@ -74,8 +74,8 @@ public class PanelRecord : PanelBase
                 ShowAllRecord();
             }
         });
-        // One toggle is created per RecordType from System up to MAX, excluding MAX.
-        for (RecordType type = RecordType.System; type < RecordType.MAX; ++type)
+        // One toggle is created per RecordType from System up to Count, excluding Count.
+        for (RecordType type = RecordType.System; type < RecordType.Count; ++type)
         {
             // The value is copied into a local so that each closure keeps its own type rather than
             // the shared loop variable.

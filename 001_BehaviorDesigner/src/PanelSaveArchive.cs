@@ -60,7 +60,7 @@ public class PanelSaveArchive : PanelBase
                     var slotData = archive.GetSlotData(false, index);
                     slotData.Comment = value;
                     container["Name"].TextMeshProUGUI.text = slotData.GetName();
-                    ArchiveModel.Instance.SaveSlotData(archive.ID, slotData);
+                    ArchiveModel.Instance.SaveSlotData(archive.ID, slotData, false);
                 };
                 // The name input allows at most 10 characters.
                 UIManager.Instance.OpenUniqueInLayer(PanelEnum.EditString, RuntimeLayer, new EditStringArgs("存档名字", archive.GetSlotData(false, index).GetName(), 10, TMP_InputField.LineType.MultiLineSubmit, callback));

@@ -226,7 +226,7 @@ public class PanelSelectBackStory : PanelBase
         // the fallback when no preselected ID matches.
         m_modGroups.Sort((ModGroup group1, ModGroup group2) => group1.ModID.CompareTo(group2.ModID));
         m_modList.SetDataList(m_modGroups);
-        m_modList.UpdateList(reset: true);
+        m_modList.UpdateList(resetPos: true);
         ModGroup modGroup2 = null;
         // The group that holds the preselected setting is opened first; if no group holds it, the
         // first group is used, and with no groups no story list is shown.
@@ -283,7 +283,7 @@ public class PanelSelectBackStory : PanelBase
         m_storyList.SetDataList(m_storyItems);
         // reset false keeps the scroll position while the search is retyped; LookatByIdx below
         // then brings the selection into view.
-        m_storyList.UpdateList(reset: false);
+        m_storyList.UpdateList(resetPos: false);
         int num = -1;
         if (!string.IsNullOrEmpty(preferSettingID))
         {

@@ -76,7 +76,7 @@ public class PanelSelectBackpack : PanelBase
     {
         // The first toggle is always "All" with type -1; ResetPropToggles and Show rely on it
         // being at index 0.
-        TransformContainer item = mContainer[mTogglesList.InstantiateItem(-1, instantiateContainer: true)];
+        TransformContainer item = mContainer[mTogglesList.InstantiateItem(-1, active: true)];
         item["Name"].TextMeshProUGUI.text = Singleton<LocalizationManager>.Instance.GetText(ConstText.AllText);
         item.SetToggleOnValueChanged(delegate (bool isOn)
         {
@@ -88,7 +88,7 @@ public class PanelSelectBackpack : PanelBase
         });
         for (int i = 0; i < SingletonMonoBehaviour<ItemModel>.Instance.mGameData.SortedItemTypeList.Count; i++)
         {
-            TransformContainer item2 = mContainer[mTogglesList.InstantiateItem(-1, instantiateContainer: true)];
+            TransformContainer item2 = mContainer[mTogglesList.InstantiateItem(-1, active: true)];
             int propTypeID = SingletonMonoBehaviour<ItemModel>.Instance.mGameData.SortedItemTypeList[i];
             ItemTypeInfo itemTypeInfo = SingletonMonoBehaviour<ItemModel>.Instance.mGameData.ItemTypeInfoList[propTypeID];
             item2["Name"].TextMeshProUGUI.text = Singleton<LocalizationManager>.Instance.GetText(itemTypeInfo.NameID);

@@ -79,7 +79,7 @@ public class PanelSelectBattleCell : PanelBase
         {
             KeyValuePair<int, BattleGridCell> cell = enumerator.Current;
             Vector2Int axialPos = cell.Value.AxialPos;
-            TransformContainer transformContainer = mContainer[CellList.InstantiateItem(-1, instantiateContainer: true)];
+            TransformContainer transformContainer = mContainer[CellList.InstantiateItem(-1, active: true)];
             transformContainer.transform.localPosition = GetTransPos(axialPos);
             // Each toggle is labelled with the dictionary key but sets CurID from the cell's ID;
             // ToggleMap is keyed by the dictionary key too.

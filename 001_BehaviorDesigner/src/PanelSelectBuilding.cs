@@ -63,7 +63,7 @@ public class PanelSelectBuilding : PanelBase
             // ID keeps the order stable.
             pool.Sort((BuildingInfo info1, BuildingInfo info2) => info1.ID.CompareTo(info2.ID));
             m_BuildingList.SetDataList(pool);
-            m_BuildingList.UpdateList(reset: true);
+            m_BuildingList.UpdateList(resetPos: true);
         }
     }
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Custom;
 using TMPro;
 using UnityEngine;
-using UnityEngine.Assertions;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using TMPro;
 using UnityEngine;
-using UnityEngine.Assertions;
 using UnityEngine.UI;
 
 /// <summary>

@@ -3,7 +3,6 @@ using UnityEngine.UI;
 using System;
 using System.Collections.Generic;
 using TMPro;
-using UMOD;
 
 /// <summary>
 /// Skill picker panel; Show expects args[0] to be a SelectKnowledgeArgs and hands the selected IDs

@@ -88,7 +88,7 @@ public class PanelSelectMap : PanelBase
             using (ListPool<string>.Block(out var locationIDList))
             {
                 // -1 matches no MapType, so the first location always starts a header.
-                MapType curMapType = (MapType)(-1);
+                MapInfoType curMapType = (MapInfoType)(-1);
                 MapModel.Instance.GetSortedLocationList(list, 0ul);
                 foreach (var item in list)
                 {

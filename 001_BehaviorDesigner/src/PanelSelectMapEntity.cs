@@ -76,9 +76,9 @@ public class PanelSelectMapEntity : PanelBase
         CatalogToggleItemList = mContainer["CatalogToggleGroup"].ItemList;
         CatalogToggleItemList.Init(null);
 
-        // One toggle is made per type from Character up to End, excluding End, so a toggle's item
+        // One toggle is made per type from Character up to Count, excluding Count, so a toggle's item
         // index equals its type's int value, and Show depends on this.
-        for (MapEntityType type = MapEntityType.Character; type < MapEntityType.End; type++)
+        for (MapEntityType type = MapEntityType.Character; type < MapEntityType.Count; type++)
         {
             int index = (int)type;
             var container = mContainer[CatalogToggleItemList.InstantiateItem(-1, true)];

@@ -25,7 +25,7 @@ public class PanelSelectMartialSkill : PanelBase
     List<string> SelectedIDList;
     private int CurrentType;
 
-    public static void SetArgs(List<string> skillIDList, Action<List<string>> callback, int maxCount, int specificType)
+    public static void SetArgs(List<string> skillIDList, Action<List<string>> callback, int maxCount = 1, int specificType = -1)
     {
         if (Args == null)
         {

@@ -49,7 +49,7 @@ public class PanelSelectRecipe : PanelBase
         // args[0] must be a boxed int, or this cast throws.
         int curRecipeID = (int)args[0];
         m_Callback = args[1] as System.Func<RecipeInfo, bool>;
-        SingletonMonoBehaviour<GuideModel>.Instance.TryGuide(GuideModel.GuideTypeEnum.OpenRecipePanel);
+        SingletonMonoBehaviour<GuideModel>.Instance.TryGuide((int)GuideType.Produce);
         m_TreeViewData.UpdateData(TreeViewCustomItemType.CollectedRecipe, curRecipeID, false, false);
     }
 

@@ -2,14 +2,10 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Core;
-using BrisaNo.Localization;
-using Framework.PanelNavi;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using static Framework.PanelNavi.UIManager;
 
 /// <summary>
 /// Serves two modes, chosen by whether Args.Callback is set. With a callback it is a picker: rows

@@ -1,15 +1,9 @@
-using Data;
-using BrisaNo.Localization;
-using Framework.ToolTipsSystem;
-using Framework.PanelNavi;
 using System;
 using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using static Framework.PanelNavi.UIManager;
-using Core;
 
 /// <summary>
 /// Freezes the battle while open by setting Time.timeScale to 0 in Show and restoring it in Hide.

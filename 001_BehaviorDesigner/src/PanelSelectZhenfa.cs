@@ -1,6 +1,4 @@
 using UnityEngine.Events;
-using Core;
-using Framework.PanelNavi;
 
 /// <summary>
 /// Lists every formation in ZhenFaMap. Picking one passes its ID to the callback and closes the

@@ -1,15 +1,10 @@
-using BehaviorDesigner.Runtime.Tasks.Unity.UnityBoxCollider2D;
-using Cinemachine;
 using DG.Tweening;
-using Pathfinding;
 using System;
 using System.Collections.Generic;
-using TableConfig;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using static Script.Table.SinglePlotModelData;
 
 public class PanelSetting : PanelBase
 {

@@ -66,7 +66,7 @@ public class PanelSmallMap : PanelBase
 
     private SmallMapUIItem m_TemporaryMarkedItem;
 
-    public static void SetArgs(SmallMapMode mode, string mapID, string regionID, bool reset)
+    public static void SetArgs(SmallMapMode mode, string mapID, string regionID = null, bool reset = true)
     {
         if (Args == null)
         {
@@ -350,7 +350,7 @@ public class PanelSmallMap : PanelBase
             // IDs.
             dic.Add(locationID, DictionaryPool<string, bool>.Get());
             dic[locationID][anotherRegionInfo.ID] = true;
-            var pair = mapData.GetCenterPos(anotherRegionInfo);
+            (float xpos, float ypos) pair = mapData.GetCenterPos(anotherRegionInfo, 100, 50, 20);
             queuePos.Enqueue(new Vector2(pair.xpos, pair.ypos));
             // Breadth-first walk from the map centre. queue and queuePos are always enqueued and
             // dequeued together, so the n-th position belongs to the n-th region pair. Enqueuing

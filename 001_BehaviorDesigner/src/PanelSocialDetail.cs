@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine.UI;
 using System.Text;
-using UFrame;
 using Custom;
 
 public class PanelSocialDetail : MonoBehaviour

@@ -1,10 +1,8 @@
-using Config;
 using DG.Tweening;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
-using UnityEngine.Profiling;
 using UnityEngine.UI;
 
 public class PanelStable : PanelBase

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using SuperScrollView;
 using Custom;
 using UnityEngine.UI;
 using TMPro;

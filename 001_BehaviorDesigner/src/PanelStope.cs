@@ -1,5 +1,4 @@
 using UnityEngine;
-using SuperScrollView;
 using System.Collections.Generic;
 using Custom;
 using UnityEngine.UI;

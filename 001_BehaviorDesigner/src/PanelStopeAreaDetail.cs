@@ -1,12 +1,8 @@
 using UnityEngine;
 using UnityEngine.Rendering;
-using UnityEngine.Sprites;
 using UnityEngine.UI;
 using DG.Tweening;
 using TMPro;
-using Esquire;
-using TinyTeam.UI;
-using CellularAutomaton;
 
 /// <summary>
 /// Lists remaining reserves for one mining area: args[0] is the area name, args[1] picks the ore

@@ -1,12 +1,8 @@
 using UnityEngine;
 using UnityEngine.Rendering;
-using UnityEngine.Sprites;
 using UnityEngine.UI;
 using DG.Tweening;
 using TMPro;
-using Esquire;
-using TinyTeam.UI;
-using CellularAutomaton;
 
 /// <summary>
 /// Tailor room window: a tab root with four tabs plus the production, facility and history

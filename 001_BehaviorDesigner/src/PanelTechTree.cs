@@ -1,13 +1,9 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Rendering;
-using UnityEngine.Sprites;
 using UnityEngine.UI;
 using DG.Tweening;
 using TMPro;
-using Esquire;
-using TinyTeam.UI;
-using CellularAutomaton;
 
 /// <summary>
 /// Research tree screen: lays out one node per research on a grid, draws connecting lines to its

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Custom.Distribution;
-using Events;
 using TMPro;
 using UIWidgets;
 using UnityEngine;
@@ -337,7 +336,7 @@ public class PanelTerrainEffectEditor : PanelBase
         LanguageData newLanguageData = new LanguageData
         {
             ID = newTrigger.ID,
-            Type = (int)LanguageType.Trigger,
+            Type = (int)LocalizationType.Trigger,
             Map = new Dictionary<string, string>()
         };
         languageDataTemp.ChildMap[newTrigger.ID] = newLanguageData;

@@ -1,4 +1,3 @@
-using Custom.Battle;
 using TMPro;
 
 /// <summary>

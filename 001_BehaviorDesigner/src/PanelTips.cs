@@ -2,10 +2,8 @@ using UnityEngine;
 using UnityEngine.UI;
 using DG.Tweening;
 using TMPro;
-using Cinemachine;
 using UnityEngine.EventSystems;
 using System.Collections.Generic;
-using LightJson;
 using BehaviorDesigner.Runtime;
 
 /// <summary>

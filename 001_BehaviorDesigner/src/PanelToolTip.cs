@@ -1,9 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
-using FMODUnity;
 using System;
-using I2.Loc;
-using M = MessagePacker.Cs2Lua;
 using DG.Tweening;
 using TMPro;
 using UnityEngine.EventSystems;

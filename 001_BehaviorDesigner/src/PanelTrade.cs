@@ -1,4 +1,3 @@
-using Framework;
 using System;
 using System.Collections.Generic;
 using TMPro;

@@ -38,7 +38,7 @@ public static class PanelUtil
     /// <summary>
     /// UI拉伸
     /// </summary>
-    public static void StretchRect(RectTransform rectTransform)
+    public static void StretchRect(this RectTransform rectTransform)
     {
         rectTransform.anchorMin = Vector2.zero;
         rectTransform.anchorMax = Vector2.one;

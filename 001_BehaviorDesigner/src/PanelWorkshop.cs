@@ -1,12 +1,8 @@
 using System;
-using DarkTonic.MasterAudio;
 using UnityEngine;
 using Random = UnityEngine.Random;
 using TMPro;
 using UnityEngine.UI;
-using Reactor;
-using Reactor.Rimworld;
-using Reactor.Phoenix;
 
 /// <summary>
 /// Workshop panel that hosts the production, facilities and build-record sub-panels. Sub-panels are

@@ -1,7 +1,5 @@
 using Custom;
-using Custom.Data;
 using Custom.Distribution;
-using Custom.GameEvents;
 using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
@@ -46,7 +44,7 @@ public class PenaltyRoomModel : ModelBase<PenaltyRoomModel>, IBuildingModel, IMo
 
         // Registers itself with BuildingModel as the handler for PenaltyRoom buildings before
         // subscribing to GameUpdate.
-        SingletonMonoBehaviour<BuildingModel>.Instance.AddModel(BuildingType.PenaltyRoom, SingletonMonoBehaviour<PenaltyRoomModel>.Instance);
+        SingletonMonoBehaviour<BuildingModel>.Instance.AddModel((int)BuildingType.PenaltyRoom, SingletonMonoBehaviour<PenaltyRoomModel>.Instance);
         EventDispatcher.AddListener("GameUpdate", this.GameUpdate);
     }
     void IModel.LoadGameData()
@@ -159,7 +157,7 @@ public class PenaltyRoomModel : ModelBase<PenaltyRoomModel>, IBuildingModel, IMo
                 BegInterval = UnityEngine.Random.Range(3 * 24 * 60, 5185)
             };
             SingletonMonoBehaviour<ScheduleModel>.Instance.UnScheduleChr(chrID);
-            SingletonMonoBehaviour<CharacterModel>.Instance.ScheduleChr(chrID, (int)DispatchType.PenaltyRoom, this.mUserData.BuildingID);
+            SingletonMonoBehaviour<CharacterModel>.Instance.ScheduleChr(chrID, (int)DispatchType.Introspection, this.mUserData.BuildingID);
 
             EventDispatcher.Broadcast(Events.EventType.PenaltyRoom_AddChrItem, chrID);
         }
@@ -246,7 +244,7 @@ public class PenaltyRoomModel : ModelBase<PenaltyRoomModel>, IBuildingModel, IMo
                     string dialogID = "PenaltyRoom_" + item.Key;
                     System.Action<int> onSelect = (id) =>
                     {
-                        if (id == (int)DialogButton.No)
+                        if (id == (int)PromptButton.No)
                         {
 
                         }
@@ -261,12 +259,12 @@ public class PenaltyRoomModel : ModelBase<PenaltyRoomModel>, IBuildingModel, IMo
                         Content = Singleton<LocalizationManager>.Instance.FormatTextID("1517", chr.GetName(), chr.GetPersonalPronoun()),
                         DialogID = dialogID,
                         Type = DialogType.Custom,
-                        DefaultBtnID = (int)DialogButton.No,
+                        DefaultBtnID = (int)PromptButton.No,
                         Countdown = 30f,
                         Callback = onSelect
                     });
-                    EventDispatcher.Broadcast("Dialog.CreateNoTooltipButton", 0ul, dialogID, (int)DialogButton.Yes, Singleton<LocalizationManager>.Instance.GetText(ConstText.Yes));
-                    EventDispatcher.Broadcast("Dialog.CreateNoTooltipButton", 0ul, dialogID, (int)DialogButton.No, Singleton<LocalizationManager>.Instance.GetText(ConstText.No));
+                    EventDispatcher.Broadcast("Dialog.CreateNoTooltipButton", 0ul, dialogID, (int)PromptButton.Yes, Singleton<LocalizationManager>.Instance.GetText(ConstText.Yes));
+                    EventDispatcher.Broadcast("Dialog.CreateNoTooltipButton", 0ul, dialogID, (int)PromptButton.No, Singleton<LocalizationManager>.Instance.GetText(ConstText.No));
                 }
                 else if(item.Value.Duration >= 7 * 24 * 60)
                 {

@@ -155,7 +155,7 @@ public class PerformEffectInfo
             case PerformEffect.DamageCloth:         //毁坏当前 target 装甲
                 // Cloth marked NoDamaged survives; otherwise it is unequipped and the item
                 // deleted, not just dropped.
-                if (target.Chr.TryGetEquipItem(EquipmentType.Cloth, out var cloth) &&
+                if (target.Chr.TryGetEquipItem((int)EquipmentPosition.Body, out var cloth) &&
                     ItemModel.Instance.TryGetItemInfo (cloth.InfoID, out var clothInfo) &&
                     !clothInfo.CheckAttributes(ItemInfoAttributes.NoDamaged))
                 {

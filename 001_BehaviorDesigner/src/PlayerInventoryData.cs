@@ -189,7 +189,7 @@ public class PlayerInventoryData
         return inventoryList.TryGetItemByInfoId(infoId, out itemData);
     }
 
-    public bool TryAddBackpackItem(string infoId, int amount, int quality)
+    public bool TryAddBackpackItem(string infoId, int amount, int quality = 0)
     {
         if (amount <= 0)
             return false;
@@ -219,7 +219,7 @@ public class PlayerInventoryData
         return true;
     }
 
-    public bool TryAddBackpackItem(ItemData itemData, int amount, MsgShowType showType)
+    public bool TryAddBackpackItem(ItemData itemData, int amount, MsgShowType showType = MsgShowType.None)
     {
         if (itemData == null || amount <= 0)
             return false;
@@ -248,7 +248,7 @@ public class PlayerInventoryData
         return true;
     }
 
-    public void AddItem(InventoryType inventoryType, ItemData itemData, int amount, MsgShowType msgType)
+    public void AddItem(InventoryType inventoryType, ItemData itemData, int amount = 1, MsgShowType msgType = MsgShowType.None)
     {
         if (amount <= 0 || itemData == null)
             return;
@@ -280,7 +280,7 @@ public class PlayerInventoryData
         }
     }
 
-    public void AddItem(InventoryType inventoryType, string itemInfoID, int amount, int quality = 0, MsgShowType msgType = MsgShowType.None)
+    public void AddItem(InventoryType inventoryType, string itemInfoID, int amount = 1, int quality = 0, MsgShowType msgType = MsgShowType.None)
     {
         if (amount <= 0)
             return;
@@ -354,7 +354,7 @@ public class PlayerInventoryData
         }
     }
 
-    public void ConsumeItemByInfoID(InventoryType inventoryType, string itemInfoID, int amount, bool exceptPoisoned, MsgShowType msgType)
+    public void ConsumeItemByInfoID(InventoryType inventoryType, string itemInfoID, int amount, bool exceptPoisoned = false, MsgShowType msgType = MsgShowType.None)
     {
         if (amount <= 0)
             return;
@@ -411,7 +411,7 @@ public class PlayerInventoryData
         ItemModel.Instance.NotifyUIInventoyChanged(inventoryType, itemInfo.Type);
     }
 
-    public void ConsumeItemByDataID(InventoryType inventoryType, int itemDataID, int amount, MsgShowType msgType)
+    public void ConsumeItemByDataID(InventoryType inventoryType, int itemDataID, int amount, MsgShowType msgType = MsgShowType.None)
     {
         if (amount <= 0)
             return;
@@ -442,7 +442,7 @@ public class PlayerInventoryData
         ItemModel.Instance.NotifyUIInventoyChanged(inventoryType, itemInfo.Type);
     }
 
-    public void ConsumeAllItemByInfoID(InventoryType inventoryType, string itemInfoID, bool exceptPoisoned)
+    public void ConsumeAllItemByInfoID(InventoryType inventoryType, string itemInfoID, bool exceptPoisoned = false)
     {
         if (!ItemModel.Instance.TryGetItemInfo(itemInfoID, out var itemInfo))
             return;
@@ -552,7 +552,7 @@ public class PlayerInventoryData
         HashSetPool<int>.Recycle(resourceNotifySet);
     }
 
-    public void MoveInventoryItemTo(ItemData itemData, int amount, InventoryType srcInventoryType, List<int> toList, bool sortAfterMove)
+    public void MoveInventoryItemTo(ItemData itemData, int amount, InventoryType srcInventoryType, List<int> toList, bool sortAfterMove = true)
     {
         if (itemData == null || amount <= 0)
             return;

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using Custom.Distribution;
-using Events;
 using UnityEngine;
-using Util;
 
 /// <summary>
 /// Holds shop and point-type definitions merged from base game data and loaded mods, plus the
@@ -205,7 +203,7 @@ public class PointStoreModel : ModelBase<PointStoreModel>, IModel
     /// 0..PointLimit, so a decrease of 30 from 20 stores 0 and an increase past the limit stores
     /// the limit.
     /// </summary>
-    public void SetAccumulatePoint(string id, int amount, ValueAlterMode alterMode, bool showMsg, int buildingID = -1)
+    public void SetAccumulatePoint(string id, int amount, ValueAlterMode alterMode, bool showMsg = true, int buildingID = -1)
     {
         mUserData.PointMap.TryGetValue(id, out int point);
         var pointInfo = GetAccumulatePointInfo(id);

@@ -1,4 +1,3 @@
-using Custom.Data;
 using DG.Tweening;
 using System.Collections.Generic;
 using System.Xml.Schema;

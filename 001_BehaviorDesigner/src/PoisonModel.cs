@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using Config;
-using Config.Environment;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using System.Linq;
@@ -10,7 +8,6 @@ using DG.Tweening;
 using Debug = UnityEngine.Debug;
 using Random = UnityEngine.Random;
 using Object = System.Object;
-using Config.EquipmentSpirit;
 using Steamworks.Data;
 using LitJson;
 using Color = UnityEngine.Color;
@@ -65,12 +62,12 @@ public class PoisonModel : ModelBase<PoisonModel>,IModel,IBuildingModel
         Dictionary<string, PoisonEffect> dict = Singleton<DataManager>.Instance.Load<Dictionary<string, PoisonEffect>>(mName + "/PoisonEffect", DataType.Game);
         if(dict != null)
         {
-            LanguageData languageData = Singleton<LocalizationManager>.Instance.LoadLanguageData((int)LanguageDataType.PoisonEffect, string.Empty, DataType.Game);
+            LanguageData languageData = Singleton<LocalizationManager>.Instance.LoadLanguageData((int)LocalizationType.Poison, string.Empty, DataType.Game);
             if(languageData == null)
             {
                 languageData = new LanguageData
                 {
-                    Type = (int)LanguageDataType.PoisonEffect,
+                    Type = (int)LocalizationType.Poison,
                     ID = "PoisonEffect",
                     ChildMap = new Dictionary<string, LanguageData>()
                 };
@@ -98,12 +95,12 @@ public class PoisonModel : ModelBase<PoisonModel>,IModel,IBuildingModel
         Dictionary<string, PoisonEffect> dict = Singleton<DataManager>.Instance.Load<Dictionary<string, PoisonEffect>>(mName + "/PoisonEffect", dataType, null, modID);
         if(dict != null)
         {
-            LanguageData languageData = Singleton<LocalizationManager>.Instance.LoadLanguageData((int)LanguageDataType.PoisonEffect, string.Empty, dataType, modID);
+            LanguageData languageData = Singleton<LocalizationManager>.Instance.LoadLanguageData((int)LocalizationType.Poison, string.Empty, dataType, modID);
             if (languageData == null)
             {
                 languageData = new LanguageData
                 {
-                    Type = (int)LanguageDataType.PoisonEffect,
+                    Type = (int)LocalizationType.Poison,
                     ID = "PoisonEffect",
                     ChildMap = new Dictionary<string, LanguageData>()
                 };
@@ -197,7 +194,7 @@ public class PoisonModel : ModelBase<PoisonModel>,IModel,IBuildingModel
         
         if (LanguageDataMap.TryGetValue(modID, out LanguageData languageData))
         {
-            Singleton<LocalizationManager>.Instance.SaveLanguageData((int)LanguageDataType.PoisonEffect, string.Empty, languageData, modID);
+            Singleton<LocalizationManager>.Instance.SaveLanguageData((int)LocalizationType.Poison, string.Empty, languageData, modID);
         }
     }
     
@@ -219,7 +216,7 @@ public class PoisonModel : ModelBase<PoisonModel>,IModel,IBuildingModel
         {
             curLanguageData = new LanguageData
             {
-                Type = (int)LanguageDataType.PoisonEffect,
+                Type = (int)LocalizationType.Poison,
                 ID = "PoisonEffect",
                 ChildMap = new Dictionary<string, LanguageData>()
             };
@@ -275,7 +272,7 @@ public class PoisonModel : ModelBase<PoisonModel>,IModel,IBuildingModel
 
         // Only equipment or usable items qualify. After that, the item's subtype decides whether
         // it can be poisoned.
-        if (itemInfo.Type != ItemType.Equipment && !itemInfo.CheckAttributes(ItemInfoAttributes.Useable))
+        if (itemInfo.Type != (int)ItemType.Equipment && !itemInfo.CheckAttributes(ItemInfoAttributes.Useable))
         {
             return false;
         }
@@ -718,7 +715,7 @@ public class PoisonModel : ModelBase<PoisonModel>,IModel,IBuildingModel
         LanguageData languageData = new LanguageData
         {
             ID = poisonEffect.ID,
-            Type = (int)LanguageDataType.PoisonEffect,
+            Type = (int)LocalizationType.Poison,
             Map = new Dictionary<string, string>()
         };
         poisonEffect.SetText("Name", "未命名毒性");

@@ -268,12 +268,12 @@ public class ProduceModel : ModelBase<ProduceModel>, IModel
 
     }
 
-    int IModel.GetModFileCount(Distribution.ModInfo modInfo)
+    int IModel.GetModFileCount(Custom.Distribution.ModInfo modInfo)
     {
         return 0;
     }
 
-    void IModel.LoadModGameData(Distribution.ModInfo modInfo)
+    void IModel.LoadModGameData(Custom.Distribution.ModInfo modInfo)
     {
 
     }

@@ -1,4 +1,3 @@
-using Config;
 
 public class Dependence
 {

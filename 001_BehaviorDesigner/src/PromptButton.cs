@@ -17,4 +17,12 @@ public enum PromptButton
     /// 取消
     /// </summary>
     Cancel = 1 << 2,
+
+    // The other names the callers use for the same three buttons and their pairs.
+    OK = Yes, Ok = Yes, YES = Yes, Confirm = Yes, ConfirmYes = Yes, Approve = Yes,
+    NO = No, Deny = No, ConfirmNo = No,
+    ConfirmCancel = Cancel,
+    YesNo = Yes | No,
+    Confirm_Cancel = Yes | Cancel,
+    OkayCancel = Yes | Cancel,
 }

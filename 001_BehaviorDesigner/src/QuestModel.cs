@@ -5,6 +5,7 @@ using UnityEngine;
 public class QuestModel : ModelBase<QuestModel>, IModel
 {
     private ILogService mLogService;
+    private int mLanguageType = (int)LocalizationType.Quest;
 
     public QuestUserData mUserData;
     public Dictionary<string, QuestInfo> mQuestInfoMap;
@@ -1196,7 +1197,7 @@ public class QuestModel : ModelBase<QuestModel>, IModel
                 {
                     if (SingletonMonoBehaviour<ItemModel>.Instance.TryGetItemInfo(kv.Key, out var itemInfo))
                     {
-                        if (itemInfo.Type == ItemType.Equip)
+                        if (itemInfo.Type == (int)ItemType.Equipment)
                         {
                             // Equipment is added one piece at a time with a count of 1. For
                             // example, a reward of 3 makes three separate AddItem calls, while 3

@@ -256,7 +256,7 @@ public class RandomQuestModel : ModelBase<RandomQuestModel>, IModel
 			LanguageData data;
 			if (buildPackData.TextMap.TryGetValue(keyValuePair.Key, out data))
 			{
-				data.Type = LanguageDataType.RandomQuest;
+				data.Type = (int)LocalizationType.RandomQuest;
 				keyValuePair.Value.SetLanguageData(data);
 			}
 		}
@@ -404,7 +404,7 @@ public class RandomQuestModel : ModelBase<RandomQuestModel>, IModel
 			// A definition whose stored ModID differs from the mod being loaded is ignored.
 			if (randomQuestInfo != null && randomQuestInfo.ModID == modID)
 			{
-				LanguageData data = Singleton<LocalizationManager>.Instance.LoadLanguageData(LanguageDataType.RandomQuest, questID, dataType, modID);
+				LanguageData data = Singleton<LocalizationManager>.Instance.LoadLanguageData((int)LocalizationType.RandomQuest, questID, dataType, modID);
 				randomQuestInfo.SetLanguageData(data);
 				this.mQuestInfoMap[questID] = randomQuestInfo;
 				randomQuestInfo.ValidData();
@@ -436,7 +436,7 @@ public class RandomQuestModel : ModelBase<RandomQuestModel>, IModel
 			DataType dataTypeByModID = ModManager.GetDataTypeByModID(questInfo.ModID);
 			string path = string.Format("RandomQuest/{0}/{1}", questID, questID);
 			Singleton<DataManager>.Instance.Save(path, questInfo, dataTypeByModID, null, questInfo.ModID, false);
-			Singleton<LocalizationManager>.Instance.SaveLanguageData(LanguageDataType.RandomQuest, questID, languageData, questInfo.ModID);
+			Singleton<LocalizationManager>.Instance.SaveLanguageData((int)LocalizationType.RandomQuest, questID, languageData, questInfo.ModID);
 		}
 	}
 
@@ -1693,7 +1693,7 @@ public class RandomQuestModel : ModelBase<RandomQuestModel>, IModel
 		RandomQuestInfo questInfo = this.GetQuestInfo(questData.InfoID);
 		int value = keyValuePair.Value;
 		RandomQuestStage randomQuestStage = questInfo.QuestStages[value];
-		if (randomQuestStage.ContentType == RandomQuestStageContentType.Message)
+		if (randomQuestStage.ContentType == (int)RandomQuestStageContentType.QuestMessage)
 		{
 			if (randomQuestStage.MessageList != null && randomQuestStage.MessageList.Count > 0)
 			{
@@ -1724,7 +1724,7 @@ public class RandomQuestModel : ModelBase<RandomQuestModel>, IModel
 				this.OnStageFinish();
 			}
 		}
-		else if (randomQuestStage.ContentType == RandomQuestStageContentType.Dialog)
+		else if (randomQuestStage.ContentType == (int)RandomQuestStageContentType.Dialog)
 		{
 			if (randomQuestStage.DialogOptionList != null && randomQuestStage.DialogOptionList.Count > 0)
 			{
@@ -2033,7 +2033,7 @@ public class RandomQuestModel : ModelBase<RandomQuestModel>, IModel
 	/// only the loss of its first entity does. The quest is removed on the next quarter unless
 	/// held.
 	/// </summary>
-	public void OnEntityDestructed(string entityID, bool enroll)
+	public void OnEntityDestructed(string entityID, bool enroll = false)
 	{
 		RandomQuestData questDataByEntityID = this.GetQuestDataByEntityID(entityID);
 		if (questDataByEntityID != null)
@@ -2198,7 +2198,7 @@ public class RandomQuestModel : ModelBase<RandomQuestModel>, IModel
 			};
 			LanguageData languageData = new LanguageData
 			{
-				Type = LanguageDataType.RandomQuest,
+				Type = (int)LocalizationType.RandomQuest,
 				ID = ID,
 				Map = new Dictionary<string, string>(),
 				ChildMap = new Dictionary<string, LanguageData>()
@@ -2248,7 +2248,7 @@ public class RandomQuestModel : ModelBase<RandomQuestModel>, IModel
 			Repeat = false,
 			Prestige = 0,
 			AllianceRelation = 0,
-			ContentType = RandomQuestStageContentType.Message,
+			ContentType = (int)RandomQuestStageContentType.QuestMessage,
 			Favor = 0
 		};
 		questInfo.GetLanguageData().ChildMap[text] = new LanguageData

@@ -1,6 +1,5 @@
 using System;
 using Random = UnityEngine.Random;
-using Cysharp.Threading.Tasks;
 
 public struct RandomValueInt
 {

@@ -1,5 +1,3 @@
-using BattleDamageCalculation;
-using Config;
 using UnityEngine;
 
 public class ReceivedDamageData

@@ -1,4 +1,3 @@
-using Custom.Data;
 using LitJson;
 
 /// <summary>

@@ -215,7 +215,7 @@ public class ScheduleModel : ModelBase<ScheduleModel>, IModel
                     // Only an idle character is put on strike directly. A working character is
                     // first released and returns to Idle, so the strike is applied on a later
                     // check. A character already on strike is left untouched.
-                    if (workData.Schedule == DispatchType.Idle)
+                    if (workData.Schedule == DispatchType.None)
                     {
                         CharacterModel.Instance.ScheduleChr(chr.ID, (int)DispatchType.Strike, -1);
                     }
@@ -242,7 +242,7 @@ public class ScheduleModel : ModelBase<ScheduleModel>, IModel
                 return;
             }
 
-            if (workData.Schedule != DispatchType.Idle)
+            if (workData.Schedule != DispatchType.None)
             {
                 UnScheduleChr(chr, workData);
             }
@@ -446,7 +446,7 @@ public class ScheduleModel : ModelBase<ScheduleModel>, IModel
                 return false;
             }
 
-            if (workData.Schedule != DispatchType.Idle)
+            if (workData.Schedule != DispatchType.None)
             {
                 UnScheduleChr(chr, workData);
             }
@@ -532,7 +532,7 @@ public class ScheduleModel : ModelBase<ScheduleModel>, IModel
             return true;
         }
 
-        if (workData.Schedule != DispatchType.Idle)
+        if (workData.Schedule != DispatchType.None)
         {
             UnScheduleChr(chr, workData);
         }
@@ -570,7 +570,7 @@ public class ScheduleModel : ModelBase<ScheduleModel>, IModel
             return true;
         }
 
-        if (workData.Schedule != DispatchType.Idle)
+        if (workData.Schedule != DispatchType.None)
         {
             UnScheduleChr(chr, workData);
         }
@@ -593,7 +593,7 @@ public class ScheduleModel : ModelBase<ScheduleModel>, IModel
             var slotId = FarmModel.Instance.CanWork();
             if (slotId >= 0)
             {
-                if (workData.Schedule != DispatchType.Idle)
+                if (workData.Schedule != DispatchType.None)
                 {
                     UnScheduleChr(chr, workData);
                 }
@@ -621,7 +621,7 @@ public class ScheduleModel : ModelBase<ScheduleModel>, IModel
 
         if (WineWorkshopModel.Instance.TryWork(chr))
         {
-            if (workData.Schedule != DispatchType.Idle)
+            if (workData.Schedule != DispatchType.None)
             {
                 UnScheduleChr(chr, workData);
             }
@@ -646,7 +646,7 @@ public class ScheduleModel : ModelBase<ScheduleModel>, IModel
                 return true;
             }
 
-            if (workData.Schedule != DispatchType.Idle)
+            if (workData.Schedule != DispatchType.None)
             {
                 UnScheduleChr(chr, workData);
             }
@@ -677,7 +677,7 @@ public class ScheduleModel : ModelBase<ScheduleModel>, IModel
                     return true;
                 }
 
-                if (workData.Schedule != DispatchType.Idle)
+                if (workData.Schedule != DispatchType.None)
                 {
                     UnScheduleChr(chr, workData);
                 }
@@ -712,7 +712,7 @@ public class ScheduleModel : ModelBase<ScheduleModel>, IModel
                 // Automatic assignment stops once three researchers are on the current research.
                 if (TechnologyModel.Instance.GetResearchChrList().Count < 3)
                 {
-                    if (workData.Schedule != DispatchType.Idle)
+                    if (workData.Schedule != DispatchType.None)
                     {
                         UnScheduleChr(chr, workData);
                     }
@@ -753,7 +753,7 @@ public class ScheduleModel : ModelBase<ScheduleModel>, IModel
             return false;
         }
 
-        if (workData.Schedule != DispatchType.Idle)
+        if (workData.Schedule != DispatchType.None)
         {
             UnScheduleChr(chr, workData);
         }
@@ -775,7 +775,7 @@ public class ScheduleModel : ModelBase<ScheduleModel>, IModel
         // dispatched. An Idle dispatch returns false so later priorities can be tried.
         if (workData.Schedule == DispatchType.Cooking)
         {
-            return workData.Dispatch != DispatchType.Idle;
+            return workData.Dispatch != DispatchType.None;
         }
 
         // ProduceModel decides what to make and performs the assignment itself, including
@@ -800,7 +800,7 @@ public class ScheduleModel : ModelBase<ScheduleModel>, IModel
 
         if (workData.Schedule == DispatchType.Alchemy)
         {
-            return workData.Dispatch != DispatchType.Idle;
+            return workData.Dispatch != DispatchType.None;
         }
 
         if (ProduceModel.Instance.TryScheduleChr(finishedDispensary, chr, workData))
@@ -823,7 +823,7 @@ public class ScheduleModel : ModelBase<ScheduleModel>, IModel
 
         if (workData.Schedule == DispatchType.Tailor)
         {
-            return workData.Dispatch != DispatchType.Idle;
+            return workData.Dispatch != DispatchType.None;
         }
 
         if (ProduceModel.Instance.TryScheduleChr(finishedTailor, chr, workData))
@@ -846,7 +846,7 @@ public class ScheduleModel : ModelBase<ScheduleModel>, IModel
 
         if (workData.Schedule == DispatchType.Handwork)
         {
-            return workData.Dispatch != DispatchType.Idle;
+            return workData.Dispatch != DispatchType.None;
         }
 
         if (ProduceModel.Instance.TryScheduleChr(finishedHandwork, chr, workData))
@@ -869,7 +869,7 @@ public class ScheduleModel : ModelBase<ScheduleModel>, IModel
 
         if (workData.Schedule == DispatchType.Process)
         {
-            return workData.Dispatch != DispatchType.Idle;
+            return workData.Dispatch != DispatchType.None;
         }
 
         if (ProduceModel.Instance.TryScheduleChr(finishedWorkshop, chr, workData))
@@ -994,7 +994,7 @@ public class ScheduleModel : ModelBase<ScheduleModel>, IModel
             return true;
         }
             
-        if (workData.Schedule != DispatchType.Idle)
+        if (workData.Schedule != DispatchType.None)
         {
             UnScheduleChr(chr, workData);
         }
@@ -1125,7 +1125,7 @@ public class ScheduleModel : ModelBase<ScheduleModel>, IModel
 
         if (!string.IsNullOrEmpty(targetArea))
         {
-            if (workData.Schedule != DispatchType.Idle)
+            if (workData.Schedule != DispatchType.None)
             {
                 UnScheduleChr(chr, workData);
             }
@@ -1191,7 +1191,7 @@ public class ScheduleModel : ModelBase<ScheduleModel>, IModel
         {
             return true;
         }
-        if (workData.Schedule != DispatchType.Idle)
+        if (workData.Schedule != DispatchType.None)
         {
             UnScheduleChr(chr, workData);
         }
@@ -1226,7 +1226,7 @@ public class ScheduleModel : ModelBase<ScheduleModel>, IModel
             return false;
         }
         
-        if (workData.Schedule != DispatchType.Idle)
+        if (workData.Schedule != DispatchType.None)
         {
             UnScheduleChr(chr, workData);
         }
@@ -1255,7 +1255,7 @@ public class ScheduleModel : ModelBase<ScheduleModel>, IModel
         var quietroom = QuietroomModel.Instance.GetEmptyRoom();
         if (quietroom != null)
         {
-            if (workData.Schedule != DispatchType.Idle)
+            if (workData.Schedule != DispatchType.None)
             {
                 UnScheduleChr(chr, workData);
             }
@@ -1476,7 +1476,7 @@ public class ScheduleModel : ModelBase<ScheduleModel>, IModel
                     var slotId = FarmModel.Instance.CanWork();
                     if (slotId >= 0)
                     {
-                        if (workData.Schedule != DispatchType.Idle)
+                        if (workData.Schedule != DispatchType.None)
                         {
                             UnScheduleChr(chr, workData);
                         }
@@ -1487,7 +1487,7 @@ public class ScheduleModel : ModelBase<ScheduleModel>, IModel
                 case DispatchType.Build:
                     if (buildingData.BuildStatus == 0)
                     {
-                        if (workData.Schedule != DispatchType.Idle)
+                        if (workData.Schedule != DispatchType.None)
                         {
                             UnScheduleChr(chr, workData);
                         }
@@ -1518,7 +1518,7 @@ public class ScheduleModel : ModelBase<ScheduleModel>, IModel
 
                             if (TechnologyModel.Instance.GetResearchChrList().Count < 3)
                             {
-                                if (workData.Schedule != DispatchType.Idle)
+                                if (workData.Schedule != DispatchType.None)
                                 {
                                     UnScheduleChr(chr, workData);
                                 }
@@ -1651,7 +1651,7 @@ public class ScheduleModel : ModelBase<ScheduleModel>, IModel
                             return true;
                         }
 
-                        if (workData.Schedule != DispatchType.Idle)
+                        if (workData.Schedule != DispatchType.None)
                         {
                             UnScheduleChr(chr, workData);
                         }
@@ -1725,7 +1725,7 @@ public class ScheduleModel : ModelBase<ScheduleModel>, IModel
                             {
                                 UnScheduleChr(quietroom.ChrID);
                             }
-                            if (workData.Schedule != DispatchType.Idle)
+                            if (workData.Schedule != DispatchType.None)
                             {
                                 UnScheduleChr(chr, workData);
                             }

@@ -326,7 +326,7 @@ public class SchoolModel : ModelBase<SchoolModel>, IModel
         return (int)SingletonMonoBehaviour<TechnologyModel>.Instance.GetValue("mainhall_schoollevel");
     }
 
-    public void ChangePrestige(int amount, MsgShowType msgShowType, int msgBuildingID = -1)
+    public void ChangePrestige(int amount, MsgShowType msgShowType = MsgShowType.Record, int msgBuildingID = -1)
     {
         // A zero change returns early, so it produces no update broadcast and no message.
         if (amount == 0)
@@ -384,7 +384,7 @@ public class SchoolModel : ModelBase<SchoolModel>, IModel
     /// factor 0.1 and minimum 50 loses 200, while prestige 300 loses 50. The range clamp then stops
     /// the result from dropping below the lower bound.
     /// </summary>
-    public void LostPrestigeByPercentage(float factor, int minValue, MsgShowType msgShowType, int msgBuildingID = -1)
+    public void LostPrestigeByPercentage(float factor, int minValue = 0, MsgShowType msgShowType = MsgShowType.Record, int msgBuildingID = -1)
     {
         // Zero prestige returns early, so the minimum loss is not applied and nothing is
         // broadcast.
@@ -706,7 +706,7 @@ public class SchoolModel : ModelBase<SchoolModel>, IModel
     {
         int chrAmount = SingletonMonoBehaviour<CharacterModel>.Instance.GetPlayerChrAmount();
         int houseAmount =
-            SingletonMonoBehaviour<BuildingModel>.Instance.GetBuildingCount((int)BuildingTableID.House,
+            SingletonMonoBehaviour<BuildingModel>.Instance.GetBuildingCount((int)BuildingType.House,
                 CityBuildStatus.Finished);
         if (chrAmount < houseAmount)
         {
@@ -795,7 +795,7 @@ public class SchoolModel : ModelBase<SchoolModel>, IModel
                 {
                     int chrAmount = SingletonMonoBehaviour<CharacterModel>.Instance.GetPlayerChrAmount();
                     int houseAmount =
-                        SingletonMonoBehaviour<BuildingModel>.Instance.GetBuildingCount((int)BuildingTableID.House,
+                        SingletonMonoBehaviour<BuildingModel>.Instance.GetBuildingCount((int)BuildingType.House,
                             CityBuildStatus.Finished);
                     if (chrAmount < houseAmount)
                     {
@@ -884,8 +884,8 @@ public class SchoolModel : ModelBase<SchoolModel>, IModel
     private void OnEntityEnroll(MapEntityData entityData)
     {
         RemoveEnrollChr(entityData.TargetID);
-        entityData.AddedProperty = EntityProperty.None;
-        entityData.RemovedProperty = EntityProperty.None;
+        entityData.AddedProperty = 0;
+        entityData.RemovedProperty = 0;
         SingletonMonoBehaviour<TriggerModel>.Instance.RemoveEntityFlags(entityData.ID);
         SingletonMonoBehaviour<TriggerModel>.Instance.RemoveEntityCustomValues(entityData.ID);
         SingletonMonoBehaviour<AllianceModel>.Instance.RemoveIdleMan(entityData.ID);
@@ -1052,7 +1052,7 @@ public class SchoolModel : ModelBase<SchoolModel>, IModel
         {
             // Only the first Hall building decides this. Recruitment runs only when that hall is
             // finished.
-            if (building.Value.InfoID == (int)BuildingTableID.Hall)
+            if (building.Value.InfoID == (int)BuildingType.MainHall)
             {
                 if (building.Value.BuildStatus == (int)CityBuildStatus.Finished)
                 {
@@ -1196,7 +1196,7 @@ public class SchoolModel : ModelBase<SchoolModel>, IModel
     /// These values are stored in user data, so the warning and the invasion still match after a
     /// save and reload.
     /// </summary>
-    public void SetInvade(string allianceID, int intruderIdx, bool invadeForRevenging)
+    public void SetInvade(string allianceID, int intruderIdx, bool invadeForRevenging = false)
     {
         mUserData.InvadeAllianceID = allianceID;
         mUserData.InvadeIntruderIdx = intruderIdx;

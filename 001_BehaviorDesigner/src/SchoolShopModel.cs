@@ -1,25 +1,11 @@
-using GameSctipt;
-using ActionSection;
-using ActionSection.Custom;
-using ActionSection.Save;
-using ActionSection.Trigger;
-using ActionSection.World;
-using ActionSection.World.Map;
-using ActionSection.Query;
 using Custom;
-using DOTweenUI;
-using Project;
-using Role;
 using Custom.Distribution;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using NPinyin;
 using DG.Tweening;
-using Spine;
-using AnimationState = Spine.AnimationState;
 using Object = UnityEngine.Object;
 using Random = UnityEngine.Random;
 public class SchoolShopData
@@ -46,7 +32,7 @@ public class SchoolShopGameData : BaseGameData
     public Dictionary<Int32, Single> ConsumeRateMaxMap;
 }
 
-public class SchoolShopModel : ModelBase<SchoolShopModel>, IBuildingModel
+public class SchoolShopModel : ModelBase<SchoolShopModel>, IBuildingModel, IModel
 {
     private ILogService mLogService;
     public SchoolShopUserData mUserData;
@@ -159,7 +145,7 @@ public class SchoolShopModel : ModelBase<SchoolShopModel>, IBuildingModel
         {
             SingletonMonoBehaviour<ScheduleModel>.Instance.UnScheduleChr(chrID);
             shopData.ChrID = chrID;
-            SingletonMonoBehaviour<CharacterModel>.Instance.ScheduleChr(chrID, (int)DispatchType.文物讲解, buildingID);
+            SingletonMonoBehaviour<CharacterModel>.Instance.ScheduleChr(chrID, (int)DispatchType.KeepShop, buildingID);
         }
     }
 

@@ -1,5 +1,4 @@
 using Custom;
-using Custom.Game;
 using System.Collections.Generic;
 
 
@@ -8,7 +7,7 @@ using System.Collections.Generic;
 /// (ProcuressChrID), the lead performer (CourtesanChrID), daily statistics, popularity and the IDs
 /// of goods on sale. -1 in either role field means the slot is empty.
 /// </summary>
-public class SchoolTheatreModel : ModelBase<SchoolTheatreModel>, IBuildingModel
+public partial class SchoolTheatreModel : ModelBase<SchoolTheatreModel>, IBuildingModel, IModel
 {
     private ILogService mLogService;
     public SchoolTheatreUserData mUserData;
@@ -43,30 +42,6 @@ public class SchoolTheatreModel : ModelBase<SchoolTheatreModel>, IBuildingModel
 
     }
 
-
-    void IModel.LoadUserData(string path, List<ulong> srcModList, List<ulong> newModList)
-    {
-        // A null path means a new game; a failed load also falls back to an empty map so later
-        // code can iterate TheatreDataMap without null checks.
-        if (path != null)
-        {
-            mUserData = Singleton<DataManager>.Instance.Load<SchoolTheatreUserData>(mName, DataType.User, path);
-            if (mUserData == null)
-            {
-                mUserData = new SchoolTheatreUserData
-                {
-                    TheatreDataMap = new Dictionary<int, SchoolTheatreData>()
-                };
-            }
-        }
-        else
-        {
-            mUserData = new SchoolTheatreUserData
-            {
-                TheatreDataMap = new Dictionary<int, SchoolTheatreData>()
-            };
-        }
-    }
 
     void IModel.UnloadUserData()
     {
@@ -128,35 +103,6 @@ public class SchoolTheatreModel : ModelBase<SchoolTheatreModel>, IBuildingModel
         CharacterModel.Instance.ScheduleChr(chrID, 27, buildingID);
     }
 
-    public void AddBuilding(int buildingID)
-    {
-        var data = new SchoolTheatreData
-        {
-            ID = buildingID,
-            ProcuressChrID = -1,
-            CourtesanChrID = -1,
-            BusyManPower = 0,
-            IncomeToday = 0,
-            IncomeYesterday = 0,
-            Popularity = 0,
-            GoodsList = new List<int>()
-        };
-
-        if (mUserData.TheatreDataMap == null)
-        {
-            mUserData.TheatreDataMap = new Dictionary<int, SchoolTheatreData>();
-        }
-        // A duplicate building ID keeps the existing data and only logs an error.
-        if (!mUserData.TheatreDataMap.ContainsKey(buildingID))
-        {
-            mUserData.TheatreDataMap.Add(buildingID, data);
-        }
-        else
-        {
-            UnityEngine.Debug.LogError("青楼店铺失败，建筑[" + buildingID + "]已存在");
-        }
-    }
-
     public void OnBuildingDestroyed(int buildingID)
     {
     }
@@ -185,19 +131,6 @@ public class SchoolTheatreModel : ModelBase<SchoolTheatreModel>, IBuildingModel
         }
     }
 
-    public int GetChrCount(int buildingID)
-    {
-        var totalChrCount = 0;
-
-        return totalChrCount;
-    }
-
-    public string GetDispatchName(int buildingID, int chrID)
-    {
-        var workData = SchoolModel.Instance.GetWorkData(chrID);
-        return CharacterModel.Instance.GetDispatchNameByType((int)workData.Dispatch);
-    }
-
     //角色退学
     public void OnDiscipleQuitSchool(int chrID)
     {
@@ -214,17 +147,6 @@ public class SchoolTheatreModel : ModelBase<SchoolTheatreModel>, IBuildingModel
                 data.ProcuressChrID = -1;
             }
         }
-    }
-
-    public bool IsWorking(int buildingID)
-    {
-        // Throws if the building has no data; only the manager slot decides whether it is working.
-        var schoolTheatreData = GetTheatreData(buildingID);
-        if (schoolTheatreData.ProcuressChrID == -1)
-        {
-            return false;
-        }
-        return true;
     }
 
     public Dictionary<int, SchoolTheatreData> GetAllTheatreDataMap()

@@ -1,7 +1,5 @@
 using BehaviorDesigner.Runtime;
-using Character;
 using System.Collections.Generic;
-using History;
 using Custom;
 using UnityEngine;
 

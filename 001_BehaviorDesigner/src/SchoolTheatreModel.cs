@@ -1,25 +1,11 @@
-using GameSctipt;
-using ActionSection;
-using ActionSection.Custom;
-using ActionSection.Save;
-using ActionSection.Trigger;
-using ActionSection.World;
-using ActionSection.World.Map;
-using ActionSection.Query;
 using Custom;
-using DOTweenUI;
-using Project;
-using Role;
 using Custom.Distribution;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using NPinyin;
 using DG.Tweening;
-using Spine;
-using AnimationState = Spine.AnimationState;
 using Object = UnityEngine.Object;
 using Random = UnityEngine.Random;
 
@@ -69,35 +55,8 @@ public class SchoolTheatreGameData : BaseGameData
     public List<Dictionary<Int32, Int32>> GoodsGradeWeightMaps;
 }
 
-public class SchoolTheatreModel : ModelBase<SchoolTheatreModel>, IBuildingModel
+public partial class SchoolTheatreModel : ModelBase<SchoolTheatreModel>, IBuildingModel, IModel
 {
-    private ILogService mLogService;
-    public SchoolTheatreUserData mUserData;
-    public SchoolTheatreGameData mGameData;
-
-    void IModel.InitModel(ILogService logService)
-    {
-        this.mLogService = logService;
-        this.mName = "SchoolTheatre";
-        SingletonMonoBehaviour<BuildingModel>.Instance.AddModel((int) BuildingType.SchoolTheatre, SingletonMonoBehaviour<SchoolTheatreModel>.Instance);
-        EventDispatcher.AddListener<Int32>("Time.OnDayChanged", OnDayChanged);
-    }
-
-    void IModel.LoadGameData()
-    {
-        if (!SingletonMonoBehaviour<GlobalManager>.Instance.TryGetGameData<SchoolTheatreGameData>(GameDataType.SchoolTheatre, out this.mGameData))
-        {
-            this.mLogService.LogError(this.mName + (string) "Model 游戏数据加载失败");
-        }
-    }
-
-    void IModel.LoadInfo()
-    {
-    }
-
-    void IModel.AfterLoadGameData()
-    {
-    }
 
     void IModel.LoadUserData(String path, List<UInt64> srcModList, List<UInt64> newModList)
     {
@@ -132,60 +91,6 @@ public class SchoolTheatreModel : ModelBase<SchoolTheatreModel>, IBuildingModel
         }
     }
 
-    void IModel.UnloadUserData()
-    {
-        this.mUserData = null;
-    }
-
-    void IModel.AfterLoadUserData()
-    {
-        foreach (var item in this.mUserData.TheatreDataMap)
-        {
-            SchoolTheatreData theatreData = item.Value;
-            if (string.IsNullOrEmpty(theatreData.CommonRegionID))
-            {
-                List<string> regionList = SingletonMonoBehaviour<CommonRegionModel>.Instance.GetRegionsByBuildingID(theatreData.ID);
-                if (regionList.Count > 0)
-                {
-                    theatreData.CommonRegionID = regionList[0];
-                }
-            }
-
-            // Goods with no item data are pruned after loading. The backwards loop keeps indices
-            // valid during RemoveAt.
-            for (int i = theatreData.GoodsList.Count - 1; i >= 0; i--)
-            {
-                int itemID = theatreData.GoodsList[i];
-                ItemData itemData = SingletonMonoBehaviour<ItemModel>.Instance.GetItemDataByID(itemID);
-                if (itemData == null)
-                {
-                    theatreData.GoodsList.RemoveAt(i);
-                }
-            }
-        }
-    }
-
-    void IModel.SaveGame(String path)
-    {
-        Singleton<DataManager>.Instance.Save(this.mName, this.mUserData, DataType.User, path);
-    }
-
-    private void OnDayChanged(Int32 elapsedDays)
-    {
-        // Wages are judged before the daily rollover, so popularity changes land on the day that
-        // is ending.
-        ArrearsJudgment();
-
-        foreach (var item in this.mUserData.TheatreDataMap)
-        {
-            // Only income rolls over here. The visitor, consumer and expense counters are not
-            // touched by this handler.
-            item.Value.IncomeYesterday = item.Value.IncomeToday;
-            item.Value.IncomeToday = 0;
-            EventDispatcher.Broadcast("SchoolTheatre.UpdateIncome", item.Key);
-        }
-    }
-
     #region 排班
 
     public void ScheduleChr(Int32 buildingID, Int32 chrID)
@@ -197,7 +102,7 @@ public class SchoolTheatreModel : ModelBase<SchoolTheatreModel>, IBuildingModel
         {
             SingletonMonoBehaviour<ScheduleModel>.Instance.UnScheduleChr(chrID);
             theatreData.ProcuressChrID = chrID;
-            SingletonMonoBehaviour<CharacterModel>.Instance.ScheduleChr(chrID, (int)DispatchType.皮影戏讲解, buildingID);
+            SingletonMonoBehaviour<CharacterModel>.Instance.ScheduleChr(chrID, (int)DispatchType.KeepShop, buildingID);
         }
     }
 
@@ -249,30 +154,6 @@ public class SchoolTheatreModel : ModelBase<SchoolTheatreModel>, IBuildingModel
         }
     }
 
-    public void OnBuildingDestroyed(int buildingID)
-    {
-    }
-
-    public void UnScheduleChr(Int32 chrID)
-    {
-        foreach (var item in this.mUserData.TheatreDataMap)
-        {
-            SchoolTheatreData theatreData = item.Value;
-            // A character holds at most one slot per theatre. The first slot is checked first, and
-            // the second slot is released through its own unschedule path.
-            if (theatreData.ProcuressChrID == chrID)
-            {
-                theatreData.ProcuressChrID = -1;
-                SingletonMonoBehaviour<CharacterModel>.Instance.UnScheduleChr(chrID);
-            }
-            else if (theatreData.CourtesanChrID == chrID)
-            {
-                theatreData.CourtesanChrID = -1;
-                UnScheduleCourtesanChr(theatreData);
-            }
-        }
-    }
-
     public Int32 GetChrCount(Int32 buildingID)
     {
         SchoolTheatreData theatreData = GetTheatreData(buildingID);
@@ -307,23 +188,6 @@ public class SchoolTheatreModel : ModelBase<SchoolTheatreModel>, IBuildingModel
         }
     }
 
-    public void OnDiscipleQuitSchool(Int32 chrID)
-    {
-        foreach (var item in this.mUserData.TheatreDataMap)
-        {
-            SchoolTheatreData theatreData = item.Value;
-            if (theatreData.ProcuressChrID == chrID)
-            {
-                theatreData.ProcuressChrID = -1;
-            }
-            else if (theatreData.CourtesanChrID == chrID)
-            {
-                theatreData.CourtesanChrID = -1;
-                UnScheduleCourtesanChr(theatreData);
-            }
-        }
-    }
-
     #endregion
 
     public Boolean IsWorking(Int32 buildingID)
@@ -341,7 +205,7 @@ public class SchoolTheatreModel : ModelBase<SchoolTheatreModel>, IBuildingModel
 
     public Boolean IsWatchingShow(Int32 buildingID)
     {
-        return SingletonMonoBehaviour<ScheduleChrModel>.Instance.IsWorking(DispatchType.观看演出, buildingID);
+        return SingletonMonoBehaviour<CharacterModel>.Instance.GetChrListBySchedule(DispatchType.Show).Exists(chrID => SingletonMonoBehaviour<SchoolModel>.Instance.GetWorkData(chrID).DispatchBuildingID == buildingID);
     }
 
     public Int32 GetTicketPrice()
@@ -352,22 +216,6 @@ public class SchoolTheatreModel : ModelBase<SchoolTheatreModel>, IBuildingModel
     #endregion
 
     #region 数据获取
-
-    public Dictionary<Int32, SchoolTheatreData> GetAllTheatreDataMap()
-    {
-        return this.mUserData.TheatreDataMap;
-    }
-
-    public Boolean TryGetTheatreData(Int32 buildingID, out SchoolTheatreData shopData)
-    {
-        return this.mUserData.TheatreDataMap.TryGetValue(buildingID, out shopData);
-    }
-
-    public SchoolTheatreData GetTheatreData(Int32 buildingID)
-    {
-        this.mUserData.TheatreDataMap.TryGetValue(buildingID, out SchoolTheatreData theatreData);
-        return theatreData;
-    }
 
     
 
@@ -399,7 +247,7 @@ public class SchoolTheatreModel : ModelBase<SchoolTheatreModel>, IBuildingModel
         {
             // For every theatre, the money check is made against a single salary amount.
             // Popularity then drops by the configured amount and is floored at 0.
-            if (SingletonMonoBehaviour<ItemModel>.Instance.InventoryItemEnough(SingletonMonoBehaviour<ItemModel>.Instance.MoneyItemID, this.mGameData.ManPowerSalary))
+            if (SingletonMonoBehaviour<ItemModel>.Instance.GetMoney() >= this.mGameData.ManPowerSalary)
             {
                 // Convert.ToInt32 rounds the float to the nearest integer, with halves going to
                 // even. For example, 2.5 becomes 2 and 3.5 becomes 4.

@@ -152,7 +152,7 @@ public class SearchableDropdown : Selectable, IPointerClickHandler, ICancelHandl
     /// </summary>
     /// <param name="value"></param>
     /// <param name="sendCallback"></param>
-    public void SetValue(int value, bool sendCallback)
+    public void SetValue(int value, bool sendCallback = true)
     {
         if (options.Count == 0)
             return;

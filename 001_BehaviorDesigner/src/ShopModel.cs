@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Custom.Distribution;
-using Custom.Tools;
 using ExcelDataReader;
-using GameEvent;
 using UnityEngine;
 
 // 商店配置数据
@@ -352,7 +350,7 @@ public class ShopModel : ModelBase<ShopModel>, IModel
     {
         var timeModel = TimeModel.Instance;
         // While time is stopped the merchant neither arrives nor leaves.
-        if (timeModel.TimeStop != EStopType.None)
+        if (timeModel.TimeStop != 0)
         {
             return;
         }
@@ -633,7 +631,7 @@ public class ShopModel : ModelBase<ShopModel>, IModel
     {
         var entityInfo = MapEntityModel.Instance.GetEntityInfo(entityInfoID);
         // 只允许角色配置商店
-        if (entityInfo.Type != EntityType.Character)
+        if (entityInfo.Type != MapEntityType.Character)
         {
             UIManager.Instance.OpenUnique(PanelEnum.Prompt, new PromptData()
             {
@@ -672,7 +670,7 @@ public class ShopModel : ModelBase<ShopModel>, IModel
     {
         var entityInfo = MapEntityModel.Instance.GetEntityInfo(entityInfoID);
         // 只允许角色配置商店
-        if (entityInfo.Type != EntityType.Character)
+        if (entityInfo.Type != MapEntityType.Character)
         {
             UIManager.Instance.OpenUnique(PanelEnum.Prompt, new PromptData()
             {

@@ -49,12 +49,12 @@ public class SmallMapUIItem : MonoBehaviour, IPointerClickHandler
         Mode = mode;
         switch (mode)
         {
-            // Collapsed items turn off the hover colour transition; both other modes keep it on.
-            case SmallMapUIItemMode.Collapsed:
+            // Disabled items turn off the hover colour transition; both other modes keep it on.
+            case SmallMapUIItemMode.Disabled:
                 m_ColorTransition.interactable = false;
                 break;
-            case SmallMapUIItemMode.Expanded:
-            case SmallMapUIItemMode.CollapsedButShowMark:
+            case SmallMapUIItemMode.Normal:
+            case SmallMapUIItemMode.Selectable:
                 m_ColorTransition.interactable = true;
                 break;
         }

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Custom.Distribution;
-using Custom.Tools;
 using UnityEngine;
 using UnityEngine.Serialization;
 

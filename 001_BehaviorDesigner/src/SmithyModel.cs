@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
 
-public class SmithyModel : ModelBase<SmithyModel>, IBuildingModel
+public class SmithyModel : ModelBase<SmithyModel>, IBuildingModel, IModel
 {
     private ILogService mLogService;
 
@@ -25,7 +25,7 @@ public class SmithyModel : ModelBase<SmithyModel>, IBuildingModel
     {
         mLogService = logService;
         mName = "Smithy";
-        SingletonMonoBehaviour<BuildingModel>.Instance.AddModel(BuildingType.Smithy, SingletonMonoBehaviour<SmithyModel>.Instance);
+        SingletonMonoBehaviour<BuildingModel>.Instance.AddModel((int)BuildingType.Smithy, SingletonMonoBehaviour<SmithyModel>.Instance);
         OperationHandlerMap = new Dictionary<string, Action>();
     }
 
@@ -99,7 +99,7 @@ public class SmithyModel : ModelBase<SmithyModel>, IBuildingModel
 
     void IModel.AfterLoadUserData()
     {
-        var id = SingletonMonoBehaviour<BuildingModel>.Instance.GetFinishedBuildingID(BuildingType.Smithy);
+        var id = SingletonMonoBehaviour<BuildingModel>.Instance.GetFinishedBuildingID((int)BuildingType.Smithy);
         // ChrID -1 means no disciple has been assigned yet. There are three part values, one for
         // each forgeable part: indexes 0 to 2.
         SmithyData = new SmithyData()
@@ -186,14 +186,14 @@ public class SmithyModel : ModelBase<SmithyModel>, IBuildingModel
         var success = false;
 
         var chrData = SingletonMonoBehaviour<CharacterModel>.Instance.GetChrByID(chrID);
-        if (chrData.CanWork(DispatchType.Smith))
+        if (chrData.CanWork((int)DispatchType.Smith))
         {
             SmithyData.ChrID = chrID;
             success = true;
         }
         else
         {
-            var tips = Localization.FormatTextID(ConstText.NoMatchedSkill, chrData.GetName());
+            var tips = LocalizationManager.Instance.FormatTextID(ConstText.NoMatchedSkill, chrData.GetName());
             SingletonMonoBehaviour<RecordModel>.Instance.AddFloatText(tips);
         }
 
@@ -219,7 +219,7 @@ public class SmithyModel : ModelBase<SmithyModel>, IBuildingModel
 
     private void CostStamina(Character character, int baseValue)
     {
-        var dispatchData = SingletonMonoBehaviour<CharacterModel>.Instance.GetDispatchInfo(DispatchType.Smith);
+        var dispatchData = SingletonMonoBehaviour<CharacterModel>.Instance.GetDispatchInfo((int)DispatchType.Smith);
         // Knowledge level is bucketed into steps of 25 and used as an index into the ratio table,
         // so the table needs one entry per bucket up to the maximum level. The same bucketing
         // indexes CriticalChance, ExtraQualityChance and ExcellentProbability.
@@ -255,7 +255,7 @@ public class SmithyModel : ModelBase<SmithyModel>, IBuildingModel
                 return;
             }
 
-            if (SingletonMonoBehaviour<ItemModel>.Instance.Vault.CompareItemAmount(SingletonMonoBehaviour<StopeModel>.Instance.mGameData.CoalInfoID, false, amount, CompareType.Less))
+            if (SingletonMonoBehaviour<ItemModel>.Instance.Inventory[InventoryType.Vault].CompareItemAmount(SingletonMonoBehaviour<StopeModel>.Instance.mGameData.CoalInfoID, false, amount, CompareType.Less))
             {
                 return;
             }
@@ -270,10 +270,10 @@ public class SmithyModel : ModelBase<SmithyModel>, IBuildingModel
     // 添加煤炭
     private void AddCoal()
     {
-        var totalAmount = SingletonMonoBehaviour<ItemModel>.Instance.Vault.GetItemAmount(SingletonMonoBehaviour<StopeModel>.Instance.mGameData.CoalInfoID, false);
+        var totalAmount = SingletonMonoBehaviour<ItemModel>.Instance.Inventory[InventoryType.Vault].GetItemAmount(SingletonMonoBehaviour<StopeModel>.Instance.mGameData.CoalInfoID, false);
         if (totalAmount == 0)
         {
-            var text = Localization.GetText(ConstText.SmithyCoalUseUp);
+            var text = LocalizationManager.Instance.GetText(ConstText.SmithyCoalUseUp);
             EventDispatcher.Broadcast(EventName.SmithyDisplayMessage, "#ffff00", text);
             return;
         }
@@ -283,7 +283,7 @@ public class SmithyModel : ModelBase<SmithyModel>, IBuildingModel
         var curCoalCount = SmithyData.Fired ? SmithyData.CoalCount : 0;
         if (curCoalCount == mGameData.MaxCoal)
         {
-            var text = Localization.GetText(ConstText.SmithyMaxCoal);
+            var text = LocalizationManager.Instance.GetText(ConstText.SmithyMaxCoal);
             EventDispatcher.Broadcast(EventName.SmithyDisplayMessage, "", text);
             return;
         }
@@ -313,7 +313,7 @@ public class SmithyModel : ModelBase<SmithyModel>, IBuildingModel
                                                                                          false);
             }
             var chrData = SingletonMonoBehaviour<CharacterModel>.Instance.GetChrByID(SmithyData.ChrID);
-            var text = Localization.Format(Localization.GetText(ConstText.SmithyAddCoal),
+            var text = LocalizationManager.Instance.Format(LocalizationManager.Instance.GetText(ConstText.SmithyAddCoal),
                                                                  chrData.GetName());
             EventDispatcher.Broadcast(EventName.SmithyDisplayMessage, "", text);
 
@@ -326,7 +326,7 @@ public class SmithyModel : ModelBase<SmithyModel>, IBuildingModel
         args.CurValue = SmithyData.CoalCount;
         args.MinValue = curCoalCount;
         args.MaxValue = maxValue;
-        args.Title = Localization.GetText("40315");
+        args.Title = LocalizationManager.Instance.GetText("40315");
         args.Callback = callback;
         SingletonMonoBehaviour<UIManager>.Instance.OpenUnique(PanelEnum.EditAmount);
     }
@@ -336,7 +336,7 @@ public class SmithyModel : ModelBase<SmithyModel>, IBuildingModel
     {
         if (!SmithyData.Fired)
         {
-            var text = Localization.GetText(ConstText.SmithyNotFired);
+            var text = LocalizationManager.Instance.GetText(ConstText.SmithyNotFired);
             EventDispatcher.Broadcast(EventName.SmithyDisplayMessage, "#ffff00", text);
             return;
         }
@@ -347,7 +347,7 @@ public class SmithyModel : ModelBase<SmithyModel>, IBuildingModel
         // short resets the whole forging session, not just this action.
         if (stamina <= mGameData.OperationMap["Blast"].StaminaCost)
         {
-            var text = Localization.Format(Localization.GetText(ConstText.SmithyLackStamina), chrData.GetName());
+            var text = LocalizationManager.Instance.Format(LocalizationManager.Instance.GetText(ConstText.SmithyLackStamina), chrData.GetName());
             EventDispatcher.Broadcast(EventName.SmithyDisplayMessage, "#ff0000", text);
             RestartSmithy();
             return;
@@ -357,7 +357,7 @@ public class SmithyModel : ModelBase<SmithyModel>, IBuildingModel
         CostStamina(chrData, mGameData.OperationMap["Blast"].StaminaCost);
         if (SmithyData.CurrentTemperature >= SmithyData.MaxTemperature)
         {
-            var text = Localization.Format(Localization.GetText(ConstText.SmithyBlastFailed), chrData.GetName());
+            var text = LocalizationManager.Instance.Format(LocalizationManager.Instance.GetText(ConstText.SmithyBlastFailed), chrData.GetName());
             EventDispatcher.Broadcast(EventName.SmithyDisplayMessage, "#ffff00", text);
             return;
         }
@@ -367,7 +367,7 @@ public class SmithyModel : ModelBase<SmithyModel>, IBuildingModel
             SmithyData.CurrentTemperature = SmithyData.MaxTemperature;
         }
         EventDispatcher.Broadcast(EventName.UpdateSmithyTemperature);
-        var text2 = Localization.Format(Localization.GetText(ConstText.SmithyBlast), chrData.GetName());
+        var text2 = LocalizationManager.Instance.Format(LocalizationManager.Instance.GetText(ConstText.SmithyBlast), chrData.GetName());
         EventDispatcher.Broadcast(EventName.SmithyDisplayMessage, "#ff0000", text2);
     }
 
@@ -376,7 +376,7 @@ public class SmithyModel : ModelBase<SmithyModel>, IBuildingModel
     {
         if (!SmithyData.Fired)
         {
-            var text = Localization.GetText(ConstText.SmithyNotFired);
+            var text = LocalizationManager.Instance.GetText(ConstText.SmithyNotFired);
             EventDispatcher.Broadcast(EventName.SmithyDisplayMessage, "#ffff00", text);
             return;
         }
@@ -385,7 +385,7 @@ public class SmithyModel : ModelBase<SmithyModel>, IBuildingModel
         var stamina = chrData.GetCurrentValue(CharacterPropertyType.Stamina);
         if (stamina <= mGameData.OperationMap["Cooldown"].StaminaCost)
         {
-            var text = Localization.Format(Localization.GetText(ConstText.SmithyLackStamina), chrData.GetName());
+            var text = LocalizationManager.Instance.Format(LocalizationManager.Instance.GetText(ConstText.SmithyLackStamina), chrData.GetName());
             EventDispatcher.Broadcast(EventName.SmithyDisplayMessage, "#ff0000", text);
             RestartSmithy();
             return;
@@ -394,7 +394,7 @@ public class SmithyModel : ModelBase<SmithyModel>, IBuildingModel
         // clamped back up to 10.
         if (SmithyData.CurrentTemperature < 11)
         {
-            var text = Localization.GetText(ConstText.SmithyNotAllowCooldown);
+            var text = LocalizationManager.Instance.GetText(ConstText.SmithyNotAllowCooldown);
             EventDispatcher.Broadcast(EventName.SmithyDisplayMessage, "#ffff00", text);
             return;
         }
@@ -406,7 +406,7 @@ public class SmithyModel : ModelBase<SmithyModel>, IBuildingModel
 
         CostStamina(chrData, mGameData.OperationMap["Cooldown"].StaminaCost);
         EventDispatcher.Broadcast(EventName.UpdateSmithyTemperature);
-        var text2 = Localization.Format(Localization.GetText(ConstText.SmithyCooldown), chrData.GetName());
+        var text2 = LocalizationManager.Instance.Format(LocalizationManager.Instance.GetText(ConstText.SmithyCooldown), chrData.GetName());
         EventDispatcher.Broadcast(EventName.SmithyDisplayMessage, "", text2);
     }
 
@@ -432,7 +432,7 @@ public class SmithyModel : ModelBase<SmithyModel>, IBuildingModel
     {
         if (!SmithyData.Fired)
         {
-            var text = Localization.GetText(ConstText.SmithyNotFired);
+            var text = LocalizationManager.Instance.GetText(ConstText.SmithyNotFired);
             EventDispatcher.Broadcast(EventName.SmithyDisplayMessage, "#ffff00", text);
             return;
         }
@@ -441,7 +441,7 @@ public class SmithyModel : ModelBase<SmithyModel>, IBuildingModel
         var stamina = chrData.GetCurrentValue(CharacterPropertyType.Stamina);
         if (stamina <= staminaCost)
         {
-            var text = Localization.Format(Localization.GetText(ConstText.SmithyLackStamina), chrData.GetName());
+            var text = LocalizationManager.Instance.Format(LocalizationManager.Instance.GetText(ConstText.SmithyLackStamina), chrData.GetName());
             EventDispatcher.Broadcast(EventName.SmithyDisplayMessage, "#ff0000", text);
             RestartSmithy();
             return;
@@ -451,7 +451,7 @@ public class SmithyModel : ModelBase<SmithyModel>, IBuildingModel
         var percentage = (int)(SmithyData.PartValues[index] / SmithyData.PerfectForgeValue * 100);
         if (percentage >= 100)
         {
-            var text = Localization.GetText(ConstText.SmithyPartDone);
+            var text = LocalizationManager.Instance.GetText(ConstText.SmithyPartDone);
             EventDispatcher.Broadcast(EventName.SmithyDisplayMessage, "", text);
             return;
         }
@@ -471,16 +471,16 @@ public class SmithyModel : ModelBase<SmithyModel>, IBuildingModel
             {
                 value = SmithyData.PerfectForgeValue - (int)SmithyData.PartValues[index];
             }
-            var text = Localization.Format(Localization.GetText(ConstText.SmithyPerfectForge), chrData.GetName());
+            var text = LocalizationManager.Instance.Format(LocalizationManager.Instance.GetText(ConstText.SmithyPerfectForge), chrData.GetName());
             EventDispatcher.Broadcast(EventName.SmithyDisplayMessage, "", text);
             EventDispatcher.Broadcast(EventName.UpdateSmithyCriticalLabel, false);
         }
         else
         {
-            var text = Localization.Format(Localization.GetText(ConstText.SmithyForge), chrData.GetName());
+            var text = LocalizationManager.Instance.Format(LocalizationManager.Instance.GetText(ConstText.SmithyForge), chrData.GetName());
             EventDispatcher.Broadcast(EventName.SmithyDisplayMessage, "", text);
 
-            var dispatchInfo = SingletonMonoBehaviour<CharacterModel>.Instance.GetDispatchInfo(DispatchType.Smith);
+            var dispatchInfo = SingletonMonoBehaviour<CharacterModel>.Instance.GetDispatchInfo((int)DispatchType.Smith);
             var knowledgeLevel = chrData.GetKnowledgeLevel(dispatchInfo.RequiredKnowledge);
             var knowledgeLevel2 = knowledgeLevel / 25;
             // A critical is only rolled on a normal strike. It is used up by the next single-part
@@ -488,7 +488,7 @@ public class SmithyModel : ModelBase<SmithyModel>, IBuildingModel
             if (UnityEngine.Random.value < mGameData.CriticalChance[knowledgeLevel2])
             {
                 SmithyData.Critical = true;
-                text = Localization.Format(Localization.GetText(ConstText.SmithyCritical), chrData.GetName());
+                text = LocalizationManager.Instance.Format(LocalizationManager.Instance.GetText(ConstText.SmithyCritical), chrData.GetName());
                 EventDispatcher.Broadcast(EventName.SmithyDisplayMessage, "", text);
 
                 EventDispatcher.Broadcast(EventName.UpdateSmithyCriticalLabel, true);
@@ -511,7 +511,7 @@ public class SmithyModel : ModelBase<SmithyModel>, IBuildingModel
     {
         if (!SmithyData.Fired)
         {
-            var text = Localization.GetText(ConstText.SmithyNotFired);
+            var text = LocalizationManager.Instance.GetText(ConstText.SmithyNotFired);
             EventDispatcher.Broadcast(EventName.SmithyDisplayMessage, "#ffff00", text);
             return;
         }
@@ -520,16 +520,16 @@ public class SmithyModel : ModelBase<SmithyModel>, IBuildingModel
         var stamina = chrData.GetCurrentValue(CharacterPropertyType.Stamina);
         if (stamina <= mGameData.OperationMap["RandomForge"].StaminaCost)
         {
-            var text = Localization.Format(Localization.GetText(ConstText.SmithyLackStamina), chrData.GetName());
+            var text = LocalizationManager.Instance.Format(LocalizationManager.Instance.GetText(ConstText.SmithyLackStamina), chrData.GetName());
             EventDispatcher.Broadcast(EventName.SmithyDisplayMessage, "#ff0000", text);
             RestartSmithy();
             return;
         }
-        var text2 = Localization.Format(Localization.GetText(ConstText.SmithyRandomForge), chrData.GetName());
+        var text2 = LocalizationManager.Instance.Format(LocalizationManager.Instance.GetText(ConstText.SmithyRandomForge), chrData.GetName());
         EventDispatcher.Broadcast(EventName.SmithyDisplayMessage, "#00ffff", text2);
         CostStamina(chrData, mGameData.OperationMap["RandomForge"].StaminaCost);
 
-        var dispatchInfo = SingletonMonoBehaviour<CharacterModel>.Instance.GetDispatchInfo(DispatchType.Smith);
+        var dispatchInfo = SingletonMonoBehaviour<CharacterModel>.Instance.GetDispatchInfo((int)DispatchType.Smith);
         var knowledgeLevel = chrData.GetKnowledgeLevel(dispatchInfo.RequiredKnowledge);
         var knowledgeLevel2 = knowledgeLevel / 25;
         // A random forge strikes two neighbouring parts, wrapping from the last part back to the
@@ -557,7 +557,7 @@ public class SmithyModel : ModelBase<SmithyModel>, IBuildingModel
                 if (UnityEngine.Random.value < mGameData.CriticalChance[knowledgeLevel2])
                 {
                     SmithyData.Critical = true;
-                    var text3 = Localization.Format(Localization.GetText(ConstText.SmithyCritical), chrData.GetName());
+                    var text3 = LocalizationManager.Instance.Format(LocalizationManager.Instance.GetText(ConstText.SmithyCritical), chrData.GetName());
                     EventDispatcher.Broadcast(EventName.SmithyDisplayMessage, "", text3);
                     EventDispatcher.Broadcast(EventName.UpdateSmithyCriticalLabel, true);
                 }
@@ -575,23 +575,23 @@ public class SmithyModel : ModelBase<SmithyModel>, IBuildingModel
         if (recipeInfo == null || !SingletonMonoBehaviour<ItemModel>.Instance.TryGetItemInfo(recipeInfo.ItemInfoID,
                                                                 out var info))
         {
-            var text = Localization.GetText(ConstText.SmithyNoProduct);
+            var text = LocalizationManager.Instance.GetText(ConstText.SmithyNoProduct);
             EventDispatcher.Broadcast(EventName.SmithyDisplayMessage, "#ffff00", text);
             return;
         }
 
         if (!TryGetForgedTemplate(SmithyData.ChrID, recipeInfo.ID, out var template))
         {
-            var text = Localization.GetText("40206");
+            var text = LocalizationManager.Instance.GetText("40206");
             EventDispatcher.Broadcast(EventName.SmithyDisplayMessage, "#ffff00", text);
             return;
         }
 
         // Coal, stamina and materials are all checked before anything is spent. The spending below
         // happens only after every check has passed.
-        if (SingletonMonoBehaviour<ItemModel>.Instance.Vault.CompareItemAmount(SingletonMonoBehaviour<StopeModel>.Instance.mGameData.CoalInfoID, false, template.CoalCount, CompareType.Less))
+        if (SingletonMonoBehaviour<ItemModel>.Instance.Inventory[InventoryType.Vault].CompareItemAmount(SingletonMonoBehaviour<StopeModel>.Instance.mGameData.CoalInfoID, false, template.CoalCount, CompareType.Less))
         {
-            var text = Localization.GetText("40291");
+            var text = LocalizationManager.Instance.GetText("40291");
             EventDispatcher.Broadcast(EventName.SmithyDisplayMessage, "#ffff00", text);
             return;
         }
@@ -601,7 +601,7 @@ public class SmithyModel : ModelBase<SmithyModel>, IBuildingModel
         // cost is enough.
         if (chrData.GetCurrentValue(CharacterPropertyType.Stamina) < template.Stamina)
         {
-            var text = Localization.GetText("40292");
+            var text = LocalizationManager.Instance.GetText("40292");
             EventDispatcher.Broadcast(EventName.SmithyDisplayMessage, "#ffff00", text);
             return;
         }
@@ -628,7 +628,7 @@ public class SmithyModel : ModelBase<SmithyModel>, IBuildingModel
                 }
 
                 {
-                    var text = Localization.FormatTextID("1778", sb.ToString());
+                    var text = LocalizationManager.Instance.FormatTextID("1778", sb.ToString());
                     EventDispatcher.Broadcast(EventName.SmithyDisplayMessage, "#ffffff", text);
 
                     Custom.Util.RecycleStringBuiler(sb);
@@ -666,12 +666,12 @@ public class SmithyModel : ModelBase<SmithyModel>, IBuildingModel
         // lowered.
         SmithyData.Quality = template.BaseQuality;
 
-        var dispatchInfo = SingletonMonoBehaviour<CharacterModel>.Instance.GetDispatchInfo(DispatchType.Smith);
+        var dispatchInfo = SingletonMonoBehaviour<CharacterModel>.Instance.GetDispatchInfo((int)DispatchType.Smith);
         var knowledgeLevel = chrData.GetKnowledgeLevel(dispatchInfo.RequiredKnowledge);
         var extraChance = mGameData.ExtraQualityChance[knowledgeLevel / 25];
         //存在寒劲素材时，额外增加额外品级概率
         if (GlobalUserSettingManager.Setting.AutoUseHanjing &&
-            SingletonMonoBehaviour<ItemModel>.Instance.Vault.CompareItemAmount(mGameData.HanjingID, false, 0, CompareType.Greater))
+            SingletonMonoBehaviour<ItemModel>.Instance.Inventory[InventoryType.Vault].CompareItemAmount(mGameData.HanjingID, false, 0, CompareType.Greater))
         {
             extraChance += 0.3f;
             SingletonMonoBehaviour<ItemModel>.Instance.Inventory.ConsumeItemByInfoID(InventoryType.Vault,
@@ -745,14 +745,14 @@ public class SmithyModel : ModelBase<SmithyModel>, IBuildingModel
 
             if (success == false)
             {
-                var text = Localization.Format(Localization.GetText(ConstText.SmithyFailed), chrData.GetName(), itemInfo.GetText("Name"));
+                var text = LocalizationManager.Instance.Format(LocalizationManager.Instance.GetText(ConstText.SmithyFailed), chrData.GetName(), itemInfo.GetText("Name"));
                 EventDispatcher.Broadcast(EventName.SmithyDisplayMessage, "", text);
                 chrData.UpdateSchoolKnowledgeExpByWork(DispatchType.Smith, 1, 0.05f, 0);
                 RestartSmithy();
                 return;
             }
         }
-        EventDispatcher.Broadcast(EventName.SmithyDisplayMessage, "#00ffff", Localization.FormatTextID(ConstText.SmithyFinish, chrData.GetName(), itemInfo.GetText("Name")));
+        EventDispatcher.Broadcast(EventName.SmithyDisplayMessage, "#00ffff", LocalizationManager.Instance.FormatTextID(ConstText.SmithyFinish, chrData.GetName(), itemInfo.GetText("Name")));
 
         // A successful piece starts at the top grade of 3 and can only go down from there before
         // the extra-grade roll.
@@ -789,12 +789,12 @@ public class SmithyModel : ModelBase<SmithyModel>, IBuildingModel
         }
 
         var quality = SmithyData.Quality;
-        var dispatchInfo = SingletonMonoBehaviour<CharacterModel>.Instance.GetDispatchInfo(DispatchType.Smith);
+        var dispatchInfo = SingletonMonoBehaviour<CharacterModel>.Instance.GetDispatchInfo((int)DispatchType.Smith);
         var knowledgeLevel = chrData.GetKnowledgeLevel(dispatchInfo.RequiredKnowledge);
         var extraChance = mGameData.ExtraQualityChance[knowledgeLevel / 25];
         //存在寒劲素材时，额外增加额外品级概率
         if (GlobalUserSettingManager.Setting.AutoUseHanjing &&
-            SingletonMonoBehaviour<ItemModel>.Instance.Vault.CompareItemAmount(SingletonMonoBehaviour<SmithyModel>.Instance.mGameData.HanjingID, false, 0, CompareType.Greater))
+            SingletonMonoBehaviour<ItemModel>.Instance.Inventory[InventoryType.Vault].CompareItemAmount(SingletonMonoBehaviour<SmithyModel>.Instance.mGameData.HanjingID, false, 0, CompareType.Greater))
         {
             extraChance += 0.3f;
             SingletonMonoBehaviour<ItemModel>.Instance.Inventory.ConsumeItemByInfoID(InventoryType.Vault,
@@ -854,7 +854,7 @@ public class SmithyModel : ModelBase<SmithyModel>, IBuildingModel
         equipmentData.SetCustomStringValue(ItemStringValueType.CustomName, weaponName);
         equipmentData.SetCustomStringValue(ItemStringValueType.CustomDesc, weaponDesc);
         SingletonMonoBehaviour<ItemModel>.Instance.Inventory.AddItem(InventoryType.Vault, equipmentData);
-        var text = Localization.Format(Localization.GetText(ConstText.SmithyOver), character.GetName(), equipmentData.ID.ToString(), equipmentData.GetName());
+        var text = LocalizationManager.Instance.Format(LocalizationManager.Instance.GetText(ConstText.SmithyOver), character.GetName(), equipmentData.ID.ToString(), equipmentData.GetName());
         EventDispatcher.Broadcast(EventName.SmithyDisplayHyperLinkMessage, "#00ffff", text);
 
         // Experience scales with the item's value, multiplied by 44.
@@ -896,11 +896,11 @@ public class SmithyModel : ModelBase<SmithyModel>, IBuildingModel
     {
     }
 
-    int IModel.GetModFileCount(Distribution.ModInfo modInfo)
+    int IModel.GetModFileCount(Custom.Distribution.ModInfo modInfo)
     {
         return 0;
     }
-    void IModel.LoadModGameData(Distribution.ModInfo modInfo)
+    void IModel.LoadModGameData(Custom.Distribution.ModInfo modInfo)
     {
     }
 }

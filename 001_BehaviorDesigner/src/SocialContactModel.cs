@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.Text.RegularExpressions;
-using Cinemachine;
 using UnityEngine;
 using Random = UnityEngine.Random;
 

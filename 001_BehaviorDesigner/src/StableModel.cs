@@ -1,12 +1,7 @@
-using ConfigData;
 using Cysharp.Text;
 using Custom;
 using Custom.Distribution;
-using CustomData;
-using CustomGameScript;
-using CustomGameScript.PredefinedSentence;
 using ExcelDataReader;
-using Lost;
 using LitJson;
 using System;
 using System.Collections.Generic;
@@ -22,7 +17,7 @@ using Random = UnityEngine.Random;
 /// <summary>
 /// 马厩模块
 /// </summary>
-public class StableModel : ModelBase<StableModel>, IBuildingModel
+public class StableModel : ModelBase<StableModel>, IBuildingModel, IModel
 {
     public static readonly Regex TextFormatParamRegex = new Regex(@"\[([A-Za-z]+)\]", RegexOptions.Compiled);
 
@@ -251,7 +246,7 @@ public class StableModel : ModelBase<StableModel>, IBuildingModel
                         }
 
                         //玩家学生不能选酒
-                        if ((itemInfo.SubType == ItemSubType.NormalWine || itemInfo.SubType == ItemSubType.SpecialWine) && character.ChrClass == ChrClass.Player)
+                        if (itemInfo.SubType == (int)ItemSubType.Wine && character.ChrClass == (int)CharacterClass.Bonze)
                         {
                             continue;
                         }
@@ -532,7 +527,7 @@ public class StableModel : ModelBase<StableModel>, IBuildingModel
             }
 
             // 性别要求
-            if (stableEvent.GenderRequirements != GenderRequirement.None)
+            if (stableEvent.GenderRequirements != 0)
             {
                 if (!stableEvent.GenderRequirements.IsMatchGender(chr.GetGender()))
                 {
@@ -541,7 +536,7 @@ public class StableModel : ModelBase<StableModel>, IBuildingModel
             }
 
             // 性分要求
-            if (stableEvent.NatureRequirements != NatureRequirement.None)
+            if (stableEvent.NatureRequirements != 0)
             {
                 if (!stableEvent.NatureRequirements.IsMatchNature(chr.Nature))
                 {
@@ -789,7 +784,7 @@ public class StableModel : ModelBase<StableModel>, IBuildingModel
             workData.Backpack = new List<int>();
         }
 
-        CharacterModel.Instance.ScheduleChr(chrID, ScheduleType.StableWork, buildingID);
+        CharacterModel.Instance.ScheduleChr(chrID, (int)DispatchType.StableTravel, buildingID);
 
         EventDispatcher.Broadcast("Building.UpdateBuildingItem", buildingID);
         EventDispatcher.Broadcast("Stable.AddWorker", chrID);
@@ -1079,7 +1074,7 @@ public class StableModel : ModelBase<StableModel>, IBuildingModel
                                                 // An unknown property name is not reported: TryParse
                                                 // leaves the enum at its default value.
                                                 Enum.TryParse(propertyValue[0], out temp);
-                                                PropertyRequirement requirement = new PropertyRequirement(temp,CompareType.Equal|CompareType.Greater, int.Parse(propertyValue[1]));
+                                                PropertyRequirement requirement = new PropertyRequirement(temp,(int)CompareType.Equal|(int)CompareType.Greater, int.Parse(propertyValue[1]));
                                                 eventItem.PropertyRequirements.Add(requirement);
                                             }
                                             else
@@ -1087,7 +1082,7 @@ public class StableModel : ModelBase<StableModel>, IBuildingModel
                                                 string[] propertyValue = property.Split('＜');
                                                 CharacterPropertyType temp;
                                                 Enum.TryParse(propertyValue[0], out temp);
-                                                PropertyRequirement requirement = new PropertyRequirement(temp,CompareType.Less, int.Parse(propertyValue[1]));
+                                                PropertyRequirement requirement = new PropertyRequirement(temp,(int)CompareType.Less, int.Parse(propertyValue[1]));
                                                 eventItem.PropertyRequirements.Add(requirement);
                                             }
                                         }
@@ -1104,7 +1099,7 @@ public class StableModel : ModelBase<StableModel>, IBuildingModel
                                                 string[] knowledgeValue = knowledge.Split('≥');
                                                 KnowledgeRequirement requirement = new KnowledgeRequirement()
                                                 {
-                                                    CompareType = CompareType.Greater,
+                                                    CompareType = (int)CompareType.Greater,
                                                     KnowledgeID = knowledgeValue[0],
                                                     Value = int.Parse(knowledgeValue[1])
                                                 };
@@ -1115,7 +1110,7 @@ public class StableModel : ModelBase<StableModel>, IBuildingModel
                                                 string[] knowledgeValue = knowledge.Split('＜');
                                                 KnowledgeRequirement requirement = new KnowledgeRequirement()
                                                 {
-                                                    CompareType = CompareType.Less,
+                                                    CompareType = (int)CompareType.Less,
                                                     KnowledgeID = knowledgeValue[0],
                                                     Value = int.Parse(knowledgeValue[1])
                                                 };
@@ -1129,11 +1124,11 @@ public class StableModel : ModelBase<StableModel>, IBuildingModel
                                         eventItem.RankRequirement = new CommonRequirement();
                                         if (rankRequirement.StartsWith("≥"))
                                         {
-                                            eventItem.RankRequirement.CompareType = CompareType.Greater;
+                                            eventItem.RankRequirement.CompareType = (int)CompareType.Greater;
                                         }
                                         else
                                         {
-                                            eventItem.RankRequirement.CompareType = CompareType.Less;
+                                            eventItem.RankRequirement.CompareType = (int)CompareType.Less;
                                         }
                                         // Rank, money and relation cells start with a
                                         // one-character comparison sign that is stripped before
@@ -1157,11 +1152,11 @@ public class StableModel : ModelBase<StableModel>, IBuildingModel
                                         eventItem.MoneyRequirement = new CommonRequirement();
                                         if (moneyRequirement.StartsWith("≥"))
                                         {
-                                            eventItem.MoneyRequirement.CompareType = CompareType.Greater;
+                                            eventItem.MoneyRequirement.CompareType = (int)CompareType.Greater;
                                         }
                                         else
                                         {
-                                            eventItem.MoneyRequirement.CompareType = CompareType.Less;
+                                            eventItem.MoneyRequirement.CompareType = (int)CompareType.Less;
                                         }
                                         eventItem.MoneyRequirement.Value = int.Parse(moneyRequirement.Remove(0, 1));
                                     }
@@ -1172,11 +1167,11 @@ public class StableModel : ModelBase<StableModel>, IBuildingModel
                                         eventItem.RelationRequirement = new CommonRequirement();
                                         if (relationRequirement.StartsWith("≥"))
                                         {
-                                            eventItem.RelationRequirement.CompareType = CompareType.Greater;
+                                            eventItem.RelationRequirement.CompareType = (int)CompareType.Greater;
                                         }
                                         else
                                         {
-                                            eventItem.RelationRequirement.CompareType = CompareType.Less;
+                                            eventItem.RelationRequirement.CompareType = (int)CompareType.Less;
                                         }
                                         eventItem.RelationRequirement.Value = int.Parse(relationRequirement.Remove(0, 1));
                                     }

@@ -9,7 +9,7 @@ public class StopeModel : ModelBase<StopeModel>, IBuildingModel, IModel
 	{
 		this.mLogService = logService;
 		this.mName = "Stope";
-		SingletonMonoBehaviour<BuildingModel>.Instance.AddModel(BuildingType.Stope, SingletonMonoBehaviour<StopeModel>.Instance);
+		SingletonMonoBehaviour<BuildingModel>.Instance.AddModel((int)BuildingType.Stope, SingletonMonoBehaviour<StopeModel>.Instance);
 		EventDispatcher.AddListener("GameUpdate", new Action(this.GameUpdate));
 		EventDispatcher.AddListener<int>("Time.OnDayChanged", new Action<int>(this.OnDayChanged));
 	}
@@ -423,7 +423,7 @@ public class StopeModel : ModelBase<StopeModel>, IBuildingModel, IModel
 			{
 				areaData.WorkerMap[chrID] = jobID;
 				stopeData.WorkerAreaMap[chrID] = areaID;
-				SingletonMonoBehaviour<CharacterModel>.Instance.ScheduleChr(chrID, BuildingType.Stope, buildingID);
+				SingletonMonoBehaviour<CharacterModel>.Instance.ScheduleChr(chrID, (int)DispatchType.Mine, buildingID);
 				result = true;
 				EventDispatcher.Broadcast<int>("Stope.InitWorkerItem", chrID);
 				EventDispatcher.Broadcast<int>("Building.UpdateBuildingItem", buildingID);

@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Custom.Game;
-using Custom.Gfx;
 using Custom.Distribution;
-using Facepunch.Steamworks;
 
 /// <summary>
 /// Registers itself with BuildingModel as the model for BuildingType.TailorRoom; worker scheduling,

@@ -1,6 +1,4 @@
-using FixMath.NET;
 using UnityEngine;
-using GameData;
 using System.ComponentModel;
 
 /// <summary>

@@ -904,7 +904,7 @@ public class TextFormater
         return true;
     }
     
-    public static string FormatDialogueText(string input, Character speaker, Character targetChr, int playerID = -1)
+    public static string FormatDialogueText(string input, Character speaker = null, Character targetChr = null, int playerID = -1)
     {
         if (string.IsNullOrEmpty(input))
         {

@@ -1,5 +1,4 @@
 using Custom;
-using HedgehogTeam.EasyTouch;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

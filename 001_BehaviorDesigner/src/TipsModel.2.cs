@@ -509,7 +509,7 @@ public class TipsModel : ModelBase<TipsModel>, IModel
         return data;
     }
 
-    public void SetTip(int type, int count)
+    public void SetTip(int type, int count = -1)
     {
         if (!mUserData.TipDataMap.TryGetValue(type, out TipData data))
         {

@@ -41,7 +41,7 @@ public class TrainingRoomModel : ModelBase<TrainingRoomModel>, IBuildingModel, I
     {
         mLogService = logService;
         mName = "TrainingRoom";
-        BuildingModel.Instance.AddModel(BuildingType.TrainingRoom, TrainingRoomModel.Instance);
+        BuildingModel.Instance.AddModel((int)BuildingType.TrainingRoom, TrainingRoomModel.Instance);
         EventDispatcher.AddListener("GameUpdate", GameUpdate);
     }
 
@@ -163,7 +163,7 @@ public class TrainingRoomModel : ModelBase<TrainingRoomModel>, IBuildingModel, I
             Character chr = CharacterModel.Instance.GetChrByID(chrID);
             chr.SetTrainingMartialID(martialID);
             trainingRoomData.TrainingChrMap[chrID] = trainingData;
-            CharacterModel.Instance.ScheduleChr(chrID, DispatchType.Train, buildingID);
+            CharacterModel.Instance.ScheduleChr(chrID, (int)DispatchType.Train, buildingID);
             EventDispatcher.Broadcast("TrainingRoom.InitChrItem", buildingID, chrID);
             EventDispatcher.Broadcast("Building.UpdateBuildingItem", buildingID);
             return true;
@@ -249,7 +249,7 @@ public class TrainingRoomModel : ModelBase<TrainingRoomModel>, IBuildingModel, I
 
     public string GetBuildingName()
     {
-        return BuildingModel.Instance.GetBuildingName(BuildingType.TrainingRoom);
+        return BuildingModel.Instance.GetBuildingName((int)BuildingType.TrainingRoom);
     }
 
     public void OnBuildingDestroyed(int buildingID)

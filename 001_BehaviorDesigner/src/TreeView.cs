@@ -107,7 +107,7 @@ public class TreeView : UIBehaviour
         return input;
     }
 
-    public void Show(List<TreeViewData> datas, bool selectFirstItem)
+    public void Show(List<TreeViewData> datas, bool selectFirstItem = true)
     {
         if (mRootNodeList.Count > 0)
         {
@@ -640,7 +640,7 @@ public class TreeView : UIBehaviour
     /// <summary>
     /// 前端按钮添加节点会调用
     /// </summary>
-    public TreeViewNode AddNode(TreeViewData data, TreeViewNode parentNode, bool isOn = true)
+    public TreeViewNode AddNode(TreeViewData data, TreeViewNode parentNode = null, bool isOn = true)
     {
         var node = CreateNode(data);
         if (parentNode == null)
@@ -718,7 +718,7 @@ public class TreeView : UIBehaviour
         return node;
     }
 
-    public void GetChildNodes(List<TreeViewNode> list, Transform parent)
+    public void GetChildNodes(List<TreeViewNode> list, Transform parent = null)
     {
         if (parent == null)
         {

@@ -30,7 +30,7 @@ public class TreeViewCustomData : MonoBehaviour
     /// <summary>
     /// 刷新数据
     /// </summary>
-    public void UpdateData(TreeViewCustomItemType type, object selectID, bool showGameData, bool initDefaultNode = true)
+    public void UpdateData(TreeViewCustomItemType type, object selectID = null, bool showGameData = true, bool initDefaultNode = true)
     {
         // The first call builds the tree, the node list and both pools. Later calls reuse them, so
         // Clear is expected to run between calls, or the new nodes are added after the old ones.

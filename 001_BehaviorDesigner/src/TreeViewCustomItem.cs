@@ -5,7 +5,6 @@ using UIWidgets;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.SceneManagement;
-using UnityEngine.UIElements;
 
 /// <summary>
 /// A leaf entry of the editor tree, identified by mod ID plus either a string ID or an int ID

@@ -48,7 +48,7 @@ public class TreeViewData
     /// 创建一个工程节点
     /// </summary>
     /// <returns></returns>
-    public static TreeViewData Get(ITreeViewData content, bool expand, TreeViewAttributes attributes)
+    public static TreeViewData Get(ITreeViewData content, bool expand = false, TreeViewAttributes attributes = TreeViewAttributes.None)
     {
         TreeViewData treeViewData;
         if (Cache.Count > 0)

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using Custom.Distribution;
-using Custom.Trigger;
-using DarkTonic.MasterAudio;
 using UnityEngine;
 using Random = UnityEngine.Random;
 using Util = Custom.Util;

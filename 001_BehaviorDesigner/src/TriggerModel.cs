@@ -1,10 +1,6 @@
-using Cinemachine;
-using Consts;
 using Custom;
 using Custom.Distribution;
-using Habit;
 using LitJson;
-using NPinyin;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -202,7 +198,7 @@ public class TriggerModel : ModelBase<TriggerModel>, IModel
     public void LoadModGameData(ModInfo modInfo)
     {
         ulong modID = modInfo.Id;
-        var dataType = modInfo.IsLocal ? DataType.LocalMod : DataType.Mod;
+        var dataType = modInfo.IsLocal ? DataType.ModProject : DataType.Mod;
         var gameData = DataManager.Instance.Load<TriggerModGameData>(mName, dataType, modID: modID);
         // A mod with no trigger game data still gets an empty entry, so later lookups by mod ID
         // find something.
@@ -1011,7 +1007,7 @@ public class TriggerModel : ModelBase<TriggerModel>, IModel
         }
         else
         {
-            dataType = modInfo.IsLocal ? DataType.LocalMod : DataType.Mod;
+            dataType = modInfo.IsLocal ? DataType.ModProject : DataType.Mod;
             modID = modInfo.Id;
         }
 
@@ -1805,9 +1801,8 @@ public class TriggerModel : ModelBase<TriggerModel>, IModel
                     var id = GetStringId(item?.InfoID);
                     return new TriggerEventKey(eventType, (int)id);
                 }
-            case CustomFunctionType.BuildingLevelchangedEvent:
-            case CustomFunctionType.BuildingValidEvent:
-            case CustomFunctionType.BuildingInvalidEvent:
+            case CustomFunctionType.SpecificBuildingDone:
+            case CustomFunctionType.SpecificBuildingStart:
                 {
                     var building = context.GetObjectArg<BuildingData>(ContextArgType.TriggerBuilding);
                     return new TriggerEventKey(eventType, (int)building.InfoID);
@@ -1939,7 +1934,8 @@ public class TriggerModel : ModelBase<TriggerModel>, IModel
                     context.TryGetIntArg(ContextArgType.TriggerQuestStage, out var stage);
                     return new TriggerEventKey(eventType, id, stage);
                 }
-            case CustomFunctionType.GenericEntityInputEvent:
+            case CustomFunctionType.InputConfirmEvent:
+            case CustomFunctionType.InputCancelEvent:
                 {
                     var data = context.GetObjectArg<CompoundData<ulong, string>>(ContextArgType.TriggerInputID);
                     int modid = (int)GetULongId(data.Item1);
@@ -2404,7 +2400,7 @@ public class TriggerModel : ModelBase<TriggerModel>, IModel
         else
         {
             modID = trigger.ModID;
-            dataType = modInfo.IsLocal ? DataType.LocalMod : DataType.Mod;
+            dataType = modInfo.IsLocal ? DataType.ModProject : DataType.Mod;
         }
 
         DataManager.Instance.Save(key, trigger, dataType, modID: modID);
@@ -2512,7 +2508,7 @@ public class TriggerModel : ModelBase<TriggerModel>, IModel
         if (targetID == null || !mTriggerMap.ContainsKey(targetID))
         {
             // Files are deleted from LocalMod for any mod trigger, and from Game otherwise.
-            DataType dataType = trigger.ModID > 0 ? DataType.LocalMod : DataType.Game;
+            DataType dataType = trigger.ModID > 0 ? DataType.ModProject : DataType.Game;
 
             // The ID changes before the save, so the new file is written under the new folder and
             // the old folder is then deleted.

@@ -91,7 +91,7 @@ public class WeiqiModel : ModelBase<WeiqiModel>, IModel
     {
         if (path != null)
         {
-            mUserData = DataManager.Instance.Load<WeiqiUserData>(mName + "/" + mName, DataType.User, path);
+            mUserData = DataManager.Instance.Load<WeiqiUserData>(mName, DataType.User, path);
             if (mUserData == null)
             {
                 // A missing save file starts with empty progress.

@@ -174,7 +174,7 @@ public class WineWorkshopModel : ModelBase<WineWorkshopModel>, IModel, IBuilding
                     if (fieldData.Wine != null)
                     {
                         // Fermentation runs on its own, with or without a disciple.
-                        if (fieldData.Wine.Status == (int)WineStatus.Fermentating)
+                        if (fieldData.Wine.Status == (int)WineStatus.InTheFermentation)
                         {
                             UpdateWineFermentation(workshopData, fieldData);
                         }
@@ -281,7 +281,7 @@ public class WineWorkshopModel : ModelBase<WineWorkshopModel>, IModel, IBuilding
                             }
                             else
                             {
-                                fieldData.Wine.Status = (int)WineStatus.Fermentating;
+                                fieldData.Wine.Status = (int)WineStatus.InTheFermentation;
                                 fieldData.Wine.Harvest = recipeInfo.Amount;
                                 // Fermenting needs no disciple, so the vat is freed before TryWork
                                 // so it is not chosen again.
@@ -323,7 +323,7 @@ public class WineWorkshopModel : ModelBase<WineWorkshopModel>, IModel, IBuilding
                                 }
                                 else
                                 {
-                                    fieldData.Wine.Status = (int)WineStatus.Stopped;
+                                    fieldData.Wine.Status = (int)WineStatus.WaitForProduction;
                                 }
                                 fieldData.Wine.FermentationTime = 0f;
                             }
@@ -413,7 +413,7 @@ public class WineWorkshopModel : ModelBase<WineWorkshopModel>, IModel, IBuilding
         WineFieldData fieldData = workshopData.FieldDataList[fieldIdx];
         int buildingID = workshopData.ID;
         // A stopped cyclic vat restarts as Idle so it can be brewed again.
-        if (fieldData.Wine.Status == (int)WineStatus.Stopped && fieldData.Cyclic)//酿酒模式
+        if (fieldData.Wine.Status == (int)WineStatus.WaitForProduction && fieldData.Cyclic)//酿酒模式
         {
             fieldData.Wine.Status = (int)WineStatus.Idle;//进入酿酒环节
         }

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Build.Variable;
 
 /// <summary>
 /// One writing job: the technique and write type, the worker (below 0 when nobody is on it) and its

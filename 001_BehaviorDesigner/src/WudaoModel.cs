@@ -505,7 +505,7 @@ public class WudaoModel : ModelBase<WudaoModel>, IModel
             string content=Singleton<LocalizationManager>.Instance.GetText("1326");
             var dataList=ListPool<string>.Get();
             dataList.Add(content);
-            PanelInteractionProgress.SetArgs(1.5f,1,dataList,callback:callback);
+            PanelInteractionProgress.SetArgs(1.5f,1,dataList,null,callback);
             UIManager.Instance.OpenUnique(PanelEnum.InteractionProgress);
             ListPool<string>.Recycle(dataList);
         }

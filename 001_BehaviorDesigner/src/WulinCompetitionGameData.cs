@@ -1,10 +1,5 @@
-using GameDataEditor;
-using NPinyin;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.AI;
-using static EndingModel;
-using static Utility.CalculateUtility;
 using static WulinCompetitionModel;
 using System.Diagnostics.SymbolStore;
 

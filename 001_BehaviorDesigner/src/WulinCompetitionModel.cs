@@ -920,7 +920,7 @@ public class WulinCompetitionModel : ModelBase<WulinCompetitionModel>, IModel
         if (this.NotCompetedAllianceList.Count < 2)
         {
             AllianceInfo allianceInfo = AllianceModel.Instance.GetAllianceInfo(this.NotCompetedAllianceList[0]);
-            string text = LocalizationManager.Instance.FormatTextID("1601", allianceInfo.GetName());
+            string promotionText = LocalizationManager.Instance.FormatTextID("1601", allianceInfo.GetName());
             Action action = () =>
             {
                 // This reads index 0 inside the callback, so the list must not change before the
@@ -929,10 +929,10 @@ public class WulinCompetitionModel : ModelBase<WulinCompetitionModel>, IModel
                 this.NotCompetedAllianceList.Clear();
                 this.NextRound();
             };
-            var msg = PanelQuestMessage.GetQuestMessageData(QuestMessageType.Common);
-            msg.OnFinish = action;
-            msg.AddMessage(this.mGameData.HostEntityID, text);
-            RecordModel.Instance.ShowQuestMessage(msg);
+            var promotionMsg = PanelQuestMessage.GetQuestMessageData(QuestMessageType.Common);
+            promotionMsg.OnFinish = action;
+            promotionMsg.AddMessage(this.mGameData.HostEntityID, promotionText);
+            RecordModel.Instance.ShowQuestMessage(promotionMsg);
             return;
         }
         int index;
@@ -1254,7 +1254,7 @@ public class WulinCompetitionModel : ModelBase<WulinCompetitionModel>, IModel
             // hit returns. Otherwise each hateful audience member and dispatched character pair
             // adds a 20% candidate, and one is picked at random.
             if (SchoolModel.Instance.TryGetAllianceRelation(kvp.Key, out AllianceRelationForSchool relation)
-                && relation.GetActualLevel() < RelationLevel.Neutrality)
+                && relation.GetActualLevel() < AllianceRelationLevel.Neutral)
             {
                 if(UnityEngine.Random.value < 0.2f)
                 {
@@ -2227,7 +2227,7 @@ public class WulinCompetitionModel : ModelBase<WulinCompetitionModel>, IModel
             this.UnavailableEntities.Add(selectedEntity.ID);
             AllianceInfo selectedAlliance = AllianceModel.Instance.GetAllianceInfo(selectedEntity.GetTarget<Character>().Alliance);
             string text;
-            if (SchoolModel.Instance.TryGetAllianceRelation(selectedAlliance.ID, out var relaion) && relaion.GetActualLevel() <= RelationLevel.Neutrality)
+            if (SchoolModel.Instance.TryGetAllianceRelation(selectedAlliance.ID, out var relaion) && relaion.GetActualLevel() <= AllianceRelationLevel.Neutral)
             {
                 text = LocalizationManager.Instance.FormatTextID("1664", selectedAlliance.GetName());
             }

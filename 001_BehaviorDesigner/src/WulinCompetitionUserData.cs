@@ -1,7 +1,5 @@
 using System.Collections.Generic;
-using static Utility.CalculateUtility;
 using static WulinCompetitionModel;
-using static WulinModel;
 using System.Diagnostics.SymbolStore;
 
 /// <summary>

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Runtime.InteropServices;
 
 /// <summary>
@@ -16,6 +17,13 @@ public static class WindowsUtil {
 	
 	[DllImport("Comdlg32.dll",SetLastError=true, ThrowOnUnmappableChar=true, CharSet=System.Runtime.InteropServices.CharSet.Auto)]
 	private static extern bool GetSaveFileName([In, Out] OpenFileName ofn);
+	
+	/// <summary>
+	/// Same dialog taking the structure by pointer, so the file buffer can hold several NUL-separated
+	/// names (a marshalled string would stop at the first NUL).
+	/// </summary>
+	[DllImport("Comdlg32.dll",SetLastError=true, ThrowOnUnmappableChar=true, CharSet=System.Runtime.InteropServices.CharSet.Auto)]
+	private static extern bool GetOpenFileName(IntPtr ofn);
 	
 	/// <summary>
 	/// The filter is a description and a pattern separated by a NUL character. An empty extension
@@ -74,5 +82,72 @@ public static class WindowsUtil {
 			return ofn.file;
 		}
 		else return "";
+	}
+	
+	/// <summary>
+	/// Multi-select open dialog. The picked files are added to FilePaths as full paths. The dialog
+	/// fills the buffer with "folder\0name1\0name2\0\0", or with one full path when one file is
+	/// picked. Returns false on cancel or failure, leaving FilePaths unchanged.
+	/// </summary>
+	public static bool OpenMultiFilePanel(string Title, string Directory, string FilterExtension, string FilterDesc, ref List<string> FilePaths) {
+		const int maxFile = 8192;
+		
+		OpenFileName ofn = new OpenFileName();
+        ofn.structSize = Marshal.SizeOf(ofn);
+        ofn.filter = GetFilterStr(FilterDesc, FilterExtension);
+        ofn.maxFile = maxFile;
+        ofn.fileTitle = Title;
+        ofn.maxFileTitle = Title.Length;
+        ofn.initialDir = Directory.Replace('/', '\\');
+        ofn.title = Title;
+        ofn.flags = OpenFileFlag.OFN_EXPLORER | OpenFileFlag.OFN_NONETWORKBUTTON | OpenFileFlag.OFN_FILEMUSTEXIST | OpenFileFlag.OFN_PATHMUSTEXIST | OpenFileFlag.OFN_NOCHANGEDIR | OpenFileFlag.OFN_ALLOWMULTISELECT;
+        
+        int fileOffset = (int)Marshal.OffsetOf(typeof(OpenFileName), "file");
+        IntPtr ofnPtr = Marshal.AllocHGlobal(ofn.structSize);
+        IntPtr fileBuffer = Marshal.AllocHGlobal(maxFile * Marshal.SystemDefaultCharSize);
+        bool marshalled = false;
+        try
+        {
+            // An empty initial file name.
+            Marshal.WriteInt16(fileBuffer, 0);
+            Marshal.StructureToPtr(ofn, ofnPtr, false);
+            marshalled = true;
+            Marshal.WriteIntPtr(ofnPtr, fileOffset, fileBuffer);
+            
+            if (!GetOpenFileName(ofnPtr))
+            {
+                return false;
+            }
+            
+            List<string> names = new List<string>();
+            foreach (string name in Marshal.PtrToStringAuto(fileBuffer, maxFile).Split('\0'))
+            {
+                if (string.IsNullOrEmpty(name)) break;
+                names.Add(name);
+            }
+            if (names.Count == 1)
+            {
+                FilePaths.Add(names[0]);
+            }
+            else
+            {
+                for (int i = 1; i < names.Count; i++)
+                {
+                    FilePaths.Add(System.IO.Path.Combine(names[0], names[i]));
+                }
+            }
+            return true;
+        }
+        finally
+        {
+            if (marshalled)
+            {
+                // The buffer is freed below, so the structure's own strings are released without it.
+                Marshal.WriteIntPtr(ofnPtr, fileOffset, IntPtr.Zero);
+                Marshal.DestroyStructure(ofnPtr, typeof(OpenFileName));
+            }
+            Marshal.FreeHGlobal(fileBuffer);
+            Marshal.FreeHGlobal(ofnPtr);
+        }
 	}
 }

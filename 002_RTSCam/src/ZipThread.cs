@@ -478,7 +478,7 @@ public class ZipThread : System.IDisposable {
 	/// 停止压缩过程
 	/// </summary>
 	public void Stop() {
-		if(curThread!=null)
+		if(curThread!=null && curThread.IsAlive)
 		{
 			// Aborting raises ThreadAbortException in the worker, and its finally block then calls
 			// OnFinish(false).

@@ -76,7 +76,7 @@ namespace Dungeon
         {
             // Types are placed in enum order, so rooms of earlier types take cells first. Each
             // room is one cell and is its own region.
-            for(TileType roomType = TileType.Room0; roomType < TileType.RoomMax; roomType++)
+            for(TileType roomType = TileType.Room0; roomType < TileType.Count; roomType++)
             {
                 int roomCount = 0;
                 if (mRoomAmountMap.TryGetValue((int)roomType, out int roomAmount))

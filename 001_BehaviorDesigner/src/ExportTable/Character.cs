@@ -1,4 +1,3 @@
-using ExportTable;
 using UnityEngine;
 using System.Collections.Generic;
 using System.Reflection;
@@ -6,8 +5,6 @@ using System.Linq.Expressions;
 using System;
 using System.Linq;
 
-namespace ExportTable
-{
     public partial class Character
     {
         public void AutoSleep(WorkData workData)
@@ -777,7 +774,7 @@ namespace ExportTable
             return knowledgeSkillData;
         }
 
-        public void UpdateSchoolKnowledgeExpByWork(DispatchType dispatchType, float time, float factor, float extraExp = 0)
+        public void UpdateSchoolKnowledgeExpByWork(DispatchType dispatchType, float time, float factor = 1f, float extraExp = 0)
         {
             DispatchInfo dispatchInfo = SingletonMonoBehaviour<CharacterModel>.Instance.GetDispatchInfo((int)dispatchType);
             if (dispatchInfo == null || dispatchInfo.RequiredKnowledge == null)
@@ -807,7 +804,7 @@ namespace ExportTable
             knowledgeSkillData.GainExp(this, num, int.MaxValue, false, false);
         }
 
-        public void UpdateSchoolKnowledgeExp(string knowledgeID, float factor, float extraExp, MsgShowType msgShowType)
+        public void UpdateSchoolKnowledgeExp(string knowledgeID, float factor, float extraExp = 0, MsgShowType msgShowType = MsgShowType.All)
         {
             KnowledgeSkillData knowledgeSkillData = GetKnowledgeData(knowledgeID);
             if (knowledgeSkillData == null)
@@ -1164,4 +1161,3 @@ namespace ExportTable
             return stat;
         }
     }
-}

@@ -1,5 +1,4 @@
 using System;
-using Facepunch.Steamworks;
 using UnityEngine;
 
 namespace Jaldalia

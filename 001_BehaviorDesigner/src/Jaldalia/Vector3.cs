@@ -1,4 +1,3 @@
-using Facepunch.Steamworks;
 using UnityEngine;
 
 namespace Jaldalia

@@ -1,12 +1,8 @@
-namespace Quatatia
-{
     using Custom;
     using System;
     using System.Collections.Generic;
     using System.Linq;
     using Custom.Distribution;
-    using IxsaLix.UI;
-    using BehaviorDesigner.Runtime.Tasks.IxsaLix;
     
     public partial class FunctionModel : ModelBase<FunctionModel>, IModel
     {
@@ -40,13 +36,13 @@ namespace Quatatia
                 var allianceData = SingletonMonoBehaviour<AllianceModel>.Instance.GetAllianceData(playerFamilyId);
                 if (allianceData != null)
                 {
-                    ret.BoolValue = Custom.Util.Compare(relation.GetActualValue(), compareType, value);
+                    ret.BoolValue = Custom.Util.Compare(relation.GetActualValue(), value, compareType);
                 }
                 else
                 {
                     // With value 5 and a "greater than" compare type, 0 > 5 gives false, while
                     // "less than" gives true.
-                    ret.BoolValue = Custom.Util.Compare(0, compareType, value);
+                    ret.BoolValue = Custom.Util.Compare(0, value, compareType);
                 }
             }
 
@@ -1338,4 +1334,3 @@ namespace Quatatia
             return ret;
         }
     }
-}

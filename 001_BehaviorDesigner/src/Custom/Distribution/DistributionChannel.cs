@@ -67,7 +67,7 @@ namespace Custom.Distribution
         /// Adds value to the current progress; a negative value lowers it. Unknown names only log a
         /// warning.
         /// </summary>
-        public void AddAchievement(string name, int value, bool apply)
+        public void AddAchievement(string name, int value, bool apply = true)
         {
             if (AchievementDict.TryGetValue(name, out AchievementInfo tar))
             {
@@ -103,9 +103,9 @@ namespace Custom.Distribution
         /// Unlocks are ignored silently on Normal difficulty or once debug has been used. Progress
         /// from AddAchievement and ChangeAchievement is not filtered this way.
         /// </summary>
-        public void UnlockAchievement(string name, bool apply)
+        public void UnlockAchievement(string name, bool apply = true)
         {
-            if (SingletonMonoBehaviour<SchoolModel>.Instance.mUserData.Difficulty == Difficulty.Normal
+            if (SingletonMonoBehaviour<SchoolModel>.Instance.mUserData.Difficulty == GameDifficulty.Normal
                || SingletonMonoBehaviour<SchoolModel>.Instance.mUserData.HadDebug)
             {
                 return;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using Steamworks.Ugc;
 using System.IO;
-using Ext;
 namespace Custom.Distribution
 {
 

@@ -6,7 +6,6 @@ using System.IO;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
-using Events;
 using Steamworks;
 using Steamworks.Data;
 using Steamworks.Ugc;
@@ -550,7 +549,7 @@ namespace Custom.Distribution
             if (subscribe)
                 query = query.WhereUserSubscribed(SteamClient.SteamId).SortBySubscriptionDate();
 
-            if (tags != Tags.None)
+            if (tags != 0)
             {
                 foreach (var t in TagsMap)
                 {

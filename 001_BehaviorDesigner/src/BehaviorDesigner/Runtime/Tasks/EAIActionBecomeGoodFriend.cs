@@ -1,4 +1,3 @@
-using Thirdparty;
 
 namespace BehaviorDesigner.Runtime.Tasks
 {

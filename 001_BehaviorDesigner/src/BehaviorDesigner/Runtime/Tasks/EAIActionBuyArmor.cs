@@ -1,4 +1,3 @@
-using Thirdparty;
 
 namespace BehaviorDesigner.Runtime.Tasks
 {
@@ -14,7 +13,7 @@ namespace BehaviorDesigner.Runtime.Tasks
         {
             var entity = mAIData.Value.AIEntity;
             var self = mAIData.Value.AIChr;
-            if (!self.EquipMap.ContainsKey((int)EquipmentPartSubType.Armor))
+            if (!self.EquipMap.ContainsKey((int)EquipmentPosition.Armor))
             {
                 SingletonMonoBehaviour<MapEntityAIModel>.Instance.BuyArmor(entity);
 
@@ -40,7 +39,7 @@ namespace BehaviorDesigner.Runtime.Tasks
             var self = mAIData.Value.AIChr;
             var aiData = mAIData.Value.AI;
 
-            if (self.EquipMap.ContainsKey((int)EquipmentPartSubType.Armor))
+            if (self.EquipMap.ContainsKey((int)EquipmentPosition.Armor))
             {
                 return TaskStatus.Failure;
             }

@@ -1,4 +1,3 @@
-using Thirdparty;
 
 namespace BehaviorDesigner.Runtime.Tasks
 {
@@ -12,7 +11,7 @@ namespace BehaviorDesigner.Runtime.Tasks
 
         public override TaskStatus OnUpdate()
         {
-            if (!mAIData.Value.AIChr.EquipMap.ContainsKey((int)EquipmentPartSubType.Cloth))
+            if (!mAIData.Value.AIChr.EquipMap.ContainsKey((int)EquipmentPosition.Body))
             {
                 SingletonMonoBehaviour<MapEntityAIModel>.Instance.BuyCloth(mAIData.Value.AIEntity);
             }
@@ -31,7 +30,7 @@ namespace BehaviorDesigner.Runtime.Tasks
         public override TaskStatus OnUpdate()
         {
             var self = mAIData.Value.AIChr;
-            if (self.EquipMap.ContainsKey((int)EquipmentPartSubType.Cloth))
+            if (self.EquipMap.ContainsKey((int)EquipmentPosition.Body))
             {
                 return TaskStatus.Failure;
             }

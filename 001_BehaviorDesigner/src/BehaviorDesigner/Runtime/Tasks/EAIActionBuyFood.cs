@@ -1,4 +1,3 @@
-using Thirdparty;
 
 namespace BehaviorDesigner.Runtime.Tasks
 {
@@ -40,7 +39,7 @@ namespace BehaviorDesigner.Runtime.Tasks
                 }
                 var packageIDList = entity.GetBackpackList();
                 // Only one unit of the bought item is moved into the backpack.
-                SingletonMonoBehaviour<ItemModel>.Instance.MoveItem(itemData, 1, null, packageIDList);
+                SingletonMonoBehaviour<ItemModel>.Instance.MoveItem(itemData, 1, null, packageIDList, false);
             }
             return TaskStatus.Success;
         }

@@ -1,4 +1,3 @@
-using Thirdparty;
 
 namespace BehaviorDesigner.Runtime.Tasks
 {
@@ -38,7 +37,7 @@ namespace BehaviorDesigner.Runtime.Tasks
                     var packageIDList = entity.GetBackpackList();
                     foreach (var itemData in boughtItemDataList)
                     {
-                        SingletonMonoBehaviour<ItemModel>.Instance.MoveItem(itemData, 1, null, packageIDList);
+                        SingletonMonoBehaviour<ItemModel>.Instance.MoveItem(itemData, 1, null, packageIDList, false);
                     }
                 }
             }
@@ -72,7 +71,7 @@ namespace BehaviorDesigner.Runtime.Tasks
                     var itemData = SingletonMonoBehaviour<ItemModel>.Instance.GetItemDataByID(itemID);
                     // An empty slot gives a null InfoID, and that item is simply not counted.
                     if (SingletonMonoBehaviour<ItemModel>.Instance.TryGetItemInfo(itemData?.InfoID, out var itemInfo) &&
-                        ((itemInfo.SubType == 13 && itemInfo.CheckAttributes(ItemInfoAttributes.Useable)) || itemInfo.SubType == (int)ItemSubType.Spray))
+                        ((itemInfo.SubType == 13 && itemInfo.CheckAttributes(ItemInfoAttributes.Useable)) || itemInfo.SubType == (int)ItemSubType.BattleMedicine))
                     {
                         medicineCount++;
                     }

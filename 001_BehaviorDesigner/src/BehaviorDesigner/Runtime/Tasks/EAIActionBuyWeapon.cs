@@ -1,4 +1,3 @@
-using Thirdparty;
 
 namespace BehaviorDesigner.Runtime.Tasks
 {
@@ -14,7 +13,7 @@ namespace BehaviorDesigner.Runtime.Tasks
         {
             var entity = mAIData.Value.AIEntity;
             var self = mAIData.Value.AIChr;
-            if (!self.EquipMap.ContainsKey((int)EquipmentPartSubType.Weapon))
+            if (!self.EquipMap.ContainsKey((int)EquipmentPosition.Weapon))
             {
                 // The type list comes from a pool and is only valid inside this block.
                 using (ListPool<int>.Block(out var weaponTypeIDList))

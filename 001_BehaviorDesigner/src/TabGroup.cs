@@ -1,0 +1,42 @@
+using UnityEngine;
+
+/// <summary>
+/// Shows one direct child at a time; the others are hidden. Switching to a name or index that
+/// matches no child, or to no name, hides them all.
+/// </summary>
+public class TabGroup : MonoBehaviour
+{
+    public void Switch(string tabName = null)
+    {
+        for (int i = 0; i < transform.childCount; i++)
+        {
+            Transform child = transform.GetChild(i);
+            SetTabActive(child, child.name == tabName);
+        }
+    }
+
+    public void Switch(Transform tab)
+    {
+        for (int i = 0; i < transform.childCount; i++)
+        {
+            Transform child = transform.GetChild(i);
+            SetTabActive(child, child == tab);
+        }
+    }
+
+    public void Switch(int index)
+    {
+        for (int i = 0; i < transform.childCount; i++)
+        {
+            SetTabActive(transform.GetChild(i), i == index);
+        }
+    }
+
+    private static void SetTabActive(Transform tab, bool active)
+    {
+        if (tab.gameObject.activeSelf != active)
+        {
+            tab.gameObject.SetActive(active);
+        }
+    }
+}

@@ -1,0 +1,135 @@
+// Stand-in for the Unity engine: Application (paths under the stand-in's data folder, platform, Quit with
+// wantsToQuit/quitting, log events) and Time (a fixed step per frame: deltaTime = Engine.FrameDeltaTime * timeScale;
+// realtimeSinceStartup is the unscaled frame clock, so runs are repeatable).
+// Paths: dataPath = <data>/Data, streamingAssetsPath = <data>/Data/StreamingAssets,
+//        persistentDataPath = <data>/Persistent, temporaryCachePath = <data>/Temp.
+using System;
+using System.IO;
+
+namespace UnityEngine
+{
+    public enum RuntimePlatform
+    {
+        OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16,
+        WebGLPlayer = 17, WSAPlayerX86 = 18, WSAPlayerX64 = 19, WSAPlayerARM = 20, PS4 = 25, XboxOne = 27, tvOS = 31, Switch = 32, Lumin = 33, Stadia = 34, GameCoreXboxSeries = 36, GameCoreXboxOne = 37, PS5 = 38
+    }
+    public enum SystemLanguage
+    {
+        Afrikaans, Arabic, Basque, Belarusian, Bulgarian, Catalan, Chinese, Czech, Danish, Dutch, English, Estonian, Faroese, Finnish, French, German, Greek, Hebrew,
+        Hugarian, Icelandic, Indonesian, Italian, Japanese, Korean, Latvian, Lithuanian, Norwegian, Polish, Portuguese, Romanian, Russian, SerboCroatian, Slovak,
+        Slovenian, Spanish, Swedish, Thai, Turkish, Ukrainian, Vietnamese, ChineseSimplified, ChineseTraditional, Unknown, Hungarian = 18
+    }
+    public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
+    public enum ThreadPriority { Low = 0, BelowNormal = 1, Normal = 2, High = 4 }
+    public enum ApplicationInstallMode { Unknown, Store, DeveloperBuild, Adhoc, Enterprise, Editor }
+
+    public static class Application
+    {
+        public delegate void LogCallback(string condition, string stackTrace, LogType type);
+        public static event LogCallback logMessageReceived;
+        public static event LogCallback logMessageReceivedThreaded;
+        public static event Func<bool> wantsToQuit;
+        public static event Action quitting;
+        public static event Action unloading;
+        public static event Action<bool> focusChanged;
+        public static event Action lowMemory;
+        [Obsolete] public static void RegisterLogCallback(LogCallback handler) { logMessageReceived += handler; }
+
+        internal static void ResetState()
+        {
+            logMessageReceived = null; logMessageReceivedThreaded = null; wantsToQuit = null; quitting = null; unloading = null; focusChanged = null; lowMemory = null;
+            targetFrameRate = -1; runInBackground = false; backgroundLoadingPriority = ThreadPriority.Normal;
+            foreach (var d in new[] { dataPath, streamingAssetsPath, persistentDataPath, temporaryCachePath }) Directory.CreateDirectory(d);
+        }
+        internal static void RaiseLog(string condition, string stackTrace, LogType type) => logMessageReceived?.Invoke(condition, stackTrace, type);
+        internal static void RaiseLogThreaded(string condition, string stackTrace, LogType type) => logMessageReceivedThreaded?.Invoke(condition, stackTrace, type);
+        internal static bool AskWantsToQuit()
+        {
+            var h = wantsToQuit; if (h == null) return true;
+            bool ok = true;
+            foreach (Func<bool> f in h.GetInvocationList())
+                try { ok &= f(); } catch (Exception e) { Debug.LogException(e); }
+            return ok;
+        }
+        internal static void RaiseQuitting() { try { quitting?.Invoke(); } catch (Exception e) { Debug.LogException(e); } }
+
+        private static string P(string s) => s.Replace('\\', '/');
+        public static string dataPath => P(Path.Combine(Engine.DataFolder, "Data"));
+        public static string streamingAssetsPath => P(Path.Combine(Engine.DataFolder, "Data", "StreamingAssets"));
+        public static string persistentDataPath => P(Path.Combine(Engine.DataFolder, "Persistent"));
+        public static string temporaryCachePath => P(Path.Combine(Engine.DataFolder, "Temp"));
+        public static string consoleLogPath => P(Path.Combine(Engine.DataFolder, "Player.log"));
+        public static string absoluteURL => "";
+        public static RuntimePlatform platform => RuntimePlatform.WindowsPlayer;
+        public static bool isEditor => false;
+        public static bool isPlaying => true;
+        public static bool isFocused => true;
+        public static bool isBatchMode => true;
+        public static bool isMobilePlatform => false;
+        public static bool isConsolePlatform => false;
+        public static bool genuine => true;
+        public static bool genuineCheckAvailable => false;
+        public static string version => "1.0.0";
+        public static string unityVersion => "2020.3.0f1";
+        public static string productName => "Game";
+        public static string companyName => "DefaultCompany";
+        public static string identifier => "com.DefaultCompany.Game";
+        public static string buildGUID => "00000000000000000000000000000000";
+        public static string cloudProjectId => "";
+        public static ApplicationInstallMode installMode => ApplicationInstallMode.Unknown;
+        public static SystemLanguage systemLanguage => SystemLanguage.ChineseSimplified;
+        public static NetworkReachability internetReachability => NetworkReachability.NotReachable;
+        public static int targetFrameRate { get; set; } = -1;
+        public static bool runInBackground { get; set; }
+        public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.Normal;
+        public static bool isLoadingLevel => false;
+        public static StackTraceLogType GetStackTraceLogType(LogType logType) => StackTraceLogType.ScriptOnly;
+        public static void SetStackTraceLogType(LogType logType, StackTraceLogType stackTraceType) { }
+
+        public static void Quit() => Engine.RequestQuit(0);
+        public static void Quit(int exitCode) => Engine.RequestQuit(exitCode);
+        public static void OpenURL(string url) { Debug.Log("Application.OpenURL: " + url); }
+        public static bool CanStreamedLevelBeLoaded(string levelName) => true;
+        public static bool CanStreamedLevelBeLoaded(int levelIndex) => true;
+        public static bool HasUserAuthorization(UserAuthorization mode) => false;
+    }
+    public enum UserAuthorization { WebCam = 1, Microphone = 2 }
+
+    public static class Time
+    {
+        private static float s_TimeScale = 1f;
+        public static float time { get; private set; }
+        public static double timeAsDouble => time;
+        public static float deltaTime { get; private set; }
+        public static float unscaledTime { get; private set; }
+        public static double unscaledTimeAsDouble => unscaledTime;
+        public static float unscaledDeltaTime { get; private set; }
+        public static float smoothDeltaTime => deltaTime;
+        public static float fixedTime => time;
+        public static float fixedUnscaledTime => unscaledTime;
+        public static float fixedDeltaTime { get; set; } = 0.02f;
+        public static float fixedUnscaledDeltaTime => fixedDeltaTime;
+        public static float maximumDeltaTime { get; set; } = 0.3333333f;
+        public static float maximumParticleDeltaTime { get; set; } = 0.03f;
+        public static float timeSinceLevelLoad => time;
+        public static double timeSinceLevelLoadAsDouble => time;
+        public static float realtimeSinceStartup => unscaledTime;
+        public static double realtimeSinceStartupAsDouble => unscaledTime;
+        public static int frameCount => Engine.FrameNumber;
+        public static int renderedFrameCount => Engine.FrameNumber;
+        public static int captureFramerate { get; set; }
+        public static float captureDeltaTime { get; set; }
+        public static bool inFixedTimeStep => false;
+        public static float timeScale
+        {
+            get => s_TimeScale;
+            set { if (value < 0f || float.IsNaN(value)) { Debug.LogError("Time.timeScale is out of range. Needs to be between 0 and 100."); return; } s_TimeScale = value; }
+        }
+        internal static void ResetState() { time = 0; deltaTime = 0; unscaledTime = 0; unscaledDeltaTime = 0; s_TimeScale = 1f; fixedDeltaTime = 0.02f; captureFramerate = 0; }
+        internal static void BeginFrame(float dt)
+        {
+            unscaledDeltaTime = dt; unscaledTime += dt;
+            deltaTime = dt * s_TimeScale; time += deltaTime;
+        }
+    }
+}

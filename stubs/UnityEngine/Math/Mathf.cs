@@ -1,0 +1,88 @@
+// Stand-in for the Unity engine (UnityEngine.Mathf): plain float maths as Unity defines it.
+using System;
+
+namespace UnityEngine
+{
+    public static class Mathf
+    {
+        public const float PI = (float)Math.PI;
+        public const float Infinity = float.PositiveInfinity;
+        public const float NegativeInfinity = float.NegativeInfinity;
+        public const float Deg2Rad = PI * 2f / 360f;
+        public const float Rad2Deg = 1f / Deg2Rad;
+        public static readonly float Epsilon = float.Epsilon;
+
+        public static float Sin(float f) => (float)Math.Sin(f);
+        public static float Cos(float f) => (float)Math.Cos(f);
+        public static float Tan(float f) => (float)Math.Tan(f);
+        public static float Asin(float f) => (float)Math.Asin(f);
+        public static float Acos(float f) => (float)Math.Acos(f);
+        public static float Atan(float f) => (float)Math.Atan(f);
+        public static float Atan2(float y, float x) => (float)Math.Atan2(y, x);
+        public static float Sqrt(float f) => (float)Math.Sqrt(f);
+        public static float Abs(float f) => Math.Abs(f);
+        public static int Abs(int value) => Math.Abs(value);
+        public static float Min(float a, float b) => a < b ? a : b;
+        public static float Min(params float[] values) { if (values.Length == 0) return 0; float m = values[0]; for (int i = 1; i < values.Length; i++) if (values[i] < m) m = values[i]; return m; }
+        public static int Min(int a, int b) => a < b ? a : b;
+        public static int Min(params int[] values) { if (values.Length == 0) return 0; int m = values[0]; for (int i = 1; i < values.Length; i++) if (values[i] < m) m = values[i]; return m; }
+        public static float Max(float a, float b) => a > b ? a : b;
+        public static float Max(params float[] values) { if (values.Length == 0) return 0; float m = values[0]; for (int i = 1; i < values.Length; i++) if (values[i] > m) m = values[i]; return m; }
+        public static int Max(int a, int b) => a > b ? a : b;
+        public static int Max(params int[] values) { if (values.Length == 0) return 0; int m = values[0]; for (int i = 1; i < values.Length; i++) if (values[i] > m) m = values[i]; return m; }
+        public static float Pow(float f, float p) => (float)Math.Pow(f, p);
+        public static float Exp(float power) => (float)Math.Exp(power);
+        public static float Log(float f, float p) => (float)Math.Log(f, p);
+        public static float Log(float f) => (float)Math.Log(f);
+        public static float Log10(float f) => (float)Math.Log10(f);
+        public static float Ceil(float f) => (float)Math.Ceiling(f);
+        public static float Floor(float f) => (float)Math.Floor(f);
+        public static float Round(float f) => (float)Math.Round(f);
+        public static int CeilToInt(float f) => (int)Math.Ceiling(f);
+        public static int FloorToInt(float f) => (int)Math.Floor(f);
+        public static int RoundToInt(float f) => (int)Math.Round(f);
+        public static float Sign(float f) => f >= 0f ? 1f : -1f;
+        public static float Clamp(float value, float min, float max) { if (value < min) value = min; else if (value > max) value = max; return value; }
+        public static int Clamp(int value, int min, int max) { if (value < min) value = min; else if (value > max) value = max; return value; }
+        public static float Clamp01(float value) => value < 0f ? 0f : (value > 1f ? 1f : value);
+        public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
+        public static float LerpUnclamped(float a, float b, float t) => a + (b - a) * t;
+        public static float LerpAngle(float a, float b, float t) { float delta = Repeat(b - a, 360); if (delta > 180) delta -= 360; return a + delta * Clamp01(t); }
+        public static float MoveTowards(float current, float target, float maxDelta) => Abs(target - current) <= maxDelta ? target : current + Sign(target - current) * maxDelta;
+        public static float MoveTowardsAngle(float current, float target, float maxDelta) { float d = DeltaAngle(current, target); if (-maxDelta < d && d < maxDelta) return target; return MoveTowards(current, current + d, maxDelta); }
+        public static float SmoothStep(float from, float to, float t) { t = Clamp01(t); t = -2f * t * t * t + 3f * t * t; return to * t + from * (1f - t); }
+        public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime) => SmoothDamp(current, target, ref currentVelocity, smoothTime, Infinity, Time.deltaTime);
+        public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed) => SmoothDamp(current, target, ref currentVelocity, smoothTime, maxSpeed, Time.deltaTime);
+        public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
+        {
+            smoothTime = Max(0.0001f, smoothTime);
+            float omega = 2f / smoothTime, x = omega * deltaTime, exp = 1f / (1f + x + 0.48f * x * x + 0.235f * x * x * x);
+            float change = current - target, originalTo = target, maxChange = maxSpeed * smoothTime;
+            change = Clamp(change, -maxChange, maxChange); target = current - change;
+            float temp = (currentVelocity + omega * change) * deltaTime;
+            currentVelocity = (currentVelocity - omega * temp) * exp;
+            float output = target + (change + temp) * exp;
+            if (originalTo - current > 0f == output > originalTo) { output = originalTo; currentVelocity = (output - originalTo) / deltaTime; }
+            return output;
+        }
+        public static bool Approximately(float a, float b) => Abs(b - a) < Max(1E-06f * Max(Abs(a), Abs(b)), Epsilon * 8f);
+        public static float Repeat(float t, float length) => Clamp(t - Floor(t / length) * length, 0f, length);
+        public static float PingPong(float t, float length) { t = Repeat(t, length * 2f); return length - Abs(t - length); }
+        public static float InverseLerp(float a, float b, float value) => a != b ? Clamp01((value - a) / (b - a)) : 0f;
+        public static float DeltaAngle(float current, float target) { float d = Repeat(target - current, 360f); if (d > 180f) d -= 360f; return d; }
+        public static bool IsPowerOfTwo(int value) => (value & (value - 1)) == 0;
+        public static int NextPowerOfTwo(int value) { value--; value |= value >> 1; value |= value >> 2; value |= value >> 4; value |= value >> 8; value |= value >> 16; return value + 1; }
+        public static int ClosestPowerOfTwo(int value) { int n = NextPowerOfTwo(value), p = n >> 1; return value - p < n - value ? p : n; }
+        public static float PerlinNoise(float x, float y)
+        {
+            // Plain gradient noise in [0,1]; only its range and smoothness are relied on.
+            int xi = FloorToInt(x), yi = FloorToInt(y); float xf = x - xi, yf = y - yi;
+            float u = xf * xf * (3 - 2 * xf), v = yf * yf * (3 - 2 * yf);
+            float g(int ix, int iy, float dx, float dy) { int h = (ix * 374761393 + iy * 668265263) ^ 0x5bd1e995; h = (h ^ (h >> 13)) * 1274126177; float a = (h & 1023) / 1023f * 2 * PI; return Cos(a) * dx + Sin(a) * dy; }
+            float n = Lerp(Lerp(g(xi, yi, xf, yf), g(xi + 1, yi, xf - 1, yf), u), Lerp(g(xi, yi + 1, xf, yf - 1), g(xi + 1, yi + 1, xf - 1, yf - 1), u), v);
+            return Clamp01(n * 0.7071f + 0.5f);
+        }
+        public static float GammaToLinearSpace(float value) => Pow(value, 2.2f);
+        public static float LinearToGammaSpace(float value) => Pow(value, 1f / 2.2f);
+    }
+}

@@ -1,0 +1,167 @@
+// Stand-in for the Unity engine: Canvas, CanvasGroup, CanvasScaler, GraphicRaycaster and RectTransformUtility
+// (plain maths: a screen-space-overlay canvas maps screen points 1:1 to world points).
+using System;
+using System.Collections.Generic;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine
+{
+    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
+    [Flags] public enum AdditionalCanvasShaderChannels { None = 0, TexCoord1 = 1, TexCoord2 = 2, TexCoord3 = 4, Normal = 8, Tangent = 16 }
+
+    [RequireComponent(typeof(RectTransform))]
+    public sealed class Canvas : Behaviour
+    {
+        public delegate void WillRenderCanvases();
+        public static event WillRenderCanvases willRenderCanvases;
+        public RenderMode renderMode { get; set; } = RenderMode.ScreenSpaceOverlay;
+        public bool isRootCanvas { get { for (var t = transform.parent; t != null; t = t.parent) if (t.GetComponent<Canvas>() != null) return false; return true; } }
+        public Canvas rootCanvas { get { Canvas r = this; for (var t = transform.parent; t != null; t = t.parent) { var c = t.GetComponent<Canvas>(); if (c != null) r = c; } return r; } }
+        public Rect pixelRect => new Rect(0, 0, Screen.width, Screen.height);
+        public float scaleFactor { get; set; } = 1f;
+        public float referencePixelsPerUnit { get; set; } = 100f;
+        public bool overridePixelPerfect { get; set; }
+        public bool pixelPerfect { get; set; }
+        public float planeDistance { get; set; } = 100f;
+        public int renderOrder => 0;
+        public bool overrideSorting { get; set; }
+        private int m_SortingOrder;
+        public int sortingOrder { get => m_SortingOrder; set => m_SortingOrder = value; }
+        public int targetDisplay { get; set; }
+        public int sortingLayerID { get; set; }
+        public string sortingLayerName { get; set; } = "Default";
+        public int cachedSortingLayerValue => 0;
+        public AdditionalCanvasShaderChannels additionalShaderChannels { get; set; }
+        public float normalizedSortingGridSize { get; set; } = 0.1f;
+        public Camera worldCamera { get; set; }
+        public static void ForceUpdateCanvases() { willRenderCanvases?.Invoke(); }
+        public static Material GetDefaultCanvasMaterial() => UI.Graphic.defaultGraphicMaterial;
+        public static Material GetETC1SupportedCanvasMaterial() => UI.Graphic.defaultGraphicMaterial;
+    }
+
+    public sealed class CanvasGroup : Behaviour, UI.ICanvasRaycastFilter
+    {
+        [SerializeField] private float m_Alpha = 1f;
+        [SerializeField] private bool m_Interactable = true;
+        [SerializeField] private bool m_BlocksRaycasts = true;
+        [SerializeField] private bool m_IgnoreParentGroups;
+        public float alpha { get => m_Alpha; set => m_Alpha = Mathf.Clamp01(value); }
+        public bool interactable { get => m_Interactable; set { if (m_Interactable == value) return; m_Interactable = value; UI.Selectable.NotifyCanvasGroupChanged(this); } }
+        public bool blocksRaycasts { get => m_BlocksRaycasts; set => m_BlocksRaycasts = value; }
+        public bool ignoreParentGroups { get => m_IgnoreParentGroups; set => m_IgnoreParentGroups = value; }
+        public bool IsRaycastLocationValid(Vector2 sp, Camera eventCamera) => blocksRaycasts;
+    }
+
+
+    public static class RectTransformUtility
+    {
+        private static Vector3 ScreenToWorld(Camera cam, Vector2 screenPoint, float z) => cam == null ? new Vector3(screenPoint.x, screenPoint.y, z) : cam.ScreenToWorldPoint(new Vector3(screenPoint.x, screenPoint.y, cam.nearClipPlane));
+        public static bool ScreenPointToWorldPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector3 worldPoint)
+        {
+            worldPoint = Vector3.zero;
+            if (rect == null) return false;
+            if (cam == null) { worldPoint = new Vector3(screenPoint.x, screenPoint.y, rect.position.z); return true; }
+            var ray = cam.ScreenPointToRay(screenPoint);
+            var plane = new Plane(rect.rotation * Vector3.back, rect.position);
+            if (!plane.Raycast(ray, out float d)) return false;
+            worldPoint = ray.GetPoint(d);
+            return true;
+        }
+        public static bool ScreenPointToLocalPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector2 localPoint)
+        {
+            localPoint = Vector2.zero;
+            if (!ScreenPointToWorldPointInRectangle(rect, screenPoint, cam, out var w)) return false;
+            localPoint = rect.InverseTransformPoint(w);
+            return true;
+        }
+        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint) => RectangleContainsScreenPoint(rect, screenPoint, null);
+        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam)
+            => ScreenPointToLocalPointInRectangle(rect, screenPoint, cam, out var lp) && rect.rect.Contains(lp);
+        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam, Vector4 offset) => RectangleContainsScreenPoint(rect, screenPoint, cam);
+        public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint) => cam == null ? new Vector2(worldPoint.x, worldPoint.y) : (Vector2)cam.WorldToScreenPoint(worldPoint);
+        public static Vector2 PixelAdjustPoint(Vector2 point, Transform elementTransform, Canvas canvas) => point;
+        public static Rect PixelAdjustRect(RectTransform rectTransform, Canvas canvas) => rectTransform.rect;
+        public static Ray ScreenPointToRay(Camera cam, Vector2 screenPos) => cam != null ? cam.ScreenPointToRay(screenPos) : new Ray(new Vector3(screenPos.x, screenPos.y, -100f), Vector3.forward);
+        public static Bounds CalculateRelativeRectTransformBounds(Transform root, Transform child)
+        {
+            var rts = child.GetComponentsInChildren<RectTransform>(false);
+            if (rts.Length == 0) return new Bounds(Vector3.zero, Vector3.zero);
+            var corners = new Vector3[4]; var toLocal = root.worldToLocalMatrix;
+            Vector3 min = new Vector3(float.MaxValue, float.MaxValue, float.MaxValue), max = new Vector3(float.MinValue, float.MinValue, float.MinValue);
+            foreach (var rt in rts) { rt.GetWorldCorners(corners); for (int j = 0; j < 4; j++) { var p = toLocal.MultiplyPoint3x4(corners[j]); min = Vector3.Min(p, min); max = Vector3.Max(p, max); } }
+            var b = new Bounds(min, Vector3.zero); b.Encapsulate(max); return b;
+        }
+        public static Bounds CalculateRelativeRectTransformBounds(Transform trans) => CalculateRelativeRectTransformBounds(trans, trans);
+        public static void FlipLayoutOnAxis(RectTransform rect, int axis, bool keepPositioning, bool recursive)
+        {
+            if (rect == null) return;
+            if (recursive) for (int i = 0; i < rect.childCount; i++) if (rect.GetChild(i) is RectTransform c) FlipLayoutOnAxis(c, axis, false, true);
+            var pivot = rect.pivot; pivot[axis] = 1f - pivot[axis]; rect.pivot = pivot;
+            if (keepPositioning) return;
+            var ap = rect.anchoredPosition; ap[axis] = -ap[axis]; rect.anchoredPosition = ap;
+            var amin = rect.anchorMin; var amax = rect.anchorMax; float t = amin[axis]; amin[axis] = 1f - amax[axis]; amax[axis] = 1f - t;
+            rect.anchorMin = amin; rect.anchorMax = amax;
+        }
+        public static void FlipLayoutAxes(RectTransform rect, bool keepPositioning, bool recursive)
+        {
+            if (rect == null) return;
+            if (recursive) for (int i = 0; i < rect.childCount; i++) if (rect.GetChild(i) is RectTransform c) FlipLayoutAxes(c, false, true);
+            Vector2 Sw(Vector2 v) => new Vector2(v.y, v.x);
+            rect.pivot = Sw(rect.pivot); rect.sizeDelta = Sw(rect.sizeDelta);
+            if (keepPositioning) return;
+            rect.anchoredPosition = Sw(rect.anchoredPosition); rect.anchorMin = Sw(rect.anchorMin); rect.anchorMax = Sw(rect.anchorMax);
+        }
+    }
+}
+
+namespace UnityEngine.UI
+{
+    [RequireComponent(typeof(Canvas))]
+    [ExecuteAlways]
+    [DisallowMultipleComponent]
+    public class CanvasScaler : UIBehaviour
+    {
+        public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize, ConstantPhysicalSize }
+        public enum ScreenMatchMode { MatchWidthOrHeight, Expand, Shrink }
+        public enum Unit { Centimeters, Millimeters, Inches, Points, Picas }
+        [SerializeField] private ScaleMode m_UiScaleMode;
+        [SerializeField] protected float m_ReferencePixelsPerUnit = 100f;
+        [SerializeField] protected float m_ScaleFactor = 1f;
+        [SerializeField] protected Vector2 m_ReferenceResolution = new Vector2(800, 600);
+        [SerializeField] protected ScreenMatchMode m_ScreenMatchMode;
+        [Range(0f, 1f)] [SerializeField] protected float m_MatchWidthOrHeight;
+        [SerializeField] protected Unit m_PhysicalUnit = Unit.Points;
+        [SerializeField] protected float m_FallbackScreenDPI = 96f;
+        [SerializeField] protected float m_DefaultSpriteDPI = 96f;
+        [SerializeField] protected float m_DynamicPixelsPerUnit = 1f;
+        protected CanvasScaler() { }
+        public ScaleMode uiScaleMode { get => m_UiScaleMode; set => m_UiScaleMode = value; }
+        public float referencePixelsPerUnit { get => m_ReferencePixelsPerUnit; set => m_ReferencePixelsPerUnit = value; }
+        public float scaleFactor { get => m_ScaleFactor; set => m_ScaleFactor = Mathf.Max(0.01f, value); }
+        public Vector2 referenceResolution { get => m_ReferenceResolution; set => m_ReferenceResolution = value; }
+        public ScreenMatchMode screenMatchMode { get => m_ScreenMatchMode; set => m_ScreenMatchMode = value; }
+        public float matchWidthOrHeight { get => m_MatchWidthOrHeight; set => m_MatchWidthOrHeight = value; }
+        public Unit physicalUnit { get => m_PhysicalUnit; set => m_PhysicalUnit = value; }
+        public float fallbackScreenDPI { get => m_FallbackScreenDPI; set => m_FallbackScreenDPI = value; }
+        public float defaultSpriteDPI { get => m_DefaultSpriteDPI; set => m_DefaultSpriteDPI = value; }
+        public float dynamicPixelsPerUnit { get => m_DynamicPixelsPerUnit; set => m_DynamicPixelsPerUnit = value; }
+        protected virtual void Handle() { }
+    }
+
+    [RequireComponent(typeof(Canvas))]
+    public class GraphicRaycaster : BaseRaycaster
+    {
+        public enum BlockingObjects { None, TwoD, ThreeD, All }
+        [SerializeField] private bool m_IgnoreReversedGraphics = true;
+        [SerializeField] private BlockingObjects m_BlockingObjects;
+        [SerializeField] protected LayerMask m_BlockingMask = -1;
+        protected GraphicRaycaster() { }
+        public bool ignoreReversedGraphics { get => m_IgnoreReversedGraphics; set => m_IgnoreReversedGraphics = value; }
+        public BlockingObjects blockingObjects { get => m_BlockingObjects; set => m_BlockingObjects = value; }
+        public LayerMask blockingMask { get => m_BlockingMask; set => m_BlockingMask = value; }
+        public override int sortOrderPriority => GetComponent<Canvas>() is Canvas c && c.renderMode == RenderMode.ScreenSpaceOverlay ? c.sortingOrder : base.sortOrderPriority;
+        public override Camera eventCamera { get { var c = GetComponent<Canvas>(); return c == null || c.renderMode == RenderMode.ScreenSpaceOverlay ? null : c.worldCamera; } }
+        /// <summary>No rendering here, so nothing is hit.</summary>
+        public override void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList) { }
+    }
+}
