@@ -128,7 +128,7 @@ public class AllianceModel : ModelBase<AllianceModel>, IModel
         // result is discarded and null is returned.
         if (info != null && info.ModID == modID)
         {
-            LanguageData languageData = Singleton<LocalizationManager>.Instance.LoadLanguageData((int)DataType.Alliance, ID, dataType, modID);
+            LanguageData languageData = Singleton<LocalizationManager>.Instance.LoadLanguageData((int)LocalizationType.Alliance, ID, dataType, modID);
             info.SetLanguageData(languageData);
 
             AllianceInfoMap[ID] = info;
@@ -169,7 +169,7 @@ public class AllianceModel : ModelBase<AllianceModel>, IModel
             {
                 // Packed language data is tagged with the alliance data type before it is
                 // attached.
-                langData.Type = (int)DataType.Alliance;
+                langData.Type = (int)LocalizationType.Alliance;
                 kv.Value.SetLanguageData(langData);
             }
         }
@@ -1519,13 +1519,13 @@ public class AllianceModel : ModelBase<AllianceModel>, IModel
                 mUserData.CompeteDataMap[chrID] = competeData;
                 // The character is removed from the regular schedule before being set to compete.
                 SingletonMonoBehaviour<ScheduleModel>.Instance.UnScheduleChr(chrID);
-                SingletonMonoBehaviour<CharacterModel>.Instance.ScheduleChr(chrID, CharacterStatus.Compete);
+                SingletonMonoBehaviour<CharacterModel>.Instance.ScheduleChr(chrID, (int)DispatchType.Compete, -1);
             }
         }; 
         
         using(ListPool<int>.Block(out var chrList))
         {
-            SingletonMonoBehaviour<CharacterModel>.Instance.GetDispatchableChrList(CharacterStatus.Compete, chrList, true);
+            SingletonMonoBehaviour<CharacterModel>.Instance.GetDispatchableChrList((int)DispatchType.Compete, chrList, true);
             SelectCharacterArgs args = new SelectCharacterArgs
             {
                 SortComparison = sortComparison,
@@ -1859,7 +1859,7 @@ public class AllianceModel : ModelBase<AllianceModel>, IModel
         }
 
         LanguageData languageData = allianceInfo.GetLanguageData();
-        Singleton<LocalizationManager>.Instance.SaveLanguageData((int)DataType.Alliance, allianceID, languageData, allianceInfo.ModID);
+        Singleton<LocalizationManager>.Instance.SaveLanguageData((int)LocalizationType.Alliance, allianceID, languageData, allianceInfo.ModID);
 
         DataType dataType = ModManager.GetDataTypeByModID(allianceInfo.ModID);
         string path = AllianceInfoPath + $"{allianceID.ToString()}/{allianceID.ToString()}";

@@ -1188,7 +1188,7 @@ public class ArchiveModel : ModelBase<ArchiveModel>, IModel
                 continue;
             }
 
-            chr.ChangedConsts?.Remove(CharacterConst.DoingExposeJieCi);
+            chr.ChangedConsts?.Remove((int)CharacterPropertyType.DoingExposeJieCi);
         }
     }
 
@@ -1420,7 +1420,7 @@ public class ArchiveModel : ModelBase<ArchiveModel>, IModel
                 }
                 else
                 {
-                    if(info.SubType == 6 || info.SubType == (int) WeaponSubType.Parasol)
+                    if(info.SubType == 6 || info.SubType == (int) ItemSubType.Parasol)
                     {
                         //武器的随机属性本来就不对，重新生成
                         item.RandomPropertyList?.Clear();
@@ -1472,7 +1472,7 @@ public class ArchiveModel : ModelBase<ArchiveModel>, IModel
                 }
                 else
                 {
-                    if(info.SubType == 6  || info.SubType == (int)WeaponSubType.Parasol)
+                    if(info.SubType == 6  || info.SubType == (int)ItemSubType.Parasol)
                     {
                         //伞和刀的随机属性数量较多，重新生成
                         item.RandomPropertyList?.Clear();
@@ -3101,7 +3101,7 @@ public class ArchiveModel : ModelBase<ArchiveModel>, IModel
         {
             for (InventoryType inventoryType = InventoryType.Vault; inventoryType <= InventoryType.Backpack; inventoryType++)
             {
-                var bagInventory = SingletonMonoBehaviour<ItemModel>.Instance.Inventory[inventoryType].GetInventoryList((int)ItemInventoryType.Order);
+                var bagInventory = SingletonMonoBehaviour<ItemModel>.Instance.Inventory[inventoryType].GetInventoryList((int)ItemType.Equipment);
                 // Ships without a mod are taken out and re-added backwards so each is placed again
                 // through AddItem. The buffer is cleared per inventory type.
                 for (int i = bagInventory.Count - 1; i >= 0; i--)
@@ -3110,7 +3110,7 @@ public class ArchiveModel : ModelBase<ArchiveModel>, IModel
                     var item = SingletonMonoBehaviour<ItemModel>.Instance.GetItemDataByID(itemID);
                     if (!SingletonMonoBehaviour<ItemModel>.Instance.TryGetItemInfo(item?.InfoID, out var info)) 
                         continue;
-                    if (info.SubType == (int) WeaponSubType.Ships && info.ModID == 0)
+                    if (info.SubType == (int) ItemSubType.Ships && info.ModID == 0)
                     {
                         bagInventory.RemoveWithoutGroupAt(i);
                         buffList.Add(item);

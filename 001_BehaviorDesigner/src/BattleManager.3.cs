@@ -421,22 +421,7 @@ public partial class BattleManager
     /// </summary>
     public void Shake()
     {
-        StartCoroutine(ShakeCamera(0.2f, 0.1f));
-    }
-
-    private IEnumerator ShakeCamera(float duration, float strength)
-    {
-        Transform cameraTrans = SceneCamera.transform;
-        Vector3 origin = cameraTrans.localPosition;
-        float elapsed = 0f;
-        while (elapsed < duration)
-        {
-            Vector2 offset = UnityEngine.Random.insideUnitCircle * strength;
-            cameraTrans.localPosition = origin + new Vector3(offset.x, offset.y, 0f);
-            elapsed += Time.deltaTime;
-            yield return null;
-        }
-        cameraTrans.localPosition = origin;
+        mRTSCamera.DoShake();
     }
 
     /// <summary>

@@ -245,12 +245,6 @@ public partial class BattleManager : MachineBehaviour
         mBattleData.Players.AddRange(players);
         mBattleData.Enemies.AddRange(enemies);
 
-        ExpMultiple = 1;
-        PotentialMultiple = 1;
-        IsTimeout = false;
-        mForceAutoBattle = false;
-        mMirrorImageMap.Clear();
-
         ChangeState<BattleStatePrepare>();
         SingletonMonoBehaviour<UIManager>.Instance.OpenUnique(PanelEnum.BattlePrepare);
         return true;
@@ -296,6 +290,8 @@ public partial class BattleManager : MachineBehaviour
         mBattleDescAfterHit.Clear();
         mGrid.Clear();
         mGrid.RestState();
+        mBattleRoot.gameObject.SetActive(true);
+        mRTSCamera.enabled = true;
 
         List<Vector2Int> playerPosList = GetPlayerPosList();
         List<Vector2Int> enemyPosList = GetEnemyPosList();
@@ -325,8 +321,6 @@ public partial class BattleManager : MachineBehaviour
         mChrInitialModifierMap.Clear();
         mPresetChrPosMap.Clear();
 
-        mBattleRoot.gameObject.SetActive(true);
-        mRTSCamera.enabled = true;
         BattleState = BattleState.Started;
         SingletonMonoBehaviour<UIManager>.Instance.OpenUnique(PanelEnum.Battle);
     }
@@ -465,6 +459,10 @@ public partial class BattleManager : MachineBehaviour
         DeadEntityIDList.Clear();
         NextActEntityIDs.Clear();
         CurrentEntityID = -1;
+        // Multipliers, forced auto battle and layouts are set around TryPrepareBattle for one
+        // battle only.
+        ExpMultiple = 1;
+        PotentialMultiple = 1;
         mForceAutoBattle = false;
         IgnoreTimeLimit = false;
         Paused = false;

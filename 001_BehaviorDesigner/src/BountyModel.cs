@@ -279,7 +279,7 @@ public class BountyModel : ModelBase<BountyModel>, IModel
     public BountyInfo LoadBountyInfo(string ID)
     {
         string commonPath = InfoPath + ID + "/" + ID;
-        BountyInfo bountyInfo = DataManager.Instance.Load<BountyInfo>(commonPath);
+        BountyInfo bountyInfo = DataManager.Instance.Load<BountyInfo>(commonPath, DataType.Game);
         if (bountyInfo != null)
         {
             LanguageData languageData = Singleton<LocalizationManager>.Instance.LoadLanguageData((int)LocalizationType.Bounty, ID, DataType.Game);

@@ -121,7 +121,7 @@ public class BuildingModel : ModelBase<BuildingModel>, IModel
                 mUserData.BuildingDataMap[pair.Key] = buildingData;
                 // Buildings that start out Constructing have to be in constructingBuildings, or
                 // GameUpdate never moves them forward.
-                if (buildingData.BuildStatus == (int)CityBuildStatus.Constructing)
+                if (buildingData.BuildStatus == (int)CityBuildStatus.Building)
                 {
                     mUserData.constructingBuildings.Add(buildingData.ID);
                 }
@@ -193,7 +193,7 @@ public class BuildingModel : ModelBase<BuildingModel>, IModel
     {
         foreach (KeyValuePair<int, BuildingData> pair in mUserData.BuildingDataMap)
         {
-            if (pair.Value.BuildStatus == (int)CityBuildStatus.Constructed)
+            if (pair.Value.BuildStatus == (int)CityBuildStatus.Finished)
             {
                 IBuildingModel buildingModel = GetModel(pair.Value.InfoID);
                 if (buildingModel != null)
@@ -246,7 +246,7 @@ public class BuildingModel : ModelBase<BuildingModel>, IModel
         // Registered as constructing so GameUpdate starts adding progress on the next tick.
         mUserData.constructingBuildings.Add(buildingData.ID);
         buildingData.ChrList = new List<int>();
-        buildingData.BuildStatus = (int)CityBuildStatus.Constructing;
+        buildingData.BuildStatus = (int)CityBuildStatus.Building;
         buildingData.BuildProgress = 0;
         buildingData.DecorationList = new List<ItemData>();
         mUserData.BuildingDataMap[buildingData.ID] = buildingData;
@@ -381,7 +381,7 @@ public class BuildingModel : ModelBase<BuildingModel>, IModel
             foreach (var id in list)
             {
                 BuildingData buildingData = GetBuildingDataByID(id);
-                if (buildingData?.BuildStatus == (int)CityBuildStatus.Constructed)
+                if (buildingData?.BuildStatus == (int)CityBuildStatus.Finished)
                 {
                     return id;
                 }
@@ -398,7 +398,7 @@ public class BuildingModel : ModelBase<BuildingModel>, IModel
             foreach (var id in list)
             {
                 BuildingData buildingData = GetBuildingDataByID(id);
-                if (buildingData?.BuildStatus == (int)CityBuildStatus.Constructed)
+                if (buildingData?.BuildStatus == (int)CityBuildStatus.Finished)
                 {
                     return buildingData;
                 }
@@ -539,7 +539,7 @@ public class BuildingModel : ModelBase<BuildingModel>, IModel
             // BuildingData, so any removal from BuildingDataMap must also remove the ID from
             // constructingBuildings.
             BuildingData buildingData = mUserData.BuildingDataMap[mUserData.constructingBuildings[i]];
-            if (buildingData.BuildStatus != (int)CityBuildStatus.Constructing)
+            if (buildingData.BuildStatus != (int)CityBuildStatus.Building)
             {
                 // A building that is no longer Constructing just leaves the list here; this is how
                 // entries set to another status elsewhere get dropped.
@@ -591,7 +591,7 @@ public class BuildingModel : ModelBase<BuildingModel>, IModel
     {
         // FinishBuilding: swaps the construction-site entity for the finished building entity,
         // puts it back in the same region and runs the finish hooks.
-        buildingData.BuildStatus = (int)CityBuildStatus.Constructed;
+        buildingData.BuildStatus = (int)CityBuildStatus.Finished;
         for (int i = 0; i < buildingData.ChrList.Count; i++)
         {
             CharacterModel.Instance.UnScheduleChr(buildingData.ChrList[i]);
@@ -855,7 +855,7 @@ public class BuildingModel : ModelBase<BuildingModel>, IModel
                 foreach (var exitInfo in regionInfo.ExitInfoList)
                 {
                     BuildingData targetBuildingData = GetBuildingByRegionID(exitInfo.LocationID, exitInfo.RegionID);
-                    if (targetBuildingData == null || targetBuildingData.InfoID == (int)BuildingType.Dormitory || targetBuildingData.InfoID == (int)BuildingType.Cemetery)
+                    if (targetBuildingData == null || targetBuildingData.InfoID == (int)BuildingType.House || targetBuildingData.InfoID == (int)BuildingType.Cemetery)
                     {
                         continue;
                     }

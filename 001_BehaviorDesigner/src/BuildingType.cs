@@ -1,8 +1,8 @@
 using System.ComponentModel;
 
 /// <summary>
-/// Values are fixed, with 13, 16 and 24 left unused; Count is 27, one past Garden, not the number
-/// of members (24).
+/// Values are fixed, with 13 and 24 left unused; Count is 27, one past Garden, not the number
+/// of members (25).
 /// </summary>
 public enum BuildingType
 {
@@ -40,7 +40,13 @@ public enum BuildingType
     [Description("森林")]
     Forest,
     /// <summary>
-    /// 17 skips 16, so Forest (15) is followed by TailorRoom (17).
+    /// Named by BuildingModel.UpdateExtraProperties (no neighbour effects reach it); it takes the
+    /// free value 16.
+    /// </summary>
+    [Description("墓园")]
+    Cemetery = 16,
+    /// <summary>
+    /// Explicit 17 keeps this and later values fixed.
     /// </summary>
     [Description("织造堂")]
     TailorRoom = 17,

@@ -11,7 +11,7 @@ public partial class Character
     /// new modifier or refreshes the existing one. Returns the created or refreshed modifier, or
     /// null when the add is dropped at any step.
     /// </summary>
-    public Modifier AddModifier(int casterID, string modifierInfoID, int startTurn, int rounds, int stack, bool isAura, BattleActionResultData resultData)
+    public Modifier AddModifier(int casterID, string modifierInfoID, int startTurn, int rounds, int stack, bool isAura, BattleActionResultData resultData = null)
     {
         if (string.IsNullOrEmpty(modifierInfoID))
         {
@@ -601,7 +601,7 @@ public partial class Character
         modifier.Init();
         CharacterStatUtility.Instance.SetProperties(this, modifierInfo.Properties, modifier.CacheValues, CharacterStatUtility.StatAction.Use, StatSource.Modifier, true);
         //更新Character的状态
-        if (modifierInfo.ContainState > ModifierState.Null || modifierInfo.AvoidState > ModifierState.Null)
+        if (modifierInfo.ContainState > 0 || modifierInfo.AvoidState > 0)
         {
             UpdateModifierStates();
         }
@@ -731,7 +731,7 @@ public partial class Character
                 {
                     CharacterStatUtility.Instance.SetProperties(this, modifierInfo.Properties, modifier.CacheValues, CharacterStatUtility.StatAction.UnUse, StatSource.Modifier, true);
                     //更新Character的状态
-                    if (modifierInfo.ContainState > ModifierState.Null || modifierInfo.AvoidState > ModifierState.Null)
+                    if (modifierInfo.ContainState > 0 || modifierInfo.AvoidState > 0)
                     {
                         UpdateModifierStates();
                     }

@@ -63,7 +63,7 @@ public partial class Character
                     if (keyValuePair.Value.Count > 0)
                     {
                         ModifierInfo modifierInfoByID = ModifierModel.Instance.GetModifierInfoByID(keyValuePair.Key);
-                        if (modifierInfoByID.HasFlag(ModifierFlags.Debuff | ModifierFlags.Injury))
+                        if (modifierInfoByID.HasFlag(ModifierFlags.Purgeable | ModifierFlags.Poison))
                         {
                             foreach (int num in keyValuePair.Value)
                             {
@@ -137,7 +137,7 @@ public partial class Character
                 if (keyValuePair.Value.Count > 0)
                 {
                     ModifierInfo modifierInfoByID = ModifierModel.Instance.GetModifierInfoByID(keyValuePair.Key);
-                    if (modifierInfoByID.HasFlag(ModifierFlags.Debuff | ModifierFlags.Injury))
+                    if (modifierInfoByID.HasFlag(ModifierFlags.Purgeable | ModifierFlags.Poison))
                     {
                         // Only the first modifier of each matching info ID is returned, not every
                         // stacked instance.
@@ -180,7 +180,7 @@ public partial class Character
                         // not Normal therefore also waits a full interval before it is looked at
                         // again.
                         poison.UpdateQuarter = TimeModel.Instance.TotalQuarters + PoisonModel.Instance.mGameData.UpdateTime;
-                        if (poison.Status != PoisonStatus.Normal)
+                        if (poison.Status != (int)InjuryStatus.Untreated)
                         {
                             continue;
                         }
@@ -221,7 +221,7 @@ public partial class Character
                     Poison poison2 = PoisonModel.Instance.GetPoison(this.PoisonList[j]);
                     if (poison2 != null)
                     {
-                        if (poison2.Status == PoisonStatus.Normal)
+                        if (poison2.Status == (int)InjuryStatus.Untreated)
                         {
                             Poison.PoisonEffectResult poisonEffectResult2 = poison2.TakeEffect(triggerType);
                             if (poisonEffectResult2 == Poison.PoisonEffectResult.PendingRemoval)
@@ -425,7 +425,7 @@ public partial class Character
                     InjuryInfo injuryInfoByID = InjuryModel.Instance.GetInjuryInfoByID(keyValuePair.Value.ID);
                     // An injury whose info can no longer be found is always removed, whatever the
                     // flags say.
-                    if (injuryInfoByID == null || (injuryInfoByID.Type == InjuryType.Injury && clearInjury) || (injuryInfoByID.Type == InjuryType.Disease && clearDisease))
+                    if (injuryInfoByID == null || (injuryInfoByID.Type == (int)InjuryType.Injury && clearInjury) || (injuryInfoByID.Type == (int)InjuryType.Disease && clearDisease))
                     {
                         list.Add(keyValuePair.Key);
                     }

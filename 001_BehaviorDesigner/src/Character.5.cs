@@ -114,14 +114,14 @@ public partial class Character
         }
 
         // Settings are only generated when none were saved. A random roll creates one entry per
-        // type from Family to Knowledge, in enum order, and traits are rolled after the settings
+        // type from Family up to Count, in enum order, and traits are rolled after the settings
         // they may depend on.
         if (characterSettings == null)
         {
             if (Info.RandomChrSetting)
             {
                 characterSettings = new List<CharacterSettingData>();
-                for (ChrSettingType type = ChrSettingType.Family; type <= ChrSettingType.Knowledge; type++)
+                for (ChrSettingType type = ChrSettingType.Family; type < ChrSettingType.Count; type++)
                 {
                     var data = new CharacterSettingData()
                     {
@@ -941,7 +941,7 @@ public partial class Character
                             // While the character is travelling, a kept item goes to the world
                             // inventory, and otherwise to the vault. A character without work data
                             // keeps it in the backpack instead.
-                            var storageInventoryType = workData.Dispatch == DispatchType.Travel ? InventoryType.World : InventoryType.Vault;
+                            var storageInventoryType = workData.Dispatch == DispatchType.Travel ? InventoryType.Backpack : InventoryType.Vault;
                             SingletonMonoBehaviour<ItemModel>.Instance.Inventory[storageInventoryType].GetInventoryList(itemInfo.Type).Add(unequipData);
                         }
                         else
@@ -964,12 +964,12 @@ public partial class Character
             }
             else
             {
-                var storageInventoryType = storageType == ItemStorageType.Vault ? InventoryType.Vault : InventoryType.World;
+                var storageInventoryType = storageType == ItemStorageType.Vault ? InventoryType.Vault : InventoryType.Backpack;
                 SingletonMonoBehaviour<ItemModel>.Instance.Inventory[storageInventoryType].RemoveItem(itemInfo.Type, itemData);
             }
             if (workData != null)
             {
-                SingletonMonoBehaviour<ItemModel>.Instance.NotifyUIInventoyChanged(workData.Dispatch == DispatchType.Travel ? InventoryType.World : InventoryType.Vault, itemInfo.Type);
+                SingletonMonoBehaviour<ItemModel>.Instance.NotifyUIInventoyChanged(workData.Dispatch == DispatchType.Travel ? InventoryType.Backpack : InventoryType.Vault, itemInfo.Type);
             }
             // A weapon defers a full stat rebuild to the character model. Other gear applies its
             // stats and weight right away, and filling position 1 clears the no-cloth modifier.

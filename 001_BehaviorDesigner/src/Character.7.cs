@@ -24,7 +24,7 @@ public partial class Character
             EventDispatcher.Broadcast("Character.AddInjury", ID, injuryData);
             if (IsJoinedSchool())
             {
-                if (injury.Type == InjuryType.Injury)
+                if (injury.Type == (int)InjuryType.Injury)
                 {
                     AddModifier(
                         SingletonMonoBehaviour<ModifierModel>.Instance.GetStaticModifierID("Injured"), -1, 1);
@@ -216,7 +216,7 @@ public partial class Character
             InjuryInfo injuryInfo = SingletonMonoBehaviour<InjuryModel>.Instance.GetInjuryInfoByID(injuryData.ID);
             if (injuryInfo != null)
             {
-                if (injuryInfo.Type == InjuryType.Injury)
+                if (injuryInfo.Type == (int)InjuryType.Injury)
                 {
                     // Removes one Injured or Ill modifier to match the one AddInjury added for
                     // this injury.
@@ -250,7 +250,7 @@ public partial class Character
             foreach (int poisonID in PoisonList)
             {
                 Poison poison = SingletonMonoBehaviour<PoisonModel>.Instance.GetPoison(poisonID);
-                if (poison != null && poison.Status == (int)PoisonStatus.None)
+                if (poison != null && poison.Status == (int)InjuryStatus.Untreated)
                     return true;
             }
         }
@@ -266,7 +266,7 @@ public partial class Character
             {
                 Poison poison = SingletonMonoBehaviour<PoisonModel>.Instance.GetPoison(poisonID);
                 // Only poisons still in the None status count as deadly threats.
-                if (poison == null || poison.Status != (int)PoisonStatus.None)
+                if (poison == null || poison.Status != (int)InjuryStatus.Untreated)
                     continue;
                 PoisonEffect poisonEffect = SingletonMonoBehaviour<PoisonModel>.Instance.GetPoisonEffect(
                     poison.EffectID);
@@ -383,7 +383,7 @@ public partial class Character
         int typeArtCount = 0; //已经修过的同类的武功数量
         if (martialSkillInfo.TypeList.Count == 0 ||
             martialSkillInfo.TypeList.Count == 1 && martialSkillInfo.TypeList[0] ==
-            (int)MartialSkillTypeEnum.FreeStyle)
+            (int)MartialSkillType.FreeStyle)
         {
             // Untyped or pure FreeStyle skills get a fixed efficiency of 100 and zero attainment,
             // so they return exactly 1.0.
@@ -958,7 +958,7 @@ public partial class Character
                     if (itemData.TryGetCustomIntValue(ItemIntValueType.MarryGiftAmount, out int giftAmount) &&
                         giftAmount > 0)
                     {
-                        if (giftItemInfo.Type == ItemType.Merchandise)
+                        if (giftItemInfo.Type == (int)ItemType.Merchandise)
                         {
                             SingletonMonoBehaviour<ItemModel>.Instance.Inventory.AddItem(InventoryType.Backpack,
                                 giftItemInfo.ID, giftAmount, (int)AdvanceItemType.Merchandise,
@@ -979,7 +979,7 @@ public partial class Character
                 context.SetIntArg(ContextArgType.ManipulatedItem, itemData.ID);
                 context.SetIntArg(ContextArgType.ManipulatedItemAmount, useAmount);
                 context.SetIntArg(ContextArgType.UsedItemPlace,
-                    useFromVault ? (int)ItemPlace.Vault : (int)ItemPlace.Inventory);
+                    useFromVault ? (int)InventoryType.Vault : (int)InventoryType.Backpack);
                 context.SetIntArg(ContextArgType.TriggerPlayer, ID);
                 //Call custom function set event for using item
                 SingletonMonoBehaviour<TriggerModel>.Instance.TriggerEvent(

@@ -238,7 +238,7 @@ public partial class Character
                 }
 
                 //吃菜
-                if (itemInfo.Type == ItemType.Food && IsJoinedSchool())
+                if (itemInfo.Type == (int)ItemType.CookedFood && IsJoinedSchool())
                 {
                     //投毒概率
                     int itemValue = itemInfo.GetProperty(ItemProperty.Value);
@@ -291,13 +291,13 @@ public partial class Character
                 // region.
                 if (itemInfo.Properties.TryGetValue("RestLevel", out int restLevel))
                 {
-                    var newRegion = SingletonMonoBehaviour<MapModel>.Instance.CreateDynamicRegion(SingletonMonoBehaviour<MapModel>.Instance.mUserData.LocationID);
+                    var newRegion = SingletonMonoBehaviour<MapModel>.Instance.CreateDynamicRegion(SingletonMonoBehaviour<MapModel>.Instance.mUserData.LocationID, "RestRoom0");
                     SingletonMonoBehaviour<MapModel>.Instance.SetDynamicRestroom(SingletonMonoBehaviour<MapModel>.Instance.mUserData.LocationID, newRegion.ID);
                     itemData.SetCustomStringValue(ItemStringValueType.OriginMap, SingletonMonoBehaviour<MapModel>.Instance.mUserData.LocationID);
                     itemData.SetCustomStringValue(ItemStringValueType.OriginRegion, SingletonMonoBehaviour<MapModel>.Instance.mUserData.RegionID);
 
                     newRegion.PropertyMap = new Dictionary<int, int>() { { 0, restLevel } };
-                    newRegion.Attributes = RegionAttributes.Permit | RegionAttributes.Leisure | RegionAttributes.AcceptItems | RegionAttributes.SearchItem;
+                    newRegion.Attributes = RegionAttributes.RestRoom | RegionAttributes.CanRest;
                     newRegion.IsShownOnMap = false;
                     newRegion.IsIndoor = true;
                     if (SingletonMonoBehaviour<MapModel>.Instance.TryGetMapData(SingletonMonoBehaviour<MapModel>.Instance.mUserData.LocationID, out var mapData))
@@ -315,11 +315,11 @@ public partial class Character
                     }
                 }
 
-                if (itemData.ContainPoison != null && itemInfo.Type != ItemType.Guqin)
+                if (itemData.ContainPoison != null && itemInfo.SubType != (int)ItemSubType.Guqin)
                 {
                     // A record is written only when the poison was added and a poisoner is known.
                     // An EmpoisonChrID of -1 means no poisoner.
-                    if (AddPoison(itemData.ContainPoison.EmpoisonChrID, itemData.ContainPoison) && itemData.ContainPoison.EmpoisonChrID != -1)
+                    if (AddPoison(itemData.ContainPoison.EmpoisonChrID, itemData.ContainPoison, 1) && itemData.ContainPoison.EmpoisonChrID != -1)
                     {
                         if (IsJoinedSchool() && showMsg)
                         {
@@ -776,7 +776,7 @@ public partial class Character
 
     public void ChooseFoods(InventoryType inventoryType, List<ItemData> foodList)
     {
-        var invList = SingletonMonoBehaviour<ItemModel>.Instance.Inventory[inventoryType].GetInventoryList(ItemType.Food);
+        var invList = SingletonMonoBehaviour<ItemModel>.Instance.Inventory[inventoryType].GetInventoryList((int)ItemType.CookedFood);
         if (invList.Count == 0)
         {
             return;

@@ -2307,8 +2307,8 @@ public class CharacterEntity : MapEntityData
         var chr = Target;
         // ChrClass 1 characters refuse these three book subtypes before anything is weighed or
         // consumed.
-        if (chr.ChrClass == 1 && (itemInfo.SubType == (int)Item2ndType.Book_Poison
-            || itemInfo.SubType == (int)Item2ndType.Book_Math || itemInfo.SubType == (int)Item2ndType.Book_Medic))
+        if (chr.ChrClass == 1 && (itemInfo.SubType == (int)ItemSubType.Book_Poison
+            || itemInfo.SubType == (int)ItemSubType.Book_Math || itemInfo.SubType == (int)ItemSubType.Book_Medic))
         {
             string text = Singleton<LocalizationManager>.Instance.GetText(ConstText.BonzeRejectItem);
             text = text.ReplaceParam("ENTITY", chr.GetName());

@@ -43,7 +43,7 @@ public class CharacterImageConfig : ISerializationCallbackReceiver
         {
             CharacterImageManager.StandardConfig = new CharacterImageConfig();
             CharacterImageManager.StandardConfig.PartConfigDict = new Dictionary<CharacterImagePartType, CharacterImagePartConfig>();
-            for (CharacterImagePartType partType = CharacterImagePartType.ForeHair; partType < CharacterImagePartType.NUM; partType++)
+            for (CharacterImagePartType partType = CharacterImagePartType.ForeHair; partType < CharacterImagePartType.Count; partType++)
             {
                 CharacterImagePartConfig partConfig = new CharacterImagePartConfig()
                 {
@@ -68,7 +68,7 @@ public class CharacterImageConfig : ISerializationCallbackReceiver
         }
 
         //修正PartConfigDict
-        for (CharacterImagePartType partType = CharacterImagePartType.ForeHair; partType < CharacterImagePartType.NUM; partType++)
+        for (CharacterImagePartType partType = CharacterImagePartType.ForeHair; partType < CharacterImagePartType.Count; partType++)
         {
             CharacterImagePartConfig partConfig;
             if (!CharacterImageManager.StandardConfig.PartConfigDict.TryGetValue(partType, out partConfig))
@@ -345,7 +345,7 @@ public class CharacterImageItem
             SetCurSet(set);
         }
         ItemData item;
-        character.TryGetEquipItem(ItemType.CLOTH, out item);
+        character.TryGetEquipItem((int)EquipmentPosition.Body, out item);
         ClothInfoID = item?.InfoID;
         Age = character.GetRealAge();
         UpdateBySet();
@@ -366,18 +366,18 @@ public class CharacterImageItem
     {
         if (CurSet == null)
         {
-            for (int i = 0; i < (int)CharacterImagePartType.NUM; i++)
+            for (int i = 0; i < (int)CharacterImagePartType.Count; i++)
                 SetPartSp(i, null);
         }
         else
         {
-            // A custom sprite replaces the whole portrait: it is drawn on the Body part at its
+            // A custom sprite replaces the whole portrait: it is drawn on the Cloth part at its
             // native size and all other parts are cleared.
             if (CurSet.CustomSP != null)//使用自定义SP
             {
                 foreach (var partKv in PartDict)
                 {
-                    if (partKv.Key == (int)CharacterImagePartType.Body)
+                    if (partKv.Key == (int)CharacterImagePartType.Cloth)
                     {
                         if (!CurSet.PlayerImported)
                         {
@@ -406,7 +406,7 @@ public class CharacterImageItem
                     // only when the item has a sprite for the set's gender; otherwise the set's
                     // own body part is used.
                     if (
-                        partKv.Key == (int)CharacterImagePartType.Body
+                        partKv.Key == (int)CharacterImagePartType.Cloth
                      && !CurSet.IsShadow
                      && SingletonMonoBehaviour<ItemModel>.Instance.TryGetItemInfo(ClothInfoID, out itemInfo))
                     {

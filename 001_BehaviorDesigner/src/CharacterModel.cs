@@ -913,7 +913,7 @@ public class CharacterModel : ModelBase<CharacterModel>, IModel
     /// </summary>
     void LoadAllChrInfoFromApplicationPath()
     {
-        var packData = Singleton<DataManager>.Instance.Load<BuildPackData<CharacterInfo>>("Character/ChrInfo/ChrInfo");
+        var packData = Singleton<DataManager>.Instance.Load<BuildPackData<CharacterInfo>>("Character/ChrInfo/ChrInfo", DataType.Game);
         if (packData == null)
         {
             mLogService.LogError(mName + "读取游戏数据失败。");
@@ -3194,7 +3194,7 @@ public class CharacterModel : ModelBase<CharacterModel>, IModel
         {
             var type = ((ChrSettingType)i).ToString();
             var file = string.Format(ChrSettingPath, type);
-            mChrSettingMaps[i] = Singleton<DataManager>.Instance.Load<Dictionary<string, CharacterSetting>>(file);
+            mChrSettingMaps[i] = Singleton<DataManager>.Instance.Load<Dictionary<string, CharacterSetting>>(file, DataType.Game);
         }
     }
     /// <summary>
@@ -3202,7 +3202,7 @@ public class CharacterModel : ModelBase<CharacterModel>, IModel
     /// </summary>
     public void LoadAllCharacteristics()
     {
-        mCharacteristicMap = Singleton<DataManager>.Instance.Load<Dictionary<string, Characteristic>>(CharacteristicPath);
+        mCharacteristicMap = Singleton<DataManager>.Instance.Load<Dictionary<string, Characteristic>>(CharacteristicPath, DataType.Game);
     }
 
     public void SaveAllChrSettings(ulong modID)

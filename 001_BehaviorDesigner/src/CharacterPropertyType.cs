@@ -74,4 +74,5 @@ public enum CharacterPropertyType
     EquipLoad,
     MaxLoad,
     BaseManaCost,
+    DoingExposeJieCi,
 }

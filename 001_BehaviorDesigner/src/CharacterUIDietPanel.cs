@@ -28,7 +28,7 @@ public class CharacterUIDietPanel : CharacterUISubPanel
 		// it is -1.
 		FilterFunc = item =>
 		{
-			if (item.Type != (int)ItemType.Food)
+			if (item.Type != (int)ItemType.CookedFood)
 			{
 				return false;
 			}
@@ -39,7 +39,7 @@ public class CharacterUIDietPanel : CharacterUISubPanel
 			}
 
 			if (!item.Properties.TryGetValue("ResourceType", out int resourceType)
-				|| resourceType != (int)ResourceType.Diet)
+				|| resourceType != (int)ResourceType.Food)
 			{
 				return false;
 			}
@@ -92,7 +92,7 @@ public class CharacterUIDietPanel : CharacterUISubPanel
 			foreach (var subType in ItemModel.Instance.mGameData.SortedItemSubTypes)
 			{
 				var subItemTypeInfo = ItemModel.Instance.GetSubItemTypeInfo(subType);
-				if (subItemTypeInfo.ParentType == (int)ItemType.Food)
+				if (subItemTypeInfo.ParentType == (int)ItemType.CookedFood)
 				{
 					typeInfoList.Add(subItemTypeInfo);
 				}
@@ -131,7 +131,7 @@ public class CharacterUIDietPanel : CharacterUISubPanel
 	private void InitFoodMap()
 	{
 		AmountMap.Clear();
-		var inventoryList = ItemModel.Instance.Inventory[InventoryType.Vault].GetInventoryList((int)ItemType.Food);
+		var inventoryList = ItemModel.Instance.Inventory[InventoryType.Vault].GetInventoryList((int)ItemType.CookedFood);
 
 		foreach (var id in inventoryList)
 		{
@@ -143,7 +143,7 @@ public class CharacterUIDietPanel : CharacterUISubPanel
 			}
 		}
 
-		inventoryList = ItemModel.Instance.Inventory[InventoryType.Backpack].GetInventoryList((int)ItemType.Food);
+		inventoryList = ItemModel.Instance.Inventory[InventoryType.Backpack].GetInventoryList((int)ItemType.CookedFood);
 		foreach (var id in inventoryList)
 		{
 			if (ItemModel.Instance.TryGetValidItemData(id, out var itemData))

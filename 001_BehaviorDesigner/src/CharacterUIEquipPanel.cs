@@ -441,7 +441,7 @@ public class CharacterUIEquipPanel : CharacterUISubPanel
 		}
 
 		// Broken gear cannot be equipped and only shows a floating message.
-		if (itemData.GetProperty(ItemProperty.Durability, true) == (int)ItemDurability.Broken)
+		if (itemData.GetProperty(ItemProperty.Durability, true) == 0)
 		{
 			string text = Singleton<LocalizationManager>.Instance.GetText(ConstText.EquipBroken);
 			SingletonMonoBehaviour<RecordModel>.Instance.AddFloatText(text);

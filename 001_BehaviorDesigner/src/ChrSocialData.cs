@@ -870,8 +870,8 @@ public class ChrSocialData
             Character target = entity.GetTarget<Character>();
 
             //不抛弃高气节高情操
-            if (self.ChrClass != ChrClass.Hero 
-                && target.ChrClass != ChrClass.Hero
+            if (self.ChrClass != (int)CharacterClass.Bonze 
+                && target.ChrClass != (int)CharacterClass.Bonze
                 && GetImpression(mateChrID) > SingletonMonoBehaviour<MapEntityAIModel>.Instance.mGameData.DivorceImpressionThreshold)
             {
                 continue;
@@ -965,8 +965,8 @@ public class ChrSocialData
                 continue;
             }
             //高气节高情操
-            if (selfChr.ChrClass != ChrClass.Hero
-                && chr.ChrClass != ChrClass.Hero
+            if (selfChr.ChrClass != (int)CharacterClass.Bonze
+                && chr.ChrClass != (int)CharacterClass.Bonze
                 && GetImpression(mateChrID) > SingletonMonoBehaviour<MapEntityAIModel>.Instance.mGameData.DivorceImpressionThreshold)
             {
                 return false;

@@ -284,12 +284,12 @@ public class DebugFunctions
                     ItemInfo itemInfo;
                     if (SingletonMonoBehaviour<ItemModel>.Instance.TryGetItemInfo(itemInfoID, out itemInfo))
                     {
-                        // Weapons and martial books are added one at a time, as each is presumably
+                        // Equipment and books are added one at a time, as each is presumably
                         // a separate instance. Other types are added as one stack of amount.
-                        if (itemInfo.Type == (int) ItemType.Weapon || itemInfo.Type == (int) ItemType.MartialBook)
+                        if (itemInfo.Type == (int) ItemType.Equipment || itemInfo.Type == (int) ItemType.Book)
                             for (var i = 0; i < amount; i++)
                                 SingletonMonoBehaviour<ItemModel>.Instance.Inventory.AddItem(
-                                    InventoryType.Vault, itemInfoID, 1, (int) ItemChangeReason.Debug);
+                                    InventoryType.Vault, itemInfoID, 1, 0);
                         else
                             SingletonMonoBehaviour<ItemModel>.Instance.Inventory.AddItem(InventoryType.Vault,
                                 itemInfoID, amount);
@@ -355,10 +355,10 @@ public class DebugFunctions
                     ItemInfo itemInfo;
                     if (SingletonMonoBehaviour<ItemModel>.Instance.TryGetItemInfo(itemInfoID, out itemInfo))
                     {
-                        if (itemInfo.Type == (int) ItemType.Weapon || itemInfo.Type == (int) ItemType.MartialBook)
+                        if (itemInfo.Type == (int) ItemType.Equipment || itemInfo.Type == (int) ItemType.Book)
                             for (var i = 0; i < amount; i++)
                                 SingletonMonoBehaviour<ItemModel>.Instance.Inventory.AddItem(
-                                    InventoryType.Backpack, itemInfoID, 1, (int) ItemChangeReason.Debug,
+                                    InventoryType.Backpack, itemInfoID, 1, 0,
                                     MsgShowType.All);
                         else
                             SingletonMonoBehaviour<ItemModel>.Instance.Inventory.AddItem(InventoryType.Backpack,

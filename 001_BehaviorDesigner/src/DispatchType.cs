@@ -41,6 +41,7 @@ public enum DispatchType
     [Description("清理")] Clear,
     [Description("酿酒")] MakeWine,
     [Description("思过")] Introspection,
+    [Description("比试")] Compete,
     /// <summary>
     /// Count is a size marker, not a job; values are implicit, so new jobs go just before it so
     /// stored values stay the same.

@@ -48,8 +48,10 @@ public class EAIActionGamble : global::BehaviorDesigner.Runtime.Tasks.Action
 		{
 			if (SingletonMonoBehaviour<MapModel>.Instance.IsPlayerPosition(aientity.LocationID, aientity.RegionID))
 			{
-				string s = Singleton<LocalizationManager>.Instance.FormatTextID("1102",
-					aichr.GetName());
+				string s = Singleton<LocalizationManager>.Instance.FormatTextID("1102", new object[]
+				{
+					aichr.GetName()
+				});
 				SingletonMonoBehaviour<RecordModel>.Instance.AddRecord(CustomColor.Teal, s);
 			}
 			int num = UnityEngine.Random.Range(800, 1000);
@@ -63,8 +65,10 @@ public class EAIActionGamble : global::BehaviorDesigner.Runtime.Tasks.Action
 		{
 			if (SingletonMonoBehaviour<MapModel>.Instance.IsPlayerPosition(aientity.LocationID, aientity.RegionID))
 			{
-				string s2 = Singleton<LocalizationManager>.Instance.FormatTextID("1103",
-					aichr.GetName());
+				string s2 = Singleton<LocalizationManager>.Instance.FormatTextID("1103", new object[]
+				{
+					aichr.GetName()
+				});
 				SingletonMonoBehaviour<RecordModel>.Instance.AddRecord(CustomColor.Teal, s2);
 			}
 			int num2 = UnityEngine.Random.Range(300, 500);
@@ -78,8 +82,10 @@ public class EAIActionGamble : global::BehaviorDesigner.Runtime.Tasks.Action
 		{
 			if (SingletonMonoBehaviour<MapModel>.Instance.IsPlayerPosition(aientity.LocationID, aientity.RegionID))
 			{
-				string s3 = Singleton<LocalizationManager>.Instance.FormatTextID("1104",
-					aichr.GetName());
+				string s3 = Singleton<LocalizationManager>.Instance.FormatTextID("1104", new object[]
+				{
+					aichr.GetName()
+				});
 				SingletonMonoBehaviour<RecordModel>.Instance.AddRecord(CustomColor.Teal, s3);
 			}
 			int money = aientity.GetMoney();

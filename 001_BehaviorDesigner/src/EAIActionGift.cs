@@ -110,10 +110,12 @@ public class EAIActionGift : global::BehaviorDesigner.Runtime.Tasks.Action
 							fullName);
 						if (SingletonMonoBehaviour<MapModel>.Instance.IsPlayerPosition(aientity.LocationID, aientity.RegionID))
 						{
-							string s = Singleton<LocalizationManager>.Instance.FormatTextID("1168",
+							string s = Singleton<LocalizationManager>.Instance.FormatTextID("1168", new object[]
+							{
 								aichr.GetName(),
 								characterEntity.GetName(),
-								fullName);
+								fullName
+							});
 							SingletonMonoBehaviour<RecordModel>.Instance.AddRecord(CustomColor.Normal, s);
 						}
 						// Giving sets both the shared interaction cooldown and the separate gift

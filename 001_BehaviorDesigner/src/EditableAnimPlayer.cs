@@ -225,7 +225,7 @@ public class EditableAnimPlayer : MonoBehaviour
                     hitEffect.position = targetEntityView.AnimPlayer.GetHurtPosition(type);
                     Destroy(hitEffect.gameObject, 1);
                 }
-                targetEntityView.PlayAtkMartialAnim((AvatarAnimType)((int)AvatarAnimType.CommonAtkBack_Upper + (int)type));
+                targetEntityView.PlayAtkMartialAnim((AvatarAnimType)((int)AvatarAnimType.Hurt_Up + (int)type));
             }
         }
     }

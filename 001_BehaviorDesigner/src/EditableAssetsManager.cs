@@ -13,7 +13,7 @@ using Object = UnityEngine.Object;
 /// their name. Mod assets are files listed in the mod's file list ("Pic/", "Audio/", "Anim/",
 /// "FX/") and are named "{modId}-{name}". Mod animations, effects and audio load with the mod;
 /// mod pictures load when first asked for (RuntimeSprites caches them until ClearRuntimeSprites).
-/// Assets of the mod being edited are kept apart in the Edit* maps.
+/// Assets of the mod being edited are kept apart in the Edit* maps; its pictures load at once.
 /// </summary>
 public static class EditableAssetsManager
 {
@@ -291,7 +291,8 @@ public static class EditableAssetsManager
     }
 
     /// <summary>
-    /// Loads the mod's audio, animations and effects, a few files a frame. Pictures load on use.
+    /// Loads the mod's audio, animations and effects, a few files a frame. Pictures load on use,
+    /// except for the mod being edited, whose pictures the asset pickers list.
     /// </summary>
     public static IEnumerator LoadFromModCoroutine(ModInfo mod, bool isEdit = false)
     {
@@ -306,6 +307,7 @@ public static class EditableAssetsManager
         int count = 0;
         foreach ((Dictionary<string, FilePath> dict, EditableAssetType type) in new[]
         {
+            (isEdit ? mod.FileList.SimpleNamePictureDict : new Dictionary<string, FilePath>(), EditableAssetType.Sprite),
             (mod.FileList.SimpleNameAudioDict, EditableAssetType.Audio),
             (mod.FileList.SimpleNameAnimDict, EditableAssetType.Anim),
             (mod.FileList.SimpleNameFXDict, EditableAssetType.FX),

@@ -286,6 +286,22 @@ public static class  Extension
     }
 
     /// <summary>
+    /// The text without its color tags (see TextFormater.StripColorTags).
+    /// </summary>
+    public static string StripColorTags(this string input)
+    {
+        return TextFormater.StripColorTags(input);
+    }
+
+    /// <summary>
+    /// The text without its {n} placeholders (see TextFormater.StripIndexPlaceholders).
+    /// </summary>
+    public static string StripIndexPlaceholders(this string input)
+    {
+        return TextFormater.StripIndexPlaceholders(input);
+    }
+
+    /// <summary>
     /// 返回随机值，如果列表数量为0，返回默认值
     /// </summary>
     /// <param name="list"></param>
@@ -672,12 +688,15 @@ public static class  Extension
     }
 
     /// <summary>
-    /// Whether the enum member carries attribute T; a combination of flags that names no single
-    /// member carries none.
+    /// The component of type T on the object, added first when it has none.
     /// </summary>
-    public static bool HasAttributes<T>(this Enum value) where T : Attribute
+    public static T GetOrAddComponent<T>(this UnityEngine.Component component) where T : UnityEngine.Component
     {
-        FieldInfo field = value.GetType().GetField(value.ToString());
-        return field != null && field.IsDefined(typeof(T), false);
+        T result = component.GetComponent<T>();
+        if (result == null)
+        {
+            result = component.gameObject.AddComponent<T>();
+        }
+        return result;
     }
 }

@@ -303,7 +303,7 @@ public class FarmModel : ModelBase<FarmModel>, IBuildingModel, IModel
             growValue = growValue * (1 + (float)growSpeed * 0.01f);
 
             // 判断若为雨天 则额外增加一部分
-            if(TimeModel.Instance.mUserData.Weather == (int)WeatherState.Rain)
+            if(TimeModel.Instance.mUserData.Weather == (int)Weather.Rainy)
             {
                 growValue = growValue * mGameData.RainyGrowFactor;
             }

@@ -617,7 +617,7 @@ public partial class FunctionModel : ModelBase<FunctionModel>, IModel {
                 // key "hp" stores "12_hp". Every custom value get, set and remove below applies
                 // the same rule, so they must stay in step.
                 if (context.CurModID != 0) {
-                    _key = Singleton<Framework.LocalizationManager>.Instance.Format(
+                    _key = Singleton<LocalizationManager>.Instance.Format(
                         "{0}_{1}", context.CurModID.ToString(), _key);
                 }
                 FunctionReturnData value = function.GetArg(2).GetValue(context);
@@ -639,7 +639,7 @@ public partial class FunctionModel : ModelBase<FunctionModel>, IModel {
             RecycleReturnData(key);
             if (!string.IsNullOrEmpty(_key)) {
                 if (context.CurModID != 0) {
-                    _key = Singleton<Framework.LocalizationManager>.Instance.Format(
+                    _key = Singleton<LocalizationManager>.Instance.Format(
                         "{0}_{1}", context.CurModID.ToString(), _key);
                 }
                 int operatorEnum = GetArgIntValue(function, 2, context);
@@ -764,7 +764,7 @@ public partial class FunctionModel : ModelBase<FunctionModel>, IModel {
             RecycleReturnData(key);
             if (!string.IsNullOrEmpty(_key)) {
                 if (context.CurModID != 0) {
-                    _key = Singleton<Framework.LocalizationManager>.Instance.Format(
+                    _key = Singleton<LocalizationManager>.Instance.Format(
                         "{0}_{1}", context.CurModID.ToString(), _key);
                 }
                 modifier.RemoveCustomValue(_key);
@@ -784,7 +784,7 @@ public partial class FunctionModel : ModelBase<FunctionModel>, IModel {
             RecycleReturnData(key);
             if (!string.IsNullOrEmpty(_key)) {
                 if (context.CurModID != 0) {
-                    _key = Singleton<Framework.LocalizationManager>.Instance.Format(
+                    _key = Singleton<LocalizationManager>.Instance.Format(
                         "{0}_{1}", context.CurModID.ToString(), _key);
                 }
                 // An empty key or an unknown modifier leaves the result at its default value.
@@ -860,7 +860,7 @@ public partial class FunctionModel : ModelBase<FunctionModel>, IModel {
             RecycleReturnData(key);
             if (!string.IsNullOrEmpty(_key)) {
                 if (context.CurModID != 0) {
-                    _key = Singleton<Framework.LocalizationManager>.Instance.Format(
+                    _key = Singleton<LocalizationManager>.Instance.Format(
                         "{0}_{1}", context.CurModID.ToString(), _key);
                 }
                 FunctionReturnData value = function.GetArg(2).GetValue(context);
@@ -884,7 +884,7 @@ public partial class FunctionModel : ModelBase<FunctionModel>, IModel {
             RecycleReturnData(key);
             if (!string.IsNullOrEmpty(_key)) {
                 if (context.CurModID != 0) {
-                    _key = Singleton<Framework.LocalizationManager>.Instance.Format(
+                    _key = Singleton<LocalizationManager>.Instance.Format(
                         "{0}_{1}", context.CurModID.ToString(), _key);
                 }
                 SingletonMonoBehaviour<TriggerModel>.Instance.RemoveEntityCustomValue(entityData.ID, _key);

@@ -988,7 +988,7 @@ public partial class FunctionModel : ModelBase<FunctionModel>, IModel {
                     // The swap is refused unless the new move has the same target type as the
                     // current action and the action already has targets. This keeps the targets
                     // that were already chosen valid.
-                    if (curAction.TargetType == (AtkTargetType)newMoveTargetType
+                    if (curAction.TargetType == (BattleActionTargetType)newMoveTargetType
                         && curAction.Targets.Count > 0) //且是攻击，因为非攻击动作没有目标
                     {
                         // The replaced move is put on its full cooldown, so swapping cannot be

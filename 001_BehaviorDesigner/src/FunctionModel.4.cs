@@ -665,7 +665,7 @@ public partial class FunctionModel : ModelBase<FunctionModel>, IModel
 
             // Level is per-character data on MartialSkillData, so it is answered before the static
             // info lookup. Every other property index comes from the shared skill info.
-            if (propIndex == (int)MartialSkillProperty.Lvl)
+            if (propIndex == (int)MartialProperty.Level)
             {
                 arg.IntValue = martialData.Lvl;
                 return arg;
@@ -713,12 +713,12 @@ public partial class FunctionModel : ModelBase<FunctionModel>, IModel
                         {
                             case 0:
                                 {
-                                    obj.IntValue = moveInfo.GetProperty(MartialMoveIndex.CounterMin);
+                                    obj.IntValue = moveInfo.GetProperty(MartialMoveProperty.CounterDistanceMin);
                                 }
                                 break;
                             case 1:
                                 {
-                                    obj.IntValue = moveInfo.GetProperty(MartialMoveIndex.CounterMax);
+                                    obj.IntValue = moveInfo.GetProperty(MartialMoveProperty.CounterDistanceMax);
                                 }
                                 break;
                         }

@@ -720,7 +720,7 @@ public partial class FunctionModel : ModelBase<FunctionModel>
                 foreach (ExitInfo exitInfo in regionInfo.ExitInfoList)
                 {
                     // 不自动移动时没有触发发点的Exit才算相邻区域
-                    if (exitInfo.Type == ExitType.Move && string.IsNullOrEmpty(exitInfo.TriggerID))
+                    if (exitInfo.Type == ExitType.Normal && string.IsNullOrEmpty(exitInfo.TriggerID))
                     {
                         exitInfoList.Add(exitInfo);
                     }

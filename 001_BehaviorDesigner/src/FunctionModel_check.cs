@@ -1107,7 +1107,7 @@ public partial class FunctionModel : ModelBase<FunctionModel>
                     var targetLevel = returnData.IntValue;
                     RecycleReturnData(returnData);
 
-                    result.BoolValue = Util.Compare((int)AllianceLevel.Lv0, targetLevel, currentLevel);
+                    result.BoolValue = Util.Compare((int)AllianceRelationLevel.Neutral, targetLevel, currentLevel);
                 }
             }
             else

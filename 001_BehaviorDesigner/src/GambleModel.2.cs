@@ -103,7 +103,7 @@ public class GambleModel : ModelBase<GambleModel>, IModel
         //根据运气和概率 决定开骰结果
         Character chr = CharacterModel.Instance.GetLeader();
         int Lucky = chr.GetCurrentValue(CharacterPropertyType.Lucky);
-        int resultType = PrizeType.Error.ToInt();
+        int resultType = -1;
         // When luck takes effect, the roll is built to match the bet type, so the bet always wins.
         if (Util.IsLuckEffected(Lucky, 0.005f))
         {
@@ -214,7 +214,7 @@ public class GambleModel : ModelBase<GambleModel>, IModel
                 // and paid for this bet stays the same.
                 UpdateFirstPrizeNumbers(entity.ID);
             };
-            PanelInteractionProgress.SetArgs(4, (int)InteractionType.GambleDogu, stringList, null, callback);
+            PanelInteractionProgress.SetArgs(4, 2, stringList, null, callback);
         }
         UIManager.Instance.OpenUnique(PanelEnum.InteractionProgress);
     }

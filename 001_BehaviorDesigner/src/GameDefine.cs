@@ -246,6 +246,7 @@ public enum SchoolShopType
     Equipment,
     [LanguageText("1002")]
     Decoration,
+    WineSale,
 
     Count
 }

@@ -21,5 +21,6 @@ public enum GuideType
     CharacterDetail,
     MartialSpecial,
     PanelPutInItem = 22,
-    TravelingMerchant
+    TravelingMerchant,
+    TheoryFinish
 }

@@ -174,7 +174,7 @@ public class InjuryModel : ModelBase<InjuryModel>, IModel
     {
         // The pack file sits under the injury folder and is named after it, e.g.
         // "InjuryInfo/InjuryInfo".
-        BuildPackData<InjuryInfo> buildPackData = DataManager.Instance.Load<BuildPackData<InjuryInfo>>(InjuryInfoPath + InjuryInfoPath.TrimEnd('/'));
+        BuildPackData<InjuryInfo> buildPackData = DataManager.Instance.Load<BuildPackData<InjuryInfo>>(InjuryInfoPath + InjuryInfoPath.TrimEnd('/'), DataType.Game);
         if (buildPackData == null)
         {
             mLogService.LogError(mName + "读取游戏数据失败。");

@@ -1187,7 +1187,7 @@ public class ItemData
         {
             return false;
         }
-        if (itemInfo.SubType == (int)SubItemType.WeaponAccessories)
+        if (itemInfo.SubType == (int)ItemSubType.SpecialEquipment)
         {
             return false;
         }

@@ -214,9 +214,9 @@ public class ItemDetailUI : MonoBehaviour
         //Name
         Container["ItemName"].TextMeshProUGUI.text = m_Args.Item.GetName();
         //Quality
-        if (info.Type == (int)ItemType.Equipment || info.Type == (int)ItemType.Wear)
+        if (info.Type == (int)ItemType.Equipment)
         {
-            // Only equipment and wear show a grade line; every other type clears it.
+            // Only equipment shows a grade line; every other type clears it.
             var qualityInfo = SingletonMonoBehaviour<ItemModel>.Instance.GetQualityInfo(m_Args.Item.GetProperty(ItemProperty.Quality, true));
             QualityText.text = qualityInfo.GetName();
         }

@@ -1080,7 +1080,7 @@ public class ItemInfo : IModifierIDCheck, IFormularIDCheck
                 {
                     continue;
                 }
-                string desc = modifierInfo.GetPropertyDesc(GetModifierDesc(item.Key), item.Value, SubType == (int)ItemSubType.Bamboo);
+                string desc = modifierInfo.GetPropertyDesc(GetModifierDesc(item.Key), item.Value, SubType == (int)ItemSubType.BattleMedicine);
                 texts.Add(desc);
             }
         }

@@ -1195,20 +1195,20 @@ public class ItemModel : ModelBase<ItemModel>, IModel
         {
             if (total > 0)
             {
-                SingletonMonoBehaviour<TipsModel>.Instance.RemoveTip((int)TipsType.NoFood);
+                SingletonMonoBehaviour<TipsModel>.Instance.RemoveTip((int)TipType.FoodUseUp);
                 if (total > 10)
                 {
-                    SingletonMonoBehaviour<TipsModel>.Instance.RemoveTip((int)TipsType.LowSupplys);
+                    SingletonMonoBehaviour<TipsModel>.Instance.RemoveTip((int)TipType.FoodLack);
                 }
                 else
                 {
-                    SingletonMonoBehaviour<TipsModel>.Instance.SetTip((int)TipsType.LowSupplys, total);
+                    SingletonMonoBehaviour<TipsModel>.Instance.SetTip((int)TipType.FoodLack, total);
                 }
             }
             else
             {
-                SingletonMonoBehaviour<TipsModel>.Instance.RemoveTip((int)TipsType.LowSupplys);
-                SingletonMonoBehaviour<TipsModel>.Instance.SetTip((int)TipsType.NoFood, -1);
+                SingletonMonoBehaviour<TipsModel>.Instance.RemoveTip((int)TipType.FoodLack);
+                SingletonMonoBehaviour<TipsModel>.Instance.SetTip((int)TipType.FoodUseUp, -1);
             }
         }
         return total;
@@ -2490,7 +2490,7 @@ public class ItemModel : ModelBase<ItemModel>, IModel
                 itemInfo.Attributes = ItemInfoAttributes.Useable;
                 if(itemType == (int)ItemType.CookedFood)
                 {
-                    itemInfo.Properties["ResourceType"] = (int)ItemResourceType.Food;
+                    itemInfo.Properties["ResourceType"] = (int)ResourceType.Food;
                     itemInfo.AddProperties = new List<AdditionalProperty>()
                     {
                         new AdditionalProperty

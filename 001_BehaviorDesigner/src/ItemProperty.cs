@@ -35,6 +35,14 @@ public enum ItemProperty
     WearerID = 10,
     [Description("品质")]
     Quality = 11,
+    /// <summary>
+    /// Retired properties that only old saves carry; ArchiveModel.Fix2026 removes them. They take
+    /// free numbers after Quality.
+    /// </summary>
+    [HideInEditor]
+    ForgeSchool = 12,
+    [HideInEditor]
+    Grade = 14,
     [HideInEditor]
     PaperMartialType = 13,
     [HideInEditor]

@@ -95,5 +95,15 @@ public enum ItemSubType
     [Description("瑶琴")]
     Guqin,
     [Description("曲谱")]
-    MusicScore
+    MusicScore,
+    // Sub types that callers name but the list above lacks; they come after every numbered one
+    // so the stored numbers above stay the same.
+    HorseFoodOats,
+    TimedFoodKilled,
+    WudaoStone,
+    Parasol,
+    Ships,
+    Book_Poison,
+    Book_Math,
+    Book_Medic
 }

@@ -17,5 +17,9 @@ public enum ItemType
     [Description("书籍")]
     Book,
     [Description("设施")]
-    Decoration
+    Decoration,
+    [Description("载具")]
+    Vehicle,
+    [Description("商品")]
+    Merchandise
 }

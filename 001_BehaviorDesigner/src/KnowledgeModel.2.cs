@@ -281,7 +281,7 @@ public class KnowledgeModel : ModelBase<KnowledgeModel>, IModel
 
     private void LoadAllInfoFromApplicationPath()
     {
-        var packData = Singleton<DataManager>.Instance.Load<BuildPackData<KnowledgeSkillInfo>>("Knowledge/KnowledgeInfo");
+        var packData = Singleton<DataManager>.Instance.Load<BuildPackData<KnowledgeSkillInfo>>("Knowledge/KnowledgeInfo", DataType.Game);
         if (packData == null)
         {
             mLogService.LogError(mName + "读取游戏数据失败。");

@@ -13,6 +13,7 @@ public enum MapEntityEvent
     WakeUp,
     BattleStart,
     Kill,
+    Steal,
     BeKilled,
     BeDefeated,
     CompeteWin,

@@ -1190,7 +1190,7 @@ public class MapEntityModel : ModelBase<MapEntityModel>, IModel
 
 	void LoadAllInfoFromApplicationPath()
 	{
-		var data = DataManager.Instance.Load<BuildPackData<MapEntityInfo>>("MapEntity/MapEntityInfo/MapEntityInfo");
+		var data = DataManager.Instance.Load<BuildPackData<MapEntityInfo>>("MapEntity/MapEntityInfo/MapEntityInfo", DataType.Game);
 		if (data == null)
 		{
 			mLogService.LogError(mName + "读取游戏数据失败。");
@@ -1227,7 +1227,7 @@ public class MapEntityModel : ModelBase<MapEntityModel>, IModel
 
 	void LoadAllDataFromApplicationPath()
 	{
-		var data = DataManager.Instance.Load<BuildPackData<MapEntityData>>("MapEntity/MapEntityData/MapEntityData");
+		var data = DataManager.Instance.Load<BuildPackData<MapEntityData>>("MapEntity/MapEntityData/MapEntityData", DataType.Game);
 		if (data == null)
 		{
 			mLogService.LogError(mName + "读取游戏数据失败。");

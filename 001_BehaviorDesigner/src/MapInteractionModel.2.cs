@@ -52,7 +52,7 @@ public partial class MapInteractionModel : ModelBase<MapInteractionModel>, IMode
                     if (SingletonMonoBehaviour<ItemModel>.Instance.TryGetItemInfo(envObjInfo.RequiredTool, out info)) {
                         string content = Singleton<global::LocalizationManager>.Instance.FormatTextID(ConstText.NeedToolToGather, new object[]
                         {
-                            info.GetText("Name", new object[0])
+                            info.GetText("Name")
                         });
                         SingletonMonoBehaviour<RecordModel>.Instance.AddFloatText(content);
                     }
@@ -501,11 +501,11 @@ public partial class MapInteractionModel : ModelBase<MapInteractionModel>, IMode
         // A leader of any other gender passes every check but nothing happens.
         if(playerChr.GetGender() == 1)
         {
-            DrinkAsFemale(targetEntity, playerChr, cost);
+            new DrinkInteraction { targetEntity = targetEntity, playerChr = playerChr, cost = cost }.DrinkInKitchen();
         }
         else if (playerChr.GetGender() == 0)
         {
-            DrinkAsMale(targetEntity, playerChr, cost);
+            new DrinkInteraction { targetEntity = targetEntity, playerChr = playerChr, cost = cost }.DrinkInBrothel();
         }
     }
 
@@ -576,11 +576,11 @@ public partial class MapInteractionModel : ModelBase<MapInteractionModel>, IMode
         // The helper receives the cost; nothing is charged in this method.
         if (playerChr.GetGender() == 1)
         {
-            ListenMusicAsFemale(targetEntity, playerChr, cost);
+            new ListenSongInteraction { targetEntity = targetEntity, playerChr = playerChr, cost = cost }.ListenSongInKitchen();
         }
         else if (playerChr.GetGender() == 0)
         {
-            ListenMusicAsMale(targetEntity, playerChr, cost);
+            new ListenSongInteraction { targetEntity = targetEntity, playerChr = playerChr, cost = cost }.ListenSongInBrothel();
         }
     }
 
@@ -709,11 +709,11 @@ public partial class MapInteractionModel : ModelBase<MapInteractionModel>, IMode
         // spent.
         if (playerChr.GetGender() == 1)
         {
-            SexAsFemale(targetEntity, target, playerChr, staminaCost, cost);
+            StartWhore(target, playerChr, cost, staminaCost, targetEntity);
         }
         else if (playerChr.GetGender() == 0)
         {
-            SexAsMale(targetEntity, target, playerChr, staminaCost, cost);
+            new WhoreInteraction { targetChr = target, playerChr = playerChr, cost = cost, staminaCost = staminaCost, targetEntity = targetEntity }.Whore();
         }
     }
 }

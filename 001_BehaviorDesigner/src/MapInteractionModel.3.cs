@@ -21,7 +21,7 @@ public partial class MapInteractionModel : ModelBase<MapInteractionModel>, IMode
         Character targetChr = targetEntity.GetTarget<Character>();
         Character playerChr = CharacterModel.Instance.GetLeader();
 
-        int staminaCost = GetGeneralInteraction((int)GeneralInteractionType.Sex).StaminaCost;
+        int staminaCost = GetGeneralInteraction((int)GeneralInteractionType.SexWithMate).StaminaCost;
         if (playerChr.GetCurrentValue(CharacterPropertyType.Stamina) < staminaCost)
         {
             string text = Singleton<LocalizationManager>.Instance.FormatTextID(ConstText.NoStaminaForInteraction, Singleton<LocalizationManager>.Instance.GetText(ConstText.You));
@@ -238,7 +238,7 @@ public partial class MapInteractionModel : ModelBase<MapInteractionModel>, IMode
                     const int index1 = 0;
                     // The first configured quest ID is always used. The generated quest must list
                     // a second entity at index 1, which becomes the killer sent after the target.
-                    int questID = MapEntityAIModel.Instance.mGameData.DissolveHatredQuestIDs[index1];
+                    string questID = MapEntityAIModel.Instance.mGameData.DissolveHatredQuestIDs[index1];
                     if (RandomQuestModel.Instance.TryGenerateQuestData(questID, entityIdList, out questData))
                     {
                         Character targetChr1 = MapEntityModel.Instance.GetEntityData(questData.EntityIDList[1]).GetTarget<Character>();
@@ -289,7 +289,7 @@ public partial class MapInteractionModel : ModelBase<MapInteractionModel>, IMode
                     // Accepting the grudge lowers impression by hatred*1500 (hatred 3 gives -4500)
                     // and pays the target money, and both hatred and impression are reset to 0.
                     int value = Mathf.FloorToInt(-hatred * 1500);
-                    targetEntity.ChangeImpressionOfLeader(value, true);
+                    (targetEntity as CharacterEntity).ChangeImpressionOfLeader(value, true);
 
                     string text = Singleton<LocalizationManager>.Instance.FormatTextID("1354", targetChr.GetName());
                     RecordModel.Instance.AddRecord(CustomColor.Teal, text);
@@ -297,13 +297,13 @@ public partial class MapInteractionModel : ModelBase<MapInteractionModel>, IMode
                     targetSocialData.SetHatred(CharacterModel.Instance.mUserData.LeaderChrID, 0);
                     targetSocialData.SetImpression(CharacterModel.Instance.mUserData.LeaderChrID, 0);
 
-                    ActionModel.Instance.ChangePlayerResource(targetChr, false, money, 0, true);
+                    ItemModel.Instance.AddMoney(-money, MsgShowType.All);
                 }
                 else if (result == 1)
                 {
                     // Paying with prestige charges the flat cost and then a percentage loss on
                     // top.
-                    SchoolModel.Instance.ChangePrestige(cost, true);
+                    SchoolModel.Instance.ChangePrestige(cost, MsgShowType.Record);
                     SchoolModel.Instance.LostPrestigeByPercentage(lostRatio);
 
                     targetSocialData.SetHatred(CharacterModel.Instance.mUserData.LeaderChrID, 0);
@@ -348,14 +348,14 @@ public partial class MapInteractionModel : ModelBase<MapInteractionModel>, IMode
                 if (result == 0)
                 {
                     int value = Mathf.FloorToInt(-hatred * 1500);
-                    targetEntity.ChangeImpressionOfLeader(value, true);
+                    (targetEntity as CharacterEntity).ChangeImpressionOfLeader(value, true);
 
                     string text = Singleton<LocalizationManager>.Instance.FormatTextID("1354", targetChr.GetName());
                     RecordModel.Instance.AddRecord(CustomColor.Teal, text);
                 }
                 else if (result == 1)
                 {
-                    SchoolModel.Instance.ChangePrestige(2000, true);
+                    SchoolModel.Instance.ChangePrestige(2000, MsgShowType.Record);
                     SchoolModel.Instance.ChangePrestige(-2000);
                 }
             };

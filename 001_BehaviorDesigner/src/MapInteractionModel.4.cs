@@ -293,10 +293,9 @@ public partial class MapInteractionModel : ModelBase<MapInteractionModel>, IMode
                 // The room is registered as the location's dynamic rest room before its properties
                 // are set and the player is moved in.
                 MapModel.Instance.SetDynamicRestroom(MapModel.Instance.mUserData.LocationID, restroom.ID);
-                // A rest cost of 3 is set inside the room, separate from the 200 paid to enter.
-                restroom.PropertyMap = new Dictionary<int, int>() { { (int)RegionProperty.RestCost, 3 } };
-                restroom.Attributes = RegionAttributes.Free | RegionAttributes.Interactable | RegionAttributes.Rest |
-                    RegionAttributes.Forage | RegionAttributes.Indistinguishable;
+                // The room gives rest level 3, separate from the 200 paid to enter.
+                restroom.PropertyMap = new Dictionary<int, int>() { { (int)RegionProperty.RestLevel, 3 } };
+                restroom.Attributes = RegionAttributes.RestRoom | RegionAttributes.CanRest;
                 // The room is hidden from the map and marked indistinguishable, and it is reached
                 // only by this forced move.
                 restroom.IsShownOnMap = false;
@@ -321,7 +320,7 @@ public partial class MapInteractionModel : ModelBase<MapInteractionModel>, IMode
 
         }
         else
-            SchoolModel.Instance.EnrollChr(entityData.ID);
+            SchoolModel.Instance.EnrollChr(entityData.ID, false);
     }
 
     private void Empoison()
@@ -428,7 +427,7 @@ public partial class MapInteractionModel : ModelBase<MapInteractionModel>, IMode
                             RecordModel.Instance.AddRecord(CustomColor.Normal, msg);
                             msg = Singleton<LocalizationManager>.Instance.FormatTextID("1030", MapModel.Instance.InteractingEntity.GetName());
                             RecordModel.Instance.AddRecord(CustomColor.Normal, msg);
-                            DispatchInfo dispatchInfo = CharacterModel.Instance.GetDispatchInfo((int)Dispatch.LeaderTreatControlled);
+                            DispatchInfo dispatchInfo = CharacterModel.Instance.GetDispatchInfo((int)DispatchType.MedicalCare);
                             // The treat effect comes from the interacting character's knowledge
                             // level in the skill the controlled-treatment dispatch requires,
                             // combined with the first configured medicine.
@@ -438,14 +437,14 @@ public partial class MapInteractionModel : ModelBase<MapInteractionModel>, IMode
                             {
                                 foreach (var pair in chr.InjuryMap)
                                 {
-                                    if (pair.Value.Status == (int)PatientStatus.Unknown)
+                                    if (pair.Value.Status == (int)InjuryStatus.Untreated)
                                     {
                                         // Treatment takes a quarter off untreated progress with
                                         // integer truncation, e.g. 90 becomes 67, then marks the
                                         // entry as being treated so a second visit leaves it
                                         // alone.
                                         pair.Value.Progress = (int)(pair.Value.Progress * 0.75f);
-                                        pair.Value.Status = (int)PatientStatus.Treating;
+                                        pair.Value.Status = (int)InjuryStatus.Treating;
                                         pair.Value.TreatEffect = ClinicModel.Instance.CalcTreatEffect(lv, ClinicModel.Instance.mGameData.MedicineID[0]);
                                     }
                                 }
@@ -455,10 +454,10 @@ public partial class MapInteractionModel : ModelBase<MapInteractionModel>, IMode
                                 foreach (int poisonID in chr.PoisonList)
                                 {
                                     Poison poison = PoisonModel.Instance.GetPoison(poisonID);
-                                    if (poison != null && poison.Status == (int)PatientStatus.Unknown)
+                                    if (poison != null && poison.Status == (int)InjuryStatus.Untreated)
                                     {
                                         poison.Progress = (int)(poison.Progress * 0.75f);
-                                        poison.Status = (int)PatientStatus.Treating;
+                                        poison.Status = (int)InjuryStatus.Treating;
                                         poison.TreatEffect = ClinicModel.Instance.CalcTreatEffect(lv, ClinicModel.Instance.mGameData.MedicineID[0]);
                                     }
                                 }

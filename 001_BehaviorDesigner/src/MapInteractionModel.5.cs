@@ -80,7 +80,7 @@ public partial class MapInteractionModel : ModelBase<MapInteractionModel>, IMode
 
                 SingletonMonoBehaviour<ItemModel>.Instance.AddMoney(-cost, MsgShowType.All);
                 // StartCoroutine runs StartWedding's body up to its first yield right away, so
-                // WeddingModel.StartWedding is called before RecordWedding below. Both use the
+                // GiveWedding starts before RecordWedding below. Both use the
                 // same MateWithWitness ID, and the money has already been taken by this point.
                 StartCoroutine(StartWedding(socialData.MateWithWitness));
                 SingletonMonoBehaviour<SocialContactModel>.Instance.RecordWedding(socialData.MateWithWitness);
@@ -104,16 +104,8 @@ public partial class MapInteractionModel : ModelBase<MapInteractionModel>, IMode
     /// <returns></returns>
     private IEnumerator StartWedding(int loverID)
     {
-        // The couple is always tied to the Fengyunbang school, whatever sect the leader belongs
-        // to.
-        var coupleData = new WeddingCoupleData
-        {
-            ID = loverID,
-            SchoolID = Singleton<KungfuSchoolManager>.Instance.Fengyunbang.ID,
-        };
-
-        SingletonMonoBehaviour<WeddingModel>.Instance.StartWedding(coupleData);
-        yield break;
+        // The wedding scene itself is GiveWedding (dialogue, guests, banquet, toasts, gifts).
+        yield return GiveWedding(loverID);
     }
     #endregion
 
@@ -459,7 +451,7 @@ public partial class MapInteractionModel : ModelBase<MapInteractionModel>, IMode
                 foreach (var kvp in chr.EquipMap)
                 {
                     //不出现衣服和披风
-                    if (kvp.Key == (int)EquipSlotType.Chest || kvp.Key == (int)EquipSlotType.Back)
+                    if (kvp.Key == (int)EquipmentPosition.Body || kvp.Key == (int)EquipmentPosition.Armor)
                         continue;
 
                     var itemID = kvp.Value;
@@ -477,7 +469,7 @@ public partial class MapInteractionModel : ModelBase<MapInteractionModel>, IMode
             }
 
             //包裹里面有随机属性的装备
-            var inventoryList = SingletonMonoBehaviour<ItemModel>.Instance.Inventory[InventoryType.Backpack].GetInventoryList((int)ItemClassEnum.Equipment);
+            var inventoryList = SingletonMonoBehaviour<ItemModel>.Instance.Inventory[InventoryType.Backpack].GetInventoryList((int)ItemType.Equipment);
             foreach (var itemID in inventoryList)
             {
                 var itemData = SingletonMonoBehaviour<ItemModel>.Instance.GetItemDataByID(itemID);
@@ -490,7 +482,7 @@ public partial class MapInteractionModel : ModelBase<MapInteractionModel>, IMode
                     continue;
 
                 //护手和暗器不显示
-                if (itemInfo.SubType == (int)EquipSubType.Wrist || itemInfo.SubType == (int)EquipSubType.Concealed)
+                if (itemInfo.SubType == (int)ItemSubType.Gloves || itemInfo.SubType == (int)ItemSubType.Hidden)
                     continue;
 
                 itemDataList.Add(itemData);

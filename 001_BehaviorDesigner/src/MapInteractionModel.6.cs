@@ -572,7 +572,7 @@ public partial class MapInteractionModel : ModelBase<MapInteractionModel>, IMode
 
         string msg;
         // Wudao stones and items marked UnableToGive are refused before any gift line or reaction.
-        if (itemInfo.SubType == ItemSubType.WudaoStone || itemInfo.CheckAttributes(ItemInfoAttributes.UnableToGive))
+        if (itemInfo.SubType == (int)ItemSubType.WudaoStone || itemInfo.CheckAttributes(ItemInfoAttributes.UnableToGive))
         {
             msg = Singleton<LocalizationManager>.Instance.GetText("1964");
             SingletonMonoBehaviour<RecordModel>.Instance.AddRecord(CustomColor.Normal, msg);

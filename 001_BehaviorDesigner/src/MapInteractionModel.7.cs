@@ -24,7 +24,7 @@ public partial class MapInteractionModel : ModelBase<MapInteractionModel>, IMode
         SingletonMonoBehaviour<SchoolModel>.Instance.AddStealCount(1);
         MapEntityData targetEntity = SingletonMonoBehaviour<MapEntityModel>.Instance.GetEntityData(targetEntityID);
         Context context = SingletonMonoBehaviour<ContextModel>.Instance.GetContext();
-        context.SetIntArg(ContextArgType.TriggerMapEntityEvent, (int)TriggerMapEntityEventType.Steal);
+        context.SetIntArg(ContextArgType.TriggerMapEntityEvent, (int)MapEntityEvent.Steal);
         context.SetIntArg(ContextArgType.ManipulatedItem, stealItem.ID);
         context.SetIntArg(ContextArgType.ManipulatedItemAmount, stealItem.Amount);
         context.SetObjectArg(ContextArgType.TriggerMapEntity, targetEntity);
@@ -365,15 +365,15 @@ public partial class MapInteractionModel : ModelBase<MapInteractionModel>, IMode
         }
     }
 
-    private static void ApplySwitchOperation(Character chr, ItemData tool, bool isEquiped, ref MapInteractionModel.SwitchEntityScope entityScope, ref MapInteractionModel.SwitchInfoScope infoScope)
+    private void GatherWithTool(Character chr, ItemData tool, bool isEquiped, ref EnvironmentEntity environmentEntity, ref EnvironmentObjInfo envObjInfo)
     {
-        string str = infoScope.envObjInfo.GetLanguageText("SwitchOnOperationDesc");
+        string str = envObjInfo.GetLanguageText("SwitchOnOperationDesc");
         str = str.ReplaceParam("PLAYER", chr.GetName());
         SingletonMonoBehaviour<RecordModel>.Instance.AddRecord(CustomColor.Normal, str);
 
         // The tool loses the object's configured durability per use. At 0 or below it is
         // unequipped if worn and then deleted from the backpack.
-        tool.SetProperty(ItemProperty.Durability, tool.GetProperty(ItemProperty.Durability) - infoScope.envObjInfo.ReduceToolDurability);
+        tool.SetProperty(ItemProperty.Durability, tool.GetProperty(ItemProperty.Durability) - envObjInfo.ReduceToolDurability);
         if (tool.GetProperty(ItemProperty.Durability) <= 0)
         {
             var text = Singleton<LocalizationManager>.Instance.Format(Singleton<LocalizationManager>.Instance.GetText(ConstText.ToolBrokenText), tool.GetName());
@@ -382,7 +382,7 @@ public partial class MapInteractionModel : ModelBase<MapInteractionModel>, IMode
             SingletonMonoBehaviour<ItemModel>.Instance.DeleteItem(tool, ItemStorageType.Backpack);
         }
         // The environment entity is gathered even when the tool breaks on this use.
-        entityScope.environmentEntity.Gather();
+        environmentEntity.Gather();
     }
 
     /// <summary>

@@ -24,7 +24,7 @@ public partial class MapInteractionModel : ModelBase<MapInteractionModel>, IMode
                 playerChr.ChangeStatRawValue(CharacterPropertyType.SexTimes, 1);
                 targetChr.ChangeStatRawValue(CharacterPropertyType.SexTimes, 1);
                 ChrSocialData socialData = SingletonMonoBehaviour<SocialContactModel>.Instance.GetSocialData(playerChr.ID);
-                List<int> mateList = socialData.MateList;
+                List<int> mateList = (List<int>)socialData.MateList;
                 // Only mates currently at the player's location and region react. Absent mates are
                 // skipped, as are ids with no character entity.
                 for (int i = 0; i < mateList.Count; i++)
@@ -115,7 +115,7 @@ public partial class MapInteractionModel : ModelBase<MapInteractionModel>, IMode
         SingletonMonoBehaviour<UIManager>.Instance.OpenUnique(PanelEnum.Dialog, new DialogData
         {
             Content = content,
-            DialogID = "SolveWithPrincipal_" + targetChr.TemplateID,
+            DialogID = "SolveWithPrincipal_" + targetChr.InfoID,
             Type = DialogType.Custom,
             ChrID = targetChr.ID,
             Callback = delegate (int id)

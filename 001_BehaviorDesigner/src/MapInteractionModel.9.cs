@@ -27,8 +27,8 @@ public partial class MapInteractionModel : ModelBase<MapInteractionModel>, IMode
         CharacterEntity leaderEntity = SingletonMonoBehaviour<MapEntityModel>.Instance.GetEntityByChrID(leader.ID) as CharacterEntity;
         Character loverChr = SingletonMonoBehaviour<CharacterModel>.Instance.GetChrByID(loverID);
         CharacterEntity loverEntity = SingletonMonoBehaviour<MapEntityModel>.Instance.GetEntityByChrID(loverID) as CharacterEntity;
-        SocialData leaderSocial = SingletonMonoBehaviour<SocialContactModel>.Instance.GetSocialData(leader.ID);
-        SocialData loverSocial = SingletonMonoBehaviour<SocialContactModel>.Instance.GetSocialData(loverID);
+        ChrSocialData leaderSocial = SingletonMonoBehaviour<SocialContactModel>.Instance.GetSocialData(leader.ID);
+        ChrSocialData loverSocial = SingletonMonoBehaviour<SocialContactModel>.Instance.GetSocialData(loverID);
         // Stage counter shared with the OnFinish callbacks. Each wait loop spins while step still
         // holds the previous stage's value, so the numbers must increase 0 to 4 in this order.
         int step = 0;
@@ -247,7 +247,7 @@ public partial class MapInteractionModel : ModelBase<MapInteractionModel>, IMode
         for (int i = 0; i < relativesEntities.Count && i < 8; i++)
         {
             drinkTime++;
-            yield return DrinkJuice(relativesEntities[i], leader, loverChr, leaderSocial, loverSocial);
+            yield return StartInterrupt(relativesEntities[i], leaderSocial, loverSocial, loverChr, leader);
         }
         // drinkTime is not incremented in the student loop. The limit 8 - drinkTime is fixed once
         // before that loop runs.
@@ -255,7 +255,7 @@ public partial class MapInteractionModel : ModelBase<MapInteractionModel>, IMode
         {
             for (int i = 0; i < schoolNpcEntities.Count && i < 8 - drinkTime; i++)
             {
-                yield return DrinkJuice(schoolNpcEntities[i], leader, loverChr, leaderSocial, loverSocial);
+                yield return StartInterrupt(schoolNpcEntities[i], leaderSocial, loverSocial, loverChr, leader);
             }
         }
         EventDispatcher.Broadcast("Record.ShowMask", false);

@@ -2619,7 +2619,7 @@ public class MapModel : ModelBase<MapModel>, IModel
         ItemData selectedItem = null;
         string locationID = null;
         string regionID = null;
-        InventoryList backpackList = SingletonMonoBehaviour<ItemModel>.Instance.Inventory[InventoryType.Backpack].GetInventoryList(ItemStorageType.Backpack);
+        InventoryList backpackList = SingletonMonoBehaviour<ItemModel>.Instance.Inventory[InventoryType.Backpack].GetInventoryList((int)ItemType.Other);
         foreach (var itemID in backpackList)
         {
             if (!SingletonMonoBehaviour<ItemModel>.Instance.TryGetValidItemData(itemID, out var worldItem))
@@ -2829,7 +2829,7 @@ public class MapModel : ModelBase<MapModel>, IModel
         }
 
         bool hasInstrument = false;
-        InventoryList inventoryList = SingletonMonoBehaviour<ItemModel>.Instance.Inventory[InventoryType.Backpack].GetInventoryList(ItemStorageType.Backpack);
+        InventoryList inventoryList = SingletonMonoBehaviour<ItemModel>.Instance.Inventory[InventoryType.Backpack].GetInventoryList((int)ItemType.Other);
         foreach (int itemID in inventoryList)
         {
             ItemData itemData = SingletonMonoBehaviour<ItemModel>.Instance.GetItemDataByID(itemID);
@@ -2845,7 +2845,7 @@ public class MapModel : ModelBase<MapModel>, IModel
         // backpack counts.
         if (!IsTraveling)
         {
-            inventoryList = SingletonMonoBehaviour<ItemModel>.Instance.Inventory[InventoryType.Vault].GetInventoryList(ItemStorageType.Backpack);
+            inventoryList = SingletonMonoBehaviour<ItemModel>.Instance.Inventory[InventoryType.Vault].GetInventoryList((int)ItemType.Other);
             foreach (int itemID in inventoryList)
             {
                 ItemData itemData = SingletonMonoBehaviour<ItemModel>.Instance.GetItemDataByID(itemID);

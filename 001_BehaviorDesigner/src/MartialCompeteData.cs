@@ -32,7 +32,7 @@ public class MartialCompeteUserData
 }
 
 [MoonSharp.Interpreter.MoonSharpUserData]
-public class MartialCompeteGameData
+public class MartialCompeteGameData : BaseGameData
 {
     /// <summary>
     /// 主持NPC的EntityID
@@ -45,7 +45,7 @@ public class MartialCompeteGameData
     /// <summary>
     /// 储值点ID
     /// </summary>
-    public int LunwuPointID;
+    public string LunwuPointID;
     /// <summary>
     /// 解锁研制试丹线的quest
     /// </summary>

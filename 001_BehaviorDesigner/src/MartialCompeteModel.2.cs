@@ -810,7 +810,7 @@ public partial class MartialCompeteModel : ModelBase<MartialCompeteModel>, IMode
 
                     character.Backpack ??= new();
                     ItemModel.Instance.MoveItem(itemData, itemData.Amount, null,
-                                                character.Backpack);
+                                                character.Backpack, false);
                 }
 
                 ChrSocialData socialData = SocialContactModel.Instance.GetSocialData(character.ID);
@@ -832,7 +832,7 @@ public partial class MartialCompeteModel : ModelBase<MartialCompeteModel>, IMode
 
         if (ItemModel.Instance.TryGetItemInfo(mGameData.CommonPrizeID, out var itemInfo))
         {
-            _ = ItemModel.Instance.Inventory.AddItem(InventoryType.Backpack, itemInfo.ID,
+            ItemModel.Instance.Inventory.AddItem(InventoryType.Backpack, itemInfo.ID,
                                                      prizeAmount);
         }
 

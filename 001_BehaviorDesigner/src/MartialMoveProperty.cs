@@ -83,5 +83,12 @@ public enum MartialMoveProperty
     [Description("招式破气")]
     [MartialMovesProperty(true, false, false, "使用设定的数值代替角色的破气（每1点表示1%破气）。与“破气加成”冲突，同时设置两项只会生效一项。")]
     ForcePenetration,
+    /// <summary>
+    /// The range the cast marks on the grid; ModFixer copies it from the cast distance.
+    /// </summary>
+    [MartialMovesProperty(false, false, false, "")]
+    MarkCastRangeMin,
+    [MartialMovesProperty(false, false, false, "")]
+    MarkCastRangeMax,
     Count
 }

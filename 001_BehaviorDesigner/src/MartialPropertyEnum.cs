@@ -19,6 +19,7 @@ public enum MartialProperty
     [Description("御气")] ForceResistanceFactor = 12,
     [Description("破气")] ForcePenetrationFactor = 15,
     [Description("气血")] HPFactor = 16,
+    [Description("招式类型")] MoveType = 17,
 }
 
 

@@ -20,4 +20,8 @@ public enum MartialSkillType
     /// Count stays last so it equals the number of skill types.
     /// </summary>
     Count,
+    /// <summary>
+    /// A skill type that is not one of the equip slots counted by Count.
+    /// </summary>
+    FreeStyle,
 }

@@ -4,6 +4,13 @@ using UnityEngine;
 
 public class ModFixer
 {
+    /// <summary>
+    /// The retired item attribute bit (128, the unused flag between IsMoney and NonConsumable) that
+    /// Fix2026 clears. It is not in ItemInfoAttributes, whose member count sets the Excel import's
+    /// column layout.
+    /// </summary>
+    private const ItemInfoAttributes GrindCoreMartialRarity = (ItemInfoAttributes)128;
+
     public static void Fix2017(ulong modID, bool save)
     {
         Dictionary<string, CharacterInfo> chrInfoMap = CharacterModel.Instance.GetAllChrInfoMap();
@@ -30,7 +37,7 @@ public class ModFixer
             {
                 // Clears only the grind-core rarity bit and leaves the other attribute flags as
                 // they were.
-                pair.Value.Attributes &= (ItemInfoAttributes)(~ItemInfoAttributes.GrindCoreMartialRarity);
+                pair.Value.Attributes &= (ItemInfoAttributes)(~GrindCoreMartialRarity);
             }
         }
     }
@@ -94,7 +101,7 @@ public class ModFixer
                 {
                     continue;
                 }
-                int moveType = skillInfo.GetProperty((int)MartialSkillProperty.MoveType);
+                int moveType = skillInfo.GetProperty((int)MartialProperty.MoveType);
                 foreach (int moveID in keyValuePair.Value)
                 {
                     var moveInfo = skillInfo.GetMoveInfo(moveID);
@@ -104,10 +111,10 @@ public class ModFixer
                     }
                     // The outer damage ratio is always set to 100. The inner ratio is set too only
                     // when the skill's move type is non-zero.
-                    moveInfo.SetProperty((int)MartialMoveProperty.OutterDamageRatio, 100);
+                    moveInfo.SetProperty((int)MartialMoveProperty.AtkFactor, 100);
                     if (moveType != 0)
                     {
-                        moveInfo.SetProperty((int)MartialMoveProperty.InnerDamageRatio, 100);
+                        moveInfo.SetProperty((int)MartialMoveProperty.ForceFactor, 100);
                     }
                 }
             }
@@ -697,7 +704,7 @@ public class ModFixer
                     // Characters not limited to the beginning start with all four usages. The No*
                     // flags then strip the family and jiazu bits. OnlyBeginning overrides both
                     // flags.
-                    charSetting.Usage = ChrSettingUsage.Random | ChrSettingUsage.Fixed | ChrSettingUsage.Family | ChrSettingUsage.Jiazu;
+                    charSetting.Usage = ChrSettingUsage.Begining | ChrSettingUsage.Other | ChrSettingUsage.Family | ChrSettingUsage.Jiazu;
                     if (charSetting.NoFamily) {
                         charSetting.Usage &= ~ChrSettingUsage.Family;
                     }
@@ -1391,11 +1398,11 @@ public class ModFixer
                         }
                         // Only moves whose outer and inner damage ratios are both zero get both
                         // ratios reset to 100.
-                        if (moveInfo.GetProperty((int)MartialMoveProperty.OutterDamageRatio) == 0 && moveInfo.GetProperty((int)MartialMoveProperty.InnerDamageRatio) == 0)
+                        if (moveInfo.GetProperty((int)MartialMoveProperty.AtkFactor) == 0 && moveInfo.GetProperty((int)MartialMoveProperty.ForceFactor) == 0)
                         {
                             flag = true;
-                            moveInfo.SetProperty((int)MartialMoveProperty.OutterDamageRatio, 100);
-                            moveInfo.SetProperty((int)MartialMoveProperty.InnerDamageRatio, 100);
+                            moveInfo.SetProperty((int)MartialMoveProperty.AtkFactor, 100);
+                            moveInfo.SetProperty((int)MartialMoveProperty.ForceFactor, 100);
                         }
                     }
                 }

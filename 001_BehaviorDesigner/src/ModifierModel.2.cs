@@ -76,7 +76,7 @@ public class ModifierModel : ModelBase<ModifierModel>, IModel
             // then return null.
             if (buildPackData.TextMap.TryGetValue(keyValuePair.Key, out data))
             {
-                data.Type = TextType.Modifier;
+                data.Type = (int)LocalizationType.Modifier;
                 keyValuePair.Value.SetLanguageData(data);
             }
         }
@@ -226,7 +226,7 @@ public class ModifierModel : ModelBase<ModifierModel>, IModel
         // file is logged.
         if (modifierInfo != null && modifierInfo.ModID == modID)
         {
-            LanguageData languageData = Singleton<LocalizationManager>.Instance.LoadLanguageData(TextType.Modifier, key, dataType, modID);
+            LanguageData languageData = Singleton<LocalizationManager>.Instance.LoadLanguageData((int)LocalizationType.Modifier, key, dataType, modID);
             if (languageData != null)
             {
                 languageData.ID = modifierInfo.ID;
@@ -532,7 +532,7 @@ public class ModifierModel : ModelBase<ModifierModel>, IModel
         modifierInfo.ModID = modID;
         LanguageData languageData = new LanguageData();
         languageData.ID = modifierInfo.ID;
-        languageData.Type = TextType.Modifier;
+        languageData.Type = (int)LocalizationType.Modifier;
         languageData.Map = new Dictionary<string, string>();
         languageData.SetText("Name", "name " + modifierInfo.ID);
         languageData.SetText("Desc", "desc " + modifierInfo.ID);
@@ -616,7 +616,7 @@ public class ModifierModel : ModelBase<ModifierModel>, IModel
         Singleton<DataManager>.Instance.Save(ModifierModel.ModifierInfoPath + modifierInfo.ID + "/" + modifierInfo.ID, modifierInfo, dataTypeByModID, null, modifierInfo.ModID, false);
         if (modifierInfo.GetLanguageData() != null)
         {
-            Singleton<LocalizationManager>.Instance.SaveLanguageData(TextType.Modifier, modifierInfo.ID, modifierInfo.GetLanguageData(), modifierInfo.ModID);
+            Singleton<LocalizationManager>.Instance.SaveLanguageData((int)LocalizationType.Modifier, modifierInfo.ID, modifierInfo.GetLanguageData(), modifierInfo.ModID);
         }
     }
 

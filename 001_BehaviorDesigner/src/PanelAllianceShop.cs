@@ -119,7 +119,7 @@ public class PanelAllianceShop : PanelBase
                     {
                         AllianceModel.Instance.BuyGoods(mCurAllianceID, goodInfo, amount, m_OpenFromMainHall);
                     };
-                    int maxValue = Mathf.Min((int)(allianceData.OwnFavor / goodInfo.Price), itemInfo.Type == ItemType.Equip ? 100 : 1000);
+                    int maxValue = Mathf.Min((int)(allianceData.OwnFavor / goodInfo.Price), itemInfo.Type == (int)ItemType.Equipment ? 100 : 1000);
                     PanelEditAmount.UIArgs uiArgs = PanelEditAmount.GetArgs();
                     uiArgs.CurValue = 1;
                     uiArgs.MinValue = 1;

@@ -558,7 +558,7 @@ public class PanelBattle : PanelBase
                     return;
                 }
 
-                if (curEntity.Team != BattleTeam.TEAM_PLAYER)
+                if (curEntity.Team != (int)BattleTeam.TEAM_PLAYER)
                 {
                     return;
                 }
@@ -646,7 +646,7 @@ public class PanelBattle : PanelBase
         if (entity != null)
         {
             entityUI["ChrNameText"].TextMeshProUGUI.text = entity.Chr.GetColorlessName();
-            if (entity.Team == BattleTeam.TEAM_PLAYER)
+            if (entity.Team == (int)BattleTeam.TEAM_PLAYER)
             {
                 entityUI["ChrNameText"].TextMeshProUGUI.color = NameColorFriend;
             }
@@ -671,7 +671,7 @@ public class PanelBattle : PanelBase
             float mpProgress = (curMP / maxMP);
 
 
-            if (entity.Team == BattleTeam.TEAM_PLAYER)
+            if (entity.Team == (int)BattleTeam.TEAM_PLAYER)
             {
                 entityUI["HPImage"].Image.color = HPColorFriend;
             }
@@ -1801,7 +1801,7 @@ public class PanelBattle : PanelBase
         // Colorless names are used because the label color is set here by team.
         billboard["NameText"].TextMeshProUGUI.text = entity.Chr.GetColorlessName();
 
-        if (entity.Team == BattleTeam.TEAM_PLAYER)
+        if (entity.Team == (int)BattleTeam.TEAM_PLAYER)
         {
             billboard["NameText"].TextMeshProUGUI.color = NameColorFriend;
             billboard["HPSlider"]["HPImage"].Image.color = HPColorFriend;

@@ -210,7 +210,7 @@ public class PanelBattlePrepare : PanelBase
 						= (BattleManager.Instance.GetBattleType() ==
 						   BattleType.Invade) ? InventoryType.Vault : InventoryType.Backpack;
 					InventoryList inventoryList = ItemModel.Instance.Inventory[invType].GetInventoryList(
-						(int)InventoryCategory.Medicine);
+						(int)ItemType.Medicine);
 					//搜集可选择药材列表
 					foreach (int instID in inventoryList)
 					{
@@ -223,7 +223,7 @@ public class PanelBattlePrepare : PanelBase
 						}
 
 						//判断是不是辅助战斗药材
-						if (itemInfo.SubType != (int)ItemSubType.Medicine_BattleAgent)
+						if (itemInfo.SubType != (int)ItemSubType.BattleMedicine)
 						{
 							continue;
 						}
@@ -299,7 +299,7 @@ public class PanelBattlePrepare : PanelBase
 						}
 
 						//判断是不是辅助战斗药材
-						if (itemInfo.SubType != (int)ItemSubType.Medicine_BattleAgent)
+						if (itemInfo.SubType != (int)ItemSubType.BattleMedicine)
 						{
 							continue;
 						}

@@ -211,9 +211,9 @@ public class PanelCharacterMartialList : PanelBase
 				if (isOn)
 				{
 					mType = type;
-					// The defence filter is off for type 0 and foot skills. The single-type filter
+					// The defence filter is off for type 0 and dodge skills. The single-type filter
 					// exists only for swords, and both filters reset when the tab changes.
-					FilterToggle.interactable = mType != (int)MartialSkillType.Foot && mType != 0;
+					FilterToggle.interactable = mType != (int)MartialSkillType.Dodge && mType != 0;
 					FilterToggle.SetIsOnWithoutNotify(false);
 					FilterToggle2.interactable = mType == (int)MartialSkillType.Sword;
 					FilterToggle2.SetIsOnWithoutNotify(false);

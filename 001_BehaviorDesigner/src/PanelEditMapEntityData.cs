@@ -148,7 +148,7 @@ public class PanelEditMapEntityData : PanelBase
 				ItemEntity itemEntity = mEntityData as ItemEntity;
 				if (SingletonMonoBehaviour<ItemModel>.Instance.TryGetItemInfo(itemEntity.InfoID, out var data))
 				{
-					if (data.Type == (int)ItemType.Equipment || data.Type == (int)eItemType.BOX)
+					if (data.Type == (int)ItemType.Equipment || data.Type == (int)ItemType.Decoration)
 					{
 						qualityActive = true;
 						mContainer["Dropdown"].Dropdown.SetValueWithoutNotify(itemEntity.InitialQuality);

@@ -1297,7 +1297,7 @@ public class PanelEditorCharacter : PanelBase
 
 	void InitPorpertyList()
 	{
-		for (ChrPropertyCategory i = 0; i <= ChrPropertyCategory.Others; i++)
+		for (ChrPropertyCategory i = 0; i <= ChrPropertyCategory.Other; i++)
 		{
 			TransformContainer groupContainer = mContainer[mInitialPropertyList.InstantiateItem()];
 			groupContainer.ItemList.Init(null);
@@ -1925,9 +1925,9 @@ public class PanelEditorCharacter : PanelBase
 				UpdateInitialPropertyList();
 			});
 			container["EquipMartialSkillBtn"].Button.interactable = true;
-			// The external basic type has no second slot, so its second button is disabled and its
+			// The parry type has no second slot, so its second button is disabled and its
 			// texts cleared.
-			if (skillType != (int)MartialSkillType.ExternalBasic)
+			if (skillType != (int)MartialSkillType.Parry)
 			{
 				container["SecondEquipPosNameText"].Text.text = Singleton<LocalizationManager>.Instance.GetText(typeInfo.NameID);
 				container["SecondEquipMartialSkillBtn"].SetButtonOnClick(delegate
@@ -1998,7 +1998,7 @@ public class PanelEditorCharacter : PanelBase
 				container["EquipSkillNameText"].Text.text = string.Empty;
 				container["EquipSkillLevelText"].Text.text = string.Empty;
 			}
-			if (skillType != (int)MartialSkillType.ExternalBasic)
+			if (skillType != (int)MartialSkillType.Parry)
 			{
 				if (curChrInfo.SecondEquipMartialSkillMap != null && curChrInfo.SecondEquipMartialSkillMap.TryGetValue(skillType, out skillID))
 				{

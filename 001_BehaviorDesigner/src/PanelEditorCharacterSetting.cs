@@ -194,7 +194,7 @@ public class PanelEditorCharacterSetting : PanelBase
     public void InitTypeToggleList()
     {
         mTypeToggleList.Clear();
-        for (ChrSettingType i = ChrSettingType.Family; i <= ChrSettingType.Character; i++)
+        for (ChrSettingType i = ChrSettingType.Family; i <= ChrSettingType.Experience; i++)
         {
             TransformContainer tf = mContainer[mTypeToggleList.InstantiateItem()];
             tf["Label"].Text.text = i.ToChinese();

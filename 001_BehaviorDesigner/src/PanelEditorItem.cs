@@ -378,7 +378,7 @@ public class PanelEditorItem : PanelBase
                             // Unticking Useable hides the use section only when the sub type is
                             // not a hidden weapon. Hiding it also clears the data that section
                             // edits, and the matching fields are reset to "-1".
-                            bool show = mCurrentItemInfo.CheckAttributes(ItemInfoAttributes.Useable) || mCurrentItemInfo.SubType == (int)ItemSubType.HiddenWeapon;
+                            bool show = mCurrentItemInfo.CheckAttributes(ItemInfoAttributes.Useable) || mCurrentItemInfo.SubType == (int)ItemSubType.Hidden;
                             mContainer["UseRoot"].Active = show;
                             if (!show)
                             {
@@ -816,7 +816,7 @@ public class PanelEditorItem : PanelBase
         mCurrentItemInfo.TryGetStringField(ItemInfoStringField.ContainKnowledge, out string knowledgeID);
         KnowledgeSkillInfo knowledgeInfo = SingletonMonoBehaviour<KnowledgeModel>.Instance.GetKnowledgeInfoByID(knowledgeID);
         mContainer["ContainKnowledgeRoot"]["Name"].Text.text = knowledgeInfo?.GetName();
-        mContainer["UseRoot"].Active = mCurrentItemInfo.CheckAttributes(ItemInfoAttributes.Useable) || mCurrentItemInfo.SubType == (int)ItemSubType.HiddenWeapon;
+        mContainer["UseRoot"].Active = mCurrentItemInfo.CheckAttributes(ItemInfoAttributes.Useable) || mCurrentItemInfo.SubType == (int)ItemSubType.Hidden;
 
         mCurrentItemInfo.TryGetStringField(ItemInfoStringField.ContainerRecipe, out string recipeID);
         RecipeInfo recipeInfo = SingletonMonoBehaviour<RecipeModel>.Instance.GetRecipeInfoByID(recipeID);
@@ -870,12 +870,12 @@ public class PanelEditorItem : PanelBase
             container.Toggle.isOn = mCurrentItemInfo.CheckAttributes(flag);
             bool interactable = true;
             // NoDamaged and NoRandomProperty can be edited only on equipment, and BatchUse only on
-            // consumables. Flags not listed here stay editable.
+            // medicine. Flags not listed here stay editable.
             switch (flag)
             {
                 case ItemInfoAttributes.NoDamaged:
                 case ItemInfoAttributes.NoRandomProperty:
-                    if (mCurrentItemInfo.Type != (int)ItemType.Equip)
+                    if (mCurrentItemInfo.Type != (int)ItemType.Equipment)
                     {
                         interactable = false;
                     }
@@ -892,7 +892,7 @@ public class PanelEditorItem : PanelBase
                 case ItemInfoAttributes.UnableToGive:
                     break;
                 case ItemInfoAttributes.BatchUse:
-                    if (mCurrentItemInfo.Type != (int)ItemType.Consumable)
+                    if (mCurrentItemInfo.Type != (int)ItemType.Medicine)
                     {
                         interactable = false;
                     }
@@ -1009,7 +1009,7 @@ public class PanelEditorItem : PanelBase
         {
             data.ChildMap = new Dictionary<string, LanguageData>();
         }
-        LanguageData child = new LanguageData() { ID = "default", Map = new Dictionary<string, string>(), Type = (int)LocalizationWordType.Difficult };
+        LanguageData child = new LanguageData() { ID = "default", Map = new Dictionary<string, string>(), Type = (int)LocalizationType.Trigger };
         data.ChildMap[mTriggerEventList[value]] = child;
         trigger.SetLanguageData(child);
         UpdateTriggerList();
@@ -1551,7 +1551,7 @@ public class PanelEditorItem : PanelBase
         // properties and use data. Switching away and back does not restore it.
         mCurrentItemInfo.SubType = SubTypeList[optionIndex];
         #region 投掷物
-        if (mCurrentItemInfo.SubType == (int)ItemSubType.Projectile)
+        if (mCurrentItemInfo.SubType == (int)ItemSubType.Hidden)
         {
             mContainer["ProjectileRoot"].Active = true;
             mCurrentItemInfo.TryGetStringField(ItemInfoStringField.ProjectileSP, out string projectileSP);
@@ -1564,7 +1564,7 @@ public class PanelEditorItem : PanelBase
         }
         #endregion
         #region MaleCloth/FemaleCloth
-        if (mCurrentItemInfo.SubType == (int)ItemSubType.Clothes)
+        if (mCurrentItemInfo.SubType == (int)ItemSubType.Cloth)
         {
             mContainer["MaleCloth"].Active = true;
             mContainer["FemaleCloth"].Active = true;
@@ -1588,7 +1588,7 @@ public class PanelEditorItem : PanelBase
         }
         #endregion
         #region 四阶毒药
-        if (mCurrentItemInfo.SubType == (int)ItemSubType.PoisonPack)
+        if (mCurrentItemInfo.SubType == (int)ItemSubType.Poison)
         {
             mContainer["PoisonEffectTabToggle"].Active = true;
             // A poison pack gets its effect list filled by GetFourEffect only when it has none, so
@@ -1613,8 +1613,8 @@ public class PanelEditorItem : PanelBase
             mCurrentItemInfo.PoisonEffects = null;
         }
         #endregion
-        mContainer["ContainMartialRoot"].Active = mCurrentItemInfo.SubType == (int)ItemSubType.SkillMulti;
-        if (mCurrentItemInfo.SubType != (int)ItemSubType.SkillMulti)
+        mContainer["ContainMartialRoot"].Active = mCurrentItemInfo.SubType == (int)ItemSubType.MartialBook;
+        if (mCurrentItemInfo.SubType != (int)ItemSubType.MartialBook)
         {
             mCurrentItemInfo.RemoveStringField(ItemInfoStringField.ContainMartial);
         }
@@ -1631,8 +1631,8 @@ public class PanelEditorItem : PanelBase
         KnowledgeSkillInfo knowledgeInfo = SingletonMonoBehaviour<KnowledgeModel>.Instance.GetKnowledgeInfoByID(knowledgeID);
         mContainer["ContainKnowledgeRoot"]["Name"].Text.text = knowledgeInfo?.GetName();
 
-        mContainer["ContainRecipeRoot"].Active = (mCurrentItemInfo.SubType == (int)ItemSubType.Recipe ||
-            mCurrentItemInfo.SubType == (int)ItemSubType.Scroll) || mCurrentItemInfo.SubType == (int)ItemSubType.QuestScroll;
+        mContainer["ContainRecipeRoot"].Active = (mCurrentItemInfo.SubType == (int)ItemSubType.SpecialRecipe ||
+            mCurrentItemInfo.SubType == (int)ItemSubType.CookBook) || mCurrentItemInfo.SubType == (int)ItemSubType.MedicineRecipe;
         if (!mContainer["ContainRecipeRoot"].Active)
         {
             mCurrentItemInfo.RemoveStringField(ItemInfoStringField.ContainerRecipe);
@@ -1642,7 +1642,7 @@ public class PanelEditorItem : PanelBase
         SingletonMonoBehaviour<ItemModel>.Instance.TryGetItemInfo(recipeInfo?.ItemInfoID, out ItemInfo itemInfo);
         mContainer["RecipeBtn"]["Name"].Text.text = itemInfo?.GetText("Name");
 
-        mContainer["PaperRoot"].Active = mCurrentItemInfo.SubType == (int)ItemSubType.Paper;
+        mContainer["PaperRoot"].Active = mCurrentItemInfo.SubType == (int)ItemSubType.MartialPaper;
         if (!mContainer["PaperRoot"].Active)
         {
             mCurrentItemInfo.Properties?.Remove("PaperMartialType");
@@ -1665,13 +1665,13 @@ public class PanelEditorItem : PanelBase
         // Use data stays for hidden weapons whatever the Useable flag says. Any other sub type
         // without Useable loses its use description, Potential, Zhenqi, injury cures and
         // modifiers. This mirrors the Useable toggle handler.
-        if (mCurrentItemInfo.SubType == (int)ItemSubType.HiddenWeapon)
+        if (mCurrentItemInfo.SubType == (int)ItemSubType.Hidden)
         {
             mContainer["UseRoot"].Active = true;
         }
         else
         {
-            bool show = mCurrentItemInfo.CheckAttributes(ItemInfoAttributes.Useable) || mCurrentItemInfo.SubType == (int)ItemSubType.HiddenWeapon;
+            bool show = mCurrentItemInfo.CheckAttributes(ItemInfoAttributes.Useable) || mCurrentItemInfo.SubType == (int)ItemSubType.Hidden;
             mContainer["UseRoot"].Active = show;
             if (!show)
             {
@@ -1733,7 +1733,7 @@ public class PanelEditorItem : PanelBase
         int.TryParse(content, out int value);
         // Equipment, and items with AvailableTimes, always stack to 1 and get a prompt. Everything
         // else is clamped to 1..100000.
-        if (mCurrentItemInfo.Type == (int)ItemType.Equip)
+        if (mCurrentItemInfo.Type == (int)ItemType.Equipment)
         {
             value = 1;
             SingletonMonoBehaviour<UIManager>.Instance.OpenUnique(PanelEnum.Prompt, new PromptData()

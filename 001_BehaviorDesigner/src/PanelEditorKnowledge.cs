@@ -571,7 +571,7 @@ public class PanelEditorKnowledge : PanelBase
         };
         using (ListPool<ItemInfo>.Block(out List<ItemInfo> _itemInfoList))
         {
-            SingletonMonoBehaviour<ItemModel>.Instance.GetItemInfoListBySubType(Item_SubType.Book, _itemInfoList, mModID);
+            SingletonMonoBehaviour<ItemModel>.Instance.GetItemInfoListBySubType((int)ItemSubType.KnowledgeBook, _itemInfoList, mModID);
             if (_itemInfoList.Count == 0)
             {
                 SingletonMonoBehaviour<UIManager>.Instance.OpenUnique(PanelEnum.Prompt, new PromptData
@@ -687,7 +687,7 @@ public class PanelEditorKnowledge : PanelBase
                     };
                     using (ListPool<ItemInfo>.Block(out List<ItemInfo> _itemInfoList))
                     {
-                        SingletonMonoBehaviour<ItemModel>.Instance.GetItemInfoListBySubType(Item_SubType.Book, _itemInfoList, mModID);
+                        SingletonMonoBehaviour<ItemModel>.Instance.GetItemInfoListBySubType((int)ItemSubType.KnowledgeBook, _itemInfoList, mModID);
                         if (_itemInfoList.Count == 0)
                         {
                             SingletonMonoBehaviour<UIManager>.Instance.OpenUnique(PanelEnum.Prompt, new PromptData

@@ -344,9 +344,9 @@ public class PanelEditorMartialSkill : PanelBase
         mAnimItemList.Init();
         AnimSkillTypeToggleList = mContainer["ContentRoot/MaritalInfoRoot/BasicInfoRoot/Viewport/Content/AnimRoot/SkillTypeList"].ItemList;
         AnimSkillTypeToggleList.Init();
-        // Animation rows are made in enum order from Idle to Block. UpdateCommonAnimList gets row
+        // Animation rows are made in enum order from Idle to Hurt_Down. UpdateCommonAnimList gets row
         // (int)type back, so Idle must be 0 and the range must match in both places.
-        for (AvatarAnimType type = AvatarAnimType.Idle; type <= AvatarAnimType.Block; ++type)
+        for (AvatarAnimType type = AvatarAnimType.Idle; type <= AvatarAnimType.Hurt_Down; ++type)
         {
             // The loop variable is copied so that each lambda captures its own anim type.
             var subType = type;
@@ -1332,7 +1332,7 @@ public class PanelEditorMartialSkill : PanelBase
             }
             // Properties show in MartialPropertySortID order. Only keys that belong to the skill's
             // current types are listed.
-            for (MartialPropertySortID id = MartialPropertySortID.DefFactor; id <= MartialPropertySortID.HeavyBreakRatio; id++)
+            for (MartialPropertySortID id = MartialPropertySortID.DefFactor; id <= MartialPropertySortID.ForceResistanceFactor; id++)
             {
                 string key = id.FastToString((int)id);
                 if (!keySet.Contains(key))
@@ -1395,7 +1395,7 @@ public class PanelEditorMartialSkill : PanelBase
 
     void UpdateCommonAnimList()
     {
-        for (AvatarAnimType type = AvatarAnimType.Idle; type <= AvatarAnimType.Block; ++type)
+        for (AvatarAnimType type = AvatarAnimType.Idle; type <= AvatarAnimType.Hurt_Down; ++type)
         {
             int index = (int)type;
             UnityEngine.Transform animItem = mAnimItemList.GetItem(index);
@@ -1408,7 +1408,7 @@ public class PanelEditorMartialSkill : PanelBase
     void UpdatePrerequisiteList()
     {
         mPrerequisiteItemList.Clear(true);
-        for (PrerequisiteType type = PrerequisiteType.MartialLimit; type <= PrerequisiteType.AvatarLimit; type++)
+        for (PrerequisiteType type = PrerequisiteType.MartialLimit; type <= PrerequisiteType.KnowledgeLevel; type++)
         {
             string flag = type.GetCustomFlag();
             // Only prerequisite types flagged "martial" or "all" apply to skills.
@@ -2086,7 +2086,7 @@ public class PanelEditorMartialSkill : PanelBase
 
         mBodyHurtAnimTypeDropdown = mContainer["BodyHurtAnimTypeDropdown"].Dropdown;
         mBodyHurtAnimTypeDropdown.ClearOptions();
-        for (AvatarAnimType animeType = AvatarAnimType.Hurt_Up; animeType <= AvatarAnimType.Block; ++animeType)
+        for (AvatarAnimType animeType = AvatarAnimType.Hurt_Up; animeType <= AvatarAnimType.Hurt_Down; ++animeType)
         {
             var option = new Dropdown.OptionData(animeType.ToChinese());
             mBodyHurtAnimTypeDropdown.options.Add(option);
@@ -2098,7 +2098,7 @@ public class PanelEditorMartialSkill : PanelBase
 
         mCastAreaTypeDropdown = mContainer["CastAreaTypeDropdown"].Dropdown;
         mCastAreaTypeDropdown.ClearOptions();
-        for (BattleCastAreaType areaType = BattleCastAreaType.Point; areaType <= BattleCastAreaType.AllGrids; ++areaType)
+        for (BattleCastAreaType areaType = BattleCastAreaType.Point; areaType <= BattleCastAreaType.Sector; ++areaType)
         {
             var option = new UnityEngine.UI.Dropdown.OptionData(areaType.ToChinese());
             mCastAreaTypeDropdown.options.Add(option);
@@ -2107,7 +2107,7 @@ public class PanelEditorMartialSkill : PanelBase
 
         CastTeamFilterDropdown = mContainer["CastTeamFilterDropdown"].Dropdown;
         CastTeamFilterDropdown.ClearOptions();
-        for (BattleTeamFilter filter = BattleTeamFilter.Enemy; filter <= BattleTeamFilter.AllMember; ++filter)
+        for (BattleTeamFilter filter = BattleTeamFilter.Enemy; filter <= BattleTeamFilter.All; ++filter)
         {
             var option = new UnityEngine.UI.Dropdown.OptionData(filter.ToChinese());
             CastTeamFilterDropdown.options.Add(option);
@@ -2125,7 +2125,7 @@ public class PanelEditorMartialSkill : PanelBase
 
         mDamageTypeDropdown = mContainer["DamageTypeDropdown"].Dropdown;
         mDamageTypeDropdown.ClearOptions();
-        for (DamageType type = DamageType.GeShang; type <= DamageType.Bool; ++type)
+        for (DamageType type = DamageType.GeShang; type <= DamageType.ZhuaShang; ++type)
         {
             var option = new UnityEngine.UI.Dropdown.OptionData(type.ToChinese());
             mDamageTypeDropdown.options.Add(option);
@@ -2135,7 +2135,7 @@ public class PanelEditorMartialSkill : PanelBase
             mCurrentMove.DamageType = value;
         });
 
-        for (MartialMoveProperty property = MartialMoveProperty.AtkFactor; property <= MartialMoveProperty.JumpAtkSelf; property++)
+        for (MartialMoveProperty property = MartialMoveProperty.AtkFactor; property <= MartialMoveProperty.ForcePenetration; property++)
         {
             if (property.CheckShowFlag())
             {
@@ -2368,7 +2368,7 @@ public class PanelEditorMartialSkill : PanelBase
         }
 
         int moveMovesPropertyIndex = 0;
-        for (MartialMoveProperty property = MartialMoveProperty.AtkFactor; property <= MartialMoveProperty.JumpAtkSelf; property++)
+        for (MartialMoveProperty property = MartialMoveProperty.AtkFactor; property <= MartialMoveProperty.ForcePenetration; property++)
         {
             if (property.CheckShowFlag())
             {

@@ -579,11 +579,11 @@ public class PanelEditorModifier : PanelBase
             // data saved with both flags set is normalised before the toggles are drawn.
             if (modifierInfo.HasFlag(ModifierFlags.MartialActive))
             {
-                modifierInfo.flags &= ~ModifierFlags.ActiveSkill;
+                modifierInfo.flags &= ~ModifierFlags.Purgeable;
             }
             if (modifierInfo.HasFlag(ModifierFlags.Poison))
             {
-                modifierInfo.flags &= ~ModifierFlags.CastBreaker;
+                modifierInfo.flags &= ~ModifierFlags.IsBuff;
             }
             UpdateFlagList();
             UpdateRefreshTypeList();
@@ -654,17 +654,17 @@ public class PanelEditorModifier : PanelBase
                     modifierInfo.flags &= ~flag;
                 }
                 // Two pairs of flags are mutually exclusive. When either pair is both set,
-                // ActiveSkill or CastBreaker is cleared and the toggles are refreshed to show it.
+                // Purgeable or IsBuff is cleared and the toggles are refreshed to show it.
                 bool check = false;
-                if (modifierInfo.HasFlag(ModifierFlags.ActiveSkill | ModifierFlags.MartialActive))
+                if (modifierInfo.HasFlag(ModifierFlags.Purgeable | ModifierFlags.MartialActive))
                 {
                     check = true;
-                    modifierInfo.flags &= ~ModifierFlags.ActiveSkill;
+                    modifierInfo.flags &= ~ModifierFlags.Purgeable;
                 }
-                if (modifierInfo.HasFlag(ModifierFlags.CastBreaker | ModifierFlags.Poison))
+                if (modifierInfo.HasFlag(ModifierFlags.IsBuff | ModifierFlags.Poison))
                 {
                     check = true;
-                    modifierInfo.flags &= ~ModifierFlags.CastBreaker;
+                    modifierInfo.flags &= ~ModifierFlags.IsBuff;
                 }
                 if (check)
                 {

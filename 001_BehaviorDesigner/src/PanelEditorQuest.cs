@@ -722,8 +722,8 @@ public class PanelEditorQuest : PanelBase
 		BattleResultDropdown.ClearOptions();
 		// Options are added in enum order starting at PlayerWin, and the handler below casts the
 		// index straight to BattleResult. That holds only while PlayerWin is 0 and the values up
-		// to Draw are contiguous.
-		for (BattleResult i = BattleResult.PlayerWin; i <= BattleResult.Draw; ++i)
+		// to Surrender are contiguous.
+		for (BattleResult i = BattleResult.PlayerWin; i <= BattleResult.Surrender; ++i)
 		{
 			BattleResultDropdown.options.Add(new TMP_Dropdown.OptionData(i.ToChinese()));
 		}

@@ -627,9 +627,9 @@ public class PanelEditorRandomQuest : PanelBase
 
         m_MapRegionNameInput.onEndEdit.AddListener(OnMapRegionNameEndEdit);
         m_MapRegionTypeDropdown.ClearOptions();
-        // Rows run from Entity up to, but not including, None. The row index is cast straight back
+        // Rows run from Entity up to, but not including, Count. The row index is cast straight back
         // to RandomQuestMapRegionType and is also used as the tab index in MapRegionInfoRoot.
-        for (RandomQuestMapRegionType mapRegionType = RandomQuestMapRegionType.Entity; mapRegionType < RandomQuestMapRegionType.None; ++mapRegionType)
+        for (RandomQuestMapRegionType mapRegionType = RandomQuestMapRegionType.Entity; mapRegionType < RandomQuestMapRegionType.Count; ++mapRegionType)
         {
             m_MapRegionTypeDropdown.options.Add(new TMP_Dropdown.OptionData(mapRegionType.ToChinese()));
         }

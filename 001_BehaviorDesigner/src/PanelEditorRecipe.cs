@@ -191,7 +191,7 @@ public class PanelEditorRecipe : PanelBase
         mWorkAmountInputField.text = mCurRecipeInfo.WorkToMake.ToString();
         mSkillLevelInputField.text = mCurRecipeInfo.RequiredSkillLevel.ToString();
         mFermentationTimeInput.text = mCurRecipeInfo.FermentationTime.ToString();
-        if (mCurRecipeInfo.RecipeType == (int)RecipeType.Bon_Fermentation)
+        if (mCurRecipeInfo.RecipeType == (int)RecipeType.Wine)
         {
             mContainer["FermentationTimeRoot"].Active = true;
         }
@@ -350,7 +350,7 @@ public class PanelEditorRecipe : PanelBase
         // The index is stored directly as RecipeType, relying on the dropdown order set up in
         // Init.
         mCurRecipeInfo.RecipeType = index;
-        if (mCurRecipeInfo.RecipeType == (int)RecipeType.Bon_Fermentation)
+        if (mCurRecipeInfo.RecipeType == (int)RecipeType.Wine)
         {
             mContainer["FermentationTimeRoot"].Active = true;
         }

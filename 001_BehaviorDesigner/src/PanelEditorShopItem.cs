@@ -358,7 +358,7 @@ public class PanelEditorShopItem : PanelBase
         // panel must copy what it needs when it opens.
         using (ListPool<ItemInfo>.Block(out var itemInfoList))
         {
-            ItemModel.Instance.GetItemInfoListByType(-1, itemInfoList, TabooType.None);
+            ItemModel.Instance.GetItemInfoListByType(-1, itemInfoList);
             UIManager.Instance.OpenUnique(PanelEnum.SelectItemList, itemInfoList, 1, action);
         }
     }

@@ -263,7 +263,7 @@ public class PanelEditorShopItemList : PanelBase {
         container["Amount"].TextMeshProUGUI.SetText("{0}-{1}", shopItem.MinAmount, shopItem.MaxAmount);
         container["Probability"].TextMeshProUGUI.text
             = Singleton<LocalizationManager>.Instance.Format("{0:P}", shopItem.Probability);
-        if (shopItem.Quality == ItemQuality.RANDOM)
+        if (shopItem.Quality == -1)
         {
             container["Quality"].TextMeshProUGUI.text
             = "随机品质";
@@ -335,7 +335,7 @@ public class PanelEditorShopItemList : PanelBase {
                     MaxAmount = 1,
                     Probability = 1f,
                     Season = -1,
-                    Quality = ItemQuality.RANDOM,
+                    Quality = -1,
                 };
                 // New items get the next sort ID, so default order places them last.
                 shopItem.SetSortID( NextSortID++ );

@@ -76,7 +76,7 @@ public class PanelEditorShopPrice : PanelBase
                 {
                     editingMap = new Dictionary<int, float>();
                 }
-                // Writes every subtype in the game data, including LinearArtifact, which the list
+                // Writes every subtype in the game data, including Currency, which the list
                 // hides.
                 foreach (var pair in ItemModel.Instance.mGameData.ItemSubTypeInfoMap)
                 {
@@ -106,8 +106,8 @@ public class PanelEditorShopPrice : PanelBase
         m_ItemList.Clear(true);
         foreach (int ST in ItemModel.Instance.mGameData.SortedItemSubTypes)
         {
-            // LinearArtifact gets no row, so its ratio can only be set through the batch button.
-            if (ST == (int)ItemSubType.LinearArtifact)
+            // Currency gets no row, so its ratio can only be set through the batch button.
+            if (ST == (int)ItemSubType.Currency)
                 continue;
             // Copied so the end-edit handler captures this row's subtype.
             var ST1 = ST;

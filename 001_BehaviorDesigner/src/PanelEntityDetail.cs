@@ -424,7 +424,7 @@ public class PanelEntityDetail : PanelBase
 								var context = SingletonMonoBehaviour<ContextModel>.Instance.GetContext();
 								context.SetObjectArg(ContextArgType.TriggerMapEntity, mEntityData);
 								context.SetIntArg(ContextArgType.TriggerPlayer, SingletonMonoBehaviour<CharacterModel>.Instance.mUserData.LeaderChrID);
-								triggerOk = SingletonMonoBehaviour<TriggerModel>.Instance.CheckCondition(stage.ConditionTrigger, context: context);
+								triggerOk = SingletonMonoBehaviour<TriggerModel>.Instance.CheckCondition(stage.ConditionTrigger, false, context);
 								SingletonMonoBehaviour<ContextModel>.Instance.Recycle(context);
 							}
 
@@ -818,7 +818,7 @@ public class PanelEntityDetail : PanelBase
 				var context = SingletonMonoBehaviour<ContextModel>.Instance.GetContext();
 				context.SetObjectArg(ContextArgType.TriggerMapEntity, mEntityData);
 				context.SetIntArg(ContextArgType.TriggerPlayer, leader.ID);
-				SingletonMonoBehaviour<TriggerModel>.Instance.ExecuteIgnoreEvent(inquiry.TriggerID, context: context);
+				SingletonMonoBehaviour<TriggerModel>.Instance.ExecuteIgnoreEvent(inquiry.TriggerID, true, context);
 				SingletonMonoBehaviour<ContextModel>.Instance.Recycle(context);
 				break;
 			case UIInteractionType.Quest:
@@ -831,7 +831,7 @@ public class PanelEntityDetail : PanelBase
 					var context2 = SingletonMonoBehaviour<ContextModel>.Instance.GetContext();
 					context2.SetObjectArg(ContextArgType.TriggerMapEntity, mEntityData);
 					context2.SetIntArg(ContextArgType.TriggerPlayer, SingletonMonoBehaviour<CharacterModel>.Instance.mUserData.LeaderChrID);
-					SingletonMonoBehaviour<TriggerModel>.Instance.ExecuteIgnoreEvent(stage.TriggerID, context: context2);
+					SingletonMonoBehaviour<TriggerModel>.Instance.ExecuteIgnoreEvent(stage.TriggerID, true, context2);
 					SingletonMonoBehaviour<ContextModel>.Instance.Recycle(context2);
 				}
 				else

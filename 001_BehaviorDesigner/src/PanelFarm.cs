@@ -460,8 +460,8 @@ public class PanelFarm : PanelBase
             CropInfo cropInfo = SingletonMonoBehaviour<FarmModel>.Instance.GetCropInfo(fieldData.Crop.ModID, fieldData.Crop.CropType);
             if (cropInfo != null)
             {
-                container["Warning"].Active = fieldData.Crop.Status == CropState.StopGrowing || fieldData.Crop.LackSeed;
-                container["RipeFlag"].Active = fieldData.Crop.Status == CropState.Riped;
+                container["Warning"].Active = fieldData.Crop.Status == (int)CropState.StopGrowing || fieldData.Crop.LackSeed;
+                container["RipeFlag"].Active = fieldData.Crop.Status == (int)CropState.Riped;
             }
             else
             {
@@ -486,10 +486,10 @@ public class PanelFarm : PanelBase
                     ModID = cropInfo.ModID,
                     CropType = cropInfo.ID,
                     ChrID = -1,
-                    Status = CropState.WaitSeeding,
+                    Status = (int)CropState.WaitSeeding,
                     GrowedTime = 0,
                     WorkProgress = new float[5],
-                    EventType = RandomFarmEvent.None,
+                    EventType = -1,
                     Products = new Dictionary<string, int>(),
                 };
                 
@@ -536,10 +536,10 @@ public class PanelFarm : PanelBase
                             ModID = cropInfo.ModID,
                             CropType = cropInfo.ID,
                             ChrID = -1,
-                            Status = CropState.WaitSeeding,
+                            Status = (int)CropState.WaitSeeding,
                             GrowedTime = 0,
                             WorkProgress = new float[5],
-                            EventType = RandomFarmEvent.None,
+                            EventType = -1,
                             Products = new Dictionary<string, int>(),
                         };
                         

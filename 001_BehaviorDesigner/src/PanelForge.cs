@@ -508,7 +508,7 @@ public class PanelForge : PanelBase
         // consumed after the state is set, and the setup controls stay locked until ResetUI.
         SmithyData.CurrentTemperature = SmithyData.BaseTemperature;
         UpdateTemperature();
-        ItemModel.Instance.SynthetizeItem(SmithyData.RecipeID);
+        ItemModel.Instance.SynthetizeItem(SmithyData.RecipeID, 1);
         ItemModel.Instance.Inventory.ConsumeItemByInfoID(InventoryType.Vault, StopeModel.Instance.mGameData.CoalInfoID, SmithyData.CoalCount, false, MsgShowType.None);
         SetInteractable(false);
     }

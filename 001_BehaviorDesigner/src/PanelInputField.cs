@@ -56,7 +56,7 @@ public class PanelInputField : PanelBase
         Args.ContentType = InputField.ContentType.Standard;
     }
 
-    public static void SetArgs(ulong modId, string inputID, string title, int minValue, int maxValue, System.Action<int> callback)
+    public static void SetArgs(ulong modId, string inputID, string title, int minValue, int maxValue, System.Action<int> callback = null)
     {
         if (Args == null)
         {
@@ -72,7 +72,7 @@ public class PanelInputField : PanelBase
         Args.IntCallback = callback;
     }
     
-    public static void SetArgs(ulong modId, string inputID, string title, float minValue, float maxValue, System.Action<float> callback)
+    public static void SetArgs(ulong modId, string inputID, string title, float minValue, float maxValue, System.Action<float> callback = null)
     {
         if (Args == null)
         {

@@ -288,7 +288,7 @@ public class PanelInventory : PanelBase
         // Pooled list returned when the using block ends.
         using (ListPool<ItemData>.Block(out var itemList))
         {
-            ItemModel.Instance.Inventory[InventoryType.Vault].CopyValidItemsByTypeTo((int)ItemType.SpecialItem, itemList);
+            ItemModel.Instance.Inventory[InventoryType.Vault].CopyValidItemsByTypeTo((int)ItemType.Book, itemList);
         
             foreach (var itemData in itemList)
             {

@@ -91,7 +91,7 @@ public class PanelItemAndRecipeDetail : PanelBase
         tc.transform.SetParent(mContainer["BaseInfo"].transform);
         
         //制作需求时间
-        if (m_CurRecipe.RecipeType == RecipeMaker.RecipeType.WineFermentation)
+        if (m_CurRecipe.RecipeType == (int)RecipeType.Wine)
         {
             // FermentationTime is in minutes; divide by 1440 for days, then by speed. E.g. 2880 at
             // speed 2 gives 1 day.

@@ -25,36 +25,36 @@ public class PanelMainCity : PanelBase
         mBuildingItemListMap = new Dictionary<int, ItemList>();
         mCategoryRootMap = new Dictionary<int, Transform>();
 
-        mBuildingItemListMap[(int)ConstValue.BuildCategory.NewBuilding] = mContainer["MainArea"]["BuildingItemList"].ItemList;
-        mBuildingItemListMap[(int)ConstValue.BuildCategory.NewBuilding].Init();
-        mCategoryRootMap[(int)ConstValue.BuildCategory.NewBuilding] = mContainer["MainArea"].transform;
+        mBuildingItemListMap[(int)BuildingCategory.Sect] = mContainer["MainArea"]["BuildingItemList"].ItemList;
+        mBuildingItemListMap[(int)BuildingCategory.Sect].Init();
+        mCategoryRootMap[(int)BuildingCategory.Sect] = mContainer["MainArea"].transform;
 
-        mBuildingItemListMap[(int)ConstValue.BuildCategory.Producted] = mContainer["ProductionArea"]["BuildingItemList"].ItemList;
-        mBuildingItemListMap[(int)ConstValue.BuildCategory.Producted].Init();
-        mCategoryRootMap[(int)ConstValue.BuildCategory.Producted] = mContainer["ProductionArea"].transform;
+        mBuildingItemListMap[(int)BuildingCategory.Production] = mContainer["ProductionArea"]["BuildingItemList"].ItemList;
+        mBuildingItemListMap[(int)BuildingCategory.Production].Init();
+        mCategoryRootMap[(int)BuildingCategory.Production] = mContainer["ProductionArea"].transform;
 
-        mBuildingItemListMap[(int)ConstValue.BuildCategory.Martial] = mContainer["MartialArea"]["BuildingItemList"].ItemList;
-        mBuildingItemListMap[(int)ConstValue.BuildCategory.Martial].Init();
-        mCategoryRootMap[(int)ConstValue.BuildCategory.Martial] = mContainer["MartialArea"].transform;
+        mBuildingItemListMap[(int)BuildingCategory.Martial] = mContainer["MartialArea"]["BuildingItemList"].ItemList;
+        mBuildingItemListMap[(int)BuildingCategory.Martial].Init();
+        mCategoryRootMap[(int)BuildingCategory.Martial] = mContainer["MartialArea"].transform;
 
-        mBuildingItemListMap[(int)ConstValue.BuildCategory.Other] = mContainer["OtherArea"]["BuildingItemList"].ItemList;
-        mBuildingItemListMap[(int)ConstValue.BuildCategory.Other].Init();
-        mCategoryRootMap[(int)ConstValue.BuildCategory.Other] = mContainer["OtherArea"].transform;
+        mBuildingItemListMap[(int)BuildingCategory.Estate] = mContainer["OtherArea"]["BuildingItemList"].ItemList;
+        mBuildingItemListMap[(int)BuildingCategory.Estate].Init();
+        mCategoryRootMap[(int)BuildingCategory.Estate] = mContainer["OtherArea"].transform;
 
-        mBuildingItemListMap[(int)ConstValue.BuildCategory.LiveIn] = mContainer["LiveArea"]["BuildingItemList"].ItemList;
-        mBuildingItemListMap[(int)ConstValue.BuildCategory.LiveIn].Init();
-        mCategoryRootMap[(int)ConstValue.BuildCategory.LiveIn] = mContainer["LiveArea"].transform;
+        mBuildingItemListMap[(int)BuildingCategory.Living] = mContainer["LiveArea"]["BuildingItemList"].ItemList;
+        mBuildingItemListMap[(int)BuildingCategory.Living].Init();
+        mCategoryRootMap[(int)BuildingCategory.Living] = mContainer["LiveArea"].transform;
 
-        mBuildingItemListMap[(int)ConstValue.BuildCategory.Entertainment] = mContainer["EntertainmentArea"]["BuildingItemList"].ItemList;
-        mBuildingItemListMap[(int)ConstValue.BuildCategory.Entertainment].Init();
-        mCategoryRootMap[(int)ConstValue.BuildCategory.Entertainment] = mContainer["EntertainmentArea"].transform;
+        mBuildingItemListMap[(int)BuildingCategory.Entertainment] = mContainer["EntertainmentArea"]["BuildingItemList"].ItemList;
+        mBuildingItemListMap[(int)BuildingCategory.Entertainment].Init();
+        mCategoryRootMap[(int)BuildingCategory.Entertainment] = mContainer["EntertainmentArea"].transform;
 
         mUIMap = new Dictionary<int, TransformContainer>();
         mBuildingIDMap = new Dictionary<int, List<int>>();
 
         // There is one ID list per category index, from 0 to Entertainment. This assumes the
         // category values are contiguous from 0.
-        for (int i = 0; i < (int)ConstValue.BuildCategory.Entertainment + 1; i++)
+        for (int i = 0; i < (int)BuildingCategory.Entertainment + 1; i++)
         {
             mBuildingIDMap[i] = new List<int>();
         }
@@ -96,7 +96,7 @@ public class PanelMainCity : PanelBase
     {
         mUIMap.Clear();
 
-        for (int i = 0; i < (int)ConstValue.BuildCategory.Entertainment + 1; i++)
+        for (int i = 0; i < (int)BuildingCategory.Entertainment + 1; i++)
         {
             mBuildingIDMap[i].Clear();
         }
@@ -139,14 +139,14 @@ public class PanelMainCity : PanelBase
         {
             BuildingData buildingData = BuildingModel.Instance.GetBuildingDataByID(buildingID);
 
-            if (buildingData.BuildStatus == (int)ConstValue.BuildStatus.IsBuilt)
+            if (buildingData.BuildStatus == (int)CityBuildStatus.Finished)
             {
                 BuildingInfo buildingInfo = BuildingModel.Instance.GetBuildingInfoByID(buildingData.InfoID);
 
                 container["BuildingMask"].Active = false;
 
                 //住宅名字显示
-                if (buildingData.InfoID == (int)ConstValue.BuildingDetailDefine.House)
+                if (buildingData.InfoID == (int)BuildingType.House)
                 {
                     HouseData houseData = HouseModel.Instance.GetHouseByBuildingID(buildingID);
 
@@ -161,7 +161,7 @@ public class PanelMainCity : PanelBase
                         container["extraroot"].Active = false;
                     }
                 }
-                else if (buildingData.InfoID == (int)ConstValue.BuildingDetailDefine.QuietRoom)
+                else if (buildingData.InfoID == (int)BuildingType.QuietRoom)
                 {
                     QuietroomData quietroomData = QuietroomModel.Instance.GetQuietroomData(buildingID);
 
@@ -193,7 +193,7 @@ public class PanelMainCity : PanelBase
                 }
 
                 //作坊显示生产名字
-                if (buildingInfo.ID == (int)ConstValue.BuildingDetailDefine.SchoolStore)
+                if (buildingInfo.ID == (int)BuildingType.SchoolShop)
                 {
                     SchoolShopData shopData = SchoolShopModel.Instance.GetShopData(buildingData.ID);
                     if (shopData.Type >= 0)
@@ -280,7 +280,7 @@ public class PanelMainCity : PanelBase
 
     void CheckBuildingsRoot()
     {
-        for (int i = 0; i < (int)ConstValue.BuildCategory.Entertainment + 1; i++)
+        for (int i = 0; i < (int)BuildingCategory.Entertainment + 1; i++)
         {
             if (mBuildingItemListMap.TryGetValue(i, out var itemList))
             {

@@ -186,7 +186,7 @@ public class PanelMakePoison : PanelBase
 		}
 		using (ListPool<ItemData>.Block(out var result))
 		{
-			SingletonMonoBehaviour<ItemModel>.Instance.Inventory[m_InventoryType].CopyValidItemsByTypeTo(ItemType.Material, result);
+			SingletonMonoBehaviour<ItemModel>.Instance.Inventory[m_InventoryType].CopyValidItemsByTypeTo((int)ItemType.ProduceMaterial, result);
 			// Mirrors each list in a set so an InfoID is added once even when several stacks of it
 			// are in the inventory, keeping the list order.
 			Dictionary<string, HashSet<string>> dictionary = new Dictionary<string, HashSet<string>>();
@@ -453,13 +453,13 @@ public class PanelMakePoison : PanelBase
 				if (EffectRecordList.Count > 0)
 				{
 					flag = true;
-					// Puts EffectDirectly effects first, then orders by EffectID; OnMakePoisonBtn
+					// Puts value (None) effects first, then orders by EffectID; OnMakePoisonBtn
 					// names the new item after the first entry.
 					EffectRecordList.Sort(delegate(EffectRecord record1, EffectRecord record2)
 					{
 						PoisonEffect poisonEffect2 = SingletonMonoBehaviour<PoisonModel>.Instance.GetPoisonEffect(record1.EffectID);
 						PoisonEffect poisonEffect3 = SingletonMonoBehaviour<PoisonModel>.Instance.GetPoisonEffect(record2.EffectID);
-						return (poisonEffect2.Type != poisonEffect3.Type) ? ((poisonEffect2.Type == PoisonEffectType.EffectDirectly) ? (-1) : 1) : record1.EffectID.CompareTo(record2.EffectID);
+						return (poisonEffect2.Type != poisonEffect3.Type) ? ((poisonEffect2.Type == PoisonEffectType.None) ? (-1) : 1) : record1.EffectID.CompareTo(record2.EffectID);
 					});
 					StringBuilder stringBuilder = Util.GetStringBuilder();
 					foreach (EffectRecord effectRecord2 in EffectRecordList)

@@ -933,7 +933,7 @@ public class PanelMapEditor : PanelBase
                 switch (exitInfo.Type)
                 {
                     case ExitType.ShowDependsFlag:
-                    case ExitType.ShowFlagAndDependFlag:
+                    case ExitType.PassDependsFlag:
                     {
                         container["FlagText"].TextMeshProUGUI.text 
                             = Singleton<LocalizationManager>.Instance.Format("<color=#00ff00>{0}</color>", exitInfo.RequiredFlag);

@@ -190,7 +190,7 @@ public class PanelMapOverview : PanelBase
                     // The house icon shows only for a finished building of info ID 8 whose house
                     // belongs to the current leader; any other school building gets the plain
                     // building icon.
-                    if (buildingData.InfoID == 8 && buildingData.BuildStatus == (int)BuildStatusEnum.Finished)
+                    if (buildingData.InfoID == 8 && buildingData.BuildStatus == (int)CityBuildStatus.Finished)
                     {
                         HouseData houseData = SingletonMonoBehaviour<HouseModel>.Instance.GetHouseByBuildingID(buildingData.ID);
                         if (houseData != null)

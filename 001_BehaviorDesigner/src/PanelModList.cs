@@ -153,7 +153,7 @@ public class PanelModList: PanelBase
 		// Paging stays disabled until the reply arrives, which keeps a second query from being
 		// sent while one is in flight.
 		EnablePageButtons(false);
-		ModManager.UpdateUGCMods(QueryID, true, ModSortType.Trend, mCurPage);
+		ModManager.UpdateUGCMods(QueryID, true, ModSortType.Trend, mCurPage, 0);
 	}
 
 	void UpdateModList(int queryID, ResultPage? result)

@@ -118,7 +118,7 @@ public class PanelModShop: PanelBase
 	{
 		// New query ID so replies for the previous showing's filters are dropped.
 		QueryID++;
-		CurTags = Tags.None;
+		CurTags = 0;
 		mCurModID = 0;
         // Cleared without notify so resetting the tags does not start a query for each toggle.
         for (var i = 0; i < TagList.Count; i++)

@@ -135,7 +135,7 @@ public class PanelPenaltyRoom : PanelBase
         container["DetailBtn/Name"].TextMeshProUGUI.text = chr.GetGroupOrName();
 
         // 时长
-        container["bg/extra"].TextMeshProUGUI.SetText(LocalizationManager.Instance.GetText("1516"), penaltyData.Duration / (float)TimeModel.MINUTE_PER_DAY);
+        container["bg/extra"].TextMeshProUGUI.SetText(LocalizationManager.Instance.GetText("1516"), penaltyData.Duration / 1440f);
 
         // 禁止进食
         container["EatToggle"].Toggle.SetIsOnWithoutNotify(penaltyData.ForbidEat);
@@ -200,7 +200,7 @@ public class PanelPenaltyRoom : PanelBase
 
             if (UIChrIDMap.TryGetValue(instanceID, out int chrID) && PenaltyRoomModel.Instance.TryGetPenaltyData(chrID, out var penaltyData))
             {
-                container["bg/extra"].TextMeshProUGUI.SetText(LocalizationManager.Instance.GetText("1516"), penaltyData.Duration / (float)TimeModel.MINUTE_PER_DAY);
+                container["bg/extra"].TextMeshProUGUI.SetText(LocalizationManager.Instance.GetText("1516"), penaltyData.Duration / 1440f);
             }
         }
     }

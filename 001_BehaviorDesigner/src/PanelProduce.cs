@@ -281,8 +281,8 @@ public class PanelProduce : MonoBehaviour
             product.PlanType = (ProducePlanType)value;
             switch (product.PlanType)
             {
-                case ProducePlanType.Normal:
-                case ProducePlanType.Maintain:
+                case ProducePlanType.Once:
+                case ProducePlanType.Remain:
                     {
                         container["InputRoot"].Active = true;
                         // The field is not overwritten while the user is typing in it.

@@ -86,9 +86,8 @@ public class PanelRegionShop : PanelBase
                         goodItemContainer["TypeDetail"].ToolTip.InitFixedPositionPanel(PanelEnum.StopeAreaDetail, info.StopeAreaID, true);
                         goodItemContainer["PedestrianVolume"].TextMeshProUGUI.SetText("-");
                         break;
-                    // Normal has no detail tooltip and shows its foot traffic, while Forest and
-                    // Stope show "-" for it.
-                    case CommonRegionType.Normal:
+                    // The other types have no detail tooltip and show their foot traffic, while
+                    // Forest and Stope show "-" for it.
                     default:
                         goodItemContainer["TypeDetail"].Active = false;
                         goodItemContainer["PedestrianVolume"].TextMeshProUGUI.SetText("{0}", info.PedestrianVolume);

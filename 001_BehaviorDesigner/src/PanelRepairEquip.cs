@@ -75,7 +75,7 @@ public class PanelRepairEquip : PanelBase
                 // Characters away from school are left out in Smithy mode.
                 if (!chr.IsInSchool())
                     continue;
-                if (chr.EquipMap.TryGetValue((int) ItemType.Weapon, out var weaponID))
+                if (chr.EquipMap.TryGetValue((int) EquipmentPosition.Weapon, out var weaponID))
                 {
                     ItemData weaponData = ItemModel.Instance.GetItemDataByID(weaponID);
                     if (weaponData.IsDamaged())
@@ -84,7 +84,7 @@ public class PanelRepairEquip : PanelBase
                     }
                 }
 
-                if (chr.EquipMap.TryGetValue((int) ItemType.Outfit, out var outfitID))
+                if (chr.EquipMap.TryGetValue((int) EquipmentPosition.Special, out var outfitID))
                 {
                     ItemData outfitData = ItemModel.Instance.GetItemDataByID(outfitID);
                     if (outfitData.IsDamaged())
@@ -94,14 +94,14 @@ public class PanelRepairEquip : PanelBase
                 }
             }
 
-            InventoryList vaultInventoryList = ItemModel.Instance.Inventory[InventoryType.Vault].GetInventoryList((int) ItemType.Clothes);
+            InventoryList vaultInventoryList = ItemModel.Instance.Inventory[InventoryType.Vault].GetInventoryList((int) ItemType.Equipment);
             // Vault items worn by no one are scanned as well as equipped gear.
             AddItemToNeedRepairEquipList(vaultInventoryList);
 
             //如果当前界面不在马车，添加背包物品
             if (leader.IsInSchool())
             {
-                InventoryList backpackInventoryList = ItemModel.Instance.Inventory[InventoryType.Backpack].GetInventoryList((int) ItemType.Clothes);
+                InventoryList backpackInventoryList = ItemModel.Instance.Inventory[InventoryType.Backpack].GetInventoryList((int) ItemType.Equipment);
                 AddItemToNeedRepairEquipList(backpackInventoryList);
             }
         }
@@ -110,7 +110,7 @@ public class PanelRepairEquip : PanelBase
             foreach (int chrID in MapModel.Instance.mUserData.DispatchedChrIDList)
             {
                 Character chr = CharacterModel.Instance.GetChrByID(chrID);
-                if (chr.EquipMap.TryGetValue((int) ItemType.Weapon, out var weaponID))
+                if (chr.EquipMap.TryGetValue((int) EquipmentPosition.Weapon, out var weaponID))
                 {
                     ItemData weaponData = ItemModel.Instance.GetItemDataByID(weaponID);
                     if (weaponData.IsDamaged())
@@ -119,7 +119,7 @@ public class PanelRepairEquip : PanelBase
                     }
                 }
 
-                if (chr.EquipMap.TryGetValue((int) ItemType.Outfit, out var outfitID))
+                if (chr.EquipMap.TryGetValue((int) EquipmentPosition.Special, out var outfitID))
                 {
                     ItemData outfitData = ItemModel.Instance.GetItemDataByID(outfitID);
                     if (outfitData.IsDamaged())
@@ -131,7 +131,7 @@ public class PanelRepairEquip : PanelBase
 
             //添加背包物品
             {
-                InventoryList backpackInventoryList = ItemModel.Instance.Inventory[InventoryType.Backpack].GetInventoryList((int) ItemType.Clothes);
+                InventoryList backpackInventoryList = ItemModel.Instance.Inventory[InventoryType.Backpack].GetInventoryList((int) ItemType.Equipment);
                 AddItemToNeedRepairEquipList(backpackInventoryList);
             }
         }
@@ -145,7 +145,7 @@ public class PanelRepairEquip : PanelBase
             var itemData = ItemModel.Instance.GetItemDataByID(itemID);
             // TryGetItemInfo is given a null InfoID when the item ID is unknown, so its false
             // result skips that entry before IsDamaged is reached.
-            if (ItemModel.Instance.TryGetItemInfo(itemData?.InfoID, out var itemInfo) && (itemInfo.IsWeapon() || itemInfo.SubType == (int)ItemSubType.OutfitJewelery) && itemData.IsDamaged())
+            if (ItemModel.Instance.TryGetItemInfo(itemData?.InfoID, out var itemInfo) && (itemInfo.IsWeapon() || itemInfo.SubType == (int)ItemSubType.SpecialEquipment) && itemData.IsDamaged())
             {
                 NeedRepairEquipList.Add(itemData);
             }

@@ -168,14 +168,14 @@ public class PanelSelectEquip : PanelBase
 
         // 装备仓库
         ItemModel.Instance.Inventory[InventoryType.Vault].CopyFilteredItemsByTypeTo(
-            (int)ItemType.EquipAccessory, m_InternalFilterFunc, itemList);
+            (int)ItemType.Equipment, m_InternalFilterFunc, itemList);
 
         var leader = CharacterModel.Instance.GetLeader();
         if (leader.IsInSchool())
         {
             // 装备背包
             ItemModel.Instance.Inventory[InventoryType.Backpack].CopyFilteredItemsByTypeTo(
-                (int)ItemType.EquipAccessory, m_InternalFilterFunc, itemList);
+                (int)ItemType.Equipment, m_InternalFilterFunc, itemList);
         }
 
 

@@ -149,14 +149,14 @@ public class PanelSelectMove : PanelBase
         {
             foreach (var pair in skillInfo.MovesInfoMap)
             {
-                // Passive moves are skipped. Form moves show only for attack skill types.
+                // Passive moves are skipped. Normal moves show only for attack skill types.
                 if (pair.Value.MovesType == MartialMoveType.Passive)
                 {
                     continue;
                 }
 
                 var typeInfo = SingletonMonoBehaviour<MartialSkillModel>.Instance.GetSkillTypeInfo(pair.Value.SkillType);
-                if (pair.Value.MovesType == MartialMoveType.Form && !typeInfo.IsAttackType)
+                if (pair.Value.MovesType == MartialMoveType.Normal && !typeInfo.IsAttackType)
                 {
                     continue;
                 }

@@ -279,7 +279,7 @@ public class PanelSelectWeaponInBattle : PanelBase
         else
         {
             // 穿戴
-            if (Entity.EquipWeaponCommand(InventoryItemSet.Contains(item.ID) ? ItemStorageType.Inventory : ItemStorageType.Vault, item))
+            if (Entity.EquipWeaponCommand(InventoryItemSet.Contains(item.ID) ? ItemStorageType.Vault : ItemStorageType.Backpack, item))
             {
                 UIManager.Instance.Close(this);
             }

@@ -253,7 +253,7 @@ public class PanelTips : PanelBase
         }
         else
         {
-            if (uIBuildingStateItem.TipType == (int)TipEnum.NEW_STUDENT)
+            if (uIBuildingStateItem.TipType == (int)TipType.HasEnrolling)
             {
                 // Opens the first finished building of info ID 7 at toggle index 1, then closes
                 // the character panel so it does not cover it.
@@ -263,7 +263,7 @@ public class PanelTips : PanelBase
 
                 UIManager.Instance.CloseUnique(PanelEnum.CharacterDetailWithList);
             }
-            else if (uIBuildingStateItem.TipType == (int)TipEnum.Travelogue)
+            else if (uIBuildingStateItem.TipType == (int)TipType.TravelingMerchant)
             {
                 ShopModel.Instance.TradeWithTravelingMerchant();
             }

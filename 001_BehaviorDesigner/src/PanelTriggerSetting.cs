@@ -280,7 +280,7 @@ public class PanelTriggerSetting : PanelBase
                     return;
                 }
                 //对应类型当参数可以选择系统当函数，当前参数换了个函数类型，参数List此时就应该初始化
-                if (functionArg.ValueType == FunctionArgValueType.Function && functionArg.FunctionValue != null)
+                if (functionArg.ValueType == (int)FunctionValueType.Function && functionArg.FunctionValue != null)
                 {
                     FunctionConfig config = SingletonMonoBehaviour<FunctionModel>.Instance.GetFunctionConfig(functionArg.FunctionValue.FuncType);
                     if (config == null)
@@ -325,7 +325,7 @@ public class PanelTriggerSetting : PanelBase
         SingletonMonoBehaviour<GlobalManager>.Instance.CopiedFunctionArgType = "SingleCondition";
         FunctionArg functionArg = new FunctionArg()
         {
-            ValueType = FunctionArgValueType.Function,
+            ValueType = (int)FunctionValueType.Function,
             FunctionValue = mCloneComponent.CloneObject(true)
         };
         SingletonMonoBehaviour<GlobalManager>.Instance.CopiedFunctionArg = functionArg;

@@ -354,7 +354,7 @@ public class PlayerInventoryData
         }
     }
 
-    public void ConsumeItemByInfoID(InventoryType inventoryType, string itemInfoID, int amount, bool exceptPoisoned = false, MsgShowType msgType = MsgShowType.None)
+    public void ConsumeItemByInfoID(InventoryType inventoryType, string itemInfoID, int amount = 1, bool exceptPoisoned = false, MsgShowType msgType = MsgShowType.None)
     {
         if (amount <= 0)
             return;

@@ -387,7 +387,7 @@ public class PointStoreModel : ModelBase<PointStoreModel>, IModel
     public PointStoreInfo CreateStoreInfo(string entityInfoID, ulong modID)
     {
         MapEntityInfo mapEntityInfo = SingletonMonoBehaviour<MapEntityModel>.Instance.GetEntityInfo(entityInfoID);
-        if (mapEntityInfo.Type != MapEntityType.Mob)
+        if (mapEntityInfo.Type != MapEntityType.Character)
         {
             SingletonMonoBehaviour<UIManager>.Instance.OpenUnique(PanelEnum.Prompt, new PromptData()
             {
@@ -430,7 +430,7 @@ public class PointStoreModel : ModelBase<PointStoreModel>, IModel
     public PointStoreInfo CopyStoreInfo(string entityInfoID, PointStoreInfo srcInfo, ulong modID)
     {
         MapEntityInfo mapEntityInfo = SingletonMonoBehaviour<MapEntityModel>.Instance.GetEntityInfo(entityInfoID);
-        if (mapEntityInfo.Type != MapEntityType.Mob)
+        if (mapEntityInfo.Type != MapEntityType.Character)
         {
             SingletonMonoBehaviour<UIManager>.Instance.OpenUnique(PanelEnum.Prompt, new PromptData()
             {

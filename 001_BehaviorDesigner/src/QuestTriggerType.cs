@@ -12,4 +12,5 @@ public enum QuestTriggerType
     [Description("位置")]    Region, //区域id
     [Description("地图")]    Map,    //地图区域id
     [Description("战斗")]    Battle, //比武key
+    [Description("时间")]    Time,   //无目标
 }

@@ -27,7 +27,7 @@ public class ResourcesManager : Singleton<ResourcesManager>
 
     /// <summary>
     /// The asset stored under this file name, or null. The extension picks the asset kind when T
-    /// leaves it open; the lookup uses the name without it.
+    /// leaves it open.
     /// </summary>
     public T GetPrefab<T>(string name) where T : Object
     {
@@ -35,12 +35,11 @@ public class ResourcesManager : Singleton<ResourcesManager>
         {
             return null;
         }
-        string path = StripExtension(name);
         if (typeof(T) == typeof(Object))
         {
-            return LoadByExtension(name, path) as T;
+            return LoadByExtension(name) as T;
         }
-        return Resources.Load<T>(path);
+        return Resources.Load<T>(name);
     }
 
     /// <summary>
@@ -91,32 +90,25 @@ public class ResourcesManager : Singleton<ResourcesManager>
         }
     }
 
-    private static string StripExtension(string name)
-    {
-        int dot = name.LastIndexOf('.');
-        int slash = name.LastIndexOf('/');
-        return dot > slash ? name.Substring(0, dot) : name;
-    }
-
-    private static Object LoadByExtension(string name, string path)
+    private static Object LoadByExtension(string name)
     {
         string extension = Path.GetExtension(name).ToLowerInvariant();
         switch (extension)
         {
             case ".prefab":
-                return Resources.Load<GameObject>(path);
+                return Resources.Load<GameObject>(name);
             case ".mat":
-                return Resources.Load<Material>(path);
+                return Resources.Load<Material>(name);
             case ".png":
             case ".jpg":
             case ".jpeg":
-                return Resources.Load<Sprite>(path);
+                return Resources.Load<Sprite>(name);
             case ".wav":
             case ".ogg":
             case ".mp3":
-                return Resources.Load<AudioClip>(path);
+                return Resources.Load<AudioClip>(name);
             default:
-                return Resources.Load<Object>(path);
+                return Resources.Load<Object>(name);
         }
     }
 }

@@ -1,13 +1,18 @@
 using UnityEngine;
 
 /// <summary>
-/// Shows one direct child at a time; the others are hidden. Switching to a name or index that
-/// matches no child, or to no name, hides them all.
+/// Shows one direct child at a time; the others are hidden. The first child is the default tab,
+/// shown when no name is given. A name or index that matches no child hides them all.
 /// </summary>
 public class TabGroup : MonoBehaviour
 {
     public void Switch(string tabName = null)
     {
+        if (string.IsNullOrEmpty(tabName))
+        {
+            Switch(0);
+            return;
+        }
         for (int i = 0; i < transform.childCount; i++)
         {
             Transform child = transform.GetChild(i);

@@ -653,7 +653,7 @@ public class TechnologyModel : ModelBase<TechnologyModel>, IModel
 	public TechResearchInfo LoadResearchInfoByID(string ID)
 	{
 		string path = "Tech/Research/" + ID + "/" + ID;
-		TechResearchInfo researchInfo = DataManager.Instance.Load<TechResearchInfo>(path);
+		TechResearchInfo researchInfo = DataManager.Instance.Load<TechResearchInfo>(path, DataType.Game);
 		if (researchInfo != null)
 		{
 			mResearchInfoMap[ID] = researchInfo;
@@ -669,7 +669,7 @@ public class TechnologyModel : ModelBase<TechnologyModel>, IModel
 	public void LoadAllInfoFromApplicationPath()
 	{
 		BuildPackData<TechResearchInfo> gameData
-			= DataManager.Instance.Load<BuildPackData<TechResearchInfo>>("Tech/Research/ResearchInfo");
+			= DataManager.Instance.Load<BuildPackData<TechResearchInfo>>("Tech/Research/ResearchInfo", DataType.Game);
 		if (gameData == null)
 		{
 			Debug.LogError(mName + "读取游戏数据失败。");
@@ -1047,7 +1047,7 @@ public class TechnologyModel : ModelBase<TechnologyModel>, IModel
 
 		if (researchInfo.ID.Equals("research_upgrade1"))
 		{
-			GuideModel.Instance.TryGuide((int)GuideMask.MaskType.TheoryFinish);
+			GuideModel.Instance.TryGuide((int)GuideType.TheoryFinish);
 		}
 
 		// Only finishes shown to the player record a message and release all assigned research

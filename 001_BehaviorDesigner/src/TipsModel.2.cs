@@ -375,7 +375,7 @@ public class TipsModel : ModelBase<TipsModel>, IModel
             var building = itemkv.Value;
             // Buildings under construction are checked for assigned characters; finished ones are
             // checked as shops and then as theatres.
-            if (building.BuildStatus == BuildingDataStatus.IsBuilding)
+            if (building.BuildStatus == (int)CityBuildStatus.Building)
             {
                 if (building.ChrList.Count == 0)
                 {
@@ -393,7 +393,7 @@ public class TipsModel : ModelBase<TipsModel>, IModel
                 {
                     // Only shop types ordered at or after WineSale count toward the empty-shop
                     // tip.
-                    if (shopData.Type >= ShopTypes.WineSale && (shopData.GoodsList == null || shopData.GoodsList.Count == 0))
+                    if (shopData.Type >= (int)SchoolShopType.WineSale && (shopData.GoodsList == null || shopData.GoodsList.Count == 0))
                     {
                         //提示商店没有商品 建筑ID = building.ID
                         SetSubItem(noProduceShopCount, TipsModel.NoProduceShop, building.ID, null);

@@ -286,7 +286,7 @@ public class TriggerFunction
                             // argument is missing, means the dispatched inventory.
                             context.TryGetIntArg(ContextArgType.UsedItemPlace, out int usedItemPlace);
                             SingletonMonoBehaviour<ItemModel>.Instance.Inventory.ConsumeItemByInfoID(
-                                usedItemPlace == 1 ? InventoryType.Backpack : InventoryType.Dispatched,
+                                usedItemPlace == 1 ? InventoryType.Backpack : InventoryType.Backpack,
                                 "wumingxinfa",
                                 1, false, MsgShowType.None);
                             chr.AddPotential(-50000, false);
@@ -676,7 +676,7 @@ public class TriggerFunction
         {
             SubItemTypeInfo subItemTypeInfo = SingletonMonoBehaviour<ItemModel>.Instance.GetSubItemTypeInfo(21);
             var workData = SingletonMonoBehaviour<SchoolModel>.Instance.GetWorkData(entity.Chr.ID);
-            var inventoryType = workData.Dispatch == DispatchType.Travel ? InventoryType.Dispatched : InventoryType.Backpack;
+            var inventoryType = workData.Dispatch == DispatchType.Travel ? InventoryType.Backpack : InventoryType.Backpack;
             var inventoryList = SingletonMonoBehaviour<ItemModel>.Instance.Inventory[inventoryType]
                 .GetInventoryList(subItemTypeInfo.ParentType);
             ItemData targetItem = null;

@@ -722,7 +722,7 @@ public class WudaoModel : ModelBase<WudaoModel>, IModel
                 foreach(var id in pair.Value.EntityIDList)
                 {
                     var data=MapEntityModel.Instance.GetEntityData(id);
-                    if(data!=null&&data.GetEntityType()!=MapEntityType.Player)
+                    if(data!=null&&!(data is CharacterEntity chrEntity&&chrEntity.GetTarget<Character>()?.IsJoinedSchool()==true))
                     {
                         MapEntityModel.Instance.AddToDestructionList(id,false);
                     }

@@ -256,6 +256,8 @@ namespace LitJson
 
         static JsonData Parse(string json, out bool empty)
         {
+            if (json.Length > 0 && json[0] == '\uFEFF')
+                json = json.Substring(1);
             try
             {
                 var reader = new PackageReader(json);

@@ -452,12 +452,12 @@ namespace MGame
             // The callback is cleared before isOn is set, so loading the state does not write
             // InitStatus back.
             mContainer[UIElement.InitStatusToggle].SetToggleOnValueChanged(null);
-            // Only Completed shows as on. Any other status shows as off, and it becomes Default if
+            // Only Completed shows as on. Any other status shows as off, and it becomes Locked if
             // the toggle is changed.
             mContainer[UIElement.InitStatusToggle].Toggle.isOn = curResearch.InitStatus == ResearchStatus.Completed;
             mContainer[UIElement.InitStatusToggle].SetToggleOnValueChanged((isOn) =>
             {
-                curResearch.InitStatus = isOn ? ResearchStatus.Completed : ResearchStatus.Default;
+                curResearch.InitStatus = isOn ? ResearchStatus.Completed : ResearchStatus.Locked;
             });
 
             //刷新道具列表

@@ -16,18 +16,7 @@ namespace UnityEngine
             if (name == null) return null;
             lock (s_Shaders) { if (!s_Shaders.TryGetValue(name, out var s) || !s) s_Shaders[name] = s = new Shader { name = name }; return s; }
         }
-        public static int PropertyToID(string name) { lock (s_Ids) { if (!s_Ids.TryGetValue(name, out int id)) s_Ids[name] = id = s_Ids.Count + 1; return id; } }
         internal static string NameOf(int id) { lock (s_Ids) foreach (var kv in s_Ids) if (kv.Value == id) return kv.Key; return "#" + id; }
-        public bool isSupported => true;
-        public int renderQueue => 2000;
-        public int maximumLOD { get; set; }
-        public static void EnableKeyword(string keyword) { }
-        public static void DisableKeyword(string keyword) { }
-        public static void SetGlobalFloat(string name, float value) { }
-        public static void SetGlobalColor(string name, Color value) { }
-        public static void SetGlobalTexture(string name, Texture value) { }
-        public static void SetGlobalVector(string name, Vector4 value) { }
-        public static void SetGlobalInt(string name, int value) { }
     }
 
     public class Material : Object, IClonedAsset
@@ -36,15 +25,11 @@ namespace UnityEngine
         private HashSet<string> m_Keywords = new HashSet<string>();
         public Shader shader { get; set; }
         public int renderQueue { get; set; } = -1;
-        public int passCount => 1;
         public Material(Shader shader) { this.shader = shader; name = shader != null ? shader.name : ""; }
         public Material(Material source) { shader = source.shader; name = source.name; m_Props = new Dictionary<string, object>(source.m_Props); m_Keywords = new HashSet<string>(source.m_Keywords); renderQueue = source.renderQueue; }
         void IClonedAsset.OnCloned() { m_Props = new Dictionary<string, object>(m_Props); m_Keywords = new HashSet<string>(m_Keywords); }
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
         public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
-        public Vector2 mainTextureOffset { get => GetTextureOffset("_MainTex"); set => SetTextureOffset("_MainTex", value); }
-        public Vector2 mainTextureScale { get => GetTextureScale("_MainTex"); set => SetTextureScale("_MainTex", value); }
-        public string[] shaderKeywords { get { var a = new string[m_Keywords.Count]; m_Keywords.CopyTo(a); return a; } set { m_Keywords = new HashSet<string>(value ?? new string[0]); } }
         private T Get<T>(string n, T d) => m_Props.TryGetValue(n, out var v) && v is T t ? t : d;
         public bool HasProperty(string name) => m_Props.ContainsKey(name) || name == "_Color" || name == "_MainTex";
         public bool HasProperty(int nameID) => HasProperty(Shader.NameOf(nameID));
@@ -61,24 +46,13 @@ namespace UnityEngine
         public Color GetColor(string name) => Get(name, Color.white);
         public Color GetColor(int nameID) => GetColor(Shader.NameOf(nameID));
         public void SetVector(string name, Vector4 value) => m_Props[name] = value;
-        public void SetVector(int nameID, Vector4 value) => SetVector(Shader.NameOf(nameID), value);
         public Vector4 GetVector(string name) => Get(name, Vector4.zero);
-        public Vector4 GetVector(int nameID) => GetVector(Shader.NameOf(nameID));
         public void SetTexture(string name, Texture value) => m_Props[name] = value;
-        public void SetTexture(int nameID, Texture value) => SetTexture(Shader.NameOf(nameID), value);
         public Texture GetTexture(string name) => Get<Texture>(name, null);
-        public Texture GetTexture(int nameID) => GetTexture(Shader.NameOf(nameID));
         public void SetTextureOffset(string name, Vector2 value) => m_Props[name + "_ST_offset"] = value;
         public Vector2 GetTextureOffset(string name) => Get(name + "_ST_offset", Vector2.zero);
         public void SetTextureScale(string name, Vector2 value) => m_Props[name + "_ST_scale"] = value;
         public Vector2 GetTextureScale(string name) => Get(name + "_ST_scale", Vector2.one);
-        public void SetFloatArray(string name, float[] values) => m_Props[name] = values;
-        public void SetMatrix(string name, Matrix4x4 value) => m_Props[name] = value;
-        public void EnableKeyword(string keyword) => m_Keywords.Add(keyword);
-        public void DisableKeyword(string keyword) => m_Keywords.Remove(keyword);
-        public bool IsKeywordEnabled(string keyword) => m_Keywords.Contains(keyword);
-        public void CopyPropertiesFromMaterial(Material mat) { m_Props = new Dictionary<string, object>(mat.m_Props); m_Keywords = new HashSet<string>(mat.m_Keywords); }
-        public bool SetPass(int pass) => true;
     }
 
     public class TextAsset : Object
@@ -96,7 +70,6 @@ namespace UnityEngine
             }
         }
         public byte[] bytes => (byte[])m_Bytes.Clone();
-        public long dataSize => m_Bytes.Length;
         public override string ToString() => text;
     }
 
@@ -107,24 +80,10 @@ namespace UnityEngine
         public Font() { }
         public Font(string name) { this.name = name; }
         public Material material { get; set; }
-        public string[] fontNames { get; set; } = new string[0];
         public bool dynamic => true;
-        public int ascent => 16;
         public int fontSize => 16;
-        public int lineHeight => 20;
         public CharacterInfo[] characterInfo { get; set; } = new CharacterInfo[0];
-        public static event Action<Font> textureRebuilt;
-        public bool HasCharacter(char c) => true;
-        public void RequestCharactersInTexture(string characters) { }
-        public void RequestCharactersInTexture(string characters, int size) { }
-        public void RequestCharactersInTexture(string characters, int size, FontStyle style) { }
-        public bool GetCharacterInfo(char ch, out CharacterInfo info) { info = new CharacterInfo { index = ch, advance = 16, glyphWidth = 16, glyphHeight = 16, size = 16 }; return true; }
         public bool GetCharacterInfo(char ch, out CharacterInfo info, int size) { info = new CharacterInfo { index = ch, advance = size, glyphWidth = size, glyphHeight = size, size = size }; return true; }
-        public bool GetCharacterInfo(char ch, out CharacterInfo info, int size, FontStyle style) => GetCharacterInfo(ch, out info, size);
-        public static Font CreateDynamicFontFromOSFont(string fontname, int size) => new Font(fontname);
-        public static Font CreateDynamicFontFromOSFont(string[] fontnames, int size) => new Font(fontnames != null && fontnames.Length > 0 ? fontnames[0] : "");
-        public static string[] GetOSInstalledFontNames() => new[] { "Arial" };
-        public static string[] GetPathsToOSFonts() => new string[0];
     }
 
     public enum AudioDataLoadState { Unloaded, Loading, Loaded, Failed }
@@ -140,14 +99,6 @@ namespace UnityEngine
         public int samples { get; private set; }
         public int channels { get; private set; } = 1;
         public int frequency { get; private set; } = 44100;
-        public bool isReadyToPlay => true;
-        public AudioClipLoadType loadType => AudioClipLoadType.DecompressOnLoad;
-        public bool preloadAudioData => true;
-        public bool loadInBackground => false;
-        public bool ambisonic => false;
-        public AudioDataLoadState loadState => AudioDataLoadState.Loaded;
-        public bool LoadAudioData() => true;
-        public bool UnloadAudioData() => true;
         public bool GetData(float[] data, int offsetSamples) { if (m_Data == null) return false; Array.Copy(m_Data, Math.Min(offsetSamples * channels, m_Data.Length), data, 0, Math.Min(data.Length, Math.Max(0, m_Data.Length - offsetSamples * channels))); return true; }
         public bool SetData(float[] data, int offsetSamples) { m_Data ??= new float[samples * channels]; Array.Copy(data, 0, m_Data, Math.Min(offsetSamples * channels, m_Data.Length), Math.Min(data.Length, Math.Max(0, m_Data.Length - offsetSamples * channels))); return true; }
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) => new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency };
@@ -176,13 +127,7 @@ namespace UnityEngine
         public Keyframe[] keys { get => m_Keys.ToArray(); set { m_Keys = new List<Keyframe>(value ?? new Keyframe[0]); Sort(); } }
         public int length => m_Keys.Count;
         public Keyframe this[int index] => m_Keys[index];
-        public WrapMode preWrapMode { get; set; }
-        public WrapMode postWrapMode { get; set; }
-        public int AddKey(float time, float value) => AddKey(new Keyframe(time, value));
         public int AddKey(Keyframe key) { m_Keys.Add(key); Sort(); return m_Keys.IndexOf(key); }
-        public int MoveKey(int index, Keyframe key) { m_Keys[index] = key; Sort(); return m_Keys.IndexOf(key); }
-        public void RemoveKey(int index) => m_Keys.RemoveAt(index);
-        public void SmoothTangents(int index, float weight) { }
         public float Evaluate(float time)
         {
             if (m_Keys.Count == 0) return 0f;
@@ -207,19 +152,13 @@ namespace UnityEngine
             float tan = timeEnd == timeStart ? 0f : (valueEnd - valueStart) / (timeEnd - timeStart);
             return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, tan), new Keyframe(timeEnd, valueEnd, tan, 0f));
         }
-        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd) => new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, 0f), new Keyframe(timeEnd, valueEnd, 0f, 0f));
     }
 
     [Serializable]
     public sealed class AnimationEvent
     {
-        public string stringParameter = "";
-        public float floatParameter;
-        public int intParameter;
-        public Object objectReferenceParameter;
         public string functionName = "";
         public float time;
-        public SendMessageOptions messageOptions;
         public AnimationEvent() { }
     }
 
@@ -229,22 +168,13 @@ namespace UnityEngine
         private readonly Dictionary<string, AnimationCurve> m_Curves = new Dictionary<string, AnimationCurve>();
         public AnimationClip() { }
         public float length { get { float l = 0f; foreach (var c in m_Curves.Values) if (c.length > 0) l = Mathf.Max(l, c[c.length - 1].time); foreach (var e in m_Events) l = Mathf.Max(l, e.time); return l; } }
-        public float frameRate { get; set; } = 60f;
         public WrapMode wrapMode { get; set; }
         public bool legacy { get; set; }
         public bool empty => m_Curves.Count == 0;
-        public Bounds localBounds { get; set; }
         public AnimationEvent[] events { get => m_Events.ToArray(); set { m_Events.Clear(); if (value != null) m_Events.AddRange(value); } }
-        public void AddEvent(AnimationEvent evt) { if (evt != null) m_Events.Add(evt); }
-        public void SetCurve(string relativePath, Type type, string propertyName, AnimationCurve curve) { string k = relativePath + "|" + type?.Name + "|" + propertyName; if (curve == null) m_Curves.Remove(k); else m_Curves[k] = curve; }
-        public void ClearCurves() => m_Curves.Clear();
-        public void EnsureQuaternionContinuity() { }
-        public void SampleAnimation(GameObject go, float time) { }
     }
     public class Motion : Object
     {
-        public bool isLooping => false;
-        public float averageDuration => 0f;
     }
 
     public sealed class Mesh : Object
@@ -256,17 +186,7 @@ namespace UnityEngine
         public Color[] colors { get; set; } = new Color[0];
         public Color32[] colors32 { get; set; } = new Color32[0];
         public int[] triangles { get; set; } = new int[0];
-        public int vertexCount => vertices.Length;
         public Bounds bounds { get; set; }
         public void Clear() { vertices = new Vector3[0]; normals = new Vector3[0]; uv = new Vector2[0]; colors = new Color[0]; colors32 = new Color32[0]; triangles = new int[0]; }
-        public void SetVertices(List<Vector3> inVertices) => vertices = inVertices.ToArray();
-        public void SetTriangles(List<int> tris, int submesh) => triangles = tris.ToArray();
-        public void SetTriangles(int[] tris, int submesh) => triangles = (int[])tris.Clone();
-        public void SetUVs(int channel, List<Vector2> uvs) { if (channel == 0) uv = uvs.ToArray(); }
-        public void SetColors(List<Color> inColors) => colors = inColors.ToArray();
-        public void SetColors(List<Color32> inColors) => colors32 = inColors.ToArray();
-        public void RecalculateBounds() { if (vertices.Length == 0) { bounds = default; return; } var b = new Bounds(vertices[0], Vector3.zero); foreach (var v in vertices) b.Encapsulate(v); bounds = b; }
-        public void RecalculateNormals() { }
-        public void MarkDynamic() { }
     }
 }

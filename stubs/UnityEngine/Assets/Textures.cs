@@ -26,17 +26,7 @@ namespace UnityEngine
         internal int m_Width, m_Height;
         public virtual int width { get => m_Width; set => m_Width = value; }
         public virtual int height { get => m_Height; set => m_Height = value; }
-        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
         public TextureWrapMode wrapMode { get; set; } = TextureWrapMode.Repeat;
-        public TextureWrapMode wrapModeU { get => wrapMode; set => wrapMode = value; }
-        public TextureWrapMode wrapModeV { get => wrapMode; set => wrapMode = value; }
-        public int anisoLevel { get; set; } = 1;
-        public float mipMapBias { get; set; }
-        public int mipmapCount => 1;
-        public bool isReadable => true;
-        public Vector2 texelSize => new Vector2(m_Width == 0 ? 0 : 1f / m_Width, m_Height == 0 ? 0 : 1f / m_Height);
-        public IntPtr GetNativeTexturePtr() => IntPtr.Zero;
-        public static int masterTextureLimit { get; set; }
     }
 
     public sealed class Texture2D : Texture, IClonedAsset
@@ -44,10 +34,7 @@ namespace UnityEngine
         private Color32[] m_Pixels;
         private byte[] m_LoadedBytes;
         public TextureFormat format { get; private set; } = TextureFormat.RGBA32;
-        public bool alphaIsTransparency { get; set; }
         public static Texture2D whiteTexture => new Texture2D(4, 4) { name = "white" };
-        public static Texture2D blackTexture { get { var t = new Texture2D(4, 4) { name = "black" }; t.Fill(new Color32(0, 0, 0, 255)); return t; } }
-        public static Texture2D grayTexture { get { var t = new Texture2D(4, 4) { name = "gray" }; t.Fill(new Color32(128, 128, 128, 255)); return t; } }
 
         public Texture2D(int width, int height) { m_Width = width; m_Height = height; }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : this(width, height) { format = textureFormat; }
@@ -68,33 +55,24 @@ namespace UnityEngine
         private void Changed() { m_LoadedBytes = null; }
 
         public Color GetPixel(int x, int y) { if (m_Width == 0 || m_Height == 0) return Color.clear; x = Mathf.Clamp(x, 0, m_Width - 1); y = Mathf.Clamp(y, 0, m_Height - 1); return Pixels[y * m_Width + x]; }
-        public Color GetPixelBilinear(float u, float v) => GetPixel(Mathf.FloorToInt(u * m_Width), Mathf.FloorToInt(v * m_Height));
         public void SetPixel(int x, int y, Color color) { if (x < 0 || y < 0 || x >= m_Width || y >= m_Height) return; Pixels[y * m_Width + x] = color; Changed(); }
-        public Color[] GetPixels() { var p = Pixels; var r = new Color[p.Length]; for (int i = 0; i < p.Length; i++) r[i] = p[i]; return r; }
-        public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
-        {
-            var r = new Color[blockWidth * blockHeight];
-            for (int j = 0; j < blockHeight; j++) for (int i = 0; i < blockWidth; i++) r[j * blockWidth + i] = GetPixel(x + i, y + j);
-            return r;
-        }
-        public Color32[] GetPixels32() => (Color32[])Pixels.Clone();
         public void SetPixels(Color[] colors) { var p = Pixels; for (int i = 0; i < p.Length && i < colors.Length; i++) p[i] = colors[i]; Changed(); }
         public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
         {
             for (int j = 0; j < blockHeight; j++) for (int i = 0; i < blockWidth; i++) if (j * blockWidth + i < colors.Length) SetPixel(x + i, y + j, colors[j * blockWidth + i]);
         }
-        public void SetPixels32(Color32[] colors) { var p = Pixels; for (int i = 0; i < p.Length && i < colors.Length; i++) p[i] = colors[i]; Changed(); }
         public void Apply() { }
         public void Apply(bool updateMipmaps) { }
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
         public bool Resize(int width, int height) { m_Width = width; m_Height = height; m_Pixels = null; Changed(); return true; }
-        public bool Reinitialize(int width, int height) => Resize(width, height);
-        public bool Reinitialize(int width, int height, TextureFormat format, bool hasMipMap) { this.format = format; return Resize(width, height); }
         public void ReadPixels(Rect source, int destX, int destY) { Changed(); }
         public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps) { Changed(); }
         public byte[] GetRawTextureData() { var p = Pixels; var b = new byte[p.Length * 4]; for (int i = 0; i < p.Length; i++) { b[i * 4] = p[i].r; b[i * 4 + 1] = p[i].g; b[i * 4 + 2] = p[i].b; b[i * 4 + 3] = p[i].a; } return b; }
+        public Unity.Collections.NativeArray<T> GetRawTextureData<T>() where T : struct
+            => new Unity.Collections.NativeArray<T>(System.Runtime.InteropServices.MemoryMarshal.Cast<byte, T>(GetRawTextureData()).ToArray());
+        public void LoadRawTextureData<T>(Unity.Collections.NativeArray<T> data) where T : struct
+            => LoadRawTextureData(System.Runtime.InteropServices.MemoryMarshal.AsBytes(new ReadOnlySpan<T>(data.ToArray())).ToArray());
         public void LoadRawTextureData(byte[] data) { var p = Pixels; for (int i = 0; i < p.Length && i * 4 + 3 < data.Length; i++) p[i] = new Color32(data[i * 4], data[i * 4 + 1], data[i * 4 + 2], data[i * 4 + 3]); Changed(); }
-        public void Compress(bool highQuality) { }
 
         // ImageConversion (extension methods in Unity; instance methods here, called the same way)
         public bool LoadImage(byte[] data) => LoadImage(data, false);
@@ -107,8 +85,6 @@ namespace UnityEngine
         }
         public byte[] EncodeToPNG() => m_LoadedBytes != null && IsPng(m_LoadedBytes) ? (byte[])m_LoadedBytes.Clone() : Png.Encode(m_Width, m_Height, Pixels);
         public byte[] EncodeToJPG() => EncodeToPNG();
-        public byte[] EncodeToJPG(int quality) => EncodeToPNG();
-        public byte[] EncodeToTGA() => EncodeToPNG();
 
         private static bool IsPng(byte[] d) => d != null && d.Length > 24 && d[0] == 0x89 && d[1] == 0x50 && d[2] == 0x4E && d[3] == 0x47;
         internal static bool ImageSize(byte[] d, out int w, out int h)
@@ -189,7 +165,6 @@ namespace UnityEngine
         public static bool LoadImage(Texture2D tex, byte[] data) => tex.LoadImage(data);
         public static bool LoadImage(Texture2D tex, byte[] data, bool markNonReadable) => tex.LoadImage(data, markNonReadable);
         public static byte[] EncodeToPNG(Texture2D tex) => tex.EncodeToPNG();
-        public static byte[] EncodeToJPG(Texture2D tex) => tex.EncodeToJPG();
     }
 
     public class RenderTexture : Texture
@@ -197,11 +172,6 @@ namespace UnityEngine
         public static RenderTexture active { get; set; }
         public int depth { get; set; }
         public RenderTextureFormat format { get; set; }
-        public bool useMipMap { get; set; }
-        public bool autoGenerateMips { get; set; }
-        public int antiAliasing { get; set; } = 1;
-        public bool enableRandomWrite { get; set; }
-        public bool IsCreated() => m_Created;
         private bool m_Created;
         public RenderTexture(int width, int height, int depth) { m_Width = width; m_Height = height; this.depth = depth; }
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format) : this(width, height, depth) { this.format = format; }
@@ -209,12 +179,6 @@ namespace UnityEngine
         public RenderTexture(RenderTexture textureToCopy) : this(textureToCopy.width, textureToCopy.height, textureToCopy.depth) { format = textureToCopy.format; }
         public bool Create() { m_Created = true; return true; }
         public void Release() { m_Created = false; }
-        public void DiscardContents() { }
-        public void MarkRestoreExpected() { }
-        public static RenderTexture GetTemporary(int width, int height) => new RenderTexture(width, height, 0);
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer) => new RenderTexture(width, height, depthBuffer);
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format) => new RenderTexture(width, height, depthBuffer, format);
-        public static void ReleaseTemporary(RenderTexture temp) { }
     }
 
     public sealed class Sprite : Object
@@ -236,18 +200,9 @@ namespace UnityEngine
             return new Sprite { m_Texture = texture, m_Rect = rect, m_Pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), m_PixelsPerUnit = pixelsPerUnit, m_Border = border, name = texture.name };
         }
         public Texture2D texture => m_Texture;
-        public Texture2D associatedAlphaSplitTexture => null;
         public Rect rect => m_Rect;
-        public Rect textureRect => m_Rect;
-        public Vector2 textureRectOffset => Vector2.zero;
         public Vector2 pivot => m_Pivot;
         public float pixelsPerUnit => m_PixelsPerUnit;
         public Vector4 border => m_Border;
-        public bool packed => false;
-        public SpritePackingMode packingMode => SpritePackingMode.Rectangle;
-        public Bounds bounds => new Bounds(new Vector3((m_Rect.width / 2f - m_Pivot.x) / m_PixelsPerUnit, (m_Rect.height / 2f - m_Pivot.y) / m_PixelsPerUnit, 0f), new Vector3(m_Rect.width / m_PixelsPerUnit, m_Rect.height / m_PixelsPerUnit, 0.2f));
-        public Vector2[] vertices => new[] { new Vector2(0, 0), new Vector2(0, m_Rect.height), new Vector2(m_Rect.width, m_Rect.height), new Vector2(m_Rect.width, 0) };
-        public Vector2[] uv => new[] { new Vector2(0, 0), new Vector2(0, 1), new Vector2(1, 1), new Vector2(1, 0) };
-        public ushort[] triangles => new ushort[] { 0, 1, 2, 2, 3, 0 };
     }
 }

@@ -33,7 +33,6 @@ namespace UnityEngine
         public static event Action unloading;
         public static event Action<bool> focusChanged;
         public static event Action lowMemory;
-        [Obsolete] public static void RegisterLogCallback(LogCallback handler) { logMessageReceived += handler; }
 
         internal static void ResetState()
         {
@@ -58,40 +57,18 @@ namespace UnityEngine
         public static string streamingAssetsPath => P(Path.Combine(Engine.DataFolder, "Data", "StreamingAssets"));
         public static string persistentDataPath => P(Path.Combine(Engine.DataFolder, "Persistent"));
         public static string temporaryCachePath => P(Path.Combine(Engine.DataFolder, "Temp"));
-        public static string consoleLogPath => P(Path.Combine(Engine.DataFolder, "Player.log"));
-        public static string absoluteURL => "";
         public static RuntimePlatform platform => RuntimePlatform.WindowsPlayer;
         public static bool isEditor => false;
         public static bool isPlaying => true;
         public static bool isFocused => true;
-        public static bool isBatchMode => true;
-        public static bool isMobilePlatform => false;
-        public static bool isConsolePlatform => false;
-        public static bool genuine => true;
-        public static bool genuineCheckAvailable => false;
         public static string version => "1.0.0";
-        public static string unityVersion => "2020.3.0f1";
-        public static string productName => "Game";
-        public static string companyName => "DefaultCompany";
-        public static string identifier => "com.DefaultCompany.Game";
-        public static string buildGUID => "00000000000000000000000000000000";
-        public static string cloudProjectId => "";
-        public static ApplicationInstallMode installMode => ApplicationInstallMode.Unknown;
-        public static SystemLanguage systemLanguage => SystemLanguage.ChineseSimplified;
-        public static NetworkReachability internetReachability => NetworkReachability.NotReachable;
         public static int targetFrameRate { get; set; } = -1;
         public static bool runInBackground { get; set; }
         public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.Normal;
-        public static bool isLoadingLevel => false;
-        public static StackTraceLogType GetStackTraceLogType(LogType logType) => StackTraceLogType.ScriptOnly;
-        public static void SetStackTraceLogType(LogType logType, StackTraceLogType stackTraceType) { }
 
         public static void Quit() => Engine.RequestQuit(0);
         public static void Quit(int exitCode) => Engine.RequestQuit(exitCode);
         public static void OpenURL(string url) { Debug.Log("Application.OpenURL: " + url); }
-        public static bool CanStreamedLevelBeLoaded(string levelName) => true;
-        public static bool CanStreamedLevelBeLoaded(int levelIndex) => true;
-        public static bool HasUserAuthorization(UserAuthorization mode) => false;
     }
     public enum UserAuthorization { WebCam = 1, Microphone = 2 }
 
@@ -99,27 +76,13 @@ namespace UnityEngine
     {
         private static float s_TimeScale = 1f;
         public static float time { get; private set; }
-        public static double timeAsDouble => time;
         public static float deltaTime { get; private set; }
         public static float unscaledTime { get; private set; }
-        public static double unscaledTimeAsDouble => unscaledTime;
         public static float unscaledDeltaTime { get; private set; }
-        public static float smoothDeltaTime => deltaTime;
-        public static float fixedTime => time;
-        public static float fixedUnscaledTime => unscaledTime;
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float fixedUnscaledDeltaTime => fixedDeltaTime;
-        public static float maximumDeltaTime { get; set; } = 0.3333333f;
-        public static float maximumParticleDeltaTime { get; set; } = 0.03f;
-        public static float timeSinceLevelLoad => time;
-        public static double timeSinceLevelLoadAsDouble => time;
         public static float realtimeSinceStartup => unscaledTime;
-        public static double realtimeSinceStartupAsDouble => unscaledTime;
         public static int frameCount => Engine.FrameNumber;
-        public static int renderedFrameCount => Engine.FrameNumber;
         public static int captureFramerate { get; set; }
-        public static float captureDeltaTime { get; set; }
-        public static bool inFixedTimeStep => false;
         public static float timeScale
         {
             get => s_TimeScale;

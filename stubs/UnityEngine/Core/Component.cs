@@ -46,16 +46,6 @@ namespace UnityEngine
         public T[] GetComponentsInParent<T>() => m_GameObject.GetComponentsInParent<T>(false);
         public T[] GetComponentsInParent<T>(bool includeInactive) => m_GameObject.GetComponentsInParent<T>(includeInactive);
         public void GetComponentsInParent<T>(bool includeInactive, List<T> results) => m_GameObject.GetComponentsInParent(includeInactive, results);
-
-        public void SendMessage(string methodName) => m_GameObject.SendMessage(methodName);
-        public void SendMessage(string methodName, object value) => m_GameObject.SendMessage(methodName, value);
-        public void SendMessage(string methodName, object value, SendMessageOptions options) => m_GameObject.SendMessage(methodName, value, options);
-        public void SendMessage(string methodName, SendMessageOptions options) => m_GameObject.SendMessage(methodName, options);
-        public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => m_GameObject.SendMessageUpwards(methodName, value, options);
-        public void BroadcastMessage(string methodName) => m_GameObject.BroadcastMessage(methodName);
-        public void BroadcastMessage(string methodName, object parameter) => m_GameObject.BroadcastMessage(methodName, parameter);
-        public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options) => m_GameObject.BroadcastMessage(methodName, parameter, options);
-        public void BroadcastMessage(string methodName, SendMessageOptions options) => m_GameObject.BroadcastMessage(methodName, options);
     }
 
     public class Behaviour : Component
@@ -78,9 +68,6 @@ namespace UnityEngine
     {
         internal List<Coroutine> m_Coroutines;
         internal Engine.FrameMessages m_Messages;
-        public bool useGUILayout { get; set; } = true;
-        public bool runInEditMode { get; set; }
-        public static void print(object message) => Debug.Log(message);
 
         public Coroutine StartCoroutine(IEnumerator routine)
         {
@@ -94,17 +81,13 @@ namespace UnityEngine
             if (routine == null) { Debug.LogError("Coroutine '" + methodName + "' couldn't be started!"); return null; }
             return Coroutines.Start(this, routine, methodName);
         }
-        [Obsolete] public Coroutine StartCoroutine_Auto(IEnumerator routine) => StartCoroutine(routine);
         public void StopCoroutine(IEnumerator routine) => Coroutines.Stop(this, routine);
         public void StopCoroutine(Coroutine routine) => Coroutines.Stop(this, routine);
         public void StopCoroutine(string methodName) => Coroutines.Stop(this, methodName);
         public void StopAllCoroutines() => Coroutines.StopAll(this);
 
         public void Invoke(string methodName, float time) => Engine.AddInvoke(this, methodName, time, -1f);
-        public void InvokeRepeating(string methodName, float time, float repeatRate) => Engine.AddInvoke(this, methodName, time, repeatRate);
         public void CancelInvoke() => Engine.CancelInvoke(this, null);
         public void CancelInvoke(string methodName) => Engine.CancelInvoke(this, methodName);
-        public bool IsInvoking() => Engine.IsInvoking(this, null);
-        public bool IsInvoking(string methodName) => Engine.IsInvoking(this, methodName);
     }
 }

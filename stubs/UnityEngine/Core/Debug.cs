@@ -30,8 +30,6 @@ namespace UnityEngine
     }
     public interface ILogger : ILogHandler
     {
-        bool logEnabled { get; set; }
-        LogType filterLogType { get; set; }
         void Log(LogType logType, object message);
         void Log(object message);
         void LogWarning(string tag, object message);
@@ -69,10 +67,7 @@ namespace UnityEngine
         private static readonly object s_Write = new object();
         private static readonly Queue<(string, string, LogType)> s_Queued = new Queue<(string, string, LogType)>();
         private static ILogger s_Logger = new Logger(new DefaultHandler());
-        public static ILogger unityLogger => s_Logger;
-        public static bool isDebugBuild => true;
         public static bool developerConsoleVisible { get; set; }
-        public static bool developerConsoleEnabled { get; set; }
 
         internal static void ResetState() { lock (s_Write) s_Queued.Clear(); s_Logger = new Logger(new DefaultHandler()); }
         internal static string Str(object message) => message == null ? "Null" : (message is IFormattable f ? f.ToString(null, CultureInfo.InvariantCulture) : message.ToString());
@@ -88,9 +83,25 @@ namespace UnityEngine
                     string prefix = type switch { LogType.Warning => "Warning: ", LogType.Error => "Error: ", LogType.Assert => "Assert: ", LogType.Exception => "", _ => "" };
                     Console.Out.WriteLine(type == LogType.Exception && stack.Length > 0 ? stack : prefix + message);
                 }
-            try { Application.RaiseLogThreaded(message, stack, type); } catch { }
-            if (Thread.CurrentThread.ManagedThreadId == Engine.s_MainThreadId) { DispatchQueued(); Application.RaiseLog(message, stack, type); }
-            else lock (s_Write) s_Queued.Enqueue((message, stack, type));
+            if (t_Depth > 4) return; // a log handler that keeps logging
+            t_Depth++;
+            try
+            {
+                try { Application.RaiseLogThreaded(message, stack, type); } catch (Exception e) { WriteHandlerFault(e); }
+                if (Thread.CurrentThread.ManagedThreadId == Engine.s_MainThreadId) { DispatchQueued(); Raise(message, stack, type); }
+                else lock (s_Write) s_Queued.Enqueue((message, stack, type));
+            }
+            finally { t_Depth--; }
+        }
+        [ThreadStatic] private static int t_Depth;
+        private static void Raise(string message, string stack, LogType type)
+        {
+            try { Application.RaiseLog(message, stack, type); } catch (Exception e) { WriteHandlerFault(e); }
+        }
+        private static void WriteHandlerFault(Exception e)
+        {
+            Engine.AddLog(LogType.Exception, "Exception in a log handler: " + e.GetType().Name + ": " + e.Message, e.ToString());
+            if (Engine.EchoLog) lock (s_Write) Console.Out.WriteLine("Exception in a log handler: " + e);
         }
         internal static void DispatchQueued()
         {
@@ -98,7 +109,7 @@ namespace UnityEngine
             {
                 (string, string, LogType) item;
                 lock (s_Write) { if (s_Queued.Count == 0) return; item = s_Queued.Dequeue(); }
-                Application.RaiseLog(item.Item1, item.Item2, item.Item3);
+                Raise(item.Item1, item.Item2, item.Item3);
             }
         }
 
@@ -118,22 +129,15 @@ namespace UnityEngine
         public static void LogException(Exception exception) => s_Logger.LogException(exception, null);
         public static void LogException(Exception exception, Object context) => s_Logger.LogException(exception, context);
         public static void LogAssertion(object message) => s_Logger.Log(LogType.Assert, message);
-        public static void LogAssertion(object message, Object context) => s_Logger.Log(LogType.Assert, message);
-        public static void LogAssertionFormat(string format, params object[] args) => s_Logger.LogFormat(LogType.Assert, null, format, args);
         public static void Assert(bool condition) { if (!condition) s_Logger.Log(LogType.Assert, "Assertion failed"); }
         public static void Assert(bool condition, Object context) { if (!condition) s_Logger.Log(LogType.Assert, "Assertion failed"); }
         public static void Assert(bool condition, object message) { if (!condition) s_Logger.Log(LogType.Assert, message); }
         public static void Assert(bool condition, string message) { if (!condition) s_Logger.Log(LogType.Assert, message); }
         public static void Assert(bool condition, object message, Object context) { if (!condition) s_Logger.Log(LogType.Assert, message); }
-        public static void AssertFormat(bool condition, string format, params object[] args) { if (!condition) s_Logger.LogFormat(LogType.Assert, null, format, args); }
         public static void DrawLine(Vector3 start, Vector3 end) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration, bool depthTest) { }
-        public static void DrawRay(Vector3 start, Vector3 dir) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
         public static void Break() { }
-        public static void ClearDeveloperConsole() { }
     }
 }

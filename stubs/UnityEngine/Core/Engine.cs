@@ -16,6 +16,9 @@
 //                                          under name; build its children with new GameObject + SetParent(root).
 //   Engine.RunFrames(n)                    runs n frames (stops early once a quit went through).
 //   Engine.RunUntilQuit(maxFrames)         runs frames until Application.Quit is accepted; true if it was.
+//   Engine.RunUntil(condition, maxFrames, sleepMilliseconds = 0)  runs frames until condition() holds (checked
+//                                          before each frame); true if it did. The sleep leaves time to the
+//                                          game's loading tasks (it waits on them frame by frame).
 //   Engine.QuitRequested / Engine.ExitCode a quit was accepted (wantsToQuit did not refuse) / its exit code.
 //   Engine.FrameCount                      frames run since Reset.
 //   Input feeding (applied at the start of the next frame, GetKeyDown/Up true for that one frame):
@@ -24,8 +27,8 @@
 //     Engine.SetMouseScroll(Vector2) (one frame), Engine.SetAxis(string, float), Engine.SetInputString(string) (one frame).
 //   Engine.Click(GameObject)              a left click on that object as the EventSystem sends it (enter, down, up,
 //                                          click, exit, bubbling like Unity); true if a click handler took it.
-//   Logging: Engine.EchoLog (print to the console, default true); Engine.GetLog() snapshot of every message
-//     logged since Reset (LogEntry: type, message, stackTrace); Engine.ClearLog().
+//   Logging: Engine.EchoLog (print to the console, default true); Engine.GetLog() snapshot of the messages
+//     logged since Reset (LogEntry: type, message, stackTrace; the newest 100000 at most); Engine.ClearLog().
 //   Engine.OnReset                         event raised at the end of Reset (for other stand-ins' static state).
 // Exceptions thrown by a message, Invoke or coroutine are logged with Debug.LogException and the loop goes on.
 using System;
@@ -138,6 +141,20 @@ namespace UnityEngine
             return s_QuitAccepted;
         }
 
+        /// <summary>Runs frames until condition() is true (checked before each frame) or maxFrames ran; true if it
+        /// became true. sleepMilliseconds between frames leaves time to the game's background loading tasks.</summary>
+        public static bool RunUntil(Func<bool> condition, int maxFrames, int sleepMilliseconds = 0)
+        {
+            for (int i = 0; i < maxFrames; i++)
+            {
+                if (condition()) return true;
+                if (s_QuitDone) return false;
+                RunFrame();
+                if (sleepMilliseconds > 0) Thread.Sleep(sleepMilliseconds);
+            }
+            return condition();
+        }
+
         public static void SetKey(KeyCode key, bool down) => Input.Feed.SetKey(key, down);
         public static void TapKey(KeyCode key) => Input.Feed.TapKey(key);
         public static void SetMouseButton(int button, bool down) => Input.Feed.SetKey(KeyCode.Mouse0 + button, down);
@@ -179,7 +196,14 @@ namespace UnityEngine
 
         public static LogEntry[] GetLog() { lock (s_Log) return s_Log.ToArray(); }
         public static void ClearLog() { lock (s_Log) s_Log.Clear(); }
-        internal static void AddLog(LogType type, string message, string stack) { lock (s_Log) s_Log.Add(new LogEntry { type = type, message = message, stackTrace = stack }); }
+        internal static void AddLog(LogType type, string message, string stack)
+        {
+            lock (s_Log)
+            {
+                if (s_Log.Count >= 100000) s_Log.RemoveRange(0, 10000); // keeps the newest entries on very long runs
+                s_Log.Add(new LogEntry { type = type, message = message, stackTrace = stack });
+            }
+        }
 
         // ---------------------------------------------------------------- frame loop
         private static void RunFrame()

@@ -47,7 +47,6 @@ namespace UnityEngine
         public int layer { get; set; }
         public string tag { get => m_Tag; set => m_Tag = value ?? "Untagged"; }
         public bool CompareTag(string tag) => m_Tag == tag;
-        public Scene scene => SceneManager.SceneOf(this);
 
         public void SetActive(bool value)
         {
@@ -58,7 +57,6 @@ namespace UnityEngine
             if (!was && now) Engine.ActivateTree(this);
             else if (was && !now) Engine.DeactivateTree(this);
         }
-        public void SetActiveRecursively(bool state) { foreach (var t in m_Transform.Descendants(true)) t.m_GameObject.SetActive(state); }
 
         // ---- components ----
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
@@ -148,9 +146,6 @@ namespace UnityEngine
 
         // ---- static find ----
         public static GameObject Find(string name) => Engine.FindGameObject(name);
-        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
         public static GameObject FindGameObjectWithTag(string tag) { foreach (var g in Engine.SceneObjects(false)) if (g.m_Tag == tag) return g; return null; }
-        public static GameObject[] FindGameObjectsWithTag(string tag) { var l = new List<GameObject>(); foreach (var g in Engine.SceneObjects(false)) if (g.m_Tag == tag) l.Add(g); return l.ToArray(); }
-        public static GameObject CreatePrimitive(PrimitiveType type) => new GameObject(type.ToString());
     }
 }

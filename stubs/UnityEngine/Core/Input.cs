@@ -33,13 +33,8 @@ namespace UnityEngine
     public enum DeviceOrientation { Unknown, Portrait, PortraitUpsideDown, LandscapeLeft, LandscapeRight, FaceUp, FaceDown }
     public struct Touch
     {
-        public int fingerId { get; set; }
         public Vector2 position { get; set; }
-        public Vector2 rawPosition { get; set; }
-        public Vector2 deltaPosition { get; set; }
         public float deltaTime { get; set; }
-        public int tapCount { get; set; }
-        public TouchPhase phase { get; set; }
         public TouchType type { get; set; }
     }
 
@@ -104,7 +99,6 @@ namespace UnityEngine
         public static bool anyKeyDown => s_Down.Count > 0;
         public static Vector3 mousePosition => s_MousePosition;
         public static Vector2 mouseScrollDelta => s_Scroll;
-        public static bool mousePresent => true;
         public static string inputString => s_InputString;
         /// <summary>A value set with Engine.SetAxis, else Unity's default mouse axes ("Mouse X"/"Mouse Y": pointer
         /// movement this frame x 0.1, "Mouse ScrollWheel": scroll x 0.1) or the arrow/WASD keys for Horizontal/Vertical.</summary>
@@ -122,23 +116,9 @@ namespace UnityEngine
             }
         }
         public static float GetAxisRaw(string axisName) => GetAxis(axisName);
-        public static bool GetButton(string buttonName) => ButtonKey(buttonName) is KeyCode k ? s_Now.Contains(k) : GetAxis(buttonName) != 0f;
         public static bool GetButtonDown(string buttonName) => ButtonKey(buttonName) is KeyCode k && s_Down.Contains(k);
-        public static bool GetButtonUp(string buttonName) => ButtonKey(buttonName) is KeyCode k && s_Up.Contains(k);
         private static KeyCode? ButtonKey(string name) => name switch { "Submit" => KeyCode.Return, "Cancel" => KeyCode.Escape, "Fire1" => KeyCode.Mouse0, "Fire2" => KeyCode.Mouse1, "Fire3" => KeyCode.Mouse2, "Jump" => KeyCode.Space, _ => null };
-        public static int touchCount => 0;
-        public static Touch[] touches => new Touch[0];
-        public static Touch GetTouch(int index) => throw new ArgumentException("Index out of bounds.");
-        public static bool touchSupported => false;
-        public static bool multiTouchEnabled { get; set; }
-        public static bool simulateMouseWithTouches { get; set; }
-        public static IMECompositionMode imeCompositionMode { get; set; }
         public static string compositionString => "";
-        public static Vector2 compositionCursorPos { get; set; }
-        public static bool imeIsSelected => false;
-        public static Vector3 acceleration => Vector3.zero;
-        public static DeviceOrientation deviceOrientation => DeviceOrientation.Unknown;
-        public static void ResetInputAxes() { lock (Feed.held) { Feed.held.Clear(); Feed.axes.Clear(); } s_Now.Clear(); s_Down.Clear(); s_Up.Clear(); s_Axes.Clear(); }
 
         private static KeyCode KeyFromName(string name)
         {

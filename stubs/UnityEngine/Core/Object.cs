@@ -34,7 +34,6 @@ namespace UnityEngine
         }
         public override string ToString() => m_Destroyed ? "null" : name + " (" + GetType().FullName + ")";
 
-        internal bool IsAlive => !m_Destroyed;
         private static bool CompareBaseObjects(Object lhs, Object rhs)
         {
             bool lhsNull = (object)lhs == null, rhsNull = (object)rhs == null;
@@ -74,7 +73,6 @@ namespace UnityEngine
             if (obj is Transform) { Debug.LogError("Destroying the transform component is not allowed."); return; }
             Engine.DestroyNow(obj);
         }
-        public static void DestroyObject(Object obj) => Destroy(obj);
         public static void DontDestroyOnLoad(Object target)
         {
             GameObject go = target as GameObject ?? (target as Component)?.gameObject;
@@ -92,7 +90,5 @@ namespace UnityEngine
         public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object { var l = new List<T>(); foreach (var o in Engine.FindObjects(typeof(T), includeInactive)) l.Add((T)o); return l.ToArray(); }
         public static Object[] FindObjectsOfType(Type type) => FindObjectsOfType(type, false);
         public static Object[] FindObjectsOfType(Type type, bool includeInactive) => new List<Object>(Engine.FindObjects(type, includeInactive)).ToArray();
-        public static T FindFirstObjectByType<T>() where T : Object => FindObjectOfType<T>();
-        public static T FindAnyObjectByType<T>() where T : Object => FindObjectOfType<T>();
     }
 }

@@ -10,7 +10,6 @@ namespace UnityEngine
         public enum Edge { Left, Right, Top, Bottom }
         public enum Axis { Horizontal, Vertical }
         public delegate void ReapplyDrivenProperties(RectTransform driven);
-        public static event ReapplyDrivenProperties reapplyDrivenProperties;
 
         [SerializeField] private Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f);
         [SerializeField] private Vector2 m_AnchorMax = new Vector2(0.5f, 0.5f);
@@ -79,16 +78,6 @@ namespace UnityEngine
             sd[i] = size - ps[i] * (m_AnchorMax[i] - m_AnchorMin[i]);
             sizeDelta = sd;
         }
-        public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size)
-        {
-            int axis = edge == Edge.Top || edge == Edge.Bottom ? 1 : 0;
-            bool end = edge == Edge.Top || edge == Edge.Right;
-            float v = end ? 1f : 0f;
-            var amin = m_AnchorMin; amin[axis] = v; var amax = m_AnchorMax; amax[axis] = v;
-            anchorMin = amin; anchorMax = amax;
-            var sd = m_SizeDelta; sd[axis] = size; sizeDelta = sd;
-            var ap = anchoredPosition; ap[axis] = end ? -inset - size * (1f - m_Pivot[axis]) : inset + size * m_Pivot[axis]; anchoredPosition = ap;
-        }
         public void GetLocalCorners(Vector3[] fourCornersArray)
         {
             if (fourCornersArray == null || fourCornersArray.Length < 4) { Debug.LogError("Calling GetLocalCorners with an array that is null or has less than 4 elements."); return; }
@@ -104,7 +93,6 @@ namespace UnityEngine
             GetLocalCorners(fourCornersArray);
             for (int i = 0; i < 4; i++) fourCornersArray[i] = TransformPoint(fourCornersArray[i]);
         }
-        public void ForceUpdateRectTransforms() { }
 
         internal void CopyRectFrom(RectTransform o) { m_AnchorMin = o.m_AnchorMin; m_AnchorMax = o.m_AnchorMax; m_SizeDelta = o.m_SizeDelta; m_Pivot = o.m_Pivot; m_AnchoredPosition = o.m_AnchoredPosition; }
     }

@@ -25,8 +25,13 @@ namespace UnityEngine
         private static readonly Dictionary<(string, Type), Object> s_Cache = new Dictionary<(string, Type), Object>();
         private static readonly object s_Lock = new object();
 
-        internal static void ResetState() { lock (s_Lock) { s_Registered.Clear(); s_Cache.Clear(); } }
-        internal static void Register(string name, Object asset) { lock (s_Lock) { s_Registered[Norm(name)] = asset; s_Cache.Clear(); } }
+        private static readonly Dictionary<string, GameObject> s_PlaceholderPrefabs = new Dictionary<string, GameObject>(StringComparer.OrdinalIgnoreCase);
+        internal static void ResetState() { lock (s_Lock) { s_Registered.Clear(); s_Cache.Clear(); s_PlaceholderPrefabs.Clear(); } }
+        /// <summary>Registers under the name as given and without its extension ("UIRoot.prefab" is found as "UIRoot" too).</summary>
+        internal static void Register(string name, Object asset)
+        {
+            lock (s_Lock) { s_Registered[Norm(name)] = asset; s_Registered[StripExt(Norm(name))] = asset; s_Cache.Clear(); }
+        }
 
         private static string Norm(string p)
         {
@@ -101,10 +106,14 @@ namespace UnityEngine
             if (type == typeof(TextAsset)) return null;
             if (type == typeof(Object) || type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
             {
-                Type comp = FindTypeByName(name, typeof(Component));
-                if (typeof(Component).IsAssignableFrom(type) && (comp == null || !type.IsAssignableFrom(comp))) comp = type.IsAbstract ? Placeholders.Concrete(type) : type;
-                var go = Placeholders.CreatePrefab(name, comp);
-                return type == typeof(Object) || type == typeof(GameObject) ? go : (Object)go.GetComponent(type);
+                // one placeholder prefab per name, whatever type it is asked as (as one asset in Unity)
+                if (!s_PlaceholderPrefabs.TryGetValue(name, out var go) || !go)
+                    s_PlaceholderPrefabs[name] = go = Placeholders.CreatePrefab(name, FindTypeByName(name, typeof(Component)));
+                if (type == typeof(Object) || type == typeof(GameObject)) return go;
+                var c = go.GetComponent(type);
+                if ((object)c != null) return c;
+                var concrete = type.IsAbstract ? Placeholders.Concrete(type) : type;
+                return concrete == null ? null : Placeholders.CreatePrefab(name, concrete).GetComponent(type);
             }
             if (type == typeof(Sprite)) return Placeholders.BlankSprite(name);
             if (type == typeof(Texture2D) || type == typeof(Texture)) return new Texture2D(2, 2) { name = name };
@@ -141,7 +150,7 @@ namespace UnityEngine
                     if (p.Length == 0 || kv.Key.Equals(p, StringComparison.OrdinalIgnoreCase) || kv.Key.StartsWith(p + "/", StringComparison.OrdinalIgnoreCase))
                     {
                         var fit = Fit(kv.Value, systemTypeInstance);
-                        if ((object)fit != null) l.Add(fit);
+                        if ((object)fit != null && !l.Contains(fit)) l.Add(fit);
                     }
             string dir = Path.Combine(Application.dataPath, "Resources", p);
             if (Directory.Exists(dir))
@@ -168,12 +177,6 @@ namespace UnityEngine
             Engine.AddPendingOperation(r);
             return r;
         }
-        public static T GetBuiltinResource<T>(string path) where T : Object => Load<T>(path);
-        public static Object GetBuiltinResource(Type type, string path) => Load(path, type);
-        public static void UnloadAsset(Object assetToUnload) { }
-        public static AsyncOperation UnloadUnusedAssets() { var op = new AsyncOperation(); Engine.AddPendingOperation(op); return op; }
-        public static T[] FindObjectsOfTypeAll<T>() where T : Object => Object.FindObjectsOfType<T>(true);
-        public static Object[] FindObjectsOfTypeAll(Type type) => Object.FindObjectsOfType(type, true);
 
         // ---------------------------------------------------------------- type lookup
         private static readonly ConcurrentDictionary<(string, Type), Type> s_Types = new ConcurrentDictionary<(string, Type), Type>();
@@ -247,6 +250,8 @@ namespace UnityEngine
             {
                 if (budget <= 0) return;
                 var ft = f.FieldType; var v = f.GetValue(target);
+                // a stand-in UI control's toggle group is left empty, as on Unity's default controls
+                if (ft == typeof(UI.ToggleGroup) && f.DeclaringType.Assembly == typeof(Resources).Assembly) continue;
                 if (ft == typeof(GameObject))
                 {
                     if (!(v as Object)) { f.SetValue(target, NewChild(owner, f.Name)); budget--; }

@@ -38,17 +38,12 @@ namespace UnityEngine.SceneManagement
         public bool IsValid() => m_Handle != 0;
         public string name => SceneManager.NameOf(m_Handle);
         public string path => "Assets/Scenes/" + name + ".unity";
-        public int buildIndex => m_Handle == SceneManager.s_Active ? 0 : -1;
-        public bool isLoaded => m_Handle != 0;
-        public bool isDirty => false;
-        public int rootCount => GetRootGameObjects().Length;
         public GameObject[] GetRootGameObjects()
         {
             var l = new List<GameObject>();
             foreach (var g in Engine.SceneObjects(true)) if ((object)g.transform.parent == null && SceneManager.SceneOf(g).m_Handle == m_Handle) l.Add(g);
             return l.ToArray();
         }
-        public void GetRootGameObjects(List<GameObject> rootGameObjects) { rootGameObjects.Clear(); rootGameObjects.AddRange(GetRootGameObjects()); }
         public static bool operator ==(Scene lhs, Scene rhs) => lhs.m_Handle == rhs.m_Handle;
         public static bool operator !=(Scene lhs, Scene rhs) => lhs.m_Handle != rhs.m_Handle;
         public override bool Equals(object other) => other is Scene s && s.m_Handle == m_Handle;
@@ -74,12 +69,7 @@ namespace UnityEngine.SceneManagement
         }
 
         public static int sceneCount => 1;
-        public static int sceneCountInBuildSettings => 1;
         public static Scene GetActiveScene() => new Scene(s_Active);
-        public static bool SetActiveScene(Scene scene) => scene.m_Handle == s_Active;
-        public static Scene GetSceneAt(int index) => new Scene(s_Active);
-        public static Scene GetSceneByName(string name) => name == s_ActiveName ? new Scene(s_Active) : default;
-        public static Scene GetSceneByBuildIndex(int buildIndex) => buildIndex == 0 ? new Scene(s_Active) : default;
 
         public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
         public static void LoadScene(int sceneBuildIndex) => LoadScene("Scene" + sceneBuildIndex, LoadSceneMode.Single);
@@ -93,8 +83,6 @@ namespace UnityEngine.SceneManagement
             Engine.AddPendingOperation(op);
             return op;
         }
-        public static AsyncOperation UnloadSceneAsync(string sceneName) { var op = new AsyncOperation(); Engine.AddPendingOperation(op); return op; }
-        public static AsyncOperation UnloadSceneAsync(Scene scene) { var op = new AsyncOperation(); Engine.AddPendingOperation(op); return op; }
 
         private static void DoLoad(string sceneName, LoadSceneMode mode)
         {

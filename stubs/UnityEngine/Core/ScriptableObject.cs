@@ -24,6 +24,5 @@ namespace UnityEngine
             return so;
         }
         public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
-        public void SetDirty() { }
     }
 }

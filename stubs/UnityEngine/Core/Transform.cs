@@ -66,7 +66,6 @@ namespace UnityEngine
         }
         public void SetAsFirstSibling() => SetSiblingIndex(0);
         public void SetAsLastSibling() { if ((object)m_Parent != null) SetSiblingIndex(m_Parent.m_Children.Count - 1); }
-        public void DetachChildren() { foreach (var c in m_Children.ToArray()) c.SetParent(null, true); }
         public bool IsChildOf(Transform parent) { for (var t = this; (object)t != null; t = t.m_Parent) if (ReferenceEquals(t, parent)) return true; return false; }
         public Transform Find(string n)
         {
@@ -85,7 +84,6 @@ namespace UnityEngine
         }
         public Transform FindChild(string n) => Find(n);
         public IEnumerator GetEnumerator() => new List<Transform>(m_Children).GetEnumerator();
-        public int hierarchyCount { get { int n = 0; foreach (var _ in root.Descendants(true)) n++; return n; } }
 
         /// <summary>Self and all descendants, pre-order; inactive subtrees are skipped unless includeInactive.</summary>
         internal IEnumerable<Transform> Descendants(bool includeInactive)
@@ -125,8 +123,6 @@ namespace UnityEngine
         public Vector3 up { get => rotation * Vector3.up; set => rotation = Quaternion.FromToRotation(Vector3.up, value); }
         public Vector3 forward { get => rotation * Vector3.forward; set => rotation = Quaternion.LookRotation(value); }
         public void SetPositionAndRotation(Vector3 position, Quaternion rotation) { this.position = position; this.rotation = rotation; }
-        public void SetLocalPositionAndRotation(Vector3 localPosition, Quaternion localRotation) { this.localPosition = localPosition; this.localRotation = localRotation; }
-        public void GetPositionAndRotation(out Vector3 position, out Quaternion rotation) { position = this.position; rotation = this.rotation; }
         public Matrix4x4 localToWorldMatrix { get { var m = Matrix4x4.TRS(LocalPos, m_LocalRotation, m_LocalScale); return (object)m_Parent == null ? m : m_Parent.localToWorldMatrix * m; } }
         public Matrix4x4 worldToLocalMatrix => localToWorldMatrix.inverse;
 
@@ -135,7 +131,6 @@ namespace UnityEngine
             var local = LocalPos + m_LocalRotation * Vector3.Scale(m_LocalScale, p);
             return (object)m_Parent == null ? local : m_Parent.TransformPoint(local);
         }
-        public Vector3 TransformPoint(float x, float y, float z) => TransformPoint(new Vector3(x, y, z));
         public Vector3 InverseTransformPoint(Vector3 p)
         {
             var local = (object)m_Parent == null ? p : m_Parent.InverseTransformPoint(p);
@@ -144,11 +139,8 @@ namespace UnityEngine
         }
         public Vector3 InverseTransformPoint(float x, float y, float z) => InverseTransformPoint(new Vector3(x, y, z));
         public Vector3 TransformDirection(Vector3 d) => rotation * d;
-        public Vector3 TransformDirection(float x, float y, float z) => TransformDirection(new Vector3(x, y, z));
         public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
         public Vector3 InverseTransformDirection(float x, float y, float z) => InverseTransformDirection(new Vector3(x, y, z));
-        public Vector3 TransformVector(Vector3 v) => TransformPoint(v) - TransformPoint(Vector3.zero);
-        public Vector3 InverseTransformVector(Vector3 v) => InverseTransformPoint(v) - InverseTransformPoint(Vector3.zero);
 
         public void Translate(Vector3 translation) => Translate(translation, Space.Self);
         public void Translate(Vector3 translation, Space relativeTo) { if (relativeTo == Space.World) position += translation; else position += TransformDirection(translation); }
@@ -169,12 +161,6 @@ namespace UnityEngine
         {
             if (relativeTo == Space.Self) localRotation = m_LocalRotation * Quaternion.AngleAxis(angle, axis);
             else rotation = Quaternion.AngleAxis(angle, axis) * rotation;
-        }
-        public void RotateAround(Vector3 point, Vector3 axis, float angle)
-        {
-            var q = Quaternion.AngleAxis(angle, axis);
-            position = point + q * (position - point);
-            rotation = q * rotation;
         }
         public void LookAt(Transform target) { if ((object)target != null) LookAt(target.position, Vector3.up); }
         public void LookAt(Transform target, Vector3 worldUp) { if ((object)target != null) LookAt(target.position, worldUp); }

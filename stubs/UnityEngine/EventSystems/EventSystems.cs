@@ -24,7 +24,6 @@ namespace UnityEngine.EventSystems
         protected virtual void OnDidApplyAnimationProperties() { }
         protected virtual void OnCanvasGroupChanged() { }
         protected virtual void OnCanvasHierarchyChanged() { }
-        public bool IsDestroyed() => this == null;
     }
 
     public interface IEventSystemHandler { }
@@ -60,7 +59,6 @@ namespace UnityEngine.EventSystems
     {
         private readonly EventSystem m_EventSystem;
         public BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
-        public BaseInputModule currentInputModule => m_EventSystem != null ? m_EventSystem.currentInputModule : null;
         public GameObject selectedObject { get => m_EventSystem != null ? m_EventSystem.currentSelectedGameObject : null; set { if (m_EventSystem != null) m_EventSystem.SetSelectedGameObject(value, this); } }
     }
     public class AxisEventData : BaseEventData
@@ -78,8 +76,6 @@ namespace UnityEngine.EventSystems
         private GameObject m_PointerPress;
         public GameObject lastPress { get; private set; }
         public GameObject rawPointerPress { get; set; }
-        public GameObject pointerDrag { get; set; }
-        public GameObject pointerClick { get; set; }
         public RaycastResult pointerCurrentRaycast { get; set; }
         public RaycastResult pointerPressRaycast { get; set; }
         public List<GameObject> hovered = new List<GameObject>();
@@ -88,15 +84,12 @@ namespace UnityEngine.EventSystems
         public Vector2 position { get; set; }
         public Vector2 delta { get; set; }
         public Vector2 pressPosition { get; set; }
-        [Obsolete] public Vector3 worldPosition { get; set; }
-        [Obsolete] public Vector3 worldNormal { get; set; }
         public float clickTime { get; set; }
         public int clickCount { get; set; }
         public Vector2 scrollDelta { get; set; }
         public bool useDragThreshold { get; set; }
         public bool dragging { get; set; }
         public InputButton button { get; set; }
-        public float pressure { get; set; } = 1f;
         public Camera enterEventCamera => pointerCurrentRaycast.module == null ? null : pointerCurrentRaycast.module.eventCamera;
         public Camera pressEventCamera => pointerPressRaycast.module == null ? null : pointerPressRaycast.module.eventCamera;
         public GameObject pointerPress
@@ -109,7 +102,6 @@ namespace UnityEngine.EventSystems
             eligibleForClick = false; pointerId = -1; position = Vector2.zero; delta = Vector2.zero; pressPosition = Vector2.zero;
             clickTime = 0f; clickCount = 0; scrollDelta = Vector2.zero; useDragThreshold = true; dragging = false; button = InputButton.Left;
         }
-        public bool IsPointerMoving() => delta.sqrMagnitude > 0f;
         public bool IsScrolling() => scrollDelta.sqrMagnitude > 0f;
         public override string ToString() => "<b>Position</b>: " + position + "\n<b>button</b>: " + button;
     }
@@ -138,53 +130,36 @@ namespace UnityEngine.EventSystems
         public abstract void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList);
         public abstract Camera eventCamera { get; }
         public virtual int sortOrderPriority => int.MinValue;
-        public virtual int renderOrderPriority => int.MinValue;
-        public BaseRaycaster rootRaycaster => this;
     }
     public class PhysicsRaycaster : BaseRaycaster
     {
         public override Camera eventCamera => GetComponent<Camera>();
-        public LayerMask eventMask { get; set; } = -1;
         public override void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList) { }
     }
-    public class Physics2DRaycaster : PhysicsRaycaster { }
 
     public abstract class BaseInputModule : UIBehaviour
     {
         public BaseInput input => m_Input ??= new BaseInput();
         private BaseInput m_Input;
-        public BaseInput inputOverride { get; set; }
         public abstract void Process();
         public virtual bool IsPointerOverGameObject(int pointerId) => false;
-        public virtual bool ShouldActivateModule() => enabled && gameObject.activeInHierarchy;
-        public virtual void ActivateModule() { }
-        public virtual void DeactivateModule() { }
-        public virtual void UpdateModule() { }
-        public virtual bool IsModuleSupported() => true;
     }
     public class BaseInput : UIBehaviour
     {
-        public virtual string compositionString => Input.compositionString;
         public virtual Vector2 mousePosition => Input.mousePosition;
         public virtual Vector2 mouseScrollDelta => Input.mouseScrollDelta;
         public virtual bool GetMouseButtonDown(int button) => Input.GetMouseButtonDown(button);
         public virtual bool GetMouseButtonUp(int button) => Input.GetMouseButtonUp(button);
         public virtual bool GetMouseButton(int button) => Input.GetMouseButton(button);
         public virtual float GetAxisRaw(string axisName) => Input.GetAxisRaw(axisName);
-        public virtual bool GetButtonDown(string buttonName) => Input.GetButtonDown(buttonName);
     }
     public abstract class PointerInputModule : BaseInputModule
     {
-        public const int kMouseLeftId = -1, kMouseRightId = -2, kMouseMiddleId = -3, kFakeTouchesId = -4;
     }
     public class StandaloneInputModule : PointerInputModule
     {
         public string horizontalAxis { get; set; } = "Horizontal";
         public string verticalAxis { get; set; } = "Vertical";
-        public string submitButton { get; set; } = "Submit";
-        public string cancelButton { get; set; } = "Cancel";
-        public float inputActionsPerSecond { get; set; } = 10f;
-        public float repeatDelay { get; set; } = 0.5f;
         public override void Process() { }
     }
 
@@ -203,12 +178,8 @@ namespace UnityEngine.EventSystems
             get { s_Systems.RemoveAll(s => s == null); return s_Systems.Count > 0 ? s_Systems[0] : null; }
             set { if (value == null) return; s_Systems.Remove(value); s_Systems.Insert(0, value); }
         }
-        public bool sendNavigationEvents { get => m_sendNavigationEvents; set => m_sendNavigationEvents = value; }
-        public int pixelDragThreshold { get => m_DragThreshold; set => m_DragThreshold = value; }
         public BaseInputModule currentInputModule => GetComponent<BaseInputModule>();
-        public GameObject firstSelectedGameObject { get => m_FirstSelected; set => m_FirstSelected = value; }
         public GameObject currentSelectedGameObject => m_CurrentSelected;
-        [Obsolete] public GameObject lastSelectedGameObject => null;
         public bool isFocused => true;
         public bool alreadySelecting => m_SelectionGuard;
 
@@ -233,9 +204,6 @@ namespace UnityEngine.EventSystems
         }
         public bool IsPointerOverGameObject() => IsPointerOverGameObject(-1);
         public bool IsPointerOverGameObject(int pointerId) => m_PointerOver != null;
-        /// <summary>Stand-in only: what IsPointerOverGameObject reports (null: the pointer is over nothing).</summary>
-        public void SetPointerOver(GameObject go) { m_PointerOver = go; }
-        public void UpdateModules() { }
         public override string ToString() => "EventSystem: " + name;
         internal static void ResetState() { s_Systems.Clear(); }
     }
@@ -253,18 +221,8 @@ namespace UnityEngine.EventSystems
         public static EventFunction<IPointerDownHandler> pointerDownHandler { get; } = (h, e) => h.OnPointerDown(ValidateEventData<PointerEventData>(e));
         public static EventFunction<IPointerUpHandler> pointerUpHandler { get; } = (h, e) => h.OnPointerUp(ValidateEventData<PointerEventData>(e));
         public static EventFunction<IPointerClickHandler> pointerClickHandler { get; } = (h, e) => h.OnPointerClick(ValidateEventData<PointerEventData>(e));
-        public static EventFunction<IInitializePotentialDragHandler> initializePotentialDrag { get; } = (h, e) => h.OnInitializePotentialDrag(ValidateEventData<PointerEventData>(e));
-        public static EventFunction<IBeginDragHandler> beginDragHandler { get; } = (h, e) => h.OnBeginDrag(ValidateEventData<PointerEventData>(e));
-        public static EventFunction<IDragHandler> dragHandler { get; } = (h, e) => h.OnDrag(ValidateEventData<PointerEventData>(e));
-        public static EventFunction<IEndDragHandler> endDragHandler { get; } = (h, e) => h.OnEndDrag(ValidateEventData<PointerEventData>(e));
-        public static EventFunction<IDropHandler> dropHandler { get; } = (h, e) => h.OnDrop(ValidateEventData<PointerEventData>(e));
-        public static EventFunction<IScrollHandler> scrollHandler { get; } = (h, e) => h.OnScroll(ValidateEventData<PointerEventData>(e));
-        public static EventFunction<IUpdateSelectedHandler> updateSelectedHandler { get; } = (h, e) => h.OnUpdateSelected(e);
         public static EventFunction<ISelectHandler> selectHandler { get; } = (h, e) => h.OnSelect(e);
         public static EventFunction<IDeselectHandler> deselectHandler { get; } = (h, e) => h.OnDeselect(e);
-        public static EventFunction<IMoveHandler> moveHandler { get; } = (h, e) => h.OnMove(ValidateEventData<AxisEventData>(e));
-        public static EventFunction<ISubmitHandler> submitHandler { get; } = (h, e) => h.OnSubmit(e);
-        public static EventFunction<ICancelHandler> cancelHandler { get; } = (h, e) => h.OnCancel(e);
 
         private static bool ShouldSend<T>(Component c) where T : IEventSystemHandler
             => c is T && (!(c is Behaviour b) || b.isActiveAndEnabled);

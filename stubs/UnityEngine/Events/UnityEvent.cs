@@ -25,15 +25,9 @@ namespace UnityEngine.Events
         internal void Remove(Delegate d) { if (d == null) return; int i = m_Calls.FindIndex(x => x.Equals(d)); if (i >= 0) m_Calls.RemoveAt(i); }
         internal Delegate[] Snapshot() => m_Calls.ToArray();
         public void RemoveAllListeners() => m_Calls.Clear();
-        public int GetPersistentEventCount() => 0;
-        public Object GetPersistentTarget(int index) => null;
-        public string GetPersistentMethodName(int index) => "";
-        public void SetPersistentListenerState(int index, UnityEventCallState state) { }
-        public UnityEventCallState GetPersistentListenerState(int index) => UnityEventCallState.RuntimeOnly;
         void ISerializationCallbackReceiver.OnBeforeSerialize() { }
         void ISerializationCallbackReceiver.OnAfterDeserialize() { }
         public override string ToString() => base.ToString() + " " + GetType().FullName;
-        public static MethodInfo GetValidMethodInfo(object obj, string functionName, Type[] argumentTypes) => obj?.GetType().GetMethod(functionName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, argumentTypes, null);
     }
 
     [Serializable]

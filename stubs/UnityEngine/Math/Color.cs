@@ -18,26 +18,10 @@ namespace UnityEngine
         public static Color yellow => new Color(1f, 0.92156863f, 0.015686275f, 1f);
         public static Color cyan => new Color(0f, 1f, 1f, 1f);
         public static Color magenta => new Color(1f, 0f, 1f, 1f);
-        public static Color gray => new Color(0.5f, 0.5f, 0.5f, 1f);
         public static Color grey => new Color(0.5f, 0.5f, 0.5f, 1f);
         public static Color clear => new Color(0f, 0f, 0f, 0f);
-        public float grayscale => 0.299f * r + 0.587f * g + 0.114f * b;
-        public float maxColorComponent => Mathf.Max(Mathf.Max(r, g), b);
-        public Color linear => new Color(Mathf.GammaToLinearSpace(r), Mathf.GammaToLinearSpace(g), Mathf.GammaToLinearSpace(b), a);
-        public Color gamma => new Color(Mathf.LinearToGammaSpace(r), Mathf.LinearToGammaSpace(g), Mathf.LinearToGammaSpace(b), a);
-        public float this[int index] { get => index switch { 0 => r, 1 => g, 2 => b, 3 => a, _ => throw new IndexOutOfRangeException("Invalid Color index(" + index + ")!") }; set { switch (index) { case 0: r = value; break; case 1: g = value; break; case 2: b = value; break; case 3: a = value; break; default: throw new IndexOutOfRangeException("Invalid Color index(" + index + ")!"); } } }
         public static Color Lerp(Color a, Color b, float t) { t = Mathf.Clamp01(t); return LerpUnclamped(a, b, t); }
         public static Color LerpUnclamped(Color a, Color b, float t) => new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t);
-        public static void RGBToHSV(Color rgbColor, out float H, out float S, out float V)
-        {
-            float max = Mathf.Max(rgbColor.r, Mathf.Max(rgbColor.g, rgbColor.b)), min = Mathf.Min(rgbColor.r, Mathf.Min(rgbColor.g, rgbColor.b)), d = max - min;
-            V = max; S = max > 0f ? d / max : 0f;
-            if (d <= 0f) { H = 0f; return; }
-            float h;
-            if (max == rgbColor.r) h = (rgbColor.g - rgbColor.b) / d; else if (max == rgbColor.g) h = 2f + (rgbColor.b - rgbColor.r) / d; else h = 4f + (rgbColor.r - rgbColor.g) / d;
-            h /= 6f; if (h < 0f) h += 1f; H = h;
-        }
-        public static Color HSVToRGB(float H, float S, float V) => HSVToRGB(H, S, V, true);
         public static Color HSVToRGB(float H, float S, float V, bool hdr)
         {
             Color c = white;
@@ -75,7 +59,6 @@ namespace UnityEngine
         public static implicit operator Color32(Color c) => new Color32((byte)Mathf.Round(Mathf.Clamp01(c.r) * 255f), (byte)Mathf.Round(Mathf.Clamp01(c.g) * 255f), (byte)Mathf.Round(Mathf.Clamp01(c.b) * 255f), (byte)Mathf.Round(Mathf.Clamp01(c.a) * 255f));
         public static implicit operator Color(Color32 c) => new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f);
         public static Color32 Lerp(Color32 a, Color32 b, float t) { t = Mathf.Clamp01(t); return new Color32((byte)(a.r + (b.r - a.r) * t), (byte)(a.g + (b.g - a.g) * t), (byte)(a.b + (b.b - a.b) * t), (byte)(a.a + (b.a - a.a) * t)); }
-        public byte this[int index] { get => index switch { 0 => r, 1 => g, 2 => b, 3 => a, _ => throw new IndexOutOfRangeException("Invalid Color32 index(" + index + ")!") }; set { switch (index) { case 0: r = value; break; case 1: g = value; break; case 2: b = value; break; case 3: a = value; break; default: throw new IndexOutOfRangeException("Invalid Color32 index(" + index + ")!"); } } }
         public override bool Equals(object other) => other is Color32 c && Equals(c);
         public bool Equals(Color32 o) => r == o.r && g == o.g && b == o.b && a == o.a;
         public override int GetHashCode() => (r << 24) | (g << 16) | (b << 8) | a;

@@ -17,7 +17,6 @@ namespace UnityEngine
         public static float Tan(float f) => (float)Math.Tan(f);
         public static float Asin(float f) => (float)Math.Asin(f);
         public static float Acos(float f) => (float)Math.Acos(f);
-        public static float Atan(float f) => (float)Math.Atan(f);
         public static float Atan2(float y, float x) => (float)Math.Atan2(y, x);
         public static float Sqrt(float f) => (float)Math.Sqrt(f);
         public static float Abs(float f) => Math.Abs(f);
@@ -47,12 +46,7 @@ namespace UnityEngine
         public static float Clamp01(float value) => value < 0f ? 0f : (value > 1f ? 1f : value);
         public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
         public static float LerpUnclamped(float a, float b, float t) => a + (b - a) * t;
-        public static float LerpAngle(float a, float b, float t) { float delta = Repeat(b - a, 360); if (delta > 180) delta -= 360; return a + delta * Clamp01(t); }
         public static float MoveTowards(float current, float target, float maxDelta) => Abs(target - current) <= maxDelta ? target : current + Sign(target - current) * maxDelta;
-        public static float MoveTowardsAngle(float current, float target, float maxDelta) { float d = DeltaAngle(current, target); if (-maxDelta < d && d < maxDelta) return target; return MoveTowards(current, current + d, maxDelta); }
-        public static float SmoothStep(float from, float to, float t) { t = Clamp01(t); t = -2f * t * t * t + 3f * t * t; return to * t + from * (1f - t); }
-        public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime) => SmoothDamp(current, target, ref currentVelocity, smoothTime, Infinity, Time.deltaTime);
-        public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed) => SmoothDamp(current, target, ref currentVelocity, smoothTime, maxSpeed, Time.deltaTime);
         public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
         {
             smoothTime = Max(0.0001f, smoothTime);
@@ -67,21 +61,9 @@ namespace UnityEngine
         }
         public static bool Approximately(float a, float b) => Abs(b - a) < Max(1E-06f * Max(Abs(a), Abs(b)), Epsilon * 8f);
         public static float Repeat(float t, float length) => Clamp(t - Floor(t / length) * length, 0f, length);
-        public static float PingPong(float t, float length) { t = Repeat(t, length * 2f); return length - Abs(t - length); }
         public static float InverseLerp(float a, float b, float value) => a != b ? Clamp01((value - a) / (b - a)) : 0f;
         public static float DeltaAngle(float current, float target) { float d = Repeat(target - current, 360f); if (d > 180f) d -= 360f; return d; }
-        public static bool IsPowerOfTwo(int value) => (value & (value - 1)) == 0;
         public static int NextPowerOfTwo(int value) { value--; value |= value >> 1; value |= value >> 2; value |= value >> 4; value |= value >> 8; value |= value >> 16; return value + 1; }
-        public static int ClosestPowerOfTwo(int value) { int n = NextPowerOfTwo(value), p = n >> 1; return value - p < n - value ? p : n; }
-        public static float PerlinNoise(float x, float y)
-        {
-            // Plain gradient noise in [0,1]; only its range and smoothness are relied on.
-            int xi = FloorToInt(x), yi = FloorToInt(y); float xf = x - xi, yf = y - yi;
-            float u = xf * xf * (3 - 2 * xf), v = yf * yf * (3 - 2 * yf);
-            float g(int ix, int iy, float dx, float dy) { int h = (ix * 374761393 + iy * 668265263) ^ 0x5bd1e995; h = (h ^ (h >> 13)) * 1274126177; float a = (h & 1023) / 1023f * 2 * PI; return Cos(a) * dx + Sin(a) * dy; }
-            float n = Lerp(Lerp(g(xi, yi, xf, yf), g(xi + 1, yi, xf - 1, yf), u), Lerp(g(xi, yi + 1, xf, yf - 1), g(xi + 1, yi + 1, xf - 1, yf - 1), u), v);
-            return Clamp01(n * 0.7071f + 0.5f);
-        }
         public static float GammaToLinearSpace(float value) => Pow(value, 2.2f);
         public static float LinearToGammaSpace(float value) => Pow(value, 1f / 2.2f);
     }

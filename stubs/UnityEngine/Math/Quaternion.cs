@@ -39,7 +39,6 @@ namespace UnityEngine
 
         public static Quaternion Inverse(Quaternion q) { float n = Dot(q, q); if (n < Mathf.Epsilon) return identity; return new Quaternion(-q.x / n, -q.y / n, -q.z / n, q.w / n); }
         public static Quaternion Normalize(Quaternion q) { float m = Mathf.Sqrt(Dot(q, q)); if (m < Mathf.Epsilon) return identity; return new Quaternion(q.x / m, q.y / m, q.z / m, q.w / m); }
-        public void Normalize() { this = Normalize(this); }
         public Quaternion normalized => Normalize(this);
 
         public static Quaternion AngleAxis(float angle, Vector3 axis)
@@ -95,7 +94,6 @@ namespace UnityEngine
             var c = Vector3.Cross(f, t);
             return Normalize(new Quaternion(c.x, c.y, c.z, 1f + d));
         }
-        public void SetFromToRotation(Vector3 fromDirection, Vector3 toDirection) { this = FromToRotation(fromDirection, toDirection); }
 
         public static Quaternion LookRotation(Vector3 forward) => LookRotation(forward, Vector3.up);
         public static Quaternion LookRotation(Vector3 forward, Vector3 upwards)
@@ -112,7 +110,6 @@ namespace UnityEngine
             else { float s = Mathf.Sqrt(1f + m22 - m00 - m11) * 2f; q = new Quaternion((m02 + m20) / s, (m12 + m21) / s, 0.25f * s, (m10 - m01) / s); }
             return Normalize(q);
         }
-        public void SetLookRotation(Vector3 view) { this = LookRotation(view); }
 
         public static Quaternion SlerpUnclamped(Quaternion a, Quaternion b, float t)
         {
@@ -122,21 +119,12 @@ namespace UnityEngine
             float th = Mathf.Acos(d), sn = Mathf.Sin(th), wa = Mathf.Sin((1f - t) * th) / sn, wb = Mathf.Sin(t * th) / sn;
             return new Quaternion(a.x * wa + b.x * wb, a.y * wa + b.y * wb, a.z * wa + b.z * wb, a.w * wa + b.w * wb);
         }
-        public static Quaternion Slerp(Quaternion a, Quaternion b, float t) => SlerpUnclamped(a, b, Mathf.Clamp01(t));
         public static Quaternion LerpUnclamped(Quaternion a, Quaternion b, float t)
         {
             if (Dot(a, b) < 0f) b = new Quaternion(-b.x, -b.y, -b.z, -b.w);
             return Normalize(new Quaternion(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t, a.w + (b.w - a.w) * t));
         }
         public static Quaternion Lerp(Quaternion a, Quaternion b, float t) => LerpUnclamped(a, b, Mathf.Clamp01(t));
-        public static Quaternion RotateTowards(Quaternion from, Quaternion to, float maxDegreesDelta) { float a = Angle(from, to); if (a == 0f) return to; return SlerpUnclamped(from, to, Mathf.Min(1f, maxDegreesDelta / a)); }
-        public void ToAngleAxis(out float angle, out Vector3 axis)
-        {
-            var q = Normalize(this); angle = 2f * Mathf.Acos(Mathf.Clamp(q.w, -1f, 1f)) * Mathf.Rad2Deg;
-            float s = Mathf.Sqrt(1f - q.w * q.w); axis = s < 0.001f ? Vector3.right : new Vector3(q.x / s, q.y / s, q.z / s);
-        }
-
-        public float this[int index] { get => index switch { 0 => x, 1 => y, 2 => z, 3 => w, _ => throw new IndexOutOfRangeException("Invalid Quaternion index!") }; set { switch (index) { case 0: x = value; break; case 1: y = value; break; case 2: z = value; break; case 3: w = value; break; default: throw new IndexOutOfRangeException("Invalid Quaternion index!"); } } }
         public override bool Equals(object other) => other is Quaternion q && Equals(q);
         public bool Equals(Quaternion other) => x == other.x && y == other.y && z == other.z && w == other.w;
         public override int GetHashCode() => x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2) ^ (w.GetHashCode() >> 1);

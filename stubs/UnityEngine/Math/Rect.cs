@@ -44,8 +44,6 @@ namespace UnityEngine
         }
         public bool Overlaps(Rect other) => other.xMax > xMin && other.xMin < xMax && other.yMax > yMin && other.yMin < yMax;
         public bool Overlaps(Rect other, bool allowInverse) { var r = this; if (allowInverse) { r = OrderMinMax(r); other = OrderMinMax(other); } return r.Overlaps(other); }
-        public static Vector2 NormalizedToPoint(Rect rectangle, Vector2 normalizedRectCoordinates) => new Vector2(Mathf.Lerp(rectangle.x, rectangle.xMax, normalizedRectCoordinates.x), Mathf.Lerp(rectangle.y, rectangle.yMax, normalizedRectCoordinates.y));
-        public static Vector2 PointToNormalized(Rect rectangle, Vector2 point) => new Vector2(Mathf.InverseLerp(rectangle.x, rectangle.xMax, point.x), Mathf.InverseLerp(rectangle.y, rectangle.yMax, point.y));
         public static bool operator ==(Rect lhs, Rect rhs) => lhs.x == rhs.x && lhs.y == rhs.y && lhs.width == rhs.width && lhs.height == rhs.height;
         public static bool operator !=(Rect lhs, Rect rhs) => !(lhs == rhs);
         public override bool Equals(object other) => other is Rect r && Equals(r);
@@ -107,13 +105,8 @@ namespace UnityEngine
         public Vector3 max { get => center + extents; set => SetMinMax(min, value); }
         public void SetMinMax(Vector3 min, Vector3 max) { extents = (max - min) * 0.5f; center = min + extents; }
         public void Encapsulate(Vector3 point) => SetMinMax(Vector3.Min(min, point), Vector3.Max(max, point));
-        public void Encapsulate(Bounds bounds) { Encapsulate(bounds.center - bounds.extents); Encapsulate(bounds.center + bounds.extents); }
-        public void Expand(float amount) { amount *= 0.5f; extents += new Vector3(amount, amount, amount); }
-        public void Expand(Vector3 amount) { extents += amount * 0.5f; }
         public bool Contains(Vector3 point) { var mn = min; var mx = max; return point.x >= mn.x && point.x <= mx.x && point.y >= mn.y && point.y <= mx.y && point.z >= mn.z && point.z <= mx.z; }
-        public bool Intersects(Bounds bounds) => min.x <= bounds.max.x && max.x >= bounds.min.x && min.y <= bounds.max.y && max.y >= bounds.min.y && min.z <= bounds.max.z && max.z >= bounds.min.z;
         public Vector3 ClosestPoint(Vector3 point) => Vector3.Max(min, Vector3.Min(max, point));
-        public float SqrDistance(Vector3 point) => (ClosestPoint(point) - point).sqrMagnitude;
         public static bool operator ==(Bounds lhs, Bounds rhs) => lhs.center == rhs.center && lhs.extents == rhs.extents;
         public static bool operator !=(Bounds lhs, Bounds rhs) => !(lhs == rhs);
         public override bool Equals(object other) => other is Bounds b && Equals(b);
@@ -146,10 +139,7 @@ namespace UnityEngine
         private Vector3 m_Normal; private float m_Distance;
         public Plane(Vector3 inNormal, Vector3 inPoint) { m_Normal = inNormal.normalized; m_Distance = -Vector3.Dot(m_Normal, inPoint); }
         public Plane(Vector3 inNormal, float d) { m_Normal = inNormal.normalized; m_Distance = d; }
-        public Vector3 normal { get => m_Normal; set => m_Normal = value; }
         public float distance { get => m_Distance; set => m_Distance = value; }
-        public float GetDistanceToPoint(Vector3 point) => Vector3.Dot(m_Normal, point) + m_Distance;
-        public bool GetSide(Vector3 point) => Vector3.Dot(m_Normal, point) + m_Distance > 0f;
         public bool Raycast(Ray ray, out float enter)
         {
             float vdot = Vector3.Dot(ray.direction, m_Normal), ndot = -Vector3.Dot(ray.origin, m_Normal) - m_Distance;

@@ -19,24 +19,15 @@ namespace UnityEngine
         public float orthographicSize { get; set; } = 5f;
         public float depth { get; set; } = -1f;
         public int cullingMask { get; set; } = -1;
-        public int eventMask { get; set; } = -1;
         public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
         public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
         public RenderTexture targetTexture { get; set; }
         public Rect rect { get; set; } = new Rect(0, 0, 1, 1);
-        public bool allowHDR { get; set; }
-        public bool allowMSAA { get; set; } = true;
-        public bool useOcclusionCulling { get; set; } = true;
-        public int targetDisplay { get; set; }
-        public CameraType cameraType { get; set; } = CameraType.Game;
         private float? m_Aspect;
         public float aspect { get => m_Aspect ?? (pixelHeight == 0 ? 1f : (float)pixelWidth / pixelHeight); set => m_Aspect = value; }
-        public void ResetAspect() { m_Aspect = null; }
         public Rect pixelRect { get { var r = rect; float w = targetTexture != null ? targetTexture.width : Screen.width, h = targetTexture != null ? targetTexture.height : Screen.height; return new Rect(r.x * w, r.y * h, r.width * w, r.height * h); } set { } }
         public int pixelWidth => (int)pixelRect.width;
         public int pixelHeight => (int)pixelRect.height;
-        public int scaledPixelWidth => pixelWidth;
-        public int scaledPixelHeight => pixelHeight;
 
         public static Camera main
         {
@@ -48,7 +39,6 @@ namespace UnityEngine
         }
         public static Camera current => main;
         public static Camera[] allCameras { get { var l = new List<Camera>(); foreach (Camera c in Engine.FindObjects(typeof(Camera), false)) if (c.enabled) l.Add(c); return l.ToArray(); } }
-        public static int allCamerasCount => allCameras.Length;
 
         public Matrix4x4 worldToCameraMatrix => Matrix4x4.Scale(new Vector3(1, 1, -1)) * transform.worldToLocalMatrix;
         public Matrix4x4 cameraToWorldMatrix => worldToCameraMatrix.inverse;
@@ -57,8 +47,6 @@ namespace UnityEngine
             get { float s = orthographicSize, a = aspect; return orthographic ? Matrix4x4.Ortho(-s * a, s * a, -s, s, nearClipPlane, farClipPlane) : Matrix4x4.Perspective(fieldOfView, a, nearClipPlane, farClipPlane); }
             set { }
         }
-        public void ResetProjectionMatrix() { }
-        public void ResetWorldToCameraMatrix() { }
 
         public Vector3 WorldToViewportPoint(Vector3 position)
         {
@@ -92,16 +80,6 @@ namespace UnityEngine
             return new Ray(a, b - a);
         }
         public Ray ScreenPointToRay(Vector3 pos, MonoOrStereoscopicEye eye) => ScreenPointToRay(pos);
-        public Ray ViewportPointToRay(Vector3 pos) => ScreenPointToRay(ViewportToScreenPoint(pos));
-        public void Render() { }
-        public void RenderWithShader(Shader shader, string replacementTag) { }
-        public void SetReplacementShader(Shader shader, string replacementTag) { }
-        public void ResetReplacementShader() { }
-        public void CopyFrom(Camera other)
-        {
-            fieldOfView = other.fieldOfView; nearClipPlane = other.nearClipPlane; farClipPlane = other.farClipPlane; orthographic = other.orthographic; orthographicSize = other.orthographicSize;
-            depth = other.depth; cullingMask = other.cullingMask; clearFlags = other.clearFlags; backgroundColor = other.backgroundColor; rect = other.rect; targetTexture = other.targetTexture;
-        }
     }
 
     public class Renderer : Component
@@ -110,18 +88,8 @@ namespace UnityEngine
         public bool enabled { get; set; } = true;
         public bool isVisible => enabled && gameObject.activeInHierarchy;
         public Material material { get => m_Materials.Length > 0 ? m_Materials[0] : null; set => m_Materials = new[] { value }; }
-        public Material sharedMaterial { get => material; set => material = value; }
         public Material[] materials { get => (Material[])m_Materials.Clone(); set => m_Materials = value ?? new Material[0]; }
-        public Material[] sharedMaterials { get => materials; set => materials = value; }
         public int sortingOrder { get; set; }
-        public int sortingLayerID { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
-        public int rendererPriority { get; set; }
-        public Bounds bounds => new Bounds(transform.position, Vector3.zero);
-        public bool receiveShadows { get; set; }
-        public Rendering.ShadowCastingMode shadowCastingMode { get; set; }
-        public void GetPropertyBlock(MaterialPropertyBlock properties) { }
-        public void SetPropertyBlock(MaterialPropertyBlock properties) { }
     }
     public sealed class MaterialPropertyBlock
     {
@@ -130,8 +98,6 @@ namespace UnityEngine
         public void Clear() => m_Values.Clear();
         public void SetFloat(string name, float value) => m_Values[name] = value;
         public void SetColor(string name, Color value) => m_Values[name] = value;
-        public void SetTexture(string name, Texture value) => m_Values[name] = value;
-        public void SetVector(string name, Vector4 value) => m_Values[name] = value;
         public float GetFloat(string name) => m_Values.TryGetValue(name, out var v) && v is float f ? f : 0f;
         public Color GetColor(string name) => m_Values.TryGetValue(name, out var v) && v is Color c ? c : Color.clear;
     }
@@ -139,35 +105,17 @@ namespace UnityEngine
     {
         public Sprite sprite { get; set; }
         public Color color { get; set; } = Color.white;
-        public bool flipX { get; set; }
-        public bool flipY { get; set; }
-        public SpriteDrawMode drawMode { get; set; }
         public Vector2 size { get; set; } = Vector2.one;
-        public SpriteTileMode tileMode { get; set; }
-        public SpriteMaskInteraction maskInteraction { get; set; }
     }
-    public sealed class MeshRenderer : Renderer { }
-    public sealed class MeshFilter : Component { public Mesh mesh { get; set; } public Mesh sharedMesh { get => mesh; set => mesh = value; } }
-    public sealed class SkinnedMeshRenderer : Renderer { public Mesh sharedMesh { get; set; } }
+    public sealed class MeshFilter : Component { public Mesh mesh { get; set; } }
     public enum LineAlignment { View, TransformZ, Local = 1 }
     public sealed class LineRenderer : Renderer
     {
         private Vector3[] m_Positions = new Vector3[0];
-        public int positionCount { get => m_Positions.Length; set => Array.Resize(ref m_Positions, Math.Max(0, value)); }
-        public void SetPosition(int index, Vector3 position) => m_Positions[index] = position;
-        public Vector3 GetPosition(int index) => m_Positions[index];
-        public void SetPositions(Vector3[] positions) { m_Positions = (Vector3[])positions.Clone(); }
-        public int GetPositions(Vector3[] positions) { int n = Math.Min(positions.Length, m_Positions.Length); Array.Copy(m_Positions, positions, n); return n; }
-        public float startWidth { get; set; } = 1f;
-        public float endWidth { get; set; } = 1f;
-        public float widthMultiplier { get; set; } = 1f;
         public Color startColor { get; set; } = Color.white;
         public Color endColor { get; set; } = Color.white;
-        public bool useWorldSpace { get; set; } = true;
         public bool loop { get; set; }
-        public LineAlignment alignment { get; set; }
     }
-    public sealed class TrailRenderer : Renderer { public float time { get; set; } = 5f; public float startWidth { get; set; } = 1f; public float endWidth { get; set; } = 1f; public bool emitting { get; set; } = true; public void Clear() { } }
 
     public enum LightType { Spot, Directional, Point, Area, Rectangle = 3, Disc = 4 }
     public enum LightShadows { None, Hard, Soft }
@@ -175,18 +123,13 @@ namespace UnityEngine
     {
         public LightType type { get; set; } = LightType.Point;
         public Color color { get; set; } = Color.white;
-        public float intensity { get; set; } = 1f;
         public float range { get; set; } = 10f;
-        public float spotAngle { get; set; } = 30f;
-        public LightShadows shadows { get; set; }
-        public float shadowStrength { get; set; } = 1f;
         public int cullingMask { get; set; } = -1;
     }
 
     public enum ParticleSystemStopBehavior { StopEmittingAndClear, StopEmitting }
     public enum ParticleSystemSimulationSpace { Local, World, Custom }
     public enum ParticleSystemScalingMode { Hierarchy, Local, Shape }
-    public struct ParticleSystemMinMaxCurveStruct { }
     public sealed class ParticleSystem : Component
     {
         public struct MinMaxCurve
@@ -217,39 +160,21 @@ namespace UnityEngine
             public float duration { get => m_PS.m_Data.duration; set => m_PS.m_Data.duration = value; }
             public bool loop { get => m_PS.m_Data.loop; set => m_PS.m_Data.loop = value; }
             public bool playOnAwake { get => m_PS.m_Data.playOnAwake; set => m_PS.m_Data.playOnAwake = value; }
-            public float simulationSpeed { get => m_PS.m_Data.simulationSpeed; set => m_PS.m_Data.simulationSpeed = value; }
-            public MinMaxCurve startDelay { get => m_PS.m_Data.startDelay; set => m_PS.m_Data.startDelay = value.constant; }
-            public MinMaxCurve startLifetime { get => m_PS.m_Data.startLifetime; set => m_PS.m_Data.startLifetime = value.constant; }
-            public MinMaxCurve startSpeed { get => m_PS.m_Data.startSpeed; set => m_PS.m_Data.startSpeed = value.constant; }
-            public MinMaxCurve startSize { get => m_PS.m_Data.startSize; set => m_PS.m_Data.startSize = value.constant; }
-            public MinMaxCurve startRotation { get => m_PS.m_Data.startRotation; set => m_PS.m_Data.startRotation = value.constant; }
-            public MinMaxCurve gravityModifier { get => m_PS.m_Data.gravityModifier; set => m_PS.m_Data.gravityModifier = value.constant; }
             public MinMaxGradient startColor { get => m_PS.m_Data.startColor; set => m_PS.m_Data.startColor = value.color; }
-            public int maxParticles { get => m_PS.m_Data.maxParticles; set => m_PS.m_Data.maxParticles = value; }
-            public ParticleSystemSimulationSpace simulationSpace { get => m_PS.m_Data.simulationSpace; set => m_PS.m_Data.simulationSpace = value; }
-            public ParticleSystemScalingMode scalingMode { get => m_PS.m_Data.scalingMode; set => m_PS.m_Data.scalingMode = value; }
         }
         public struct EmissionModule
         {
             internal ParticleSystem m_PS;
             public bool enabled { get => m_PS.m_Data.emissionEnabled; set => m_PS.m_Data.emissionEnabled = value; }
-            public MinMaxCurve rateOverTime { get => m_PS.m_Data.rateOverTime; set => m_PS.m_Data.rateOverTime = value.constant; }
         }
         private bool m_Playing, m_Paused;
         private float m_StartTime;
         public MainModule main => new MainModule { m_PS = this };
-        public EmissionModule emission => new EmissionModule { m_PS = this };
         public bool isPlaying => m_Playing && !m_Paused && (m_Data.loop || Time.time - m_StartTime < m_Data.duration + m_Data.startLifetime);
-        public bool isEmitting => isPlaying;
-        public bool isStopped => !m_Playing;
-        public bool isPaused => m_Paused;
         public bool IsAlive() => isPlaying;
         public bool IsAlive(bool withChildren) => isPlaying;
-        public int particleCount => 0;
         public float time { get => m_Playing ? Time.time - m_StartTime : 0f; set => m_StartTime = Time.time - value; }
         public float totalTime => time;
-        public uint randomSeed { get; set; }
-        public bool useAutoRandomSeed { get; set; } = true;
         private IEnumerable<ParticleSystem> Family(bool withChildren) { if (!withChildren) { yield return this; yield break; } foreach (var p in GetComponentsInChildren<ParticleSystem>(true)) yield return p; }
         public void Play() => Play(true);
         public void Play(bool withChildren) { foreach (var p in Family(withChildren)) { p.m_Playing = true; p.m_Paused = false; p.m_StartTime = Time.time; } }
@@ -260,13 +185,7 @@ namespace UnityEngine
         public void Pause(bool withChildren) { foreach (var p in Family(withChildren)) p.m_Paused = true; }
         public void Clear() { }
         public void Clear(bool withChildren) { }
-        public void Simulate(float t) { }
-        public void Simulate(float t, bool withChildren) { }
-        public void Simulate(float t, bool withChildren, bool restart) { }
-        public void Simulate(float t, bool withChildren, bool restart, bool fixedTimeStep) { }
-        public void Emit(int count) { }
     }
-    public sealed class ParticleSystemRenderer : Renderer { }
 
     // ---------------------------------------------------------------- animation
     public enum AnimatorCullingMode { AlwaysAnimate, CullUpdateTransforms, CullCompletely }
@@ -292,32 +211,16 @@ namespace UnityEngine
             get { if (m_Overrides.TryGetValue(name, out var c)) return c; foreach (var o in m_Clips) if (o != null && o.name == name) return o; return null; }
             set => m_Overrides[name] = value;
         }
-        public AnimationClip this[AnimationClip clip] { get => clip == null ? null : this[clip.name]; set { if (clip != null) this[clip.name] = value; } }
-        public int overridesCount => m_Clips.Count;
-        public void GetOverrides(List<KeyValuePair<AnimationClip, AnimationClip>> overrides)
-        {
-            overrides.Clear();
-            foreach (var c in m_Clips) overrides.Add(new KeyValuePair<AnimationClip, AnimationClip>(c, c != null && m_Overrides.TryGetValue(c.name, out var o) ? o : null));
-        }
-        public void ApplyOverrides(IList<KeyValuePair<AnimationClip, AnimationClip>> overrides) { foreach (var kv in overrides) if (kv.Key != null) m_Overrides[kv.Key.name] = kv.Value; }
     }
     public struct AnimatorStateInfo
     {
         internal int m_Hash; internal float m_Normalized, m_Length, m_Speed; internal bool m_Loop;
-        public bool IsName(string name) => Animator.StringToHash(name) == m_Hash;
-        public int fullPathHash => m_Hash;
-        public int shortNameHash => m_Hash;
-        public int nameHash => m_Hash;
-        public float normalizedTime => m_Normalized;
         public float length => m_Length;
         public float speed => m_Speed;
-        public float speedMultiplier => 1f;
-        public int tagHash => 0;
-        public bool IsTag(string tag) => false;
         public bool loop => m_Loop;
     }
     public struct AnimatorClipInfo { public AnimationClip clip { get; internal set; } public float weight { get; internal set; } }
-    public class AnimatorControllerParameter { public string name { get; set; } public AnimatorControllerParameterType type { get; set; } public float defaultFloat { get; set; } public int defaultInt { get; set; } public bool defaultBool { get; set; } public int nameHash => Animator.StringToHash(name); }
+    public class AnimatorControllerParameter { public string name { get; set; } public AnimatorControllerParameterType type { get; set; } }
 
     public class Animator : Behaviour
     {
@@ -328,74 +231,31 @@ namespace UnityEngine
         private int m_State; private string m_StateName = ""; private float m_StateStart;
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         public float speed { get; set; } = 1f;
-        public bool applyRootMotion { get; set; }
-        public AnimatorUpdateMode updateMode { get; set; }
-        public AnimatorCullingMode cullingMode { get; set; }
-        public bool keepAnimatorControllerStateOnDisable { get; set; }
         public bool isInitialized => runtimeAnimatorController != null;
         public bool hasBoundPlayables => false;
-        public int layerCount => 1;
-        public bool isHuman => false;
         public Avatar avatar { get; set; }
-        public AnimatorControllerParameter[] parameters => new AnimatorControllerParameter[0];
         public static int StringToHash(string name) { unchecked { int h = 0; foreach (char c in name ?? "") h = h * 31 + c; return h; } }
         public void SetFloat(string name, float value) => m_Floats[StringToHash(name)] = value;
         public void SetFloat(int id, float value) => m_Floats[id] = value;
         public void SetFloat(string name, float value, float dampTime, float deltaTime) => SetFloat(name, value);
         public float GetFloat(string name) => GetFloat(StringToHash(name));
         public float GetFloat(int id) => m_Floats.TryGetValue(id, out var v) ? v : 0f;
-        public void SetInteger(string name, int value) => m_Ints[StringToHash(name)] = value;
-        public void SetInteger(int id, int value) => m_Ints[id] = value;
-        public int GetInteger(string name) => GetInteger(StringToHash(name));
         public int GetInteger(int id) => m_Ints.TryGetValue(id, out var v) ? v : 0;
-        public void SetBool(string name, bool value) => m_Bools[StringToHash(name)] = value;
-        public void SetBool(int id, bool value) => m_Bools[id] = value;
-        public bool GetBool(string name) => GetBool(StringToHash(name));
         public bool GetBool(int id) => m_Bools.TryGetValue(id, out var v) && v;
         public void SetTrigger(string name) => m_Triggers.Add(StringToHash(name));
-        public void SetTrigger(int id) => m_Triggers.Add(id);
         public void ResetTrigger(string name) => m_Triggers.Remove(StringToHash(name));
-        public void ResetTrigger(int id) => m_Triggers.Remove(id);
         public void Play(string stateName) => Play(stateName, -1, 0f);
         public void Play(string stateName, int layer) => Play(stateName, layer, 0f);
         public void Play(string stateName, int layer, float normalizedTime) { m_StateName = stateName ?? ""; Play(StringToHash(m_StateName), layer, normalizedTime); }
         public void Play(int stateNameHash) => Play(stateNameHash, -1, 0f);
         public void Play(int stateNameHash, int layer) => Play(stateNameHash, layer, 0f);
         public void Play(int stateNameHash, int layer, float normalizedTime) { m_State = stateNameHash; m_StateStart = Time.time - (float.IsNegativeInfinity(normalizedTime) ? 0f : normalizedTime) * StateLength; }
-        public void PlayInFixedTime(string stateName, int layer = -1, float fixedTime = 0f) => Play(stateName, layer, 0f);
-        public void CrossFade(string stateName, float normalizedTransitionDuration) => Play(stateName);
-        public void CrossFade(string stateName, float normalizedTransitionDuration, int layer) => Play(stateName, layer);
-        public void CrossFade(string stateName, float normalizedTransitionDuration, int layer, float normalizedTimeOffset) => Play(stateName, layer, normalizedTimeOffset);
-        public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration) => Play(stateName);
         public bool HasState(int layerIndex, int stateID) => true;
-        public int GetLayerIndex(string layerName) => 0;
-        public string GetLayerName(int layerIndex) => "Base Layer";
-        public float GetLayerWeight(int layerIndex) => 1f;
-        public void SetLayerWeight(int layerIndex, float weight) { }
         private AnimationClip StateClip { get { if (runtimeAnimatorController == null) return null; foreach (var c in runtimeAnimatorController.animationClips) if (c != null && StringToHash(c.name) == m_State) return c; return null; } }
         private float StateLength { get { var c = StateClip; float l = c != null ? c.length : 0f; return l > 0f ? l : 1f; } }
-        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
-        {
-            float len = StateLength;
-            return new AnimatorStateInfo { m_Hash = m_State, m_Length = len, m_Speed = speed, m_Normalized = (Time.time - m_StateStart) * speed / len };
-        }
-        public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex) => default;
-        public bool IsInTransition(int layerIndex) => false;
-        public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex) { var c = StateClip; return c == null ? new AnimatorClipInfo[0] : new[] { new AnimatorClipInfo { clip = c, weight = 1f } }; }
-        public int GetCurrentAnimatorClipInfoCount(int layerIndex) => StateClip == null ? 0 : 1;
-        public void Rebind() { m_Floats.Clear(); m_Ints.Clear(); m_Bools.Clear(); m_Triggers.Clear(); m_State = 0; }
         public void Update(float deltaTime) { m_StateStart -= deltaTime; }
-        public void WriteDefaultValues() { }
-        public void StopPlayback() { }
-        public void StartPlayback() { }
     }
-    public sealed class Avatar : Object { public bool isValid => true; public bool isHuman => false; }
-    public abstract class StateMachineBehaviour : ScriptableObject
-    {
-        public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
-        public virtual void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
-        public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
-    }
+    public sealed class Avatar : Object { public bool isValid => true; }
 
     public sealed class AnimationState : TrackedReference
     {
@@ -404,9 +264,7 @@ namespace UnityEngine
         public float weight { get; set; } = 1f;
         public WrapMode wrapMode { get; set; }
         public float time { get; set; }
-        public float normalizedTime { get => length > 0 ? time / length : 0f; set => time = value * length; }
         public float speed { get; set; } = 1f;
-        public float normalizedSpeed { get; set; } = 1f;
         public float length => m_Clip != null ? m_Clip.length : 0f;
         public int layer { get; set; }
         public AnimationClip clip => m_Clip;
@@ -418,19 +276,10 @@ namespace UnityEngine
         private readonly List<AnimationState> m_States = new List<AnimationState>();
         private AnimationState m_Playing; private float m_PlayStart;
         public AnimationClip clip { get; set; }
-        public bool playAutomatically { get; set; } = true;
-        public WrapMode wrapMode { get; set; }
-        public bool animatePhysics { get; set; }
-        public AnimationCullingType cullingType { get; set; }
-        public Bounds localBounds { get; set; }
         public bool isPlaying => m_Playing != null && (m_Playing.wrapMode == WrapMode.Loop || Time.time - m_PlayStart < m_Playing.length / Mathf.Max(0.0001f, Mathf.Abs(m_Playing.speed)));
         public AnimationState this[string name] { get { foreach (var s in m_States) if (s.name == name) return s; return null; } }
-        public int GetClipCount() => m_States.Count;
-        public AnimationClip GetClip(string name) => this[name]?.clip;
         public void AddClip(AnimationClip clip, string newName) { RemoveClip(newName); m_States.Add(new AnimationState { m_Clip = clip, name = newName, wrapMode = clip != null ? clip.wrapMode : WrapMode.Default }); }
-        public void AddClip(AnimationClip clip, string newName, int firstFrame, int lastFrame) => AddClip(clip, newName);
         public void RemoveClip(string clipName) => m_States.RemoveAll(s => s.name == clipName);
-        public void RemoveClip(AnimationClip clip) => m_States.RemoveAll(s => s.m_Clip == clip);
         private AnimationState StateFor(string name)
         {
             var s = this[name];
@@ -441,20 +290,13 @@ namespace UnityEngine
         public bool Play(PlayMode mode) => Play();
         public bool Play(string animation) => Play(animation, PlayMode.StopSameLayer);
         public bool Play(string animation, PlayMode mode) { var s = StateFor(animation); if (s == null) return false; m_Playing = s; s.enabled = true; s.time = 0f; m_PlayStart = Time.time; return true; }
-        public void CrossFade(string animation) => Play(animation);
-        public void CrossFade(string animation, float fadeLength) => Play(animation);
-        public void CrossFade(string animation, float fadeLength, PlayMode mode) => Play(animation);
         public AnimationState PlayQueued(string animation) { Play(animation); return m_Playing; }
-        public AnimationState PlayQueued(string animation, QueueMode queue) => PlayQueued(animation);
         public void Stop() { if (m_Playing != null) m_Playing.enabled = false; m_Playing = null; }
         public void Stop(string name) { if (m_Playing != null && m_Playing.name == name) Stop(); }
         public void Rewind() { if (m_Playing != null) { m_Playing.time = 0f; m_PlayStart = Time.time; } }
         public void Rewind(string name) => Rewind();
         public void Sample() { }
         public bool IsPlaying(string name) => isPlaying && m_Playing.name == name;
-        public void Blend(string animation) { }
-        public void Blend(string animation, float targetWeight) { }
-        public void Blend(string animation, float targetWeight, float fadeLength) { }
         public System.Collections.IEnumerator GetEnumerator() => m_States.GetEnumerator();
     }
 
@@ -468,41 +310,17 @@ namespace UnityEngine
         public float volume { get; set; } = 1f;
         public float pitch { get; set; } = 1f;
         public bool loop { get; set; }
-        public bool mute { get; set; }
         public bool playOnAwake { get; set; } = true;
         public int priority { get; set; } = 128;
-        public float spatialBlend { get; set; }
-        public float panStereo { get; set; }
-        public float minDistance { get; set; } = 1f;
-        public float maxDistance { get; set; } = 500f;
-        public float dopplerLevel { get; set; } = 1f;
-        public float spread { get; set; }
-        public AudioRolloffMode rolloffMode { get; set; }
-        public bool bypassEffects { get; set; }
-        public bool bypassListenerEffects { get; set; }
-        public bool bypassReverbZones { get; set; }
-        public bool ignoreListenerPause { get; set; }
-        public bool ignoreListenerVolume { get; set; }
-        public Audio.AudioMixerGroup outputAudioMixerGroup { get; set; }
-        public AudioVelocityUpdateMode velocityUpdateMode { get; set; }
         private float ClipLength => clip != null ? clip.length / Mathf.Max(0.01f, Mathf.Abs(pitch)) : 0f;
         public bool isPlaying => m_Playing && !m_Paused && (loop || Time.unscaledTime - m_Start < ClipLength);
-        public bool isVirtual => false;
         public float time { get => m_Playing ? (Time.unscaledTime - m_Start) * pitch : 0f; set => m_Start = Time.unscaledTime - value / Mathf.Max(0.01f, pitch); }
-        public int timeSamples { get => clip != null ? (int)(time * clip.frequency) : 0; set { if (clip != null) time = (float)value / clip.frequency; } }
         public void Play() { m_Playing = true; m_Paused = false; m_Start = Time.unscaledTime; }
         public void Play(ulong delay) => Play();
-        public void PlayDelayed(float delay) { Play(); m_Start += delay; }
-        public void PlayScheduled(double time) => Play();
         public void PlayOneShot(AudioClip clip) { }
         public void PlayOneShot(AudioClip clip, float volumeScale) { }
-        public static void PlayClipAtPoint(AudioClip clip, Vector3 position) { }
-        public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume) { }
         public void Stop() { m_Playing = false; m_Paused = false; }
         public void Pause() { m_Paused = true; }
-        public void UnPause() { m_Paused = false; }
-        public void SetScheduledEndTime(double time) { }
-        public void SetScheduledStartTime(double time) { }
     }
     public sealed class AudioListener : Behaviour
     {
@@ -510,26 +328,13 @@ namespace UnityEngine
         public static bool pause { get; set; }
     }
     public enum AudioSpeakerMode { Mono = 1, Stereo = 2, Quad = 3, Surround = 4, Mode5point1 = 5, Mode7point1 = 6, Prologic = 7 }
-    public static class AudioSettings
-    {
-        public static double dspTime => Time.unscaledTime;
-        public static int outputSampleRate => 48000;
-        public static AudioSpeakerMode speakerMode { get; set; } = AudioSpeakerMode.Stereo;
-    }
 
     // ---------------------------------------------------------------- colliders & physics (nothing to hit)
-    public class Collider : Component { public bool enabled { get; set; } = true; public bool isTrigger { get; set; } public Bounds bounds => new Bounds(transform.position, Vector3.zero); public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) { hitInfo = default; return false; } public Vector3 ClosestPoint(Vector3 position) => transform.position; }
-    public class BoxCollider : Collider { public Vector3 center { get; set; } public Vector3 size { get; set; } = Vector3.one; }
-    public class SphereCollider : Collider { public Vector3 center { get; set; } public float radius { get; set; } = 0.5f; }
-    public class CapsuleCollider : Collider { public Vector3 center { get; set; } public float radius { get; set; } = 0.5f; public float height { get; set; } = 2f; }
-    public class MeshCollider : Collider { public Mesh sharedMesh { get; set; } public bool convex { get; set; } }
-    public class Rigidbody : Component { public Vector3 velocity { get; set; } public bool isKinematic { get; set; } public bool useGravity { get; set; } = true; public float mass { get; set; } = 1f; public Vector3 position { get => transform.position; set => transform.position = value; } public void AddForce(Vector3 force) { } public void MovePosition(Vector3 position) { transform.position = position; } }
-    public class Behaviour2D : Behaviour { }
+    public class Collider : Component { public bool enabled { get; set; } = true; public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) { hitInfo = default; return false; } }
+    public class Rigidbody : Component { public Vector3 position { get => transform.position; set => transform.position = value; } }
     public class Collider2D : Behaviour
     {
-        public bool isTrigger { get; set; }
         public Vector2 offset { get; set; }
-        public Bounds bounds => new Bounds(transform.position, Vector3.zero);
         public virtual bool OverlapPoint(Vector2 point) => false;
     }
     public sealed class BoxCollider2D : Collider2D
@@ -551,10 +356,7 @@ namespace UnityEngine
         [SerializeField] private List<Vector2[]> m_Paths = new List<Vector2[]> { new[] { new Vector2(-0.5f, -0.5f), new Vector2(0.5f, -0.5f), new Vector2(0.5f, 0.5f), new Vector2(-0.5f, 0.5f) } };
         public Vector2[] points { get => m_Paths.Count > 0 ? (Vector2[])m_Paths[0].Clone() : new Vector2[0]; set { if (m_Paths.Count == 0) m_Paths.Add(value); else m_Paths[0] = (Vector2[])value.Clone(); } }
         public int pathCount { get => m_Paths.Count; set { while (m_Paths.Count < value) m_Paths.Add(new Vector2[0]); if (m_Paths.Count > value) m_Paths.RemoveRange(value, m_Paths.Count - value); } }
-        public Vector2[] GetPath(int index) => (Vector2[])m_Paths[index].Clone();
         public void SetPath(int index, Vector2[] points) { pathCount = Math.Max(pathCount, index + 1); m_Paths[index] = (Vector2[])points.Clone(); }
-        public void SetPath(int index, List<Vector2> points) => SetPath(index, points.ToArray());
-        public int GetTotalPointCount() { int n = 0; foreach (var p in m_Paths) n += p.Length; return n; }
         public override bool OverlapPoint(Vector2 point)
         {
             var p = (Vector2)transform.InverseTransformPoint(point) - offset;
@@ -565,36 +367,27 @@ namespace UnityEngine
             return inside;
         }
     }
-    public sealed class Rigidbody2D : Component { public Vector2 velocity { get; set; } public bool isKinematic { get; set; } public float gravityScale { get; set; } = 1f; }
+    public sealed class Rigidbody2D : Component { }
 
     public struct RaycastHit
     {
         public Vector3 point { get; set; }
-        public Vector3 normal { get; set; }
         public float distance { get; set; }
         public Collider collider { get; set; }
         public Transform transform => collider != null ? collider.transform : null;
-        public Rigidbody rigidbody => collider != null ? collider.GetComponent<Rigidbody>() : null;
-        public Vector2 textureCoord => Vector2.zero;
-        public int triangleIndex => -1;
     }
     public struct RaycastHit2D
     {
         public Vector2 point { get; set; }
-        public Vector2 normal { get; set; }
         public float distance { get; set; }
         public float fraction { get; set; }
         public Collider2D collider { get; set; }
         public Transform transform => collider != null ? collider.transform : null;
-        public Rigidbody2D rigidbody => collider != null ? collider.GetComponent<Rigidbody2D>() : null;
         public static implicit operator bool(RaycastHit2D hit) => hit.collider != null;
     }
     public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
     public static class Physics
     {
-        public const int DefaultRaycastLayers = -5, AllLayers = -1, IgnoreRaycastLayer = 4;
-        public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
-        public static bool queriesHitTriggers { get; set; } = true;
         public static bool Raycast(Vector3 origin, Vector3 direction) => false;
         public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance) => false;
         public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance, int layerMask) => false;
@@ -613,36 +406,17 @@ namespace UnityEngine
         public static RaycastHit[] RaycastAll(Ray ray, float maxDistance) => new RaycastHit[0];
         public static RaycastHit[] RaycastAll(Ray ray, float maxDistance, int layerMask) => new RaycastHit[0];
         public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance, int layerMask) => new RaycastHit[0];
-        public static int RaycastNonAlloc(Ray ray, RaycastHit[] results, float maxDistance, int layerMask) => 0;
-        public static Collider[] OverlapSphere(Vector3 position, float radius) => new Collider[0];
-        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask) => new Collider[0];
-        public static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents) => new Collider[0];
-        public static bool SphereCast(Ray ray, float radius, out RaycastHit hitInfo, float maxDistance) { hitInfo = default; return false; }
-        public static bool Linecast(Vector3 start, Vector3 end) => false;
-        public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hitInfo) { hitInfo = default; return false; }
     }
     public static class Physics2D
     {
-        public const int DefaultRaycastLayers = -5, AllLayers = -1, IgnoreRaycastLayer = 4;
-        public static Vector2 gravity { get; set; } = new Vector2(0f, -9.81f);
-        public static bool queriesHitTriggers { get; set; } = true;
         public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction) => default;
         public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance) => default;
         public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance, int layerMask) => default;
         public static RaycastHit2D[] RaycastAll(Vector2 origin, Vector2 direction) => new RaycastHit2D[0];
         public static RaycastHit2D[] RaycastAll(Vector2 origin, Vector2 direction, float distance) => new RaycastHit2D[0];
         public static RaycastHit2D[] RaycastAll(Vector2 origin, Vector2 direction, float distance, int layerMask) => new RaycastHit2D[0];
-        public static RaycastHit2D GetRayIntersection(Ray ray) => default;
-        public static RaycastHit2D GetRayIntersection(Ray ray, float distance) => default;
-        public static RaycastHit2D[] GetRayIntersectionAll(Ray ray) => new RaycastHit2D[0];
         public static Collider2D OverlapPoint(Vector2 point) => null;
         public static Collider2D OverlapPoint(Vector2 point, int layerMask) => null;
-        public static Collider2D[] OverlapPointAll(Vector2 point) => new Collider2D[0];
-        public static Collider2D OverlapCircle(Vector2 point, float radius) => null;
-        public static Collider2D[] OverlapCircleAll(Vector2 point, float radius) => new Collider2D[0];
-        public static Collider2D[] OverlapCircleAll(Vector2 point, float radius, int layerMask) => new Collider2D[0];
-        public static Collider2D[] OverlapAreaAll(Vector2 pointA, Vector2 pointB) => new Collider2D[0];
-        public static RaycastHit2D Linecast(Vector2 start, Vector2 end) => default;
     }
 
     public static class Gizmos
@@ -650,26 +424,16 @@ namespace UnityEngine
         public static Color color { get; set; } = Color.white;
         public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
         public static void DrawLine(Vector3 from, Vector3 to) { }
-        public static void DrawRay(Vector3 from, Vector3 direction) { }
-        public static void DrawRay(Ray r) { }
-        public static void DrawWireCube(Vector3 center, Vector3 size) { }
-        public static void DrawCube(Vector3 center, Vector3 size) { }
-        public static void DrawWireSphere(Vector3 center, float radius) { }
-        public static void DrawSphere(Vector3 center, float radius) { }
-        public static void DrawIcon(Vector3 center, string name) { }
-        public static void DrawIcon(Vector3 center, string name, bool allowScaling) { }
-        public static void DrawGUITexture(Rect screenRect, Texture texture) { }
     }
 
     public enum ScaleMode { StretchToFill, ScaleAndCrop, ScaleToFit }
     public class GUIContent { public string text { get; set; } = ""; public Texture image { get; set; } public string tooltip { get; set; } = ""; public GUIContent() { } public GUIContent(string text) { this.text = text; } public GUIContent(Texture image) { this.image = image; } public static GUIContent none => new GUIContent(); }
-    public sealed class GUIStyle { public GUIStyle() { } public GUIStyle(GUIStyle other) { } public int fontSize { get; set; } public FontStyle fontStyle { get; set; } public TextAnchor alignment { get; set; } public bool wordWrap { get; set; } public bool richText { get; set; } public Font font { get; set; } public static GUIStyle none => new GUIStyle(); public Vector2 CalcSize(GUIContent content) => new Vector2((content?.text?.Length ?? 0) * 8f, 16f); }
+    public sealed class GUIStyle { public GUIStyle() { } public GUIStyle(GUIStyle other) { } public int fontSize { get; set; } public Font font { get; set; } public static GUIStyle none => new GUIStyle(); }
     public static class GUI
     {
         public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
         public static Color color { get; set; } = Color.white;
         public static Color backgroundColor { get; set; } = Color.white;
-        public static Color contentColor { get; set; } = Color.white;
         public static bool enabled { get; set; } = true;
         public static bool changed { get; set; }
         public static int depth { get; set; }
@@ -677,19 +441,9 @@ namespace UnityEngine
         public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode) { }
         public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode, bool alphaBlend) { }
         public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode, bool alphaBlend, float imageAspect) { }
-        public static void DrawTextureWithTexCoords(Rect position, Texture image, Rect texCoords) { }
-        public static void Label(Rect position, string text) { }
-        public static void Label(Rect position, string text, GUIStyle style) { }
-        public static void Label(Rect position, GUIContent content) { }
-        public static void Box(Rect position, string text) { }
         public static bool Button(Rect position, string text) => false;
         public static bool Button(Rect position, GUIContent content) => false;
-        public static string TextField(Rect position, string text) => text;
         public static bool Toggle(Rect position, bool value, string text) => value;
-        public static void BeginGroup(Rect position) { }
-        public static void EndGroup() { }
-        public static void FocusControl(string name) { }
-        public static void SetNextControlName(string name) { }
     }
 }
 
@@ -701,7 +455,6 @@ namespace UnityEngine.Rendering
     [System.Flags] public enum ColorWriteMask { Alpha = 1, Blue = 2, Green = 4, Red = 8, All = 15 }
     public enum BlendMode { Zero, One, DstColor, SrcColor, OneMinusDstColor, SrcAlpha, OneMinusSrcColor, DstAlpha, OneMinusDstAlpha, SrcAlphaSaturate, OneMinusSrcAlpha }
     public enum RenderQueue { Background = 1000, Geometry = 2000, AlphaTest = 2450, GeometryLast = 2500, Transparent = 3000, Overlay = 4000 }
-    public class SortingGroup : Behaviour { public int sortingOrder { get; set; } public string sortingLayerName { get; set; } = "Default"; public int sortingLayerID { get; set; } }
 }
 
 namespace UnityEngine.Audio
@@ -709,16 +462,10 @@ namespace UnityEngine.Audio
     public class AudioMixer : Object
     {
         private readonly System.Collections.Generic.Dictionary<string, float> m_Params = new System.Collections.Generic.Dictionary<string, float>();
-        public AudioMixerGroup outputAudioMixerGroup { get; set; }
         public bool SetFloat(string name, float value) { m_Params[name] = value; return true; }
         public bool GetFloat(string name, out float value) => m_Params.TryGetValue(name, out value);
-        public bool ClearFloat(string name) => m_Params.Remove(name);
-        public AudioMixerGroup[] FindMatchingGroups(string subPath) => new[] { new AudioMixerGroup { name = subPath ?? "Master", audioMixer = this } };
-        public AudioMixerSnapshot FindSnapshot(string name) => new AudioMixerSnapshot { name = name, audioMixer = this };
-        public void TransitionToSnapshots(AudioMixerSnapshot[] snapshots, float[] weights, float timeToReach) { }
-        public AudioMixerUpdateMode updateMode { get; set; }
     }
     public enum AudioMixerUpdateMode { Normal, UnscaledTime }
     public class AudioMixerGroup : Object { public AudioMixer audioMixer { get; internal set; } }
-    public class AudioMixerSnapshot : Object { public AudioMixer audioMixer { get; internal set; } public void TransitionTo(float timeToReach) { } }
+    public class AudioMixerSnapshot : Object { public AudioMixer audioMixer { get; internal set; } }
 }

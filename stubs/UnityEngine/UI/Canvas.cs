@@ -17,26 +17,11 @@ namespace UnityEngine
         public RenderMode renderMode { get; set; } = RenderMode.ScreenSpaceOverlay;
         public bool isRootCanvas { get { for (var t = transform.parent; t != null; t = t.parent) if (t.GetComponent<Canvas>() != null) return false; return true; } }
         public Canvas rootCanvas { get { Canvas r = this; for (var t = transform.parent; t != null; t = t.parent) { var c = t.GetComponent<Canvas>(); if (c != null) r = c; } return r; } }
-        public Rect pixelRect => new Rect(0, 0, Screen.width, Screen.height);
         public float scaleFactor { get; set; } = 1f;
-        public float referencePixelsPerUnit { get; set; } = 100f;
-        public bool overridePixelPerfect { get; set; }
-        public bool pixelPerfect { get; set; }
-        public float planeDistance { get; set; } = 100f;
-        public int renderOrder => 0;
         public bool overrideSorting { get; set; }
         private int m_SortingOrder;
         public int sortingOrder { get => m_SortingOrder; set => m_SortingOrder = value; }
-        public int targetDisplay { get; set; }
-        public int sortingLayerID { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
-        public int cachedSortingLayerValue => 0;
-        public AdditionalCanvasShaderChannels additionalShaderChannels { get; set; }
-        public float normalizedSortingGridSize { get; set; } = 0.1f;
         public Camera worldCamera { get; set; }
-        public static void ForceUpdateCanvases() { willRenderCanvases?.Invoke(); }
-        public static Material GetDefaultCanvasMaterial() => UI.Graphic.defaultGraphicMaterial;
-        public static Material GetETC1SupportedCanvasMaterial() => UI.Graphic.defaultGraphicMaterial;
     }
 
     public sealed class CanvasGroup : Behaviour, UI.ICanvasRaycastFilter
@@ -74,13 +59,9 @@ namespace UnityEngine
             localPoint = rect.InverseTransformPoint(w);
             return true;
         }
-        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint) => RectangleContainsScreenPoint(rect, screenPoint, null);
         public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam)
             => ScreenPointToLocalPointInRectangle(rect, screenPoint, cam, out var lp) && rect.rect.Contains(lp);
-        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam, Vector4 offset) => RectangleContainsScreenPoint(rect, screenPoint, cam);
         public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint) => cam == null ? new Vector2(worldPoint.x, worldPoint.y) : (Vector2)cam.WorldToScreenPoint(worldPoint);
-        public static Vector2 PixelAdjustPoint(Vector2 point, Transform elementTransform, Canvas canvas) => point;
-        public static Rect PixelAdjustRect(RectTransform rectTransform, Canvas canvas) => rectTransform.rect;
         public static Ray ScreenPointToRay(Camera cam, Vector2 screenPos) => cam != null ? cam.ScreenPointToRay(screenPos) : new Ray(new Vector3(screenPos.x, screenPos.y, -100f), Vector3.forward);
         public static Bounds CalculateRelativeRectTransformBounds(Transform root, Transform child)
         {
@@ -91,7 +72,6 @@ namespace UnityEngine
             foreach (var rt in rts) { rt.GetWorldCorners(corners); for (int j = 0; j < 4; j++) { var p = toLocal.MultiplyPoint3x4(corners[j]); min = Vector3.Min(p, min); max = Vector3.Max(p, max); } }
             var b = new Bounds(min, Vector3.zero); b.Encapsulate(max); return b;
         }
-        public static Bounds CalculateRelativeRectTransformBounds(Transform trans) => CalculateRelativeRectTransformBounds(trans, trans);
         public static void FlipLayoutOnAxis(RectTransform rect, int axis, bool keepPositioning, bool recursive)
         {
             if (rect == null) return;
@@ -135,17 +115,7 @@ namespace UnityEngine.UI
         [SerializeField] protected float m_DefaultSpriteDPI = 96f;
         [SerializeField] protected float m_DynamicPixelsPerUnit = 1f;
         protected CanvasScaler() { }
-        public ScaleMode uiScaleMode { get => m_UiScaleMode; set => m_UiScaleMode = value; }
-        public float referencePixelsPerUnit { get => m_ReferencePixelsPerUnit; set => m_ReferencePixelsPerUnit = value; }
         public float scaleFactor { get => m_ScaleFactor; set => m_ScaleFactor = Mathf.Max(0.01f, value); }
-        public Vector2 referenceResolution { get => m_ReferenceResolution; set => m_ReferenceResolution = value; }
-        public ScreenMatchMode screenMatchMode { get => m_ScreenMatchMode; set => m_ScreenMatchMode = value; }
-        public float matchWidthOrHeight { get => m_MatchWidthOrHeight; set => m_MatchWidthOrHeight = value; }
-        public Unit physicalUnit { get => m_PhysicalUnit; set => m_PhysicalUnit = value; }
-        public float fallbackScreenDPI { get => m_FallbackScreenDPI; set => m_FallbackScreenDPI = value; }
-        public float defaultSpriteDPI { get => m_DefaultSpriteDPI; set => m_DefaultSpriteDPI = value; }
-        public float dynamicPixelsPerUnit { get => m_DynamicPixelsPerUnit; set => m_DynamicPixelsPerUnit = value; }
-        protected virtual void Handle() { }
     }
 
     [RequireComponent(typeof(Canvas))]
@@ -156,9 +126,6 @@ namespace UnityEngine.UI
         [SerializeField] private BlockingObjects m_BlockingObjects;
         [SerializeField] protected LayerMask m_BlockingMask = -1;
         protected GraphicRaycaster() { }
-        public bool ignoreReversedGraphics { get => m_IgnoreReversedGraphics; set => m_IgnoreReversedGraphics = value; }
-        public BlockingObjects blockingObjects { get => m_BlockingObjects; set => m_BlockingObjects = value; }
-        public LayerMask blockingMask { get => m_BlockingMask; set => m_BlockingMask = value; }
         public override int sortOrderPriority => GetComponent<Canvas>() is Canvas c && c.renderMode == RenderMode.ScreenSpaceOverlay ? c.sortingOrder : base.sortOrderPriority;
         public override Camera eventCamera { get { var c = GetComponent<Canvas>(); return c == null || c.renderMode == RenderMode.ScreenSpaceOverlay ? null : c.worldCamera; } }
         /// <summary>No rendering here, so nothing is hit.</summary>

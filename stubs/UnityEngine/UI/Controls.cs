@@ -26,8 +26,6 @@ namespace UnityEngine.UI
         [SerializeField] protected float m_Value;
         [SerializeField] private SliderEvent m_OnValueChanged = new SliderEvent();
         protected Slider() { }
-        public RectTransform fillRect { get => m_FillRect; set => m_FillRect = value; }
-        public RectTransform handleRect { get => m_HandleRect; set => m_HandleRect = value; }
         public Direction direction { get => m_Direction; set => m_Direction = value; }
         public float minValue { get => m_MinValue; set { m_MinValue = value; Set(m_Value); } }
         public float maxValue { get => m_MaxValue; set { m_MaxValue = value; Set(m_Value); } }
@@ -84,7 +82,6 @@ namespace UnityEngine.UI
         public override void OnPointerDown(PointerEventData eventData) { if (!MayDrag(eventData)) return; base.OnPointerDown(eventData); UpdateDrag(eventData, eventData.pressEventCamera); }
         public virtual void OnDrag(PointerEventData eventData) { if (!MayDrag(eventData)) return; UpdateDrag(eventData, eventData.pressEventCamera); }
         public virtual void OnInitializePotentialDrag(PointerEventData eventData) { eventData.useDragThreshold = false; }
-        public void SetDirection(Direction direction, bool includeRectLayouts) { m_Direction = direction; }
     }
 
     public class Scrollbar : Selectable, IBeginDragHandler, IDragHandler, IInitializePotentialDragHandler, ICanvasElement
@@ -98,7 +95,6 @@ namespace UnityEngine.UI
         [Range(0, 11)] [SerializeField] private int m_NumberOfSteps;
         [SerializeField] private ScrollEvent m_OnValueChanged = new ScrollEvent();
         protected Scrollbar() { }
-        public RectTransform handleRect { get => m_HandleRect; set => m_HandleRect = value; }
         public Direction direction { get => m_Direction; set => m_Direction = value; }
         public float value
         {
@@ -107,7 +103,6 @@ namespace UnityEngine.UI
         }
         public virtual void SetValueWithoutNotify(float input) => Set(input, false);
         public float size { get => m_Size; set => m_Size = Mathf.Clamp01(value); }
-        public int numberOfSteps { get => m_NumberOfSteps; set => m_NumberOfSteps = value; }
         public ScrollEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
         private void Set(float input, bool sendCallback = true)
         {
@@ -122,7 +117,6 @@ namespace UnityEngine.UI
         public virtual void OnBeginDrag(PointerEventData eventData) { }
         public virtual void OnDrag(PointerEventData eventData) { }
         public virtual void OnInitializePotentialDrag(PointerEventData eventData) { eventData.useDragThreshold = false; }
-        public void SetDirection(Direction direction, bool includeRectLayouts) { m_Direction = direction; }
     }
 
     [SelectionBase]
@@ -161,21 +155,10 @@ namespace UnityEngine.UI
         public RectTransform content { get => m_Content; set => m_Content = value; }
         public bool horizontal { get => m_Horizontal; set => m_Horizontal = value; }
         public bool vertical { get => m_Vertical; set => m_Vertical = value; }
-        public MovementType movementType { get => m_MovementType; set => m_MovementType = value; }
-        public float elasticity { get => m_Elasticity; set => m_Elasticity = value; }
-        public bool inertia { get => m_Inertia; set => m_Inertia = value; }
-        public float decelerationRate { get => m_DecelerationRate; set => m_DecelerationRate = value; }
-        public float scrollSensitivity { get => m_ScrollSensitivity; set => m_ScrollSensitivity = value; }
         public RectTransform viewport { get => m_Viewport; set => m_Viewport = value; }
-        public Scrollbar horizontalScrollbar { get => m_HorizontalScrollbar; set => m_HorizontalScrollbar = value; }
         public Scrollbar verticalScrollbar { get => m_VerticalScrollbar; set => m_VerticalScrollbar = value; }
-        public ScrollbarVisibility horizontalScrollbarVisibility { get => m_HorizontalScrollbarVisibility; set => m_HorizontalScrollbarVisibility = value; }
-        public ScrollbarVisibility verticalScrollbarVisibility { get => m_VerticalScrollbarVisibility; set => m_VerticalScrollbarVisibility = value; }
-        public float horizontalScrollbarSpacing { get => m_HorizontalScrollbarSpacing; set => m_HorizontalScrollbarSpacing = value; }
-        public float verticalScrollbarSpacing { get => m_VerticalScrollbarSpacing; set => m_VerticalScrollbarSpacing = value; }
         public ScrollRectEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
         protected RectTransform viewRect => m_Viewport != null ? m_Viewport : (RectTransform)transform;
-        public Vector2 velocity { get => m_Velocity; set => m_Velocity = value; }
         protected Bounds m_ContentBounds, m_ViewBounds;
 
         public virtual void Rebuild(CanvasUpdate executing) { }
@@ -227,9 +210,15 @@ namespace UnityEngine.UI
             if (!m_Vertical) position.y = m_Content.anchoredPosition.y;
             if (position != m_Content.anchoredPosition) { m_Content.anchoredPosition = position; UpdateBounds(); }
         }
+        private Vector4 m_LastShape; private Vector4 m_LastView; private bool m_HasShape;
         protected virtual void LateUpdate()
         {
             if (!m_Content) return;
+            // nothing moved or resized since the last frame: nothing to clamp or report
+            var vr = viewRect;
+            var shape = new Vector4(m_Content.anchoredPosition.x, m_Content.anchoredPosition.y, m_Content.rect.width, m_Content.rect.height);
+            var view = new Vector4(vr.rect.width, vr.rect.height, m_Content.localPosition.z, m_Content.localScale.x + m_Content.localScale.y);
+            if (m_HasShape && !m_Dragging && shape == m_LastShape && view == m_LastView) { m_Scrolling = false; return; }
             UpdateBounds();
             if (m_MovementType == MovementType.Clamped || (!m_Dragging && m_MovementType == MovementType.Elastic))
             {
@@ -245,6 +234,9 @@ namespace UnityEngine.UI
                 if (!first) { UISystemProfilerApi.AddMarker("ScrollRect.value", this); m_OnValueChanged.Invoke(normalizedPosition); }
             }
             m_Scrolling = false;
+            m_HasShape = true;
+            m_LastShape = new Vector4(m_Content.anchoredPosition.x, m_Content.anchoredPosition.y, m_Content.rect.width, m_Content.rect.height);
+            m_LastView = new Vector4(viewRect.rect.width, viewRect.rect.height, m_Content.localPosition.z, m_Content.localScale.x + m_Content.localScale.y);
         }
         private void UpdateScrollbars()
         {
@@ -380,38 +372,27 @@ namespace UnityEngine.UI
         private bool m_WasCanceled;
         private string m_OriginalText = "";
         protected InputField() { }
-
-        public bool shouldHideMobileInput { get => m_HideMobileInput; set => m_HideMobileInput = value; }
         public bool shouldActivateOnSelect { get => m_ShouldActivateOnSelect; set => m_ShouldActivateOnSelect = value; }
         public string text { get => m_Text; set => SetText(value); }
         public void SetTextWithoutNotify(string input) => SetText(input, false);
         public bool isFocused => m_AllowInput;
         public bool wasCanceled => m_WasCanceled;
-        public float caretBlinkRate { get => m_CaretBlinkRate; set => m_CaretBlinkRate = value; }
-        public int caretWidth { get => m_CaretWidth; set => m_CaretWidth = value; }
         public Text textComponent { get => m_TextComponent; set { m_TextComponent = value; UpdateLabel(); } }
         public Graphic placeholder { get => m_Placeholder; set => m_Placeholder = value; }
-        public Color caretColor { get => m_CustomCaretColor ? m_CaretColor : textComponent != null ? textComponent.color : Color.black; set => m_CaretColor = value; }
-        public bool customCaretColor { get => m_CustomCaretColor; set => m_CustomCaretColor = value; }
-        public Color selectionColor { get => m_SelectionColor; set => m_SelectionColor = value; }
         public EndEditEvent onEndEdit { get => m_OnEndEdit; set => m_OnEndEdit = value; }
         public SubmitEvent onSubmit { get => m_OnSubmit; set => m_OnSubmit = value; }
-        [Obsolete] public OnChangeEvent onValueChange { get => onValueChanged; set => onValueChanged = value; }
         public OnChangeEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
         public OnValidateInput onValidateInput { get => m_OnValidateInput; set => m_OnValidateInput = value; }
         public int characterLimit { get => m_CharacterLimit; set { m_CharacterLimit = Math.Max(0, value); if (m_CharacterLimit > 0 && m_Text.Length > m_CharacterLimit) text = m_Text.Substring(0, m_CharacterLimit); } }
         public ContentType contentType { get => m_ContentType; set { m_ContentType = value; EnforceContentType(); } }
         public LineType lineType { get => m_LineType; set { m_LineType = value; SetToCustomIfContentTypeIsNot(ContentType.Standard, ContentType.Autocorrected); } }
         public InputType inputType { get => m_InputType; set { m_InputType = value; SetToCustom(); } }
-        public TouchScreenKeyboardType keyboardType { get => m_KeyboardType; set { m_KeyboardType = value; SetToCustom(); } }
         public CharacterValidation characterValidation { get => m_CharacterValidation; set { m_CharacterValidation = value; SetToCustom(); } }
         public bool readOnly { get => m_ReadOnly; set => m_ReadOnly = value; }
-        public bool multiLine => m_LineType == LineType.MultiLineNewline || m_LineType == LineType.MultiLineSubmit;
         public char asteriskChar { get => m_AsteriskChar; set { m_AsteriskChar = value; UpdateLabel(); } }
         public int caretPosition { get => m_CaretSelectPosition; set { m_CaretPosition = m_CaretSelectPosition = Mathf.Clamp(value, 0, m_Text.Length); } }
         public int selectionAnchorPosition { get => m_CaretPosition; set => m_CaretPosition = Mathf.Clamp(value, 0, m_Text.Length); }
         public int selectionFocusPosition { get => m_CaretSelectPosition; set => m_CaretSelectPosition = Mathf.Clamp(value, 0, m_Text.Length); }
-        public TouchScreenKeyboard touchScreenKeyboard => null;
 
         private void SetText(string value, bool sendCallback = true)
         {
@@ -441,7 +422,6 @@ namespace UnityEngine.UI
             if (m_TextComponent == null) return;
             m_TextComponent.text = inputType == InputType.Password ? new string(asteriskChar, m_Text.Length) : m_Text;
         }
-        public void ForceLabelUpdate() => UpdateLabel();
         protected char Validate(string text, int pos, char ch)
         {
             if (characterValidation == CharacterValidation.None || !enabled) return ch;
@@ -527,9 +507,6 @@ namespace UnityEngine.UI
         public virtual void OnBeginDrag(PointerEventData eventData) { }
         public virtual void OnDrag(PointerEventData eventData) { }
         public virtual void OnEndDrag(PointerEventData eventData) { }
-        public void MoveTextEnd(bool shift) { m_CaretSelectPosition = m_Text.Length; if (!shift) m_CaretPosition = m_CaretSelectPosition; }
-        public void MoveTextStart(bool shift) { m_CaretSelectPosition = 0; if (!shift) m_CaretPosition = 0; }
-        public void ProcessEvent(Event e) { }
 
         /// <summary>Typing while focused: takes this frame's Input.inputString, Backspace, Return and Escape.</summary>
         protected virtual void LateUpdate()
@@ -620,12 +597,9 @@ namespace UnityEngine.UI
 
         public RectTransform template { get => m_Template; set { m_Template = value; RefreshShownValue(); } }
         public Text captionText { get => m_CaptionText; set { m_CaptionText = value; RefreshShownValue(); } }
-        public Image captionImage { get => m_CaptionImage; set { m_CaptionImage = value; RefreshShownValue(); } }
         public Text itemText { get => m_ItemText; set { m_ItemText = value; RefreshShownValue(); } }
-        public Image itemImage { get => m_ItemImage; set { m_ItemImage = value; RefreshShownValue(); } }
         public List<OptionData> options { get => m_Options.options; set { m_Options.options = value; RefreshShownValue(); } }
         public DropdownEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
-        public float alphaFadeSpeed { get => m_AlphaFadeSpeed; set => m_AlphaFadeSpeed = value; }
         public int value { get => m_Value; set => Set(value); }
         public void SetValueWithoutNotify(int input) => Set(input, false);
         /// <summary>Stand-in only: whether the option list is shown.</summary>
@@ -723,14 +697,13 @@ namespace UnityEngine.UI
 namespace UnityEngine
 {
     public enum TouchScreenKeyboardType { Default, ASCIICapable, NumbersAndPunctuation, URL, NumberPad, PhonePad, NamePhonePad, EmailAddress, NintendoNetworkAccount, Social, Search, DecimalPad, OneTimeCode }
-    public class TouchScreenKeyboard { public static bool isSupported => false; public string text { get; set; } = ""; public bool active { get; set; } }
+    public class TouchScreenKeyboard { public string text { get; set; } = ""; public bool active { get; set; } }
     public enum EventType { MouseDown, MouseUp, MouseMove, MouseDrag, KeyDown, KeyUp, ScrollWheel, Repaint, Layout, DragUpdated, DragPerform, DragExited, Ignore, Used, ValidateCommand, ExecuteCommand, ContextClick = 16, MouseEnterWindow = 20, MouseLeaveWindow = 21 }
     [Flags] public enum EventModifiers { None = 0, Shift = 1, Control = 2, Alt = 4, Command = 8, Numeric = 16, CapsLock = 32, FunctionKey = 64 }
     public sealed class Event
     {
         public static Event current { get; set; }
         public EventType type { get; set; }
-        public EventType rawType => type;
         public KeyCode keyCode { get; set; }
         public char character { get; set; }
         public EventModifiers modifiers { get; set; }
@@ -738,15 +711,7 @@ namespace UnityEngine
         public Vector2 delta { get; set; }
         public int button { get; set; }
         public int clickCount { get; set; }
-        public bool shift => (modifiers & EventModifiers.Shift) != 0;
         public bool control => (modifiers & EventModifiers.Control) != 0;
-        public bool alt => (modifiers & EventModifiers.Alt) != 0;
-        public bool command => (modifiers & EventModifiers.Command) != 0;
-        public bool isKey => type == EventType.KeyDown || type == EventType.KeyUp;
-        public bool isMouse => type == EventType.MouseDown || type == EventType.MouseUp || type == EventType.MouseDrag || type == EventType.MouseMove;
-        public string commandName { get; set; } = "";
         public void Use() { type = EventType.Used; }
-        public static bool PopEvent(Event outEvent) => false;
-        public static Event KeyboardEvent(string key) => new Event { type = EventType.KeyDown };
     }
 }

@@ -20,31 +20,12 @@ namespace UnityEngine
         private float m_Alpha = 1f;
         private Material m_Material;
         private Texture m_Texture;
-        public bool cull { get; set; }
-        public bool cullTransparentMesh { get; set; }
-        public bool hasPopInstruction { get; set; }
-        public int materialCount { get; set; } = 1;
-        public int popMaterialCount { get; set; }
-        public int absoluteDepth => 0;
-        public bool hasMoved => false;
-        public int relativeDepth => 0;
         public void SetColor(Color color) { m_Color = color; }
         public Color GetColor() => m_Color;
         public void SetAlpha(float alpha) { m_Alpha = alpha; m_Color.a = alpha; }
-        public float GetAlpha() => m_Alpha;
-        public float GetInheritedAlpha() { float a = m_Alpha; foreach (var g in GetComponentsInParent<CanvasGroup>()) { a *= g.alpha; if (g.ignoreParentGroups) break; } return a; }
         public void SetMaterial(Material material, int index) { m_Material = material; }
-        public void SetMaterial(Material material, Texture texture) { m_Material = material; m_Texture = texture; }
-        public Material GetMaterial() => m_Material;
-        public Material GetMaterial(int index) => m_Material;
         public void SetTexture(Texture texture) { m_Texture = texture; }
-        public void SetAlphaTexture(Texture texture) { }
-        public void SetMesh(Mesh mesh) { }
         public void Clear() { }
-        public void EnableRectClipping(Rect rect) { }
-        public void DisableRectClipping() { }
-        public void SetPopMaterial(Material material, int index) { }
-        public static void SplitUIVertexStreams(List<UIVertex> verts, List<Vector3> positions, List<Color32> colors, List<Vector2> uv0S, List<Vector2> uv1S, List<Vector3> normals, List<Vector4> tangents, List<int> indices) { }
     }
 }
 
@@ -57,10 +38,9 @@ namespace UnityEngine.UI
         Transform transform { get; }
         void LayoutComplete();
         void GraphicUpdateComplete();
-        bool IsDestroyed();
     }
-    public interface IClippable { GameObject gameObject { get; } void RecalculateClipping(); RectTransform rectTransform { get; } void Cull(Rect clipRect, bool validRect); void SetClipRect(Rect value, bool validRect); }
-    public interface IMaskable { void RecalculateMasking(); }
+    public interface IClippable { GameObject gameObject { get; } RectTransform rectTransform { get; } }
+    public interface IMaskable { }
     public interface IMaterialModifier { Material GetModifiedMaterial(Material baseMaterial); }
     public interface IMeshModifier { [Obsolete] void ModifyMesh(Mesh mesh); void ModifyMesh(VertexHelper verts); }
 
@@ -68,13 +48,6 @@ namespace UnityEngine.UI
     {
         private static readonly CanvasUpdateRegistry s_Instance = new CanvasUpdateRegistry();
         public static CanvasUpdateRegistry instance => s_Instance;
-        public static void RegisterCanvasElementForLayoutRebuild(ICanvasElement element) { }
-        public static bool TryRegisterCanvasElementForLayoutRebuild(ICanvasElement element) => true;
-        public static void RegisterCanvasElementForGraphicRebuild(ICanvasElement element) { }
-        public static bool TryRegisterCanvasElementForGraphicRebuild(ICanvasElement element) => true;
-        public static void UnRegisterCanvasElementForRebuild(ICanvasElement element) { }
-        public static bool IsRebuildingLayout() => false;
-        public static bool IsRebuildingGraphics() => false;
     }
 
     public class VertexHelper : IDisposable
@@ -84,19 +57,14 @@ namespace UnityEngine.UI
         public VertexHelper() { }
         public VertexHelper(Mesh m) { }
         public int currentVertCount => m_Verts.Count;
-        public int currentIndexCount => m_Indices.Count;
         public void Clear() { m_Verts.Clear(); m_Indices.Clear(); }
         public void Dispose() { Clear(); }
         public void PopulateUIVertex(ref UIVertex vertex, int i) { vertex = m_Verts[i]; }
         public void SetUIVertex(UIVertex vertex, int i) { m_Verts[i] = vertex; }
-        public void FillMesh(Mesh mesh) { }
         public void AddVert(Vector3 position, Color32 color, Vector4 uv0, Vector4 uv1, Vector3 normal, Vector4 tangent) => m_Verts.Add(new UIVertex { position = position, color = color, uv0 = uv0, uv1 = uv1, normal = normal, tangent = tangent });
-        public void AddVert(Vector3 position, Color32 color, Vector4 uv0, Vector4 uv1, Vector4 uv2, Vector4 uv3, Vector3 normal, Vector4 tangent) => m_Verts.Add(new UIVertex { position = position, color = color, uv0 = uv0, uv1 = uv1, uv2 = uv2, uv3 = uv3, normal = normal, tangent = tangent });
         public void AddVert(Vector3 position, Color32 color, Vector4 uv0) => AddVert(position, color, uv0, Vector4.zero, Vector3.back, new Vector4(1f, 0f, 0f, -1f));
         public void AddVert(UIVertex v) => m_Verts.Add(v);
         public void AddTriangle(int idx0, int idx1, int idx2) { m_Indices.Add(idx0); m_Indices.Add(idx1); m_Indices.Add(idx2); }
-        public void AddUIVertexQuad(UIVertex[] verts) { int start = m_Verts.Count; for (int i = 0; i < 4; i++) AddVert(verts[i]); AddTriangle(start, start + 1, start + 2); AddTriangle(start + 2, start + 3, start); }
-        public void AddUIVertexStream(List<UIVertex> verts, List<int> indices) { if (verts != null) m_Verts.AddRange(verts); if (indices != null) m_Indices.AddRange(indices); }
         public void AddUIVertexTriangleStream(List<UIVertex> verts) { if (verts == null) return; int start = m_Verts.Count; m_Verts.AddRange(verts); for (int i = 0; i < verts.Count; i++) m_Indices.Add(start + i); }
         public void GetUIVertexStream(List<UIVertex> stream) { stream.Clear(); foreach (int i in m_Indices) stream.Add(m_Verts[i]); }
     }
@@ -118,13 +86,11 @@ namespace UnityEngine.UI
         private RectTransform m_RectTransform;
         private Canvas m_Canvas;
         [NonSerialized] protected bool useLegacyMeshGeneration = true;
-        [NonSerialized] protected static Mesh s_Mesh;
         [NonSerialized] private static readonly VertexHelper s_VertexHelper = new VertexHelper();
         protected Graphic() { }
 
         public virtual Color color { get => m_Color; set { if (m_Color == value) return; m_Color = value; SetVerticesDirty(); } }
         public virtual bool raycastTarget { get => m_RaycastTarget; set => m_RaycastTarget = value; }
-        public Vector4 raycastPadding { get => m_RaycastPadding; set => m_RaycastPadding = value; }
         public int depth => 0;
         public RectTransform rectTransform => m_RectTransform ??= GetComponent<RectTransform>() ?? transform as RectTransform;
         public Canvas canvas { get { if (m_Canvas == null) m_Canvas = GetComponentInParent<Canvas>(); return m_Canvas; } }
@@ -146,13 +112,6 @@ namespace UnityEngine.UI
         public virtual void SetLayoutDirty() { if (IsActive()) LayoutRebuilder.MarkLayoutForRebuild(rectTransform); }
         public virtual void SetVerticesDirty() { }
         public virtual void SetMaterialDirty() { }
-        public void SetRaycastDirty() { }
-        public void RegisterDirtyLayoutCallback(UnityAction action) { }
-        public void UnregisterDirtyLayoutCallback(UnityAction action) { }
-        public void RegisterDirtyVerticesCallback(UnityAction action) { }
-        public void UnregisterDirtyVerticesCallback(UnityAction action) { }
-        public void RegisterDirtyMaterialCallback(UnityAction action) { }
-        public void UnregisterDirtyMaterialCallback(UnityAction action) { }
 
         protected override void OnEnable() { base.OnEnable(); SetAllDirty(); }
         protected override void OnDisable() { base.OnDisable(); }
@@ -176,8 +135,6 @@ namespace UnityEngine.UI
             if (rectTransform != null && rectTransform.rect.width >= 0 && rectTransform.rect.height >= 0) OnPopulateMesh(vh); else vh.Clear();
             foreach (var c in GetComponents<Component>()) if (c is IMeshModifier mm && (!(c is Behaviour b) || b.isActiveAndEnabled)) mm.ModifyMesh(vh);
         }
-        /// <summary>The vertices this graphic would draw now (after mesh modifiers); for tests and code that reads them.</summary>
-        public List<UIVertex> GetVerticesForTest() { UpdateGeometry(); var l = new List<UIVertex>(); s_VertexHelper.GetUIVertexStream(l); return l; }
         protected virtual void OnPopulateMesh(VertexHelper vh)
         {
             var r = GetPixelAdjustedRect();
@@ -191,10 +148,8 @@ namespace UnityEngine.UI
             vh.AddTriangle(0, 1, 2); vh.AddTriangle(2, 3, 0);
         }
         [Obsolete] protected virtual void OnPopulateMesh(Mesh m) { }
-        public virtual void OnCullingChanged() { }
         public virtual bool Raycast(Vector2 sp, Camera eventCamera) => isActiveAndEnabled && raycastTarget;
         public virtual bool IsRaycastLocationValid(Vector2 screenPoint, Camera eventCamera) => true;
-        public Vector2 PixelAdjustPoint(Vector2 point) => point;
         public Rect GetPixelAdjustedRect() => rectTransform != null ? rectTransform.rect : Rect.zero;
         public virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha) => CrossFadeColor(targetColor, duration, ignoreTimeScale, useAlpha, true);
         public virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha, bool useRGB)
@@ -217,8 +172,6 @@ namespace UnityEngine.UI
         [NonSerialized] private bool m_ShouldRecalculate = true;
         [SerializeField] private bool m_Maskable = true;
         [SerializeField] private CullStateChangedEvent m_OnCullStateChanged = new CullStateChangedEvent();
-        [NonSerialized] protected bool m_IncludeForMasking;
-        public CullStateChangedEvent onCullStateChanged { get => m_OnCullStateChanged; set => m_OnCullStateChanged = value; }
         public bool maskable { get => m_Maskable; set { if (value == m_Maskable) return; m_Maskable = value; m_ShouldRecalculateStencil = true; SetMaterialDirty(); } }
         public bool isMaskingGraphic { get; set; }
         public virtual Material GetModifiedMaterial(Material baseMaterial)
@@ -239,11 +192,6 @@ namespace UnityEngine.UI
             }
             return toUse;
         }
-        public virtual void Cull(Rect clipRect, bool validRect) { }
-        public virtual void SetClipRect(Rect clipRect, bool validRect) { }
-        public virtual void SetClipSoftness(Vector2 clipSoftness) { }
-        public virtual void RecalculateClipping() { }
-        public virtual void RecalculateMasking() { m_ShouldRecalculateStencil = true; SetMaterialDirty(); }
         protected override void OnEnable() { base.OnEnable(); m_ShouldRecalculateStencil = true; }
         protected override void OnDisable() { base.OnDisable(); m_ShouldRecalculateStencil = true; StencilMaterial.Remove(m_MaskMaterial); m_MaskMaterial = null; }
         protected override void OnTransformParentChanged() { base.OnTransformParentChanged(); m_ShouldRecalculateStencil = true; }
@@ -289,19 +237,9 @@ namespace UnityEngine.UI
         public Sprite overrideSprite { get => activeSprite; set { m_OverrideSprite = value; SetAllDirty(); } }
         private Sprite activeSprite => m_OverrideSprite != null ? m_OverrideSprite : sprite;
         public Type type { get => m_Type; set { m_Type = value; SetVerticesDirty(); } }
-        public bool preserveAspect { get => m_PreserveAspect; set => m_PreserveAspect = value; }
-        public bool fillCenter { get => m_FillCenter; set => m_FillCenter = value; }
-        public FillMethod fillMethod { get => m_FillMethod; set { m_FillMethod = value; m_FillOrigin = 0; } }
         public float fillAmount { get => m_FillAmount; set { m_FillAmount = Mathf.Clamp01(value); SetVerticesDirty(); } }
-        public bool fillClockwise { get => m_FillClockwise; set => m_FillClockwise = value; }
-        public int fillOrigin { get => m_FillOrigin; set => m_FillOrigin = value; }
         public float alphaHitTestMinimumThreshold { get => m_AlphaHitTestMinimumThreshold; set => m_AlphaHitTestMinimumThreshold = value; }
-        [Obsolete] public float eventAlphaThreshold { get => 1 - alphaHitTestMinimumThreshold; set => alphaHitTestMinimumThreshold = 1 - value; }
-        public bool useSpriteMesh { get => m_UseSpriteMesh; set => m_UseSpriteMesh = value; }
-        public float pixelsPerUnitMultiplier { get => m_PixelsPerUnitMultiplier; set => m_PixelsPerUnitMultiplier = Mathf.Max(0.01f, value); }
         public float pixelsPerUnit => activeSprite != null ? activeSprite.pixelsPerUnit / 100f : 1f;
-        public bool hasBorder => activeSprite != null && activeSprite.border.sqrMagnitude > 0f;
-        public static Material defaultETC1GraphicMaterial => defaultGraphicMaterial;
         public override Texture mainTexture => activeSprite != null ? activeSprite.texture : base.mainTexture;
         public override Material material { get => base.material; set => base.material = value; }
         public virtual void OnBeforeSerialize() { }
@@ -324,7 +262,6 @@ namespace UnityEngine.UI
         public virtual int layoutPriority => 0;
         public override bool IsRaycastLocationValid(Vector2 screenPoint, Camera eventCamera) => true;
         protected override void OnPopulateMesh(VertexHelper toFill) => base.OnPopulateMesh(toFill);
-        public void DisableSpriteOptimizations() { }
     }
 
     public interface ICanvasRaycastFilter { bool IsRaycastLocationValid(Vector2 sp, Camera eventCamera); }
@@ -385,32 +322,11 @@ namespace UnityEngine.UI
         public virtual string text { get => m_Text; set { if (string.IsNullOrEmpty(value)) { if (string.IsNullOrEmpty(m_Text)) return; m_Text = ""; SetVerticesDirty(); } else if (m_Text != value) { m_Text = value; SetVerticesDirty(); SetLayoutDirty(); } } }
         public Font font { get => m_FontData.font; set { m_FontData.font = value; SetAllDirty(); } }
         public int fontSize { get => m_FontData.fontSize; set => m_FontData.fontSize = value; }
-        public FontStyle fontStyle { get => m_FontData.fontStyle; set => m_FontData.fontStyle = value; }
         public bool supportRichText { get => m_FontData.richText; set => m_FontData.richText = value; }
-        public bool resizeTextForBestFit { get => m_FontData.bestFit; set => m_FontData.bestFit = value; }
-        public int resizeTextMinSize { get => m_FontData.minSize; set => m_FontData.minSize = value; }
-        public int resizeTextMaxSize { get => m_FontData.maxSize; set => m_FontData.maxSize = value; }
-        public TextAnchor alignment { get => m_FontData.alignment; set => m_FontData.alignment = value; }
-        public bool alignByGeometry { get => m_FontData.alignByGeometry; set => m_FontData.alignByGeometry = value; }
         public HorizontalWrapMode horizontalOverflow { get => m_FontData.horizontalOverflow; set => m_FontData.horizontalOverflow = value; }
-        public VerticalWrapMode verticalOverflow { get => m_FontData.verticalOverflow; set => m_FontData.verticalOverflow = value; }
         public float lineSpacing { get => m_FontData.lineSpacing; set => m_FontData.lineSpacing = value; }
-        public float pixelsPerUnit => 1f;
         public override Texture mainTexture => font != null && font.material != null && font.material.mainTexture != null ? font.material.mainTexture : base.mainTexture;
         public TextGenerator cachedTextGenerator => new TextGenerator(m_Text, fontSize);
-        public TextGenerator cachedTextGeneratorForLayout => cachedTextGenerator;
-        public void FontTextureChanged() { }
-        public TextGenerationSettings GetGenerationSettings(Vector2 extents) => new TextGenerationSettings { font = font, fontSize = fontSize, generationExtents = extents, richText = supportRichText };
-        public static Vector2 GetTextAnchorPivot(TextAnchor anchor)
-        {
-            switch (anchor)
-            {
-                case TextAnchor.LowerLeft: return new Vector2(0, 0); case TextAnchor.LowerCenter: return new Vector2(0.5f, 0); case TextAnchor.LowerRight: return new Vector2(1, 0);
-                case TextAnchor.MiddleLeft: return new Vector2(0, 0.5f); case TextAnchor.MiddleCenter: return new Vector2(0.5f, 0.5f); case TextAnchor.MiddleRight: return new Vector2(1, 0.5f);
-                case TextAnchor.UpperLeft: return new Vector2(0, 1); case TextAnchor.UpperCenter: return new Vector2(0.5f, 1); case TextAnchor.UpperRight: return new Vector2(1, 1);
-                default: return Vector2.zero;
-            }
-        }
         public virtual void CalculateLayoutInputHorizontal() { }
         public virtual void CalculateLayoutInputVertical() { }
         public virtual float minWidth => 0f;
@@ -464,12 +380,10 @@ namespace UnityEngine.UI
         private Graphic m_Graphic;
         protected Mask() { }
         public RectTransform rectTransform => transform as RectTransform;
-        public bool showMaskGraphic { get => m_ShowMaskGraphic; set => m_ShowMaskGraphic = value; }
         public Graphic graphic => m_Graphic ??= GetComponent<Graphic>();
         public virtual bool MaskEnabled() => IsActive() && graphic != null;
         public virtual bool IsRaycastLocationValid(Vector2 sp, Camera eventCamera) => true;
         public virtual Material GetModifiedMaterial(Material baseMaterial) => baseMaterial;
-        [Obsolete] public virtual void OnSiblingGraphicEnabledDisabled() { }
     }
     [DisallowMultipleComponent]
     [RequireComponent(typeof(RectTransform))]
@@ -479,20 +393,14 @@ namespace UnityEngine.UI
         [SerializeField] private Vector2Int m_Softness;
         protected RectMask2D() { }
         public Vector4 padding { get => m_Padding; set => m_Padding = value; }
-        public Vector2Int softness { get => m_Softness; set => m_Softness = value; }
         public Rect canvasRect => rectTransform.rect;
         public RectTransform rectTransform => transform as RectTransform;
         public virtual bool IsRaycastLocationValid(Vector2 sp, Camera eventCamera) => true;
-        public virtual void PerformClipping() { }
-        public void AddClippable(IClippable clippable) { }
-        public void RemoveClippable(IClippable clippable) { }
     }
-    public interface IClipper { void PerformClipping(); }
+    public interface IClipper { }
 
     public class MaskUtilities
     {
-        public static void Notify2DMaskStateChanged(Component mask) { }
-        public static void NotifyStencilStateChanged(Component mask) { }
         public static Transform FindRootSortOverrideCanvas(Transform start)
         {
             Canvas found = null;
@@ -513,9 +421,6 @@ namespace UnityEngine.UI
             }
             return depth;
         }
-        public static bool IsDescendantOrSelf(Transform father, Transform child) => child != null && father != null && child.IsChildOf(father);
-        public static RectMask2D GetRectMaskForClippable(IClippable clippable) => clippable.gameObject.GetComponentInParent<RectMask2D>();
-        public static void GetRectMasksForClip(RectMask2D clipper, List<RectMask2D> masks) { masks.Clear(); }
     }
 
     public static class StencilMaterial
@@ -563,7 +468,6 @@ namespace UnityEngine.UI
         protected Shadow() { }
         public Color effectColor { get => m_EffectColor; set { m_EffectColor = value; if (graphic != null) graphic.SetVerticesDirty(); } }
         public Vector2 effectDistance { get => m_EffectDistance; set { m_EffectDistance = value; if (graphic != null) graphic.SetVerticesDirty(); } }
-        public bool useGraphicAlpha { get => m_UseGraphicAlpha; set => m_UseGraphicAlpha = value; }
         protected void ApplyShadow(List<UIVertex> verts, Color32 color, int start, int end, float x, float y)
         {
             for (int i = start; i < end; i++)
@@ -627,14 +531,7 @@ namespace UnityEngine
         public TextGenerator() : this("", 14) { }
         public TextGenerator(int initialCapacity) : this("", 14) { }
         internal TextGenerator(string text, int size) { m_Text = text ?? ""; m_Size = size; }
-        public int characterCount => m_Text.Length;
-        public int characterCountVisible => m_Text.Length;
         public int lineCount => m_Text.Split('\n').Length;
-        public int fontSizeUsedForBestFit => m_Size;
-        public float GetPreferredWidth(string str, TextGenerationSettings settings) => UI.TextMeasure.Width(str, settings.fontSize);
-        public float GetPreferredHeight(string str, TextGenerationSettings settings) => UI.TextMeasure.Height(str, settings.fontSize, settings.generationExtents.x, true, 1f);
-        public bool Populate(string str, TextGenerationSettings settings) => true;
-        public void Invalidate() { }
     }
     public struct TextGenerationSettings
     {

@@ -95,7 +95,6 @@ namespace UnityEngine.UI
         {
             m_TotalMinSize[axis] = totalMin; m_TotalPreferredSize[axis] = totalPreferred; m_TotalFlexibleSize[axis] = totalFlexible;
         }
-        protected void SetChildAlongAxis(RectTransform rect, int axis, float pos) => SetChildAlongAxisWithScale(rect, axis, pos, 1f);
         protected void SetChildAlongAxisWithScale(RectTransform rect, int axis, float pos, float scaleFactor)
         {
             if (rect == null) return;
@@ -131,13 +130,6 @@ namespace UnityEngine.UI
         [SerializeField] protected bool m_ChildScaleHeight;
         [SerializeField] protected bool m_ReverseArrangement;
         public float spacing { get => m_Spacing; set => SetProperty(ref m_Spacing, value); }
-        public bool childForceExpandWidth { get => m_ChildForceExpandWidth; set => SetProperty(ref m_ChildForceExpandWidth, value); }
-        public bool childForceExpandHeight { get => m_ChildForceExpandHeight; set => SetProperty(ref m_ChildForceExpandHeight, value); }
-        public bool childControlWidth { get => m_ChildControlWidth; set => SetProperty(ref m_ChildControlWidth, value); }
-        public bool childControlHeight { get => m_ChildControlHeight; set => SetProperty(ref m_ChildControlHeight, value); }
-        public bool childScaleWidth { get => m_ChildScaleWidth; set => SetProperty(ref m_ChildScaleWidth, value); }
-        public bool childScaleHeight { get => m_ChildScaleHeight; set => SetProperty(ref m_ChildScaleHeight, value); }
-        public bool reverseArrangement { get => m_ReverseArrangement; set => SetProperty(ref m_ReverseArrangement, value); }
 
         protected void CalcAlongAxis(int axis, bool isVertical)
         {
@@ -246,7 +238,6 @@ namespace UnityEngine.UI
         public Axis startAxis { get => m_StartAxis; set => SetProperty(ref m_StartAxis, value); }
         public Vector2 cellSize { get => m_CellSize; set => SetProperty(ref m_CellSize, value); }
         public Vector2 spacing { get => m_Spacing; set => SetProperty(ref m_Spacing, value); }
-        public Constraint constraint { get => m_Constraint; set => SetProperty(ref m_Constraint, value); }
         public int constraintCount { get => m_ConstraintCount; set => SetProperty(ref m_ConstraintCount, Mathf.Max(1, value)); }
         public override void CalculateLayoutInputHorizontal()
         {
@@ -344,8 +335,6 @@ namespace UnityEngine.UI
         [SerializeField] private AspectMode m_AspectMode = AspectMode.None;
         [SerializeField] private float m_AspectRatio = 1;
         protected AspectRatioFitter() { }
-        public AspectMode aspectMode { get => m_AspectMode; set { m_AspectMode = value; SetDirty(); } }
-        public float aspectRatio { get => m_AspectRatio; set { m_AspectRatio = value; SetDirty(); } }
         private RectTransform rectTransform => transform as RectTransform;
         public virtual void SetLayoutHorizontal() { }
         public virtual void SetLayoutVertical() { }
@@ -359,8 +348,6 @@ namespace UnityEngine.UI
                 case AspectMode.HeightControlsWidth: rt.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, rt.rect.height * m_AspectRatio); break;
             }
         }
-        public bool IsComponentValidOnObject() => true;
-        public bool IsAspectModeValid() => true;
     }
 
     public static class LayoutUtility
@@ -401,7 +388,6 @@ namespace UnityEngine.UI
         private static readonly List<RectTransform> s_Pending = new List<RectTransform>();
         private static bool s_Running;
         public Transform transform => m_ToRebuild;
-        public bool IsDestroyed() => m_ToRebuild == null;
         public void Rebuild(CanvasUpdate executing) { if (executing == CanvasUpdate.Layout) ForceRebuildLayoutImmediate(m_ToRebuild); }
         public void LayoutComplete() { }
         public void GraphicUpdateComplete() { }
@@ -445,8 +431,15 @@ namespace UnityEngine.UI
                 if (!isGroup) break;
                 layoutRoot = parent;
             }
-            if (!s_Pending.Contains(layoutRoot)) s_Pending.Add(layoutRoot);
+            if (layoutRoot == rect)
+            {
+                bool valid = false;
+                foreach (var c in rect.GetComponents<Component>()) if (c is ILayoutController && Usable(c)) { valid = true; break; }
+                if (!valid) return;
+            }
+            if (s_PendingSet.Add(layoutRoot)) s_Pending.Add(layoutRoot);
         }
+        private static readonly HashSet<RectTransform> s_PendingSet = new HashSet<RectTransform>();
         /// <summary>Run by the stand-in's frame loop after LateUpdate (where Unity updates canvases).</summary>
         internal static void RunPending()
         {
@@ -454,14 +447,14 @@ namespace UnityEngine.UI
             s_Running = true;
             try
             {
-                var list = s_Pending.ToArray(); s_Pending.Clear();
+                var list = s_Pending.ToArray(); s_Pending.Clear(); s_PendingSet.Clear();
                 foreach (var r in list)
                     if (r != null && r.gameObject.activeInHierarchy)
                         try { ForceRebuildLayoutImmediate(r); } catch (Exception e) { Debug.LogException(e); }
             }
             finally { s_Running = false; }
         }
-        internal static void ResetState() { s_Pending.Clear(); }
+        internal static void ResetState() { s_Pending.Clear(); s_PendingSet.Clear(); }
         public override bool Equals(object obj) => obj is LayoutRebuilder l && l.m_ToRebuild == m_ToRebuild;
         public override int GetHashCode() => m_ToRebuild != null ? m_ToRebuild.GetHashCode() : 0;
     }

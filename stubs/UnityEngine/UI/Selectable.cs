@@ -43,7 +43,6 @@ namespace UnityEngine.UI
         [SerializeField] private bool m_WrapAround;
         [SerializeField] private Selectable m_SelectOnUp, m_SelectOnDown, m_SelectOnLeft, m_SelectOnRight;
         public Mode mode { get => m_Mode; set => m_Mode = value; }
-        public bool wrapAround { get => m_WrapAround; set => m_WrapAround = value; }
         public Selectable selectOnUp { get => m_SelectOnUp; set => m_SelectOnUp = value; }
         public Selectable selectOnDown { get => m_SelectOnDown; set => m_SelectOnDown = value; }
         public Selectable selectOnLeft { get => m_SelectOnLeft; set => m_SelectOnLeft = value; }
@@ -85,15 +84,8 @@ namespace UnityEngine.UI
     {
         public enum Transition { None, ColorTint, SpriteSwap, Animation }
         protected enum SelectionState { Normal, Highlighted, Pressed, Selected, Disabled }
-
-        protected static Selectable[] s_Selectables = new Selectable[10];
-        protected static int s_SelectableCount;
         private static readonly List<Selectable> s_All = new List<Selectable>();
-        public static Selectable[] allSelectablesArray => s_All.ToArray();
-        public static int allSelectableCount => s_All.Count;
-        [Obsolete] public static List<Selectable> allSelectables => new List<Selectable>(s_All);
         internal static void ResetState() { s_All.Clear(); }
-        public static int AllSelectablesNoAlloc(Selectable[] selectables) { int n = Math.Min(selectables.Length, s_All.Count); for (int i = 0; i < n; i++) selectables[i] = s_All[i]; return n; }
 
         [FormerlySerializedAs("navigation")] [SerializeField] private Navigation m_Navigation = Navigation.defaultNavigation;
         [FormerlySerializedAs("transition")] [SerializeField] private Transition m_Transition = Transition.ColorTint;
@@ -111,9 +103,6 @@ namespace UnityEngine.UI
         public Navigation navigation { get => m_Navigation; set { m_Navigation = value; OnSetProperty(); } }
         public Transition transition { get => m_Transition; set { m_Transition = value; OnSetProperty(); } }
         public ColorBlock colors { get => m_Colors; set { m_Colors = value; OnSetProperty(); } }
-        public SpriteState spriteState { get => m_SpriteState; set { m_SpriteState = value; OnSetProperty(); } }
-        public AnimationTriggers animationTriggers { get => m_AnimationTriggers; set { m_AnimationTriggers = value; OnSetProperty(); } }
-        public Graphic targetGraphic { get => m_TargetGraphic; set { m_TargetGraphic = value; OnSetProperty(); } }
         public bool interactable
         {
             get => m_Interactable;
@@ -148,9 +137,8 @@ namespace UnityEngine.UI
         }
         internal static void NotifyCanvasGroupChanged(CanvasGroup group)
         {
-            foreach (var b in group.GetComponentsInChildren<UIBehaviour>()) Engine_CallMessage(b, "OnCanvasGroupChanged");
+            foreach (var b in group.GetComponentsInChildren<UIBehaviour>()) Engine.SendMessageTo(b, "OnCanvasGroupChanged", null);
         }
-        private static void Engine_CallMessage(UIBehaviour b, string name) { try { b.SendMessage(name, SendMessageOptions.DontRequireReceiver); } catch (Exception e) { Debug.LogException(e); } }
 
         public virtual bool IsInteractable() => m_GroupsAllowInteraction && m_Interactable;
         protected override void OnDidApplyAnimationProperties() => OnSetProperty();
@@ -270,9 +258,7 @@ namespace UnityEngine.UI
         }
 
         protected bool IsHighlighted() => IsActive() && IsInteractable() && isPointerInside && !isPointerDown && !hasSelection;
-        [Obsolete] protected bool IsHighlighted(BaseEventData eventData) => IsHighlighted();
         protected bool IsPressed() => IsActive() && IsInteractable() && isPointerDown;
-        [Obsolete] protected bool IsPressed(BaseEventData eventData) => IsPressed();
         private void EvaluateAndTransitionToSelectionState() { if (!IsActive() || !IsInteractable()) return; DoStateTransition(currentSelectionState, false); }
 
         public virtual void OnPointerDown(PointerEventData eventData)
@@ -437,8 +423,6 @@ namespace UnityEngine
     public static class UISystemProfilerApi
     {
         public enum SampleType { Layout, Render }
-        public static void BeginSample(SampleType type) { }
-        public static void EndSample(SampleType type) { }
         public static void AddMarker(string name, Object obj) { }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the NGUI-style tween components (UITweener, TweenAlpha, TweenRotation) placed on UI
+// Stand-in for NGUI's tween components (UITweener, TweenAlpha, TweenRotation) placed on UI
 // objects in prefabs. When enabled a tweener plays once from 'from' to 'to' over 'duration' after
 // 'delay' (on the frame loop), then disables itself and calls the callback set with SetOnFinished.
 using System;
