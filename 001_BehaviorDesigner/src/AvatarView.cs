@@ -160,7 +160,7 @@ public class BattleEntityStatePreAct : State
                     }
 
                     // The weapon's own projectile is used only for missile moves that are not of
-                    // effect type Attack and that carry no projectile of their own.
+                    // effect type Common (the plain attack) and that carry no projectile of their own.
                     bool useSelfProj = action.AtkMoveInfo.Projectile == null && projPrefabSP != null && action.AtkMoveInfo.SkillType == (int)MartialSkillType.Hidden && action.AtkMoveInfo.MoveEffectType != MoveEffectType.Common;
 
                     if (action.AtkMoveInfo.Projectile == null && !useSelfProj)

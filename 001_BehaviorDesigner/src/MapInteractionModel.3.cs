@@ -303,7 +303,7 @@ public partial class MapInteractionModel : ModelBase<MapInteractionModel>, IMode
                 {
                     // Paying with prestige charges the flat cost and then a percentage loss on
                     // top.
-                    SchoolModel.Instance.ChangePrestige(cost, MsgShowType.Record);
+                    SchoolModel.Instance.ChangePrestige(-cost, MsgShowType.Record);
                     SchoolModel.Instance.LostPrestigeByPercentage(lostRatio);
 
                     targetSocialData.SetHatred(CharacterModel.Instance.mUserData.LeaderChrID, 0);

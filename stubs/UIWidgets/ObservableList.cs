@@ -164,6 +164,13 @@ namespace UIWidgets
             CollectionChanged();
         }
 
+        /// <summary>Sorts once by the given comparison; the list's own Comparison stays as it is.</summary>
+        public void Sort(Comparison<T> sortComparison)
+        {
+            items.Sort(sortComparison);
+            CollectionChanged();
+        }
+
         public bool Contains(T item) => items.Contains(item);
         public int IndexOf(T item) => items.IndexOf(item);
         public void CopyTo(T[] array, int arrayIndex) => items.CopyTo(array, arrayIndex);

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine: other assets as plain data (Material, Shader, TextAsset, Font, AudioClip,
-// AnimationClip, animation curves, Mesh, PhysicMaterial). Values set read back; nothing is rendered or played.
+// AnimationClip, animation curves, Mesh). Values set read back; nothing is rendered or played.
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -45,14 +45,8 @@ namespace UnityEngine
         public void SetColor(int nameID, Color value) => SetColor(Shader.NameOf(nameID), value);
         public Color GetColor(string name) => Get(name, Color.white);
         public Color GetColor(int nameID) => GetColor(Shader.NameOf(nameID));
-        public void SetVector(string name, Vector4 value) => m_Props[name] = value;
-        public Vector4 GetVector(string name) => Get(name, Vector4.zero);
         public void SetTexture(string name, Texture value) => m_Props[name] = value;
         public Texture GetTexture(string name) => Get<Texture>(name, null);
-        public void SetTextureOffset(string name, Vector2 value) => m_Props[name + "_ST_offset"] = value;
-        public Vector2 GetTextureOffset(string name) => Get(name + "_ST_offset", Vector2.zero);
-        public void SetTextureScale(string name, Vector2 value) => m_Props[name + "_ST_scale"] = value;
-        public Vector2 GetTextureScale(string name) => Get(name + "_ST_scale", Vector2.one);
     }
 
     public class TextAsset : Object
@@ -83,12 +77,7 @@ namespace UnityEngine
         public bool dynamic => true;
         public int fontSize => 16;
         public CharacterInfo[] characterInfo { get; set; } = new CharacterInfo[0];
-        public bool GetCharacterInfo(char ch, out CharacterInfo info, int size) { info = new CharacterInfo { index = ch, advance = size, glyphWidth = size, glyphHeight = size, size = size }; return true; }
     }
-
-    public enum AudioDataLoadState { Unloaded, Loading, Loaded, Failed }
-    public enum AudioClipLoadType { DecompressOnLoad, CompressedInMemory, Streaming }
-    public enum AudioType { UNKNOWN = 0, ACC = 1, AIFF = 2, IT = 10, MOD = 12, MPEG = 13, OGGVORBIS = 14, S3M = 17, WAV = 20, XM = 21, XMA = 22, VAG = 23, AUDIOQUEUE = 24 }
     public sealed class AudioClip : Object
     {
         private float[] m_Data;
@@ -107,7 +96,6 @@ namespace UnityEngine
     }
 
     public enum WrapMode { Once = 1, Loop = 2, PingPong = 4, Default = 0, ClampForever = 8, Clamp = 1 }
-    public enum AnimationCullingType { AlwaysAnimate, BasedOnRenderers, BasedOnClipBounds, BasedOnUserBounds }
 
     [Serializable]
     public struct Keyframe
@@ -127,7 +115,6 @@ namespace UnityEngine
         public Keyframe[] keys { get => m_Keys.ToArray(); set { m_Keys = new List<Keyframe>(value ?? new Keyframe[0]); Sort(); } }
         public int length => m_Keys.Count;
         public Keyframe this[int index] => m_Keys[index];
-        public int AddKey(Keyframe key) { m_Keys.Add(key); Sort(); return m_Keys.IndexOf(key); }
         public float Evaluate(float time)
         {
             if (m_Keys.Count == 0) return 0f;
@@ -186,7 +173,6 @@ namespace UnityEngine
         public Color[] colors { get; set; } = new Color[0];
         public Color32[] colors32 { get; set; } = new Color32[0];
         public int[] triangles { get; set; } = new int[0];
-        public Bounds bounds { get; set; }
         public void Clear() { vertices = new Vector3[0]; normals = new Vector3[0]; uv = new Vector2[0]; colors = new Color[0]; colors32 = new Color32[0]; triangles = new int[0]; }
     }
 }

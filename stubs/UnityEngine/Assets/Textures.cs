@@ -9,24 +9,15 @@ using System.IO.Compression;
 namespace UnityEngine
 {
     public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, R16 = 9, DXT1 = 10, DXT5 = 12, RGBA4444 = 13, BGRA32 = 14, RHalf = 15, RGHalf = 16, RGBAHalf = 17, RFloat = 18, RGFloat = 19, RGBAFloat = 20, YUY2 = 21, RGB9e5Float = 22, BC4 = 26, BC5 = 27, BC6H = 24, BC7 = 25, DXT1Crunched = 28, DXT5Crunched = 29, ETC_RGB4 = 34, ETC2_RGBA8 = 47, ASTC_4x4 = 48, RG16 = 62, R8 = 63 }
-    public enum FilterMode { Point, Bilinear, Trilinear }
-    public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
     public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, Shadowmap = 3, RGB565 = 4, ARGB4444 = 5, ARGB1555 = 6, Default = 7, ARGB2101010 = 8, DefaultHDR = 9, ARGB64 = 10, ARGBFloat = 11, RGFloat = 12, RGHalf = 13, RFloat = 14, RHalf = 15, R8 = 16, ARGBInt = 17, RGInt = 18, RInt = 19, BGRA32 = 20, RGB111110Float = 22, RG32 = 23, RGBAUShort = 24, RG16 = 25 }
     public enum RenderTextureReadWrite { Default, Linear, sRGB }
     public enum SpriteMeshType { FullRect, Tight }
-    public enum SpritePackingMode { Tight, Rectangle }
-    public enum SpritePackingRotation { None, FlipHorizontal, FlipVertical, Rotate180, Any = 15 }
-    public enum SpriteAlignment { Center, TopLeft, TopCenter, TopRight, LeftCenter, RightCenter, BottomLeft, BottomCenter, BottomRight, Custom }
-    public enum SpriteDrawMode { Simple, Sliced, Tiled }
-    public enum SpriteMaskInteraction { None, VisibleInsideMask, VisibleOutsideMask }
-    public enum SpriteTileMode { Continuous, Adaptive }
 
     public class Texture : Object
     {
         internal int m_Width, m_Height;
         public virtual int width { get => m_Width; set => m_Width = value; }
         public virtual int height { get => m_Height; set => m_Height = value; }
-        public TextureWrapMode wrapMode { get; set; } = TextureWrapMode.Repeat;
     }
 
     public sealed class Texture2D : Texture, IClonedAsset
@@ -64,7 +55,6 @@ namespace UnityEngine
         public void Apply() { }
         public void Apply(bool updateMipmaps) { }
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
-        public bool Resize(int width, int height) { m_Width = width; m_Height = height; m_Pixels = null; Changed(); return true; }
         public void ReadPixels(Rect source, int destX, int destY) { Changed(); }
         public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps) { Changed(); }
         public byte[] GetRawTextureData() { var p = Pixels; var b = new byte[p.Length * 4]; for (int i = 0; i < p.Length; i++) { b[i * 4] = p[i].r; b[i * 4 + 1] = p[i].g; b[i * 4 + 2] = p[i].b; b[i * 4 + 3] = p[i].a; } return b; }
@@ -84,7 +74,6 @@ namespace UnityEngine
             return true;
         }
         public byte[] EncodeToPNG() => m_LoadedBytes != null && IsPng(m_LoadedBytes) ? (byte[])m_LoadedBytes.Clone() : Png.Encode(m_Width, m_Height, Pixels);
-        public byte[] EncodeToJPG() => EncodeToPNG();
 
         private static bool IsPng(byte[] d) => d != null && d.Length > 24 && d[0] == 0x89 && d[1] == 0x50 && d[2] == 0x4E && d[3] == 0x47;
         internal static bool ImageSize(byte[] d, out int w, out int h)
@@ -172,13 +161,12 @@ namespace UnityEngine
         public static RenderTexture active { get; set; }
         public int depth { get; set; }
         public RenderTextureFormat format { get; set; }
-        private bool m_Created;
         public RenderTexture(int width, int height, int depth) { m_Width = width; m_Height = height; this.depth = depth; }
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format) : this(width, height, depth) { this.format = format; }
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format, RenderTextureReadWrite readWrite) : this(width, height, depth) { this.format = format; }
         public RenderTexture(RenderTexture textureToCopy) : this(textureToCopy.width, textureToCopy.height, textureToCopy.depth) { format = textureToCopy.format; }
-        public bool Create() { m_Created = true; return true; }
-        public void Release() { m_Created = false; }
+        public bool Create() => true;
+        public void Release() { }
     }
 
     public sealed class Sprite : Object
@@ -187,7 +175,6 @@ namespace UnityEngine
         private Rect m_Rect;
         private Vector2 m_Pivot;
         private float m_PixelsPerUnit = 100f;
-        private Vector4 m_Border;
         private Sprite() { }
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => Create(texture, rect, pivot, 100f, 0, SpriteMeshType.Tight, Vector4.zero);
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) => Create(texture, rect, pivot, pixelsPerUnit, 0, SpriteMeshType.Tight, Vector4.zero);
@@ -197,12 +184,11 @@ namespace UnityEngine
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType, Vector4 border, bool generateFallbackPhysicsShape)
         {
             if ((object)texture == null) return null;
-            return new Sprite { m_Texture = texture, m_Rect = rect, m_Pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), m_PixelsPerUnit = pixelsPerUnit, m_Border = border, name = texture.name };
+            return new Sprite { m_Texture = texture, m_Rect = rect, m_Pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), m_PixelsPerUnit = pixelsPerUnit, name = texture.name };
         }
         public Texture2D texture => m_Texture;
         public Rect rect => m_Rect;
         public Vector2 pivot => m_Pivot;
         public float pixelsPerUnit => m_PixelsPerUnit;
-        public Vector4 border => m_Border;
     }
 }

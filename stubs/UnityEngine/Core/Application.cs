@@ -13,15 +13,7 @@ namespace UnityEngine
         OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16,
         WebGLPlayer = 17, WSAPlayerX86 = 18, WSAPlayerX64 = 19, WSAPlayerARM = 20, PS4 = 25, XboxOne = 27, tvOS = 31, Switch = 32, Lumin = 33, Stadia = 34, GameCoreXboxSeries = 36, GameCoreXboxOne = 37, PS5 = 38
     }
-    public enum SystemLanguage
-    {
-        Afrikaans, Arabic, Basque, Belarusian, Bulgarian, Catalan, Chinese, Czech, Danish, Dutch, English, Estonian, Faroese, Finnish, French, German, Greek, Hebrew,
-        Hugarian, Icelandic, Indonesian, Italian, Japanese, Korean, Latvian, Lithuanian, Norwegian, Polish, Portuguese, Romanian, Russian, SerboCroatian, Slovak,
-        Slovenian, Spanish, Swedish, Thai, Turkish, Ukrainian, Vietnamese, ChineseSimplified, ChineseTraditional, Unknown, Hungarian = 18
-    }
-    public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
     public enum ThreadPriority { Low = 0, BelowNormal = 1, Normal = 2, High = 4 }
-    public enum ApplicationInstallMode { Unknown, Store, DeveloperBuild, Adhoc, Enterprise, Editor }
 
     public static class Application
     {
@@ -30,13 +22,10 @@ namespace UnityEngine
         public static event LogCallback logMessageReceivedThreaded;
         public static event Func<bool> wantsToQuit;
         public static event Action quitting;
-        public static event Action unloading;
-        public static event Action<bool> focusChanged;
-        public static event Action lowMemory;
 
         internal static void ResetState()
         {
-            logMessageReceived = null; logMessageReceivedThreaded = null; wantsToQuit = null; quitting = null; unloading = null; focusChanged = null; lowMemory = null;
+            logMessageReceived = null; logMessageReceivedThreaded = null; wantsToQuit = null; quitting = null;
             targetFrameRate = -1; runInBackground = false; backgroundLoadingPriority = ThreadPriority.Normal;
             foreach (var d in new[] { dataPath, streamingAssetsPath, persistentDataPath, temporaryCachePath }) Directory.CreateDirectory(d);
         }
@@ -70,7 +59,6 @@ namespace UnityEngine
         public static void Quit(int exitCode) => Engine.RequestQuit(exitCode);
         public static void OpenURL(string url) { Debug.Log("Application.OpenURL: " + url); }
     }
-    public enum UserAuthorization { WebCam = 1, Microphone = 2 }
 
     public static class Time
     {

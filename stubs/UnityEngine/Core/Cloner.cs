@@ -51,7 +51,7 @@ namespace UnityEngine
         private static GameObject CopyObject(GameObject src, Transform parent, Dictionary<Object, Object> map, List<(Component, Component)> pairs)
         {
             var go = new GameObject(src.name, (object)parent == null, src.m_Transform is RectTransform);
-            go.m_ActiveSelf = src.m_ActiveSelf; go.tag = src.tag; go.layer = src.layer; go.isStatic = src.isStatic;
+            go.m_ActiveSelf = src.m_ActiveSelf; go.m_Placeholder = src.m_Placeholder; go.tag = src.tag; go.layer = src.layer; go.isStatic = src.isStatic;
             map[src] = go;
             var st = src.m_Transform; var dt = go.m_Transform;
             map[st] = dt;

@@ -21,6 +21,7 @@ namespace UnityEngine
         public bool CompareTag(string tag) => m_GameObject.CompareTag(tag);
 
         public T GetComponent<T>() => m_GameObject.GetComponent<T>();
+        internal T Peek<T>() => m_GameObject.Peek<T>();
         public Component GetComponent(Type type) => m_GameObject.GetComponent(type);
         public Component GetComponent(string type) => m_GameObject.GetComponent(type);
         public bool TryGetComponent<T>(out T component) => m_GameObject.TryGetComponent(out component);

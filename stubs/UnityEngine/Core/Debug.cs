@@ -11,7 +11,6 @@ namespace UnityEngine
 {
     public enum LogType { Error = 0, Assert = 1, Warning = 2, Log = 3, Exception = 4 }
     public enum LogOption { None, NoStacktrace }
-    public enum StackTraceLogType { None, ScriptOnly, Full }
 
     public class UnityException : SystemException
     {
@@ -128,7 +127,6 @@ namespace UnityEngine
         public static void LogErrorFormat(Object context, string format, params object[] args) => s_Logger.LogFormat(LogType.Error, context, format, args);
         public static void LogException(Exception exception) => s_Logger.LogException(exception, null);
         public static void LogException(Exception exception, Object context) => s_Logger.LogException(exception, context);
-        public static void LogAssertion(object message) => s_Logger.Log(LogType.Assert, message);
         public static void Assert(bool condition) { if (!condition) s_Logger.Log(LogType.Assert, "Assertion failed"); }
         public static void Assert(bool condition, Object context) { if (!condition) s_Logger.Log(LogType.Assert, "Assertion failed"); }
         public static void Assert(bool condition, object message) { if (!condition) s_Logger.Log(LogType.Assert, message); }

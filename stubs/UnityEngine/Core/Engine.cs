@@ -21,6 +21,7 @@
 //                                          game's loading tasks (it waits on them frame by frame).
 //   Engine.QuitRequested / Engine.ExitCode a quit was accepted (wantsToQuit did not refuse) / its exit code.
 //   Engine.FrameCount                      frames run since Reset.
+//   Engine.PointerOverUI                   what EventSystem.IsPointerOverGameObject() answers (default false).
 //   Input feeding (applied at the start of the next frame, GetKeyDown/Up true for that one frame):
 //     Engine.SetKey(KeyCode, bool down), Engine.TapKey(KeyCode) (down one frame, released the next),
 //     Engine.SetMouseButton(int, bool), Engine.TapMouseButton(int), Engine.SetMousePosition(Vector3),
@@ -73,6 +74,8 @@ namespace UnityEngine
         public static bool QuitRequested => s_QuitAccepted;
         public static int ExitCode { get; internal set; }
         public static int FrameCount => FrameNumber;
+        /// <summary>What EventSystem.IsPointerOverGameObject reports (there is no pointer raycasting); false after Reset.</summary>
+        public static bool PointerOverUI { get; set; }
         internal static int FrameNumber;
         public static event Action OnReset;
 
@@ -88,7 +91,7 @@ namespace UnityEngine
             }
             Coroutines.Clear();
             s_MainThreadId = Thread.CurrentThread.ManagedThreadId;
-            s_InFrame = false; s_QuitAccepted = false; s_QuitDone = false; ExitCode = 0; FrameNumber = 0;
+            s_InFrame = false; s_QuitAccepted = false; PointerOverUI = false; s_QuitDone = false; ExitCode = 0; FrameNumber = 0;
             s_DataFolder = Path.GetFullPath(dataFolder);
             Directory.CreateDirectory(s_DataFolder);
             Application.ResetState();
@@ -312,7 +315,8 @@ namespace UnityEngine
         }
 
         // ---------------------------------------------------------------- components & life cycle
-        internal static Component AddComponent(GameObject go, Type type)
+        internal static Component AddComponent(GameObject go, Type type) => AddComponent(go, type, true);
+        internal static Component AddComponent(GameObject go, Type type, bool activate)
         {
             if (type == null) throw new ArgumentNullException("componentType");
             if (go.m_Destroyed) return null;
@@ -328,15 +332,15 @@ namespace UnityEngine
             }
             if (type.IsDefined(typeof(DisallowMultipleComponent), true))
             {
-                var existing = go.GetComponent(type);
+                var existing = go.Peek(type);
                 if ((object)existing != null) { Debug.LogError("Can't add component '" + type.Name + "' to " + go.name + " because such a component is already added to the game object!"); return null; }
             }
             foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true))
                 foreach (var rt in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
-                    if (rt != null && (object)go.GetComponent(rt) == null && !rt.IsAbstract) AddComponent(go, rt);
+                    if (rt != null && (object)go.Peek(rt) == null && !rt.IsAbstract) AddComponent(go, rt);
             if (typeof(EventSystems.UIBehaviour).IsAssignableFrom(type)) EnsureRectTransform(go);
             var c = CreateComponent(go, type);
-            if (c != null && go.activeInHierarchy) ActivateComponent(c);
+            if (activate && c != null && go.activeInHierarchy) ActivateComponent(c);
             return c;
         }
 
@@ -385,7 +389,7 @@ namespace UnityEngine
             }
         }
 
-        private static void ActivateComponent(Component c)
+        internal static void ActivateComponent(Component c)
         {
             if (c.m_Destroyed || !c.m_GameObject.activeInHierarchy) return;
             if (!(c is MonoBehaviour mb)) { c.m_Awoken = true; if (c is Behaviour b0) b0.m_EnabledCalled = b0.m_Enabled; return; }

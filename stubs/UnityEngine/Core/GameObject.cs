@@ -1,14 +1,15 @@
 // Stand-in for the Unity engine: GameObject (name, active state, tag/layer, component list, Find).
 // A GameObject whose root is a prefab asset (Resources placeholder or registered prefab) lives outside the
-// scene: it gets no messages until it is instantiated.
+// scene: it gets no messages until it is instantiated. On the objects of a placeholder prefab (missing art) and
+// their copies, GetComponent<T>() / GetComponentInChildren<T>() of a missing component type adds a blank one,
+// as a missing asset gives a blank one (Transform.Find and GetChild grow blank children the same way);
+// TryGetComponent does not.
 using System;
 using System.Collections.Generic;
 using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
-    public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
-    public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
 
     public sealed class GameObject : Object
     {
@@ -17,6 +18,7 @@ namespace UnityEngine
         internal bool m_ActiveSelf = true;
         internal bool m_IsAsset;            // set on the root of a prefab asset tree
         internal bool m_DontDestroyOnLoad;
+        internal bool m_Placeholder;        // part of a placeholder prefab (missing art): missing children and components grow on demand
         private string m_Tag = "Untagged";
 
         public GameObject() : this("New Game Object") { }
@@ -62,11 +64,14 @@ namespace UnityEngine
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
         public Component AddComponent(Type componentType) => Engine.AddComponent(this, componentType);
 
-        public T GetComponent<T>() { foreach (var c in m_Components) if (c is T t) return t; return default; }
-        public Component GetComponent(Type type) { foreach (var c in m_Components) if (type.IsInstanceOfType(c)) return c; return null; }
+        public T GetComponent<T>() { foreach (var c in m_Components) if (c is T t) return t; return m_Placeholder ? (T)(object)Placeholders.Grow(this, typeof(T)) : default; }
+        public Component GetComponent(Type type) { foreach (var c in m_Components) if (type.IsInstanceOfType(c)) return c; return m_Placeholder ? Placeholders.Grow(this, type) : null; }
+        /// <summary>GetComponent without growing a missing part on a placeholder (for the stand-in's own lookups).</summary>
+        internal T Peek<T>() { foreach (var c in m_Components) if (c is T t) return t; return default; }
+        internal Component Peek(Type type) { foreach (var c in m_Components) if (type.IsInstanceOfType(c)) return c; return null; }
         public Component GetComponent(string type) { foreach (var c in m_Components) if (c.GetType().Name == type || c.GetType().FullName == type) return c; return null; }
-        public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
-        public bool TryGetComponent(Type type, out Component component) { component = GetComponent(type); return component != null; }
+        public bool TryGetComponent<T>(out T component) { component = Peek<T>(); return component != null; }
+        public bool TryGetComponent(Type type, out Component component) { component = Peek(type); return component != null; }
         public T[] GetComponents<T>() { var l = new List<T>(); GetComponents(l); return l.ToArray(); }
         public void GetComponents<T>(List<T> results) { results.Clear(); foreach (var c in m_Components) if (c is T t) results.Add(t); }
         public Component[] GetComponents(Type type) { var l = new List<Component>(); GetComponents(type, l); return l.ToArray(); }
@@ -76,13 +81,13 @@ namespace UnityEngine
         public T GetComponentInChildren<T>(bool includeInactive)
         {
             foreach (var t in m_Transform.Descendants(includeInactive)) foreach (var c in t.m_GameObject.m_Components) if (c is T r) return r;
-            return default;
+            return m_Placeholder ? (T)(object)Placeholders.Grow(this, typeof(T)) : default;
         }
         public Component GetComponentInChildren(Type type) => GetComponentInChildren(type, false);
         public Component GetComponentInChildren(Type type, bool includeInactive)
         {
             foreach (var t in m_Transform.Descendants(includeInactive)) foreach (var c in t.m_GameObject.m_Components) if (type.IsInstanceOfType(c)) return c;
-            return null;
+            return m_Placeholder ? Placeholders.Grow(this, type) : null;
         }
         public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive) { var l = new List<T>(); GetComponentsInChildren(includeInactive, l); return l.ToArray(); }
@@ -122,30 +127,7 @@ namespace UnityEngine
                 if (includeInactive || t.m_GameObject.ActiveChain) foreach (var c in t.m_GameObject.m_Components) if (c is T r) results.Add(r);
         }
 
-        // ---- messages ----
-        public void SendMessage(string methodName) => SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
-        public void SendMessage(string methodName, object value) => SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
-        public void SendMessage(string methodName, SendMessageOptions options) => SendMessage(methodName, null, options);
-        public void SendMessage(string methodName, object value, SendMessageOptions options)
-        {
-            bool any = false;
-            foreach (var c in m_Components.ToArray()) if (c is MonoBehaviour mb) any |= Engine.SendMessageTo(mb, methodName, value);
-            if (!any && options == SendMessageOptions.RequireReceiver) Debug.LogError("SendMessage " + methodName + " has no receiver!");
-        }
-        public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            for (var t = m_Transform; (object)t != null; t = t.m_Parent) t.m_GameObject.SendMessage(methodName, value, SendMessageOptions.DontRequireReceiver);
-        }
-        public void BroadcastMessage(string methodName) => BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver);
-        public void BroadcastMessage(string methodName, object parameter) => BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver);
-        public void BroadcastMessage(string methodName, SendMessageOptions options) => BroadcastMessage(methodName, null, options);
-        public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
-        {
-            foreach (var t in m_Transform.Descendants(false)) t.m_GameObject.SendMessage(methodName, parameter, SendMessageOptions.DontRequireReceiver);
-        }
-
         // ---- static find ----
         public static GameObject Find(string name) => Engine.FindGameObject(name);
-        public static GameObject FindGameObjectWithTag(string tag) { foreach (var g in Engine.SceneObjects(false)) if (g.m_Tag == tag) return g; return null; }
     }
 }

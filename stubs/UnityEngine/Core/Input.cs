@@ -27,16 +27,6 @@ namespace UnityEngine
         JoystickButton0 = 330, JoystickButton1 = 331, JoystickButton2 = 332, JoystickButton3 = 333, JoystickButton4 = 334, JoystickButton5 = 335,
         JoystickButton6 = 336, JoystickButton7 = 337, JoystickButton8 = 338, JoystickButton9 = 339
     }
-    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
-    public enum TouchType { Direct, Indirect, Stylus }
-    public enum IMECompositionMode { Auto, On, Off }
-    public enum DeviceOrientation { Unknown, Portrait, PortraitUpsideDown, LandscapeLeft, LandscapeRight, FaceUp, FaceDown }
-    public struct Touch
-    {
-        public Vector2 position { get; set; }
-        public float deltaTime { get; set; }
-        public TouchType type { get; set; }
-    }
 
     public static class Input
     {
@@ -116,9 +106,7 @@ namespace UnityEngine
             }
         }
         public static float GetAxisRaw(string axisName) => GetAxis(axisName);
-        public static bool GetButtonDown(string buttonName) => ButtonKey(buttonName) is KeyCode k && s_Down.Contains(k);
         private static KeyCode? ButtonKey(string name) => name switch { "Submit" => KeyCode.Return, "Cancel" => KeyCode.Escape, "Fire1" => KeyCode.Mouse0, "Fire2" => KeyCode.Mouse1, "Fire3" => KeyCode.Mouse2, "Jump" => KeyCode.Space, _ => null };
-        public static string compositionString => "";
 
         private static KeyCode KeyFromName(string name)
         {

@@ -7,9 +7,7 @@ namespace UnityEngine
 {
     public sealed class RectTransform : Transform
     {
-        public enum Edge { Left, Right, Top, Bottom }
         public enum Axis { Horizontal, Vertical }
-        public delegate void ReapplyDrivenProperties(RectTransform driven);
 
         [SerializeField] private Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f);
         [SerializeField] private Vector2 m_AnchorMax = new Vector2(0.5f, 0.5f);

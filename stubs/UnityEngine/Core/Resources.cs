@@ -73,7 +73,7 @@ namespace UnityEngine
         private static Object Fit(Object o, Type type)
         {
             if (type.IsInstanceOfType(o)) return o;
-            if (o is GameObject go && typeof(Component).IsAssignableFrom(type)) return go.GetComponent(type);
+            if (o is GameObject go && typeof(Component).IsAssignableFrom(type)) return go.Peek(type);
             if (o is Texture2D tex && type == typeof(Sprite)) return Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(0.5f, 0.5f));
             return null;
         }
@@ -110,7 +110,7 @@ namespace UnityEngine
                 if (!s_PlaceholderPrefabs.TryGetValue(name, out var go) || !go)
                     s_PlaceholderPrefabs[name] = go = Placeholders.CreatePrefab(name, FindTypeByName(name, typeof(Component)));
                 if (type == typeof(Object) || type == typeof(GameObject)) return go;
-                var c = go.GetComponent(type);
+                var c = go.Peek(type);
                 if ((object)c != null) return c;
                 var concrete = type.IsAbstract ? Placeholders.Concrete(type) : type;
                 return concrete == null ? null : Placeholders.CreatePrefab(name, concrete).GetComponent(type);
@@ -223,7 +223,7 @@ namespace UnityEngine
 
         internal static GameObject CreatePrefab(string name, Type componentType)
         {
-            var go = new GameObject(name, true, true);
+            var go = new GameObject(name, true, true) { m_Placeholder = true };
             if (componentType != null)
             {
                 var c = Engine.AddComponent(go, componentType);
@@ -236,9 +236,30 @@ namespace UnityEngine
             return go;
         }
 
+        /// <summary>A missing component asked of a placeholder object: a blank one of that (or a concrete engine) type.</summary>
+        internal static Component Grow(GameObject go, Type type)
+        {
+            if (go.m_Destroyed || !typeof(Component).IsAssignableFrom(type) || typeof(Transform).IsAssignableFrom(type)) return null;
+            var concrete = Concrete(type);
+            if (concrete == null) return null;
+            var c = Engine.AddComponent(go, concrete, false);
+            if ((object)c == null || c is Transform) return c;
+            int budget = 200;
+            Fill(c, go, MaxDepth - 1, new HashSet<Type> { concrete }, ref budget);
+            if (go.activeInHierarchy) Engine.ActivateComponent(c);
+            return c;
+        }
+        /// <summary>A missing child asked of a placeholder object (Transform.Find / GetChild): a blank one.</summary>
+        internal static Transform GrowChild(Transform parent, string name)
+        {
+            var child = new GameObject(name, false, true) { m_Placeholder = true };
+            child.m_Transform.SetParent(parent, false);
+            return child.m_Transform;
+        }
+
         private static GameObject NewChild(GameObject owner, string name)
         {
-            var child = new GameObject(name, false, true);
+            var child = new GameObject(name, false, true) { m_Placeholder = true };
             child.m_Transform.m_Parent = owner.m_Transform;
             owner.m_Transform.m_Children.Add(child.m_Transform);
             return child;

@@ -28,7 +28,6 @@ namespace UnityEngine
 namespace UnityEngine.SceneManagement
 {
     public enum LoadSceneMode { Single, Additive }
-    public enum UnloadSceneOptions { None, UnloadAllEmbeddedSceneObjects }
 
     public struct Scene : IEquatable<Scene>
     {
@@ -38,12 +37,6 @@ namespace UnityEngine.SceneManagement
         public bool IsValid() => m_Handle != 0;
         public string name => SceneManager.NameOf(m_Handle);
         public string path => "Assets/Scenes/" + name + ".unity";
-        public GameObject[] GetRootGameObjects()
-        {
-            var l = new List<GameObject>();
-            foreach (var g in Engine.SceneObjects(true)) if ((object)g.transform.parent == null && SceneManager.SceneOf(g).m_Handle == m_Handle) l.Add(g);
-            return l.ToArray();
-        }
         public static bool operator ==(Scene lhs, Scene rhs) => lhs.m_Handle == rhs.m_Handle;
         public static bool operator !=(Scene lhs, Scene rhs) => lhs.m_Handle != rhs.m_Handle;
         public override bool Equals(object other) => other is Scene s && s.m_Handle == m_Handle;

@@ -1,4 +1,5 @@
 // Stand-in for the Unity engine: Transform (hierarchy, sibling order, Find by path, local/world TRS maths).
+// On a placeholder prefab's objects (missing art), Find and GetChild grow the blank children they ask for.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -52,6 +53,7 @@ namespace UnityEngine
         public int childCount => m_Children.Count;
         public Transform GetChild(int index)
         {
+            if (index >= m_Children.Count && m_GameObject.m_Placeholder) while (m_Children.Count <= index) Placeholders.GrowChild(this, "Child" + m_Children.Count);
             if (index < 0 || index >= m_Children.Count) throw new UnityException("Transform child out of bounds");
             return m_Children[index];
         }
@@ -66,7 +68,6 @@ namespace UnityEngine
         }
         public void SetAsFirstSibling() => SetSiblingIndex(0);
         public void SetAsLastSibling() { if ((object)m_Parent != null) SetSiblingIndex(m_Parent.m_Children.Count - 1); }
-        public bool IsChildOf(Transform parent) { for (var t = this; (object)t != null; t = t.m_Parent) if (ReferenceEquals(t, parent)) return true; return false; }
         public Transform Find(string n)
         {
             if (n == null) throw new ArgumentNullException("name");
@@ -77,6 +78,7 @@ namespace UnityEngine
                 Transform next = null;
                 if (part == "..") next = cur.m_Parent;
                 else foreach (var c in cur.m_Children) if (c.m_GameObject.name == part) { next = c; break; }
+                if ((object)next == null && part != ".." && cur.m_GameObject.m_Placeholder) next = Placeholders.GrowChild(cur, part);
                 if ((object)next == null) return null;
                 cur = next;
             }

@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine: UnityEngine.EventSystems (UIBehaviour, event data, handler interfaces,
 // ExecuteEvents, EventSystem). No pointer raycasting against graphics is done: RaycastAll finds nothing and
-// IsPointerOverGameObject is false unless code or a test set EventSystem.current.pointerOverGameObject... via
-// the stand-in-only EventSystem.SetPointerOver. ExecuteEvents really calls the handler interfaces.
+// IsPointerOverGameObject is false unless a test sets Engine.PointerOverUI. ExecuteEvents really calls the
+// handler interfaces.
 using System;
 using System.Collections.Generic;
 
@@ -41,12 +41,11 @@ namespace UnityEngine.EventSystems
     public interface IUpdateSelectedHandler : IEventSystemHandler { void OnUpdateSelected(BaseEventData eventData); }
     public interface ISelectHandler : IEventSystemHandler { void OnSelect(BaseEventData eventData); }
     public interface IDeselectHandler : IEventSystemHandler { void OnDeselect(BaseEventData eventData); }
-    public interface IMoveHandler : IEventSystemHandler { void OnMove(AxisEventData eventData); }
+    public interface IMoveHandler : IEventSystemHandler { }
     public interface ISubmitHandler : IEventSystemHandler { void OnSubmit(BaseEventData eventData); }
     public interface ICancelHandler : IEventSystemHandler { void OnCancel(BaseEventData eventData); }
 
     public enum MoveDirection { Left, Up, Right, Down, None }
-    public enum EventHandle { Used, Unused }
 
     public abstract class AbstractEventData
     {
@@ -71,7 +70,6 @@ namespace UnityEngine.EventSystems
     public class PointerEventData : BaseEventData
     {
         public enum InputButton { Left = 0, Right = 1, Middle = 2 }
-        public enum FramePressState { Pressed, Released, PressedAndReleased, NotChanged }
         public GameObject pointerEnter { get; set; }
         private GameObject m_PointerPress;
         public GameObject lastPress { get; private set; }
@@ -102,7 +100,6 @@ namespace UnityEngine.EventSystems
             eligibleForClick = false; pointerId = -1; position = Vector2.zero; delta = Vector2.zero; pressPosition = Vector2.zero;
             clickTime = 0f; clickCount = 0; scrollDelta = Vector2.zero; useDragThreshold = true; dragging = false; button = InputButton.Left;
         }
-        public bool IsScrolling() => scrollDelta.sqrMagnitude > 0f;
         public override string ToString() => "<b>Position</b>: " + position + "\n<b>button</b>: " + button;
     }
 
@@ -133,7 +130,7 @@ namespace UnityEngine.EventSystems
     }
     public class PhysicsRaycaster : BaseRaycaster
     {
-        public override Camera eventCamera => GetComponent<Camera>();
+        public override Camera eventCamera => Peek<Camera>();
         public override void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList) { }
     }
 
@@ -168,17 +165,12 @@ namespace UnityEngine.EventSystems
         private static readonly List<EventSystem> s_Systems = new List<EventSystem>();
         private GameObject m_CurrentSelected;
         private bool m_SelectionGuard;
-        private GameObject m_PointerOver;
-        [SerializeField] private GameObject m_FirstSelected;
-        [SerializeField] private bool m_sendNavigationEvents = true;
-        [SerializeField] private int m_DragThreshold = 10;
 
         public static EventSystem current
         {
             get { s_Systems.RemoveAll(s => s == null); return s_Systems.Count > 0 ? s_Systems[0] : null; }
             set { if (value == null) return; s_Systems.Remove(value); s_Systems.Insert(0, value); }
         }
-        public BaseInputModule currentInputModule => GetComponent<BaseInputModule>();
         public GameObject currentSelectedGameObject => m_CurrentSelected;
         public bool isFocused => true;
         public bool alreadySelecting => m_SelectionGuard;
@@ -203,7 +195,7 @@ namespace UnityEngine.EventSystems
             foreach (var r in FindObjectsOfType<BaseRaycaster>()) if (r.IsActive()) r.Raycast(eventData, raycastResults);
         }
         public bool IsPointerOverGameObject() => IsPointerOverGameObject(-1);
-        public bool IsPointerOverGameObject(int pointerId) => m_PointerOver != null;
+        public bool IsPointerOverGameObject(int pointerId) => Engine.PointerOverUI;
         public override string ToString() => "EventSystem: " + name;
         internal static void ResetState() { s_Systems.Clear(); }
     }

@@ -13,9 +13,6 @@ namespace UnityEngine.Events
     public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
     public delegate void UnityAction<T0, T1, T2, T3>(T0 arg0, T1 arg1, T2 arg2, T3 arg3);
 
-    public enum PersistentListenerMode { EventDefined, Void, Object, Int, Float, String, Bool }
-    public enum UnityEventCallState { Off = 0, EditorAndRuntime = 1, RuntimeOnly = 2 }
-
     [Serializable]
     public abstract class UnityEventBase : ISerializationCallbackReceiver
     {

@@ -22,19 +22,6 @@ namespace UnityEngine
         public static Color clear => new Color(0f, 0f, 0f, 0f);
         public static Color Lerp(Color a, Color b, float t) { t = Mathf.Clamp01(t); return LerpUnclamped(a, b, t); }
         public static Color LerpUnclamped(Color a, Color b, float t) => new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t);
-        public static Color HSVToRGB(float H, float S, float V, bool hdr)
-        {
-            Color c = white;
-            if (S == 0f) { c.r = c.g = c.b = V; }
-            else if (V == 0f) { c.r = c.g = c.b = 0f; }
-            else
-            {
-                float h = H * 6f; int i = (int)Mathf.Floor(h); float f = h - i, p = V * (1f - S), q = V * (1f - S * f), t = V * (1f - S * (1f - f));
-                switch (i) { case 0: case 6: c = new Color(V, t, p); break; case 1: c = new Color(q, V, p); break; case 2: c = new Color(p, V, t); break; case 3: c = new Color(p, q, V); break; case 4: c = new Color(t, p, V); break; case -1: case 5: c = new Color(V, p, q); break; }
-                if (!hdr) { c.r = Mathf.Clamp01(c.r); c.g = Mathf.Clamp01(c.g); c.b = Mathf.Clamp01(c.b); }
-            }
-            return c;
-        }
         public static Color operator +(Color a, Color b) => new Color(a.r + b.r, a.g + b.g, a.b + b.b, a.a + b.a);
         public static Color operator -(Color a, Color b) => new Color(a.r - b.r, a.g - b.g, a.b - b.b, a.a - b.a);
         public static Color operator *(Color a, Color b) => new Color(a.r * b.r, a.g * b.g, a.b * b.b, a.a * b.a);

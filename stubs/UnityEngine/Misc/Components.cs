@@ -7,7 +7,6 @@ using System.Collections.Generic;
 namespace UnityEngine
 {
     public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
-    public enum CameraType { Game = 1, SceneView = 2, Preview = 4, VR = 8, Reflection = 16 }
 
     public sealed class Camera : Behaviour
     {
@@ -38,7 +37,6 @@ namespace UnityEngine
             }
         }
         public static Camera current => main;
-        public static Camera[] allCameras { get { var l = new List<Camera>(); foreach (Camera c in Engine.FindObjects(typeof(Camera), false)) if (c.enabled) l.Add(c); return l.ToArray(); } }
 
         public Matrix4x4 worldToCameraMatrix => Matrix4x4.Scale(new Vector3(1, 1, -1)) * transform.worldToLocalMatrix;
         public Matrix4x4 cameraToWorldMatrix => worldToCameraMatrix.inverse;
@@ -70,7 +68,6 @@ namespace UnityEngine
             return cameraToWorldMatrix.MultiplyPoint(v);
         }
         public Vector3 ScreenToViewportPoint(Vector3 position) { var pr = pixelRect; return new Vector3(pr.width == 0 ? 0 : (position.x - pr.x) / pr.width, pr.height == 0 ? 0 : (position.y - pr.y) / pr.height, position.z); }
-        public Vector3 ViewportToScreenPoint(Vector3 position) { var pr = pixelRect; return new Vector3(pr.x + position.x * pr.width, pr.y + position.y * pr.height, position.z); }
         public Vector3 ScreenToWorldPoint(Vector3 position) => ViewportToWorldPoint(ScreenToViewportPoint(position));
         public Vector3 ScreenToWorldPoint(Vector3 position, MonoOrStereoscopicEye eye) => ScreenToWorldPoint(position);
         public Ray ScreenPointToRay(Vector3 pos)
@@ -88,7 +85,6 @@ namespace UnityEngine
         public bool enabled { get; set; } = true;
         public bool isVisible => enabled && gameObject.activeInHierarchy;
         public Material material { get => m_Materials.Length > 0 ? m_Materials[0] : null; set => m_Materials = new[] { value }; }
-        public Material[] materials { get => (Material[])m_Materials.Clone(); set => m_Materials = value ?? new Material[0]; }
         public int sortingOrder { get; set; }
     }
     public sealed class MaterialPropertyBlock
@@ -107,8 +103,6 @@ namespace UnityEngine
         public Color color { get; set; } = Color.white;
         public Vector2 size { get; set; } = Vector2.one;
     }
-    public sealed class MeshFilter : Component { public Mesh mesh { get; set; } }
-    public enum LineAlignment { View, TransformZ, Local = 1 }
     public sealed class LineRenderer : Renderer
     {
         private Vector3[] m_Positions = new Vector3[0];
@@ -118,7 +112,6 @@ namespace UnityEngine
     }
 
     public enum LightType { Spot, Directional, Point, Area, Rectangle = 3, Disc = 4 }
-    public enum LightShadows { None, Hard, Soft }
     public sealed class Light : Behaviour
     {
         public LightType type { get; set; } = LightType.Point;
@@ -128,8 +121,6 @@ namespace UnityEngine
     }
 
     public enum ParticleSystemStopBehavior { StopEmittingAndClear, StopEmitting }
-    public enum ParticleSystemSimulationSpace { Local, World, Custom }
-    public enum ParticleSystemScalingMode { Hierarchy, Local, Shape }
     public sealed class ParticleSystem : Component
     {
         public struct MinMaxCurve
@@ -148,10 +139,9 @@ namespace UnityEngine
         }
         internal sealed class Data
         {
-            public float duration = 5f, simulationSpeed = 1f, startDelay, startLifetime = 5f, startSpeed = 5f, startSize = 1f, startRotation, gravityModifier, rateOverTime = 10f;
+            public float duration = 5f, startLifetime = 5f;
             public bool loop = true, playOnAwake = true, emissionEnabled = true;
-            public Color startColor = Color.white; public int maxParticles = 1000;
-            public ParticleSystemSimulationSpace simulationSpace; public ParticleSystemScalingMode scalingMode;
+            public Color startColor = Color.white;
         }
         internal Data m_Data = new Data();
         public struct MainModule
@@ -186,13 +176,7 @@ namespace UnityEngine
         public void Clear() { }
         public void Clear(bool withChildren) { }
     }
-
-    // ---------------------------------------------------------------- animation
-    public enum AnimatorCullingMode { AlwaysAnimate, CullUpdateTransforms, CullCompletely }
-    public enum AnimatorUpdateMode { Normal, AnimatePhysics, UnscaledTime }
-    public enum AnimatorControllerParameterType { Float = 1, Int = 3, Bool = 4, Trigger = 9 }
     public enum PlayMode { StopSameLayer = 0, StopAll = 4 }
-    public enum QueueMode { CompleteOthers = 0, PlayNow = 2 }
 
     public class RuntimeAnimatorController : Object
     {
@@ -206,11 +190,6 @@ namespace UnityEngine
         public AnimatorOverrideController() { }
         public AnimatorOverrideController(RuntimeAnimatorController controller) { runtimeAnimatorController = controller; }
         public RuntimeAnimatorController runtimeAnimatorController { get => m_Controller; set { m_Controller = value; m_Clips = value != null ? new List<AnimationClip>(value.m_Clips) : new List<AnimationClip>(); } }
-        public AnimationClip this[string name]
-        {
-            get { if (m_Overrides.TryGetValue(name, out var c)) return c; foreach (var o in m_Clips) if (o != null && o.name == name) return o; return null; }
-            set => m_Overrides[name] = value;
-        }
     }
     public struct AnimatorStateInfo
     {
@@ -220,7 +199,6 @@ namespace UnityEngine
         public bool loop => m_Loop;
     }
     public struct AnimatorClipInfo { public AnimationClip clip { get; internal set; } public float weight { get; internal set; } }
-    public class AnimatorControllerParameter { public string name { get; set; } public AnimatorControllerParameterType type { get; set; } }
 
     public class Animator : Behaviour
     {
@@ -240,8 +218,6 @@ namespace UnityEngine
         public void SetFloat(string name, float value, float dampTime, float deltaTime) => SetFloat(name, value);
         public float GetFloat(string name) => GetFloat(StringToHash(name));
         public float GetFloat(int id) => m_Floats.TryGetValue(id, out var v) ? v : 0f;
-        public int GetInteger(int id) => m_Ints.TryGetValue(id, out var v) ? v : 0;
-        public bool GetBool(int id) => m_Bools.TryGetValue(id, out var v) && v;
         public void SetTrigger(string name) => m_Triggers.Add(StringToHash(name));
         public void ResetTrigger(string name) => m_Triggers.Remove(StringToHash(name));
         public void Play(string stateName) => Play(stateName, -1, 0f);
@@ -290,7 +266,6 @@ namespace UnityEngine
         public bool Play(PlayMode mode) => Play();
         public bool Play(string animation) => Play(animation, PlayMode.StopSameLayer);
         public bool Play(string animation, PlayMode mode) { var s = StateFor(animation); if (s == null) return false; m_Playing = s; s.enabled = true; s.time = 0f; m_PlayStart = Time.time; return true; }
-        public AnimationState PlayQueued(string animation) { Play(animation); return m_Playing; }
         public void Stop() { if (m_Playing != null) m_Playing.enabled = false; m_Playing = null; }
         public void Stop(string name) { if (m_Playing != null && m_Playing.name == name) Stop(); }
         public void Rewind() { if (m_Playing != null) { m_Playing.time = 0f; m_PlayStart = Time.time; } }
@@ -299,10 +274,6 @@ namespace UnityEngine
         public bool IsPlaying(string name) => isPlaying && m_Playing.name == name;
         public System.Collections.IEnumerator GetEnumerator() => m_States.GetEnumerator();
     }
-
-    // ---------------------------------------------------------------- audio (no sound)
-    public enum AudioVelocityUpdateMode { Auto, Fixed, Dynamic }
-    public enum AudioRolloffMode { Logarithmic, Linear, Custom }
     public sealed class AudioSource : Behaviour
     {
         private bool m_Playing, m_Paused; private float m_Start;
@@ -327,7 +298,6 @@ namespace UnityEngine
         public static float volume { get; set; } = 1f;
         public static bool pause { get; set; }
     }
-    public enum AudioSpeakerMode { Mono = 1, Stereo = 2, Quad = 3, Surround = 4, Mode5point1 = 5, Mode7point1 = 6, Prologic = 7 }
 
     // ---------------------------------------------------------------- colliders & physics (nothing to hit)
     public class Collider : Component { public bool enabled { get; set; } = true; public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) { hitInfo = default; return false; } }
@@ -355,8 +325,6 @@ namespace UnityEngine
     {
         [SerializeField] private List<Vector2[]> m_Paths = new List<Vector2[]> { new[] { new Vector2(-0.5f, -0.5f), new Vector2(0.5f, -0.5f), new Vector2(0.5f, 0.5f), new Vector2(-0.5f, 0.5f) } };
         public Vector2[] points { get => m_Paths.Count > 0 ? (Vector2[])m_Paths[0].Clone() : new Vector2[0]; set { if (m_Paths.Count == 0) m_Paths.Add(value); else m_Paths[0] = (Vector2[])value.Clone(); } }
-        public int pathCount { get => m_Paths.Count; set { while (m_Paths.Count < value) m_Paths.Add(new Vector2[0]); if (m_Paths.Count > value) m_Paths.RemoveRange(value, m_Paths.Count - value); } }
-        public void SetPath(int index, Vector2[] points) { pathCount = Math.Max(pathCount, index + 1); m_Paths[index] = (Vector2[])points.Clone(); }
         public override bool OverlapPoint(Vector2 point)
         {
             var p = (Vector2)transform.InverseTransformPoint(point) - offset;
@@ -367,7 +335,6 @@ namespace UnityEngine
             return inside;
         }
     }
-    public sealed class Rigidbody2D : Component { }
 
     public struct RaycastHit
     {
@@ -449,12 +416,9 @@ namespace UnityEngine
 
 namespace UnityEngine.Rendering
 {
-    public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
     public enum CompareFunction { Disabled, Never, Less, Equal, LessEqual, Greater, NotEqual, GreaterEqual, Always }
     public enum StencilOp { Keep, Zero, Replace, IncrementSaturate, DecrementSaturate, Invert, IncrementWrap, DecrementWrap }
     [System.Flags] public enum ColorWriteMask { Alpha = 1, Blue = 2, Green = 4, Red = 8, All = 15 }
-    public enum BlendMode { Zero, One, DstColor, SrcColor, OneMinusDstColor, SrcAlpha, OneMinusSrcColor, DstAlpha, OneMinusDstAlpha, SrcAlphaSaturate, OneMinusSrcAlpha }
-    public enum RenderQueue { Background = 1000, Geometry = 2000, AlphaTest = 2450, GeometryLast = 2500, Transparent = 3000, Overlay = 4000 }
 }
 
 namespace UnityEngine.Audio
@@ -465,7 +429,6 @@ namespace UnityEngine.Audio
         public bool SetFloat(string name, float value) { m_Params[name] = value; return true; }
         public bool GetFloat(string name, out float value) => m_Params.TryGetValue(name, out value);
     }
-    public enum AudioMixerUpdateMode { Normal, UnscaledTime }
     public class AudioMixerGroup : Object { public AudioMixer audioMixer { get; internal set; } }
     public class AudioMixerSnapshot : Object { public AudioMixer audioMixer { get; internal set; } }
 }

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine: Random (seedable, xorshift128 like Unity's), LayerMask, Screen, Cursor,
-// SystemInfo, Resolution, QualitySettings, GUIUtility clipboard. No display: Screen is a fixed 1920x1080 window
+// SystemInfo, Resolution, GUIUtility clipboard. No display: Screen is a fixed 1920x1080 window
 // whose size and mode read back what code sets.
 using System;
 using System.Collections.Generic;
@@ -44,14 +44,7 @@ namespace UnityEngine
             return minInclusive + (int)(Next() % span);
         }
         public static Vector2 insideUnitCircle { get { float a = value * 2f * Mathf.PI, r = Mathf.Sqrt(value); return new Vector2(Mathf.Cos(a) * r, Mathf.Sin(a) * r); } }
-        public static Vector3 onUnitSphere { get { float z = Range(-1f, 1f), a = value * 2f * Mathf.PI, r = Mathf.Sqrt(1f - z * z); return new Vector3(r * Mathf.Cos(a), r * Mathf.Sin(a), z); } }
         public static Quaternion rotation => Quaternion.Euler(Range(0f, 360f), Range(0f, 360f), Range(0f, 360f));
-        public static Color ColorHSV(float hueMin, float hueMax, float saturationMin, float saturationMax, float valueMin, float valueMax, float alphaMin, float alphaMax)
-        {
-            var c = Color.HSVToRGB(Mathf.Lerp(hueMin, hueMax, value), Mathf.Lerp(saturationMin, saturationMax, value), Mathf.Lerp(valueMin, valueMax, value), true);
-            c.a = Mathf.Lerp(alphaMin, alphaMax, value);
-            return c;
-        }
     }
 
     [Serializable]
@@ -66,9 +59,7 @@ namespace UnityEngine
     }
 
     public enum FullScreenMode { ExclusiveFullScreen, FullScreenWindow, MaximizedWindow, Windowed }
-    public enum ScreenOrientation { Unknown, Portrait, PortraitUpsideDown, LandscapeLeft, LandscapeRight, AutoRotation, Landscape = 3 }
     public enum CursorMode { Auto, ForceSoftware }
-    public enum CursorLockMode { None, Locked, Confined }
 
     public struct Resolution
     {
@@ -100,21 +91,10 @@ namespace UnityEngine
         public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode) { }
     }
 
-    public enum OperatingSystemFamily { Other, MacOSX, Windows, Linux }
-    public enum DeviceType { Unknown, Handheld, Console, Desktop }
-    public enum BatteryStatus { Unknown, Charging, Discharging, NotCharging, Full }
-
     public static class SystemInfo
     {
         public static int systemMemorySize => 16384;
     }
-
-    public static class QualitySettings
-    {
-        public static string[] names => new[] { "Low", "Medium", "High" };
-        private static int s_Level = 2;
-    }
-    public enum ShadowQuality { Disable, HardOnly, All }
 
     public sealed class GUIUtility
     {

@@ -7,16 +7,13 @@ using UnityEngine.EventSystems;
 namespace UnityEngine
 {
     public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
-    [Flags] public enum AdditionalCanvasShaderChannels { None = 0, TexCoord1 = 1, TexCoord2 = 2, TexCoord3 = 4, Normal = 8, Tangent = 16 }
 
     [RequireComponent(typeof(RectTransform))]
     public sealed class Canvas : Behaviour
     {
-        public delegate void WillRenderCanvases();
-        public static event WillRenderCanvases willRenderCanvases;
         public RenderMode renderMode { get; set; } = RenderMode.ScreenSpaceOverlay;
-        public bool isRootCanvas { get { for (var t = transform.parent; t != null; t = t.parent) if (t.GetComponent<Canvas>() != null) return false; return true; } }
-        public Canvas rootCanvas { get { Canvas r = this; for (var t = transform.parent; t != null; t = t.parent) { var c = t.GetComponent<Canvas>(); if (c != null) r = c; } return r; } }
+        public bool isRootCanvas { get { for (var t = transform.parent; t != null; t = t.parent) if (t.Peek<Canvas>() != null) return false; return true; } }
+        public Canvas rootCanvas { get { Canvas r = this; for (var t = transform.parent; t != null; t = t.parent) { var c = t.Peek<Canvas>(); if (c != null) r = c; } return r; } }
         public float scaleFactor { get; set; } = 1f;
         public bool overrideSorting { get; set; }
         private int m_SortingOrder;
@@ -59,19 +56,8 @@ namespace UnityEngine
             localPoint = rect.InverseTransformPoint(w);
             return true;
         }
-        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam)
-            => ScreenPointToLocalPointInRectangle(rect, screenPoint, cam, out var lp) && rect.rect.Contains(lp);
         public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint) => cam == null ? new Vector2(worldPoint.x, worldPoint.y) : (Vector2)cam.WorldToScreenPoint(worldPoint);
         public static Ray ScreenPointToRay(Camera cam, Vector2 screenPos) => cam != null ? cam.ScreenPointToRay(screenPos) : new Ray(new Vector3(screenPos.x, screenPos.y, -100f), Vector3.forward);
-        public static Bounds CalculateRelativeRectTransformBounds(Transform root, Transform child)
-        {
-            var rts = child.GetComponentsInChildren<RectTransform>(false);
-            if (rts.Length == 0) return new Bounds(Vector3.zero, Vector3.zero);
-            var corners = new Vector3[4]; var toLocal = root.worldToLocalMatrix;
-            Vector3 min = new Vector3(float.MaxValue, float.MaxValue, float.MaxValue), max = new Vector3(float.MinValue, float.MinValue, float.MinValue);
-            foreach (var rt in rts) { rt.GetWorldCorners(corners); for (int j = 0; j < 4; j++) { var p = toLocal.MultiplyPoint3x4(corners[j]); min = Vector3.Min(p, min); max = Vector3.Max(p, max); } }
-            var b = new Bounds(min, Vector3.zero); b.Encapsulate(max); return b;
-        }
         public static void FlipLayoutOnAxis(RectTransform rect, int axis, bool keepPositioning, bool recursive)
         {
             if (rect == null) return;
@@ -101,19 +87,7 @@ namespace UnityEngine.UI
     [DisallowMultipleComponent]
     public class CanvasScaler : UIBehaviour
     {
-        public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize, ConstantPhysicalSize }
-        public enum ScreenMatchMode { MatchWidthOrHeight, Expand, Shrink }
-        public enum Unit { Centimeters, Millimeters, Inches, Points, Picas }
-        [SerializeField] private ScaleMode m_UiScaleMode;
-        [SerializeField] protected float m_ReferencePixelsPerUnit = 100f;
         [SerializeField] protected float m_ScaleFactor = 1f;
-        [SerializeField] protected Vector2 m_ReferenceResolution = new Vector2(800, 600);
-        [SerializeField] protected ScreenMatchMode m_ScreenMatchMode;
-        [Range(0f, 1f)] [SerializeField] protected float m_MatchWidthOrHeight;
-        [SerializeField] protected Unit m_PhysicalUnit = Unit.Points;
-        [SerializeField] protected float m_FallbackScreenDPI = 96f;
-        [SerializeField] protected float m_DefaultSpriteDPI = 96f;
-        [SerializeField] protected float m_DynamicPixelsPerUnit = 1f;
         protected CanvasScaler() { }
         public float scaleFactor { get => m_ScaleFactor; set => m_ScaleFactor = Mathf.Max(0.01f, value); }
     }
@@ -121,13 +95,9 @@ namespace UnityEngine.UI
     [RequireComponent(typeof(Canvas))]
     public class GraphicRaycaster : BaseRaycaster
     {
-        public enum BlockingObjects { None, TwoD, ThreeD, All }
-        [SerializeField] private bool m_IgnoreReversedGraphics = true;
-        [SerializeField] private BlockingObjects m_BlockingObjects;
-        [SerializeField] protected LayerMask m_BlockingMask = -1;
         protected GraphicRaycaster() { }
-        public override int sortOrderPriority => GetComponent<Canvas>() is Canvas c && c.renderMode == RenderMode.ScreenSpaceOverlay ? c.sortingOrder : base.sortOrderPriority;
-        public override Camera eventCamera { get { var c = GetComponent<Canvas>(); return c == null || c.renderMode == RenderMode.ScreenSpaceOverlay ? null : c.worldCamera; } }
+        public override int sortOrderPriority => Peek<Canvas>() is Canvas c && c.renderMode == RenderMode.ScreenSpaceOverlay ? c.sortingOrder : base.sortOrderPriority;
+        public override Camera eventCamera { get { var c = Peek<Canvas>(); return c == null || c.renderMode == RenderMode.ScreenSpaceOverlay ? null : c.worldCamera; } }
         /// <summary>No rendering here, so nothing is hit.</summary>
         public override void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList) { }
     }

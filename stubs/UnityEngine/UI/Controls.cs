@@ -88,7 +88,6 @@ namespace UnityEngine.UI
     {
         public enum Direction { LeftToRight, RightToLeft, BottomToTop, TopToBottom }
         [Serializable] public class ScrollEvent : UnityEvent<float> { }
-        [SerializeField] private RectTransform m_HandleRect;
         [SerializeField] private Direction m_Direction = Direction.LeftToRight;
         [Range(0f, 1f)] [SerializeField] private float m_Value;
         [Range(0f, 1f)] [SerializeField] private float m_Size = 0.2f;
@@ -126,23 +125,15 @@ namespace UnityEngine.UI
     public class ScrollRect : UIBehaviour, IInitializePotentialDragHandler, IBeginDragHandler, IEndDragHandler, IDragHandler, IScrollHandler, ICanvasElement, ILayoutElement, ILayoutGroup
     {
         public enum MovementType { Unrestricted, Elastic, Clamped }
-        public enum ScrollbarVisibility { Permanent, AutoHide, AutoHideAndExpandViewport }
         [Serializable] public class ScrollRectEvent : UnityEvent<Vector2> { }
         [SerializeField] private RectTransform m_Content;
         [SerializeField] private bool m_Horizontal = true;
         [SerializeField] private bool m_Vertical = true;
         [SerializeField] private MovementType m_MovementType = MovementType.Elastic;
-        [SerializeField] private float m_Elasticity = 0.1f;
-        [SerializeField] private bool m_Inertia = true;
-        [SerializeField] private float m_DecelerationRate = 0.135f;
         [SerializeField] private float m_ScrollSensitivity = 1f;
         [SerializeField] private RectTransform m_Viewport;
         [SerializeField] private Scrollbar m_HorizontalScrollbar;
         [SerializeField] private Scrollbar m_VerticalScrollbar;
-        [SerializeField] private ScrollbarVisibility m_HorizontalScrollbarVisibility;
-        [SerializeField] private ScrollbarVisibility m_VerticalScrollbarVisibility;
-        [SerializeField] private float m_HorizontalScrollbarSpacing;
-        [SerializeField] private float m_VerticalScrollbarSpacing;
         [SerializeField] private ScrollRectEvent m_OnValueChanged = new ScrollRectEvent();
         private Vector2 m_PointerStartLocalCursor = Vector2.zero;
         protected Vector2 m_ContentStartPosition = Vector2.zero;
@@ -174,14 +165,12 @@ namespace UnityEngine.UI
             delta.y *= -1;
             if (vertical && !horizontal) { if (Mathf.Abs(delta.x) > Mathf.Abs(delta.y)) delta.y = delta.x; delta.x = 0; }
             if (horizontal && !vertical) { if (Mathf.Abs(delta.y) > Mathf.Abs(delta.x)) delta.x = delta.y; delta.y = 0; }
-            if (data.IsScrolling()) m_Scrolling = true;
             var position = m_Content.anchoredPosition;
             position += delta * m_ScrollSensitivity;
             if (m_MovementType == MovementType.Clamped) position += CalculateOffset(position - m_Content.anchoredPosition);
             SetContentAnchoredPosition(position);
             UpdateBounds();
         }
-        private bool m_Scrolling;
         public virtual void OnInitializePotentialDrag(PointerEventData eventData) { if (eventData.button != PointerEventData.InputButton.Left) return; m_Velocity = Vector2.zero; }
         public virtual void OnBeginDrag(PointerEventData eventData)
         {
@@ -218,7 +207,7 @@ namespace UnityEngine.UI
             var vr = viewRect;
             var shape = new Vector4(m_Content.anchoredPosition.x, m_Content.anchoredPosition.y, m_Content.rect.width, m_Content.rect.height);
             var view = new Vector4(vr.rect.width, vr.rect.height, m_Content.localPosition.z, m_Content.localScale.x + m_Content.localScale.y);
-            if (m_HasShape && !m_Dragging && shape == m_LastShape && view == m_LastView) { m_Scrolling = false; return; }
+            if (m_HasShape && !m_Dragging && shape == m_LastShape && view == m_LastView) return;
             UpdateBounds();
             if (m_MovementType == MovementType.Clamped || (!m_Dragging && m_MovementType == MovementType.Elastic))
             {
@@ -233,7 +222,6 @@ namespace UnityEngine.UI
                 UpdateScrollbars();
                 if (!first) { UISystemProfilerApi.AddMarker("ScrollRect.value", this); m_OnValueChanged.Invoke(normalizedPosition); }
             }
-            m_Scrolling = false;
             m_HasShape = true;
             m_LastShape = new Vector4(m_Content.anchoredPosition.x, m_Content.anchoredPosition.y, m_Content.rect.width, m_Content.rect.height);
             m_LastView = new Vector4(viewRect.rect.width, viewRect.rect.height, m_Content.localPosition.z, m_Content.localScale.x + m_Content.localScale.y);
@@ -350,9 +338,7 @@ namespace UnityEngine.UI
         [SerializeField] private ContentType m_ContentType;
         [FormerlySerializedAs("inputType")] [SerializeField] private InputType m_InputType;
         [FormerlySerializedAs("asteriskChar")] [SerializeField] private char m_AsteriskChar = '*';
-        [FormerlySerializedAs("keyboardType")] [SerializeField] private TouchScreenKeyboardType m_KeyboardType;
         [SerializeField] private LineType m_LineType;
-        [FormerlySerializedAs("hideMobileInput")] [SerializeField] private bool m_HideMobileInput;
         [FormerlySerializedAs("validation")] [SerializeField] private CharacterValidation m_CharacterValidation;
         [FormerlySerializedAs("characterLimit")] [SerializeField] private int m_CharacterLimit;
         [FormerlySerializedAs("onSubmit")] [FormerlySerializedAs("m_OnSubmit")] [FormerlySerializedAs("m_EndEdit")] [SerializeField] private EndEditEvent m_OnEndEdit = new EndEditEvent();
@@ -360,11 +346,8 @@ namespace UnityEngine.UI
         [FormerlySerializedAs("onValueChange")] [FormerlySerializedAs("m_OnValueChange")] [SerializeField] private OnChangeEvent m_OnValueChanged = new OnChangeEvent();
         [FormerlySerializedAs("onValidateInput")] [SerializeField] private OnValidateInput m_OnValidateInput;
         [FormerlySerializedAs("selectionColor")] [SerializeField] private Color m_CaretColor = new Color(50f / 255f, 50f / 255f, 50f / 255f, 1f);
-        [SerializeField] private bool m_CustomCaretColor;
         [SerializeField] private Color m_SelectionColor = new Color(168f / 255f, 206f / 255f, 255f / 255f, 192f / 255f);
         [SerializeField] [Multiline] protected string m_Text = string.Empty;
-        [SerializeField] [Range(0f, 4f)] private float m_CaretBlinkRate = 0.85f;
-        [SerializeField] [Range(1, 5)] private int m_CaretWidth = 1;
         [SerializeField] private bool m_ReadOnly;
         [SerializeField] private bool m_ShouldActivateOnSelect = true;
         protected int m_CaretPosition, m_CaretSelectPosition;
@@ -584,11 +567,9 @@ namespace UnityEngine.UI
         [SerializeField] private Text m_CaptionText;
         [SerializeField] private Image m_CaptionImage;
         [Space] [SerializeField] private Text m_ItemText;
-        [SerializeField] private Image m_ItemImage;
         [Space] [SerializeField] private int m_Value;
         [Space] [SerializeField] private OptionDataList m_Options = new OptionDataList();
         [Space] [SerializeField] private DropdownEvent m_OnValueChanged = new DropdownEvent();
-        [SerializeField] private float m_AlphaFadeSpeed = 0.15f;
         private GameObject m_Dropdown;
         private GameObject m_Blocker;
         private readonly List<DropdownItem> m_Items = new List<DropdownItem>();
@@ -696,8 +677,6 @@ namespace UnityEngine.UI
 
 namespace UnityEngine
 {
-    public enum TouchScreenKeyboardType { Default, ASCIICapable, NumbersAndPunctuation, URL, NumberPad, PhonePad, NamePhonePad, EmailAddress, NintendoNetworkAccount, Social, Search, DecimalPad, OneTimeCode }
-    public class TouchScreenKeyboard { public string text { get; set; } = ""; public bool active { get; set; } }
     public enum EventType { MouseDown, MouseUp, MouseMove, MouseDrag, KeyDown, KeyUp, ScrollWheel, Repaint, Layout, DragUpdated, DragPerform, DragExited, Ignore, Used, ValidateCommand, ExecuteCommand, ContextClick = 16, MouseEnterWindow = 20, MouseLeaveWindow = 21 }
     [Flags] public enum EventModifiers { None = 0, Shift = 1, Control = 2, Alt = 4, Command = 8, Numeric = 16, CapsLock = 32, FunctionKey = 64 }
     public sealed class Event

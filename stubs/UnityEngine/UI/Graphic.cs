@@ -63,7 +63,6 @@ namespace UnityEngine.UI
         public void SetUIVertex(UIVertex vertex, int i) { m_Verts[i] = vertex; }
         public void AddVert(Vector3 position, Color32 color, Vector4 uv0, Vector4 uv1, Vector3 normal, Vector4 tangent) => m_Verts.Add(new UIVertex { position = position, color = color, uv0 = uv0, uv1 = uv1, normal = normal, tangent = tangent });
         public void AddVert(Vector3 position, Color32 color, Vector4 uv0) => AddVert(position, color, uv0, Vector4.zero, Vector3.back, new Vector4(1f, 0f, 0f, -1f));
-        public void AddVert(UIVertex v) => m_Verts.Add(v);
         public void AddTriangle(int idx0, int idx1, int idx2) { m_Indices.Add(idx0); m_Indices.Add(idx1); m_Indices.Add(idx2); }
         public void AddUIVertexTriangleStream(List<UIVertex> verts) { if (verts == null) return; int start = m_Verts.Count; m_Verts.AddRange(verts); for (int i = 0; i < verts.Count; i++) m_Indices.Add(start + i); }
         public void GetUIVertexStream(List<UIVertex> stream) { stream.Clear(); foreach (int i in m_Indices) stream.Add(m_Verts[i]); }
@@ -81,7 +80,6 @@ namespace UnityEngine.UI
         [SerializeField] protected Material m_Material;
         [SerializeField] private Color m_Color = Color.white;
         [SerializeField] private bool m_RaycastTarget = true;
-        [SerializeField] private Vector4 m_RaycastPadding;
         private CanvasRenderer m_CanvasRenderer;
         private RectTransform m_RectTransform;
         private Canvas m_Canvas;
@@ -92,9 +90,9 @@ namespace UnityEngine.UI
         public virtual Color color { get => m_Color; set { if (m_Color == value) return; m_Color = value; SetVerticesDirty(); } }
         public virtual bool raycastTarget { get => m_RaycastTarget; set => m_RaycastTarget = value; }
         public int depth => 0;
-        public RectTransform rectTransform => m_RectTransform ??= GetComponent<RectTransform>() ?? transform as RectTransform;
+        public RectTransform rectTransform => m_RectTransform ??= Peek<RectTransform>() ?? transform as RectTransform;
         public Canvas canvas { get { if (m_Canvas == null) m_Canvas = GetComponentInParent<Canvas>(); return m_Canvas; } }
-        public CanvasRenderer canvasRenderer { get { if (m_CanvasRenderer == null) m_CanvasRenderer = GetComponent<CanvasRenderer>() ?? gameObject.AddComponent<CanvasRenderer>(); return m_CanvasRenderer; } }
+        public CanvasRenderer canvasRenderer { get { if (m_CanvasRenderer == null) m_CanvasRenderer = Peek<CanvasRenderer>() ?? gameObject.AddComponent<CanvasRenderer>(); return m_CanvasRenderer; } }
         public virtual Material defaultMaterial => defaultGraphicMaterial;
         public virtual Material material { get => m_Material != null ? m_Material : defaultMaterial; set { if (m_Material == value) return; m_Material = value; SetMaterialDirty(); } }
         public virtual Material materialForRendering
@@ -169,7 +167,6 @@ namespace UnityEngine.UI
         [NonSerialized] protected bool m_ShouldRecalculateStencil = true;
         [NonSerialized] protected Material m_MaskMaterial;
         [NonSerialized] protected int m_StencilValue;
-        [NonSerialized] private bool m_ShouldRecalculate = true;
         [SerializeField] private bool m_Maskable = true;
         [SerializeField] private CullStateChangedEvent m_OnCullStateChanged = new CullStateChangedEvent();
         public bool maskable { get => m_Maskable; set { if (value == m_Maskable) return; m_Maskable = value; m_ShouldRecalculateStencil = true; SetMaterialDirty(); } }
@@ -214,31 +211,16 @@ namespace UnityEngine.UI
     public class Image : MaskableGraphic, ISerializationCallbackReceiver, ILayoutElement, ICanvasRaycastFilter
     {
         public enum Type { Simple, Sliced, Tiled, Filled }
-        public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
-        public enum OriginHorizontal { Left, Right }
-        public enum OriginVertical { Bottom, Top }
-        public enum Origin90 { BottomLeft, TopLeft, TopRight, BottomRight }
-        public enum Origin180 { Bottom, Left, Top, Right }
-        public enum Origin360 { Bottom, Right, Top, Left }
         [SerializeField] private Sprite m_Sprite;
         [NonSerialized] private Sprite m_OverrideSprite;
         [SerializeField] private Type m_Type = Type.Simple;
-        [SerializeField] private bool m_PreserveAspect;
-        [SerializeField] private bool m_FillCenter = true;
-        [SerializeField] private FillMethod m_FillMethod = FillMethod.Radial360;
         [Range(0f, 1f)] [SerializeField] private float m_FillAmount = 1f;
-        [SerializeField] private bool m_FillClockwise = true;
-        [SerializeField] private int m_FillOrigin;
-        [SerializeField] private float m_AlphaHitTestMinimumThreshold;
-        [SerializeField] private bool m_UseSpriteMesh;
-        [SerializeField] private float m_PixelsPerUnitMultiplier = 1f;
         protected Image() { useLegacyMeshGeneration = false; }
         public Sprite sprite { get => m_Sprite; set { if (m_Sprite == value) return; m_Sprite = value; SetAllDirty(); } }
         public Sprite overrideSprite { get => activeSprite; set { m_OverrideSprite = value; SetAllDirty(); } }
         private Sprite activeSprite => m_OverrideSprite != null ? m_OverrideSprite : sprite;
         public Type type { get => m_Type; set { m_Type = value; SetVerticesDirty(); } }
         public float fillAmount { get => m_FillAmount; set { m_FillAmount = Mathf.Clamp01(value); SetVerticesDirty(); } }
-        public float alphaHitTestMinimumThreshold { get => m_AlphaHitTestMinimumThreshold; set => m_AlphaHitTestMinimumThreshold = value; }
         public float pixelsPerUnit => activeSprite != null ? activeSprite.pixelsPerUnit / 100f : 1f;
         public override Texture mainTexture => activeSprite != null ? activeSprite.texture : base.mainTexture;
         public override Material material { get => base.material; set => base.material = value; }
@@ -287,28 +269,16 @@ namespace UnityEngine.UI
     {
         [SerializeField] private Font m_Font;
         [SerializeField] private int m_FontSize = 14;
-        [SerializeField] private FontStyle m_FontStyle;
-        [SerializeField] private bool m_BestFit;
         [SerializeField] private int m_MinSize = 10;
         [SerializeField] private int m_MaxSize = 40;
-        [SerializeField] private TextAnchor m_Alignment = TextAnchor.UpperLeft;
-        [SerializeField] private bool m_AlignByGeometry;
-        [SerializeField] private bool m_RichText = true;
         [SerializeField] private HorizontalWrapMode m_HorizontalOverflow;
-        [SerializeField] private VerticalWrapMode m_VerticalOverflow;
         [SerializeField] private float m_LineSpacing = 1f;
         public static FontData defaultFontData => new FontData();
         public Font font { get => m_Font; set => m_Font = value; }
         public int fontSize { get => m_FontSize; set => m_FontSize = value; }
-        public FontStyle fontStyle { get => m_FontStyle; set => m_FontStyle = value; }
-        public bool bestFit { get => m_BestFit; set => m_BestFit = value; }
         public int minSize { get => m_MinSize; set => m_MinSize = value; }
         public int maxSize { get => m_MaxSize; set => m_MaxSize = value; }
-        public TextAnchor alignment { get => m_Alignment; set => m_Alignment = value; }
-        public bool alignByGeometry { get => m_AlignByGeometry; set => m_AlignByGeometry = value; }
-        public bool richText { get => m_RichText; set => m_RichText = value; }
         public HorizontalWrapMode horizontalOverflow { get => m_HorizontalOverflow; set => m_HorizontalOverflow = value; }
-        public VerticalWrapMode verticalOverflow { get => m_VerticalOverflow; set => m_VerticalOverflow = value; }
         public float lineSpacing { get => m_LineSpacing; set => m_LineSpacing = value; }
         void ISerializationCallbackReceiver.OnBeforeSerialize() { }
         void ISerializationCallbackReceiver.OnAfterDeserialize() { }
@@ -322,11 +292,9 @@ namespace UnityEngine.UI
         public virtual string text { get => m_Text; set { if (string.IsNullOrEmpty(value)) { if (string.IsNullOrEmpty(m_Text)) return; m_Text = ""; SetVerticesDirty(); } else if (m_Text != value) { m_Text = value; SetVerticesDirty(); SetLayoutDirty(); } } }
         public Font font { get => m_FontData.font; set { m_FontData.font = value; SetAllDirty(); } }
         public int fontSize { get => m_FontData.fontSize; set => m_FontData.fontSize = value; }
-        public bool supportRichText { get => m_FontData.richText; set => m_FontData.richText = value; }
         public HorizontalWrapMode horizontalOverflow { get => m_FontData.horizontalOverflow; set => m_FontData.horizontalOverflow = value; }
         public float lineSpacing { get => m_FontData.lineSpacing; set => m_FontData.lineSpacing = value; }
         public override Texture mainTexture => font != null && font.material != null && font.material.mainTexture != null ? font.material.mainTexture : base.mainTexture;
-        public TextGenerator cachedTextGenerator => new TextGenerator(m_Text, fontSize);
         public virtual void CalculateLayoutInputHorizontal() { }
         public virtual void CalculateLayoutInputVertical() { }
         public virtual float minWidth => 0f;
@@ -376,11 +344,10 @@ namespace UnityEngine.UI
     [DisallowMultipleComponent]
     public class Mask : UIBehaviour, IMaterialModifier
     {
-        [SerializeField] private bool m_ShowMaskGraphic = true;
         private Graphic m_Graphic;
         protected Mask() { }
         public RectTransform rectTransform => transform as RectTransform;
-        public Graphic graphic => m_Graphic ??= GetComponent<Graphic>();
+        public Graphic graphic => m_Graphic ??= Peek<Graphic>();
         public virtual bool MaskEnabled() => IsActive() && graphic != null;
         public virtual bool IsRaycastLocationValid(Vector2 sp, Camera eventCamera) => true;
         public virtual Material GetModifiedMaterial(Material baseMaterial) => baseMaterial;
@@ -390,7 +357,6 @@ namespace UnityEngine.UI
     public class RectMask2D : UIBehaviour, IClipper, ICanvasRaycastFilter
     {
         [SerializeField] private Vector4 m_Padding;
-        [SerializeField] private Vector2Int m_Softness;
         protected RectMask2D() { }
         public Vector4 padding { get => m_Padding; set => m_Padding = value; }
         public Rect canvasRect => rectTransform.rect;
@@ -404,7 +370,7 @@ namespace UnityEngine.UI
         public static Transform FindRootSortOverrideCanvas(Transform start)
         {
             Canvas found = null;
-            for (var t = start; t != null; t = t.parent) { var c = t.GetComponent<Canvas>(); if (c != null && c.isActiveAndEnabled) { found = c; if (c.overrideSorting) break; } }
+            for (var t = start; t != null; t = t.parent) { var c = t.Peek<Canvas>(); if (c != null && c.isActiveAndEnabled) { found = c; if (c.overrideSorting) break; } }
             return found != null ? found.transform : null;
         }
         public static int GetStencilDepth(Transform transform, Transform stopAfter)
@@ -414,7 +380,7 @@ namespace UnityEngine.UI
             var t = transform.parent;
             while (t != null)
             {
-                var m = t.GetComponent<Mask>();
+                var m = t.Peek<Mask>();
                 if (m != null && m.MaskEnabled()) depth++;
                 if (t == stopAfter) break;
                 t = t.parent;
@@ -453,7 +419,7 @@ namespace UnityEngine.UI
     {
         [NonSerialized] private Graphic m_Graphic;
         protected BaseMeshEffect() { }
-        protected Graphic graphic => m_Graphic ??= GetComponent<Graphic>();
+        protected Graphic graphic => m_Graphic ??= Peek<Graphic>();
         protected override void OnEnable() { base.OnEnable(); if (graphic != null) graphic.SetVerticesDirty(); }
         protected override void OnDisable() { if (graphic != null) graphic.SetVerticesDirty(); base.OnDisable(); }
         protected override void OnDidApplyAnimationProperties() { if (graphic != null) graphic.SetVerticesDirty(); base.OnDidApplyAnimationProperties(); }

@@ -52,7 +52,7 @@ namespace UnityEngine.UI
         protected LayoutGroup() { if (m_Padding == null) m_Padding = new RectOffset(); }
         public RectOffset padding { get => m_Padding; set { m_Padding = value; SetDirty(); } }
         public TextAnchor childAlignment { get => m_ChildAlignment; set { m_ChildAlignment = value; SetDirty(); } }
-        protected RectTransform rectTransform => m_Rect ??= GetComponent<RectTransform>();
+        protected RectTransform rectTransform => m_Rect ??= Peek<RectTransform>();
         protected List<RectTransform> rectChildren => m_RectChildren;
         public virtual void CalculateLayoutInputHorizontal()
         {
@@ -331,23 +331,10 @@ namespace UnityEngine.UI
     [DisallowMultipleComponent]
     public class AspectRatioFitter : UIBehaviour, ILayoutSelfController
     {
-        public enum AspectMode { None, WidthControlsHeight, HeightControlsWidth, FitInParent, EnvelopeParent }
-        [SerializeField] private AspectMode m_AspectMode = AspectMode.None;
-        [SerializeField] private float m_AspectRatio = 1;
         protected AspectRatioFitter() { }
         private RectTransform rectTransform => transform as RectTransform;
         public virtual void SetLayoutHorizontal() { }
         public virtual void SetLayoutVertical() { }
-        protected void SetDirty()
-        {
-            if (!IsActive()) return;
-            var rt = rectTransform;
-            switch (m_AspectMode)
-            {
-                case AspectMode.WidthControlsHeight: rt.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, rt.rect.width / m_AspectRatio); break;
-                case AspectMode.HeightControlsWidth: rt.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, rt.rect.height * m_AspectRatio); break;
-            }
-        }
     }
 
     public static class LayoutUtility

@@ -40,14 +40,13 @@ namespace UnityEngine.UI
     {
         [Flags] public enum Mode { None = 0, Horizontal = 1, Vertical = 2, Automatic = 3, Explicit = 4 }
         [SerializeField] private Mode m_Mode;
-        [SerializeField] private bool m_WrapAround;
         [SerializeField] private Selectable m_SelectOnUp, m_SelectOnDown, m_SelectOnLeft, m_SelectOnRight;
         public Mode mode { get => m_Mode; set => m_Mode = value; }
         public Selectable selectOnUp { get => m_SelectOnUp; set => m_SelectOnUp = value; }
         public Selectable selectOnDown { get => m_SelectOnDown; set => m_SelectOnDown = value; }
         public Selectable selectOnLeft { get => m_SelectOnLeft; set => m_SelectOnLeft = value; }
         public Selectable selectOnRight { get => m_SelectOnRight; set => m_SelectOnRight = value; }
-        public static Navigation defaultNavigation => new Navigation { m_Mode = Mode.Automatic, m_WrapAround = false };
+        public static Navigation defaultNavigation => new Navigation { m_Mode = Mode.Automatic };
         public bool Equals(Navigation o) => mode == o.mode && selectOnUp == o.selectOnUp && selectOnDown == o.selectOnDown && selectOnLeft == o.selectOnLeft && selectOnRight == o.selectOnRight;
         public override bool Equals(object obj) => obj is Navigation n && Equals(n);
         public override int GetHashCode() => (int)m_Mode;
@@ -118,15 +117,15 @@ namespace UnityEngine.UI
         private bool isPointerDown { get; set; }
         private bool hasSelection { get; set; }
         public Image image { get => m_TargetGraphic as Image; set => m_TargetGraphic = value; }
-        public Animator animator => GetComponent<Animator>();
+        public Animator animator => Peek<Animator>();
 
-        protected override void Awake() { if (m_TargetGraphic == null) m_TargetGraphic = GetComponent<Graphic>(); }
+        protected override void Awake() { if (m_TargetGraphic == null) m_TargetGraphic = Peek<Graphic>(); }
         protected override void OnCanvasGroupChanged()
         {
             bool allow = true;
             for (var t = transform; t != null; t = t.parent)
             {
-                var g = t.GetComponent<CanvasGroup>();
+                var g = t.Peek<CanvasGroup>();
                 if (g != null && g.enabled)
                 {
                     if (!g.interactable) { allow = false; break; }
@@ -214,26 +213,6 @@ namespace UnityEngine.UI
             a.ResetTrigger(m_AnimationTriggers.selectedTrigger); a.ResetTrigger(m_AnimationTriggers.disabledTrigger);
             a.SetTrigger(triggername);
         }
-
-        public Selectable FindSelectable(Vector3 dir)
-        {
-            dir = dir.normalized;
-            var localDir = Quaternion.Inverse(transform.rotation) * dir;
-            var pos = transform.TransformPoint(GetPointOnRectEdge(transform as RectTransform, localDir));
-            float maxScore = Mathf.NegativeInfinity; Selectable best = null;
-            foreach (var sel in s_All)
-            {
-                if (sel == this || !sel.IsInteractable() || sel.navigation.mode == Navigation.Mode.None) continue;
-                var selRect = sel.transform as RectTransform;
-                var selCenter = selRect != null ? (Vector3)selRect.rect.center : Vector3.zero;
-                var myVector = sel.transform.TransformPoint(selCenter) - pos;
-                float dot = Vector3.Dot(dir, myVector);
-                if (dot <= 0) continue;
-                float score = dot / myVector.sqrMagnitude;
-                if (score > maxScore) { maxScore = score; best = sel; }
-            }
-            return best;
-        }
         private static Vector3 GetPointOnRectEdge(RectTransform rect, Vector2 dir)
         {
             if (rect == null) return Vector3.zero;
@@ -241,24 +220,7 @@ namespace UnityEngine.UI
             dir = rect.rect.center + Vector2.Scale(rect.rect.size, dir * 0.5f);
             return dir;
         }
-        public virtual Selectable FindSelectableOnLeft() => m_Navigation.mode == Navigation.Mode.Explicit ? m_Navigation.selectOnLeft : (m_Navigation.mode & Navigation.Mode.Horizontal) != 0 ? FindSelectable(transform.rotation * Vector3.left) : null;
-        public virtual Selectable FindSelectableOnRight() => m_Navigation.mode == Navigation.Mode.Explicit ? m_Navigation.selectOnRight : (m_Navigation.mode & Navigation.Mode.Horizontal) != 0 ? FindSelectable(transform.rotation * Vector3.right) : null;
-        public virtual Selectable FindSelectableOnUp() => m_Navigation.mode == Navigation.Mode.Explicit ? m_Navigation.selectOnUp : (m_Navigation.mode & Navigation.Mode.Vertical) != 0 ? FindSelectable(transform.rotation * Vector3.up) : null;
-        public virtual Selectable FindSelectableOnDown() => m_Navigation.mode == Navigation.Mode.Explicit ? m_Navigation.selectOnDown : (m_Navigation.mode & Navigation.Mode.Vertical) != 0 ? FindSelectable(transform.rotation * Vector3.down) : null;
         private void Navigate(AxisEventData eventData, Selectable sel) { if (sel != null && sel.IsActive()) eventData.selectedObject = sel.gameObject; }
-        public virtual void OnMove(AxisEventData eventData)
-        {
-            switch (eventData.moveDir)
-            {
-                case MoveDirection.Right: Navigate(eventData, FindSelectableOnRight()); break;
-                case MoveDirection.Up: Navigate(eventData, FindSelectableOnUp()); break;
-                case MoveDirection.Left: Navigate(eventData, FindSelectableOnLeft()); break;
-                case MoveDirection.Down: Navigate(eventData, FindSelectableOnDown()); break;
-            }
-        }
-
-        protected bool IsHighlighted() => IsActive() && IsInteractable() && isPointerInside && !isPointerDown && !hasSelection;
-        protected bool IsPressed() => IsActive() && IsInteractable() && isPointerDown;
         private void EvaluateAndTransitionToSelectionState() { if (!IsActive() || !IsInteractable()) return; DoStateTransition(currentSelectionState, false); }
 
         public virtual void OnPointerDown(PointerEventData eventData)
@@ -422,7 +384,6 @@ namespace UnityEngine
 {
     public static class UISystemProfilerApi
     {
-        public enum SampleType { Layout, Render }
         public static void AddMarker(string name, Object obj) { }
     }
 }
