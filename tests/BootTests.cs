@@ -1,0 +1,15 @@
+using Xunit;
+
+[Collection("Game")]
+public class BootTests
+{
+    readonly BootedGame game;
+    public BootTests(BootedGame game) { this.game = game; }
+
+    [Fact]
+    public void TheSignInCheckQuitsTheStartWithoutSteam()
+    {
+        Assert.True(game.StartQuit);
+        Assert.Contains(game.StartLog, e => e.message == "ChannelSteam Init failed!");
+    }
+}

@@ -1,0 +1,53 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// The engine stand-in is one static world, so the tests share one boot. It first starts the program
+/// as start/Program.cs does (the sign-in check quits it), then begins behind that check: it does what
+/// GameStart does once the distribution channel hands back, and runs frames until the data is loaded.
+/// </summary>
+public class BootedGame
+{
+    public bool StartQuit { get; }
+    public Engine.LogEntry[] StartLog { get; }
+    public bool DataLoaded { get; }
+    public Engine.LogEntry[] BootLog { get; }
+
+    public BootedGame()
+    {
+        string dataFolder = Path.Combine(Path.GetTempPath(), "game-tests-" + Environment.ProcessId);
+        string shippedData = Path.Combine(AppContext.BaseDirectory, "data");
+
+        Program.Boot(dataFolder, shippedData);
+        StartQuit = Engine.RunUntilQuit(60);
+        StartLog = Engine.GetLog();
+
+        Engine.Reset(dataFolder);
+        Program.InstallGameData(shippedData);
+        Program.RegisterPrefabs();
+        Singleton<DataManager>.Instance.Init();
+        Singleton<ResourcesManager>.Instance.Init(loaded =>
+        {
+            var root = Singleton<ResourcesManager>.Instance.GetInstance(GameStart.Consts.UIRoot + GameStart.Consts.Suffix, null) as GameObject;
+            root.name = GameStart.Consts.UIRoot;
+            root.SetActive(true);
+            GlobalManager global = SingletonMonoBehaviour<GlobalManager>.Instance;
+        });
+        DataLoaded = Engine.RunUntil(() => SingletonMonoBehaviour<GlobalManager>.Instance.mGlobalState == GlobalState.DataLoaded, 3000, 5);
+        Engine.RunFrames(10);
+        BootLog = Engine.GetLog();
+    }
+
+    public static T Panel<T>() where T : PanelBase => UnityEngine.Object.FindObjectsOfType<T>().FirstOrDefault(p => p.isOpen);
+
+    public static string[] Errors(Engine.LogEntry[] log) =>
+        log.Where(e => e.type == LogType.Error || e.type == LogType.Exception).Select(e => e.message).ToArray();
+}
+
+[CollectionDefinition("Game")]
+public class GameCollection : ICollectionFixture<BootedGame> { }
