@@ -33,7 +33,7 @@ public static class Program
 
     /// <summary>
     /// Sets the engine up as the boot scene would have it: the shipped game data in place, the UIRoot
-    /// prefab that code looks up by name, and the one object carrying GameStart.
+    /// prefabs that code looks up by name, and the one object carrying GameStart.
     /// </summary>
     public static void Boot(string dataFolder, string shippedData)
     {
@@ -65,5 +65,6 @@ public static class Program
         var template = new GameObject("LayerTemplate", typeof(RectTransform), typeof(Canvas));
         template.transform.SetParent(root.transform, false);
         Engine.RegisterPrefab(GameStart.Consts.UIRoot + GameStart.Consts.Suffix, root);
+        AITreePrefabs.Register();
     }
 }

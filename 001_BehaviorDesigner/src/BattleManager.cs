@@ -207,6 +207,13 @@ public partial class BattleManager : MachineBehaviour
         {
             martialPreviewGo.transform.SetParent(transform, false);
             MartialPreviewRoot = martialPreviewGo.GetComponent<MartialPreviewRoot>();
+            // The preview players only play animations; their fighter state machines stay off, as
+            // the animation editor does for its own player.
+            foreach (EditableAnimPlayer player in new[] { MartialPreviewRoot.Player, MartialPreviewRoot.Enemy })
+            {
+                if (player != null && player.EntityView != null)
+                    player.EntityView.enabled = false;
+            }
         }
 
         mBattleRoot.gameObject.SetActive(false);

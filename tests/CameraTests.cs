@@ -1,0 +1,45 @@
+using RTS_Cam;
+using UnityEngine;
+using Xunit;
+
+[Collection("Game")]
+public class CameraTests
+{
+    readonly BootedGame game;
+    public CameraTests(BootedGame game) { this.game = game; }
+
+    [Fact]
+    public void RtsCameraMovesAndZoomsByItsSettings()
+    {
+        var go = new GameObject("TestCamera");
+        var camera = go.AddComponent<Camera>();
+        camera.orthographic = true;
+        go.transform.position = new Vector3(0, 0, -10);
+        var rts = go.AddComponent<RTS_Camera>();
+        rts.limitMap = false;
+        rts.useScreenEdgeInput = false;
+        rts.keyboardMovementSpeed = 6f;
+        float timeScale = Time.timeScale;
+        Time.timeScale = 1f;
+        try
+        {
+            Engine.SetAxis("Horizontal", 1f);
+            Engine.SetKey(KeyCode.Q, true);
+            Engine.RunFrames(31);
+            Engine.SetAxis("Horizontal", 0f);
+            Engine.SetKey(KeyCode.Q, false);
+            Engine.RunFrames(1);
+            // 30 frames of 1/60 s at speed 6 move 3 units right; zooming out for 0.5 s at
+            // sensitivity 2 takes zoomPos from 0.5 to its top of 1, so the size reaches maxSize.
+            Assert.InRange(go.transform.position.x, 2.7f, 3.3f);
+            Assert.Equal(0f, go.transform.position.y, 3);
+            Assert.Equal(-10f, go.transform.position.z, 3);
+            Assert.Equal(rts.maxSize, camera.orthographicSize, 3);
+        }
+        finally
+        {
+            Time.timeScale = timeScale;
+            Object.Destroy(go);
+        }
+    }
+}
