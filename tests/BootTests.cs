@@ -12,4 +12,12 @@ public class BootTests
         Assert.True(game.StartQuit);
         Assert.Contains(game.StartLog, e => e.message == "ChannelSteam Init failed!");
     }
+
+    [Fact]
+    public void BehindTheCheckTheDataLoadsWithoutErrorsAndLoginOpens()
+    {
+        Assert.True(game.DataLoaded);
+        Assert.Empty(BootedGame.Errors(game.BootLog));
+        Assert.True(game.LoginOpenAfterBoot);
+    }
 }

@@ -17,6 +17,7 @@ public class BootedGame
     public Engine.LogEntry[] StartLog { get; }
     public bool DataLoaded { get; }
     public Engine.LogEntry[] BootLog { get; }
+    public bool LoginOpenAfterBoot { get; }
 
     public BootedGame()
     {
@@ -41,6 +42,7 @@ public class BootedGame
         DataLoaded = Engine.RunUntil(() => SingletonMonoBehaviour<GlobalManager>.Instance.mGlobalState == GlobalState.DataLoaded, 3000, 5);
         Engine.RunFrames(10);
         BootLog = Engine.GetLog();
+        LoginOpenAfterBoot = Panel<PanelLogin>() != null;
     }
 
     public static T Panel<T>() where T : PanelBase => UnityEngine.Object.FindObjectsOfType<T>().FirstOrDefault(p => p.isOpen);

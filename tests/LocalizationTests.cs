@@ -14,4 +14,19 @@ public class LocalizationTests
         Assert.Equal("c-b-a", loc.Format("{2}-{1}-{0}", "a", "b", "c"));
         Assert.Equal("x=3, y=4.50", loc.Format("x={0}, y={1:0.00}", 3, 4.5));
     }
+
+    [Fact]
+    public void FormatTextIdFillsTheTextOfThatId()
+    {
+        var loc = Singleton<LocalizationManager>.Instance;
+        loc.SetText(990001, "{0} beats {1}");
+        try
+        {
+            Assert.Equal("A beats B", loc.FormatTextID("990001", "A", "B"));
+        }
+        finally
+        {
+            loc.RemoveText(990001);
+        }
+    }
 }

@@ -15,8 +15,11 @@ public class SettingsTests
         GlobalUserSetting setting = GlobalUserSettingManager.Setting;
         Assert.Equal(KeyCode.M, GlobalUserSettingManager.GetHotKeyCode(HotkeyType.MiniMap));
         setting.HotkeyMap[HotkeyType.MiniMap.ToString()] = KeyCode.N;
+        float volume = setting.MusicVolume;
         setting.MusicVolume = 0.25f;
         GlobalUserSettingManager.Save();
+        setting.HotkeyMap[HotkeyType.MiniMap.ToString()] = KeyCode.M;
+        setting.MusicVolume = volume;
 
         string path = FileUtil.UserDataDir + GlobalUserSettingManager.DataPath;
         Assert.True(File.Exists(path));
@@ -24,6 +27,6 @@ public class SettingsTests
         var loaded = JsonMapper.ToObject<GlobalUserSetting>(path, false);
         Assert.Equal(KeyCode.N, loaded.HotkeyMap[HotkeyType.MiniMap.ToString()]);
         Assert.Equal(0.25f, loaded.MusicVolume);
-        Assert.Equal(KeyCode.N, GlobalUserSettingManager.GetHotKeyCode(HotkeyType.MiniMap));
+        GlobalUserSettingManager.Save();
     }
 }

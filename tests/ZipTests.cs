@@ -36,7 +36,7 @@ public class ZipTests
         string dir = Folder("thread");
         var done = new ManualResetEventSlim();
         bool ok = false;
-        using var job = new ZipThread { UnZipDirectory = Path.Combine(dir, "src"), ZipFilePath = Path.Combine(dir, "data.zip"), Level = 3, OnFinish = r => { ok = r; done.Set(); } };
+        using var job = new ZipThread { UnZipDirectory = Path.Combine(dir, "src"), ZipFilePath = Path.Combine(dir, "data.zip"), Password = "pw", Level = 3, OnFinish = r => { ok = r; done.Set(); } };
         job.DoZipAsync();
         Assert.True(done.Wait(10000) && ok);
         Assert.False(job.IsRunning());
@@ -58,5 +58,34 @@ public class ZipTests
         Assert.NotEqual(System.Text.Encoding.UTF8.GetBytes(text), File.ReadAllBytes(path));
         Assert.DoesNotContain("gold", File.ReadAllText(path));
         Assert.Equal(text, FileUtil.ReadFileText(path, true));
+    }
+
+    [Fact]
+    public void AnEightCharacterKeyEncryptsWithThatKey()
+    {
+        string path = Path.Combine(Engine.DataFolder, "zip-tests", "enc", "keyed.txt");
+        string other = Path.Combine(Engine.DataFolder, "zip-tests", "enc", "default.txt");
+        FileUtil.WriteFileText(path, "keyed text", true, "k3y-8chr");
+        FileUtil.WriteFileText(other, "keyed text", true);
+        Assert.NotEqual(File.ReadAllBytes(other), File.ReadAllBytes(path));
+        Assert.Equal("keyed text", FileUtil.ReadFileText(path, true, "k3y-8chr"));
+    }
+
+    [Fact]
+    public void UnzipSkipsEntriesThatLeaveTheFolder()
+    {
+        string dir = Folder("slip");
+        string zip = Path.Combine(dir, "evil.zip");
+        using (var output = new ICSharpCode.SharpZipLib.Zip.ZipOutputStream(File.Create(zip)))
+        {
+            foreach (string name in new[] { "../escaped.txt", "kept.txt" })
+            {
+                output.PutNextEntry(new ICSharpCode.SharpZipLib.Zip.ZipEntry(name));
+                output.Write(System.Text.Encoding.UTF8.GetBytes(name), 0, name.Length);
+            }
+        }
+        Assert.True(ZipUtil.DecompressDirctory(zip, Path.Combine(dir, "out")));
+        Assert.Equal("kept.txt", File.ReadAllText(Path.Combine(dir, "out", "kept.txt")));
+        Assert.False(File.Exists(Path.Combine(dir, "escaped.txt")));
     }
 }

@@ -158,9 +158,11 @@ namespace LitJson
             throw new InvalidOperationException("JsonData instance doesn't hold a string");
         }
 
+        /// <summary>A member written as JSON null (an unset map or list of the saved object) reads as
+        /// absent, so the game's readers keep their own defaults for it.</summary>
         public bool TryGetData(string key, out IJsonWrapper data)
         {
-            if (type == JsonType.Object && map.TryGetValue(key, out JsonData value))
+            if (type == JsonType.Object && map.TryGetValue(key, out JsonData value) && value != null)
             {
                 data = value;
                 return true;

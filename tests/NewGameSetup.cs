@@ -1,0 +1,61 @@
+using System;
+using System.Linq;
+using System.Threading;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>Starts a new game from the Login screen's own Start button when no game is loaded yet.</summary>
+static class NewGameSetup
+{
+    public static Button ButtonNamed(Component panel, string name) =>
+        panel.GetComponentsInChildren<Button>(true).First(b => b.gameObject.name == name);
+
+    /// <summary>Login Start → mod list Confirm → the new-game load (every model's fresh user data).</summary>
+    public static void StartFromLogin()
+    {
+        var login = BootedGame.Panel<PanelLogin>();
+        Assert.NotNull(login);
+        // The mod list asks Steam for subscribed mods from an async void method; as Unity's
+        // synchronization context does, its failure is logged instead of thrown into the test.
+        var context = SynchronizationContext.Current;
+        SynchronizationContext.SetSynchronizationContext(new LoggingContext());
+        try { Assert.True(Engine.Click(ButtonNamed(login, "StartBtn").gameObject)); }
+        finally { SynchronizationContext.SetSynchronizationContext(context); }
+        Engine.RunFrames(2);
+        var modList = BootedGame.Panel<PanelModList>();
+        Assert.NotNull(modList);
+        Assert.True(Engine.Click(ButtonNamed(modList, "ConfirmBtn").gameObject));
+        Assert.True(Engine.RunUntil(() => GameTempValue.SaveFileLoaded && GlobalManager.CurProgress >= GlobalManager.MaxProgress, 3000, 2));
+        Engine.RunFrames(5);
+    }
+
+    public static void EnsureGameLoaded()
+    {
+        if (!GameTempValue.SaveFileLoaded || TimeModel.Instance.mUserData == null)
+            StartFromLogin();
+    }
+
+    /// <summary>A loaded new game whose school was confirmed on PanelCreateSchool (there is a leader).</summary>
+    public static void EnsureSchoolConfirmed()
+    {
+        EnsureGameLoaded();
+        var create = BootedGame.Panel<PanelCreateSchool>();
+        if (create != null && CharacterModel.Instance.GetLeader() == null)
+        {
+            create.mSchoolNameInputField.text = "青山";
+            create.mSchoolNameInputField.onEndEdit.Invoke("青山");
+            Engine.Click(ButtonNamed(create, "ConfirmBtn").gameObject);
+            Engine.RunFrames(5);
+        }
+        Assert.NotNull(CharacterModel.Instance.GetLeader());
+    }
+
+    sealed class LoggingContext : SynchronizationContext
+    {
+        public override void Post(SendOrPostCallback d, object state)
+        {
+            try { d(state); } catch (Exception e) { Debug.LogException(e); }
+        }
+    }
+}
