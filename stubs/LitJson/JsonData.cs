@@ -343,6 +343,8 @@ namespace LitJson
             set => map[EnsureMapKeys()[index]] = From(value);
         }
 
+        /// <summary>Walks an object's members in order; the game also walks an array's elements this way
+        /// (foreach over an IJsonWrapper), each element then standing as Current and Value.</summary>
         sealed class Enumerator : IDictionaryEnumerator
         {
             readonly JsonData owner;
@@ -352,14 +354,15 @@ namespace LitJson
             public Enumerator(JsonData owner)
             {
                 this.owner = owner;
-                keys = owner.EnsureMapKeys().ToArray();
+                if (owner.type != JsonType.Array)
+                    keys = owner.EnsureMapKeys().ToArray();
             }
 
-            public DictionaryEntry Entry => new DictionaryEntry(keys[position], owner.map[keys[position]]);
-            public object Key => keys[position];
-            public object Value => owner.map[keys[position]];
-            public object Current => Entry;
-            public bool MoveNext() => ++position < keys.Length;
+            public DictionaryEntry Entry => keys == null ? new DictionaryEntry(position, owner.list[position]) : new DictionaryEntry(keys[position], owner.map[keys[position]]);
+            public object Key => keys == null ? position : keys[position];
+            public object Value => keys == null ? owner.list[position] : owner.map[keys[position]];
+            public object Current => keys == null ? owner.list[position] : Entry;
+            public bool MoveNext() => ++position < (keys == null ? owner.list.Count : keys.Length);
             public void Reset() => position = -1;
         }
         #endregion
