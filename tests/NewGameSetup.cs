@@ -1,6 +1,4 @@
-using System;
 using System.Linq;
-using System.Threading;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -16,12 +14,7 @@ static class NewGameSetup
     {
         var login = BootedGame.Panel<PanelLogin>();
         Assert.NotNull(login);
-        // The mod list asks Steam for subscribed mods from an async void method; as Unity's
-        // synchronization context does, its failure is logged instead of thrown into the test.
-        var context = SynchronizationContext.Current;
-        SynchronizationContext.SetSynchronizationContext(new LoggingContext());
-        try { Assert.True(Engine.Click(ButtonNamed(login, "StartBtn").gameObject)); }
-        finally { SynchronizationContext.SetSynchronizationContext(context); }
+        Assert.True(Engine.Click(ButtonNamed(login, "StartBtn").gameObject));
         Engine.RunFrames(2);
         var modList = BootedGame.Panel<PanelModList>();
         Assert.NotNull(modList);
@@ -49,13 +42,5 @@ static class NewGameSetup
             Engine.RunFrames(5);
         }
         Assert.NotNull(CharacterModel.Instance.GetLeader());
-    }
-
-    sealed class LoggingContext : SynchronizationContext
-    {
-        public override void Post(SendOrPostCallback d, object state)
-        {
-            try { d(state); } catch (Exception e) { Debug.LogException(e); }
-        }
     }
 }

@@ -106,6 +106,8 @@ namespace UnityEngine
             UI.LayoutRebuilder.ResetState();
             UI.Selectable.ResetState();
             UI.StencilMaterial.ClearAll();
+            MainThreadContext.Instance.Clear();
+            MainThreadContext.Install();
             OnReset?.Invoke();
         }
 
@@ -172,6 +174,7 @@ namespace UnityEngine
         /// is the click handler), exit. Returns true if a click handler got the click.</summary>
         public static bool Click(GameObject target)
         {
+            MainThreadContext.Install();
             if (target == null || !target.activeInHierarchy) return false;
             var es = EventSystems.EventSystem.current;
             var pos = (object)target.transform != null ? (Vector2)target.transform.position : Vector2.zero;
@@ -209,9 +212,52 @@ namespace UnityEngine
         }
 
         // ---------------------------------------------------------------- frame loop
+        /// <summary>
+        /// The main thread's synchronization context, as Unity's player has one: work posted to it (the rest
+        /// of an async method, an async void method's exception) runs in the frame loop after Update, and
+        /// what it throws is logged.
+        /// </summary>
+        private sealed class MainThreadContext : SynchronizationContext
+        {
+            public static readonly MainThreadContext Instance = new MainThreadContext();
+            private readonly ConcurrentQueue<KeyValuePair<SendOrPostCallback, object>> m_Queue = new ConcurrentQueue<KeyValuePair<SendOrPostCallback, object>>();
+
+            public static void Install()
+            {
+                if (Current != Instance) SetSynchronizationContext(Instance);
+            }
+
+            public override void Post(SendOrPostCallback d, object state) => m_Queue.Enqueue(new KeyValuePair<SendOrPostCallback, object>(d, state));
+
+            public override void Send(SendOrPostCallback d, object state)
+            {
+                if (Thread.CurrentThread.ManagedThreadId == s_MainThreadId) { d(state); return; }
+                using (var done = new ManualResetEventSlim())
+                {
+                    Post(_ => { try { d(state); } finally { done.Set(); } }, null);
+                    done.Wait();
+                }
+            }
+
+            public void Run()
+            {
+                while (m_Queue.TryDequeue(out var work))
+                {
+                    try { work.Key(work.Value); }
+                    catch (Exception e) { Debug.LogException(e); }
+                }
+            }
+
+            public void Clear()
+            {
+                while (m_Queue.TryDequeue(out _)) { }
+            }
+        }
+
         private static void RunFrame()
         {
             s_MainThreadId = Thread.CurrentThread.ManagedThreadId;
+            MainThreadContext.Install();
             s_InFrame = true;
             FrameNumber++;
             Time.BeginFrame(FrameDeltaTime);
@@ -229,6 +275,7 @@ namespace UnityEngine
             foreach (var mb in s_Behaviours.ToArray()) if (mb.m_Messages.Update != null && Runs(mb) && mb.m_Started) Call(mb, mb.m_Messages.Update);
             FlushDestroy();
             RunInvokes();
+            MainThreadContext.Instance.Run();
             Coroutines.RunUpdatePhase();
             FlushDestroy();
             foreach (var mb in s_Behaviours.ToArray()) if (mb.m_Messages.LateUpdate != null && Runs(mb) && mb.m_Started) Call(mb, mb.m_Messages.LateUpdate);
