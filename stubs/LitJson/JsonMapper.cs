@@ -2,7 +2,7 @@
 // Registered converters (RegisterObjectConvert) read their exact type from a parsed node,
 // registered exporters (RegisterExporter / RegisterStreamExporter) write their exact type, and
 // everything else goes field by field (public fields and public properties, less those marked
-// [NonSerialized] or [NonSerializedProperty]). Reading JSON text is handed on to the LitJson
+// [NonSerializedProperty]; a [NonSerialized] field is not written, but read when the data holds it). Reading JSON text is handed on to the LitJson
 // package's reader. Files are written and read through the handler that the game registers with
 // RegisterFileHandler (its own FileUtil, which owns the encrypted format); without one, plain
 // files are still read and written, and an encrypted one is refused.
@@ -566,11 +566,11 @@ namespace LitJson
 
             foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public))
             {
-                if (field.IsDefined(typeof(NonSerializedAttribute), false) || field.IsDefined(typeof(NonSerializedPropertyAttribute), true))
+                if (field.IsDefined(typeof(NonSerializedPropertyAttribute), true))
                     continue;
                 FieldInfo f = field;
                 var access = new MemberAccess { Name = f.Name, Type = f.FieldType, Get = f.GetValue, Set = f.SetValue };
-                if (written.Add(f.Name))
+                if (!field.IsDefined(typeof(NonSerializedAttribute), false) && written.Add(f.Name))
                     result.Written.Add(access);
                 if (!result.Read.ContainsKey(f.Name))
                     result.Read[f.Name] = access;
