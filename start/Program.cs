@@ -65,6 +65,7 @@ public static class Program
         var template = new GameObject("LayerTemplate", typeof(RectTransform), typeof(Canvas));
         template.transform.SetParent(root.transform, false);
         Engine.RegisterPrefab(GameStart.Consts.UIRoot + GameStart.Consts.Suffix, root);
+        PrefabParts.Register();
         AITreePrefabs.Register();
     }
 }

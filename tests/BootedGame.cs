@@ -29,6 +29,7 @@ public class BootedGame
         StartLog = Engine.GetLog();
 
         Engine.Reset(dataFolder);
+        KeepDistributionChannel();
         Program.InstallGameData(shippedData);
         Program.RegisterPrefabs();
         Singleton<DataManager>.Instance.Init();
@@ -43,6 +44,20 @@ public class BootedGame
         Engine.RunFrames(10);
         BootLog = Engine.GetLog();
         LoginOpenAfterBoot = Panel<PanelLogin>() != null;
+    }
+
+    /// <summary>
+    /// Behind the sign-in check the distribution manager already stands, so code that asks for it
+    /// (achievements, workshop) doesn't start a second check. Its Steam channel stays uninitialised:
+    /// nothing here passes the check, the manager is just not made again (its Awake never runs).
+    /// </summary>
+    static void KeepDistributionChannel()
+    {
+        var go = new GameObject("DistributionManager");
+        go.SetActive(false);
+        var manager = go.AddComponent<Custom.Distribution.DistributionManager>();
+        manager.Channel = new Custom.Distribution.ChannelSteam();
+        typeof(Custom.Distribution.DistributionManager).GetField("instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, manager);
     }
 
     public static T Panel<T>() where T : PanelBase => UnityEngine.Object.FindObjectsOfType<T>().FirstOrDefault(p => p.isOpen);

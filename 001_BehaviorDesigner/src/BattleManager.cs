@@ -432,15 +432,17 @@ public partial class BattleManager : MachineBehaviour
     }
 
     /// <summary>
-    /// Leaves a running battle without a result (loading a save, ending the game).
+    /// Leaves a running, or only prepared, battle without a result (loading a save, ending the
+    /// game).
     /// </summary>
     public void ForceToExit()
     {
-        if (BattleState == BattleState.Exited)
+        if (BattleState == BattleState.Exited && !mBattleData.Setted)
         {
             return;
         }
         RemoveAllInBattleModifiers();
+        SingletonMonoBehaviour<UIManager>.Instance.CloseUnique(PanelEnum.BattlePrepare);
         SingletonMonoBehaviour<UIManager>.Instance.CloseUnique(PanelEnum.BattleOver);
         ClearBattle();
     }
@@ -1073,7 +1075,18 @@ public partial class BattleManager : MachineBehaviour
         mDamageDataPool.Push(data);
     }
 
-    public BattleActionResultData GetResultData() => mResultDataPool.Count > 0 ? mResultDataPool.Pop() : new BattleActionResultData();
+    public BattleActionResultData GetResultData()
+    {
+        if (mResultDataPool.Count > 0)
+            return mResultDataPool.Pop();
+        // Reset clears these lists in place, so a new result carries them from the start.
+        return new BattleActionResultData
+        {
+            PostTargetModifierList = new List<PerformModifier>(),
+            IndependentWaigongDamageFactors = new List<float>(),
+            IndependentNeigongDamageFactors = new List<float>()
+        };
+    }
 
     public void RecycleResultData(BattleActionResultData data)
     {

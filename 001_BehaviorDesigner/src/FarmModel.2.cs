@@ -155,7 +155,7 @@ public class FarmModel : ModelBase<FarmModel>, IBuildingModel, IModel
                         }
                     }
                     // 非生长状态处理
-                    else if (fieldData.Crop.Status == (int)CropState.WaitSeeding || fieldData.Crop.Status == (int)CropState.Riped)
+                    else if (fieldData.Crop.Status == (int)CropState.WaitSeeding || fieldData.Crop.Status == (int)CropState.Seeding || fieldData.Crop.Status == (int)CropState.Riped)
                     {
                         ProcessNotGrowingCrop(fieldData);
                     }

@@ -343,11 +343,22 @@ public class ItemList : MonoBehaviour
     public void SelectItem(int index, bool notify = true)
     {
         SelectedIndex = index;
-        if (notify)
+        // A listener that selects again (a row's own toggle handler) is not told a second time.
+        if (notify && !m_Notifying)
         {
-            onItemSelected?.Invoke(SelectedIndex);
+            m_Notifying = true;
+            try
+            {
+                onItemSelected?.Invoke(SelectedIndex);
+            }
+            finally
+            {
+                m_Notifying = false;
+            }
         }
     }
+
+    private bool m_Notifying;
 
     private int SelectableCount => m_IsDynamic ? m_total_count : m_trans_list.Count;
 

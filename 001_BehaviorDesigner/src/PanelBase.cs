@@ -7,7 +7,7 @@ using UnityEngine.EventSystems;
 /// 界面基类
 /// UIManager creates a panel from "Panel" + its PanelEnum name, then calls InitTweener and Init
 /// once and drives it through SwitchStatus: Show (fade in) → Idle, Refresh while open, Hiding
-/// (fade out) → NotActive. Each screen fills in Init/Show/Refresh/Hide/UnInit.
+/// (fade out) → NotActive, where a panel that isn't Cacheable is destroyed. Each screen fills in Init/Show/Refresh/Hide/UnInit.
 /// </summary>
 [RequireComponent(typeof(CanvasGroup))]
 public abstract class PanelBase : MonoBehaviour
@@ -288,6 +288,11 @@ public abstract class PanelBase : MonoBehaviour
                 Container.CanvasGroup.alpha = 0f;
                 BlocksRaycasts = false;
                 gameObject.SetActive(false);
+                // Only cached panels are opened again once closed; the others are destroyed.
+                if (!Cacheable)
+                {
+                    SingletonMonoBehaviour<UIManager>.Instance.Destroy(this);
+                }
                 break;
         }
     }

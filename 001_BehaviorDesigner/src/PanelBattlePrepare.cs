@@ -172,7 +172,7 @@ public class PanelBattlePrepare : PanelBase
 			container["NameText"].TextMeshProUGUI.color = new Color(1f, 0f, 0f);
 		}
 		//设置角色头像
-		CharacterImageItem item = CharacterImageItem.Get(container["ImageItem"].transform);
+		CharacterImageItem item = CharacterImageItem.Get(container["ImageItem"].transform, 0.32f);
 		item.SetCharacterImageSet(chr);
 		ChrImageItemList.Add(item);
 		// Only school members pick medicine by hand; other characters are assigned one from their

@@ -38,6 +38,9 @@ public class PanelEditorBounty : PanelBase
     //在此写初始化代码
     public override void Init(params object[] args)
     {
+        mBountyItemList = mContainer[UIs.BountyItemList].ItemList;
+        mCoagentItemList = mContainer[UIs.CoagentItemList].ItemList;
+        mLocationItemList = mContainer[UIs.LocationItemList].ItemList;
     }
 
     //在此写显示逻辑

@@ -21,7 +21,9 @@ public class PanelEditorCommonRegion : PanelBase
 
     public override void Init(params object[] args)
     {
-
+        mRegionItemList = mContainer["RegionItemList"].ItemList;
+        mShopItemList = mContainer["ShopItemList"].ItemList;
+        mShopRegionItemList = mContainer["ShopRegionItemList"].ItemList;
     }
 
     public override void Show(params object[] args)

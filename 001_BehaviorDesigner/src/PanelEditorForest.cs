@@ -73,6 +73,10 @@ public class PanelEditorForest : PanelBase
 
 	public override void Init(params object[] args)
 	{
+		mForestAreaItemList = mContainer[UIs.ForestAreaItemList].ItemList;
+		mObjectWeightItemList = mContainer[UIs.ObjectWeightItemList].ItemList;
+		mForestObjectItemList = mContainer[UIs.ForestObjectItemList].ItemList;
+		mProductItemList = mContainer[UIs.ProductItemList].ItemList;
 	}
 
 	public override void UnInit()

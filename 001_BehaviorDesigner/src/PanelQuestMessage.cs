@@ -96,7 +96,7 @@ public class PanelQuestMessage : PanelBase
 
     public override void Show(params object[] args)
     {
-        mCharacterImageItem = CharacterImageItem.Get(transform.Find("ChrRoot/ImageItem"));
+        mCharacterImageItem = CharacterImageItem.Get(transform.Find("ChrRoot/ImageItem"), 1);
 
         // Input stays blocked until the half-second fade-in below calls SetClick, so a click
         // during the fade cannot skip the first line.

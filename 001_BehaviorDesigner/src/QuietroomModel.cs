@@ -120,7 +120,7 @@ public class QuietroomModel : ModelBase<QuietroomModel>, IBuildingModel, IModel
 
         Character character = SingletonMonoBehaviour<CharacterModel>.Instance.GetChrByID(chrID);
 
-        SingletonMonoBehaviour<CharacterModel>.Instance.ScheduleChr(chrID, (int)BuildingType.QuietRoom, buildingID);
+        SingletonMonoBehaviour<CharacterModel>.Instance.ScheduleChr(chrID, (int)DispatchType.Zazen, buildingID);
 
         EventDispatcher.Broadcast("Quietroom.UpdateQuietroom", buildingID);
         EventDispatcher.Broadcast("Building.UpdateBuildingItem", buildingID);

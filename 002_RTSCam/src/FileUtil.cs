@@ -737,7 +737,7 @@ public class FileUtil
     {
         string path;
         if (!isAbsolutePath)
-            path = CacheDir + dir;
+            path = Path.Combine(CacheDir, dir);
         else
             path = dir;
         return Directory.Exists(path);

@@ -230,7 +230,9 @@ namespace UnityEngine
                 if ((object)c != null)
                 {
                     int budget = MaxObjects;
+                    s_Ancestors.Add(c);
                     Fill(c, go, 0, new HashSet<Type> { componentType }, ref budget);
+                    s_Ancestors.RemoveAt(s_Ancestors.Count - 1);
                 }
             }
             return go;
@@ -245,7 +247,9 @@ namespace UnityEngine
             var c = Engine.AddComponent(go, concrete, false);
             if ((object)c == null || c is Transform) return c;
             int budget = 200;
+            s_Ancestors.Add(c);
             Fill(c, go, MaxDepth - 1, new HashSet<Type> { concrete }, ref budget);
+            s_Ancestors.RemoveAt(s_Ancestors.Count - 1);
             if (go.activeInHierarchy) Engine.ActivateComponent(c);
             return c;
         }
@@ -265,6 +269,8 @@ namespace UnityEngine
             return child;
         }
 
+        private static readonly List<Component> s_Ancestors = new List<Component>();
+
         private static void Fill(object target, GameObject owner, int depth, HashSet<Type> path, ref int budget)
         {
             foreach (var f in Cloner.SerializedFields(target.GetType()))
@@ -280,6 +286,9 @@ namespace UnityEngine
                 else if (typeof(Component).IsAssignableFrom(ft))
                 {
                     if (v as Object) continue;
+                    // a field of a type that a component higher up the prefab has points back at it, as prefabs wire them
+                    var back = s_Ancestors.FindLast(ft.IsInstanceOfType);
+                    if ((object)back != null) { f.SetValue(target, back); continue; }
                     var concrete = Concrete(ft);
                     if (concrete == null) continue;
                     var child = NewChild(owner, f.Name); budget--;
@@ -288,7 +297,7 @@ namespace UnityEngine
                     else c = Engine.AddComponent(child, concrete);
                     if ((object)c == null || !ft.IsInstanceOfType(c)) continue;
                     f.SetValue(target, c);
-                    if (!(c is Transform) && depth < MaxDepth && path.Add(concrete)) { Fill(c, child, depth + 1, path, ref budget); path.Remove(concrete); }
+                    if (!(c is Transform) && depth < MaxDepth && path.Add(concrete)) { s_Ancestors.Add(c); Fill(c, child, depth + 1, path, ref budget); s_Ancestors.RemoveAt(s_Ancestors.Count - 1); path.Remove(concrete); }
                 }
                 else if (typeof(Object).IsAssignableFrom(ft)) continue;
                 else if (ft.IsArray) { if (v == null) f.SetValue(target, Array.CreateInstance(ft.GetElementType(), 0)); }

@@ -1,0 +1,86 @@
+// The parts of screen prefabs that code indexes in serialized arrays and lists. A screen's prefab is
+// otherwise the engine stand-in's blank placeholder (its parts grow on lookup); these arrays have the
+// length the prefab gives them, so they are filled here with blank slots, as the prefab's structure.
+using System.Linq;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+public static class PrefabParts
+{
+    public static void Register()
+    {
+        // PanelMain.Init: one text and tooltip per resource type 1..5.
+        var main = Part<PanelMain>("PanelMain");
+        main.ResourceTexts = new TextMeshProUGUI[5];
+        main.ResourceToolTips = new ToolTip[5];
+        for (int i = 0; i < 5; i++)
+        {
+            main.ResourceTexts[i] = Slot<TextMeshProUGUI>(main, "Resource" + (i + 1));
+            main.ResourceToolTips[i] = main.ResourceTexts[i].gameObject.AddComponent<ToolTip>();
+        }
+        // PanelMapOverview.GetSprite: 25 region icons.
+        Part<PanelMapOverview>("PanelMapOverview").Sprites = Enumerable.Range(0, 25).Select(i => Resources.Load<Sprite>("MapOverviewIcon" + i)).ToArray();
+        // The character detail: one property holder per ChrPropertyCategory.
+        var detail = Part<PanelCharacterDetailWithList>("PanelCharacterDetailWithList").CharacterDetailUI;
+        for (int i = 0; i < 6; i++)
+            detail.PropertyItemTransformList.Add(Slot<RectTransform>(detail, "PropertyCategory" + i));
+        // Its setting shows the record on top (Show stops time without it, and only a battle's Hide
+        // restores time).
+        var setting = typeof(PanelBase).GetField("m_DefaultSetting", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+        var detailPanel = Part<PanelCharacterDetailWithList>("PanelCharacterDetailWithList");
+        var detailSetting = (PanelDynamicSetting)setting.GetValue(detailPanel);
+        detailSetting.EnabledFlags |= PanelSettingFlags.ShowRecord;
+        setting.SetValue(detailPanel, detailSetting);
+        // The travel preparation: its two panel toggles (backpack, default items), one toggle with a
+        // tooltip per travel group.
+        var travel = Part<PanelTravelPrepare>("PanelTravelPrepare");
+        typeof(PanelTravelPrepare).GetField("m_PanelToggles", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+            .SetValue(travel, new[] { Slot<Toggle>(travel, "BackpackToggle"), Slot<Toggle>(travel, "DefaultItemToggle") });
+        for (int i = 0; i < 3; i++)
+        {
+            var group = Slot<CustomToggle>(travel, "GroupToggle" + i);
+            group.gameObject.AddComponent<ToolTip>();
+            travel.GroupToggles.Add(group);
+        }
+        // PanelTips: one icon per tip importance.
+        Part<PanelTips>("PanelTips").Icons = new[] { Resources.Load<Sprite>("TipIcon0") };
+        // PanelSchedule: UpdateChrItem/OnItemInstantiate index the character row's job cells, one per
+        // schedule type of the game data (3); the row list (DynamicItemList.SetPageSize) divides its
+        // page by the row height, so the page and the row have a size.
+        var schedule = Part<PanelSchedule>("PanelSchedule").mChrItemList;
+        var flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+        var row = (RectTransform)typeof(DynamicItemList).GetField("m_template", flags).GetValue(schedule);
+        row.sizeDelta = new Vector2(800, 40);
+        row.Find("ScheduleItemList").GetComponent<ItemList>().InstantiateItemList(3);
+        ((ScrollRect)typeof(DynamicItemList).GetField("m_ScrollRect", flags).GetValue(schedule)).viewport.sizeDelta = new Vector2(800, 600);
+        typeof(DynamicItemList).GetField("mPadding", flags).SetValue(schedule, new RectOffset());
+        // PanelForge.Show: three part sliders, each with its percentage, value and max value text.
+        var forge = Part<PanelForge>("PanelForge");
+        forge.PartSliders = Enumerable.Range(0, 3).Select(i => Slot<Slider>(forge, "PartSlider" + i)).ToArray();
+        forge.PercentageTexts = Enumerable.Range(0, 3).Select(i => Slot<TextMeshProUGUI>(forge, "Percentage" + i)).ToArray();
+        forge.ForgeValueTexts = Enumerable.Range(0, 3).Select(i => Slot<TextMeshProUGUI>(forge, "ForgeValue" + i)).ToArray();
+        forge.MaxForgeValueTexts = Enumerable.Range(0, 3).Select(i => Slot<TextMeshProUGUI>(forge, "MaxForgeValue" + i)).ToArray();
+        // PanelEditorKnowledge.Init: three field tooltips.
+        var knowledge = Part<PanelEditorKnowledge>("PanelEditorKnowledge");
+        knowledge.Tooltips = Enumerable.Range(0, 3).Select(i => Slot<ToolTip>(knowledge, "Tooltip" + i)).ToArray();
+        // PanelMartialList: rows alternate between two colours.
+        Part<PanelMartialList>("PanelMartialList").ItemColors = new[] { Color.white, Color.gray };
+        // PanelSmallMap.AddMapMark: one mark sprite per SmallMapMarkType.
+        typeof(PanelSmallMap).GetField("m_MarkSprites", flags).SetValue(Part<PanelSmallMap>("PanelSmallMap"),
+            Enumerable.Range(0, System.Enum.GetValues(typeof(SmallMapMarkType)).Length).Select(i => Resources.Load<Sprite>("MapMark" + i)).ToArray());
+        // PanelTriggerEditor: its catalog data fills the catalog tree beside it.
+        var triggerEditor = Part<PanelTriggerEditor>("PanelTriggerEditor");
+        typeof(TreeViewTriggerData).GetField("TreeView", flags).SetValue(triggerEditor.TreeViewData, triggerEditor.CatalogTree);
+    }
+
+    static T Part<T>(string prefab) where T : Component =>
+        Resources.Load<GameObject>(prefab + GameStart.Consts.Suffix).GetComponent<T>();
+
+    static T Slot<T>(Component owner, string name) where T : Component
+    {
+        var slot = new GameObject(name, typeof(RectTransform));
+        slot.transform.SetParent(owner.transform, false);
+        return slot.GetComponent<T>() ?? slot.AddComponent<T>();
+    }
+}

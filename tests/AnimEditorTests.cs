@@ -1,0 +1,70 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Custom.Distribution;
+using UnityEngine;
+using Xunit;
+
+[Collection("Game")]
+public class AnimEditorTests
+{
+    public AnimEditorTests(BootedGame game) { }
+
+    /// <summary>A 1x1 PNG picture, as a user would pick in the file dialog.</summary>
+    const string DotPng = "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8BQDwAEhQGAhKmMIQAAAABJRU5ErkJggg==";
+
+    [Fact]
+    public void TheAnimEditorMakesAnAnimWithAnImportedPictureAndSavesItIntoTheMod()
+    {
+        var modEditor = ModEditorSetup.OpenTestMod();
+        var mod = ModManager.CurInEditMod;
+        Engine.ClearLog();
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(modEditor, "动画").gameObject));
+        var animEditor = BootedGame.Panel<PanelEditableAnimEditor>();
+        Assert.NotNull(animEditor);
+        ModEditorSetup.SwitchOffSpareFighterViews(animEditor);
+        Engine.RunFrames(2);
+
+        // A new anim with one frame.
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(animEditor, "创建动画").gameObject));
+        var idEditor = BootedGame.Panel<PanelEditorString>();
+        idEditor.mInputField.text = "wave";
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(idEditor, "OKBtn").gameObject));
+        Assert.True(Engine.Click(Child(animEditor, "EditFrameBtn")));
+        Engine.RunFrames(1);
+
+        // The frame's picture: the image picker's Import opens the Windows file dialog, which this
+        // machine lacks (Comdlg32.dll: DllNotFoundException). The test begins where the dialog
+        // hands back the chosen file: the picker copies it into the mod and loads it.
+        Assert.True(Engine.Click(Child(Child(animEditor, "SpriteValue").transform, "ValueField")));
+        var picker = BootedGame.Panel<PanelImagePicker>();
+        Assert.NotNull(picker);
+        string png = Path.Combine(Path.GetTempPath(), "dot-" + Environment.ProcessId + ".png");
+        File.WriteAllBytes(png, Convert.FromBase64String(DotPng));
+        var files = ModManager.ImportAssetsIntoCurEditMod(new List<string> { png }, EditableAssetType.Sprite);
+        EditableAssetsManager.LoadModFiles(mod, files, EditableAssetType.Sprite, false, null);
+        Assert.True(File.Exists(Path.Combine(mod.EditorFolder, "Pic", Path.GetFileName(png))));
+
+        picker.FilterInput.text = "dot-";
+        var cell = picker.GetComponentsInChildren<ItemList>(true).First(l => l.Count > 0).GetItem(0);
+        Assert.True(Engine.Click(cell.gameObject));
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(picker, "OKBtn").gameObject));
+
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(animEditor, "保存当前").gameObject));
+        string saved = File.ReadAllText(Path.Combine(mod.EditorFolder, "Anim", "wave.canim"));
+        Assert.Contains(Path.GetFileNameWithoutExtension(png), saved);
+        Assert.Contains("wave", mod.FileList.SimpleNameAnimDict.Keys);
+        Assert.Empty(ModEditorSetup.JobErrors());
+
+        // Closing it (answer No to saving again) brings the mod editor back.
+        animEditor.OnCancel();
+        ModEditorSetup.AnswerPrompt("NoBtn");
+        Assert.Null(BootedGame.Panel<PanelEditableAnimEditor>());
+        Assert.NotNull(BootedGame.Panel<PanelModEditor>());
+        ModEditorSetup.ToLogin();
+    }
+
+    static GameObject Child(Component panel, string name) =>
+        panel.GetComponentsInChildren<Transform>(true).FirstOrDefault(t => t.name == name)?.gameObject;
+}

@@ -1,0 +1,169 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+[Collection("Game")]
+public class ArchiveLoadTests
+{
+    public ArchiveLoadTests(BootedGame game) { }
+
+    [Fact]
+    public void AManualSaveLoadsBackThroughTheArchiveScreen()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        SaveAndLoadThroughTheScreens();
+    }
+
+    [Fact]
+    public void QuickSaveAndQuickLoadGoThroughTheHotKeys()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        var archive = ArchiveModel.Instance;
+        var autoSlots = archive.CurArchiveData.GetAutoSlots();
+        var last = autoSlots.LastOrDefault();
+        TimeModel.Instance.AddTime(3);
+        double savedNow = TimeModel.Instance.mUserData.mGameNow;
+
+        Engine.ClearLog();
+        TapHotKey(KeyCode.F5);
+        Assert.True(Engine.RunUntil(() => autoSlots.LastOrDefault() != last && BootedGame.Panel<PanelAutoSave>() == null, 600, 2));
+        var quick = autoSlots.Last();
+        Assert.Equal(TimeModel.Instance.GetShortChineseDate(), quick.GameTime);
+
+        TimeModel.Instance.AddTime(300);
+        string id = archive.CurArchiveData.ID;
+        GlobalUserSettingManager.Setting.LastLoadTimeMap?.Remove(id);
+        TapHotKey(KeyCode.F6);
+        Assert.True(AnswerYesUntil(() => GlobalUserSettingManager.Setting.GetLastLoadTime(id) > 0));
+        Engine.RunFrames(5);
+
+        Assert.Same(quick, archive.CurSlotData);
+        Assert.Equal(savedNow, TimeModel.Instance.mUserData.mGameNow);
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+    }
+
+    [Fact]
+    public void AutoSaveComesWhenTheSettingsIntervalHasPassed()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        if (TimeModel.Instance.TimeStop != 0) SaveAndLoadThroughTheScreens(); // the auto save waits while time is stopped; a loaded game starts it
+        var autoSlots = ArchiveModel.Instance.CurArchiveData.GetAutoSlots();
+        var last = autoSlots.LastOrDefault();
+        Assert.True(GlobalUserSettingManager.Setting.AutoSave);
+        int minutes = GlobalUserSettingManager.Setting.ArchiveInterval;
+
+        Engine.ClearLog();
+        float frame = Engine.FrameDeltaTime;
+        Engine.FrameDeltaTime = 30; // half a minute of real time a frame
+        try { Assert.True(Engine.RunUntil(() => BootedGame.Panel<PanelAutoSave>() != null, minutes * 2 + 10)); }
+        finally { Engine.FrameDeltaTime = frame; }
+        Assert.True(Engine.RunUntil(() => autoSlots.LastOrDefault() != last && BootedGame.Panel<PanelAutoSave>() == null, 600, 2));
+        Assert.Equal(TimeModel.Instance.GetShortChineseDate(), autoSlots.Last().GameTime);
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+    }
+
+    [Fact]
+    public void QuickSavesKeepOnlyTheNewestFiveAutoSlots()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        var data = ArchiveModel.Instance.CurArchiveData;
+        var autoSlots = data.GetAutoSlots();
+        for (int i = 0; i < ArchiveModel.MaxAutoSlotCount + 1; i++)
+        {
+            var last = autoSlots.LastOrDefault();
+            TapHotKey(KeyCode.F5);
+            Assert.True(Engine.RunUntil(() => autoSlots.LastOrDefault() != last && BootedGame.Panel<PanelAutoSave>() == null, 600, 2));
+        }
+        Assert.Equal(ArchiveModel.MaxAutoSlotCount, autoSlots.Count);
+        var onDisk = System.IO.Directory.GetDirectories(System.IO.Path.Combine(Engine.DataFolder, ".userdataE", "User", data.ID, "Auto"));
+        Assert.Equal(autoSlots.Select(a => a.Index.ToString()).OrderBy(n => n), onDisk.Select(System.IO.Path.GetFileName).OrderBy(n => n));
+    }
+
+    [Fact]
+    public void AfterARestartTheMainMenuLoadsTheSaveFromDisk()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        var archive = ArchiveModel.Instance;
+        string id = archive.CurArchiveData.ID;
+        var (savedNow, _) = SaveSlot0();
+
+        // back to the main menu from the option screen, then the archives are read from disk as at start
+        UIManager.Instance.OpenUnique(PanelEnum.Option);
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(BootedGame.Panel<PanelOption>(), "RestartBtn").gameObject));
+        Assert.True(AnswerYesUntil(() => BootedGame.Panel<PanelLogin>() != null));
+        ((IModel)archive).InitModel(new UnityLogService());
+        Assert.NotNull(archive.GetArchive(id)?.GetSlotData(false, 0));
+
+        var login = BootedGame.Panel<PanelLogin>();
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(login, "LoadBtn").gameObject));
+        LoadSlot0FromTheArchiveScreen(id);
+        Assert.Equal(savedNow, TimeModel.Instance.mUserData.mGameNow);
+        Assert.Null(BootedGame.Panel<PanelLogin>());
+    }
+
+    /// <summary>Saves slot 0 from PanelSaveArchive, moves time on, and loads slot 0 back from PanelArchive's LoadBtn.</summary>
+    static void SaveAndLoadThroughTheScreens()
+    {
+        string id = ArchiveModel.Instance.CurArchiveData.ID;
+        var (savedNow, savedQuarters) = SaveSlot0();
+        TimeModel.Instance.AddTime(500);
+        Assert.NotEqual(savedNow, TimeModel.Instance.mUserData.mGameNow);
+
+        UIManager.Instance.OpenUnique(PanelEnum.Archive, ArchiveType.Load);
+        LoadSlot0FromTheArchiveScreen(id);
+        Assert.False(GameTempValue.IsOverture);
+        Assert.Equal(savedNow, TimeModel.Instance.mUserData.mGameNow);
+        Assert.Equal(savedQuarters, TimeModel.Instance.mUserData.TotalQuarters);
+        Assert.NotNull(CharacterModel.Instance.GetLeader());
+    }
+
+    static (double, int) SaveSlot0()
+    {
+        var archive = ArchiveModel.Instance;
+        UIManager.Instance.OpenUnique(PanelEnum.SaveArchive);
+        var save = BootedGame.Panel<PanelSaveArchive>();
+        Assert.NotNull(save);
+        if (archive.CurArchiveData.GetSlotData(false, 0) != null)
+            archive.DeleteManualSlot(archive.CurArchiveData.ID, 0);
+        TimeModel.Instance.AddTime(7);
+        Engine.ClearLog();
+        save.OnSaveBtn(0);
+        Assert.True(Engine.RunUntil(() => archive.CurArchiveData.GetSlotData(false, 0) != null && BootedGame.Panel<PanelAutoSave>() == null, 600, 2));
+        UIManager.Instance.CloseUnique(PanelEnum.SaveArchive);
+        return (TimeModel.Instance.mUserData.mGameNow, TimeModel.Instance.mUserData.TotalQuarters);
+    }
+
+    /// <summary>The open archive screen selects the current (else the last loaded) archive and its slot 0 when it shows.</summary>
+    static void LoadSlot0FromTheArchiveScreen(string id)
+    {
+        GlobalUserSettingManager.Setting.LastLoadTimeMap?.Remove(id);
+        var panel = BootedGame.Panel<PanelArchive>();
+        Assert.NotNull(panel);
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "LoadBtn").gameObject));
+        Assert.True(Engine.RunUntil(() => GlobalUserSettingManager.Setting.GetLastLoadTime(id) > 0, 3000, 2));
+        Engine.RunFrames(5);
+
+        Assert.True(GameTempValue.SaveFileLoaded);
+        Assert.Same(ArchiveModel.Instance.GetArchive(id), ArchiveModel.Instance.CurArchiveData);
+        Assert.Null(BootedGame.Panel<PanelLoading>());
+        Assert.NotNull(BootedGame.Panel<PanelMain>());
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+    }
+
+    /// <summary>A hot key as the player presses it with no text field focused. The engine stand-in grows an
+    /// InputField on the last clicked button once UIManager asks that selected object for one
+    /// (IsFocusOnInputField), and a later click focuses it, so the selection is cleared first.</summary>
+    static void TapHotKey(KeyCode key)
+    {
+        UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(null);
+        Engine.TapKey(key);
+    }
+
+    /// <summary>Answers Yes to each prompt that shows (a prompt takes clicks after 0.2 s) until the condition holds.</summary>
+    static bool AnswerYesUntil(System.Func<bool> condition) => Engine.RunUntil(() =>
+    {
+        var prompt = BootedGame.Panel<PanelPrompt>();
+        if (prompt != null) Engine.Click(NewGameSetup.ButtonNamed(prompt, "YesBtn").gameObject);
+        return condition();
+    }, 3000, 2);
+}

@@ -1,0 +1,98 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+[Collection("Game")]
+public class AudioDebugTests
+{
+    public AudioDebugTests(BootedGame game) { }
+
+    static AudioSource MusicSource => AudioManager.Instance.GetComponents<AudioSource>()[0];
+
+    [Fact]
+    public void TheSettingsMusicSliderSetsTheMusicVolume()
+    {
+        var user = GlobalUserSettingManager.Setting;
+        float music = user.MusicVolume, sound = user.SoundVolume;
+        var login = BootedGame.Panel<PanelLogin>();
+        if (login != null)
+            Assert.True(Engine.Click(NewGameSetup.ButtonNamed(login, "SettingBtn").gameObject));
+        else
+            UIManager.Instance.OpenUnique(PanelEnum.Setting);
+        Engine.RunFrames(1);
+        var setting = BootedGame.Panel<PanelSetting>();
+        Assert.NotNull(setting);
+        setting.MusicSlider.maxValue = setting.SoundSlider.maxValue = 100; // the screen's sliders run 0..100
+        setting.MusicSlider.value = 40;
+        Assert.Equal(0.2f, MusicSource.volume, 3); // playback is half the slider's share
+        setting.MusicSlider.value = music * 100;
+        setting.SoundSlider.value = sound * 100;
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(setting, "CloseBtn").gameObject));
+        Engine.RunFrames(1);
+        Assert.Null(BootedGame.Panel<PanelSetting>());
+    }
+
+    [Fact]
+    public void TheMainScreenPlaysTheCurrentMapsMusic()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        Assert.NotNull(BootedGame.Panel<PanelMain>());
+        var map = MapModel.Instance.GetMapInfo(MapModel.Instance.mUserData.LocationID);
+        Assert.NotEmpty(map.Musics);
+        Assert.True(MusicSource.isPlaying);
+        Assert.Contains(MusicSource.clip.name, map.Musics);
+        Assert.True(MusicSource.loop);
+    }
+
+    [Fact]
+    public void AnErrorOpensTheConsoleWithItsMessage()
+    {
+        Debug.LogError("console probe 42");
+        Engine.RunFrames(1);
+        var console = BootedGame.Panel<PanelConsole>();
+        Assert.NotNull(console);
+        var row = console.mItemList.m_trans_list.Last();
+        Assert.StartsWith("console probe 42\n", row.GetComponent<Text>().text);
+        Engine.ClearLog();
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(console, "CloseBtn").gameObject));
+        Engine.RunFrames(1);
+        Assert.Null(BootedGame.Panel<PanelConsole>());
+    }
+
+    [Fact]
+    public void ADebugMenuEntryRunsItsDebugFunction()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        var school = SchoolModel.Instance.mUserData;
+        school.EnableDailyEvent = false;
+        int speed = TimeModel.Instance.PlayerTimeScale;
+        try
+        {
+            BootedGame.Panel<PanelMap>().OnPauseToggleValueChanged(true); // the player pauses the game first
+            foreach (var popup in new PanelBase[] { BootedGame.Panel<PanelAnnouncement>(), BootedGame.Panel<PanelConsole>() })
+                if (popup != null) Engine.Click(NewGameSetup.ButtonNamed(popup, "CloseBtn").gameObject); // the player dismisses what is on top
+            Engine.RunFrames(1);
+            UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(null); // no button keeps the focus
+            Engine.TapKey(KeyCode.F9); // the debug key on the main screen asks once before it opens the menu
+            Engine.RunFrames(30); // a prompt takes clicks after 0.2 s
+            var prompt = BootedGame.Panel<PanelPrompt>();
+            if (prompt != null)
+            {
+                Assert.True(Engine.Click(NewGameSetup.ButtonNamed(prompt, "YesBtn").gameObject));
+                Engine.RunFrames(1);
+            }
+            Assert.True(SchoolModel.Instance.mUserData.HadDebug);
+            var panel = BootedGame.Panel<PanelDebug>();
+            Assert.NotNull(panel);
+            var entry = panel.GetComponentsInChildren<Button>(true)
+                .First(b => b.transform.Find("Text")?.GetComponent<TMPro.TextMeshProUGUI>().text == "触发门派事件");
+            Assert.True(Engine.Click(entry.gameObject));
+            Engine.RunFrames(1);
+            Assert.True(school.EnableDailyEvent);
+            Assert.Equal(1f, school.DailyEventChance);
+            Assert.Null(BootedGame.Panel<PanelDebug>());
+        }
+        finally { TimeModel.Instance.PlayerTimeScale = speed; }
+    }
+}

@@ -1,0 +1,126 @@
+using System.Linq;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+[Collection("Game")]
+public class BuildingTests
+{
+    public BuildingTests(BootedGame game) { }
+
+    public static void School() => NewGameSetup.EnsureSchoolConfirmed();
+
+    /// <summary>Lets game time run (the speed buttons' state) until the condition holds.</summary>
+    public static bool RunTime(System.Func<bool> until, int maxFrames)
+    {
+        var time = TimeModel.Instance;
+        float frame = Engine.FrameDeltaTime;
+        var (stop, scale) = (time.TimeStop, time.PlayerTimeScale);
+        try
+        {
+            Engine.FrameDeltaTime = 1f;
+            time.PlayerTimeScale = 1;
+            time.TimeStop = 0;
+            return Engine.RunUntil(until, maxFrames);
+        }
+        finally
+        {
+            (time.TimeStop, time.PlayerTimeScale) = (stop, scale);
+            Engine.FrameDeltaTime = frame;
+        }
+    }
+
+    /// <summary>Errors logged from the given classes (time running also ticks every other system).</summary>
+    public static string[] ErrorsFrom(params string[] classes) =>
+        Engine.GetLog().Where(e => (e.type == LogType.Error || e.type == LogType.Exception)
+            && classes.Any(c => (e.message + e.stackTrace).Contains(c))).Select(e => e.message).ToArray();
+
+    static void Log(string file) => System.IO.File.WriteAllLines("/tmp/worldA/" + file, Engine.GetLog().Select(l => l.type + " " + l.message + "\n" + l.stackTrace));
+
+    /// <summary>Builds a building of the given type in a free home region as a player does and returns it finished.</summary>
+    public static BuildingData Build(int infoID, string regionID)
+    {
+        School();
+        var model = BuildingModel.Instance;
+        var info = model.GetBuildingInfoByID(infoID);
+        ItemModel.Instance.AddMoney(info.Cost, MsgShowType.None);
+        foreach (var m in info.MaterialMap)
+            ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, m.Key, m.Value);
+        // the building list's row (PanelSelectBuilding) is enabled by CanBuild and its click places the site
+        Assert.True(info.CanBuild());
+        model.AddBuilding(infoID, MapModel.Instance.mGameData.HomeMapID, regionID);
+        var site = model.GetBuildingByRegionID(MapModel.Instance.mGameData.HomeMapID, regionID);
+        Assert.NotNull(site);
+        Assert.Equal((int)CityBuildStatus.Building, site.BuildStatus);
+        // a disciple is sent to build, and time passes until the site is done
+        int chrID = CharacterModel.Instance.GetPlayerChrIDList().First(id => id != CharacterModel.Instance.GetLeader().ID);
+        ScheduleModel.Instance.ScheduleChr(chrID, site.ID, (int)DispatchType.Build);
+        Assert.Contains(chrID, site.ChrList);
+        Assert.True(RunTime(() => site.BuildStatus == (int)CityBuildStatus.Finished, 2000));
+        Assert.Equal((int)CityBuildStatus.Finished, site.BuildStatus);
+        return site;
+    }
+
+    [Fact]
+    public void ABuildingIsPlacedBuiltAndDecorated()
+    {
+        School();
+        Engine.ClearLog();
+        int money = ItemModel.Instance.GetMoney() + 100;
+        int wood = ItemModel.Instance.Inventory[InventoryType.Vault].GetItemAmount("wood") + 2;
+        var house = Build((int)BuildingType.House, "3");
+        Assert.Equal(money - 100, ItemModel.Instance.GetMoney());
+        Assert.Equal(wood - 2, ItemModel.Instance.Inventory[InventoryType.Vault].GetItemAmount("wood"));
+        Assert.Empty(house.ChrList);
+        Assert.Equal(house, BuildingModel.Instance.GetFinishedBuilding((int)BuildingType.House));
+        Assert.Equal(house, BuildingModel.Instance.GetBuildingByRegionID(MapModel.Instance.mGameData.HomeMapID, "3"));
+
+        // the building list's tooltip shows the count against the limit
+        var detail = UIManager.Instance.OpenUnique(PanelEnum.BuildingDetail, (int)BuildingType.House) as PanelBuildingDetail;
+        Engine.RunFrames(1);
+        Assert.Equal("1/5", detail.MaxCountText.text);
+        UIManager.Instance.Close(detail);
+
+        // the house opens with its decoration part; clicking a vault vase places it and adds its comfort
+        int vases = ItemModel.Instance.Inventory[InventoryType.Vault].GetItemAmount("vase");
+        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "vase", 1);
+        var panel = UIManager.Instance.OpenUnique(PanelEnum.House, house.ID);
+        Engine.RunFrames(1);
+        int comfort = house.GetProperty(BuildingProperty.Comfort);
+        var vase = ItemModel.Instance.GetItemDataByID(ItemModel.Instance.Inventory[InventoryType.Vault].GetInventoryList((int)ItemType.Decoration).First());
+        BuildingModel.Instance.AddDecorationItem(house.ID, vase.ID);
+        Assert.True(house.HasDecoration("vase"));
+        Assert.Equal(comfort + 2, house.GetProperty(BuildingProperty.Comfort));
+        Assert.Equal(vases, ItemModel.Instance.Inventory[InventoryType.Vault].GetItemAmount("vase"));
+        BuildingModel.Instance.RemoveDecorationItem(house.ID, 0);
+        Assert.Equal(vases + 1, ItemModel.Instance.Inventory[InventoryType.Vault].GetItemAmount("vase"));
+        UIManager.Instance.Close(panel);
+        Log("building.txt");
+        Assert.Empty(ErrorsFrom("Building", "HouseModel", "PanelHouse", "Decoration"));
+    }
+
+    [Fact]
+    public void CancellingASiteRefundsTheUnbuiltShare()
+    {
+        School();
+        var model = BuildingModel.Instance;
+        var info = model.GetBuildingInfoByID((int)BuildingType.Smithy);
+        ItemModel.Instance.AddMoney(info.Cost, MsgShowType.None);
+        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "wood", 2);
+        int money = ItemModel.Instance.GetMoney();
+        var site = model.AddBuilding(info.ID, MapModel.Instance.mGameData.HomeMapID, "4");
+        Assert.NotNull(site);
+        // a second site in the same region is refused
+        Assert.Null(model.AddBuilding(info.ID, MapModel.Instance.mGameData.HomeMapID, "4"));
+        site.BuildProgress = info.TotalProgress / 2;
+        // the construction panel's Cancel button
+        var panel = UIManager.Instance.OpenUnique(PanelEnum.BuildingConstruction, site.ID);
+        Engine.Click(NewGameSetup.ButtonNamed(panel, "CancelBtn").gameObject);
+        Engine.RunFrames(1);
+        Assert.Null(model.GetBuildingDataByID(site.ID));
+        Assert.DoesNotContain(site.ID, model.mUserData.constructingBuildings);
+        Assert.Equal(money - info.Cost + info.Cost / 2, ItemModel.Instance.GetMoney());
+        Assert.Null(model.GetBuildingByRegionID(MapModel.Instance.mGameData.HomeMapID, "4"));
+    }
+}

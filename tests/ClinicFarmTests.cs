@@ -1,0 +1,71 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+[Collection("Game")]
+public class ClinicFarmTests
+{
+    public ClinicFarmTests(BootedGame game) { }
+
+    static void Log(string file) => System.IO.File.WriteAllLines("/tmp/worldA/" + file, Engine.GetLog().Select(l => l.type + " " + l.message + "\n" + l.stackTrace));
+
+    [Fact]
+    public void AClinicDoctorTreatsAnInjuredDisciple()
+    {
+        BuildingTests.School();
+        var clinic = CraftTests.Room(BuildingType.Clinic, "20");
+        var ids = CharacterModel.Instance.GetPlayerChrIDList().Where(id => id != CharacterModel.Instance.GetLeader().ID).ToList();
+        var patient = CharacterModel.Instance.GetChrByID(ids[0]);
+        int doctorID = ids[1];
+        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "salve", 1);
+        int salves = ItemModel.Instance.Inventory[InventoryType.Vault].GetItemAmount("salve");
+        Engine.ClearLog();
+        // hurt (as a battle leaves a disciple), then sent to lie in the clinic, and a doctor on duty
+        patient.AddInjury("cut", 500);
+        Assert.Equal(0, patient.GetInjuryData("cut").Status);
+        Assert.True(ScheduleModel.Instance.ScheduleChr(patient.ID, clinic.ID, (int)DispatchType.Lying));
+        Assert.NotNull(ClinicModel.Instance.GetPatientData(patient.ID));
+        Assert.True(ScheduleModel.Instance.ScheduleChr(doctorID, clinic.ID, (int)DispatchType.MedicalCare));
+        Assert.True(BuildingTests.RunTime(() => patient.GetInjuryData("cut")?.Status == 2, 3000));
+        Assert.True(patient.GetInjuryData("cut").TreatEffect > 0);
+        Assert.Equal(salves - 1, ItemModel.Instance.Inventory[InventoryType.Vault].GetItemAmount("salve"));
+        Log("clinic.txt");
+        Assert.Empty(BuildingTests.ErrorsFrom("Clinic", "Injur"));
+        ClinicModel.Instance.UnSchedulePatient(patient.ID);
+        ClinicModel.Instance.UnScheduleDoctor(doctorID);
+    }
+
+    [Fact]
+    public void AFarmerSowsAndHarvestsACrop()
+    {
+        BuildingTests.School();
+        var farm = CraftTests.Room(BuildingType.Farm, "21");
+        var vault = ItemModel.Instance.Inventory[InventoryType.Vault];
+        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "rice_seed", 1);
+        int seeds = vault.GetItemAmount("rice_seed");
+        int rice = vault.GetItemAmount("rice");
+        Engine.ClearLog();
+        // the farm screen's field button opens the crop list; picking a crop plants it
+        var panel = UIManager.Instance.OpenUnique(PanelEnum.Farm, farm.ID) as PanelFarm;
+        var field = FarmModel.Instance.mUserData.Data.FieldDataList.First(f => f.Crop == null);
+        panel.OnFarmBtn(field);
+        var select = BootedGame.Panel<PanelSelectCrop>();
+        var pick = (System.Action<CropInfo>)typeof(PanelSelectCrop).GetField("mCallback", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(select);
+        pick(FarmModel.Instance.GetCropInfo(0, 1));
+        UIManager.Instance.Close(select);
+        Assert.Equal((int)CropState.WaitSeeding, field.Crop.Status);
+        // a farmer sows it, it grows, and a farmer harvests it into the vault
+        int chrID = CharacterModel.Instance.GetPlayerChrIDList().First(id => id != CharacterModel.Instance.GetLeader().ID);
+        Assert.True(ScheduleModel.Instance.ScheduleChr(chrID, farm.ID, (int)DispatchType.Cultivate));
+        Assert.True(BuildingTests.RunTime(() => field.Crop.Status == (int)CropState.Growing, 3000));
+        Assert.Equal(seeds - 1, vault.GetItemAmount("rice_seed"));
+        Assert.True(BuildingTests.RunTime(() => field.Crop.Status == (int)CropState.Riped, 3000));
+        ScheduleModel.Instance.ScheduleChr(chrID, farm.ID, (int)DispatchType.Cultivate);
+        Assert.True(BuildingTests.RunTime(() => vault.GetItemAmount("rice") >= rice + 5, 3000));
+        Assert.Equal((int)CropState.WaitSeeding, field.Crop.Status);
+        UIManager.Instance.Close(panel);
+        Log("farm.txt");
+        Assert.Empty(BuildingTests.ErrorsFrom("Farm", "Crop"));
+        ScheduleModel.Instance.UnScheduleChr(chrID);
+    }
+}

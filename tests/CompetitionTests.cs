@@ -1,0 +1,82 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+[Collection("Game")]
+public class CompetitionTests
+{
+    public CompetitionTests(BootedGame game) { }
+
+    /// <summary>Lets game time run (as the player's play speed does) until the condition holds.</summary>
+    public static bool RunGameTimeUntil(Func<bool> condition, int maxFrames = 400)
+    {
+        var time = TimeModel.Instance;
+        float frame = Engine.FrameDeltaTime;
+        int stop = time.TimeStop, scale = time.PlayerTimeScale;
+        try
+        {
+            Engine.FrameDeltaTime = 1f;
+            time.PlayerTimeScale = 1;
+            time.TimeStop = 0;
+            return Engine.RunUntil(condition, maxFrames);
+        }
+        finally
+        {
+            time.TimeStop = stop;
+            time.PlayerTimeScale = scale;
+            Engine.FrameDeltaTime = frame;
+        }
+    }
+
+    [Fact]
+    public void AChallengerComesWhenDueAndLeavesBeaten()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        var challenge = ChallengeModel.Instance;
+        Engine.ClearLog();
+        if (string.IsNullOrEmpty(challenge.mUserData.EntityID))
+        {
+            challenge.mUserData.NextQuestTime = TimeModel.Instance.TotalQuarters; // the challenger is due
+            Assert.True(RunGameTimeUntil(() => !string.IsNullOrEmpty(challenge.mUserData.EntityID)));
+        }
+        var data = challenge.mGameData;
+        var challenger = MapEntityModel.Instance.GetEntityData(challenge.mUserData.EntityID);
+        Assert.Equal(data.StartLocationID, challenger.LocationID);
+        Assert.Equal(data.StartRegionID, challenger.RegionID);
+        Assert.True(challenge.mUserData.EndTime > TimeModel.Instance.TotalQuarters);
+
+        challenge.WinChallenge(); // what the won duel with the challenger ends in
+        Assert.Equal(-1, challenge.mUserData.EndTime);
+        Assert.Empty(challenge.mUserData.EntityID);
+        Assert.DoesNotContain(Engine.GetLog(), e => e.type == LogType.Exception && e.stackTrace.Contains("ChallengeModel"));
+    }
+
+    [Fact]
+    public void AFestivalOpensInItsWindowAndPlaysWhereItIsHeld()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        var festival = FestivalModel.Instance;
+        Assert.True(festival.TryGetFestivalInfo(1, out var info));
+        Engine.ClearLog();
+        Assert.True(RunGameTimeUntil(() => festival.IsFestivalStarted(1), 50));
+        Assert.Contains(info.GetName(), festival.GetCurrentFestivalText());
+        Assert.Contains(BootedGame.Panel<PanelTraceLog>().GetComponentsInChildren<UITrackingEntry>(true),
+            e => e.Type == TrackingType.Festival && e.IntID == 1); // the trace log lists it
+
+        var map = MapModel.Instance;
+        string location = map.mUserData.LocationID, region = map.mUserData.RegionID;
+        map.MoveTo(info.MapID, info.RegionID); // the party arrives where the festival is held
+        Assert.True(Engine.RunUntil(() => festival.mUserData.FestivalDataMap[1].Triggered, 300));
+        int rolls = festival.mUserData.SunriseRandomValues.Count;
+        Assert.True(Engine.RunUntil(() => // the party watches the scene to its end
+        {
+            var scene = BootedGame.Panel<PanelQuestMessage>();
+            if (scene != null) Engine.Click(scene.gameObject);
+            return scene == null;
+        }, 300));
+        Assert.Equal(rolls - 1, festival.mUserData.SunriseRandomValues.Count); // its reward was rolled
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+        map.MoveTo(location, region);
+    }
+}

@@ -1,0 +1,180 @@
+using System.IO;
+using System.Linq;
+using Custom.Distribution;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>The way into the editors: Login's Editor button → the mod editor → open the local mod.</summary>
+static class ModEditorSetup
+{
+    /// <summary>Without a Steam login, ModManager.Init makes the local test mod with this ID.</summary>
+    public const ulong TestModID = 1;
+
+    /// <summary>
+    /// Errors raised in the code these jobs drive (mods, the editor screens and what they save
+    /// through). Leftovers of earlier tests that tick in the shared frame loop are not counted.
+    /// </summary>
+    public static string[] JobErrors() =>
+        Engine.GetLog().Where(e => (e.type == LogType.Error || e.type == LogType.Exception) &&
+            new[] { "ModManager", "ModInfo", "PanelMod", "PanelSelectMod", "PanelEditor", "PanelEditable", "PanelImagePicker",
+                    "EditableAssetsManager", "DataManager", "ArchiveModel", "ItemModel", "SwitchEditMod" }
+            .Any(p => (e.stackTrace ?? "").Contains(p))).Select(e => e.message).ToArray();
+
+    /// <summary>
+    /// The blank placeholder of the anim editor fills its AnimPlayer field (which Init replaces with
+    /// a pooled player) with a spare player whose fighter view has no fighter; the real panel holds
+    /// no running view, so that one is switched off.
+    /// </summary>
+    public static void SwitchOffSpareFighterViews(Component animEditor)
+    {
+        foreach (var view in animEditor.GetComponentsInChildren<BattleEntityView>(true).Where(v => v.Entity == null))
+            view.enabled = false;
+    }
+
+    public static Button ButtonWithText(Component panel, string text) =>
+        panel.GetComponentsInChildren<Button>(true).First(b =>
+            b.GetComponentsInChildren<TMPro.TMP_Text>(true).Any(t => t.text == text) ||
+            b.GetComponentsInChildren<Text>(true).Any(t => t.text == text));
+
+    /// <summary>Back on the Login screen: an open mod editor closes (unsaved), a loaded game ends.</summary>
+    public static PanelLogin ToLogin()
+    {
+        // The anim editor hides the mod editor while it is open; one closed without a mod leaves
+        // it hidden (and open) behind the developer menu.
+        var modEditor = Object.FindObjectsOfType<PanelModEditor>(true).FirstOrDefault(p => p.isOpen);
+        if (modEditor != null)
+        {
+            modEditor.OnCancel();
+            if (BootedGame.Panel<PanelPrompt>() != null)
+                AnswerPrompt("NoBtn");
+            Engine.RunFrames(3);
+        }
+        if (BootedGame.Panel<PanelLogin>() == null)
+        {
+            GlobalManager.Instance.EndGame();
+            Engine.RunFrames(3);
+        }
+        var login = BootedGame.Panel<PanelLogin>();
+        Assert.NotNull(login);
+        return login;
+    }
+
+    /// <summary>
+    /// Clicks a prompt's button once the prompt takes clicks (it ignores them for a moment after it
+    /// opens); prompts queued before it by earlier tests that lack that button are cancelled (Esc).
+    /// </summary>
+    public static void AnswerPrompt(string button) =>
+        Assert.True(Engine.RunUntil(() =>
+        {
+            var prompt = BootedGame.Panel<PanelPrompt>();
+            if (prompt != null)
+            {
+                var b = NewGameSetup.ButtonNamed(prompt, button);
+                if (b.gameObject.activeInHierarchy)
+                    Engine.Click(b.gameObject);
+                else
+                    prompt.OnCancel();
+            }
+            return BootedGame.Panel<PanelPrompt>() == null;
+        }, 600));
+
+    public static PanelModEditor OpenModEditor()
+    {
+        var login = ToLogin();
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(login, "EditorBtn").gameObject));
+        Engine.RunFrames(2);
+        var modEditor = BootedGame.Panel<PanelModEditor>();
+        Assert.NotNull(modEditor);
+        return modEditor;
+    }
+
+    /// <summary>The mod editor's "open mod" → the mod picker (the local mod is preselected) → Confirm.</summary>
+    public static PanelModEditor OpenTestMod()
+    {
+        var modEditor = OpenModEditor();
+        Assert.True(Engine.Click(ButtonWithText(modEditor, "打开模组").gameObject));
+        Engine.RunFrames(2);
+        var picker = BootedGame.Panel<PanelSelectMod>();
+        Assert.NotNull(picker);
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(picker, "ConfirmBtn").gameObject));
+        Assert.True(Engine.RunUntil(() => ModManager.CurModID == TestModID && BootedGame.Panel<PanelAutoSave>() == null, 600, 2));
+        return modEditor;
+    }
+}
+
+[Collection("Game")]
+public class EditorTests
+{
+    public EditorTests(BootedGame game) { }
+
+    [Fact]
+    public void TheItemEditorSavesANewItemAndItsPriceIntoTheModProject()
+    {
+        var modEditor = ModEditorSetup.OpenTestMod();
+        Engine.ClearLog();
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(modEditor, "物品").gameObject));
+        Engine.RunFrames(2);
+        var itemEditor = BootedGame.Panel<PanelEditorItem>();
+        Assert.NotNull(itemEditor);
+
+        // Add an item: the ID goes in through the string editor.
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(itemEditor, "添加物品").gameObject));
+        var idEditor = BootedGame.Panel<PanelEditorString>();
+        idEditor.mInputField.text = "jade";
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(idEditor, "OKBtn").gameObject));
+        Engine.RunFrames(2);
+        string id = Custom.Util.CheckInfoID("jade", ModEditorSetup.TestModID, "1");
+        Assert.True(ItemModel.Instance.TryGetItemInfo(id, out var info));
+        Assert.Equal(ModEditorSetup.TestModID, info.ModID);
+        string file = Path.Combine(ModManager.ModIdToEditorFolder(ModEditorSetup.TestModID), "ItemInfo", id, id + ".json");
+        Assert.True(File.Exists(file));
+
+        // Pick it in the list, change its price and save the current item.
+        var row = itemEditor.GetComponentsInChildren<TMPro.TMP_Text>(true).First(t => t.name == "ItemNameText" && t.text.Contains(id)).transform.parent;
+        Assert.True(Engine.Click(row.GetComponentsInChildren<Toggle>(true).First().gameObject));
+        var price = itemEditor.GetComponentsInChildren<InputField>(true).First(f => f.name == "PriceInputField");
+        price.text = "120";
+        price.onEndEdit.Invoke("120");
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(itemEditor, "保存当前").gameObject));
+        var saved = Singleton<DataManager>.Instance.Load<ItemInfo>("ItemInfo/" + id + "/" + id, DataType.ModProject, null, ModEditorSetup.TestModID);
+        Assert.Equal(120, saved.GetProperty(ItemProperty.Value));
+
+        // Excel import opens the Windows file dialog (Comdlg32.dll), which this machine lacks, and
+        // reads the chosen file in the same call: it stops at the dialog.
+        Assert.Throws<System.DllNotFoundException>(() => itemEditor.OnImportItemBtn());
+        Assert.Empty(ModEditorSetup.JobErrors());
+
+        UIManager.Instance.Close(itemEditor);
+        ModEditorSetup.ToLogin();
+    }
+
+    [Fact]
+    public void TheDeveloperMenuOpensWhenTheAnimEditorClosesWithoutAModAndLeadsToTheEditors()
+    {
+        var modEditor = ModEditorSetup.OpenModEditor();
+        Assert.Null(ModManager.CurInEditMod);
+        Engine.ClearLog();
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(modEditor, "动画").gameObject));
+        var animEditor = BootedGame.Panel<PanelEditableAnimEditor>();
+        ModEditorSetup.SwitchOffSpareFighterViews(animEditor);
+        Engine.RunFrames(2);
+
+        // Closing without a mod in edit (answer No to saving) leads to the developer menu.
+        animEditor.OnCancel();
+        ModEditorSetup.AnswerPrompt("NoBtn");
+        var main = BootedGame.Panel<PanelEditorMain>();
+        Assert.NotNull(main);
+        Assert.Null(BootedGame.Panel<PanelEditableAnimEditor>());
+
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(main, "物品").gameObject));
+        var itemEditor = BootedGame.Panel<PanelEditorItem>();
+        Assert.NotNull(itemEditor);
+        UIManager.Instance.Close(itemEditor);
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(main, "BackBtn").gameObject));
+        Assert.Null(BootedGame.Panel<PanelEditorMain>());
+        Assert.NotNull(BootedGame.Panel<PanelLogin>());
+        Assert.Empty(ModEditorSetup.JobErrors());
+        ModEditorSetup.ToLogin();
+    }
+}

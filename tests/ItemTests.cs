@@ -1,0 +1,107 @@
+using System.Linq;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+[Collection("Game")]
+public class ItemTests
+{
+    public ItemTests(BootedGame game) { }
+
+    static string Text(Component root, string name) =>
+        root.GetComponentsInChildren<TextMeshProUGUI>(true).First(t => t.gameObject.name == name).text;
+
+    static string[] RowNames(ItemList list) =>
+        list.m_trans_list.Where(t => t.gameObject.activeSelf).Select(t => Text(t, "Name")).ToArray();
+
+    static void Log(string file) => System.IO.File.WriteAllLines("/tmp/worldA/" + file, Engine.GetLog().Select(l => l.type + " " + l.message + "\n" + l.stackTrace));
+
+    [Fact]
+    public void InventoryListsFiltersDetailsAndDropsVaultItems()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        Engine.ClearLog();
+        var vault = ItemModel.Instance.Inventory[InventoryType.Vault];
+        int wood = vault.GetItemAmount("wood");
+        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "wood", 5);
+        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "vase", 1);
+        Assert.Equal(wood + 5, vault.GetItemAmount("wood"));
+        var panel = UIManager.Instance.OpenUnique(PanelEnum.Inventory) as PanelInventory;
+        Engine.RunFrames(2);
+        Assert.Contains("木材", RowNames(panel.InventoryItemList));
+        Assert.Contains("花瓶", RowNames(panel.InventoryItemList));
+
+        // the type toggle for decorations narrows the list
+        int decoToggle = 1 + ItemModel.Instance.mGameData.SortedItemTypeList.IndexOf((int)ItemType.Decoration);
+        panel.mTogglesList.GetItem(decoToggle).GetComponent<Toggle>().isOn = true;
+        Engine.RunFrames(1);
+        Assert.NotEmpty(RowNames(panel.InventoryItemList));
+        Assert.All(RowNames(panel.InventoryItemList), n => Assert.Equal("花瓶", n));
+
+        // the row's tooltip opens the item detail
+        var vase = ItemModel.Instance.GetItemDataByID(vault.GetInventoryList((int)ItemType.Decoration).First());
+        var args = ItemDetailUIArgs.Get();
+        args.Item = vase;
+        var detail = UIManager.Instance.OpenUnique(PanelEnum.ItemDetail, args);
+        Engine.RunFrames(1);
+        Assert.Equal("花瓶", Text(detail, "ItemName"));
+        UIManager.Instance.Close(detail);
+
+        // batch drop: Drop, tick a vase, confirm, answer yes
+        int vases = vault.GetItemAmount("vase");
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "DropBtn").gameObject));
+        panel.InventoryItemList.m_trans_list.First(t => t.gameObject.activeSelf).Find("Toggle").GetComponent<Toggle>().isOn = true;
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "ConfirmDropBtn").gameObject));
+        Engine.RunFrames(30); // the prompt ignores clicks for its first 0.2 s
+        var prompt = BootedGame.Panel<PanelPrompt>();
+        // prompts queue up: ones that an earlier action left open (without callback) are answered first
+        var queue = (System.Collections.Generic.Queue<PromptData>)typeof(PanelPrompt).GetField("mDataQueue", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+        while (queue.Count > 1 && queue.Peek().Callback == null)
+        {
+            Engine.Click(NewGameSetup.ButtonNamed(prompt, "YesBtn").gameObject);
+            Engine.RunFrames(30);
+        }
+        Engine.Click(NewGameSetup.ButtonNamed(prompt, "YesBtn").gameObject);
+        Engine.RunFrames(1);
+        Assert.Equal(vases - 1, vault.GetItemAmount("vase"));
+        Assert.Equal(vases - 1, RowNames(panel.InventoryItemList).Length);
+        Log("items.txt");
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+        UIManager.Instance.Close(panel);
+    }
+
+    [Fact]
+    public void AChestTakesPutInItemsAndGivesItsOwnToTheBackpack()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        Engine.ClearLog();
+        var backpack = ItemModel.Instance.Inventory[InventoryType.Backpack];
+        var list = new System.Collections.Generic.List<MapEntityData>();
+        Assert.True(MapEntityModel.Instance.CreateEntityData("chest", 1, list));
+        var chest = list[0];
+        // the chest is filled from its item pool when made
+        Assert.Equal(new[] { "salve" }, chest.GetBackpackList(true).Select(id => ItemModel.Instance.GetItemDataByID(id).InfoID).ToArray());
+        // the put-in interaction: the backpack's fan goes into the chest
+        ItemModel.Instance.Inventory.AddItem(InventoryType.Backpack, "fan", 1);
+        int fans = backpack.GetItemAmount("fan"), salves = backpack.GetItemAmount("salve");
+        MapModel.Instance.InteractingEntity = chest;
+        var putIn = UIManager.Instance.OpenUnique(PanelEnum.PutInItem);
+        Engine.RunFrames(1);
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(putIn, "PutInAllBtn").gameObject));
+        Assert.Equal(0, backpack.GetItemAmount("fan"));
+        Assert.Contains(chest.GetBackpackList(true), id => ItemModel.Instance.GetItemDataByID(id).InfoID == "fan");
+        UIManager.Instance.Close(putIn);
+        // the take-out interaction opens the container; Pick All moves everything to the backpack
+        var container = UIManager.Instance.OpenUnique(PanelEnum.Container, false) as PanelContainer;
+        Engine.RunFrames(1);
+        Assert.Equal("箱子", container.EntityNameText.text);
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(container, "PickAllBtn").gameObject));
+        Assert.Empty(chest.GetBackpackList(true));
+        Assert.Equal(fans, backpack.GetItemAmount("fan"));
+        Assert.Equal(salves + 2, backpack.GetItemAmount("salve"));
+        Assert.False(container.isOpen);
+        Log("container.txt");
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+    }
+}

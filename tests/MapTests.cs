@@ -1,0 +1,60 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+[Collection("Game")]
+public class MapTests
+{
+    public MapTests(BootedGame game) { }
+
+    [Fact]
+    public void TheLeaderTravelsOutWithAPartyWalksTheMapAndComesHome()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        var map = MapModel.Instance;
+        Assert.Equal(map.mGameData.HomeMapID, map.mUserData.LocationID);
+        Engine.ClearLog();
+        // leaving home: the travel preparation screen picks the party, OK sets off
+        map.Travel();
+        Engine.RunFrames(2);
+        var prepare = BootedGame.Panel<PanelTravelPrepare>();
+        Assert.NotNull(prepare);
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(prepare, "OKBtn").gameObject));
+        Assert.True(Engine.RunUntil(() => map.mUserData.LocationID == map.mGameData.StartLocationID && !map.IsMoving, 300));
+        Assert.Null(BootedGame.Panel<PanelTravelPrepare>());
+        Assert.True(MapModel.IsTraveling);
+        Assert.Equal(map.GetMapInfo(map.mGameData.StartLocationID).StartRegionID, map.mUserData.RegionID);
+        Assert.Contains(CharacterModel.Instance.mUserData.LeaderChrID, map.mUserData.DispatchedChrIDList);
+        // walking to the next region through its exit
+        var exit = map.GetCurRegionInfo().ExitInfoList[0];
+        map.MoveTo(exit.LocationID, exit.RegionID, false);
+        Assert.True(Engine.RunUntil(() => map.mUserData.RegionID == exit.RegionID && !map.IsMoving, 300));
+        // and back home, where the travel ends
+        map.LeaveMap();
+        Assert.True(Engine.RunUntil(() => map.mUserData.LocationID == map.mGameData.HomeMapID && !map.IsMoving, 300));
+        Assert.False(MapModel.IsTraveling);
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+    }
+
+    [Fact]
+    public void TheSchoolMapButtonShowsTheHomeMapOnTheSmallMap()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        var main = BootedGame.Panel<PanelMain>();
+        Engine.ClearLog();
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(main, "SchoolMapBtn").gameObject));
+        Engine.RunFrames(2);
+        var small = BootedGame.Panel<PanelSmallMap>();
+        Assert.NotNull(small);
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+        // every region of the school's map is drawn, and the player's position is marked
+        var home = MapModel.Instance.GetMapInfo(MapModel.Instance.mGameData.HomeMapID);
+        var drawn = small.GetComponentsInChildren<SmallMapUIItem>().Where(i => i.MapID == home.ID).Select(i => i.RegionID).ToList();
+        Assert.Equal(home.RegionDataDict.Keys.OrderBy(k => k), drawn.Distinct().OrderBy(k => k));
+        Assert.Contains(small.GetComponentsInChildren<SmallMapMark>(), m => m.Type == SmallMapMarkType.PlayerPosition);
+        UIManager.Instance.Close(small);
+        Engine.RunFrames(2);
+        Assert.Null(BootedGame.Panel<PanelSmallMap>());
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+    }
+}

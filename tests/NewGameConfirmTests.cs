@@ -1,0 +1,75 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+[Collection("Game")]
+public class NewGameConfirmTests
+{
+    public NewGameConfirmTests(BootedGame game) { }
+
+    [Fact]
+    public void ConfirmingTheSchoolPlaysTheOvertureAndEntersTheSchool()
+    {
+        NewGameSetup.EnsureGameLoaded();
+        NewGameSetup.GiveMainScreensTheirPrefabParts();
+        bool confirmedHere = CharacterModel.Instance.GetLeader() == null;
+        if (confirmedHere)
+        {
+            var create = BootedGame.Panel<PanelCreateSchool>();
+            Assert.NotNull(create);
+            create.mSchoolNameInputField.text = "青山";
+            create.mSchoolNameInputField.onEndEdit.Invoke("青山");
+            Engine.ClearLog();
+            Assert.True(Engine.Click(NewGameSetup.ButtonNamed(create, "ConfirmBtn").gameObject));
+            Engine.RunFrames(5);
+            Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+            Assert.Equal("青山", SchoolModel.Instance.mUserData.SchoolName);
+            Assert.Equal(5, CharacterModel.Instance.GetPlayerChrIDList().Count);
+            Assert.Equal("青山", ArchiveModel.Instance.CurArchiveData.SchoolName);
+            Assert.Null(BootedGame.Panel<PanelCreateSchool>());
+            Assert.NotNull(BootedGame.Panel<PanelPrologue>());
+            // the prologue hands over to the opening map, where the founders travel together
+            Assert.True(NewGameSetup.PlayThroughPrologue());
+            Assert.True(GameTempValue.IsOverture);
+            Assert.Equal("initialmap0", MapModel.Instance.mUserData.LocationID);
+            Assert.Contains(CharacterModel.Instance.mUserData.LeaderChrID, MapModel.Instance.mUserData.DispatchedChrIDList);
+            Assert.NotNull(BootedGame.Panel<PanelMain>());
+            Assert.NotNull(BootedGame.Panel<PanelMap>());
+            Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+        }
+        // else an earlier test confirmed the school through NewGameSetup: the rest is the same
+        // the opening quest's talk ends the overture: a second prologue, then the school's home map
+        Assert.True(NewGameSetup.PlayThroughOverture());
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+        Assert.False(GameTempValue.IsOverture);
+        Assert.Equal(MapModel.Instance.mGameData.HomeMapID, MapModel.Instance.mUserData.LocationID);
+        Assert.Equal(new[] { CharacterModel.Instance.mUserData.LeaderChrID }, MapModel.Instance.mUserData.DispatchedChrIDList);
+        if (confirmedHere) Assert.Equal(0, TimeModel.Instance.TimeStop); // the overture's end lets time run
+        foreach (int id in CharacterModel.Instance.GetPlayerChrIDList())
+            Assert.Equal(MapModel.Instance.mGameData.HomeMapID, MapEntityModel.Instance.GetEntityByChrID(id).LocationID);
+        Assert.NotNull(BootedGame.Panel<PanelMain>());
+        Assert.NotNull(BootedGame.Panel<PanelMap>());
+    }
+
+    [Fact]
+    public void AfterReturningToTheTitleANewGameFoundsAFreshSchool()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        // back to the title, then Start again: the create-school screen is shown a second time
+        GlobalManager.Instance.EndGame();
+        Engine.RunFrames(3);
+        NewGameSetup.StartFromLogin();
+        var create = BootedGame.Panel<PanelCreateSchool>();
+        Assert.NotNull(create);
+        Engine.ClearLog();
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(create, "ConfirmBtn").gameObject));
+        Engine.RunFrames(5);
+        // exactly the five new candidates joined, as the player's school
+        var ids = CharacterModel.Instance.GetPlayerChrIDList();
+        Assert.Equal(5, ids.Count);
+        Assert.All(ids, id => Assert.True(CharacterModel.Instance.GetChrByID(id).IsJoinedSchool()));
+        Assert.True(NewGameSetup.PlayThroughOverture());
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+        Assert.Equal(MapModel.Instance.mGameData.HomeMapID, MapModel.Instance.mUserData.LocationID);
+    }
+}

@@ -1,0 +1,57 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+[Collection("Game")]
+public class PastimeTests
+{
+    public PastimeTests(BootedGame game) { }
+
+    [Fact]
+    public void PlayingTheWeiqiProblemsAnswerCapturesAndSolvesIt()
+    {
+        NewGameSetup.EnsureGameLoaded();
+        var weiqi = WeiqiModel.Instance;
+        var kifu = weiqi.GetKifu(1);
+        Assert.NotNull(kifu);
+        Engine.ClearLog();
+        var panel = (PanelWeiqi)UIManager.Instance.OpenUnique(PanelEnum.Weiqi, kifu); // as a board on the map opens it
+        var stones = panel.GetComponentsInChildren<ItemList>(true).First(l => l.name == "StoneItemList");
+        Assert.Equal(4, stones.m_trans_list.Count(t => t.gameObject.activeSelf));
+        weiqi.DoMove(kifu.Answer[0]); // the click on that point
+        Assert.True(weiqi.GetKifuFinish(1));
+        Assert.Equal(4, stones.m_trans_list.Count(t => t.gameObject.activeSelf)); // one placed, the white one taken
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+        UIManager.Instance.Close(panel);
+        Engine.RunFrames(1);
+    }
+
+    [Fact]
+    public void ABetAtTheDiceTableTakesTheStakeAndRollsAfterTheShake()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        var map = MapModel.Instance;
+        int leader = CharacterModel.Instance.mUserData.LeaderChrID;
+        map.InteractingEntity = map.GetRegionInfo(map.mUserData.LocationID, map.mUserData.RegionID).EntityIDList
+            .Select(id => MapEntityModel.Instance.GetEntityData(id))
+            .First(e => e is CharacterEntity && e.TargetID != leader); // the player turns to a gambler here
+        ItemModel.Instance.AddMoney(100, MsgShowType.None);
+        int money = ItemModel.Instance.GetMoney();
+        int records = 0;
+        System.Action<RecordData> onRecord = r => records++;
+        EventDispatcher.AddListener("Record.AddRecord", onRecord);
+        Engine.ClearLog();
+        MapInteractionModel.Instance.GeneralInteraction((int)GeneralInteractionType.Bet);
+        var gamble = BootedGame.Panel<PanelGamble>();
+        Assert.NotNull(gamble);
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(gamble, "BetBtn").gameObject)); // the smallest stake on the first prize
+        Assert.Equal(money - 50, ItemModel.Instance.GetMoney());
+        Assert.True(Engine.RunUntil(() => BootedGame.Panel<PanelInteractionProgress>() == null, 600),
+            $"the shake did not end: timeScale {Time.timeScale}, active {BootedGame.Panel<PanelInteractionProgress>()?.gameObject.activeInHierarchy}");
+        int after = ItemModel.Instance.GetMoney();
+        Assert.True(after == money - 50 || after == money - 50 + 50 * GambleModel.Instance.GetOdds(0).Odds);
+        EventDispatcher.RemoveListener("Record.AddRecord", onRecord);
+        Assert.True(records >= 2); // the roll and its outcome are told
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+    }
+}

@@ -1,0 +1,88 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+using Xunit.Abstractions;
+
+[Collection("Game")]
+public class QuestTests
+{
+    readonly ITestOutputHelper output;
+    public QuestTests(BootedGame game, ITestOutputHelper output) { this.output = output; }
+
+    void Dump() { foreach (var e in Engine.GetLog().Where(e => e.type == LogType.Error || e.type == LogType.Exception)) output.WriteLine(e.message + "\n" + e.stackTrace); }
+
+    [Fact]
+    public void RegionQuestShowsItsTalkAndEndsWithItsReward()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        Engine.ClearLog();
+        var quests = QuestModel.Instance;
+        int prestige = SchoolModel.Instance.GetPrestige();
+        // arriving in the region starts the quest whose first stage waits there
+        quests.TriggerQuestInPosition("initialmap0", "6");
+        Engine.RunFrames(2);
+        var panel = BootedGame.Panel<PanelQuestMessage>();
+        Assert.NotNull(panel);
+        Assert.True(quests.IsQuestProcessing("q_visit"));
+        // the player clicks through the talk; the end stage pays the prestige
+        Assert.True(Engine.RunUntil(() =>
+        {
+            var p = BootedGame.Panel<PanelQuestMessage>();
+            if (p != null) Engine.Click(p.gameObject);
+            return p == null;
+        }, 100));
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+        Assert.True(quests.IsQuestOver("q_visit"));
+        Assert.Equal(prestige + 10, SchoolModel.Instance.GetPrestige());
+        // an ended quest is not started again
+        quests.TriggerQuestInPosition("initialmap0", "6");
+        Assert.Null(BootedGame.Panel<PanelQuestMessage>());
+    }
+
+    [Fact]
+    public void RandomQuestIsGeneratedAsTimePassesAndPlaysOut()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        Engine.ClearLog();
+        int done = SchoolModel.Instance.mUserData.RandomQuestCount;
+        // every check interval the model draws a quest from the enabled ones; this one starts at once
+        // (a rumour record), plays its single stage as a message and ends
+        Assert.True(BuildingTests.RunTime(() => SchoolModel.Instance.mUserData.RandomQuestCount > done, 2000));
+        Dump();
+        var records = RecordModel.Instance.mUserData.RecordList;
+        Assert.Contains(records, r => r.Text.Contains("后山有猛虎"));
+        Assert.Contains(records, r => r.Text.Contains("不攻自破"));
+        Assert.DoesNotContain(RandomQuestModel.Instance.GetAllQuestDataMap().Values, q => q.InfoID == "rq_rumor");
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+    }
+
+    [Fact]
+    public void BountyBoardPostsATargetWhoseKillIsPaidAtTheOfficer()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        Engine.ClearLog();
+        var bounty = BountyModel.Instance;
+        // the board fills as time passes: a wanted bandit stands at the bounty's place
+        Assert.True(BuildingTests.RunTime(() => bounty.mUserData.BountyDataMap.Count > 0, 200));
+        var data = bounty.mUserData.BountyDataMap.Values.First();
+        var target = MapEntityModel.Instance.GetEntityData(data.TargetEntityID);
+        Assert.Equal(("initialmap0", "7"), (target.LocationID, target.RegionID));
+        Assert.StartsWith("缉拿山贼", data.GetDesc());
+        Assert.DoesNotContain("{0}", data.GetDesc());
+        // the player kills the target: the reward waits to be claimed from the officer
+        int money = ItemModel.Instance.GetMoney();
+        ((CharacterEntity)target).Die(true);
+        Assert.Empty(bounty.mUserData.BountyDataMap);
+        Assert.Equal(50, bounty.mUserData.UnClaimedMoney);
+        var officerChr = CharacterModel.Instance.GenerateCharacter("bounty_officer");
+        var officer = new System.Collections.Generic.List<MapEntityData>();
+        MapEntityModel.Instance.CreateEntityDataWithTargetID(officerChr.InfoID, 1, officer, officerChr.ID);
+        Assert.True(bounty.Submit(officer[0]));
+        Dump();
+        Assert.Equal(money + 50, ItemModel.Instance.GetMoney());
+        Assert.Equal(0, bounty.mUserData.UnClaimedMoney);
+        Assert.False(bounty.Submit(officer[0]));
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+    }
+}

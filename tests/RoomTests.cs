@@ -1,0 +1,110 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+using Xunit.Abstractions;
+
+[Collection("Game")]
+public class RoomTests
+{
+    readonly ITestOutputHelper output;
+    public RoomTests(BootedGame game, ITestOutputHelper output) { this.output = output; }
+
+    void Dump() { foreach (var e in Engine.GetLog().Where(e => e.type == LogType.Error || e.type == LogType.Exception)) output.WriteLine(e.message + "\n" + e.stackTrace); }
+
+    static BuildingData Room(BuildingType type, string regionID) =>
+        BuildingModel.Instance.GetFinishedBuilding((int)type) ?? BuildingTests.Build((int)type, regionID);
+
+    /// <summary>A founder other than the leader, free of work.</summary>
+    static Character Disciple()
+    {
+        var leader = CharacterModel.Instance.GetLeader();
+        var chr = CharacterModel.Instance.GetChrByID(CharacterModel.Instance.GetPlayerChrIDList().Last(id => id != leader.ID));
+        ScheduleModel.Instance.UnScheduleChr(chr.ID);
+        return chr;
+    }
+
+    [Fact]
+    public void TrainingRoomPractisesTheChosenSkill()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        var room = Room(BuildingType.TrainingRoom, "11");
+        Engine.ClearLog();
+        var chr = Disciple();
+        ItemModel.Instance.TryGetItemInfo("manual_changquan", out var manual);
+        manual.Collect(false);
+        var skill = chr.LearnMartialSkill("changquan", false);
+        int level = skill.Lvl;
+        // the training room's worker list: the disciple trains the chosen skill there
+        Assert.True(TrainingRoomModel.Instance.ScheduleChr(room.ID, chr.ID, "changquan"));
+        Assert.Equal(DispatchType.Train, SchoolModel.Instance.GetWorkData(chr.ID).Dispatch);
+        Assert.True(BuildingTests.RunTime(() => skill.Lvl > level, 600));
+        TrainingRoomModel.Instance.UnScheduleChr(chr.ID);
+        Dump();
+        Assert.DoesNotContain(chr.ID, TrainingRoomModel.Instance.GetChrList(room.ID));
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+    }
+
+    [Fact]
+    public void ClassRoomReadersStudyTheirKnowledge()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        var room = Room(BuildingType.ClassRoom, "12");
+        Engine.ClearLog();
+        var chr = Disciple();
+        // the school's library holds the book; the disciple picks the knowledge to study and goes reading
+        ItemModel.Instance.TryGetItemInfo("book_wenxue", out var book);
+        book.Collect(false);
+        Assert.True(KnowledgeModel.Instance.HasCollectKnowledgeBook("book_wenxue"));
+        chr.SetLearningKnowledgeID("wenxue");
+        int before = chr.GetKnowledgeData("wenxue")?.Exp ?? 0;
+        ClassRoomModel.Instance.ScheduleReading(room.ID, chr);
+        Assert.Equal(DispatchType.Reading, SchoolModel.Instance.GetWorkData(chr.ID).Dispatch);
+        Assert.True(BuildingTests.RunTime(() => chr.GetKnowledgeData("wenxue") is var k && k != null && (k.Lvl > 0 || k.Exp > before), 600));
+        ClassRoomModel.Instance.UnScheduleChr(chr.ID);
+        Dump();
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+    }
+
+    [Fact]
+    public void QuietRoomSitterGathersZhenqi()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        var room = Room(BuildingType.QuietRoom, "13");
+        Engine.ClearLog();
+        var chr = Disciple();
+        var quiet = QuietroomModel.Instance;
+        Assert.Equal(room.ID, quiet.GetEmptyRoom().ID);
+        float zhenqi = ChannelModel.Instance.GetChannelRootData(chr.ID).Zhenqi;
+        // the quiet room takes one sitter, who meditates there
+        quiet.ScheduleChr(room.ID, chr.ID);
+        Assert.Equal(DispatchType.Zazen, SchoolModel.Instance.GetWorkData(chr.ID).Dispatch);
+        Assert.Null(quiet.GetEmptyRoom());
+        Assert.True(BuildingTests.RunTime(() => ChannelModel.Instance.GetChannelRootData(chr.ID).Zhenqi > zhenqi, 600));
+        quiet.UnScheduleChr(chr.ID);
+        Dump();
+        Assert.Equal(room.ID, quiet.GetEmptyRoom().ID);
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+    }
+
+    [Fact]
+    public void PenaltyRoomHoldsTheDiscipleUntilReleased()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        var room = Room(BuildingType.PenaltyRoom, "14");
+        Engine.ClearLog();
+        var chr = Disciple();
+        var penalty = PenaltyRoomModel.Instance;
+        // the disciple is sent to reflect on faults; the days there are counted
+        Assert.True(penalty.ScheduleChr(chr.ID));
+        Assert.Equal(DispatchType.Introspection, SchoolModel.Instance.GetWorkData(chr.ID).Dispatch);
+        Assert.Equal(room.ID, SchoolModel.Instance.GetWorkData(chr.ID).DispatchBuildingID);
+        Assert.True(penalty.TryGetPenaltyData(chr.ID, out var data));
+        Assert.True(BuildingTests.RunTime(() => data.Duration >= 60, 600));
+        penalty.UnScheduleChr(chr.ID);
+        Dump();
+        Assert.False(penalty.TryGetPenaltyData(chr.ID, out _));
+        Assert.Equal(DispatchType.None, SchoolModel.Instance.GetWorkData(chr.ID).Schedule);
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+    }
+}

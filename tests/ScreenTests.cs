@@ -1,0 +1,288 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using TMPro;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+using Xunit;
+
+/// <summary>
+/// Every PanelEnum value that has a screen class opens through UIManager with the arguments one of
+/// its real callers passes, runs a few frames without an error in the log, and closes.
+/// </summary>
+[Collection("Game")]
+public class ScreenTests
+{
+    public ScreenTests(BootedGame game) { }
+
+    static object[] A(params object[] a) => a;
+    static Character Chr => CharacterModel.Instance.GetLeader() ?? CharacterModel.Instance.GetChrByID(Ids[0]);
+    static List<int> Ids => new(CharacterModel.Instance.mUserData.PlayerChrIDList); // a copy: screens take over the list they are given
+    static RectTransform Rect => UIManager.Instance.transform as RectTransform ?? new GameObject("Anchor").AddComponent<RectTransform>();
+    static ulong Mod => 0UL;
+
+    /// <summary>Arguments as a real caller passes them (caller named); a value not listed opens with none.</summary>
+    static readonly Dictionary<PanelEnum, Func<object[]>> Args = new()
+    {
+        [PanelEnum.SelectRecipe] = () => A(6, new Func<RecipeInfo, bool>(_ => true)), // PanelKitchen
+        [PanelEnum.SelectCharacter] = () => A(new SelectCharacterArgs { Callback = _ => { }, CanCancel = true, ChrIDList = Ids, MaxCount = 5 }), // CharacterUIKnowledgePanel
+        [PanelEnum.Prompt] = () => A(new PromptData { Content = "?", Callback = _ => { } }), // FairylandModel
+        [PanelEnum.ItemDetail] = () => A(ItemArgs()), // PanelSelectEquip
+        [PanelEnum.EditorMartialSkill] = () => A(Mod), // PanelEditorMain
+        [PanelEnum.LocationPosEditor] = () => A(MapModel.Instance.mUserData.LocationID, new Action(() => { })), // PanelLocationEditor
+        [PanelEnum.SelectMap] = () => A(null, new Action<List<string>>(_ => { }), int.MaxValue), // FunctionArg
+        [PanelEnum.SelectRegion] = () => A(MapModel.Instance.mUserData.LocationID, new List<KeyValuePair<string, string>>(), new Action<string, string, bool>((_, _, _) => { })), // PanelMapEditor
+        [PanelEnum.EditMapInteraction] = () => A(Mod), // PanelEditorMain
+        [PanelEnum.SelectMapInteraction] = () => A("", new Action<string>(_ => { })), // PanelEditMapEntity
+        [PanelEnum.EditorEnum] = () => A(typeof(BattleDamageType), new Action<int>(_ => { })), // PanelEditorAttackEffect
+        [PanelEnum.EditorModifier] = () => new object[2], // PanelEditorMain
+        [PanelEnum.ChrSettingInfo] = () => A(Chr, CharacterModel.Instance.mChrSettingMaps[0].Values.First()), // CharacterUIBasicPanel
+        [PanelEnum.Archive] = () => A(ArchiveType.Load), // PanelLogin
+        [PanelEnum.TriggerEditor] = () => A(Mod, "", new Action<string>(_ => { })), // FunctionArg
+        [PanelEnum.SelectMapEntityData] = () => A(new Action<List<string>>(_ => { }), int.MaxValue, -1), // FunctionArg
+        [PanelEnum.EditorDouble] = () => A(0.0, new Action<double>(_ => { })), // FunctionArg
+        [PanelEnum.EditorBoolean] = () => A(false, null, null, new Action<bool>(_ => { })), // FunctionArg
+        [PanelEnum.EditorString] = () => A(new EditorStringArgs("ID", string.Empty, TMP_InputField.LineType.MultiLineSubmit, _ => { })), // PanelEditorFormularList
+        [PanelEnum.SelectAllRegion] = () => A(MapModel.Instance.mUserData.LocationID, 1, new Action<List<KeyValuePair<string, string>>>(_ => { })), // DebugFunctions
+        [PanelEnum.SelectTrigger] = () => A("", new Action<string>(_ => { })), // FunctionArg
+        [PanelEnum.EditExitInfo] = () => A(new ExitInfo(), new Action(() => { })), // PanelMapEditor
+        [PanelEnum.EditorTime] = () => A(0, new Action<int>(_ => { })), // FunctionArg
+        [PanelEnum.SelectQuest] = () => A("", new Action<string>(_ => { })), // DebugFunctions
+        [PanelEnum.SelectBackpack] = () => A(new Action<ItemData, int, bool>((_, _, _) => { })), // MapInteractionModel
+        [PanelEnum.EditorRandomItem] = () => A(new RandomItem(), new Action(() => { })), // PanelEditorRandomItemList
+        [PanelEnum.SelectCrop] = () => A(new Action<CropInfo>(_ => { })), // PanelFarm
+        [PanelEnum.SelectColor] = () => A("#FFFFFF", new Action<string>(_ => { })), // PanelEditorCharacter
+        [PanelEnum.SelectAlliance] = () => A("0", new Action<string>(_ => { })), // DebugFunctions
+        [PanelEnum.AllianceGiftGiving] = () => A(AllianceModel.Instance.mUserData.AllianceDataMap.Values.FirstOrDefault(), new Action(() => { })), // PanelMainHall
+        [PanelEnum.EditorAllianceRelation] = () => A(AllianceModel.Instance.GetAllAllianceInfo().Values.First(), new Action(() => { })), // PanelEditorAlliance
+        [PanelEnum.EditorWeightTable] = () => A(new Dictionary<string, int>(), new Func<object, string>(o => o.ToString()), new Action<IDictionary, Action>((_, _) => { }), new Action(() => { })), // PanelEditorAlliance
+        [PanelEnum.SelectCharacterInfo] = () => A(new Action<List<string>>(_ => { }), 1), // FunctionArg
+        [PanelEnum.TravelPrepare] = () => A(new Action<List<int>>(_ => { })), // MapModel
+        [PanelEnum.EditorFormular] = () => A(null, new Action<Formular>(_ => { })), // FunctionArg
+        [PanelEnum.EditorFormularList] = () => A(null, new Action<string>(_ => { })), // PanelEditorAttackEffect
+        [PanelEnum.EditorNormalItem] = () => A(new NormalItem(), new Action(() => { })), // editor item lists
+        [PanelEnum.EditorRandomItemList] = () => A(new List<RandomItem>(), new Action(() => { })), // editor item lists
+        [PanelEnum.EditorLanguageData] = () => A(new LanguageData(), new Action<string>(_ => { }), string.Empty), // PanelEditorSingleTrigger
+        [PanelEnum.EditorPrerequisite] = () => A(PrerequisiteType.KnowledgeLimit, null, new Action<SkillPrerequisite>(_ => { })), // PanelEditorMartialSkill
+        [PanelEnum.Prologue] = () => A(SchoolModel.Instance.mGameData.SecondSceneTexts, new Action(() => { })), // SchoolModel
+        [PanelEnum.ModifierInfo] = () => A(new Modifier()), // CharacterDetailUI
+        [PanelEnum.EditorEnumFlag] = () => A(typeof(RegionProperty), 0, new Action<int>(_ => { })), // PanelMapEditor
+        [PanelEnum.EditorEnumList] = () => A(typeof(RegionProperty), new List<int>(), new Action(() => { })), // FunctionArg
+        [PanelEnum.SelectEffect] = () => A(new Action<string>(_ => { })), // editor effect pickers
+        [PanelEnum.EditorFloat] = () => A(0.0f, new Action<float>(_ => { })), // FunctionArg
+        [PanelEnum.SelectString] = () => A(new List<string> { "a" }, new Action<string>(_ => { })), // FunctionArg
+        [PanelEnum.RegionPreview] = () => A(MapModel.Instance.mUserData.LocationID, MapModel.Instance.mUserData.RegionID), // ExitUIItem
+        [PanelEnum.EditorShopItem] = () => A(new List<ShopItem> { ShopModel.Instance.mGameData.ShopInfoMap.Values.First().GoodsList[0] }, new Action(() => { })), // PanelEditorShopItemList
+        [PanelEnum.EditorShopItemList] = () => A(ShopModel.Instance.mGameData.ShopInfoMap.Values.First(), new Action(() => { })), // PanelEditorShop
+        [PanelEnum.TechTree] = () => A(new Action(() => { })), // TechModel
+        [PanelEnum.Dialog] = () => A(new DialogData { Content = "?", Type = DialogType.Custom, Callback = _ => { } }), // TriggerFunction
+        [PanelEnum.SelectQuestStage] = () => A(QuestModel.Instance.GetAllQuestInfoMap().Values.First(), new Action<int>(_ => { })), // DebugFunctions
+        [PanelEnum.EditorModifierGroup] = () => A(Mod, new Action<string>(_ => { })), // PanelEditorModifier
+        [PanelEnum.SelectMartialAnim] = () => A(new Action<AvatarAnimInfo>(_ => { })), // PanelEditorCharacterAvatar
+        [PanelEnum.EditorPerformModifier] = () => A(new PerformModifierInfo(), false, new Action<PerformModifierInfo>(_ => { })), // PanelEditorMartialSkill
+        [PanelEnum.ToolTip] = () => A("?"), // SimpleToolTip
+        [PanelEnum.ResourceDetail] = () => A(1), // PanelMain
+        [PanelEnum.DiscipleToolTip] = () => A(Chr.ID), // UIChrItem
+        [PanelEnum.PropertyDetail] = () => A(Chr, CharacterPropertyType.LvLi), // UIPropertyItem
+        [PanelEnum.AutoSave] = () => A(), // ArchiveModel
+        [PanelEnum.SelectItemList] = () => A(new List<ItemInfo>(), int.MaxValue, new Action<List<string>>(_ => { })), // FunctionArg
+        [PanelEnum.ChangeShopType] = () => A(Rect, new Action<int>(_ => { })), // PanelSchoolShop
+        [PanelEnum.SelectForest] = () => A(new Action<string>(_ => { })), // PanelEditorForest
+        [PanelEnum.EditorPropertyRequirement] = () => A(0, 0, 0, new Action<CharacterPropertyType, int, int>((_, _, _) => { })), // PanelEditorMartialSkill
+        [PanelEnum.StopeAreaDetail] = () => A(StopeModel.Instance.mGameData.AreaInfoMap.Keys.First(), true), // PanelStope
+        [PanelEnum.AllianceShop] = () => A(Chr.Alliance, false), // CharacterUIBasicPanel
+        [PanelEnum.EditString] = () => A(new EditStringArgs("修改备注", "", 6, TMP_InputField.LineType.SingleLine, _ => { })), // CharacterUIBasicPanel
+        [PanelEnum.EditableAssetPicker] = () => A(EditableAssetType.Anim, null, new Action<IEditableAsset>(_ => { })), // EditableAnimPlayer
+        [PanelEnum.SelectMod] = () => A(new Action<ulong>(_ => { })), // PanelEditorMain
+        [PanelEnum.Busy] = () => A("正在尝试删除"), // PanelModEditor
+        [PanelEnum.SelectAllianceList] = () => A(new Action(() => { }), new List<string>()), // PanelEditorAlliance
+        [PanelEnum.EditorAllianceGoods] = () => A(AllianceModel.Instance.GetAllAllianceInfo().Values.First(), new Action(() => { })), // PanelEditorAlliance
+        [PanelEnum.SelectChrSetting] = () => A(0, new Action<CharacterSetting>(_ => { })), // PanelEditorCharacter
+        [PanelEnum.CreateRegion] = () => A(new Action<string>(_ => { })), // PanelMapEditor
+        [PanelEnum.EditorTriggerConfig] = () => A("F", null, new Action<string, FunctionConfig>((_, _) => { })), // PanelFunctionConfig
+        [PanelEnum.CharacterImageConfig] = () => A(0), // PanelEditorCharacter
+        [PanelEnum.RepairEquip] = () => A(PanelRepairEquip.RepairType.Smithy), // PanelSmithy
+        [PanelEnum.Message] = () => A("提示", "?"), // UIManager
+        [PanelEnum.Console] = () => A("?"), // GlobalManager
+        [PanelEnum.MartialDetail] = () => A(MartialSkillModel.Instance.GetAllMartialSkillInfos().Values.FirstOrDefault(), null, true), // PanelEditorMartialSkill
+        [PanelEnum.CharacterDetailWithList] = () => A(Ids, Ids[0], UIAccess.ReadOnly), // PanelInvade
+        [PanelEnum.SelectMedicine] = () => A(new List<KeyValuePair<int, int>>(), new Action<int>(_ => { })), // PanelClinic
+        [PanelEnum.Book] = () => A("?", "?", 0, Chr.ID), // ItemDetailUI
+        [PanelEnum.SelectKnowledge] = () => A(new SelectKnowledgeArgs { KnowledgeIDList = new List<string>(), MaxCount = 1, Callback = _ => { }, ChrID = -1 }), // PanelEditorPrerequisite
+        [PanelEnum.KnowledgeInfo] = () => A(KnowledgeModel.Instance.GetAllKnowledgeSkillInfos().Values.First()), // CharacterUIKnowledgePanel
+        [PanelEnum.SelectModifier] = () => A(new Action<string>(_ => { }), null), // DebugFunctions
+        [PanelEnum.EditorPropertyDict] = () => A(typeof(RegionProperty), new Dictionary<int, int>(), new Action<Dictionary<int, int>>(_ => { })), // PanelMapEditor
+        [PanelEnum.EditorKnowledge] = () => A(Mod), // PanelEditorMain
+        [PanelEnum.SelectInjury] = () => A(new Action<string>(_ => { })), // FunctionArg
+        [PanelEnum.EditorSingleTrigger] = () => A(TriggerModel.Instance.GetAllTriggers().Values.First()), // PanelEditorStableEvent
+        [PanelEnum.PoisonDetail] = () => A(new Poison()), // CharacterDetailUI
+        [PanelEnum.EditorPoisonEffect] = () => new object[2], // PanelEditorMain
+        [PanelEnum.Empoison] = () => A(false), // ItemDetailUI
+        [PanelEnum.ItemPopMenu] = () => { PanelItemPopMenu.SetArgs(ItemArgs().Item, null, false); return A(Rect, Rect); }, // PanelInventory
+        [PanelEnum.BuildingDetail] = () => A((int)BuildingType.House), // SelectBuildingUI
+        [PanelEnum.EditorAccumulatePoint] = () => A(new Action(() => { })), // PanelEditorPointStore
+        [PanelEnum.SelectAccumulatePoint] = () => A(new Action<string>(_ => { })), // DebugFunctions
+        [PanelEnum.SocialTooltip] = () => A(SocialContactModel.Instance.GetSocialData(Chr.ID), SocialContactModel.Instance.GetSocialData(Ids.Last())), // CharacterUIContactPanel
+        [PanelEnum.Blocker] = () => A(Rect), // GuideModel
+        [PanelEnum.ItemFilter] = () => A(Rect, new ItemFilter(), new UnityEvent()), // ItemFilterUI
+        [PanelEnum.Invade] = () => A("?", Ids, new Action<bool>(_ => { })), // SchoolModel
+        [PanelEnum.EditorIntRange] = () => A(0, 1, new Action<int, int>((_, _) => { })), // FunctionArg
+        [PanelEnum.InputConfirm] = () => A("?", "DELETE", new Action(() => { })), // PanelModEditor
+        [PanelEnum.SelectBuilding] = () => A(MapModel.Instance.mUserData.RegionID, Rect), // PanelMapPopMenu
+        [PanelEnum.SelectCharacteristic] = () => A(true, new Action<List<string>>(_ => { })), // FunctionArg
+        [PanelEnum.CropDetail] = () => A(new FieldData()), // PanelFarm
+        [PanelEnum.WineDetail] = () => A(new WineFieldData()), // PanelWineWorkshop
+        [PanelEnum.EditorShopPrice] = () => A(ShopModel.Instance.mGameData.ShopInfoMap.Values.First(), new Action(() => { })), // PanelEditorShop
+        [PanelEnum.BackpackPrepare] = () => A(100), // PanelTravelPrepare
+        [PanelEnum.SelectBattleCell] = () => A(0, new Action<int>(_ => { })), // FunctionArg
+        [PanelEnum.EditorEffectOverTime] = () => A(new EffectOverTime { Value = new VariableValue() }, new Action<EffectOverTime>(_ => { })), // PanelEditorModifier
+        [PanelEnum.SelectQuestObjective] = () => A(QuestModel.Instance.GetAllQuestInfoMap().Values.First(), new Action<int>(_ => { })), // FunctionArg
+        [PanelEnum.SelectMartialSpecial] = () => A(new Action<int>(_ => { })), // FunctionArg
+        [PanelEnum.EditorRegion] = () => A(new List<RegionInfo> { MapModel.Instance.GetRegionInfo(MapModel.Instance.mUserData.LocationID, MapModel.Instance.mUserData.RegionID) }, new Action<List<RegionInfo>>(_ => { })), // PanelEditorCommonRegion
+        [PanelEnum.CharacterClothPreview] = () => A(0, ""), // PanelEditorItem
+        [PanelEnum.EditorGoods] = () => A(new List<ExchangeGoods> { new ExchangeGoods() }, new Action(() => { })), // PanelEditorAlliance
+        [PanelEnum.MartialDetailPopup] = () => A(MartialSkillModel.Instance.GetAllMartialSkillInfos().Values.FirstOrDefault(), null), // PanelEditorMartialSkill
+        [PanelEnum.EditorID] = () => A("", false, new Action<string, bool>((_, _) => { })), // PanelEditorLanguageData
+        [PanelEnum.ItemCompare] = () => A(ItemArgs()), // CharacterUIEquipPanel
+        [PanelEnum.ScrollListenerBlocker] = () => A(new UnityAction<PointerEventData>(_ => { }), new UnityAction(() => { })), // ScrollListener
+        [PanelEnum.DefaultTravelItems] = () => A(0, 100), // PanelTravelPrepare
+        [PanelEnum.MapNote] = () => A(Rect, "", new Action<string>(_ => { })), // PanelMapPopMenu
+        [PanelEnum.SelectEquip] = () => A(-1, new Func<ItemData, bool>(_ => true), new Action<ItemData>(_ => { })),
+        [PanelEnum.ImagePreview] = () => A(Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero)), // PanelEditorCharacter
+        [PanelEnum.MartialSpecialTooltip] = () => A(0), // PanelMartialList
+        [PanelEnum.ItemSorter] = () => A(Rect, new List<ItemSortOption>(), new Action<List<ItemSortOption>>(_ => { })), // ItemSorterUI
+        [PanelEnum.SelectBackStory] = () => A(null, Chr, new Action<string>(_ => { })), // PanelEditorCharacter
+        [PanelEnum.TreasureMap] = () => A(ItemArgs().Item), // ItemDetailUI
+        [PanelEnum.EditorProjectile] = () => A(null, new Action<Projectile>(_ => { })), // PanelEditorMartialSkill
+        [PanelEnum.SelectFormation] = () => A((int)BattleTeam.TEAM_ENEMY, 0, new Action<int>(_ => { })), // FunctionArg
+        [PanelEnum.Reforge] = () => A(new List<ItemData>()), // PanelSmithy
+        [PanelEnum.FadeBlocker] = () => A(new Action(() => { })), // MapModel
+        [PanelEnum.SelectZhenfa] = () => A(new Action<string>(_ => { })), // FunctionArg
+        [PanelEnum.SelectMove] = () => A(new Action<string, int>((_, _) => { })), // FunctionArg
+        [PanelEnum.ModifierPreview] = () => A(new ModifierInfo()), // ModifierPreviewTooltip
+        [PanelEnum.EditorEnumArg] = () => A(new Dictionary<int, string> { [0] = "a" }, new Action<int>(_ => { })), // FunctionArg
+        [PanelEnum.FunctionParamConfig] = () => A(null, new Action<FunctionParamConfig>(_ => { })), // PanelFunctionConfig
+        [PanelEnum.EditAmount] = () => { var a = PanelEditAmount.GetArgs(); a.MinValue = 1; a.MaxValue = a.CurValue = 4; a.Title = "?"; a.Callback = _ => { }; return A(); }, // TriggerFunction
+        [PanelEnum.InputAmount] = () => { var a = PanelInputAmount.GetArgs(); a.MinValue = a.CurValue = 1; a.MaxValue = 10; a.Title = "?"; a.Callback = _ => { }; return A(); }, // PanelSelectBackpack
+        [PanelEnum.PopupMenu] = () => { PanelPopupMenu.SetArgs(2, PanelBase.UIDirection.TopLeft, Vector2.zero, 115); return A(); }, // CharacterUIMartialPanel
+        [PanelEnum.PopupMenuInEditor] = () => { PanelPopupMenuInEditor.SetArgs(2, PanelBase.UIDirection.TopLeft, Vector2.zero); return A(); }, // TriggerComponent
+        [PanelEnum.IntItemSelection] = () => { PanelItemSelectionBase<int>.SetArgs(PanelBase.UIDirection.TopRight, Vector2.zero, 100, new List<int> { 0 }, i => i.ToString(), _ => { }); return A(); }, // PanelTerrainEffectEditor
+        [PanelEnum.StringItemSelection] = () => { PanelItemSelectionBase<string>.SetArgs(PanelBase.UIDirection.TopRight, Vector2.zero, 100, new List<string> { "a" }, t => t, _ => { }); return A(); }, // PanelTriggerEditor
+        [PanelEnum.SmallMap] = () => { PanelSmallMap.SetArgs(SmallMapMode.Show, MapModel.Instance.mUserData.LocationID, MapModel.Instance.mUserData.RegionID, true); return A(); }, // PanelMap
+        [PanelEnum.SelectGem] = () => { PanelSelectGem.SetArgs(Vector2.zero, new Dictionary<int, int>(), _ => { }); return A(); }, // PanelEnchase
+        [PanelEnum.SelectTriggerVariable] = () => { PanelSelectTriggerVariable.SetArgs(Mod, string.Empty, null, null); return A(); }, // PanelTriggerEditor
+        [PanelEnum.SelectDataWithIntID] = () => { PanelSelectDataWithIntID.SetArgs(new List<int> { 0 }, i => i.ToString(), _ => { }, 1); return A(); },
+        [PanelEnum.InteractionProgress] = () => { PanelInteractionProgress.SetArgs(16, 8, new List<string> { "?" }, null, () => { }); return A(); }, // TriggerFunction
+        [PanelEnum.MartialList] = () => { PanelMartialList.SetArgs(new List<string>(MartialSkillModel.Instance.GetAllMartialSkillInfos().Keys)); return A(); }, // CharacterUIMartialPanel
+        [PanelEnum.SelectMartialList] = () => { PanelSelectMartialList.SetArgs(-1, int.MaxValue, new List<string>(), _ => { }); return A(); }, // PanelEditorCharacter
+        [PanelEnum.SelectMartialSkill] = () => { PanelSelectMartialSkill.SetArgs(new List<string>(), _ => { }, int.MaxValue, -1); return A(); }, // FunctionArg
+        [PanelEnum.CharacterMartialList] = () => { PanelCharacterMartialList.SetArgs(Chr.ID, true, 0, new List<string>(), _ => { }); return A(); }, // CharacterUIMartialPanel
+        [PanelEnum.InputField] = () => { PanelInputField.SetArgs(Mod, "", "?"); return A(); }, // TriggerFunction
+        [PanelEnum.EditorInteger] = () => { PanelEditorInteger.Open(0, 0, 10, "?", _ => { }); return A(); }, // FunctionArg (Open opens it; the case's open refreshes it)
+        [PanelEnum.EditorCharacterAvatar] = () => A(new Action<int>(_ => { }), MartialSkillModel.Instance.GetAllMartialSkillInfos().Keys.First(), 0), // PanelEditorMartialSkill
+    };
+
+    /// <summary>Screens that can't open here, each with its reason.</summary>
+    static readonly Dictionary<PanelEnum, string> Excluded = new()
+    {
+        [PanelEnum.ModList] = "its workshop list asks the Steam host, which is never signed in here",
+        [PanelEnum.SelectTrailPreset] = "reads the installed game's Data/TrailPresets folder, which the first commit lacks",
+        [PanelEnum.MovesInfo] = "opens only inside a battle (a BattleEntity and its move)",
+        [PanelEnum.SelectWeaponInBattle] = "opens only inside a battle (a BattleEntity)",
+        [PanelEnum.TerrainEffectTooltip] = "opens only inside a battle (a terrain effect on a battle cell)",
+        [PanelEnum.EditableAnimEditor] = "previews an animation on a battle entity's state machine",
+        [PanelEnum.MapOverviewTooltip] = "its argument is a MapOverviewItem row of the open map overview",
+        [PanelEnum.MapPopMenu] = "its argument is a SmallMapUIItem row of the open small map",
+        [PanelEnum.EditorLocalization] = "its class rows are built into the real prefab; a placeholder prefab holds none",
+        [PanelEnum.StablePrepare] = "its rows are built into the real prefab; a placeholder prefab holds none",
+        [PanelEnum.EditorTimePeriod] = "its unit dropdown's options come from the real prefab",
+        [PanelEnum.PlasticSurgery] = "loads the sprite emptypng.png, an asset the first commit lacks",
+        [PanelEnum.Container] = "needs an NPC on the map to interact with; a fresh game has none yet",
+        [PanelEnum.EntityDetail] = "needs an NPC on the map to interact with; a fresh game has none yet",
+        [PanelEnum.Poisoning] = "needs an NPC on the map to interact with; a fresh game has none yet",
+        [PanelEnum.PutInItem] = "needs an NPC on the map to interact with; a fresh game has none yet",
+        [PanelEnum.RandomQuest] = "needs an NPC on the map to interact with; a fresh game has none yet",
+        [PanelEnum.SelectStolenItem] = "needs an NPC on the map to interact with; a fresh game has none yet",
+        [PanelEnum.Trade] = "needs an NPC shop on the map to interact with; a fresh game has none yet",
+        [PanelEnum.Obstacle] = "needs an obstacle entity on the map; a fresh game has none",
+        [PanelEnum.EditMapEntityData] = "needs an entity in the editor's origin entity data; the game data has none",
+        [PanelEnum.CharacteristicDetail] = "needs a characteristic; Characteristics.json is empty",
+        [PanelEnum.MakePoison] = "needs the knowledge info each dispatch type requires (DispatchInfo.RequiredKnowledge)",
+        [PanelEnum.ForestAreaDetail] = "needs Forest.WorkTypeNameMap",
+        [PanelEnum.EditMapEntity] = "entity infos xiaoshidi/xiaoshimei are characters naming no character info (TargetID)",
+        [PanelEnum.EditorRegionEntity] = "entity infos xiaoshidi/xiaoshimei are characters naming no character info (TargetID)",
+        [PanelEnum.MapEditor] = "entity infos xiaoshidi/xiaoshimei are characters naming no character info (TargetID)",
+        [PanelEnum.SelectMapEntity] = "entity infos xiaoshidi/xiaoshimei are characters naming no character info (TargetID)",
+        [PanelEnum.EditorPerformEffect] = "needs MartialSkill.PerformEffectConfigs for each perform effect type",
+        [PanelEnum.EditorAllianceEntityInfo] = "needs the alliance title colours of the alliance game data",
+        [PanelEnum.EditorAllianceIntruder] = "needs an alliance info with an IntruderList",
+        [PanelEnum.EditorCharacter] = "needs Character.GenderTypeInfoMap with the genders' texts",
+        [PanelEnum.EditorFunctionArg] = "needs a trigger function with an argument config (Function.json)",
+        [PanelEnum.TriggerSetting] = "needs the function config of a trigger action (Function.json)",
+        [PanelEnum.EditorInjury] = "needs Injury.InjuryFactorInfoList",
+        [PanelEnum.Gamble] = "needs the gamble odds of the game data",
+        [PanelEnum.InjuryDetail] = "needs an injury info (InjuryInfo data)",
+        [PanelEnum.ItemAndRecipeDetail] = "needs the knowledge info the recipes require",
+        [PanelEnum.PlayMusic] = "needs instrument infos",
+        [PanelEnum.PointShop] = "needs point store data (PointStore.StoreInfoMap)",
+        [PanelEnum.RegionShop] = "needs CommonRegion.ShopRegionListMap for the map",
+        [PanelEnum.Weiqi] = "needs a Weiqi record (kifu); nothing opens it",
+        [PanelEnum.EditorAttackEffect] = "needs the attack effect types and MartialSkill.AttackEffectConfigs",
+        [PanelEnum.EditorDefenceEffect] = "needs the defence effect types and MartialSkill.DefenceEffectConfigs",
+    };
+
+    /// <summary>Screens that open on a finished building of their type (PanelMain passes its ID); placing one per type would take the home regions the building jobs use.</summary>
+    static readonly PanelEnum[] BuildingScreens =
+    {
+        PanelEnum.Stope, PanelEnum.Farm, PanelEnum.Smithy, PanelEnum.TrainingRoom, PanelEnum.MainHall, PanelEnum.House, PanelEnum.Kitchen,
+        PanelEnum.Clinic, PanelEnum.Stable, PanelEnum.ClassRoom, PanelEnum.Forest, PanelEnum.TailorRoom, PanelEnum.HandworkRoom, PanelEnum.Workshop,
+        PanelEnum.Quietroom, PanelEnum.SchoolShop, PanelEnum.SchoolTheatre, PanelEnum.PoisonRoom, PanelEnum.WineWorkshop, PanelEnum.PenaltyRoom,
+        PanelEnum.Garden, PanelEnum.EscortAgency, PanelEnum.BuildingConstruction, PanelEnum.GoodsSetting,
+    };
+
+    static ItemDetailUIArgs ItemArgs() { var a = ItemDetailUIArgs.Get(); a.Item = ItemModel.Instance.GetTempData("tiejian", 1); return a; }
+
+    public static IEnumerable<object[]> Screens() => Enum.GetValues<PanelEnum>()
+        .Where(e => typeof(PanelBase).IsAssignableFrom(typeof(PanelBase).Assembly.GetType("Panel" + e)) && !Excluded.ContainsKey(e) && !BuildingScreens.Contains(e))
+        .Select(e => new object[] { e });
+
+    static PanelEnum[] OpenScreens() => Enum.GetValues<PanelEnum>().Where(UIManager.Instance.IsUniquePanelOpened).ToArray();
+
+    [Theory]
+    [MemberData(nameof(Screens))]
+    public void ScreenOpensAndCloses(PanelEnum screen)
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        bool wasOpen = UIManager.Instance.IsUniquePanelOpened(screen);
+        var openBefore = OpenScreens();
+        Engine.ClearLog();
+        var args = Args.TryGetValue(screen, out var make) ? make() : Array.Empty<object>();
+        PanelBase panel = null;
+        bool opened = false;
+        try
+        {
+            panel = UIManager.Instance.OpenUnique(screen, args);
+            Engine.RunFrames(3);
+            Assert.True(opened = panel.isOpen);
+        }
+        finally
+        {
+            panel ??= UIManager.Instance.GetUniquePanel(screen);
+            if (!wasOpen && panel != null)
+            {
+                if (panel.isOpen)
+                    UIManager.Instance.Close(panel);
+                if (!opened) // a screen that failed to open must not keep running into the next case
+                    panel.gameObject.SetActive(false);
+            }
+        }
+        foreach (var other in OpenScreens().Except(openBefore)) // a screen that hands over on closing (the mod editor back to Login)
+            UIManager.Instance.Close(UIManager.Instance.GetUniquePanel(other));
+        Engine.RunFrames(2);
+        Assert.Equal(openBefore, OpenScreens());
+        var errors = Engine.GetLog().Where(e => e.type == LogType.Error || e.type == LogType.Exception).Select(e => e.message + "\n" + e.stackTrace).ToArray();
+        Assert.True(errors.Length == 0, string.Join("\n---\n", errors.Take(2)));
+    }
+}

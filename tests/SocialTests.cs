@@ -1,0 +1,47 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+[Collection("Game")]
+public class SocialTests
+{
+    public SocialTests(BootedGame game) { }
+
+    [Fact]
+    public void AClickOnAScheduleCellTurnsThatJobOffForTheDisciple()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        var main = BootedGame.Panel<PanelMain>();
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(main, "ScheduleBtn").gameObject));
+        var panel = BootedGame.Panel<PanelSchedule>();
+        Assert.NotNull(panel);
+        Engine.RunFrames(2); // the row list lays out its rows
+        Transform row = panel.mChrItemList.GetItem(0);
+        Assert.True(panel.mChrItemList.TryGetData(row, out int chrID));
+        var schedule = ScheduleModel.Instance.GetScheduleData(chrID);
+        int type = ScheduleModel.Instance.GetScheduleTypeList()[0];
+        schedule.SetPriority(type, 2);
+        var cell = row.GetComponentsInChildren<ItemList>(true).First(l => l.name == "ScheduleItemList").GetItem(0);
+        Assert.True(Engine.Click(cell.gameObject));
+        Assert.False(schedule.IsOn(type));
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "CloseBtn").gameObject));
+        Engine.RunFrames(1);
+        Assert.DoesNotContain(type, schedule.GetSortedScheduleList());
+        schedule.SetPriority(type, 2);
+        schedule.SortPriority();
+    }
+
+    [Fact]
+    public void FoundersStartCloseAndAWonPursuitMakesLovers()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        var social = SocialContactModel.Instance;
+        var chars = CharacterModel.Instance;
+        int leader = chars.mUserData.LeaderChrID;
+        int other = chars.mUserData.PlayerChrIDList.First(id => id != leader);
+        Assert.Equal(100000, social.GetSocialData(other).GetImpression(leader)); // school creation made the founders close
+        bool won = social.PlayerTryToPursue(other);
+        Assert.Equal(won, social.GetSocialData(leader).LoverList?.Contains(other) == true);
+        Assert.Equal(won, social.GetSocialData(other).LoverList?.Contains(leader) == true);
+    }
+}

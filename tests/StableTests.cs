@@ -1,0 +1,75 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+using Xunit.Abstractions;
+
+[Collection("Game")]
+public class StableTests
+{
+    readonly ITestOutputHelper output;
+    public StableTests(BootedGame game, ITestOutputHelper output) { this.output = output; }
+
+    void Dump() { foreach (var e in Engine.GetLog().Where(e => e.type == LogType.Error || e.type == LogType.Exception)) output.WriteLine(e.message + "\n" + e.stackTrace); }
+
+    static Character Disciple()
+    {
+        var leader = CharacterModel.Instance.GetLeader();
+        var chr = CharacterModel.Instance.GetChrByID(CharacterModel.Instance.GetPlayerChrIDList().Last(id => id != leader.ID));
+        ScheduleModel.Instance.UnScheduleChr(chr.ID);
+        return chr;
+    }
+
+    static void ClosePrompt()
+    {
+        var prompt = BootedGame.Panel<PanelPrompt>();
+        if (prompt != null) UIManager.Instance.Close(prompt);
+    }
+
+    [Fact]
+    public void StableSendsADiscipleTravellingWhoComesBackWithATale()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        Engine.ClearLog();
+        var stable = StableModel.Instance;
+        var chr = Disciple();
+        // the stable's travel button sends the disciple out to the prepared area
+        Assert.True(stable.ScheduleChr(chr.ID, 0));
+        Assert.Equal(DispatchType.StableTravel, SchoolModel.Instance.GetWorkData(chr.ID).Dispatch);
+        Assert.Equal("area_stable", stable.GetWorkData(chr.ID).AreaID);
+        // the way there, one event on the road, and home again with a full (zero-capacity) backpack
+        Assert.True(BuildingTests.RunTime(() => stable.GetWorkData(chr.ID) == null, 600));
+        ClosePrompt();
+        Dump();
+        Assert.NotEqual(DispatchType.StableTravel, SchoolModel.Instance.GetWorkData(chr.ID).Dispatch);
+        Assert.Contains(RecordModel.Instance.mUserData.RecordList, r => r.Text.Contains("行商") && r.Text.Contains(chr.GetName()));
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+    }
+
+    [Fact]
+    public void EscortAgencyOrderIsCarriedOutForMoneyAndPrestige()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        var agency = BuildingModel.Instance.GetFinishedBuilding((int)BuildingType.EscortAgency) ?? BuildingTests.Build((int)BuildingType.EscortAgency, "15");
+        Engine.ClearLog();
+        var escort = EscortAgencyModel.Instance;
+        var data = escort.GetEscortAgencyData(agency.ID);
+        if (data.SelectableOrderMap.Count == 0) escort.RefreshOrder();
+        var order = data.SelectableOrderMap.Values.First();
+        int money = ItemModel.Instance.GetMoney(), prestige = SchoolModel.Instance.GetPrestige(), manPower = data.FreeManPower;
+        var chr = Disciple();
+        // the agency screen: a disciple takes the order and leaves with its men
+        Assert.True(escort.AddChrSchedule(order.ID, chr.ID));
+        Assert.Equal(DispatchType.Escort, SchoolModel.Instance.GetWorkData(chr.ID).Dispatch);
+        Assert.Equal(manPower - order.ManPower, data.FreeManPower);
+        Assert.True(BuildingTests.RunTime(() => data.StartedOrderMap.Count == 0, 600));
+        ClosePrompt();
+        Dump();
+        // delivered: the cargo's reward share and the order's prestige; men and disciple come back
+        Assert.Equal(money + (int)(order.Value * 0.1f), ItemModel.Instance.GetMoney());
+        Assert.Equal(prestige + 5, SchoolModel.Instance.GetPrestige());
+        Assert.Equal(manPower, data.FreeManPower);
+        Assert.NotEqual(DispatchType.Escort, SchoolModel.Instance.GetWorkData(chr.ID).Dispatch);
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+    }
+}
