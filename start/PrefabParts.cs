@@ -46,13 +46,13 @@ public static class PrefabParts
         // PanelTips: one icon per tip importance.
         Part<PanelTips>("PanelTips").Icons = new[] { Resources.Load<Sprite>("TipIcon0") };
         // PanelSchedule: UpdateChrItem/OnItemInstantiate index the character row's job cells, one per
-        // schedule type of the game data (3); the row list (DynamicItemList.SetPageSize) divides its
+        // schedule type of the game data (4); the row list (DynamicItemList.SetPageSize) divides its
         // page by the row height, so the page and the row have a size.
         var schedule = Part<PanelSchedule>("PanelSchedule").mChrItemList;
         var flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
         var row = (RectTransform)typeof(DynamicItemList).GetField("m_template", flags).GetValue(schedule);
         row.sizeDelta = new Vector2(800, 40);
-        row.Find("ScheduleItemList").GetComponent<ItemList>().InstantiateItemList(3);
+        row.Find("ScheduleItemList").GetComponent<ItemList>().InstantiateItemList(4);
         ((ScrollRect)typeof(DynamicItemList).GetField("m_ScrollRect", flags).GetValue(schedule)).viewport.sizeDelta = new Vector2(800, 600);
         typeof(DynamicItemList).GetField("mPadding", flags).SetValue(schedule, new RectOffset());
         // PanelForge.Show: three part sliders, each with its percentage, value and max value text.
@@ -65,13 +65,40 @@ public static class PrefabParts
         var knowledge = Part<PanelEditorKnowledge>("PanelEditorKnowledge");
         knowledge.Tooltips = Enumerable.Range(0, 3).Select(i => Slot<ToolTip>(knowledge, "Tooltip" + i)).ToArray();
         // PanelMartialList: rows alternate between two colours.
-        Part<PanelMartialList>("PanelMartialList").ItemColors = new[] { Color.white, Color.gray };
+        Part<PanelMartialList>("PanelMartialList").ItemColors = new[] { Color.white, new Color(0.9f, 0.9f, 0.9f) };
         // PanelSmallMap.AddMapMark: one mark sprite per SmallMapMarkType.
         typeof(PanelSmallMap).GetField("m_MarkSprites", flags).SetValue(Part<PanelSmallMap>("PanelSmallMap"),
             Enumerable.Range(0, System.Enum.GetValues(typeof(SmallMapMarkType)).Length).Select(i => Resources.Load<Sprite>("MapMark" + i)).ToArray());
+        // Its line lists: one per line direction (vertical, horizontal and the two diagonals), each an
+        // item list with a line template.
+        var smallMap = Part<PanelSmallMap>("PanelSmallMap");
+        smallMap.LineLists = Enumerable.Range(0, 4).Select(i =>
+        {
+            var lines = Slot<ItemList>(smallMap, "LineList" + i);
+            lines.m_template = Slot<RectTransform>(lines, "Line");
+            return lines;
+        }).ToArray();
         // PanelTriggerEditor: its catalog data fills the catalog tree beside it.
         var triggerEditor = Part<PanelTriggerEditor>("PanelTriggerEditor");
         typeof(TreeViewTriggerData).GetField("TreeView", flags).SetValue(triggerEditor.TreeViewData, triggerEditor.CatalogTree);
+        // PanelEditorAttackEffect/PanelEditorDefenceEffect.ShowContent: the two choke texts (GetChokeText(1), (2)).
+        var attackEffect = Part<PanelEditorAttackEffect>("PanelEditorAttackEffect");
+        attackEffect.ChokeTexts = Enumerable.Range(0, 2).Select(i => Slot<TextMeshProUGUI>(attackEffect, "ChokeText" + i)).ToArray();
+        var defenceEffect = Part<PanelEditorDefenceEffect>("PanelEditorDefenceEffect");
+        defenceEffect.ChokeTexts = Enumerable.Range(0, 2).Select(i => Slot<TextMeshProUGUI>(defenceEffect, "ChokeText" + i)).ToArray();
+        // PanelEditorCharacter.Init: the weapon, armor and jewelry quality dropdowns.
+        var editorCharacter = Part<PanelEditorCharacter>("PanelEditorCharacter");
+        editorCharacter.EquipQualityDropdowns = Enumerable.Range(0, 3).Select(i => Slot<Dropdown>(editorCharacter, "EquipQuality" + i)).ToArray();
+        // The production rooms' PanelProduce lists (DynamicItemList.SetPageSize reads their scroll view's viewport).
+        foreach (var room in new[] { "PanelKitchen", "PanelTailorRoom", "PanelHandworkRoom", "PanelWorkshop" })
+        {
+            var produce = Resources.Load<GameObject>(room + GameStart.Consts.Suffix).transform.Find("PanelProduce").GetComponent<PanelProduce>();
+            foreach (var list in new[] { "m_ProducingList", "m_ProductList" })
+            {
+                var scroll = (ScrollRect)typeof(DynamicItemList).GetField("m_ScrollRect", flags).GetValue(typeof(PanelProduce).GetField(list, flags).GetValue(produce));
+                scroll.viewport = Slot<RectTransform>(scroll, "Viewport");
+            }
+        }
     }
 
     static T Part<T>(string prefab) where T : Component =>

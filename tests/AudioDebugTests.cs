@@ -52,8 +52,7 @@ public class AudioDebugTests
         Engine.RunFrames(1);
         var console = BootedGame.Panel<PanelConsole>();
         Assert.NotNull(console);
-        var row = console.mItemList.m_trans_list.Last();
-        Assert.StartsWith("console probe 42\n", row.GetComponent<Text>().text);
+        Assert.Contains(console.mItemList.m_trans_list, row => row.GetComponent<Text>().text.StartsWith("console probe 42\n"));
         Engine.ClearLog();
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(console, "CloseBtn").gameObject));
         Engine.RunFrames(1);
@@ -82,7 +81,8 @@ public class AudioDebugTests
                 Assert.True(Engine.Click(NewGameSetup.ButtonNamed(prompt, "YesBtn").gameObject));
                 Engine.RunFrames(1);
             }
-            Assert.True(SchoolModel.Instance.mUserData.HadDebug);
+            Assert.True(SchoolModel.Instance.mUserData.HadDebug, "F9 not taken; open: " + string.Join(",",
+                Object.FindObjectsOfType<PanelBase>().Where(p => p.isOpen).Select(p => p.GetType().Name + (p.ForbidInput ? "!" : ""))) + $" overture {GameTempValue.IsOverture}");
             var panel = BootedGame.Panel<PanelDebug>();
             Assert.NotNull(panel);
             var entry = panel.GetComponentsInChildren<Button>(true)

@@ -31,12 +31,31 @@ public class BuildingTests
         }
     }
 
+    /// <summary>
+    /// Answers Yes to the open prompt's own question. Prompts queue up, so the tutorial guide's
+    /// notices (no callback) that an earlier action opened are confirmed first, as a player does;
+    /// the prompt ignores clicks for its first 0.2 s.
+    /// </summary>
+    public static void AnswerYes()
+    {
+        var prompt = BootedGame.Panel<PanelPrompt>();
+        Assert.NotNull(prompt);
+        var queue = (System.Collections.Generic.Queue<PromptData>)typeof(PanelPrompt).GetField("mDataQueue", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+        for (int i = 0; i < 10 && prompt.isOpen; i++)
+        {
+            Engine.RunFrames(30);
+            bool own = queue.Count > 0 && queue.Peek().Callback != null;
+            Engine.Click(NewGameSetup.ButtonNamed(prompt, "YesBtn").gameObject);
+            if (own) break;
+        }
+        Engine.RunFrames(1);
+    }
+
     /// <summary>Errors logged from the given classes (time running also ticks every other system).</summary>
     public static string[] ErrorsFrom(params string[] classes) =>
         Engine.GetLog().Where(e => (e.type == LogType.Error || e.type == LogType.Exception)
             && classes.Any(c => (e.message + e.stackTrace).Contains(c))).Select(e => e.message).ToArray();
 
-    static void Log(string file) => System.IO.File.WriteAllLines("/tmp/worldA/" + file, Engine.GetLog().Select(l => l.type + " " + l.message + "\n" + l.stackTrace));
 
     /// <summary>Builds a building of the given type in a free home region as a player does and returns it finished.</summary>
     public static BuildingData Build(int infoID, string regionID)
@@ -96,7 +115,6 @@ public class BuildingTests
         BuildingModel.Instance.RemoveDecorationItem(house.ID, 0);
         Assert.Equal(vases + 1, ItemModel.Instance.Inventory[InventoryType.Vault].GetItemAmount("vase"));
         UIManager.Instance.Close(panel);
-        Log("building.txt");
         Assert.Empty(ErrorsFrom("Building", "HouseModel", "PanelHouse", "Decoration"));
     }
 

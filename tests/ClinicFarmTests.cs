@@ -7,7 +7,6 @@ public class ClinicFarmTests
 {
     public ClinicFarmTests(BootedGame game) { }
 
-    static void Log(string file) => System.IO.File.WriteAllLines("/tmp/worldA/" + file, Engine.GetLog().Select(l => l.type + " " + l.message + "\n" + l.stackTrace));
 
     [Fact]
     public void AClinicDoctorTreatsAnInjuredDisciple()
@@ -29,7 +28,6 @@ public class ClinicFarmTests
         Assert.True(BuildingTests.RunTime(() => patient.GetInjuryData("cut")?.Status == 2, 3000));
         Assert.True(patient.GetInjuryData("cut").TreatEffect > 0);
         Assert.Equal(salves - 1, ItemModel.Instance.Inventory[InventoryType.Vault].GetItemAmount("salve"));
-        Log("clinic.txt");
         Assert.Empty(BuildingTests.ErrorsFrom("Clinic", "Injur"));
         ClinicModel.Instance.UnSchedulePatient(patient.ID);
         ClinicModel.Instance.UnScheduleDoctor(doctorID);
@@ -64,7 +62,6 @@ public class ClinicFarmTests
         Assert.True(BuildingTests.RunTime(() => vault.GetItemAmount("rice") >= rice + 5, 3000));
         Assert.Equal((int)CropState.WaitSeeding, field.Crop.Status);
         UIManager.Instance.Close(panel);
-        Log("farm.txt");
         Assert.Empty(BuildingTests.ErrorsFrom("Farm", "Crop"));
         ScheduleModel.Instance.UnScheduleChr(chrID);
     }

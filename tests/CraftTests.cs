@@ -8,7 +8,6 @@ public class CraftTests
 {
     public CraftTests(BootedGame game) { }
 
-    static void Log(string file) => System.IO.File.WriteAllLines("/tmp/worldA/" + file, Engine.GetLog().Select(l => l.type + " " + l.message + "\n" + l.stackTrace));
 
     /// <summary>The finished building of this type, built in the given region when there is none yet.</summary>
     public static BuildingData Room(BuildingType type, string regionID) =>
@@ -40,7 +39,6 @@ public class CraftTests
         Assert.Equal(material - recipe.Materials[0].Amount, vault.GetItemAmount(recipe.Materials[0].InfoID));
         Assert.True(BuildingTests.RunTime(() => vault.GetItemAmount(recipe.ItemInfoID) > product, 3000));
         Assert.Equal(product + recipe.Amount, vault.GetItemAmount(recipe.ItemInfoID));
-        Log("craft-" + type + ".txt");
         Assert.Empty(BuildingTests.ErrorsFrom("Produce", "Recipe", "Building", type + "Model"));
         ScheduleModel.Instance.UnScheduleChr(chrID);
     }
@@ -59,4 +57,61 @@ public class CraftTests
 
     [Fact]
     public void TheDispensaryMakesASalve() => Produce(BuildingType.Dispensary, "16", "r_salve");
+
+    [Fact]
+    public void TheWineWorkshopBrewsFermentsAndBottles()
+    {
+        BuildingTests.School();
+        var room = Room(BuildingType.WineWorkshop, "18");
+        var vault = ItemModel.Instance.Inventory[InventoryType.Vault];
+        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "rice", 1);
+        int rice = vault.GetItemAmount("rice"), wine = vault.GetItemAmount("rice_wine");
+        Engine.ClearLog();
+        // a vat's button opens the wine recipes; picking one fills the vat, and the vat is set to brew again and again
+        var panel = UIManager.Instance.OpenUnique(PanelEnum.WineWorkshop, room.ID) as PanelWineWorkshop;
+        var vat = WineWorkshopModel.Instance.mUserData.WorkshopData.FieldDataList[0];
+        panel.OnNewWineBtn(vat);
+        var select = BootedGame.Panel<PanelSelectRecipe>();
+        var pick = (System.Func<RecipeInfo, bool>)typeof(PanelSelectRecipe).GetField("m_Callback", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(select);
+        Assert.True(pick(RecipeModel.Instance.GetRecipeInfoByID("r_rice_wine")));
+        UIManager.Instance.Close(select);
+        vat.Cyclic = true; // the vat menu's cyclic-brew entry
+        // a disciple whose schedule has only wine making on brews it, it ferments, and is bottled into the vault
+        int chrID = CharacterModel.Instance.GetPlayerChrIDList().First(id => id != CharacterModel.Instance.GetLeader().ID);
+        var schedule = ScheduleModel.Instance.GetScheduleData(chrID);
+        schedule.EnableAll(false);
+        schedule.SetPriority((int)DispatchType.MakeWine, 1);
+        ScheduleModel.Instance.UnScheduleChr(chrID);
+        Assert.True(BuildingTests.RunTime(() => vault.GetItemAmount("rice_wine") > wine, 3000));
+        Assert.True(vault.GetItemAmount("rice") < rice); // each brew takes its rice
+        UIManager.Instance.Close(panel);
+        Assert.Empty(BuildingTests.ErrorsFrom("Wine", "Recipe"));
+        schedule.EnableAll(true);
+        vat.Cyclic = false;
+    }
+
+    [Fact]
+    public void TheSmithyRepairsAWornSword()
+    {
+        BuildingTests.School();
+        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "iron_sword", 1);
+        var vault = ItemModel.Instance.Inventory[InventoryType.Vault];
+        var sword = vault.GetInventoryList((int)ItemType.Equipment).Select(id => ItemModel.Instance.GetItemDataByID(id)).First(i => i.InfoID == "iron_sword");
+        Assert.False(sword.IsDamaged());
+        sword.SetProperty(ItemProperty.Durability, 40); // worn in use, as fights and work wear it
+        int cost = sword.CalcRepairCost();
+        Assert.True(cost > 0);
+        ItemModel.Instance.AddMoney(cost, MsgShowType.None);
+        int money = ItemModel.Instance.GetMoney();
+        Engine.ClearLog();
+        // the smithy's repair screen lists it; Repair All asks for the price, and yes repairs
+        var panel = UIManager.Instance.OpenUnique(PanelEnum.RepairEquip, PanelRepairEquip.RepairType.Smithy);
+        Engine.RunFrames(1);
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "RepairAllBtn").gameObject));
+        BuildingTests.AnswerYes();
+        Assert.False(sword.IsDamaged());
+        Assert.True(ItemModel.Instance.GetMoney() <= money - cost);
+        UIManager.Instance.Close(panel);
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+    }
 }

@@ -15,7 +15,6 @@ public class ItemTests
     static string[] RowNames(ItemList list) =>
         list.m_trans_list.Where(t => t.gameObject.activeSelf).Select(t => Text(t, "Name")).ToArray();
 
-    static void Log(string file) => System.IO.File.WriteAllLines("/tmp/worldA/" + file, Engine.GetLog().Select(l => l.type + " " + l.message + "\n" + l.stackTrace));
 
     [Fact]
     public void InventoryListsFiltersDetailsAndDropsVaultItems()
@@ -53,20 +52,9 @@ public class ItemTests
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "DropBtn").gameObject));
         panel.InventoryItemList.m_trans_list.First(t => t.gameObject.activeSelf).Find("Toggle").GetComponent<Toggle>().isOn = true;
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "ConfirmDropBtn").gameObject));
-        Engine.RunFrames(30); // the prompt ignores clicks for its first 0.2 s
-        var prompt = BootedGame.Panel<PanelPrompt>();
-        // prompts queue up: ones that an earlier action left open (without callback) are answered first
-        var queue = (System.Collections.Generic.Queue<PromptData>)typeof(PanelPrompt).GetField("mDataQueue", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
-        while (queue.Count > 1 && queue.Peek().Callback == null)
-        {
-            Engine.Click(NewGameSetup.ButtonNamed(prompt, "YesBtn").gameObject);
-            Engine.RunFrames(30);
-        }
-        Engine.Click(NewGameSetup.ButtonNamed(prompt, "YesBtn").gameObject);
-        Engine.RunFrames(1);
+        BuildingTests.AnswerYes();
         Assert.Equal(vases - 1, vault.GetItemAmount("vase"));
         Assert.Equal(vases - 1, RowNames(panel.InventoryItemList).Length);
-        Log("items.txt");
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
         UIManager.Instance.Close(panel);
     }
@@ -101,7 +89,6 @@ public class ItemTests
         Assert.Equal(fans, backpack.GetItemAmount("fan"));
         Assert.Equal(salves + 2, backpack.GetItemAmount("salve"));
         Assert.False(container.isOpen);
-        Log("container.txt");
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
     }
 }

@@ -11,7 +11,6 @@ public class NewGameConfirmTests
     public void ConfirmingTheSchoolPlaysTheOvertureAndEntersTheSchool()
     {
         NewGameSetup.EnsureGameLoaded();
-        NewGameSetup.GiveMainScreensTheirPrefabParts();
         bool confirmedHere = CharacterModel.Instance.GetLeader() == null;
         if (confirmedHere)
         {
@@ -61,6 +60,8 @@ public class NewGameConfirmTests
         NewGameSetup.StartFromLogin();
         var create = BootedGame.Panel<PanelCreateSchool>();
         Assert.NotNull(create);
+        create.mSchoolNameInputField.text = "紫竹";
+        create.mSchoolNameInputField.onEndEdit.Invoke("紫竹");
         Engine.ClearLog();
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(create, "ConfirmBtn").gameObject));
         Engine.RunFrames(5);

@@ -32,9 +32,8 @@ public class PastimeTests
         NewGameSetup.EnsureSchoolConfirmed();
         var map = MapModel.Instance;
         int leader = CharacterModel.Instance.mUserData.LeaderChrID;
-        map.InteractingEntity = map.GetRegionInfo(map.mUserData.LocationID, map.mUserData.RegionID).EntityIDList
-            .Select(id => MapEntityModel.Instance.GetEntityData(id))
-            .First(e => e is CharacterEntity && e.TargetID != leader); // the player turns to a gambler here
+        map.InteractingEntity = MapEntityModel.Instance.mUserData.mEntityDataDict.Values
+            .OfType<CharacterEntity>().First(e => e.TargetID != leader); // the player turns to a gambler
         ItemModel.Instance.AddMoney(100, MsgShowType.None);
         int money = ItemModel.Instance.GetMoney();
         int records = 0;

@@ -181,6 +181,21 @@ public class ScreenTests
         [PanelEnum.CharacterMartialList] = () => { PanelCharacterMartialList.SetArgs(Chr.ID, true, 0, new List<string>(), _ => { }); return A(); }, // CharacterUIMartialPanel
         [PanelEnum.InputField] = () => { PanelInputField.SetArgs(Mod, "", "?"); return A(); }, // TriggerFunction
         [PanelEnum.EditorInteger] = () => { PanelEditorInteger.Open(0, 0, 10, "?", _ => { }); return A(); }, // FunctionArg (Open opens it; the case's open refreshes it)
+        [PanelEnum.CharacteristicDetail] = () => A(Chr, CharacterModel.Instance.GetCharacteristic("calm")), // PanelMainHall
+        [PanelEnum.InjuryDetail] = () => A(Chr, new InjuryData { ID = "cut" }), // CharacterDetailUI
+        [PanelEnum.MakePoison] = () => A(InventoryType.Vault), // PanelPoisonRoom
+        [PanelEnum.ForestAreaDetail] = () => A("area_forest", ForestModel.Instance.IsAreaDataExsist("area_forest")), // PanelForest
+        [PanelEnum.ItemAndRecipeDetail] = () => A(RecipeModel.Instance.GetRecipeInfoByID("r_rice_dish")), // TreeViewCustomComponent
+        [PanelEnum.EditorPerformEffect] = () => A(new PerformEffectInfo(), new Action<PerformEffectInfo>(_ => { })), // PanelEditorMartialSkill
+        [PanelEnum.EditorAttackEffect] = () => A((int)PanelEnum.EditorMartialSkill, null, new Action<AttackEffect>(_ => { })), // PanelEditorMartialSkill
+        [PanelEnum.EditorDefenceEffect] = () => A((int)PanelEnum.EditorMartialSkill, null, new Action<DefenceEffect>(_ => { })), // PanelEditorMartialSkill
+        [PanelEnum.EditorAllianceIntruder] = () => A(AllianceModel.Instance.GetAllAllianceInfo().Values.First(), new Action(() => { })), // PanelEditorAlliance
+        [PanelEnum.EditorAllianceEntityInfo] = () => A(AllianceModel.Instance.GetAllAllianceInfo().Values.First(), new Action(() => { })), // PanelEditorAlliance
+        [PanelEnum.EditMapEntity] = () => A(Mod), // PanelEditorMain
+        [PanelEnum.SelectMapEntity] = () => A(new Action<List<string>>(_ => { }), 1, null, Mod), // PanelEditorPointStore
+        [PanelEnum.EditorRegionEntity] = () => A(MapModel.Instance.mUserData.LocationID, MapModel.Instance.GetRegionInfo(MapModel.Instance.mUserData.LocationID, MapModel.Instance.mUserData.RegionID), new Action(() => { })), // PanelEditorMapOverview
+        [PanelEnum.RegionShop] = () => A(MapModel.Instance.mUserData.LocationID), // MapInteractionModel
+        [PanelEnum.PlayMusic] = () => A(new Action<int, int, ItemInfo, MusicScore>((_, _, _, _) => { })), // MapModel
         [PanelEnum.EditorCharacterAvatar] = () => A(new Action<int>(_ => { }), MartialSkillModel.Instance.GetAllMartialSkillInfos().Keys.First(), 0), // PanelEditorMartialSkill
     };
 
@@ -208,44 +223,63 @@ public class ScreenTests
         [PanelEnum.Trade] = "needs an NPC shop on the map to interact with; a fresh game has none yet",
         [PanelEnum.Obstacle] = "needs an obstacle entity on the map; a fresh game has none",
         [PanelEnum.EditMapEntityData] = "needs an entity in the editor's origin entity data; the game data has none",
-        [PanelEnum.CharacteristicDetail] = "needs a characteristic; Characteristics.json is empty",
-        [PanelEnum.MakePoison] = "needs the knowledge info each dispatch type requires (DispatchInfo.RequiredKnowledge)",
-        [PanelEnum.ForestAreaDetail] = "needs Forest.WorkTypeNameMap",
-        [PanelEnum.EditMapEntity] = "entity infos xiaoshidi/xiaoshimei are characters naming no character info (TargetID)",
-        [PanelEnum.EditorRegionEntity] = "entity infos xiaoshidi/xiaoshimei are characters naming no character info (TargetID)",
-        [PanelEnum.MapEditor] = "entity infos xiaoshidi/xiaoshimei are characters naming no character info (TargetID)",
-        [PanelEnum.SelectMapEntity] = "entity infos xiaoshidi/xiaoshimei are characters naming no character info (TargetID)",
-        [PanelEnum.EditorPerformEffect] = "needs MartialSkill.PerformEffectConfigs for each perform effect type",
-        [PanelEnum.EditorAllianceEntityInfo] = "needs the alliance title colours of the alliance game data",
-        [PanelEnum.EditorAllianceIntruder] = "needs an alliance info with an IntruderList",
-        [PanelEnum.EditorCharacter] = "needs Character.GenderTypeInfoMap with the genders' texts",
         [PanelEnum.EditorFunctionArg] = "needs a trigger function with an argument config (Function.json)",
         [PanelEnum.TriggerSetting] = "needs the function config of a trigger action (Function.json)",
-        [PanelEnum.EditorInjury] = "needs Injury.InjuryFactorInfoList",
         [PanelEnum.Gamble] = "needs the gamble odds of the game data",
-        [PanelEnum.InjuryDetail] = "needs an injury info (InjuryInfo data)",
-        [PanelEnum.ItemAndRecipeDetail] = "needs the knowledge info the recipes require",
-        [PanelEnum.PlayMusic] = "needs instrument infos",
         [PanelEnum.PointShop] = "needs point store data (PointStore.StoreInfoMap)",
-        [PanelEnum.RegionShop] = "needs CommonRegion.ShopRegionListMap for the map",
+        [PanelEnum.Stope] = "opens on a stope building; the game data has no building info for it",
+        [PanelEnum.Forest] = "opens on a forest building; the game data has no building info for it",
+        [PanelEnum.SchoolShop] = "opens on a school shop building; the game data has no building info for it",
+        [PanelEnum.SchoolTheatre] = "opens on a theatre building; the game data has no building info for it",
+        [PanelEnum.PoisonRoom] = "opens on a poison room building; the game data has no building info for it",
+        [PanelEnum.GoodsSetting] = "opens from the school shop or theatre on their building; the game data has no building info for either",
         [PanelEnum.Weiqi] = "needs a Weiqi record (kifu); nothing opens it",
-        [PanelEnum.EditorAttackEffect] = "needs the attack effect types and MartialSkill.AttackEffectConfigs",
-        [PanelEnum.EditorDefenceEffect] = "needs the defence effect types and MartialSkill.DefenceEffectConfigs",
     };
 
-    /// <summary>Screens that open on a finished building of their type (PanelMain passes its ID); placing one per type would take the home regions the building jobs use.</summary>
+    /// <summary>Screens that open on a building of their type (PanelMain passes its ID): one is placed in the
+    /// spare home region 25 and finished as the game does (BuildingModel.AddBuilding/FinishBuilding), and
+    /// taken down again after the screen closes; the construction screen opens on an unfinished site.</summary>
     static readonly PanelEnum[] BuildingScreens =
     {
-        PanelEnum.Stope, PanelEnum.Farm, PanelEnum.Smithy, PanelEnum.TrainingRoom, PanelEnum.MainHall, PanelEnum.House, PanelEnum.Kitchen,
-        PanelEnum.Clinic, PanelEnum.Stable, PanelEnum.ClassRoom, PanelEnum.Forest, PanelEnum.TailorRoom, PanelEnum.HandworkRoom, PanelEnum.Workshop,
-        PanelEnum.Quietroom, PanelEnum.SchoolShop, PanelEnum.SchoolTheatre, PanelEnum.PoisonRoom, PanelEnum.WineWorkshop, PanelEnum.PenaltyRoom,
-        PanelEnum.Garden, PanelEnum.EscortAgency, PanelEnum.BuildingConstruction, PanelEnum.GoodsSetting,
+        PanelEnum.Farm, PanelEnum.Smithy, PanelEnum.TrainingRoom, PanelEnum.MainHall, PanelEnum.House, PanelEnum.Kitchen, PanelEnum.Clinic,
+        PanelEnum.Stable, PanelEnum.ClassRoom, PanelEnum.TailorRoom, PanelEnum.HandworkRoom, PanelEnum.Workshop, PanelEnum.Quietroom,
+        PanelEnum.WineWorkshop, PanelEnum.PenaltyRoom, PanelEnum.Garden, PanelEnum.EscortAgency, PanelEnum.BuildingConstruction,
     };
+
+    static BuildingData Built; // the building a building screen's case placed
+
+    static int PlaceBuilding(PanelEnum screen)
+    {
+        var model = BuildingModel.Instance;
+        bool site = screen == PanelEnum.BuildingConstruction;
+        var info = model.GetAllBuildingInfoMap().Values.First(i => site ? i.ID == (int)BuildingType.House : i.panelEnum == screen);
+        ItemModel.Instance.AddMoney(info.Cost, MsgShowType.None);
+        foreach (var m in info.MaterialMap)
+            ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, m.Key, m.Value);
+        Built = model.AddBuilding(info.ID, MapModel.Instance.mGameData.HomeMapID, "25");
+        if (!site)
+            model.FinishBuilding(Built);
+        return Built.ID;
+    }
+
+    static void TakeDownBuilding()
+    {
+        var model = BuildingModel.Instance;
+        if (Built.BuildStatus == (int)CityBuildStatus.Building)
+            model.CancelConstruct(Built.ID);
+        else
+        {
+            Assert.True(BuildingTests.RunTime(() => !model.mUserData.constructingBuildings.Contains(Built.ID), 10)); // the site leaves the list on the next tick
+            model.RemoveBuilding(Built.ID);
+        }
+        Built = null;
+        Engine.RunFrames(2);
+    }
 
     static ItemDetailUIArgs ItemArgs() { var a = ItemDetailUIArgs.Get(); a.Item = ItemModel.Instance.GetTempData("tiejian", 1); return a; }
 
     public static IEnumerable<object[]> Screens() => Enum.GetValues<PanelEnum>()
-        .Where(e => typeof(PanelBase).IsAssignableFrom(typeof(PanelBase).Assembly.GetType("Panel" + e)) && !Excluded.ContainsKey(e) && !BuildingScreens.Contains(e))
+        .Where(e => typeof(PanelBase).IsAssignableFrom(typeof(PanelBase).Assembly.GetType("Panel" + e)) && !Excluded.ContainsKey(e))
         .Select(e => new object[] { e });
 
     static PanelEnum[] OpenScreens() => Enum.GetValues<PanelEnum>().Where(UIManager.Instance.IsUniquePanelOpened).ToArray();
@@ -258,7 +292,7 @@ public class ScreenTests
         bool wasOpen = UIManager.Instance.IsUniquePanelOpened(screen);
         var openBefore = OpenScreens();
         Engine.ClearLog();
-        var args = Args.TryGetValue(screen, out var make) ? make() : Array.Empty<object>();
+        var args = BuildingScreens.Contains(screen) ? A(PlaceBuilding(screen)) : Args.TryGetValue(screen, out var make) ? make() : Array.Empty<object>();
         PanelBase panel = null;
         bool opened = false;
         try
@@ -278,6 +312,8 @@ public class ScreenTests
                     panel.gameObject.SetActive(false);
             }
         }
+        if (Built != null)
+            TakeDownBuilding();
         foreach (var other in OpenScreens().Except(openBefore)) // a screen that hands over on closing (the mod editor back to Login)
             UIManager.Instance.Close(UIManager.Instance.GetUniquePanel(other));
         Engine.RunFrames(2);

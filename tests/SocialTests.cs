@@ -19,9 +19,11 @@ public class SocialTests
         Transform row = panel.mChrItemList.GetItem(0);
         Assert.True(panel.mChrItemList.TryGetData(row, out int chrID));
         var schedule = ScheduleModel.Instance.GetScheduleData(chrID);
-        int type = ScheduleModel.Instance.GetScheduleTypeList()[0];
+        var types = ScheduleModel.Instance.GetScheduleTypeList();
+        int index = types.FindIndex(t => t != 5 && t != 30 && t != 31); // a job that needs no training, quiet or class room
+        int type = types[index];
         schedule.SetPriority(type, 2);
-        var cell = row.GetComponentsInChildren<ItemList>(true).First(l => l.name == "ScheduleItemList").GetItem(0);
+        var cell = row.GetComponentsInChildren<ItemList>(true).First(l => l.name == "ScheduleItemList").GetItem(index);
         Assert.True(Engine.Click(cell.gameObject));
         Assert.False(schedule.IsOn(type));
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "CloseBtn").gameObject));

@@ -799,7 +799,7 @@ public class PanelEditorCharacter : PanelBase
 			UpdateChrSettingList(isOn);
 		});
 
-		mCharacterImageItem = CharacterImageItem.Get(transform.Find("ContentRoot/ContentTabGroup/ChrImageRoot/CharacterImageItem"));
+		mCharacterImageItem = CharacterImageItem.Get(transform.Find("ContentRoot/ContentTabGroup/ChrImageRoot/CharacterImageItem"), 1);
 		mIDText = mContainer["IDRoot"]["ID"].Text;
 		mTitleText = mContainer["TitleRoot"]["Title"].Text;
 		mNickNameText = mContainer["NickNameRoot"]["NickName"].Text;

@@ -6,6 +6,7 @@
 // blank placeholder children of their types (a few levels deep), so that screens open. Results are cached:
 // the same path gives the same asset, as in Unity. TextAsset is the one kind that stays null when missing.
 using System;
+using System.Linq;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
@@ -244,6 +245,8 @@ namespace UnityEngine
             if (go.m_Destroyed || !typeof(Component).IsAssignableFrom(type) || typeof(Transform).IsAssignableFrom(type)) return null;
             var concrete = Concrete(type);
             if (concrete == null) return null;
+            // one control to an object: a button asked whether it is also an input field is not
+            if (typeof(UI.Selectable).IsAssignableFrom(concrete) && go.GetComponents<UI.Selectable>().Any(x => !concrete.IsInstanceOfType(x))) return null;
             var c = Engine.AddComponent(go, concrete, false);
             if ((object)c == null || c is Transform) return c;
             int budget = 200;
