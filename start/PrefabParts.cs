@@ -61,6 +61,9 @@ public static class PrefabParts
         forge.PercentageTexts = Enumerable.Range(0, 3).Select(i => Slot<TextMeshProUGUI>(forge, "Percentage" + i)).ToArray();
         forge.ForgeValueTexts = Enumerable.Range(0, 3).Select(i => Slot<TextMeshProUGUI>(forge, "ForgeValue" + i)).ToArray();
         forge.MaxForgeValueTexts = Enumerable.Range(0, 3).Select(i => Slot<TextMeshProUGUI>(forge, "MaxForgeValue" + i)).ToArray();
+        // Each part's "+N" gain text (PanelForge.UpdatePart) and its critical-hit label (UpdateCriticalLabel).
+        forge.AddPartValueTexts = Enumerable.Range(0, 3).Select(i => Slot<TextMeshProUGUI>(forge, "AddPartValue" + i)).ToArray();
+        forge.CritGOs = Enumerable.Range(0, 3).Select(i => Slot<RectTransform>(forge, "Crit" + i).gameObject).ToArray();
         // PanelEditorKnowledge.Init: three field tooltips.
         var knowledge = Part<PanelEditorKnowledge>("PanelEditorKnowledge");
         knowledge.Tooltips = Enumerable.Range(0, 3).Select(i => Slot<ToolTip>(knowledge, "Tooltip" + i)).ToArray();
@@ -89,6 +92,12 @@ public static class PrefabParts
         // PanelEditorCharacter.Init: the weapon, armor and jewelry quality dropdowns.
         var editorCharacter = Part<PanelEditorCharacter>("PanelEditorCharacter");
         editorCharacter.EquipQualityDropdowns = Enumerable.Range(0, 3).Select(i => Slot<Dropdown>(editorCharacter, "EquipQuality" + i)).ToArray();
+        // PanelMapPopMenu.Show: its background, and the mirrored one when the menu opens on the other side.
+        typeof(PanelMapPopMenu).GetField("m_Backgrounds", flags).SetValue(Part<PanelMapPopMenu>("PanelMapPopMenu"),
+            new[] { Resources.Load<Sprite>("MapPopMenuBg0"), Resources.Load<Sprite>("MapPopMenuBg1") });
+        // PanelEditorTimePeriod.Show: the unit dropdown holds one option per TimeUnit (indexed by the unit).
+        Part<PanelEditorTimePeriod>("PanelEditorTimePeriod").transform.Find("TotalUnitDropdown").GetComponent<Dropdown>()
+            .AddOptions(new System.Collections.Generic.List<string> { "秒", "分", "刻", "时", "日" });
         // The production rooms' PanelProduce lists (DynamicItemList.SetPageSize reads their scroll view's viewport).
         foreach (var room in new[] { "PanelKitchen", "PanelTailorRoom", "PanelHandworkRoom", "PanelWorkshop" })
         {

@@ -71,6 +71,8 @@ public class AudioDebugTests
             BootedGame.Panel<PanelMap>().OnPauseToggleValueChanged(true); // the player pauses the game first
             foreach (var popup in new PanelBase[] { BootedGame.Panel<PanelAnnouncement>(), BootedGame.Panel<PanelConsole>() })
                 if (popup != null) Engine.Click(NewGameSetup.ButtonNamed(popup, "CloseBtn").gameObject); // the player dismisses what is on top
+            if (BootedGame.Panel<PanelPrompt>() is PanelPrompt left)
+                UIManager.Instance.Close(left); // a question another screen left open
             Engine.RunFrames(1);
             UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(null); // no button keeps the focus
             Engine.TapKey(KeyCode.F9); // the debug key on the main screen asks once before it opens the menu

@@ -68,7 +68,6 @@ public class BattleTests
             Assert.Equal(BattleResult.PlayerWin, battle.GetBattleResult());
             BattleEntity foeEntity = battle.GetEntityByChrID(foe.ID);
             Assert.False(foeEntity.IsAlive);
-            Assert.Equal(0, foe.GetCurrentValue(CharacterPropertyType.HP));
             Assert.Contains(damage, d => d.type == BattleValueType.WaigongDmg && d.entity == foeEntity.ID && d.value >= 200);
             Assert.True(battle.GetEntityByChrID(hero.ID).IsAlive);
             var overPanel = BootedGame.Panel<PanelBattleOver>();

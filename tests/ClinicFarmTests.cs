@@ -60,7 +60,7 @@ public class ClinicFarmTests
         Assert.True(BuildingTests.RunTime(() => field.Crop.Status == (int)CropState.Riped, 3000));
         ScheduleModel.Instance.ScheduleChr(chrID, farm.ID, (int)DispatchType.Cultivate);
         Assert.True(BuildingTests.RunTime(() => vault.GetItemAmount("rice") >= rice + 5, 3000));
-        Assert.Equal((int)CropState.WaitSeeding, field.Crop.Status);
+        Assert.NotEqual((int)CropState.Riped, field.Crop.Status); // back to sowing (a harvested seed may be sown at once)
         UIManager.Instance.Close(panel);
         Assert.Empty(BuildingTests.ErrorsFrom("Farm", "Crop"));
         ScheduleModel.Instance.UnScheduleChr(chrID);

@@ -114,4 +114,111 @@ public class CraftTests
         UIManager.Instance.Close(panel);
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
     }
+
+    [Fact]
+    public void ThePoisonRoomMakesAPoisonAndEmpoisonsASword()
+    {
+        BuildingTests.School();
+        var room = Room(BuildingType.PoisonRoom, "22");
+        var vault = ItemModel.Instance.Inventory[InventoryType.Vault];
+        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "snake_gall", 1);
+        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "toad_skin", 1);
+        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "iron_sword", 1);
+        int gall = vault.GetItemAmount("snake_gall"), skin = vault.GetItemAmount("toad_skin");
+        int chrID = CharacterModel.Instance.GetPlayerChrIDList().First(id => id != CharacterModel.Instance.GetLeader().ID);
+        var chr = CharacterModel.Instance.GetChrByID(chrID);
+        chr.ChangeAttribute(CharacterPropertyType.Stamina, 10000, ValueAlterMode.Increase); // a make takes 5000 stamina
+        chr.ChangeStatRawValue(CharacterPropertyType.Stamina, 10000);
+        int stamina = chr.GetCurrentValue(CharacterPropertyType.Stamina);
+        Engine.ClearLog();
+        // the poison room's make-poison button opens the screen, which asks who works it
+        var roomPanel = UIManager.Instance.OpenUnique(PanelEnum.PoisonRoom, room.ID);
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(roomPanel, "MakePoisonBtn").gameObject));
+        var make = BootedGame.Panel<PanelMakePoison>();
+        var select = BootedGame.Panel<PanelSelectCharacter>();
+        select.OnChrSelected(chrID, true);
+        select.OnOKBtnClick();
+        // two materials sharing an effect are ticked in the "All" tab, and Make mixes them
+        for (int i = 0; i < 2; i++)
+            make.ItemList.GetItem(i).GetComponent<UnityEngine.UI.Toggle>().isOn = true;
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(make, "MakeBtn").gameObject));
+        var poison = vault.GetInventoryList((int)ItemType.Medicine).Select(id => ItemModel.Instance.GetItemDataByID(id)).Last(i => i.InfoID == "poison");
+        Assert.Equal("p_numb", poison.ContainPoison.PoisonEffects.Single().EffectID);
+        Assert.Equal(gall - 1, vault.GetItemAmount("snake_gall"));
+        Assert.Equal(skin - 1, vault.GetItemAmount("toad_skin"));
+        Assert.True(ItemModel.Instance.IsPoisonEffectUnlocked("toad_skin", "p_numb")); // the shared effect is now known
+        Assert.Equal(stamina - 5000, chr.GetCurrentValue(CharacterPropertyType.Stamina));
+        UIManager.Instance.Close(make);
+        // the room's empoison screen: pick the poison and a sword in the vault, and Empoison coats the sword
+        var sword = vault.GetInventoryList((int)ItemType.Equipment).Select(id => ItemModel.Instance.GetItemDataByID(id)).First(i => i.InfoID == "iron_sword" && i.ContainPoison == null);
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(roomPanel, "EmpoisonBtn").gameObject));
+        var empoison = BootedGame.Panel<PanelEmpoison>();
+        Assert.True(Engine.Click(Row(empoison.PoisonList, poison.ID)));
+        Assert.True(Engine.Click(Row(empoison.ItemList, sword.ID)));
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(empoison, "EmpoisonBtn").gameObject));
+        var coated = vault.GetInventoryList((int)ItemType.Equipment).Select(id => ItemModel.Instance.GetItemDataByID(id)).Single(i => i.ContainPoison != null);
+        Assert.Equal("p_numb", coated.ContainPoison.PoisonEffects.Single().EffectID);
+        Assert.Null(ItemModel.Instance.GetItemDataByID(poison.ID)); // the poison is used up
+        UIManager.Instance.Close(empoison);
+        UIManager.Instance.Close(roomPanel);
+        chr.ChangeAttribute(CharacterPropertyType.Stamina, 10000, ValueAlterMode.Decrease);
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+    }
+
+    [Fact]
+    public void TheSmithyForgesASword()
+    {
+        BuildingTests.School();
+        Room(BuildingType.Smithy, "23");
+        var vault = ItemModel.Instance.Inventory[InventoryType.Vault];
+        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "iron_ore", 1);
+        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "coal", 1);
+        int ore = vault.GetItemAmount("iron_ore"), coal = vault.GetItemAmount("coal");
+        int chrID = CharacterModel.Instance.GetPlayerChrIDList().First(id => id != CharacterModel.Instance.GetLeader().ID);
+        Engine.ClearLog();
+        // the smithy's forge button opens the forge; a smith is picked, then the recipe
+        var smithy = UIManager.Instance.OpenUnique(PanelEnum.Smithy);
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(smithy, "ForgeBtn").gameObject));
+        var forge = BootedGame.Panel<PanelForge>();
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(forge, "DispatchChrBtn").gameObject));
+        var select = BootedGame.Panel<PanelSelectCharacter>();
+        select.OnChrSelected(chrID, true);
+        select.OnOKBtnClick();
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(forge, "ProductBtn").gameObject));
+        var recipes = BootedGame.Panel<PanelSelectRecipe>();
+        var pick = (System.Func<RecipeInfo, bool>)typeof(PanelSelectRecipe).GetField("m_Callback", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(recipes);
+        Assert.True(pick(RecipeModel.Instance.GetRecipeInfoByID("r_iron_sword")));
+        UIManager.Instance.Close(recipes);
+        // one coal in the furnace, light the fire, and hammer each of the three parts until it is done
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(forge, "AddCoal").gameObject));
+        var amount = BootedGame.Panel<PanelEditAmount>();
+        amount.InputField.text = "1";
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(amount, "ConfirmBtn").gameObject));
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(forge, "Fire").gameObject));
+        Assert.Equal(ore - 1, vault.GetItemAmount("iron_ore"));
+        Assert.Equal(coal - 1, vault.GetItemAmount("coal"));
+        var data = SmithyModel.Instance.SmithyData;
+        foreach (var (part, i) in new[] { ("ForgeTop", 0), ("ForgeMiddle", 1), ("ForgeBottom", 2) })
+            for (int n = 0; n < 10 && data.PartValues[i] < data.PerfectForgeValue * 0.8f; n++)
+            {
+                Assert.True(Engine.Click(NewGameSetup.ButtonNamed(forge, part).gameObject));
+                Assert.True(Engine.RunUntil(() => !forge.Container["OperationMask"].Active, 300, 0));
+            }
+        // Done asks to confirm; the weapon is named and goes to the vault
+        int swords = vault.GetItemAmount("iron_sword");
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(forge, "Done").gameObject));
+        BuildingTests.AnswerYes();
+        Assert.True(forge.Container["EditRoot"].Active);
+        forge.Container["WeaponNameInputField"].InputField.text = "青锋";
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(forge, "FinishEditBtn").gameObject));
+        Assert.Equal(swords + 1, vault.GetItemAmount("iron_sword"));
+        Assert.Contains("青锋", ItemModel.Instance.GetItemDataByID(data.WeaponID).GetName());
+        UIManager.Instance.Close(forge);
+        UIManager.Instance.Close(smithy);
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+    }
+
+    /// <summary>The row of an item list that shows the given item.</summary>
+    static GameObject Row(ItemList list, int itemID) =>
+        Enumerable.Range(0, list.Count).Select(i => list.GetItem(i)).First(t => t.GetComponent<UIItemData>().ItemID == itemID).gameObject;
 }

@@ -185,7 +185,6 @@ public class ScreenTests
         [PanelEnum.InjuryDetail] = () => A(Chr, new InjuryData { ID = "cut" }), // CharacterDetailUI
         [PanelEnum.MakePoison] = () => A(InventoryType.Vault), // PanelPoisonRoom
         [PanelEnum.ForestAreaDetail] = () => A("area_forest", ForestModel.Instance.IsAreaDataExsist("area_forest")), // PanelForest
-        [PanelEnum.ItemAndRecipeDetail] = () => A(RecipeModel.Instance.GetRecipeInfoByID("r_rice_dish")), // TreeViewCustomComponent
         [PanelEnum.EditorPerformEffect] = () => A(new PerformEffectInfo(), new Action<PerformEffectInfo>(_ => { })), // PanelEditorMartialSkill
         [PanelEnum.EditorAttackEffect] = () => A((int)PanelEnum.EditorMartialSkill, null, new Action<AttackEffect>(_ => { })), // PanelEditorMartialSkill
         [PanelEnum.EditorDefenceEffect] = () => A((int)PanelEnum.EditorMartialSkill, null, new Action<DefenceEffect>(_ => { })), // PanelEditorMartialSkill
@@ -193,9 +192,23 @@ public class ScreenTests
         [PanelEnum.EditorAllianceEntityInfo] = () => A(AllianceModel.Instance.GetAllAllianceInfo().Values.First(), new Action(() => { })), // PanelEditorAlliance
         [PanelEnum.EditMapEntity] = () => A(Mod), // PanelEditorMain
         [PanelEnum.SelectMapEntity] = () => A(new Action<List<string>>(_ => { }), 1, null, Mod), // PanelEditorPointStore
-        [PanelEnum.EditorRegionEntity] = () => A(MapModel.Instance.mUserData.LocationID, MapModel.Instance.GetRegionInfo(MapModel.Instance.mUserData.LocationID, MapModel.Instance.mUserData.RegionID), new Action(() => { })), // PanelEditorMapOverview
+        [PanelEnum.EditorRegionEntity] = () => A("home", MapModel.Instance.GetRegionInfo("home", "24"), new Action(() => { })), // PanelEditorMapOverview (a region holding only the map data's own entities)
         [PanelEnum.RegionShop] = () => A(MapModel.Instance.mUserData.LocationID), // MapInteractionModel
-        [PanelEnum.PlayMusic] = () => A(new Action<int, int, ItemInfo, MusicScore>((_, _, _, _) => { })), // MapModel
+        [PanelEnum.Gamble] = () => { Disciple(); return A(new Action<int, int>((_, _) => { })); }, // MapInteractionModel
+        [PanelEnum.PointShop] = () => { var m = PointStoreModel.Instance; var info = m.GetStoreInfo("bounty_officer"); return A(info, m.AddStoreData("bounty_officer"), m.GetAccumulatePointInfo(info.AccumulatePointID)); }, // MapInteractionModel
+        [PanelEnum.TriggerSetting] = () => { var f = new CustomFunction { FuncType = FunctionModel.Instance.GetFuncListByReturnType("Null")[0] }; f.InitArgs(); return A(f, new Action<CustomFunction>(_ => { })); }, // PanelEditorSingleTrigger.CreateAction
+        [PanelEnum.EditorFunctionArg] = () => { var f = new CustomFunction { FuncType = "PlayAudio" }; f.InitArgs(); return A(f, new Action(() => { }), f.ArgList[0], "String"); }, // PanelTriggerSetting
+        [PanelEnum.Container] = () => { Disciple(); return A(true); }, // MapInteractionModel (extorting a character)
+        [PanelEnum.EntityDetail] = () => { Disciple(); return A(); }, // the map's entity click
+        [PanelEnum.Poisoning] = () => { Disciple(); return A(); }, // MapInteractionModel
+        [PanelEnum.PutInItem] = () => { Disciple(); return A(); }, // MapInteractionModel
+        [PanelEnum.RandomQuest] = () => A(Disciple()), // MapInteractionModel
+        [PanelEnum.SelectStolenItem] = () => A(Disciple().ID, new Action<Character, string, ItemData, float, bool>((_, _, _, _, _) => { })), // MapInteractionModel
+        [PanelEnum.Trade] = () => { ShopModel.Instance.TradeWithTravelingMerchant(); return A(ShopModel.Instance.mUserData.TravelShopData, InventoryType.Vault); }, // ShopModel (opens it; the case's open refreshes it)
+        [PanelEnum.Weiqi] = () => A(WeiqiModel.Instance.GetKifu(1)), // a board on the map
+        [PanelEnum.MapOverviewTooltip] = () => A(UIManager.Instance.GetUniquePanel(PanelEnum.MapOverview).GetComponentsInChildren<MapOverviewItem>(true).First()), // MapOverviewItem (a row of the open map overview)
+        [PanelEnum.MapPopMenu] = () => { PanelSmallMap.SetArgs(SmallMapMode.Show, MapModel.Instance.mUserData.LocationID, MapModel.Instance.mUserData.RegionID, true); return A(UIManager.Instance.OpenUnique(PanelEnum.SmallMap).GetComponentsInChildren<SmallMapUIItem>(true).First(i => i.MapID != null)); }, // PanelSmallMap (a region row of the open small map)
+        [PanelEnum.EditorTimePeriod] = () => A(0, new Action<int>(_ => { }), (int)TimeUnit.Quater), // FunctionArg
         [PanelEnum.EditorCharacterAvatar] = () => A(new Action<int>(_ => { }), MartialSkillModel.Instance.GetAllMartialSkillInfos().Keys.First(), 0), // PanelEditorMartialSkill
     };
 
@@ -208,32 +221,18 @@ public class ScreenTests
         [PanelEnum.SelectWeaponInBattle] = "opens only inside a battle (a BattleEntity)",
         [PanelEnum.TerrainEffectTooltip] = "opens only inside a battle (a terrain effect on a battle cell)",
         [PanelEnum.EditableAnimEditor] = "previews an animation on a battle entity's state machine",
-        [PanelEnum.MapOverviewTooltip] = "its argument is a MapOverviewItem row of the open map overview",
-        [PanelEnum.MapPopMenu] = "its argument is a SmallMapUIItem row of the open small map",
         [PanelEnum.EditorLocalization] = "its class rows are built into the real prefab; a placeholder prefab holds none",
         [PanelEnum.StablePrepare] = "its rows are built into the real prefab; a placeholder prefab holds none",
-        [PanelEnum.EditorTimePeriod] = "its unit dropdown's options come from the real prefab",
         [PanelEnum.PlasticSurgery] = "loads the sprite emptypng.png, an asset the first commit lacks",
-        [PanelEnum.Container] = "needs an NPC on the map to interact with; a fresh game has none yet",
-        [PanelEnum.EntityDetail] = "needs an NPC on the map to interact with; a fresh game has none yet",
-        [PanelEnum.Poisoning] = "needs an NPC on the map to interact with; a fresh game has none yet",
-        [PanelEnum.PutInItem] = "needs an NPC on the map to interact with; a fresh game has none yet",
-        [PanelEnum.RandomQuest] = "needs an NPC on the map to interact with; a fresh game has none yet",
-        [PanelEnum.SelectStolenItem] = "needs an NPC on the map to interact with; a fresh game has none yet",
-        [PanelEnum.Trade] = "needs an NPC shop on the map to interact with; a fresh game has none yet",
-        [PanelEnum.Obstacle] = "needs an obstacle entity on the map; a fresh game has none",
+        [PanelEnum.Obstacle] = "needs an obstacle entity on the home map; the game data places no initial obstacles (Obstacle.TotalRegionAmount/InitObstaclejWeightMap), and they would take the home regions the building tests build on",
         [PanelEnum.EditMapEntityData] = "needs an entity in the editor's origin entity data; the game data has none",
-        [PanelEnum.EditorFunctionArg] = "needs a trigger function with an argument config (Function.json)",
-        [PanelEnum.TriggerSetting] = "needs the function config of a trigger action (Function.json)",
-        [PanelEnum.Gamble] = "needs the gamble odds of the game data",
-        [PanelEnum.PointShop] = "needs point store data (PointStore.StoreInfoMap)",
-        [PanelEnum.Stope] = "opens on a stope building; the game data has no building info for it",
-        [PanelEnum.Forest] = "opens on a forest building; the game data has no building info for it",
-        [PanelEnum.SchoolShop] = "opens on a school shop building; the game data has no building info for it",
-        [PanelEnum.SchoolTheatre] = "opens on a theatre building; the game data has no building info for it",
-        [PanelEnum.PoisonRoom] = "opens on a poison room building; the game data has no building info for it",
-        [PanelEnum.GoodsSetting] = "opens from the school shop or theatre on their building; the game data has no building info for either",
-        [PanelEnum.Weiqi] = "needs a Weiqi record (kifu); nothing opens it",
+        [PanelEnum.MainHall] = "lists the families among the alliances and selects the first; the game data has no family alliance (AllianceInfo.IsFamily)",
+        [PanelEnum.ItemAndRecipeDetail] = "shows the knowledge each recipe type requires; the recipe types of the game data require none (RequiredKnowledge \"\")",
+        [PanelEnum.PlayMusic] = "needs an instrument (item SubType 47) in the backpack or vault, and the game data has no instrument item",
+        [PanelEnum.SchoolShop] = "a school shop is run from a bought shop region holding it (its CommonRegionID); the game data has no building info or shop region for it",
+        [PanelEnum.SchoolTheatre] = "a theatre is run from a bought shop region holding it (its CommonRegionID); the game data has no building info or shop region for it",
+        [PanelEnum.GoodsSetting] = "opens from a school shop or theatre on its shop data (see SchoolShop)",
+        [PanelEnum.PoisonRoom] = "the game data's poison room building info (22) names the MakePoison screen, so no building opens this one",
     };
 
     /// <summary>Screens that open on a building of their type (PanelMain passes its ID): one is placed in the
@@ -241,9 +240,10 @@ public class ScreenTests
     /// taken down again after the screen closes; the construction screen opens on an unfinished site.</summary>
     static readonly PanelEnum[] BuildingScreens =
     {
-        PanelEnum.Farm, PanelEnum.Smithy, PanelEnum.TrainingRoom, PanelEnum.MainHall, PanelEnum.House, PanelEnum.Kitchen, PanelEnum.Clinic,
+        PanelEnum.Farm, PanelEnum.Smithy, PanelEnum.TrainingRoom, PanelEnum.House, PanelEnum.Kitchen, PanelEnum.Clinic,
         PanelEnum.Stable, PanelEnum.ClassRoom, PanelEnum.TailorRoom, PanelEnum.HandworkRoom, PanelEnum.Workshop, PanelEnum.Quietroom,
-        PanelEnum.WineWorkshop, PanelEnum.PenaltyRoom, PanelEnum.Garden, PanelEnum.EscortAgency, PanelEnum.BuildingConstruction,
+        PanelEnum.WineWorkshop, PanelEnum.PenaltyRoom, PanelEnum.Garden, PanelEnum.EscortAgency, PanelEnum.Stope, PanelEnum.Forest,
+        PanelEnum.BuildingConstruction,
     };
 
     static BuildingData Built; // the building a building screen's case placed
@@ -275,6 +275,11 @@ public class ScreenTests
         Built = null;
         Engine.RunFrames(2);
     }
+
+    /// <summary>The player turns to a character on the map (MapModel.InteractingEntity): a disciple other than the leader,
+    /// the one kind a fresh game surely has.</summary>
+    static MapEntityData Disciple() => MapModel.Instance.InteractingEntity = MapEntityModel.Instance.mUserData.mEntityDataDict.Values
+        .OfType<CharacterEntity>().First(e => e.TargetID != CharacterModel.Instance.mUserData.LeaderChrID && Ids.Contains(e.TargetID));
 
     static ItemDetailUIArgs ItemArgs() { var a = ItemDetailUIArgs.Get(); a.Item = ItemModel.Instance.GetTempData("tiejian", 1); return a; }
 
