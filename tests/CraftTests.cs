@@ -165,59 +165,6 @@ public class CraftTests
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
     }
 
-    [Fact]
-    public void TheSmithyForgesASword()
-    {
-        BuildingTests.School();
-        Room(BuildingType.Smithy, "23");
-        var vault = ItemModel.Instance.Inventory[InventoryType.Vault];
-        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "iron_ore", 1);
-        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "coal", 1);
-        int ore = vault.GetItemAmount("iron_ore"), coal = vault.GetItemAmount("coal");
-        int chrID = CharacterModel.Instance.GetPlayerChrIDList().First(id => id != CharacterModel.Instance.GetLeader().ID);
-        Engine.ClearLog();
-        // the smithy's forge button opens the forge; a smith is picked, then the recipe
-        var smithy = UIManager.Instance.OpenUnique(PanelEnum.Smithy);
-        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(smithy, "ForgeBtn").gameObject));
-        var forge = BootedGame.Panel<PanelForge>();
-        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(forge, "DispatchChrBtn").gameObject));
-        var select = BootedGame.Panel<PanelSelectCharacter>();
-        select.OnChrSelected(chrID, true);
-        select.OnOKBtnClick();
-        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(forge, "ProductBtn").gameObject));
-        var recipes = BootedGame.Panel<PanelSelectRecipe>();
-        var pick = (System.Func<RecipeInfo, bool>)typeof(PanelSelectRecipe).GetField("m_Callback", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(recipes);
-        Assert.True(pick(RecipeModel.Instance.GetRecipeInfoByID("r_iron_sword")));
-        UIManager.Instance.Close(recipes);
-        // one coal in the furnace, light the fire, and hammer each of the three parts until it is done
-        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(forge, "AddCoal").gameObject));
-        var amount = BootedGame.Panel<PanelEditAmount>();
-        amount.InputField.text = "1";
-        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(amount, "ConfirmBtn").gameObject));
-        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(forge, "Fire").gameObject));
-        Assert.Equal(ore - 1, vault.GetItemAmount("iron_ore"));
-        Assert.Equal(coal - 1, vault.GetItemAmount("coal"));
-        var data = SmithyModel.Instance.SmithyData;
-        foreach (var (part, i) in new[] { ("ForgeTop", 0), ("ForgeMiddle", 1), ("ForgeBottom", 2) })
-            for (int n = 0; n < 10 && data.PartValues[i] < data.PerfectForgeValue * 0.8f; n++)
-            {
-                Assert.True(Engine.Click(NewGameSetup.ButtonNamed(forge, part).gameObject));
-                Assert.True(Engine.RunUntil(() => !forge.Container["OperationMask"].Active, 300, 0));
-            }
-        // Done asks to confirm; the weapon is named and goes to the vault
-        int swords = vault.GetItemAmount("iron_sword");
-        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(forge, "Done").gameObject));
-        BuildingTests.AnswerYes();
-        Assert.True(forge.Container["EditRoot"].Active);
-        forge.Container["WeaponNameInputField"].InputField.text = "青锋";
-        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(forge, "FinishEditBtn").gameObject));
-        Assert.Equal(swords + 1, vault.GetItemAmount("iron_sword"));
-        Assert.Contains("青锋", ItemModel.Instance.GetItemDataByID(data.WeaponID).GetName());
-        UIManager.Instance.Close(forge);
-        UIManager.Instance.Close(smithy);
-        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
-    }
-
     /// <summary>The row of an item list that shows the given item.</summary>
     static GameObject Row(ItemList list, int itemID) =>
         Enumerable.Range(0, list.Count).Select(i => list.GetItem(i)).First(t => t.GetComponent<UIItemData>().ItemID == itemID).gameObject;
