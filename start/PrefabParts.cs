@@ -10,6 +10,7 @@ public static class PrefabParts
 {
     public static void Register()
     {
+        var flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
         // PanelMain.Init: one text and tooltip per resource type 1..5.
         var main = Part<PanelMain>("PanelMain");
         main.ResourceTexts = new TextMeshProUGUI[5];
@@ -22,20 +23,20 @@ public static class PrefabParts
         // PanelMapOverview.GetSprite: 25 region icons.
         Part<PanelMapOverview>("PanelMapOverview").Sprites = Enumerable.Range(0, 25).Select(i => Resources.Load<Sprite>("MapOverviewIcon" + i)).ToArray();
         // The character detail: one property holder per ChrPropertyCategory.
-        var detail = Part<PanelCharacterDetailWithList>("PanelCharacterDetailWithList").CharacterDetailUI;
+        var detailPanel = Part<PanelCharacterDetailWithList>("PanelCharacterDetailWithList");
+        var detail = detailPanel.CharacterDetailUI;
         for (int i = 0; i < 6; i++)
             detail.PropertyItemTransformList.Add(Slot<RectTransform>(detail, "PropertyCategory" + i));
         // Its setting shows the record on top (Show stops time without it, and only a battle's Hide
         // restores time).
-        var setting = typeof(PanelBase).GetField("m_DefaultSetting", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
-        var detailPanel = Part<PanelCharacterDetailWithList>("PanelCharacterDetailWithList");
+        var setting = typeof(PanelBase).GetField("m_DefaultSetting", flags);
         var detailSetting = (PanelDynamicSetting)setting.GetValue(detailPanel);
         detailSetting.EnabledFlags |= PanelSettingFlags.ShowRecord;
         setting.SetValue(detailPanel, detailSetting);
         // The travel preparation: its two panel toggles (backpack, default items), one toggle with a
         // tooltip per travel group.
         var travel = Part<PanelTravelPrepare>("PanelTravelPrepare");
-        typeof(PanelTravelPrepare).GetField("m_PanelToggles", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+        typeof(PanelTravelPrepare).GetField("m_PanelToggles", flags)
             .SetValue(travel, new[] { Slot<Toggle>(travel, "BackpackToggle"), Slot<Toggle>(travel, "DefaultItemToggle") });
         for (int i = 0; i < 3; i++)
         {
@@ -49,7 +50,6 @@ public static class PrefabParts
         // schedule type of the game data (4); the row list (DynamicItemList.SetPageSize) divides its
         // page by the row height, so the page and the row have a size.
         var schedule = Part<PanelSchedule>("PanelSchedule").mChrItemList;
-        var flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
         var row = (RectTransform)typeof(DynamicItemList).GetField("m_template", flags).GetValue(schedule);
         row.sizeDelta = new Vector2(800, 40);
         row.Find("ScheduleItemList").GetComponent<ItemList>().InstantiateItemList(4);

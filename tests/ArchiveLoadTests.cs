@@ -25,7 +25,7 @@ public class ArchiveLoadTests
         double savedNow = TimeModel.Instance.mUserData.mGameNow;
 
         Engine.ClearLog();
-        TapHotKey(KeyCode.F5);
+        Engine.TapKey(KeyCode.F5);
         Assert.True(Engine.RunUntil(() => autoSlots.LastOrDefault() != last && BootedGame.Panel<PanelAutoSave>() == null, 600, 2));
         var quick = autoSlots.Last();
         Assert.Equal(TimeModel.Instance.GetShortChineseDate(), quick.GameTime);
@@ -33,7 +33,7 @@ public class ArchiveLoadTests
         TimeModel.Instance.AddTime(300);
         string id = archive.CurArchiveData.ID;
         GlobalUserSettingManager.Setting.LastLoadTimeMap?.Remove(id);
-        TapHotKey(KeyCode.F6);
+        Engine.TapKey(KeyCode.F6);
         Assert.True(AnswerYesUntil(() => GlobalUserSettingManager.Setting.GetLastLoadTime(id) > 0));
         Engine.RunFrames(5);
 
@@ -71,7 +71,7 @@ public class ArchiveLoadTests
         for (int i = 0; i < ArchiveModel.MaxAutoSlotCount + 1; i++)
         {
             var last = autoSlots.LastOrDefault();
-            TapHotKey(KeyCode.F5);
+            Engine.TapKey(KeyCode.F5);
             Assert.True(Engine.RunUntil(() => autoSlots.LastOrDefault() != last && BootedGame.Panel<PanelAutoSave>() == null, 600, 2));
         }
         Assert.Equal(ArchiveModel.MaxAutoSlotCount, autoSlots.Count);
@@ -148,15 +148,6 @@ public class ArchiveLoadTests
         Assert.Null(BootedGame.Panel<PanelLoading>());
         Assert.NotNull(BootedGame.Panel<PanelMain>());
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
-    }
-
-    /// <summary>A hot key as the player presses it with no text field focused. The engine stand-in grows an
-    /// InputField on the last clicked button once UIManager asks that selected object for one
-    /// (IsFocusOnInputField), and a later click focuses it, so the selection is cleared first.</summary>
-    static void TapHotKey(KeyCode key)
-    {
-        UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(null);
-        Engine.TapKey(key);
     }
 
     /// <summary>Answers Yes to each prompt that shows (a prompt takes clicks after 0.2 s) until the condition holds.</summary>

@@ -74,7 +74,6 @@ public class AudioDebugTests
             if (BootedGame.Panel<PanelPrompt>() is PanelPrompt left)
                 UIManager.Instance.Close(left); // a question another screen left open
             Engine.RunFrames(1);
-            UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(null); // no button keeps the focus
             Engine.TapKey(KeyCode.F9); // the debug key on the main screen asks once before it opens the menu
             Engine.RunFrames(30); // a prompt takes clicks after 0.2 s
             var prompt = BootedGame.Panel<PanelPrompt>();

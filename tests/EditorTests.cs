@@ -16,10 +16,8 @@ static class ModEditorSetup
     /// through). Leftovers of earlier tests that tick in the shared frame loop are not counted.
     /// </summary>
     public static string[] JobErrors() =>
-        Engine.GetLog().Where(e => (e.type == LogType.Error || e.type == LogType.Exception) &&
-            new[] { "ModManager", "ModInfo", "PanelMod", "PanelSelectMod", "PanelEditor", "PanelEditable", "PanelImagePicker",
-                    "EditableAssetsManager", "DataManager", "ArchiveModel", "ItemModel", "SwitchEditMod" }
-            .Any(p => (e.stackTrace ?? "").Contains(p))).Select(e => e.message).ToArray();
+        BuildingTests.ErrorsFrom("ModManager", "ModInfo", "PanelMod", "PanelSelectMod", "PanelEditor", "PanelEditable", "PanelImagePicker",
+            "EditableAssetsManager", "DataManager", "ArchiveModel", "ItemModel", "SwitchEditMod");
 
     /// <summary>
     /// The blank placeholder of the anim editor fills its AnimPlayer field (which Init replaces with
