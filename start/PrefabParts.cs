@@ -1,6 +1,7 @@
 // The parts of screen prefabs that code indexes in serialized arrays and lists. A screen's prefab is
 // otherwise the engine stand-in's blank placeholder (its parts grow on lookup); these arrays have the
-// length the prefab gives them, so they are filled here with blank slots, as the prefab's structure.
+// length the prefab gives them, so they are filled here with blank slots, as the prefab's structure. The
+// native asset collection (an asset listing the built-in sprites) gets the one entry screens name.
 using System.Linq;
 using TMPro;
 using UnityEngine;
@@ -47,12 +48,12 @@ public static class PrefabParts
         // PanelTips: one icon per tip importance.
         Part<PanelTips>("PanelTips").Icons = new[] { Resources.Load<Sprite>("TipIcon0") };
         // PanelSchedule: UpdateChrItem/OnItemInstantiate index the character row's job cells, one per
-        // schedule type of the game data (4); the row list (DynamicItemList.SetPageSize) divides its
+        // schedule type of the game data (5); the row list (DynamicItemList.SetPageSize) divides its
         // page by the row height, so the page and the row have a size.
         var schedule = Part<PanelSchedule>("PanelSchedule").mChrItemList;
         var row = (RectTransform)typeof(DynamicItemList).GetField("m_template", flags).GetValue(schedule);
         row.sizeDelta = new Vector2(800, 40);
-        row.Find("ScheduleItemList").GetComponent<ItemList>().InstantiateItemList(4);
+        row.Find("ScheduleItemList").GetComponent<ItemList>().InstantiateItemList(5);
         ((ScrollRect)typeof(DynamicItemList).GetField("m_ScrollRect", flags).GetValue(schedule)).viewport.sizeDelta = new Vector2(800, 600);
         typeof(DynamicItemList).GetField("mPadding", flags).SetValue(schedule, new RectOffset());
         // PanelForge.Show: three part sliders, each with its percentage, value and max value text.
@@ -98,6 +99,21 @@ public static class PrefabParts
         // PanelEditorTimePeriod.Show: the unit dropdown holds one option per TimeUnit (indexed by the unit).
         Part<PanelEditorTimePeriod>("PanelEditorTimePeriod").transform.Find("TotalUnitDropdown").GetComponent<Dropdown>()
             .AddOptions(new System.Collections.Generic.List<string> { "秒", "分", "刻", "时", "日" });
+        // PanelStablePrepare: one moral toggle per moral type the stay takes (0 inherit, 1, 2; PanelStable.InitWorkerItem).
+        var stablePrepare = Part<PanelStablePrepare>("PanelStablePrepare");
+        var morals = (System.Collections.Generic.List<Toggle>)typeof(PanelStablePrepare).GetField("m_MoralToggles", flags).GetValue(stablePrepare);
+        morals.AddRange(Enumerable.Range(0, 3).Select(i => Slot<Toggle>(stablePrepare, "MoralToggle" + i)));
+        // EditableAssetsManager.Init: the native asset collection lists the built-in sprites by long name; the one
+        // listed here is the blank picture PanelPlasticSurgery.InitCustomTex picks with no gallery picture (its art,
+        // as all art here, loads as a blank placeholder).
+        var nativeAssets = ScriptableObject.CreateInstance<NativeAssetCollection>();
+        nativeAssets.Sprites.Add(new AnimSprite { Name = "emptypng.png" });
+        Engine.RegisterAsset("NativeAssetCollection.asset", nativeAssets);
+        // PanelSchoolShop.UpdateShopInfo and PanelSchoolTheatre.UpdateInfo: their info texts (8 and 15).
+        var schoolShop = Part<PanelSchoolShop>("PanelSchoolShop");
+        schoolShop.InfoTexts = Enumerable.Range(0, 8).Select(i => Slot<TextMeshProUGUI>(schoolShop, "InfoText" + i)).ToArray();
+        var theatre = Part<PanelSchoolTheatre>("PanelSchoolTheatre");
+        theatre.InfoTexts = Enumerable.Range(0, 15).Select(i => Slot<TextMeshProUGUI>(theatre, "InfoText" + i)).ToArray();
         // The production rooms' PanelProduce lists (DynamicItemList.SetPageSize reads their scroll view's viewport).
         foreach (var room in new[] { "PanelKitchen", "PanelTailorRoom", "PanelHandworkRoom", "PanelWorkshop" })
         {

@@ -43,9 +43,18 @@ public static class Program
         new GameObject("GameStart").AddComponent<GameStart>();
     }
 
-    /// <summary>The game data ships as plain JSON; the game reads it encrypted, as FileUtil writes it.</summary>
+    /// <summary>The game data ships as plain JSON; the game reads it encrypted, as FileUtil writes it. The
+    /// installed game's own folder (data/Data, Application.dataPath) is copied as is: its TrailPresets holds one
+    /// blank placeholder trail preset (art the first commit lacks; the martial skill editor lists the file).</summary>
     public static void InstallGameData(string shippedData)
     {
+        string installed = Path.Combine(shippedData, "Data");
+        foreach (string file in Directory.Exists(installed) ? Directory.GetFiles(installed, "*", SearchOption.AllDirectories) : new string[0])
+        {
+            string target = Path.Combine(Application.dataPath, Path.GetRelativePath(installed, file));
+            Directory.CreateDirectory(Path.GetDirectoryName(target));
+            File.Copy(file, target, true);
+        }
         string source = Path.Combine(shippedData, "game_data");
         if (!Directory.Exists(source)) return;
         foreach (string file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))

@@ -12,7 +12,7 @@ public class BattleTests
 
     /// <summary>A grown fighter made by the game's character generator: HP comes from age and GenGu,
     /// attack from strength (LvLi); it enters the fight unhurt.</summary>
-    static Character Fighter(int strength)
+    internal static Character Fighter(int strength)
     {
         Character chr = CharacterModel.Instance.GenerateCharacter("player");
         chr.Age = 20;
@@ -36,6 +36,10 @@ public class BattleTests
         // The fight runs on engine time (speed gauges fill by Time.deltaTime), as on the running map.
         float timeScale = Time.timeScale;
         Time.timeScale = 1f;
+        // The world clock runs, as on the map; its tick refills every character's HP and MP.
+        var clock = TimeModel.Instance;
+        var (stop, speed) = (clock.TimeStop, clock.PlayerTimeScale);
+        (clock.TimeStop, clock.PlayerTimeScale) = (0, 1);
         var states = new List<string>();
         var damage = new List<(BattleValueType type, int entity, int value)>();
         System.Action<BattleValueType, int, int> onValue = (t, id, v) => damage.Add((t, id, v));
@@ -68,6 +72,7 @@ public class BattleTests
             Assert.Equal(BattleResult.PlayerWin, battle.GetBattleResult());
             BattleEntity foeEntity = battle.GetEntityByChrID(foe.ID);
             Assert.False(foeEntity.IsAlive);
+            Assert.Equal(0, foe.GetCurrentValue(CharacterPropertyType.HP)); // the clock stands while a battle is set
             Assert.Contains(damage, d => d.type == BattleValueType.WaigongDmg && d.entity == foeEntity.ID && d.value >= 200);
             Assert.True(battle.GetEntityByChrID(hero.ID).IsAlive);
             var overPanel = BootedGame.Panel<PanelBattleOver>();
@@ -87,6 +92,7 @@ public class BattleTests
             battle.ForceToExit();
             battle.mAutoBattle = auto;
             Time.timeScale = timeScale;
+            (clock.TimeStop, clock.PlayerTimeScale) = (stop, speed);
             CharacterModel.Instance.RemoveChr(hero.ID);
             CharacterModel.Instance.RemoveChr(foe.ID);
         }
@@ -116,6 +122,118 @@ public class BattleTests
         {
             battle.ForceToExit();
             CharacterModel.Instance.RemoveChr(hero.ID);
+            CharacterModel.Instance.RemoveChr(foe.ID);
+        }
+    }
+
+    /// <summary>As the engine sends a collider's mouse message when the pointer ray enters, leaves or presses it.</summary>
+    internal static void Mouse(BattleGridCell cell, string message) =>
+        typeof(BattleGridCell).GetMethod(message, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(cell, null);
+
+    [Fact]
+    public void OnItsTurnThePlayerWalksBesideTheFoeAndStrikesWithAnActiveMove()
+    {
+        NewGameSetup.EnsureGameLoaded();
+        BattleManager battle = BattleManager.Instance;
+        Character hero = Fighter(1000);
+        hero.LearnMartialSkill("changquan", false);
+        hero.EquipMartialSkill(3, "changquan");
+        Character foe = Fighter(0);
+        bool auto = battle.mAutoBattle;
+        float timeScale = Time.timeScale;
+        Time.timeScale = 1f;
+        var damage = new List<(BattleValueType type, int entity, int value)>();
+        System.Action<BattleValueType, int, int> onValue = (t, id, v) => damage.Add((t, id, v));
+        EventDispatcher.AddListener(Events.EventType.Battle_AddFloatingValue, onValue);
+        try
+        {
+            new CharacterEntity { ID = "tests-battle-npc", TargetID = foe.ID }.CompetePlayer(BattleType.Compete, hero.ID);
+            var prepare = BootedGame.Panel<PanelBattlePrepare>();
+            prepare.GetComponentsInChildren<Toggle>(true).First(t => t.gameObject.name == "Toggle").isOn = false;
+            Assert.True(Engine.Click(NewGameSetup.ButtonNamed(prepare, "PrepareDoneBtn").gameObject));
+            BattleEntity heroEntity = null;
+            bool CommandShown() => BootedGame.Panel<PanelBattle>()?.Container["CommandRoot"].Active == true;
+            Assert.True(Engine.RunUntil(() => (heroEntity = battle.GetEntityByChrID(hero.ID)) != null
+                && battle.CurrentEntityID == heroEntity.ID && CommandShown(), 3000));
+            Engine.ClearLog();
+            var panel = BootedGame.Panel<PanelBattle>();
+            BattleEntity foeEntity = battle.GetEntityByChrID(foe.ID);
+            Assert.True(battle.mGrid.TryGetCell(foeEntity.GridPos, out BattleGridCell foeCell));
+
+            // The grid marks the cells the hero can reach; a click on one beside the foe walks there.
+            var beside = foeCell.Neighbors.Select(id => battle.mGrid.TryGetCell(id, out var c) ? c : null)
+                .FirstOrDefault(c => c != null && c.mState == BattleGridCellState.Reachable);
+            Assert.NotNull(beside);
+            Mouse(beside, "OnMouseDown");
+            Assert.Equal(beside.AxialPos, heroEntity.CurrentAction.ActionPoint);
+            Assert.True(Engine.RunUntil(() => battle.GetEntityViewByID(heroEntity.ID).IsCurrentState<BattleEntityStateCommandAction>() && CommandShown(), 600));
+
+            // The active move's slot asks for a target; the foe's cell is in its cast range and a
+            // click there casts it.
+            Assert.True(Engine.Click(panel.MoveItemList.GetItem(0).gameObject));
+            Assert.True(Engine.RunUntil(() => battle.IsCurrentState<BattleStateCommandScope>() && !battle.IsChangingState(), 10));
+            Assert.Equal(BattleGridCellState.InCastScope, foeCell.mState);
+            Mouse(foeCell, "OnMouseEnter");
+            Assert.Equal(BattleGridCellState.InCastArea, foeCell.mState);
+            Mouse(foeCell, "OnMouseDown");
+            Assert.Equal("changquan", heroEntity.CurrentAction.AtkMartialInfo.ID);
+            Assert.True(Engine.RunUntil(() => battle.IsCurrentState<BattleStateOver>(), 600));
+            Assert.Equal(BattleResult.PlayerWin, battle.GetBattleResult());
+            Assert.Contains(damage, d => d.type == BattleValueType.WaigongDmg && d.entity == foeEntity.ID && d.value >= 200);
+            Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+        }
+        finally
+        {
+            EventDispatcher.RemoveListener(Events.EventType.Battle_AddFloatingValue, onValue);
+            battle.ForceToExit();
+            battle.mAutoBattle = auto;
+            Time.timeScale = timeScale;
+            CharacterModel.Instance.RemoveChr(hero.ID);
+            CharacterModel.Instance.RemoveChr(foe.ID);
+        }
+    }
+
+    [Fact]
+    public void TheFormationSettingMovesTheLeaderToAnotherCellOfTheFrontBeforeTheFight()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        BattleManager battle = BattleManager.Instance;
+        Character leader = CharacterModel.Instance.GetLeader();
+        Character foe = Fighter(0);
+        var layout = BattleModel.Instance.mUserData.TravelerPosList;
+        var saved = new List<Vector2Int>(layout);
+        try
+        {
+            Assert.True(battle.TryPrepareBattle(BattleType.Compete, BattleSettings.None, new List<int> { leader.ID }, new List<int> { foe.ID }));
+            var prepare = BootedGame.Panel<PanelBattlePrepare>();
+            Engine.ClearLog();
+            Assert.True(Engine.Click(NewGameSetup.ButtonNamed(prepare, "FormationBtn").gameObject));
+            var formation = BootedGame.Panel<PanelFormationSetting>();
+            Assert.NotNull(formation);
+            // One cell item per grid cell; the player's side (the mirrored front) takes clicks.
+            var cellIDs = battle.mGrid.CellDict.Keys.ToList();
+            GameObject CellUI(Vector2Int pos) => formation.CellList.GetItem(cellIDs.IndexOf(battle.mGrid.GetCellID(pos))).gameObject;
+            Vector2Int from = layout[0];
+            Vector2Int to = battle.mEntityDoublePosList.Select(d => battle.mGrid.DoubledCoord2Axial(new Vector2Int(-d.x, d.y))).First(p => !layout.Contains(p));
+            // The leader's cell, then a free one: the leader's place moves there.
+            Assert.True(Engine.Click(CellUI(from)));
+            Assert.True(Engine.Click(CellUI(to)));
+            Assert.Equal(to, layout[0]);
+            Assert.True(Engine.Click(NewGameSetup.ButtonNamed(formation, "ConfirmBtn").gameObject));
+            Assert.Null(BootedGame.Panel<PanelFormationSetting>());
+
+            Assert.True(Engine.Click(NewGameSetup.ButtonNamed(prepare, "PrepareDoneBtn").gameObject));
+            Assert.True(Engine.RunUntil(() => battle.GetEntityByChrID(leader.ID) != null, 300));
+            Assert.Equal(to, battle.GetEntityByChrID(leader.ID).GridPos);
+            Assert.True(battle.mGrid.TryGetCell(to, out var cell));
+            Assert.Equal(battle.GetEntityByChrID(leader.ID).ID, cell.EntityId);
+            Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+        }
+        finally
+        {
+            battle.ForceToExit();
+            layout.Clear();
+            layout.AddRange(saved);
             CharacterModel.Instance.RemoveChr(foe.ID);
         }
     }

@@ -98,7 +98,7 @@ public class BuildingTests
         // the building list's tooltip shows the count against the limit
         var detail = UIManager.Instance.OpenUnique(PanelEnum.BuildingDetail, (int)BuildingType.House) as PanelBuildingDetail;
         Engine.RunFrames(1);
-        Assert.Equal("1/5", detail.MaxCountText.text);
+        Assert.Equal("1/10", detail.MaxCountText.text);
         UIManager.Instance.Close(detail);
 
         // the house opens with its decoration part; clicking a vault vase places it and adds its comfort

@@ -77,7 +77,7 @@ public class ScreenTests
         [PanelEnum.EditorShopItem] = () => A(new List<ShopItem> { ShopModel.Instance.mGameData.ShopInfoMap.Values.First().GoodsList[0] }, new Action(() => { })), // PanelEditorShopItemList
         [PanelEnum.EditorShopItemList] = () => A(ShopModel.Instance.mGameData.ShopInfoMap.Values.First(), new Action(() => { })), // PanelEditorShop
         [PanelEnum.TechTree] = () => A(new Action(() => { })), // TechModel
-        [PanelEnum.Dialog] = () => A(new DialogData { Content = "?", Type = DialogType.Custom, Callback = _ => { } }), // TriggerFunction
+        [PanelEnum.Dialog] = () => A(new DialogData { Content = "?", DialogID = "Gaibang_Xiaoyaoling", Type = DialogType.Custom, Callback = _ => { } }), // TriggerFunction
         [PanelEnum.SelectQuestStage] = () => A(QuestModel.Instance.GetAllQuestInfoMap().Values.First(), new Action<int>(_ => { })), // DebugFunctions
         [PanelEnum.EditorModifierGroup] = () => A(Mod, new Action<string>(_ => { })), // PanelEditorModifier
         [PanelEnum.SelectMartialAnim] = () => A(new Action<AvatarAnimInfo>(_ => { })), // PanelEditorCharacterAvatar
@@ -209,30 +209,27 @@ public class ScreenTests
         [PanelEnum.MapOverviewTooltip] = () => A(UIManager.Instance.GetUniquePanel(PanelEnum.MapOverview).GetComponentsInChildren<MapOverviewItem>(true).First()), // MapOverviewItem (a row of the open map overview)
         [PanelEnum.MapPopMenu] = () => { PanelSmallMap.SetArgs(SmallMapMode.Show, MapModel.Instance.mUserData.LocationID, MapModel.Instance.mUserData.RegionID, true); return A(UIManager.Instance.OpenUnique(PanelEnum.SmallMap).GetComponentsInChildren<SmallMapUIItem>(true).First(i => i.MapID != null)); }, // PanelSmallMap (a region row of the open small map)
         [PanelEnum.EditorTimePeriod] = () => A(0, new Action<int>(_ => { }), (int)TimeUnit.Quater), // FunctionArg
+        [PanelEnum.PlasticSurgery] = () => A(CharacterModel.Instance.GetChrImage(Chr, true), new Action<CharacterImageSet>(_ => { }), Chr.GetRealAge()), // MapInteractionModel
+        [PanelEnum.StablePrepare] = () => { if (StableModel.Instance.GetAllAreaDataMap().Count == 0) { ItemModel.Instance.AddMoney(1, MsgShowType.None); Assert.True(CommonRegionModel.Instance.BuyRegion("stable1")); } return A(Chr.ID); }, // PanelStable (the player's stable areas come from a bought stable region)
+        [PanelEnum.SelectTrailPreset] = () => A(new Action<string>(_ => { })), // PanelEditorMartialSkill
+        [PanelEnum.Obstacle] = () => A(ObstacleModel.Instance.GetAllObstacles().Keys.First()), // MapInteractionModel.Investigate
+        [PanelEnum.ItemAndRecipeDetail] = () => A(RecipeModel.Instance.GetRecipeInfoByID("r_rice_dish"), -1), // PanelProduce
+        [PanelEnum.EditMapEntityData] = () => A("home_chest", new Action(() => { }), Mod), // PanelEditorRegionEntity
+        [PanelEnum.SchoolShop] = () => A(Bought("shop1")), // PanelMain.OpenBuildingUI (building info 20)
+        [PanelEnum.SchoolTheatre] = () => A(Bought("theatre1")), // PanelMain.OpenBuildingUI (building info 21)
+        [PanelEnum.GoodsSetting] = () => A(Bought("shop1"), true), // PanelSchoolShop
+        [PanelEnum.PlayMusic] = () => { MusicModel.Instance.CollectMusic("score_guqin"); if (ItemModel.Instance.Inventory[InventoryType.Vault].GetItemAmount("guqin") == 0) ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "guqin", 1); return A(new Action<int, int, ItemInfo, MusicScore>((_, _, _, _) => { })); }, // MapModel.Play (at home: the vault's instrument)
         [PanelEnum.EditorCharacterAvatar] = () => A(new Action<int>(_ => { }), MartialSkillModel.Instance.GetAllMartialSkillInfos().Keys.First(), 0), // PanelEditorMartialSkill
     };
 
-    /// <summary>Screens that can't open here, each with its reason.</summary>
+    /// <summary>Screens not opened here, each with its reason (another test opens it where it lives, or it can't open).</summary>
     static readonly Dictionary<PanelEnum, string> Excluded = new()
     {
-        [PanelEnum.ModList] = "its workshop list asks the Steam host, which is never signed in here",
-        [PanelEnum.SelectTrailPreset] = "reads the installed game's Data/TrailPresets folder, which the first commit lacks",
-        [PanelEnum.MovesInfo] = "opens only inside a battle (a BattleEntity and its move)",
-        [PanelEnum.SelectWeaponInBattle] = "opens only inside a battle (a BattleEntity)",
-        [PanelEnum.TerrainEffectTooltip] = "opens only inside a battle (a terrain effect on a battle cell)",
-        [PanelEnum.EditableAnimEditor] = "previews an animation on a battle entity's state machine",
-        [PanelEnum.EditorLocalization] = "its class rows are built into the real prefab; a placeholder prefab holds none",
-        [PanelEnum.StablePrepare] = "its rows are built into the real prefab; a placeholder prefab holds none",
-        [PanelEnum.PlasticSurgery] = "loads the sprite emptypng.png, an asset the first commit lacks",
-        [PanelEnum.Obstacle] = "needs an obstacle entity on the home map; the game data places no initial obstacles (Obstacle.TotalRegionAmount/InitObstaclejWeightMap), and they would take the home regions the building tests build on",
-        [PanelEnum.EditMapEntityData] = "needs an entity in the editor's origin entity data; the game data has none",
-        [PanelEnum.MainHall] = "lists the families among the alliances and selects the first; the game data has no family alliance (AllianceInfo.IsFamily)",
-        [PanelEnum.ItemAndRecipeDetail] = "shows the knowledge each recipe type requires; the recipe types of the game data require none (RequiredKnowledge \"\")",
-        [PanelEnum.PlayMusic] = "needs an instrument (item SubType 47) in the backpack or vault, and the game data has no instrument item",
-        [PanelEnum.SchoolShop] = "a school shop is run from a bought shop region holding it (its CommonRegionID); the game data has no building info or shop region for it",
-        [PanelEnum.SchoolTheatre] = "a theatre is run from a bought shop region holding it (its CommonRegionID); the game data has no building info or shop region for it",
-        [PanelEnum.GoodsSetting] = "opens from a school shop or theatre on its shop data (see SchoolShop)",
-        [PanelEnum.PoisonRoom] = "the game data's poison room building info (22) names the MakePoison screen, so no building opens this one",
+        [PanelEnum.ModList] = "its workshop query asks Steam for the signed-in user (SteamClient.SteamId), which throws as Steam is not running",
+        [PanelEnum.MovesInfo] = "opened inside a battle by BattleScreenTests",
+        [PanelEnum.SelectWeaponInBattle] = "opened inside a battle by BattleScreenTests",
+        [PanelEnum.TerrainEffectTooltip] = "opened inside a battle by BattleScreenTests",
+        [PanelEnum.EditableAnimEditor] = "opened from the mod editor by AnimEditorTests (its placeholder prefab grows battle entity views with no entity, which that test switches off)",
     };
 
     /// <summary>Screens that open on a building of their type (PanelMain passes its ID): one is placed in the
@@ -243,7 +240,7 @@ public class ScreenTests
         PanelEnum.Farm, PanelEnum.Smithy, PanelEnum.TrainingRoom, PanelEnum.House, PanelEnum.Kitchen, PanelEnum.Clinic,
         PanelEnum.Stable, PanelEnum.ClassRoom, PanelEnum.TailorRoom, PanelEnum.HandworkRoom, PanelEnum.Workshop, PanelEnum.Quietroom,
         PanelEnum.WineWorkshop, PanelEnum.PenaltyRoom, PanelEnum.Garden, PanelEnum.EscortAgency, PanelEnum.Stope, PanelEnum.Forest,
-        PanelEnum.BuildingConstruction,
+        PanelEnum.BuildingConstruction, PanelEnum.MainHall, PanelEnum.PoisonRoom,
     };
 
     static BuildingData Built; // the building a building screen's case placed
@@ -280,6 +277,14 @@ public class ScreenTests
     /// the one kind a fresh game surely has.</summary>
     static MapEntityData Disciple() => MapModel.Instance.InteractingEntity = MapEntityModel.Instance.mUserData.mEntityDataDict.Values
         .OfType<CharacterEntity>().First(e => e.TargetID != CharacterModel.Instance.mUserData.LeaderChrID && Ids.Contains(e.TargetID));
+
+    /// <summary>The shop building of a common region the player buys as PanelRegionShop does (once; the building is finished at once).</summary>
+    static int Bought(string region)
+    {
+        var m = CommonRegionModel.Instance;
+        if (m.GetRegionData(region) == null) { ItemModel.Instance.AddMoney(m.GetRegionInfo(region).Price + 1, MsgShowType.None); Assert.True(m.BuyRegion(region)); }
+        return m.GetRegionData(region).BuildingID;
+    }
 
     static ItemDetailUIArgs ItemArgs() { var a = ItemDetailUIArgs.Get(); a.Item = ItemModel.Instance.GetTempData("tiejian", 1); return a; }
 

@@ -251,6 +251,8 @@ public partial class BattleManager : MachineBehaviour
         mBattleData.Result = BattleResult.PlayerLose;
         mBattleData.Players.AddRange(players);
         mBattleData.Enemies.AddRange(enemies);
+        // The world clock stands while a battle is set: its time tick refills every character's HP and MP.
+        SingletonMonoBehaviour<TimeModel>.Instance.TimeStop++;
 
         ChangeState<BattleStatePrepare>();
         SingletonMonoBehaviour<UIManager>.Instance.OpenUnique(PanelEnum.BattlePrepare);
@@ -449,6 +451,7 @@ public partial class BattleManager : MachineBehaviour
 
     private void ClearBattle()
     {
+        SingletonMonoBehaviour<TimeModel>.Instance.TimeStop--;
         KillAllEffectSequences();
         ClearTerrainEffects();
         ClearEntities();

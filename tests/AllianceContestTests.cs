@@ -1,0 +1,394 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+[Collection("Game")]
+public class AllianceContestTests
+{
+    public AllianceContestTests(BootedGame game) { }
+
+    /// <summary>The school's main hall (its screen lists the applicants at the gate and the families).</summary>
+    static BuildingData MainHall() => CraftTests.Room(BuildingType.MainHall, "17");
+
+    static PanelMainHall OpenMainHall()
+    {
+        var hall = MainHall();
+        BuildingModel.Instance.OpenBuildingUI(hall.ID); // what a click on the building does
+        Engine.RunFrames(3);
+        var panel = BootedGame.Panel<PanelMainHall>();
+        Assert.NotNull(panel);
+        return panel;
+    }
+
+    static void Close(PanelMainHall panel)
+    {
+        Engine.Click(panel.GetComponentInChildren<PanelBuildingRoot>(true).CloseBtn.gameObject);
+        Engine.RunFrames(3);
+        Assert.Null(BootedGame.Panel<PanelMainHall>());
+    }
+
+    /// <summary>A newcomer needs a free house (one per member): houses are placed and finished until there is one.</summary>
+    static List<BuildingData> FreeHouse()
+    {
+        var model = BuildingModel.Instance;
+        var info = model.GetBuildingInfoByID((int)BuildingType.House);
+        var placed = new List<BuildingData>();
+        foreach (var region in new[] { "19", "8", "7", "6", "5", "2" })
+        {
+            if (CharacterModel.Instance.GetPlayerChrAmount() < model.GetBuildingCount(info.ID, CityBuildStatus.Finished))
+                break;
+            ItemModel.Instance.AddMoney(info.Cost, MsgShowType.None);
+            foreach (var m in info.MaterialMap)
+                ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, m.Key, m.Value);
+            var house = model.AddBuilding(info.ID, MapModel.Instance.mGameData.HomeMapID, region);
+            model.FinishBuilding(house);
+            placed.Add(house);
+        }
+        return placed;
+    }
+
+    /// <summary>The houses placed for the test come down again (other tests count the houses).</summary>
+    static void TakeDown(List<BuildingData> houses)
+    {
+        var model = BuildingModel.Instance;
+        Assert.True(BuildingTests.RunTime(() => houses.All(h => !model.mUserData.constructingBuildings.Contains(h.ID)), 10));
+        foreach (var house in houses)
+            model.RemoveBuilding(house.ID);
+        Engine.RunFrames(2);
+    }
+
+    static readonly System.Reflection.FieldInfo ShownDialog = typeof(PanelDialog).GetField("CurData", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+
+    /// <summary>Runs game time until the dialog asking this question shows its buttons; other questions
+    /// that came first (a disciple's courtship) are declined, one without buttons waits out its countdown.</summary>
+    static PanelDialog Question(string dialogID) => CompetitionTests.RunGameTimeUntil(() =>
+    {
+        var open = BootedGame.Panel<PanelDialog>();
+        if (open == null || open.ButtonList.Count == 0) return false;
+        if (((DialogData)ShownDialog.GetValue(open)).DialogID == dialogID) return true;
+        Engine.Click(open.ButtonList.GetItem(open.ButtonList.Count - 1).gameObject);
+        return false;
+    }, 400) ? BootedGame.Panel<PanelDialog>() : null;
+
+    /// <summary>The leader's bout, as the battle prepare screen offers it: fought out in auto battle.</summary>
+    static bool FightBout()
+    {
+        float timeScale = Time.timeScale;
+        Time.timeScale = 1f; // bouts run on engine time
+        try
+        {
+            bool prepared = false;
+            return Engine.RunUntil(() =>
+            {
+                if (BootedGame.Panel<PanelBattlePrepare>() is { } prepare && (prepared = true))
+                {
+                    prepare.GetComponentsInChildren<Toggle>(true).First(t => t.gameObject.name == "Toggle").isOn = true;
+                    Engine.Click(NewGameSetup.ButtonNamed(prepare, "PrepareDoneBtn").gameObject);
+                }
+                if (BootedGame.Panel<PanelBattleOver>() is { } over && BattleManager.Instance.IsCurrentState<BattleStateOver>())
+                    Engine.Click(NewGameSetup.ButtonNamed(over, "CloseBtn").gameObject);
+                return prepared && BattleManager.Instance.BattleState == BattleState.Exited && BootedGame.Panel<PanelBattlePrepare>() == null;
+            }, 20000);
+        }
+        finally { Time.timeScale = timeScale; }
+    }
+
+    /// <summary>The school waits (TimeModel.AddTime) until just before the given date of this year, or of the next
+    /// when it has passed.</summary>
+    static void WaitFor(GameDateTime date)
+    {
+        var time = TimeModel.Instance;
+        int at = time.CalcTotalQuarters(date), now = time.TotalQuarters;
+        if (now >= at) at += 120 * 4 * 24;
+        time.AddTime(at - now - 1);
+    }
+
+    [Fact]
+    public void TheMainHallShowsTheFamilyAndAGiftOfWhatItWantsRaisesTheRelation()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        var alliances = AllianceModel.Instance;
+        var family = alliances.GetAllianceData("family");
+        Assert.Equal("vase", family.DemandItemInfoID); // the family asked for what it wants when the game began
+        Assert.True(family.DemandItemAmount > 0);
+        Assert.True(SchoolModel.Instance.TryGetAllianceRelation("family", out var relation));
+        int before = relation.RelationValue, wanted = family.DemandItemAmount;
+        var vault = ItemModel.Instance.Inventory[InventoryType.Vault];
+        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "vase", 1);
+        int vases = vault.GetItemAmount("vase");
+
+        Engine.ClearLog();
+        var panel = OpenMainHall();
+        Assert.Equal(alliances.GetAllianceInfo("family").GetDesc(), panel.mFamilyDescText.text); // the first family is shown
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "AllianceGiftBtn").gameObject));
+        var gift = BootedGame.Panel<PanelAllianceGiftGiving>();
+        Assert.NotNull(gift);
+        Assert.Equal(1, gift.mSlider.value);
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(gift, "ConfirmBtn").gameObject));
+        BuildingTests.AnswerYes();
+        Assert.Null(BootedGame.Panel<PanelAllianceGiftGiving>());
+
+        int gain = Mathf.CeilToInt(alliances.GetPresentBonus("vase", 1) * 0.5f); // a school below 500 prestige gives half
+        Assert.Equal(before + gain, relation.RelationValue);
+        Assert.Equal(vases - 1, vault.GetItemAmount("vase"));
+        Assert.Equal(wanted - 1, family.DemandItemAmount);
+        Assert.Contains($"[{before + gain}]", panel.mSelfRelationText.text);
+        Close(panel);
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+    }
+
+    [Fact]
+    public void ApplicantsComeToTheGateEachDayAndTheMainHallTakesOneIn()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        var school = SchoolModel.Instance;
+        var chars = CharacterModel.Instance;
+        MainHall(); // with a finished main hall, applicants come each new day
+        school.mUserData.DisableEnroll = false;
+        Assert.True(BuildingTests.RunTime(() => school.GetEnrollList().Count > 0, 400));
+        var houses = FreeHouse();
+        int applicant = school.GetEnrollList()[0];
+        var entity = MapEntityModel.Instance.GetEntityByChrID(applicant);
+        Assert.Equal((MapModel.Instance.mGameData.HomeMapID, "0"), (entity.LocationID, entity.RegionID)); // waiting at the gate
+
+        Engine.ClearLog();
+        var panel = OpenMainHall();
+        Assert.Contains(chars.GetChrByID(applicant).GetName(), panel.mEnrollTitleText.text); // the first applicant is shown
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "EnrollBtn").gameObject));
+        Assert.Contains(applicant, chars.GetPlayerChrIDList());
+        Assert.DoesNotContain(applicant, school.GetEnrollList());
+        Close(panel);
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+        TakeDown(houses);
+    }
+
+    [Fact]
+    public void TheIslandContestIsHeldInItsFestivalAndEndsWithPrizesForTheSchool()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        var contest = MartialCompeteModel.Instance;
+        var festival = FestivalModel.Instance;
+        Assert.True(festival.TryGetFestivalInfo(8, out var info));
+        if (!festival.IsFestivalStarted(8))
+            WaitFor(info.StartTime);
+        Engine.ClearLog();
+        Assert.True(CompetitionTests.RunGameTimeUntil(() => festival.IsFestivalStarted(8), 50));
+        if (BootedGame.Panel<PanelPrompt>() != null)
+            BuildingTests.AnswerYes(); // the contest's notice
+        Assert.Equal(LunWuState.Started, contest.mUserData.State);
+        Assert.Equal(3, contest.mUserData.CompetitorMap.Count); // the island's default entrants fill the field
+        Assert.All(contest.mUserData.CompetitorMap.Values, c => Assert.Equal(info.MapID, MapEntityModel.Instance.GetEntityData(c.EntityID).LocationID));
+
+        var map = MapModel.Instance;
+        string location = map.mUserData.LocationID, region = map.mUserData.RegionID;
+        map.MoveTo(info.MapID, info.RegionID); // the party arrives at the arena
+        Engine.RunFrames(3);
+        var host = MapEntityModel.Instance.GetEntityData(contest.mGameData.HostEntityID);
+        var backpack = ItemModel.Instance.Inventory[InventoryType.Backpack];
+        int salves = backpack.GetItemAmount(contest.mGameData.CommonPrizeID), prestige = SchoolModel.Instance.GetPrestige();
+        int points = PointStoreModel.Instance.mUserData.PointMap.GetValueOrDefault(contest.mGameData.LunwuPointID);
+        map.InteractingEntity = host; // the player asks the host to begin
+        int bouts = 0;
+        float timeScale = Time.timeScale;
+        Time.timeScale = 1f; // bouts run on engine time
+        MapInteractionModel.Instance.GetSpecialInteraction("lunwu").Execute();
+        Assert.True(Engine.RunUntil(() =>
+        {
+            var talk = BootedGame.Panel<PanelQuestMessage>();
+            if (talk != null) Engine.Click(talk.gameObject);
+            if (BootedGame.Panel<PanelBattlePrepare>() is { } prepare) // the leader's bout: fought out in auto battle
+            {
+                prepare.GetComponentsInChildren<Toggle>(true).First(t => t.gameObject.name == "Toggle").isOn = true;
+                Engine.Click(NewGameSetup.ButtonNamed(prepare, "PrepareDoneBtn").gameObject);
+                bouts++;
+            }
+            if (BootedGame.Panel<PanelBattleOver>() is { } over && BattleManager.Instance.IsCurrentState<BattleStateOver>())
+                Engine.Click(NewGameSetup.ButtonNamed(over, "CloseBtn").gameObject);
+            return contest.mUserData.State == LunWuState.AllRoundEnd;
+        }, 20000), $"bouts {bouts}");
+        Time.timeScale = timeScale;
+        Assert.True(bouts > 0); // the leader fought his bouts; the others' were judged
+        var self = contest.mUserData.CompetitorMap[CharacterModel.Instance.mUserData.LeaderChrID];
+        Assert.Equal(self.Rank == 1, contest.mUserData.WonFirstPrize);
+        Assert.Equal(salves + Mathf.Clamp(self.Score + 1, 1, 5), backpack.GetItemAmount(contest.mGameData.CommonPrizeID));
+        Assert.Equal(points + System.Math.Max(self.Score * 10, 2) + (self.Rank == 1 ? 10 : 0), PointStoreModel.Instance.mUserData.PointMap[contest.mGameData.LunwuPointID]);
+        Assert.Equal(prestige + (self.Score + 1) * 20 + (self.Rank == 1 ? 100 : 0), SchoolModel.Instance.GetPrestige());
+
+        var entrants = contest.mUserData.CompetitorMap.Values.Where(c => c.EntityID != null).Select(c => c.EntityID).ToArray();
+        Assert.True(CompetitionTests.RunGameTimeUntil(() => contest.mUserData.State == LunWuState.NotStarted, 400)); // a day later the island is cleared
+        Assert.All(entrants, id => Assert.Null(MapEntityModel.Instance.GetEntityData(id)));
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+        map.MoveTo(location, region);
+    }
+
+    [Fact]
+    public void AFamilysKnowledgeContestIsAcceptedAndTheDiscipleSentEarnsPrestige()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        var alliances = AllianceModel.Instance;
+        var data = alliances.mGameData;
+        Engine.ClearLog();
+        alliances.mUserData.NextCompeteTime = TimeModel.Instance.TotalQuarters; // the family's challenge is due
+        var dialog = Question(nameof(ConstText.AllianceSkillCompete));
+        Assert.Equal(2, dialog.ButtonList.Count);
+        Assert.True(Engine.Click(dialog.ButtonList.GetItem(0).gameObject)); // yes
+        var select = BootedGame.Panel<PanelSelectCharacter>();
+        Assert.NotNull(select);
+        int chrID = CharacterModel.Instance.GetPlayerChrIDList().First(id => id != CharacterModel.Instance.mUserData.LeaderChrID);
+        select.OnChrSelected(chrID, true);
+        select.OnOKBtnClick();
+        Assert.True(alliances.mUserData.CompeteDataMap.ContainsKey(chrID));
+        int prestige = SchoolModel.Instance.GetPrestige(), money = ItemModel.Instance.GetMoney();
+        Assert.True(CompetitionTests.RunGameTimeUntil(() => !alliances.mUserData.CompeteDataMap.ContainsKey(chrID), 400)); // a day's contest
+        int gained = SchoolModel.Instance.GetPrestige() - prestige;
+        int rank = data.CompeteRewardPrestige.IndexOf(gained);
+        Assert.True(rank >= 0, $"prestige +{gained}");
+        Assert.Equal(money + data.CompeteReward[rank], ItemModel.Instance.GetMoney());
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+        for (int i = 0; i < 5 && BootedGame.Panel<PanelDialog>() is { } left && left.ButtonList.Count == 2; i++)
+            Engine.Click(left.ButtonList.GetItem(1).gameObject); // questions that came meanwhile are declined
+    }
+
+    [Fact]
+    public void AGiftNeedsTheWantedItemInTheVaultAndAWantedItemAtAll()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        var family = AllianceModel.Instance.GetAllianceData("family");
+        var vault = ItemModel.Instance.Inventory[InventoryType.Vault];
+        var (item, amount, stock) = (family.DemandItemInfoID, family.DemandItemAmount, vault.GetItemAmount(family.DemandItemInfoID));
+        var notes = new List<string>();
+        System.Action<string> onNote = notes.Add;
+        EventDispatcher.AddListener("Record.AddFloatText", onNote);
+        var panel = OpenMainHall();
+        try
+        {
+            family.DemandItemAmount = 1;
+            if (stock > 0) ItemModel.Instance.Inventory.ConsumeItemByInfoID(InventoryType.Vault, item, stock); // the vault holds none of it
+            Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "AllianceGiftBtn").gameObject));
+            family.DemandItemAmount = 0; // the family wants nothing now
+            ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, item, 1);
+            Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "AllianceGiftBtn").gameObject));
+            Assert.Null(BootedGame.Panel<PanelAllianceGiftGiving>());
+            var text = Singleton<LocalizationManager>.Instance;
+            Assert.Equal(new[] { text.GetText("834"), text.GetText(ConstText.FamilyNoDemandItem) }, notes);
+        }
+        finally
+        {
+            EventDispatcher.RemoveListener("Record.AddFloatText", onNote);
+            family.DemandItemAmount = amount;
+            ItemModel.Instance.Inventory.ConsumeItemByInfoID(InventoryType.Vault, item, vault.GetItemAmount(item));
+            if (stock > 0) ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, item, stock);
+            Close(panel);
+        }
+    }
+
+    [Fact]
+    public void WithoutAFreeHouseAnApplicantIsNotTakenInAndARejectedOneLeaves()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        var school = SchoolModel.Instance;
+        MainHall();
+        school.mUserData.DisableEnroll = false;
+        Assert.True(BuildingTests.RunTime(() => school.GetEnrollList().Count > 0, 400));
+        Assert.True(CharacterModel.Instance.GetPlayerChrAmount() >= BuildingModel.Instance.GetBuildingCount((int)BuildingType.House, CityBuildStatus.Finished));
+        int applicant = school.GetEnrollList()[0];
+        var entity = MapEntityModel.Instance.GetEntityByChrID(applicant);
+        var panel = OpenMainHall();
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "EnrollBtn").gameObject));
+        Assert.DoesNotContain(applicant, CharacterModel.Instance.GetPlayerChrIDList()); // no room for him
+        Assert.Contains(applicant, school.GetEnrollList());
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "RejectBtn").gameObject));
+        Assert.DoesNotContain(applicant, school.GetEnrollList());
+        Close(panel);
+        Assert.Null(MapEntityModel.Instance.GetEntityData(entity.ID)); // he left the gate
+    }
+
+    [Fact]
+    public void AWudaoStoneOpensTheTowerWhoseCushionBoutIsFoughtAndTheGateLeadsOut()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        var tower = WudaoModel.Instance;
+        var data = tower.mGameData;
+        var map = MapModel.Instance;
+        var interactions = MapInteractionModel.Instance;
+        string location = map.mUserData.LocationID, region = map.mUserData.RegionID;
+        var backpack = ItemModel.Instance.Inventory[InventoryType.Backpack];
+        ItemModel.Instance.Inventory.AddItem(InventoryType.Backpack, data.KeyID, 1);
+        int stones = backpack.GetItemAmount(data.KeyID);
+        int points = PointStoreModel.Instance.mUserData.PointMap.GetValueOrDefault(data.PointID);
+        Engine.ClearLog();
+        map.MoveTo(data.EntranceMapID, data.EntranceRegionID);
+        Engine.RunFrames(3);
+        map.InteractingEntity = MapEntityModel.Instance.GetEntityData("wudao_entrance"); // the stone goes into the tower's stand
+        interactions.GetSpecialInteraction("wudao_enter").Execute();
+        var floors = Question("wudao_start");
+        Assert.Equal(2, floors.ButtonList.Count); // the first floor, or let it be
+        Assert.True(Engine.Click(floors.ButtonList.GetItem(0).gameObject));
+        Assert.True(Engine.RunUntil(() => map.mUserData.LocationID == data.MapID, 100), map.mUserData.LocationID); // the party enters the first floor
+        Assert.Equal(0, tower.mUserData.CurrentStage);
+        Assert.Equal(stones - 1, backpack.GetItemAmount(data.KeyID));
+        var (room, cushionID) = tower.mUserData.CushionMap.Select(c => (MapEntityModel.Instance.GetEntityData(c.Value).RegionID, c.Value)).First();
+        var foes = tower.mUserData.EnemyIDMap.Values.First().ToArray();
+        Assert.All(foes, id => Assert.Equal(room, MapEntityModel.Instance.GetEntityData(id).RegionID)); // the room's foes wait by the cushion
+
+        map.MoveTo(data.MapID, room);
+        Engine.RunFrames(3);
+        map.InteractingEntity = MapEntityModel.Instance.GetEntityData(cushionID); // sitting on the cushion calls the foes
+        interactions.GetSpecialInteraction("wudao_jingzuo").Execute();
+        Assert.True(FightBout());
+        Assert.True(tower.IsStageOn()); // the leader beat the first floor's weakest foe: the room is cleared and pays its merit
+        Assert.Equal(1, tower.mUserData.FinishedCountInCurrentStage);
+        Assert.Equal(points + data.WudaoEnemyInfos[0].Bonus, PointStoreModel.Instance.mUserData.PointMap[data.PointID]);
+        Engine.RunFrames(2);
+        Assert.All(foes.Append(cushionID), id => Assert.Null(MapEntityModel.Instance.GetEntityData(id)));
+
+        map.MoveTo(data.MapID, MapModel.Instance.GetMapInfo(data.MapID).StartRegionID);
+        Engine.RunFrames(3);
+        map.InteractingEntity = MapEntityModel.Instance.GetEntityData(tower.mUserData.CreatedEntityIDList.Last()); // the gate
+        interactions.GetSpecialInteraction("wudao_leave").Execute();
+        BuildingTests.AnswerYes();
+        Assert.False(tower.IsStageOn()); // the gate sends the party out
+        Assert.Equal((data.EntranceMapID, data.EntranceRegionID), (map.mUserData.LocationID, map.mUserData.RegionID));
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+        map.MoveTo(location, region);
+    }
+
+    [Fact]
+    public void TheWulinGatheringIsAnnouncedAndCalledOffWhenTooFewFamiliesCome()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        var wulin = WulinCompetitionModel.Instance;
+        var data = wulin.mGameData;
+        var festival = FestivalModel.Instance;
+        Assert.True(festival.TryGetFestivalInfo(7, out var info));
+        Engine.ClearLog();
+        WaitFor(data.NoticeTime);
+        Assert.True(CompetitionTests.RunGameTimeUntil(() => wulin.mUserData.Announced, 50)); // the gathering is announced
+        Assert.Contains(MapModel.Instance.GetMapInfo(data.CompetitionMapID).GetName(), RecordModel.Instance.mUserData.RecordList.Last().Content);
+        BuildingTests.AnswerYes();
+        WaitFor(info.StartTime);
+        Assert.True(CompetitionTests.RunGameTimeUntil(() => festival.IsFestivalStarted(7), 50));
+        if (BootedGame.Panel<PanelPrompt>() != null)
+            BuildingTests.AnswerYes(); // the festival's notice
+        Assert.Equal(WulinCompetitionModel.CompetitionState.Ready, wulin.mUserData.State);
+
+        var map = MapModel.Instance;
+        string location = map.mUserData.LocationID, region = map.mUserData.RegionID;
+        map.MoveTo(data.CompetitionMapID, data.CompetitionRegionID);
+        Engine.RunFrames(3);
+        map.InteractingEntity = MapEntityModel.Instance.GetEntityData(data.HostEntityID); // the player asks the host to begin
+        MapInteractionModel.Instance.GetSpecialInteraction("wulin_start").Execute();
+        Assert.True(Engine.RunUntil(() =>
+        {
+            var talk = BootedGame.Panel<PanelQuestMessage>();
+            if (talk != null) Engine.Click(talk.gameObject);
+            return talk == null && wulin.mUserData.State == WulinCompetitionModel.CompetitionState.NotStarted;
+        }, 300)); // one family is not the eight a gathering needs: the host calls it off
+        Assert.Empty(wulin.mUserData.TeamDataMap);
+        Assert.True(festival.mUserData.FestivalDataMap[7].Disabled);
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+        map.MoveTo(location, region);
+    }
+}

@@ -1,0 +1,95 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>
+/// The screens that open only inside a battle, opened where the battle panel and its grid open them
+/// during the player's command turn: the move tooltip (a move slot's hover), the weapon picker (the
+/// change-weapon action) and the terrain effect tooltip (a cell's hover).
+/// </summary>
+[Collection("Game")]
+public class BattleScreenTests
+{
+    public BattleScreenTests(BootedGame game) { }
+
+    [Fact]
+    public void TheMoveTooltipWeaponPickerAndTerrainTooltipOpenOnThePlayersTurn()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        BattleManager battle = BattleManager.Instance;
+        Character hero = CharacterModel.Instance.GetLeader();
+        hero.EquipMartials.TryGetValue(3, out string fist);
+        // The leader fights bare-handed (the weapon goes to the backpack) with the fist art that
+        // has an active move.
+        hero.TryGetEquipItem(0, out ItemData weapon);
+        hero.UnEquipItem(0, true);
+        hero.LearnMartialSkill("changquan", false);
+        hero.EquipMartialSkill(3, "changquan");
+        Character foe = BattleTests.Fighter(0);
+        bool auto = battle.mAutoBattle;
+        float timeScale = Time.timeScale;
+        Time.timeScale = 1f;
+        TerrainEffectTemplate template = null;
+        try
+        {
+            new CharacterEntity { ID = "tests-battle-screens", TargetID = foe.ID }.CompetePlayer(BattleType.Compete, hero.ID);
+            var prepare = BootedGame.Panel<PanelBattlePrepare>();
+            prepare.GetComponentsInChildren<Toggle>(true).First(t => t.gameObject.name == "Toggle").isOn = false;
+            Assert.True(Engine.Click(NewGameSetup.ButtonNamed(prepare, "PrepareDoneBtn").gameObject));
+            BattleEntity heroEntity = null;
+            Assert.True(Engine.RunUntil(() => (heroEntity = battle.GetEntityByChrID(hero.ID)) != null
+                && battle.CurrentEntityID == heroEntity.ID && battle.GetEntityViewByID(heroEntity.ID).IsCurrentState<BattleEntityStateCommandMove>()
+                && BootedGame.Panel<PanelBattle>().MoveItemList.Count > 0, 3000));
+            var panel = BootedGame.Panel<PanelBattle>();
+            Assert.Equal(new[] { new KeyValuePair<string, int>("changquan", 0) }, heroEntity.EquipedActiveMovesList);
+            Engine.ClearLog();
+
+            // Hovering the first move slot shows the move's tooltip; leaving it closes the tooltip.
+            var tooltip = panel.MoveItemList.GetItem(0).GetComponent<ToolTip>();
+            tooltip.OnPointerEnter(new PointerEventData(EventSystem.current));
+            Engine.RunFrames(2);
+            Assert.NotNull(BootedGame.Panel<PanelMovesInfo>());
+            Assert.Equal("冲拳", BootedGame.Panel<PanelMovesInfo>().MoveNameText.text);
+            tooltip.OnPointerExit(new PointerEventData(EventSystem.current));
+            Assert.Null(BootedGame.Panel<PanelMovesInfo>());
+
+            // The change-weapon action (after rest; a compete has no halt, escape or surrender)
+            // opens the picker, which holds the battle while open.
+            Assert.True(Engine.Click(panel.CommonActionList.GetItem(1).gameObject));
+            var weapons = BootedGame.Panel<PanelSelectWeaponInBattle>();
+            Assert.NotNull(weapons);
+            Assert.Equal(0f, Time.timeScale);
+            Engine.RunFrames(2);
+            Assert.True(Engine.Click(NewGameSetup.ButtonNamed(weapons, "CloseBtn").gameObject));
+            Assert.Null(BootedGame.Panel<PanelSelectWeaponInBattle>());
+            Assert.Equal(1f, Time.timeScale);
+
+            // A terrain effect laid on the hero's cell (as the AddTerrainEffect trigger function
+            // does, with a template made as the terrain effect editor makes one) shows its tooltip
+            // while the pointer is over the cell.
+            template = BattleModel.Instance.AddTerrainEffectTemplate(0UL);
+            Assert.True(battle.mGrid.TryGetCell(heroEntity.GridPos, out BattleGridCell cell));
+            battle.CreateTerrainEffectInCell(heroEntity, cell.ID, template.ID, 2);
+            BattleTests.Mouse(cell, "OnMouseEnter");
+            Engine.RunFrames(2);
+            Assert.NotNull(BootedGame.Panel<PanelTerrainEffectTooltip>());
+            BattleTests.Mouse(cell, "OnMouseExit");
+            Assert.Null(BootedGame.Panel<PanelTerrainEffectTooltip>());
+            Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+        }
+        finally
+        {
+            // As loading a save leaves a running battle.
+            battle.ForceToExit();
+            battle.mAutoBattle = auto;
+            Time.timeScale = timeScale;
+            if (template != null) BattleModel.Instance.RemoveTerrainEffectTemplate(template.ID);
+            if (fist != null) hero.EquipMartialSkill(3, fist); else hero.EquipMartials.Remove(3);
+            if (weapon != null) hero.EquipItem(weapon, ItemStorageType.PersonalBackpack);
+            CharacterModel.Instance.RemoveChr(foe.ID);
+        }
+    }
+}

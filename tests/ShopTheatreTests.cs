@@ -1,0 +1,313 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+[Collection("Game")]
+public class ShopTheatreTests
+{
+    public ShopTheatreTests(BootedGame game) { }
+
+    static Transform[] Rows(ItemList list) => Enumerable.Range(0, list.Count).Select(list.GetItem).Where(t => t.gameObject.activeSelf).ToArray();
+
+    /// <summary>A character of the given info placed on the start map, the one the player turns to.</summary>
+    static CharacterEntity TurnTo(string chrInfoID)
+    {
+        var chr = CharacterModel.Instance.GenerateCharacter(chrInfoID);
+        var created = new System.Collections.Generic.List<MapEntityData>();
+        MapEntityModel.Instance.CreateEntityDataWithTargetID(chr.InfoID, 1, created, chr.ID);
+        MapModel.Instance.MoveEntity(MapModel.Instance.mGameData.StartLocationID, MapModel.Instance.GetMapInfo(MapModel.Instance.mGameData.StartLocationID).StartRegionID, created[0]);
+        MapModel.Instance.InteractingEntity = created[0];
+        return (CharacterEntity)created[0];
+    }
+
+    /// <summary>A region of the start map is bought at its region shop (the special interaction a character there offers) and its building returned.</summary>
+    static BuildingData BuyRegion(string regionID)
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        var regions = CommonRegionModel.Instance;
+        var info = regions.GetRegionInfo(regionID);
+        if (regions.GetRegionData(regionID) == null)
+        {
+            // the officer on the region's map offers its region shop
+            var officer = TurnTo("bounty_officer");
+            var offered = new System.Collections.Generic.List<string>();
+            officer.GetSpecialInteractions(offered);
+            Assert.Contains("region_shop", offered);
+            ItemModel.Instance.AddMoney(info.Price + 1, MsgShowType.None);
+            int money = ItemModel.Instance.GetMoney();
+            MapInteractionModel.Instance.GetSpecialInteraction("region_shop").Execute();
+            var shop = BootedGame.Panel<PanelRegionShop>();
+            Assert.NotNull(shop);
+            var list = shop.Container["GoodItemList"].ItemList;
+            int row = regions.GetShopRegionList(info.MapID).Where(id => regions.GetRegionData(id) == null).ToList().IndexOf(regionID);
+            int rows = Rows(list).Length;
+            Assert.True(Engine.Click(Rows(list)[row].gameObject));
+            BuildingTests.AnswerYes();
+            Assert.Equal(money - info.Price, ItemModel.Instance.GetMoney());
+            Assert.Equal(rows - 1, Rows(list).Length); // the bought region leaves the list
+            UIManager.Instance.Close(shop);
+            MapEntityModel.Instance.AddToDestructionList(officer.ID); // the placed character leaves again
+        }
+        var building = BuildingModel.Instance.GetBuildingDataByID(regions.GetRegionData(regionID).BuildingID);
+        Assert.Equal((int)CityBuildStatus.Finished, building.BuildStatus);
+        Assert.Equal(building, BuildingModel.Instance.GetBuildingByRegionID(info.MapID, info.RegionID));
+        return building;
+    }
+
+    [Fact]
+    public void ABoughtShopRegionRunsASchoolShopThatSellsItsGoodsOverTime()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        Engine.ClearLog();
+        var building = BuyRegion("shop1");
+        var model = SchoolShopModel.Instance;
+        var data = model.GetShopData(building.ID);
+        Assert.Equal("shop1", data.CommonRegionID);
+        // the building opens its shop screen; a type is set and a keeper sent
+        BuildingModel.Instance.OpenBuildingUI(building.ID);
+        var panel = BootedGame.Panel<PanelSchoolShop>();
+        Assert.NotNull(panel);
+        if (data.Type < 0)
+        {
+            Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "SetTypeBtn").gameObject));
+            var types = BootedGame.Panel<PanelChangeShopType>();
+            Assert.True(Engine.Click(types.mItemList.GetItem(0).gameObject));
+            Assert.Equal(0, data.Type);
+        }
+        if (data.ChrID < 0)
+        {
+            int chrID = CharacterModel.Instance.GetPlayerChrIDList().First(id => id != CharacterModel.Instance.GetLeader().ID);
+            Assert.True(Engine.Click(panel.DispatchBtn.gameObject));
+            var select = BootedGame.Panel<PanelSelectCharacter>();
+            select.OnChrSelected(chrID, true);
+            select.OnOKBtnClick();
+            Assert.Equal(chrID, data.ChrID);
+        }
+        // the goods screen takes the vault's dishes (the type's goods) onto the shelf
+        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "rice_dish", 20);
+        var vault = ItemModel.Instance.Inventory[InventoryType.Vault];
+        int dishes = vault.GetItemAmount("rice_dish");
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "SetGoodsBtn").gameObject));
+        var goods = BootedGame.Panel<PanelGoodsSetting>();
+        Assert.NotNull(goods);
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(goods, "AddAllGoodsBtn").gameObject));
+        Assert.Equal(0, vault.GetItemAmount("rice_dish"));
+        int onShelf() => data.GoodsList.Sum(id => ItemModel.Instance.GetItemDataByID(id).Amount);
+        Assert.Equal(dishes, onShelf());
+        UIManager.Instance.Close(goods);
+        // time passes: passers-by buy dishes and the shop earns
+        int money = ItemModel.Instance.GetMoney();
+        Assert.True(BuildingTests.RunTime(() => data.IncomeToday > 0, 2000));
+        Assert.True(onShelf() < dishes);
+        Assert.True(ItemModel.Instance.GetMoney() > money);
+        // the keeper is recalled: the shop stops selling (later tests see no income from it)
+        Assert.True(Engine.Click(panel.RecallBtn.gameObject));
+        Assert.Equal(-1, data.ChrID);
+        UIManager.Instance.Close(panel);
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+    }
+
+    [Fact]
+    public void ABoughtTheatreRegionHiresHandsAndTakesTicketsAndSellsItsGoods()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        Engine.ClearLog();
+        var building = BuyRegion("theatre1");
+        var data = SchoolTheatreModel.Instance.GetTheatreData(building.ID);
+        Assert.Equal("theatre1", data.CommonRegionID);
+        BuildingModel.Instance.OpenBuildingUI(building.ID);
+        var panel = BootedGame.Panel<PanelSchoolTheatre>();
+        Assert.NotNull(panel);
+        // a manager is sent and a hand hired
+        if (CharacterModel.Instance.GetChrByID(data.ProcuressChrID) == null)
+        {
+            int chrID = CharacterModel.Instance.GetPlayerChrIDList().Last(id => id != CharacterModel.Instance.GetLeader().ID);
+            Assert.True(Engine.Click(panel.DispatchProcuressBtn.gameObject));
+            var select = BootedGame.Panel<PanelSelectCharacter>();
+            select.OnChrSelected(chrID, true);
+            select.OnOKBtnClick();
+            Assert.Equal(chrID, data.ProcuressChrID);
+        }
+        int hands = data.TotalManPower;
+        ItemModel.Instance.AddMoney(100, MsgShowType.None);
+        int money = ItemModel.Instance.GetMoney();
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "AddManPowerBtn").gameObject));
+        var amount = BootedGame.Panel<PanelEditAmount>();
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(amount, "ConfirmBtn").gameObject));
+        Assert.Equal(hands + 1, data.TotalManPower);
+        Assert.Equal(money - SchoolTheatreModel.Instance.mGameData.ManPowerPrice, ItemModel.Instance.GetMoney());
+        // its goods screen takes the vault's wine (the theatre's goods sub type) onto the shelf
+        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "rice_wine", 20);
+        var vault = ItemModel.Instance.Inventory[InventoryType.Vault];
+        int wine = vault.GetItemAmount("rice_wine");
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "SetGoodsBtn").gameObject));
+        var goods = BootedGame.Panel<PanelGoodsSetting>();
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(goods, "AddAllGoodsBtn").gameObject));
+        Assert.Equal(0, vault.GetItemAmount("rice_wine"));
+        int onShelf() => data.GoodsList.Sum(id => ItemModel.Instance.GetItemDataByID(id).Amount);
+        Assert.Equal(wine, onShelf());
+        UIManager.Instance.Close(goods);
+        // time passes: visitors pay their tickets and buy wine
+        money = ItemModel.Instance.GetMoney();
+        Assert.True(BuildingTests.RunTime(() => onShelf() < wine, 2000));
+        Assert.True(data.VisitorToday > 0 || data.VisitorYesterday > 0);
+        Assert.True(ItemModel.Instance.GetMoney() > money);
+        // the manager is recalled and the hands let go: no more visits or wages (later tests see no money from it)
+        Assert.True(Engine.Click(panel.RecallProcuressBtn.gameObject));
+        Assert.Equal(-1, data.ProcuressChrID);
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "RemoveManPowerBtn").gameObject));
+        amount = BootedGame.Panel<PanelEditAmount>();
+        amount.InputField.text = data.TotalManPower.ToString();
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(amount, "ConfirmBtn").gameObject));
+        Assert.Equal(0, data.TotalManPower);
+        UIManager.Instance.Close(panel);
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+    }
+
+    [Fact]
+    public void TheLeaderPlaysACollectedScoreOnTheQinFromTheMapsActions()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        var items = ItemModel.Instance;
+        var vault = items.Inventory[InventoryType.Vault];
+        Engine.ClearLog();
+        // the score is collected from its item menu; the qin lies in the vault
+        if (!MusicModel.Instance.IsMusicCollected("score_guqin"))
+        {
+            items.Inventory.AddItem(InventoryType.Vault, "score_guqin", 1);
+            var score = vault.GetInventoryList((int)ItemType.Book).Select(items.GetItemDataByID).Last(i => i?.InfoID == "score_guqin");
+            var near = (RectTransform)BootedGame.Panel<PanelMain>().transform;
+            PanelItemPopMenu.SetArgs(score, CharacterModel.Instance.GetLeader(), false);
+            var menu = (PanelItemPopMenu)UIManager.Instance.OpenUnique(PanelEnum.ItemPopMenu, near, near);
+            var collect = menu.mItemList.m_trans_list.First(t => t.gameObject.activeSelf
+                && t.Find("Text").GetComponent<TMPro.TextMeshProUGUI>().text == LocalizationManager.Instance.GetText("1037"));
+            Assert.True(Engine.Click(collect.gameObject));
+            Assert.True(MusicModel.Instance.IsMusicCollected("score_guqin"));
+            Assert.Equal(0, vault.GetItemAmount("score_guqin"));
+        }
+        if (vault.GetItemAmount("guqin") == 0)
+            items.Inventory.AddItem(InventoryType.Vault, "guqin", 1);
+        // the map's Play action asks who plays, then the music screen picks instrument and score
+        var leader = CharacterModel.Instance.GetLeader();
+        leader.ChangeAttribute(CharacterPropertyType.Stamina, 10000, ValueAlterMode.Increase); // playing takes 5000 stamina
+        leader.ChangeStatRawValue(CharacterPropertyType.Stamina, 10000);
+        int stamina = leader.GetCurrentValue(CharacterPropertyType.Stamina);
+        MapModel.Instance.GetMapAction((int)MapActionType.Play).DoAction();
+        var select = BootedGame.Panel<PanelSelectCharacter>();
+        select.OnChrSelected(leader.ID, true);
+        select.OnOKBtnClick();
+        var play = BootedGame.Panel<PanelPlayMusic>();
+        Assert.NotNull(play);
+        Assert.Equal("瑶琴", play.InstrumentName.text);
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(play, "ConfirmBtn").gameObject));
+        Assert.Null(BootedGame.Panel<PanelPlayMusic>());
+        Assert.Equal(stamina - 5000, leader.GetCurrentValue(CharacterPropertyType.Stamina));
+        Assert.True(Engine.RunUntil(() => BootedGame.Panel<PanelInteractionProgress>() == null, 600));
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+    }
+
+    [Fact]
+    public void TheOfficersPointStoreTradesMeritForASword()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        var store = PointStoreModel.Instance;
+        var officer = TurnTo("bounty_officer");
+        store.SetAccumulatePoint("merit", 25, ValueAlterMode.Increase, false); // merit earned on bounties
+        int points = store.GetAccumulatePoint("merit");
+        Assert.True(points >= 25);
+        var backpack = ItemModel.Instance.Inventory[InventoryType.Backpack];
+        int swords = backpack.GetItemAmount("tiejian");
+        Engine.ClearLog();
+        MapInteractionModel.Instance.GeneralInteraction((int)GeneralInteractionType.PointShop);
+        var shop = BootedGame.Panel<PanelPointShop>();
+        Assert.NotNull(shop);
+        Assert.Equal(points.ToString(), shop.PointValueText.text);
+        Assert.True(Engine.Click(Rows(shop.GoodsItemList).Single().gameObject));
+        var amount = BootedGame.Panel<PanelEditAmount>();
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(amount, "ConfirmBtn").gameObject));
+        Assert.Equal(points - 10, store.GetAccumulatePoint("merit"));
+        Assert.Equal((points - 10).ToString(), shop.PointValueText.text);
+        Assert.Equal(swords + 1, backpack.GetItemAmount("tiejian"));
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(shop, "CloseBtn").gameObject));
+        Engine.RunFrames(1);
+        Assert.Null(BootedGame.Panel<PanelPointShop>());
+        MapEntityModel.Instance.AddToDestructionList(officer.ID);
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+    }
+
+    [Fact]
+    public void AnAlliancesMerchantTradesItsFavorForSalve()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        var entity = TurnTo("challenger");
+        string alliance = entity.GetTarget<Character>().Alliance;
+        var alliances = AllianceModel.Instance;
+        alliances.ChangeAllianceOwnFavor(alliance, 25, ValueAlterMode.Increase, MsgShowType.None); // favor owed by the alliance
+        int favor = alliances.GetAllianceData(alliance).OwnFavor;
+        var backpack = ItemModel.Instance.Inventory[InventoryType.Backpack];
+        int salve = backpack.GetItemAmount("salve");
+        Engine.ClearLog();
+        MapInteractionModel.Instance.GeneralInteraction((int)GeneralInteractionType.AllianceShop);
+        var shop = BootedGame.Panel<PanelAllianceShop>();
+        Assert.NotNull(shop);
+        Assert.Equal(favor.ToString(), shop.FavorText.text);
+        Assert.True(Engine.Click(Rows(shop.Container["GoodItemList"].ItemList).Single().gameObject));
+        var amount = BootedGame.Panel<PanelEditAmount>();
+        amount.InputField.text = "2";
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(amount, "ConfirmBtn").gameObject));
+        Assert.Equal(favor - 20, alliances.GetAllianceData(alliance).OwnFavor);
+        Assert.Equal((favor - 20).ToString(), shop.FavorText.text);
+        Assert.Equal(salve + 2, backpack.GetItemAmount("salve"));
+        UIManager.Instance.Close(shop);
+        MapEntityModel.Instance.AddToDestructionList(entity.ID);
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+    }
+
+    [Fact]
+    public void TheAppreciationCommandRollsTheCreditsWhichCloseOnlyAtTheirEnd()
+    {
+        NewGameSetup.EnsureGameLoaded();
+        Engine.ClearLog();
+        var context = ContextModel.Instance.GetContext();
+        TriggerFunction.Execute("OpenAppreciate", context); // a trigger's execute-function command
+        ContextModel.Instance.Recycle(context);
+        var panel = BootedGame.Panel<PanelAppreciate>();
+        Assert.NotNull(panel);
+        var bg = panel.Container["bg"].transform.gameObject;
+        Assert.True(Engine.Click(bg));
+        Engine.RunFrames(1);
+        Assert.True(panel.isOpen); // still rolling
+        var content = panel.Container["Content"].rectTransform;
+        Assert.True(Engine.RunUntil(() => content.anchoredPosition.y >= 0, 5000));
+        Engine.RunFrames(1);
+        Assert.True(Engine.Click(bg));
+        Engine.RunFrames(1);
+        Assert.Null(BootedGame.Panel<PanelAppreciate>());
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+    }
+
+    [Fact]
+    public void AtTheDayChangeTheTheatrePaysItsHandsAndTodaysIncomeBecomesYesterdays()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        var theatre = SchoolTheatreModel.Instance.GetTheatreData(BuyRegion("theatre1").ID);
+        var shop = SchoolShopModel.Instance.GetShopData(BuyRegion("shop1").ID);
+        Engine.ClearLog();
+        theatre.TotalManPower = 2; // two hands on the pay roll (hired with the screen's button above)
+        theatre.IncomeToday = 7;
+        shop.IncomeToday = 5;
+        Assert.True(BuildingTests.RunTime(() => theatre.IncomeYesterday == 7, 20000));
+        Assert.Equal((0, 5, 0), (theatre.IncomeToday, shop.IncomeYesterday, shop.IncomeToday));
+        Assert.Equal(2 * SchoolTheatreModel.Instance.mGameData.ManPowerSalary, theatre.ExpendToday);
+        theatre.TotalManPower = 0;
+        // the day's news opened guide notices on the way (a bounty posted...): the player reads them
+        for (int i = 0; i < 10 && BootedGame.Panel<PanelPrompt>() != null; i++)
+        {
+            Engine.RunFrames(30); // a prompt takes clicks after 0.2 s
+            Engine.Click(NewGameSetup.ButtonNamed(BootedGame.Panel<PanelPrompt>(), "YesBtn").gameObject);
+            Engine.RunFrames(1);
+        }
+        Assert.Null(BootedGame.Panel<PanelPrompt>());
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+    }
+}

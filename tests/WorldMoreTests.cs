@@ -1,0 +1,160 @@
+using System.Collections.Generic;
+using System.Linq;
+using LitJson;
+using UnityEngine;
+using Xunit;
+
+/// <summary>The other world systems: fairylands, invasions, obstacles, and the poison room's building screen.</summary>
+[Collection("Game")]
+public class WorldMoreTests
+{
+    public WorldMoreTests(BootedGame game) { }
+
+    /// <summary>A script action as trigger files keep it: each argument is "fields": [ValueType, ParamIndex, SortIdx] and its "value".</summary>
+    static CustomFunction Action(string funcType, params (int type, string value)[] args) => CustomFunction.Convert(JsonMapper.ToObject<JsonData>(
+        "{\"FuncType\":\"" + funcType + "\",\"ArgList\":[" + string.Join(",", args.Select((a, i) => "{\"fields\":[" + a.type + "," + i + ",0],\"value\":" + a.value + "}")) + "]}"));
+
+    /// <summary>Runs a trigger whose actions cache the realm's ID and call the named trigger command on it, as quest triggers do.</summary>
+    static void RunFairylandCommand(string command)
+    {
+        var triggers = TriggerModel.Instance;
+        var trigger = triggers.CreateTrigger("world.fairyland", 0);
+        trigger.mActions.Add(Action("CacheObjWithStringKey", (3, "\"fairyId\""), (3, "\"fairy_cave\"")));
+        trigger.mActions.Add(Action("ExecuteFunction", (3, "\"" + command + "\"")));
+        var context = ContextModel.Instance.GetContext();
+        try { triggers.ExecuteAction(trigger, context); }
+        finally
+        {
+            triggers.GetAllTriggers().Remove("world.fairyland");
+            ContextModel.Instance.Recycle(context);
+        }
+    }
+
+    static bool FairylandIs(FairylandState state)
+    {
+        var context = ContextModel.Instance.GetContext();
+        var result = FunctionModel.Instance.Execute(Action("CheckFairylandState", (3, "\"fairy_cave\""), (1, ((int)state).ToString())), context);
+        bool value = result.BoolValue;
+        FunctionModel.Instance.RecycleReturnData(result);
+        ContextModel.Instance.Recycle(context);
+        return value;
+    }
+
+    [Fact]
+    public void AFinishedFairylandClosesWhileThePartyIsAwayAndReopensAfterItsInterval()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        var fairy = FairylandModel.Instance;
+        var map = MapModel.Instance;
+        Assert.DoesNotContain(map.mUserData.LocationID, fairy.GetFairylandInfo("fairy_cave").ResetMapIDList); // the party is outside the realm
+        Engine.ClearLog();
+        RunFairylandCommand("OpenFairyLand");
+        Assert.True(FairylandIs(FairylandState.Open));
+        RunFairylandCommand("FinishFairyLand");
+        Assert.True(FairylandIs(FairylandState.Finish));
+        // the next quarter closes it (the party is elsewhere); ResetInternal quarters later it resets and opens again
+        int quarters = TimeModel.Instance.TotalQuarters;
+        Assert.True(BuildingTests.RunTime(() => FairylandIs(FairylandState.Close), 200));
+        int closedAt = fairy.GetFairylandData("fairy_cave").ResetTime - fairy.GetFairylandInfo("fairy_cave").ResetInternal;
+        Assert.True(closedAt > quarters);
+        Assert.True(BuildingTests.RunTime(() => FairylandIs(FairylandState.Open), 400));
+        Assert.True(TimeModel.Instance.TotalQuarters >= closedAt + 4);
+        Assert.True(map.mUserData.MapFlags.ContainsKey("fairy_cave_open")); // the reset sets the realm's map flags
+        var records = RecordModel.Instance.mUserData.RecordList.Select(r => r.Text).ToList();
+        Assert.True(records.LastIndexOf(LocalizationManager.Instance.GetText("95203")) > records.LastIndexOf(LocalizationManager.Instance.GetText("95202"))); // closed, then reset
+        BuildingTests.AnswerYes(); // the reset's notice
+        Assert.Empty(BuildingTests.ErrorsFrom("Fairyland", "TriggerFunction"));
+        map.RemoveFlag("fairy_cave_open");
+    }
+
+    [Fact]
+    public void HostileRobbersInvadeAndAnUndefendedSchoolPaysForIt()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        var school = SchoolModel.Instance;
+        var alliances = AllianceModel.Instance;
+        string robbers = alliances.mGameData.RobberAllianceID;
+        Assert.False(alliances.GetAllianceData(robbers).CanInvade()); // not while the relation is neutral
+        // a deed against the robbers makes them hostile, and the invasion check falls due
+        school.ChangeAllianceRelationValue(robbers, alliances.mGameData.InvadeRelationValue, ValueAlterMode.Set, MsgShowType.None);
+        Assert.True(alliances.GetAllianceData(robbers).CanInvade());
+        school.mUserData.NextInvadeTime = System.Math.Min(school.mUserData.NextInvadeTime, TimeModel.Instance.TotalQuarters + 1);
+        Engine.ClearLog();
+        try
+        {
+            // first the rumour (a prompt), eight quarters later the robbers are at the gate
+            Assert.True(BuildingTests.RunTime(() => school.mUserData.PrepareInvade, 200));
+            Assert.True(BuildingTests.RunTime(() => BootedGame.Panel<PanelInvade>() != null, 400));
+            var invade = BootedGame.Panel<PanelInvade>();
+            var intruders = (List<int>)typeof(PanelInvade).GetField("IntruderList", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(invade);
+            Assert.Equal("bandit", CharacterModel.Instance.GetChrByID(intruders.Single()).InfoID);
+            int money = ItemModel.Instance.GetMoney();
+            // fleeing leaves the school undefended: it loses a share of its money, and the robbers leave
+            Assert.True(Engine.Click(NewGameSetup.ButtonNamed(invade, "EscapeBtn").gameObject));
+            Assert.Null(BootedGame.Panel<PanelInvade>());
+            Assert.Equal(money - (int)(money * school.mGameData.NoDefendMoneyRatio), ItemModel.Instance.GetMoney());
+            Assert.Null(CharacterModel.Instance.GetChrByID(intruders[0]));
+            BuildingTests.AnswerYes();
+            Assert.Empty(BuildingTests.ErrorsFrom("SchoolModel", "AllianceModel", "PanelInvade"));
+        }
+        finally
+        {
+            school.ChangeAllianceRelationValue(robbers, 0, ValueAlterMode.Set, MsgShowType.None);
+        }
+    }
+
+    [Fact]
+    public void DebrisOrderedClearedIsClearedByADiscipleAndItsGoodsReachTheVault()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        var obstacles = ObstacleModel.Instance;
+        string home = MapModel.Instance.mGameData.HomeMapID;
+        // the new game left debris in home region 1, which takes the region
+        var debris = obstacles.GetAllObstacles().Values.First();
+        var entity = MapEntityModel.Instance.GetEntityData(debris.EntityID);
+        Assert.Equal((home, "1"), (entity.LocationID, entity.RegionID));
+        Assert.Null(BuildingModel.Instance.AddBuilding((int)BuildingType.House, home, "1"));
+        var vault = ItemModel.Instance.Inventory[InventoryType.Vault];
+        int wood = vault.GetItemAmount("wood");
+        Engine.ClearLog();
+        // investigating it opens its screen; Clear orders it cleared
+        MapModel.Instance.InteractingEntity = entity;
+        MapInteractionModel.Instance.GeneralInteraction((int)GeneralInteractionType.Investigate);
+        var panel = BootedGame.Panel<PanelObstacle>();
+        Assert.NotNull(panel);
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "ClearBtn").gameObject));
+        Assert.True(debris.NeedClear);
+        // a disciple whose schedule has only clearing on goes to it, and time runs until it is gone
+        int chrID = CharacterModel.Instance.GetPlayerChrIDList().First(id => id != CharacterModel.Instance.GetLeader().ID);
+        var schedule = ScheduleModel.Instance.GetScheduleData(chrID);
+        schedule.EnableAll(false);
+        schedule.SetPriority((int)DispatchType.Clear, 1);
+        ScheduleModel.Instance.UnScheduleChr(chrID);
+        try
+        {
+            Assert.True(BuildingTests.RunTime(() => debris.ChrList.Contains(chrID), 400));
+            Assert.True(BuildingTests.RunTime(() => obstacles.GetObstacleData(debris.EntityID) == null, 3000));
+        }
+        finally { schedule.EnableAll(true); }
+        Assert.Null(MapEntityModel.Instance.GetEntityData(debris.EntityID));
+        Assert.Equal(wood + 2, vault.GetItemAmount("wood")); // what lay in it goes to the vault
+        Assert.Null(BootedGame.Panel<PanelObstacle>()); // its screen closes
+        Assert.NotEqual((int)DispatchType.Clear, (int)SchoolModel.Instance.GetWorkData(chrID).Dispatch);
+        Assert.Empty(BuildingTests.ErrorsFrom("Obstacle", "ScheduleModel"));
+        obstacles.CreateInitObstacles(); // the world as the new game left it, for the tests after
+    }
+
+    [Fact]
+    public void ThePoisonRoomBuildingOpensItsOwnScreen()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        var room = CraftTests.Room(BuildingType.PoisonRoom, "22");
+        Engine.ClearLog();
+        BuildingModel.Instance.OpenBuildingUI(room.ID); // a click on the building on the map
+        var panel = BootedGame.Panel<PanelPoisonRoom>();
+        Assert.NotNull(panel);
+        Assert.Null(BootedGame.Panel<PanelMakePoison>());
+        UIManager.Instance.Close(panel);
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+    }
+}
