@@ -85,6 +85,14 @@ public static class PrefabParts
         // PanelTriggerEditor: its catalog data fills the catalog tree beside it.
         var triggerEditor = Part<PanelTriggerEditor>("PanelTriggerEditor");
         typeof(TreeViewTriggerData).GetField("TreeView", flags).SetValue(triggerEditor.TreeViewData, triggerEditor.CatalogTree);
+        // The editors and pickers with a catalog tree: their catalog data fills it in the same way.
+        foreach (var editor in new[] { typeof(PanelEditorCharacter), typeof(PanelEditorQuest), typeof(PanelEditorModifier),
+            typeof(PanelEditorMartialSkill), typeof(PanelEditorRecipe), typeof(PanelEditorCrop), typeof(PanelEnvironmentObjEditor),
+            typeof(PanelEditMapInteraction), typeof(PanelTerrainEffectEditor), typeof(PanelSelectCharacterInfo),
+            typeof(PanelSelectMapInteraction), typeof(PanelSelectModifier), typeof(PanelSelectQuest), typeof(PanelEditorFormularList) })
+            FillsTree(Resources.Load<GameObject>(editor.Name + GameStart.Consts.Suffix).GetComponent(editor), "TreeViewData", "CatalogTree");
+        FillsTree(Part<PanelEditorRandomQuest>("PanelEditorRandomQuest"), "m_TreeViewData", "m_CatalogTree");
+        FillsTree(Part<PanelSelectRecipe>("PanelSelectRecipe"), "m_TreeViewData", "m_RecipeTreeView");
         // PanelEditorAttackEffect/PanelEditorDefenceEffect.ShowContent: the two choke texts (GetChokeText(1), (2)).
         var attackEffect = Part<PanelEditorAttackEffect>("PanelEditorAttackEffect");
         attackEffect.ChokeTexts = Enumerable.Range(0, 2).Select(i => Slot<TextMeshProUGUI>(attackEffect, "ChokeText" + i)).ToArray();
@@ -118,12 +126,25 @@ public static class PrefabParts
         foreach (var room in new[] { "PanelKitchen", "PanelTailorRoom", "PanelHandworkRoom", "PanelWorkshop" })
         {
             var produce = Resources.Load<GameObject>(room + GameStart.Consts.Suffix).transform.Find("PanelProduce").GetComponent<PanelProduce>();
+            FillsTree(produce, "m_TreeViewData", "m_RecipeTreeView"); // its recipe data fills its recipe tree,
+            var recipeRow = ((TreeViewCustom)typeof(PanelProduce).GetField("m_RecipeTreeView", flags).GetValue(produce)).DefaultItem;
+            recipeRow.Icon = Slot<Image>(recipeRow, "Icon"); // whose row (too deep in the room's prefab to be filled) has its parts
+            recipeRow.TextAdapter = Slot<UIWidgets.TextAdapter>(recipeRow, "Text");
+            recipeRow.WarningIcon = Slot<Image>(recipeRow, "WarningIcon");
+            recipeRow.Tooltip = Slot<ToolTip>(recipeRow, "Tooltip");
             foreach (var list in new[] { "m_ProducingList", "m_ProductList" })
             {
                 var scroll = (ScrollRect)typeof(DynamicItemList).GetField("m_ScrollRect", flags).GetValue(typeof(PanelProduce).GetField(list, flags).GetValue(produce));
                 scroll.viewport = Slot<RectTransform>(scroll, "Viewport");
             }
         }
+    }
+
+    /// <summary>The screen's tree data (a TreeViewCustomData field) fills the screen's tree (a TreeViewCustom field).</summary>
+    static void FillsTree(Component panel, string data, string tree)
+    {
+        var flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic;
+        typeof(TreeViewCustomData).GetField("TreeView", flags).SetValue(panel.GetType().GetField(data, flags).GetValue(panel), panel.GetType().GetField(tree, flags).GetValue(panel));
     }
 
     static T Part<T>(string prefab) where T : Component =>

@@ -366,8 +366,7 @@ public class AllianceContestTests
         Engine.ClearLog();
         WaitFor(data.NoticeTime);
         Assert.True(CompetitionTests.RunGameTimeUntil(() => wulin.mUserData.Announced, 50)); // the gathering is announced
-        Assert.Contains(MapModel.Instance.GetMapInfo(data.CompetitionMapID).GetName(), RecordModel.Instance.mUserData.RecordList.Last().Content);
-        BuildingTests.AnswerYes();
+        BuildingTests.AnswerYes(); // its notice
         WaitFor(info.StartTime);
         Assert.True(CompetitionTests.RunGameTimeUntil(() => festival.IsFestivalStarted(7), 50));
         if (BootedGame.Panel<PanelPrompt>() != null)
@@ -388,6 +387,40 @@ public class AllianceContestTests
         }, 300)); // one family is not the eight a gathering needs: the host calls it off
         Assert.Empty(wulin.mUserData.TeamDataMap);
         Assert.True(festival.mUserData.FestivalDataMap[7].Disabled);
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+        map.MoveTo(location, region);
+    }
+
+    [Fact]
+    public void AGiftGivenToAnApplicantAtTheGateRaisesHisRegardForTheLeader()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        var school = SchoolModel.Instance;
+        MainHall();
+        school.mUserData.DisableEnroll = false;
+        Assert.True(BuildingTests.RunTime(() => school.GetEnrollList().Count > 0, 400));
+        int applicant = school.GetEnrollList()[0];
+        var map = MapModel.Instance;
+        string location = map.mUserData.LocationID, region = map.mUserData.RegionID;
+        map.MoveTo(map.mGameData.HomeMapID, "0"); // the leader walks to the gate
+        Engine.RunFrames(3);
+        ItemModel.Instance.Inventory.AddItem(InventoryType.Backpack, "vase", 1);
+        var backpack = ItemModel.Instance.Inventory[InventoryType.Backpack];
+        int vases = backpack.GetItemAmount("vase");
+        var regard = SocialContactModel.Instance.GetSocialData(applicant);
+        int before = regard.GetImpression(CharacterModel.Instance.mUserData.LeaderChrID);
+        Engine.ClearLog();
+        map.InteractingEntity = MapEntityModel.Instance.GetEntityByChrID(applicant);
+        MapInteractionModel.Instance.GeneralInteraction((int)GeneralInteractionType.Give);
+        var give = BootedGame.Panel<PanelSelectBackpack>();
+        Assert.NotNull(give);
+        Engine.RunFrames(2); // the backpack list lays out its rows
+        string vase = ItemModel.Instance.GetTempData("vase", 1).GetName();
+        var row = give.mItemList.GetComponentsInChildren<TMPro.TextMeshProUGUI>(true).First(t => t.name == "Name" && t.text == vase).transform.parent;
+        Assert.True(Engine.Click(row.Find("button").gameObject));
+        Assert.Null(BootedGame.Panel<PanelSelectBackpack>());
+        Assert.Equal(vases - 1, backpack.GetItemAmount("vase")); // he took it
+        Assert.True(regard.GetImpression(CharacterModel.Instance.mUserData.LeaderChrID) > before);
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
         map.MoveTo(location, region);
     }

@@ -32,22 +32,23 @@ public class BuildingTests
     }
 
     /// <summary>
-    /// Answers Yes to the open prompt's own question. Prompts queue up, so the tutorial guide's
-    /// notices (no callback) that an earlier action opened are confirmed first, as a player does;
-    /// the prompt ignores clicks for its first 0.2 s.
+    /// Answers Yes to the prompt the last action queued. Prompts queue up, so notices that an earlier
+    /// action or a world event queued (the tutorial guide's, a courtship's) are confirmed first, as a
+    /// player does. A prompt ignores clicks for its first 0.2 s and a yes-only notice may close itself
+    /// just before a click, so Yes is clicked until ours is answered.
     /// </summary>
     public static void AnswerYes()
     {
         var prompt = BootedGame.Panel<PanelPrompt>();
         Assert.NotNull(prompt);
         var queue = (System.Collections.Generic.Queue<PromptData>)typeof(PanelPrompt).GetField("mDataQueue", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
-        for (int i = 0; i < 10 && prompt.isOpen; i++)
+        var own = queue.Last();
+        for (int i = 0; i < 20 && queue.Contains(own); i++)
         {
             Engine.RunFrames(30);
-            bool own = queue.Count > 0 && queue.Peek().Callback != null;
             Engine.Click(NewGameSetup.ButtonNamed(prompt, "YesBtn").gameObject);
-            if (own) break;
         }
+        Assert.DoesNotContain(own, queue);
         Engine.RunFrames(1);
     }
 

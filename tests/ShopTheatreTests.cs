@@ -185,8 +185,9 @@ public class ShopTheatreTests
             Assert.True(MusicModel.Instance.IsMusicCollected("score_guqin"));
             Assert.Equal(0, vault.GetItemAmount("score_guqin"));
         }
-        if (vault.GetItemAmount("guqin") == 0)
-            items.Inventory.AddItem(InventoryType.Vault, "guqin", 1);
+        var kept = MapModel.IsTraveling ? InventoryType.Backpack : InventoryType.Vault; // on the road only the backpack counts
+        if (items.Inventory[kept].GetItemAmount("guqin") == 0)
+            items.Inventory.AddItem(kept, "guqin", 1);
         // the map's Play action asks who plays, then the music screen picks instrument and score
         var leader = CharacterModel.Instance.GetLeader();
         leader.ChangeAttribute(CharacterPropertyType.Stamina, 10000, ValueAlterMode.Increase); // playing takes 5000 stamina
@@ -300,14 +301,46 @@ public class ShopTheatreTests
         Assert.Equal((0, 5, 0), (theatre.IncomeToday, shop.IncomeYesterday, shop.IncomeToday));
         Assert.Equal(2 * SchoolTheatreModel.Instance.mGameData.ManPowerSalary, theatre.ExpendToday);
         theatre.TotalManPower = 0;
-        // the day's news opened guide notices on the way (a bounty posted...): the player reads them
-        for (int i = 0; i < 10 && BootedGame.Panel<PanelPrompt>() != null; i++)
+        // the day's news came as dialogs and notices (a disciple courting another...): the player reads them all
+        for (int i = 0; i < 100 && (BootedGame.Panel<PanelPrompt>() != null || BootedGame.Panel<PanelDialog>() != null); i++)
         {
-            Engine.RunFrames(30); // a prompt takes clicks after 0.2 s
-            Engine.Click(NewGameSetup.ButtonNamed(BootedGame.Panel<PanelPrompt>(), "YesBtn").gameObject);
+            Engine.RunFrames(30); // a prompt takes clicks after 0.2 s; a dialog answers itself when its countdown ends
+            var prompt = BootedGame.Panel<PanelPrompt>();
+            if (prompt != null)
+                Engine.Click(NewGameSetup.ButtonNamed(prompt, "YesBtn").gameObject);
             Engine.RunFrames(1);
         }
         Assert.Null(BootedGame.Panel<PanelPrompt>());
+        Assert.Null(BootedGame.Panel<PanelDialog>());
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+    }
+
+    [Fact]
+    public void ChangingTheShopsTypeSendsItsGoodsBackToTheVault()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        var building = BuyRegion("shop1");
+        var data = SchoolShopModel.Instance.GetShopData(building.ID);
+        if (data.Type < 0)
+            SchoolShopModel.Instance.SetShopType(building.ID, 0); // the type set before (see above)
+        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "rice_dish", 3);
+        var vault = ItemModel.Instance.Inventory[InventoryType.Vault];
+        var dish = vault.GetInventoryList((int)ItemType.CookedFood).Select(ItemModel.Instance.GetItemDataByID).First(i => i.InfoID == "rice_dish");
+        SchoolShopModel.Instance.AddGoodsItem(building.ID, dish.ID, dish.Amount, true); // stocked on the goods screen (see above)
+        int dishes = vault.GetItemAmount("rice_dish") + data.GoodsList.Sum(id => ItemModel.Instance.GetItemDataByID(id).Amount);
+        Assert.NotEmpty(data.GoodsList);
+        Engine.ClearLog();
+        BuildingModel.Instance.OpenBuildingUI(building.ID);
+        var panel = BootedGame.Panel<PanelSchoolShop>();
+        foreach (int type in new[] { 1, 0 })
+        {
+            Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "ChangeTypeBtn").gameObject));
+            Assert.True(Engine.Click(BootedGame.Panel<PanelChangeShopType>().mItemList.GetItem(type).gameObject));
+            Assert.Equal(type, data.Type);
+            Assert.Empty(data.GoodsList);
+            Assert.Equal(dishes, vault.GetItemAmount("rice_dish"));
+        }
+        UIManager.Instance.Close(panel);
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
     }
 }

@@ -36,7 +36,7 @@ public class ZipTests
         string dir = Folder("thread");
         var done = new ManualResetEventSlim();
         bool ok = false;
-        using var job = new ZipThread { UnZipDirectory = Path.Combine(dir, "src"), ZipFilePath = Path.Combine(dir, "data.zip"), Password = "pw", Level = 3, OnFinish = r => { ok = r; done.Set(); } };
+        var job = new ZipThread { UnZipDirectory = Path.Combine(dir, "src"), ZipFilePath = Path.Combine(dir, "data.zip"), Password = "pw", Level = 3, OnFinish = r => { ok = r; done.Set(); } };
         job.DoZipAsync();
         Assert.True(done.Wait(10000) && ok);
         Assert.False(job.IsRunning());

@@ -1,0 +1,180 @@
+using System.IO;
+using System.Linq;
+using BehaviorDesigner.Runtime;
+using Custom.Distribution;
+using UIWidgets;
+using UnityEngine;
+using Xunit;
+using Xunit.Abstractions;
+
+/// <summary>Sub-purposes of jobs 24, 33, 35, 37 and 39 that no other test drives.</summary>
+[Collection("Game")]
+public class JobGapsBTests
+{
+    readonly ITestOutputHelper output;
+    public JobGapsBTests(BootedGame game, ITestOutputHelper output) { this.output = output; }
+
+    void Dump() { foreach (var e in Engine.GetLog().Where(e => e.type == LogType.Error || e.type == LogType.Exception)) output.WriteLine(e.message + "\n" + e.stackTrace); }
+
+    static void EnterString(string text)
+    {
+        var editor = BootedGame.Panel<PanelEditorString>();
+        Assert.NotNull(editor);
+        editor.mInputField.text = text;
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(editor, "OKBtn").gameObject));
+        Engine.RunFrames(2);
+    }
+
+    // Job 35 (another editor kind than items) and 37 (a mod's language data written out): the
+    // character editor makes a character, names it and saves it with its text into the mod project.
+    [Fact]
+    public void TheCharacterEditorSavesANewNamedCharacterAndItsTextIntoTheModProject()
+    {
+        var modEditor = ModEditorSetup.OpenTestMod();
+        Engine.ClearLog();
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(modEditor, "角色").gameObject));
+        Engine.RunFrames(2);
+        var editor = BootedGame.Panel<PanelEditorCharacter>();
+        Assert.NotNull(editor);
+
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(editor, "新建角色").gameObject));
+        EnterString("hermit");
+        string id = Custom.Util.CheckInfoID("hermit", ModEditorSetup.TestModID);
+        var info = CharacterModel.Instance.GetChrInfoByID(id);
+        Assert.NotNull(info);
+        Assert.Equal(ModEditorSetup.TestModID, info.ModID);
+        string folder = ModManager.ModIdToEditorFolder(ModEditorSetup.TestModID);
+        Assert.True(File.Exists(Path.Combine(folder, "Character", "ChrInfo", id, id + ".json")));
+
+        // The player picks it in the catalog tree, names it and saves the current character.
+        var row = editor.CatalogTree.GetComponentsInChildren<TreeViewComponentBase<ITreeViewCustomItem>>(true)
+            .First(c => c.Node?.Item is TreeViewCustomItem item && item.StringID == id);
+        Engine.Click(row.gameObject);
+        Assert.Same(info, CharacterModel.Instance.GetChrInfoByID(((TreeViewCustomItem)editor.CatalogTree.SelectedNode.Item).StringID));
+        Assert.True(Engine.Click(FindDeep(editor.transform, "NameRoot").Find("EditBtn").gameObject));
+        EnterString("青松隐士");
+        Assert.Equal("青松隐士", info.GetName());
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(editor, "保存当前").gameObject));
+
+        var saved = Singleton<DataManager>.Instance.Load<CharacterInfo>("Character/ChrInfo/" + id + "/" + id, DataType.ModProject, null, ModEditorSetup.TestModID);
+        Assert.Equal(id, saved.ID);
+        var text = LocalizationManager.Instance.LoadLanguageData((int)LocalizationType.Character, id, DataType.ModProject, ModEditorSetup.TestModID);
+        Assert.Equal("青松隐士", text.Map["Name"]);
+
+        // Deleting it (asked first) takes it out of the game data and the mod project again.
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(editor, "删除角色").gameObject));
+        ModEditorSetup.AnswerPrompt("YesBtn");
+        Assert.Null(CharacterModel.Instance.GetChrInfoByID(id));
+        Assert.False(File.Exists(Path.Combine(folder, "Character", "ChrInfo", id, id + ".json")));
+        Dump();
+        Assert.Empty(ModEditorSetup.JobErrors());
+
+        UIManager.Instance.Close(editor);
+        ModEditorSetup.ToLogin();
+    }
+
+    // Job 24, events: a switched-on trigger waits on the event "building of type 8 (house) done";
+    // a disciple finishes building a house and the trigger runs its action.
+    [Fact]
+    public void ATriggerWaitingOnAHouseBeingDoneRunsItsActionWhenADiscipleFinishesOne()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        Engine.ClearLog();
+        var triggers = TriggerModel.Instance;
+        const string id = "auditB.HouseDone", key = "auditB.house.done";
+        var trigger = triggers.CreateTrigger(id, 0);
+        trigger.mEvents.Add(Function("{\"FuncType\":\"SpecificBuildingDone\",\"ArgList\":[{\"fields\":[1,0,0],\"value\":" + (int)BuildingType.House + "}]}"));
+        trigger.mActions.Add(Function("{\"FuncType\":\"CacheGlobalObj\",\"ArgList\":[{\"fields\":[3,0,0],\"value\":\"" + key + "\"},{\"fields\":[1,1,0],\"value\":42}]}"));
+        BuildingData house = null;
+        try
+        {
+            triggers.SetTriggerState(id, true, true); // as the action that switches a trigger on does
+            Assert.True(triggers.IsTriggerEnabled(id));
+            Assert.Null(triggers.GetCacheObj(key));
+            house = BuildingTests.Build((int)BuildingType.House, "25");
+            Assert.Equal(42, triggers.GetCacheObj(key));
+            Dump();
+            Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+        }
+        finally
+        {
+            triggers.SetTriggerState(id, false, true);
+            triggers.GetAllTriggers().Remove(id);
+            triggers.RemoveCacheObj(key);
+            if (house != null)
+            {
+                Assert.True(BuildingTests.RunTime(() => !BuildingModel.Instance.mUserData.constructingBuildings.Contains(house.ID), 10));
+                BuildingModel.Instance.RemoveBuilding(house.ID);
+            }
+        }
+    }
+
+    // Job 33, the disciples' tree (DAI*), ticked as MapEntityAIManager.LateGameUpdate ticks it: a
+    // disciple whose interaction is not due strolls on to a neighbouring region and the record says
+    // where (CharacterEntity.MoveTo); one whose interaction is due goes to the schoolmate they like
+    // best (DAIActionChase), the record tells of it and of the answer, and the cooldown starts.
+    [Fact]
+    public void ADiscipleStrollsUntilTheirInteractionIsDueAndThenSeeksOutTheSchoolmateTheyLikeBest()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        // in the daytime, when schoolmates are up (asleep, nobody can be sought out)
+        Assert.True(BuildingTests.RunTime(() => TimeModel.Instance.TotalMinutes % 1440 is >= 540 and < 1020, 3000));
+        var chars = CharacterModel.Instance;
+        var manager = Singleton<MapEntityAIManager>.Instance;
+        var socials = SocialContactModel.Instance;
+        var disciples = MapEntityModel.Instance.mUserData.mEntityDataDict.Values.OfType<CharacterEntity>().Where(e =>
+            e.TargetID != chars.mUserData.LeaderChrID && manager.AIDataMap.TryGetValue(e.ID, out var d) && d.EntityAI.AIType == EntityAIType.Disciple).ToList();
+        // Preferably one without a lover yet who has a schoolmate to seek out (the game's own courtship
+        // checks); the shared world's earlier courtships may have paired everyone off.
+        var entity = disciples.FirstOrDefault(e => socials.GetSocialData(e.TargetID).LoversCount == 0 && disciples.Any(t =>
+            socials.WantRelationshipWithOthers(t.GetTarget<Character>(), socials.GetSocialData(t.TargetID)) && t.CanBeWooed(e.GetTarget<Character>())));
+        bool canSeek = entity != null;
+        entity ??= disciples.First();
+        output.WriteLine("can seek: " + canSeek);
+        var ai = manager.AIDataMap[entity.ID];
+        var chr = chars.GetChrByID(entity.TargetID);
+        var social = socials.GetSocialData(chr.ID);
+        int now = TimeModel.Instance.TotalMinutes, cooldown = MapEntityAIModel.Instance.mGameData.InteractionCDTime;
+        Assert.True(cooldown > 0);
+        int wooLeader = social.GetTime(SocialTimeEnum.NextWooLeader);
+        var records = RecordModel.Instance.mUserData.RecordList;
+        var map = MapModel.Instance.mUserData;
+        Engine.ClearLog();
+        try
+        {
+            // Not due: from where the player stands it strolls to a neighbouring region.
+            social.SetTime(SocialTimeEnum.NextInteraction, now + cooldown);
+            entity.MoveTo(-1, map.LocationID, map.RegionID);
+            var from = MapModel.Instance.GetRegionInfo(map.LocationID, map.RegionID);
+            var last = records.LastOrDefault();
+            ai.EntityAI.Running = true;
+            BehaviorManager.instance.Tick(ai.AITree);
+            Assert.Contains(from.ExitInfoList, x => x.RegionID == entity.RegionID && x.LocationID == entity.LocationID);
+            string went = MapModel.Instance.GetRegionInfo(entity.LocationID, entity.RegionID).GetName();
+            Assert.Contains(records.Skip(records.IndexOf(last) + 1), r => r.Text.StartsWith(chr.GetName() + "往") && r.Text.EndsWith("去了" + went + "。"));
+            Assert.Equal(now + cooldown, social.GetTime(SocialTimeEnum.NextInteraction));
+
+            if (canSeek)
+            {
+                // Due: it seeks out a schoolmate (not the leader now: that would ask the player).
+                social.SetTime(SocialTimeEnum.NextInteraction, now);
+                social.SetTime(SocialTimeEnum.NextWooLeader, now + 100000);
+                last = records.Last();
+                BehaviorManager.instance.Tick(ai.AITree);
+                Assert.Equal(now + cooldown, social.GetTime(SocialTimeEnum.NextInteraction));
+                var told = records.Skip(records.IndexOf(last) + 1).Select(r => r.Text).ToList(); // the chase, then its answer
+                int chase = told.FindIndex(t => t.StartsWith(chr.GetName() + "去找"));
+                Assert.True(chase >= 0, string.Join("|", told));
+                Assert.Contains(told.Skip(chase + 1), t => t.EndsWith(chr.GetName() + "的心意。"));
+            }
+            Dump();
+            Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+        }
+        finally { social.SetTime(SocialTimeEnum.NextWooLeader, wooLeader); }
+    }
+
+    static CustomFunction Function(string json) => CustomFunction.Convert(LitJson.JsonMapper.ToObject<LitJson.JsonData>(json));
+
+    static Transform FindDeep(Transform root, string name) =>
+        root.GetComponentsInChildren<Transform>(true).First(t => t.name == name);
+}

@@ -1,0 +1,228 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+/// <summary>The smithy's screens (forge, enchase, mixed forge; its repair is in CraftTests) and Badao's reforge.</summary>
+[Collection("Game")]
+public class SmithyTests
+{
+    public SmithyTests(BootedGame game) { }
+
+    const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
+
+    /// <summary>The smithy, built in home region 23 when there is none yet, and its screen opened.</summary>
+    static PanelBase OpenSmithy()
+    {
+        BuildingTests.School();
+        if (BuildingModel.Instance.GetFinishedBuilding((int)BuildingType.Smithy) == null)
+            BuildingTests.Build((int)BuildingType.Smithy, "23");
+        return UIManager.Instance.OpenUnique(PanelEnum.Smithy);
+    }
+
+    /// <summary>A new piece of equipment of the given quality, put in the vault or backpack.</summary>
+    static ItemData NewIn(InventoryType inventory, string infoID, int quality)
+    {
+        var list = ItemModel.Instance.Inventory[inventory].GetInventoryList((int)ItemType.Equipment);
+        var before = list.ToList();
+        ItemModel.Instance.Inventory.AddItem(inventory, infoID, 1, quality);
+        return ItemModel.Instance.GetItemDataByID(list.Except(before).Single());
+    }
+
+    [Fact]
+    public void TheSmithyForgesASword()
+    {
+        var smithy = OpenSmithy();
+        var vault = ItemModel.Instance.Inventory[InventoryType.Vault];
+        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "iron_ore", 1);
+        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "coal", 1);
+        int ore = vault.GetItemAmount("iron_ore"), coal = vault.GetItemAmount("coal");
+        int chrID = CharacterModel.Instance.GetPlayerChrIDList().First(id => id != CharacterModel.Instance.GetLeader().ID);
+        var smith = CharacterModel.Instance.GetChrByID(chrID);
+        smith.ChangeStatRawValue(CharacterPropertyType.Stamina, smith.GetMaxValue(CharacterPropertyType.Stamina) - smith.GetCurrentValue(CharacterPropertyType.Stamina)); // a rested smith
+        Engine.ClearLog();
+        // the smithy's forge button opens the forge; a smith is picked, then the recipe
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(smithy, "ForgeBtn").gameObject));
+        var forge = BootedGame.Panel<PanelForge>();
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(forge, "DispatchChrBtn").gameObject));
+        var select = BootedGame.Panel<PanelSelectCharacter>();
+        select.OnChrSelected(chrID, true);
+        select.OnOKBtnClick();
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(forge, "ProductBtn").gameObject));
+        var recipes = BootedGame.Panel<PanelSelectRecipe>();
+        var pick = (System.Func<RecipeInfo, bool>)typeof(PanelSelectRecipe).GetField("m_Callback", Private).GetValue(recipes);
+        Assert.True(pick(RecipeModel.Instance.GetRecipeInfoByID("r_iron_sword")));
+        UIManager.Instance.Close(recipes);
+        // one coal in the furnace, light the fire, and hammer each of the three parts until it is done
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(forge, "AddCoal").gameObject));
+        var amount = BootedGame.Panel<PanelEditAmount>();
+        amount.InputField.text = "1";
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(amount, "ConfirmBtn").gameObject));
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(forge, "Fire").gameObject));
+        Assert.Equal(ore - 1, vault.GetItemAmount("iron_ore"));
+        Assert.Equal(coal - 1, vault.GetItemAmount("coal"));
+        var data = SmithyModel.Instance.SmithyData;
+        foreach (var (part, i) in new[] { ("ForgeTop", 0), ("ForgeMiddle", 1), ("ForgeBottom", 2) })
+            for (int n = 0; n < 10 && data.PartValues[i] < data.PerfectForgeValue * 0.8f; n++)
+            {
+                Assert.True(Engine.Click(NewGameSetup.ButtonNamed(forge, part).gameObject));
+                Assert.True(Engine.RunUntil(() => !forge.Container["OperationMask"].Active, 300, 0));
+            }
+        Assert.True(data.Fired);
+        // Done asks to confirm; yes makes the weapon, which is named and goes to the vault
+        int swords = vault.GetItemAmount("iron_sword");
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(forge, "Done").gameObject));
+        BuildingTests.AnswerYes();
+        var sword = ItemModel.Instance.GetItemDataByID(data.WeaponID);
+        Assert.Equal("iron_sword", sword?.InfoID);
+        forge.Container["WeaponNameInputField"].InputField.text = "青锋";
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(forge, "FinishEditBtn").gameObject));
+        Assert.Equal(swords + 1, vault.GetItemAmount("iron_sword"));
+        Assert.Contains("青锋", sword.GetName());
+        // the run is the smith's template for this recipe: Quick Forge repeats it for its coal and stamina
+        Assert.True(SmithyModel.Instance.TryGetForgedTemplate(chrID, "r_iron_sword", out var template));
+        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "iron_ore", 1);
+        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "coal", template.CoalCount);
+        (ore, coal) = (vault.GetItemAmount("iron_ore"), vault.GetItemAmount("coal"));
+        int stamina = smith.GetCurrentValue(CharacterPropertyType.Stamina);
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(forge, "QuickForge").gameObject));
+        Assert.True(Engine.RunUntil(() => data.IsQuickForge, 300, 0)); // its messages play, then the weapon is made
+        Assert.Equal((ore - 1, coal - template.CoalCount, stamina - template.Stamina), (vault.GetItemAmount("iron_ore"), vault.GetItemAmount("coal"), smith.GetCurrentValue(CharacterPropertyType.Stamina)));
+        Assert.NotEqual(sword.ID, data.WeaponID);
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(forge, "FinishEditBtn").gameObject));
+        Assert.Equal(swords + 2, vault.GetItemAmount("iron_sword"));
+        UIManager.Instance.Close(forge);
+        UIManager.Instance.Close(smithy);
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+    }
+
+    [Fact]
+    public void TheSmithySetsAGemInASwordAndResetsItForRefinedIron()
+    {
+        var smithy = OpenSmithy();
+        var vault = ItemModel.Instance.Inventory[InventoryType.Vault];
+        var sword = NewIn(InventoryType.Vault, "iron_sword", 2); // a quality-2 sword has two holes
+        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "jade", 1);
+        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "jingtie", 1);
+        int jade = vault.GetItemAmount("jade"), iron = vault.GetItemAmount("jingtie");
+        Engine.ClearLog();
+        // the socket button opens the enchase screen; the sword's row is picked
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(smithy, "SocketBtn").gameObject));
+        var enchase = BootedGame.Panel<PanelEnchase>();
+        var row = Enumerable.Range(0, enchase.EquipItemList.Count).Select(i => enchase.EquipItemList.GetItemInList(i))
+            .First(t => enchase.EquipItemList.TryGetIntUIData(t.GetInstanceID(), out int id) && id == sword.ID);
+        Assert.True(Engine.Click(enchase.Container[row]["button"].transform.gameObject));
+        // the first hole's button lists the vault's gems; the jade is picked and Enchase sets it
+        var hole = enchase.Container[enchase.HoleItemList.GetItem(0)];
+        Assert.True(Engine.Click(hole["ItemBtn"].transform.gameObject));
+        var gems = BootedGame.Panel<PanelSelectGem>();
+        var gemRow = Enumerable.Range(0, gems.SelectableList.Count).Select(i => gems.SelectableList.GetItemInList(i))
+            .First(t => gems.SelectableList.TryGetIntUIData(t.GetInstanceID(), out int id) && ItemModel.Instance.GetItemDataByID(id).InfoID == "jade");
+        Assert.True(Engine.Click(gemRow.gameObject));
+        Assert.Null(BootedGame.Panel<PanelSelectGem>());
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(enchase, "EnchaseBtn").gameObject));
+        Assert.Equal(new[] { "jade" }, sword.EnchaseList);
+        Assert.Equal(jade - 1, vault.GetItemAmount("jade"));
+        // Reset costs refined iron (one gem on a grade-0 sword: one); yes clears the holes
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(enchase, "ResetBtn").gameObject));
+        BuildingTests.AnswerYes();
+        Assert.Empty(sword.EnchaseList);
+        Assert.Equal(iron - 1, vault.GetItemAmount("jingtie"));
+        UIManager.Instance.Close(enchase);
+        UIManager.Instance.Close(smithy);
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+    }
+
+    [Fact]
+    public void MixedForgeGivesABladeTheBonusOfAnotherThatIsUsedUp()
+    {
+        BuildingTests.School();
+        var tech = TechnologyModel.Instance;
+        if (!tech.GetFlag("special_forge")) // the high smithy research completes
+            tech.OnResearchFinish(tech.GetResearchDataById("research_high_smithy"), false);
+        var smithy = OpenSmithy();
+        var vault = ItemModel.Instance.Inventory[InventoryType.Vault];
+        var main = NewIn(InventoryType.Vault, "steel_blade", 1);
+        var donor = NewIn(InventoryType.Vault, "steel_blade", 1);
+        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "jingtie", 1);
+        int iron = vault.GetItemAmount("jingtie");
+        var bonus = donor.RandomPropertyList[0];
+        Engine.ClearLog();
+        // the research unlocks the mixed forge button; the blades' type is picked and the main blade chosen
+        Assert.True(NewGameSetup.ButtonNamed(smithy, "MixedForgeBtn").interactable);
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(smithy, "MixedForgeBtn").gameObject));
+        var mixed = BootedGame.Panel<PanelMixedForge>();
+        int type = ItemModel.Instance.mGameData.equipmentTypeInfos.Where(t => t.equipPos != 4 && t.equipPos != 1)
+            .OrderBy(t => t.SortID).ToList().FindIndex(t => t.ID == 3); // a blade's equipment type
+        var typeToggles = (ItemList)typeof(PanelMixedForge).GetField("m_MainEquipTypeToggles", Private).GetValue(mixed);
+        mixed.Container[typeToggles.GetItem(type)].Toggle.isOn = true;
+        Engine.RunFrames(2);
+        Assert.True(Engine.Click(Row(mixed, "m_MainEquipList", main)));
+        // the donor list opens; its blade type is picked, the other blade chosen, and its first bonus is offered
+        typeToggles = (ItemList)typeof(PanelMixedForge).GetField("m_SecondEquipTypeToggles", Private).GetValue(mixed);
+        mixed.Container[typeToggles.GetItem(type)].Toggle.isOn = true;
+        Engine.RunFrames(2);
+        Assert.True(Engine.Click(Row(mixed, "m_SecondEquipList", donor)));
+        Assert.True(NewGameSetup.ButtonNamed(mixed, "ConfirmBtn").interactable);
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(mixed, "ConfirmBtn").gameObject));
+        BuildingTests.AnswerYes();
+        Assert.Same(bonus, main.RandomPropertyList[0]);
+        Assert.True(main.TryGetCustomIntValue(ItemIntValueType.SpecialForgeFlag, out int flag) && flag == 1);
+        Assert.Null(ItemModel.Instance.GetItemDataByID(donor.ID)); // the donor is used up
+        Assert.Equal(iron - 1, vault.GetItemAmount("jingtie")); // grade 1 x SpecialForgeCost 1
+        UIManager.Instance.Close(mixed);
+        UIManager.Instance.Close(smithy);
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+    }
+
+    [Fact]
+    public void BadaosSmithReforgesABonusOfABackpackBladeForFavor()
+    {
+        BuildingTests.School();
+        var blade = NewIn(InventoryType.Backpack, "steel_blade", 1);
+        var old = blade.RandomPropertyList[0];
+        var reforgeAt = MapInteractionModel.Instance.GetSpecialInteraction("badao_reforge");
+        SchoolModel.Instance.ChangeAllianceRelationValue("18", 499, ValueAlterMode.Set, MsgShowType.None);
+        AllianceModel.Instance.ChangeAllianceOwnFavor("18", 30, ValueAlterMode.Increase, MsgShowType.None); // favor earned with Badao
+        var alliance = AllianceModel.Instance.GetAllianceData("18");
+        int favor = alliance.OwnFavor;
+        Engine.ClearLog();
+        // the player asks a character of Badao for the reforge; below 500 relation (a good friend) he refuses
+        MapModel.Instance.InteractingEntity = MapEntityModel.Instance.mUserData.mEntityDataDict.Values
+            .First(e => e.GetEntityType() == MapEntityType.Character && !CharacterModel.Instance.GetPlayerChrIDList().Contains(e.GetTarget<Character>().ID));
+        reforgeAt.Execute();
+        Assert.Null(BootedGame.Panel<PanelReforge>());
+        SchoolModel.Instance.ChangeAllianceRelationValue("18", 1, ValueAlterMode.Increase, MsgShowType.None, false);
+        // at 500 the screen lists the blade of the leader's backpack
+        reforgeAt.Execute();
+        var reforge = BootedGame.Panel<PanelReforge>();
+        Assert.NotNull(reforge);
+        var rows = (Dictionary<int, int>)typeof(PanelReforge).GetField("UIItemIDMap", Private).GetValue(reforge);
+        var row = Enumerable.Range(0, reforge.EquipItemList.Count).Select(i => reforge.EquipItemList.GetItem(i)).First(t => rows[t.GetInstanceID()] == blade.ID);
+        reforge.Container[row].Toggle.isOn = true;
+        // the first bonus's button pays the favor (the table's first entry, 10) and rolls it anew
+        Assert.True(Engine.Click(reforge.Container[reforge.PropertyItemList.GetItem(0)]["Button"].transform.gameObject));
+        Assert.NotSame(old, blade.RandomPropertyList[0]);
+        Assert.True(blade.TryGetCustomIntValue(ItemIntValueType.ReforgeCount, out int count) && count == 1);
+        Assert.True(blade.TryGetCustomStringValue(ItemStringValueType.ReforgePropertyID, out string id) && id == blade.RandomPropertyList[0].ID);
+        Assert.Equal(favor - 10, alliance.OwnFavor);
+        Assert.True(Engine.RunUntil(() => reforge.BlocksRaycasts, 120)); // the bonus text fades out and in
+        // the next reforge of the same bonus costs the table's second entry
+        Assert.True(Engine.Click(reforge.Container[reforge.PropertyItemList.GetItem(0)]["Button"].transform.gameObject));
+        Assert.Equal(favor - 30, alliance.OwnFavor);
+        Assert.True(blade.TryGetCustomIntValue(ItemIntValueType.ReforgeCount, out count) && count == 2);
+        Assert.True(Engine.RunUntil(() => reforge.BlocksRaycasts, 120));
+        UIManager.Instance.Close(reforge);
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+    }
+
+    /// <summary>The "button" of the mixed forge list row that shows the item.</summary>
+    static GameObject Row(PanelMixedForge panel, string list, ItemData item)
+    {
+        var rows = (DynamicItemList)typeof(PanelMixedForge).GetField(list, Private).GetValue(panel);
+        var row = Enumerable.Range(0, rows.Count).Select(i => rows.GetItemInList(i))
+            .First(t => rows.TryGetData(t, out ItemData d) && d == item);
+        return panel.Container[row]["button"].transform.gameObject;
+    }
+}
