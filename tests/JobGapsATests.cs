@@ -90,7 +90,7 @@ public class JobGapsATests
         Assert.Null(BootedGame.Panel<PanelPlasticSurgery>());
         Assert.Equal(9999, ItemModel.Instance.GetMoney());
         Assert.Same(face, CharacterModel.Instance.GetChrImage(chr, true));
-        Assert.Contains(LocalizationManager.Instance.FormatTextID(ConstText.NotEnoughMoneyAtTravel, "10000"), records); // the record says the money is short
+        Assert.Contains("银两不足，需要10000", records); // the record says the money is short
         ItemModel.Instance.AddMoney(held - 9999, MsgShowType.None);
         Dump();
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
@@ -146,8 +146,8 @@ public class JobGapsATests
         var map = MapModel.Instance;
         var backpack = ItemModel.Instance.Inventory[InventoryType.Backpack];
         var poisoner = CharacterModel.Instance.GetChrByID(map.mUserData.DispatchedChrIDList[0]);
-        var entity = MapEntityModel.Instance.mUserData.mEntityDataDict.Values
-            .OfType<CharacterEntity>().First(e => e.TargetID != poisoner.ID && CharacterModel.Instance.GetChrByID(e.TargetID) != null);
+        var entity = MapEntityModel.Instance.mUserData.mEntityDataDict.Values.OfType<CharacterEntity>().First(e => e.TargetID != poisoner.ID
+            && CharacterModel.Instance.GetChrByID(e.TargetID) != null && e.LocationID == map.mUserData.LocationID && e.RegionID == map.mUserData.RegionID);
         var target = entity.GetTarget<Character>();
         map.InteractingEntity = entity;
         ItemModel.Instance.Inventory.AddItem(InventoryType.Backpack, "snake_gall", 1);
@@ -175,7 +175,14 @@ public class JobGapsATests
         entity.State = EntityState.TiedUp;
         try
         {
-            MapInteractionModel.Instance.GeneralInteraction((int)GeneralInteractionType.Poison);
+            // the character's row on the map opens its detail, whose interaction list offers the poison
+            Engine.RunFrames(2);
+            var mapRow = BootedGame.Panel<PanelMap>().GetComponentsInChildren<UIEntityData>().First(u => u.EntityID == entity.ID);
+            Assert.True(Engine.Click(mapRow.gameObject));
+            var detail = BootedGame.Panel<PanelEntityDetail>();
+            Assert.NotNull(detail);
+            var poisonRow = detail.GetComponentsInChildren<UIInteraction>().Single(u => u.Type == UIInteractionType.General && u.GeneralInteractionID == (int)GeneralInteractionType.Poison);
+            Assert.True(Engine.Click(poisonRow.gameObject));
             Engine.RunFrames(1); // the poison list lays out its rows
             var panel = BootedGame.Panel<PanelPoisoning>();
             Assert.NotNull(panel);
@@ -186,7 +193,7 @@ public class JobGapsATests
             Assert.Null(BootedGame.Panel<PanelPoisoning>());
             Assert.True(Engine.RunUntil(() => BootedGame.Panel<PanelInteractionProgress>() == null, 600));
         }
-        finally { entity.State = state; }
+        finally { entity.State = state; UIManager.Instance.CloseUnique(PanelEnum.EntityDetail); }
         Assert.Contains(target.PoisonList, id => PoisonModel.Instance.GetPoison(id).EffectID == "p_numb");
         Assert.Equal(poisons - 1, ItemModel.Instance.GetItemDataByID(poison.ID)?.Amount ?? 0);
         Assert.Equal(moral - 2, poisoner.GetCurrentValue(CharacterPropertyType.Moral));

@@ -7,7 +7,7 @@ using UnityEngine;
 using Xunit;
 using Xunit.Abstractions;
 
-/// <summary>Sub-purposes of jobs 24, 33, 35, 37 and 39 that no other test drives.</summary>
+/// <summary>Sub-purposes of jobs 24, 33, 35 and 37 that no other test drives.</summary>
 [Collection("Game")]
 public class JobGapsBTests
 {
@@ -49,7 +49,7 @@ public class JobGapsBTests
         // The player picks it in the catalog tree, names it and saves the current character.
         var row = editor.CatalogTree.GetComponentsInChildren<TreeViewComponentBase<ITreeViewCustomItem>>(true)
             .First(c => c.Node?.Item is TreeViewCustomItem item && item.StringID == id);
-        Engine.Click(row.gameObject);
+        Assert.True(Engine.Click(row.gameObject));
         Assert.Same(info, CharacterModel.Instance.GetChrInfoByID(((TreeViewCustomItem)editor.CatalogTree.SelectedNode.Item).StringID));
         Assert.True(Engine.Click(FindDeep(editor.transform, "NameRoot").Find("EditBtn").gameObject));
         EnterString("青松隐士");
@@ -130,7 +130,6 @@ public class JobGapsBTests
             socials.WantRelationshipWithOthers(t.GetTarget<Character>(), socials.GetSocialData(t.TargetID)) && t.CanBeWooed(e.GetTarget<Character>())));
         bool canSeek = entity != null;
         entity ??= disciples.First();
-        output.WriteLine("can seek: " + canSeek);
         var ai = manager.AIDataMap[entity.ID];
         var chr = chars.GetChrByID(entity.TargetID);
         var social = socials.GetSocialData(chr.ID);
@@ -160,7 +159,12 @@ public class JobGapsBTests
                 social.SetTime(SocialTimeEnum.NextInteraction, now);
                 social.SetTime(SocialTimeEnum.NextWooLeader, now + 100000);
                 last = records.Last();
-                BehaviorManager.instance.Tick(ai.AITree);
+                // the chase's records show only where the player is, so the schoolmates wait there; a due interaction draws
+                // social or entertainment (MapEntityAI.DiscipleInteractionWeightMap), and with no garden the latter strolls on
+                foreach (var d in disciples.Where(d => d != entity))
+                    d.MoveTo(-1, map.LocationID, map.RegionID);
+                for (int i = 0; i < 20 && social.GetTime(SocialTimeEnum.NextInteraction) != now + cooldown; i++)
+                    BehaviorManager.instance.Tick(ai.AITree);
                 Assert.Equal(now + cooldown, social.GetTime(SocialTimeEnum.NextInteraction));
                 var told = records.Skip(records.IndexOf(last) + 1).Select(r => r.Text).ToList(); // the chase, then its answer
                 int chase = told.FindIndex(t => t.StartsWith(chr.GetName() + "去找"));
@@ -171,6 +175,19 @@ public class JobGapsBTests
             Assert.Empty(BootedGame.Errors(Engine.GetLog()));
         }
         finally { social.SetTime(SocialTimeEnum.NextWooLeader, wooLeader); }
+    }
+
+    // Job 37, formatting: numbers in Chinese words (records of winnings, ages, dates), a unit per
+    // place, one zero for a run of zeros, none at the end, and no leading one before ten.
+    [Fact]
+    public void NumbersAreWrittenInChineseWordsWithTheirPlaceUnits()
+    {
+        var loc = LocalizationManager.Instance;
+        Assert.Equal("七", loc.GetChineseNumber(7));
+        Assert.Equal("十二", loc.GetChineseNumber(12));
+        Assert.Equal("二百五十", loc.GetChineseNumber(250));
+        Assert.Equal("一千零五", loc.GetChineseNumber(1005));
+        Assert.Equal("负三万六千", loc.GetChineseNumber(-36000));
     }
 
     static CustomFunction Function(string json) => CustomFunction.Convert(LitJson.JsonMapper.ToObject<LitJson.JsonData>(json));
