@@ -192,7 +192,8 @@ public class ScreenTests
         [PanelEnum.EditorAllianceEntityInfo] = () => A(AllianceModel.Instance.GetAllAllianceInfo().Values.First(), new Action(() => { })), // PanelEditorAlliance
         [PanelEnum.EditMapEntity] = () => A(Mod), // PanelEditorMain
         [PanelEnum.SelectMapEntity] = () => A(new Action<List<string>>(_ => { }), 1, null, Mod), // PanelEditorPointStore
-        [PanelEnum.EditorRegionEntity] = () => A("home", MapModel.Instance.GetRegionInfo("home", "24"), new Action(() => { })), // PanelEditorMapOverview (a region holding only the map data's own entities)
+        [PanelEnum.EditorRegionEntity] = () => A("home", MapModel.Instance.GetMapInfo("home").RegionDataDict.Values // PanelEditorMapOverview (a home region holding only the map data's own entities now: characters stroll)
+            .Where(r => r.EntityIDList.All(id => MapEntityModel.Instance.GetOriginData(id) != null)).OrderByDescending(r => r.EntityIDList.Count).First(), new Action(() => { })),
         [PanelEnum.RegionShop] = () => A(MapModel.Instance.mUserData.LocationID), // MapInteractionModel
         [PanelEnum.Gamble] = () => { Disciple(); return A(new Action<int, int>((_, _) => { })); }, // MapInteractionModel
         [PanelEnum.PointShop] = () => { var m = PointStoreModel.Instance; var info = m.GetStoreInfo("bounty_officer"); return A(info, m.AddStoreData("bounty_officer"), m.GetAccumulatePointInfo(info.AccumulatePointID)); }, // MapInteractionModel
