@@ -82,11 +82,8 @@ public static class PrefabParts
             lines.m_template = Slot<RectTransform>(lines, "Line");
             return lines;
         }).ToArray();
-        // PanelTriggerEditor: its catalog data fills the catalog tree beside it.
-        var triggerEditor = Part<PanelTriggerEditor>("PanelTriggerEditor");
-        typeof(TreeViewTriggerData).GetField("TreeView", flags).SetValue(triggerEditor.TreeViewData, triggerEditor.CatalogTree);
-        // The editors and pickers with a catalog tree: their catalog data fills it in the same way.
-        foreach (var editor in new[] { typeof(PanelEditorCharacter), typeof(PanelEditorQuest), typeof(PanelEditorModifier),
+        // The editors and pickers with a catalog tree: their catalog data fills the catalog tree beside it.
+        foreach (var editor in new[] { typeof(PanelTriggerEditor), typeof(PanelEditorCharacter), typeof(PanelEditorQuest), typeof(PanelEditorModifier),
             typeof(PanelEditorMartialSkill), typeof(PanelEditorRecipe), typeof(PanelEditorCrop), typeof(PanelEnvironmentObjEditor),
             typeof(PanelEditMapInteraction), typeof(PanelTerrainEffectEditor), typeof(PanelSelectCharacterInfo),
             typeof(PanelSelectMapInteraction), typeof(PanelSelectModifier), typeof(PanelSelectQuest), typeof(PanelEditorFormularList) })
@@ -140,11 +137,12 @@ public static class PrefabParts
         }
     }
 
-    /// <summary>The screen's tree data (a TreeViewCustomData field) fills the screen's tree (a TreeViewCustom field).</summary>
+    /// <summary>The screen's tree data (a TreeViewCustomData or TreeViewTriggerData field) fills the screen's tree.</summary>
     static void FillsTree(Component panel, string data, string tree)
     {
         var flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic;
-        typeof(TreeViewCustomData).GetField("TreeView", flags).SetValue(panel.GetType().GetField(data, flags).GetValue(panel), panel.GetType().GetField(tree, flags).GetValue(panel));
+        object treeData = panel.GetType().GetField(data, flags).GetValue(panel);
+        treeData.GetType().GetField("TreeView", flags).SetValue(treeData, panel.GetType().GetField(tree, flags).GetValue(panel));
     }
 
     static T Part<T>(string prefab) where T : Component =>

@@ -9,25 +9,7 @@ public class CompetitionTests
     public CompetitionTests(BootedGame game) { }
 
     /// <summary>Lets game time run (as the player's play speed does) until the condition holds.</summary>
-    public static bool RunGameTimeUntil(Func<bool> condition, int maxFrames = 400)
-    {
-        var time = TimeModel.Instance;
-        float frame = Engine.FrameDeltaTime;
-        int stop = time.TimeStop, scale = time.PlayerTimeScale;
-        try
-        {
-            Engine.FrameDeltaTime = 1f;
-            time.PlayerTimeScale = 1;
-            time.TimeStop = 0;
-            return Engine.RunUntil(condition, maxFrames);
-        }
-        finally
-        {
-            time.TimeStop = stop;
-            time.PlayerTimeScale = scale;
-            Engine.FrameDeltaTime = frame;
-        }
-    }
+    public static bool RunGameTimeUntil(Func<bool> condition, int maxFrames = 400) => BuildingTests.RunTime(condition, maxFrames);
 
     [Fact]
     public void AChallengerComesWhenDueAndLeavesBeaten()

@@ -17,21 +17,6 @@ public class JobGapsATests
 
     void Dump() { foreach (var e in Engine.GetLog().Where(e => e.type == LogType.Error || e.type == LogType.Exception)) output.WriteLine(e.message + "\n" + e.stackTrace); }
 
-    /// <summary>Answers yes to the prompt the last action queued (notices queued before it are confirmed first; a prompt ignores clicks for 0.2 s).</summary>
-    static void AnswerOwnPrompt()
-    {
-        var prompt = BootedGame.Panel<PanelPrompt>();
-        Assert.NotNull(prompt);
-        var queue = (Queue<PromptData>)typeof(PanelPrompt).GetField("mDataQueue", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-        var own = queue.Last();
-        for (int i = 0; i < 20 && queue.Contains(own); i++)
-        {
-            Engine.RunFrames(30);
-            Engine.Click(NewGameSetup.ButtonNamed(prompt, "YesBtn").gameObject);
-        }
-        Assert.DoesNotContain(own, queue);
-    }
-
     [Fact]
     public void PlasticSurgeryGivesTheChosenPartyMemberANewFaceForItsFee()
     {
@@ -50,7 +35,7 @@ public class JobGapsATests
         Assert.NotNull(select);
         select.OnChrSelected(chr.ID, true);
         select.OnOKBtnClick();
-        AnswerOwnPrompt();
+        BuildingTests.AnswerYes();
         Assert.Equal(money - 10000, ItemModel.Instance.GetMoney());
         var surgery = BootedGame.Panel<PanelPlasticSurgery>();
         Assert.NotNull(surgery);
@@ -58,7 +43,7 @@ public class JobGapsATests
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(surgery, "RandomBtn").gameObject));
         var edited = (CharacterImageSet)typeof(PanelPlasticSurgery).GetField("EditingSet", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(surgery);
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(surgery, "OKBtn").gameObject));
-        AnswerOwnPrompt();
+        BuildingTests.AnswerYes();
         Engine.RunFrames(2);
         Assert.Null(BootedGame.Panel<PanelPlasticSurgery>());
         Assert.Same(edited, CharacterModel.Instance.GetChrImage(chr, true));
@@ -85,7 +70,7 @@ public class JobGapsATests
         var select = BootedGame.Panel<PanelSelectCharacter>();
         select.OnChrSelected(chr.ID, true);
         select.OnOKBtnClick();
-        AnswerOwnPrompt();
+        BuildingTests.AnswerYes();
         EventDispatcher.RemoveListener("Record.AddRecord", onRecord);
         Assert.Null(BootedGame.Panel<PanelPlasticSurgery>());
         Assert.Equal(9999, ItemModel.Instance.GetMoney());

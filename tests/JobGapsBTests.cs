@@ -83,8 +83,8 @@ public class JobGapsBTests
         var triggers = TriggerModel.Instance;
         const string id = "auditB.HouseDone", key = "auditB.house.done";
         var trigger = triggers.CreateTrigger(id, 0);
-        trigger.mEvents.Add(Function("{\"FuncType\":\"SpecificBuildingDone\",\"ArgList\":[{\"fields\":[1,0,0],\"value\":" + (int)BuildingType.House + "}]}"));
-        trigger.mActions.Add(Function("{\"FuncType\":\"CacheGlobalObj\",\"ArgList\":[{\"fields\":[3,0,0],\"value\":\"" + key + "\"},{\"fields\":[1,1,0],\"value\":42}]}"));
+        trigger.mEvents.Add(TriggerTests.Function("{\"FuncType\":\"SpecificBuildingDone\",\"ArgList\":[{\"fields\":[1,0,0],\"value\":" + (int)BuildingType.House + "}]}"));
+        trigger.mActions.Add(TriggerTests.Function("{\"FuncType\":\"CacheGlobalObj\",\"ArgList\":[{\"fields\":[3,0,0],\"value\":\"" + key + "\"},{\"fields\":[1,1,0],\"value\":42}]}"));
         BuildingData house = null;
         try
         {
@@ -189,8 +189,6 @@ public class JobGapsBTests
         Assert.Equal("一千零五", loc.GetChineseNumber(1005));
         Assert.Equal("负三万六千", loc.GetChineseNumber(-36000));
     }
-
-    static CustomFunction Function(string json) => CustomFunction.Convert(LitJson.JsonMapper.ToObject<LitJson.JsonData>(json));
 
     static Transform FindDeep(Transform root, string name) =>
         root.GetComponentsInChildren<Transform>(true).First(t => t.name == name);

@@ -12,9 +12,6 @@ public class RoomTests
 
     void Dump() { foreach (var e in Engine.GetLog().Where(e => e.type == LogType.Error || e.type == LogType.Exception)) output.WriteLine(e.message + "\n" + e.stackTrace); }
 
-    static BuildingData Room(BuildingType type, string regionID) =>
-        BuildingModel.Instance.GetFinishedBuilding((int)type) ?? BuildingTests.Build((int)type, regionID);
-
     /// <summary>A founder other than the leader, free of work.</summary>
     static Character Disciple()
     {
@@ -28,7 +25,7 @@ public class RoomTests
     public void TrainingRoomPractisesTheChosenSkill()
     {
         NewGameSetup.EnsureSchoolConfirmed();
-        var room = Room(BuildingType.TrainingRoom, "11");
+        var room = CraftTests.Room(BuildingType.TrainingRoom, "11");
         Engine.ClearLog();
         var chr = Disciple();
         ItemModel.Instance.TryGetItemInfo("manual_changquan", out var manual);
@@ -49,7 +46,7 @@ public class RoomTests
     public void ClassRoomReadersStudyTheirKnowledge()
     {
         NewGameSetup.EnsureSchoolConfirmed();
-        var room = Room(BuildingType.ClassRoom, "12");
+        var room = CraftTests.Room(BuildingType.ClassRoom, "12");
         Engine.ClearLog();
         var chr = Disciple();
         // the school's library holds the book; the disciple picks the knowledge to study and goes reading
@@ -70,7 +67,7 @@ public class RoomTests
     public void QuietRoomSitterGathersZhenqi()
     {
         NewGameSetup.EnsureSchoolConfirmed();
-        var room = Room(BuildingType.QuietRoom, "13");
+        var room = CraftTests.Room(BuildingType.QuietRoom, "13");
         Engine.ClearLog();
         var chr = Disciple();
         var quiet = QuietroomModel.Instance;
@@ -91,7 +88,7 @@ public class RoomTests
     public void PenaltyRoomHoldsTheDiscipleUntilReleased()
     {
         NewGameSetup.EnsureSchoolConfirmed();
-        var room = Room(BuildingType.PenaltyRoom, "14");
+        var room = CraftTests.Room(BuildingType.PenaltyRoom, "14");
         Engine.ClearLog();
         var chr = Disciple();
         var penalty = PenaltyRoomModel.Instance;

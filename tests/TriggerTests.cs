@@ -9,7 +9,7 @@ public class TriggerTests
 
     // A script function in the layout trigger files keep (CustomFunction.Export / Convert):
     // each argument is "fields": [ValueType, ParamIndex, SortIdx] and its "value".
-    static CustomFunction Function(string json) => CustomFunction.Convert(JsonMapper.ToObject<JsonData>(json));
+    internal static CustomFunction Function(string json) => CustomFunction.Convert(JsonMapper.ToObject<JsonData>(json));
 
     static CustomFunction CompareInts(int left, CompareType type, int right) => Function(
         "{\"FuncType\":\"CompareValue\",\"ArgList\":[" +
