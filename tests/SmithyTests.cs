@@ -16,8 +16,7 @@ public class SmithyTests
     static PanelBase OpenSmithy()
     {
         BuildingTests.School();
-        if (BuildingModel.Instance.GetFinishedBuilding((int)BuildingType.Smithy) == null)
-            BuildingTests.Build((int)BuildingType.Smithy, "23");
+        CraftTests.Room(BuildingType.Smithy, "23");
         return UIManager.Instance.OpenUnique(PanelEnum.Smithy);
     }
 
