@@ -48,14 +48,19 @@ public static class PrefabParts
         // PanelTips: one icon per tip importance.
         Part<PanelTips>("PanelTips").Icons = new[] { Resources.Load<Sprite>("TipIcon0") };
         // PanelSchedule: UpdateChrItem/OnItemInstantiate index the character row's job cells, one per
-        // schedule type of the game data (5); the row list (DynamicItemList.SetPageSize) divides its
+        // schedule type of the game data (15); the row list (DynamicItemList.SetPageSize) divides its
         // page by the row height, so the page and the row have a size.
         var schedule = Part<PanelSchedule>("PanelSchedule").mChrItemList;
         var row = (RectTransform)typeof(DynamicItemList).GetField("m_template", flags).GetValue(schedule);
         row.sizeDelta = new Vector2(800, 40);
-        row.Find("ScheduleItemList").GetComponent<ItemList>().InstantiateItemList(5);
+        row.Find("ScheduleItemList").GetComponent<ItemList>().InstantiateItemList(15);
         ((ScrollRect)typeof(DynamicItemList).GetField("m_ScrollRect", flags).GetValue(schedule)).viewport.sizeDelta = new Vector2(800, 600);
         typeof(DynamicItemList).GetField("mPadding", flags).SetValue(schedule, new RectOffset());
+        // PanelSelectBuilding: its building list (DynamicItemList.SetPageSize) shows the rows its page holds, so the page
+        // (tall enough for the shipped buildings) and the row have a size.
+        var buildings = (DynamicItemList)typeof(PanelSelectBuilding).GetField("m_BuildingList", flags).GetValue(Part<PanelSelectBuilding>("PanelSelectBuilding"));
+        ((RectTransform)typeof(DynamicItemList).GetField("m_template", flags).GetValue(buildings)).sizeDelta = new Vector2(200, 30);
+        ((ScrollRect)typeof(DynamicItemList).GetField("m_ScrollRect", flags).GetValue(buildings)).viewport.sizeDelta = new Vector2(200, 800);
         // PanelForge.Show: three part sliders, each with its percentage, value and max value text.
         var forge = Part<PanelForge>("PanelForge");
         forge.PartSliders = Enumerable.Range(0, 3).Select(i => Slot<Slider>(forge, "PartSlider" + i)).ToArray();

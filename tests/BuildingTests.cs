@@ -64,21 +64,31 @@ public class BuildingTests
         School();
         var model = BuildingModel.Instance;
         var info = model.GetBuildingInfoByID(infoID);
+        string home = MapModel.Instance.mGameData.HomeMapID;
         ItemModel.Instance.AddMoney(info.Cost, MsgShowType.None);
         foreach (var m in info.MaterialMap)
             ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, m.Key, m.Value);
-        // the building list's row (PanelSelectBuilding) is enabled by CanBuild and its click places the site
-        Assert.True(info.CanBuild());
-        model.AddBuilding(infoID, MapModel.Instance.mGameData.HomeMapID, regionID);
-        var site = model.GetBuildingByRegionID(MapModel.Instance.mGameData.HomeMapID, regionID);
+        // the school map button opens the small map; the region's menu offers Build, which lists the buildings
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(BootedGame.Panel<PanelMain>(), "SchoolMapBtn").gameObject));
+        Engine.RunFrames(2);
+        var small = BootedGame.Panel<PanelSmallMap>();
+        Assert.True(Engine.Click(small.GetComponentsInChildren<SmallMapUIItem>().First(i => i.MapID == home && i.RegionID == regionID).gameObject));
+        Engine.RunFrames(1);
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(BootedGame.Panel<PanelMapPopMenu>(), "BuildBtn").gameObject));
+        Engine.RunFrames(1);
+        // the building's row, named by its text, places the site
+        string name = LocalizationManager.Instance.GetText(info.NameID);
+        var row = BootedGame.Panel<PanelSelectBuilding>().GetComponentsInChildren<Button>().First(b => b.GetComponentsInChildren<TextMeshProUGUI>().Any(t => t.text == name));
+        Assert.True(row.interactable);
+        Assert.True(Engine.Click(row.gameObject));
+        Engine.RunFrames(1);
+        UIManager.Instance.Close(BootedGame.Panel<PanelSmallMap>());
+        var site = model.GetBuildingByRegionID(home, regionID);
         Assert.NotNull(site);
+        Assert.Equal(infoID, site.InfoID);
         Assert.Equal((int)CityBuildStatus.Building, site.BuildStatus);
-        // a disciple is sent to build, and time passes until the site is done
-        int chrID = CharacterModel.Instance.GetPlayerChrIDList().First(id => id != CharacterModel.Instance.GetLeader().ID);
-        ScheduleModel.Instance.ScheduleChr(chrID, site.ID, (int)DispatchType.Build);
-        Assert.Contains(chrID, site.ChrList);
+        // no one is sent by hand: the schedule sends an idle disciple to build, and time passes until the site is done
         Assert.True(RunTime(() => site.BuildStatus == (int)CityBuildStatus.Finished, 2000));
-        Assert.Equal((int)CityBuildStatus.Finished, site.BuildStatus);
         return site;
     }
 

@@ -132,7 +132,10 @@ public class JobGapsATests
         var backpack = ItemModel.Instance.Inventory[InventoryType.Backpack];
         var poisoner = CharacterModel.Instance.GetChrByID(map.mUserData.DispatchedChrIDList[0]);
         var entity = MapEntityModel.Instance.mUserData.mEntityDataDict.Values.OfType<CharacterEntity>().First(e => e.TargetID != poisoner.ID
-            && CharacterModel.Instance.GetChrByID(e.TargetID) != null && e.LocationID == map.mUserData.LocationID && e.RegionID == map.mUserData.RegionID);
+            && CharacterModel.Instance.GetChrByID(e.TargetID) != null && e.LocationID == map.mUserData.LocationID);
+        // the party walks to the character's region (disciples the schedule sends work at their buildings)
+        map.MoveTo(entity.LocationID, entity.RegionID, false);
+        Assert.True(Engine.RunUntil(() => map.mUserData.RegionID == entity.RegionID && !map.IsMoving, 300));
         var target = entity.GetTarget<Character>();
         map.InteractingEntity = entity;
         ItemModel.Instance.Inventory.AddItem(InventoryType.Backpack, "snake_gall", 1);
