@@ -13,24 +13,21 @@ public class ClinicFarmTests
     {
         BuildingTests.School();
         var clinic = CraftTests.Room(BuildingType.Clinic, "20");
-        var ids = CharacterModel.Instance.GetPlayerChrIDList().Where(id => id != CharacterModel.Instance.GetLeader().ID).ToList();
-        var patient = CharacterModel.Instance.GetChrByID(ids[0]);
-        int doctorID = ids[1];
+        var idle = CharacterModel.Instance.GetPlayerChrIDList().Where(id => id != CharacterModel.Instance.GetLeader().ID
+            && SchoolModel.Instance.GetWorkData(id).Dispatch == DispatchType.None).ToList();
+        Assert.True(idle.Count >= 2);
+        var patient = CharacterModel.Instance.GetChrByID(idle[0]);
         ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "salve", 1);
         int salves = ItemModel.Instance.Inventory[InventoryType.Vault].GetItemAmount("salve");
         Engine.ClearLog();
-        // hurt (as a battle leaves a disciple), then sent to lie in the clinic, and a doctor on duty
+        // hurt (as a battle leaves a disciple): the schedule sends it to the clinic and an idle disciple to treat it
         patient.AddInjury("cut", 500);
         Assert.Equal(0, patient.GetInjuryData("cut").Status);
-        Assert.True(ScheduleModel.Instance.ScheduleChr(patient.ID, clinic.ID, (int)DispatchType.Lying));
-        Assert.NotNull(ClinicModel.Instance.GetPatientData(patient.ID));
-        Assert.True(ScheduleModel.Instance.ScheduleChr(doctorID, clinic.ID, (int)DispatchType.MedicalCare));
         Assert.True(BuildingTests.RunTime(() => patient.GetInjuryData("cut")?.Status == 2, 3000));
+        Assert.Equal(clinic.ID, ClinicModel.Instance.GetPatientData(patient.ID).BuildingID);
         Assert.True(patient.GetInjuryData("cut").TreatEffect > 0);
         Assert.Equal(salves - 1, ItemModel.Instance.Inventory[InventoryType.Vault].GetItemAmount("salve"));
         Assert.Empty(BuildingTests.ErrorsFrom("Clinic", "Injur"));
-        ClinicModel.Instance.UnSchedulePatient(patient.ID);
-        ClinicModel.Instance.UnScheduleDoctor(doctorID);
     }
 
     [Fact]
