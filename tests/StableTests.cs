@@ -30,6 +30,7 @@ public class StableTests
     public void StableSendsADiscipleTravellingWhoComesBackWithATale()
     {
         NewGameSetup.EnsureSchoolConfirmed();
+        CraftTests.Room(BuildingType.Stable, "24");
         Engine.ClearLog();
         var stable = StableModel.Instance;
         var chr = Disciple();
@@ -37,6 +38,11 @@ public class StableTests
         Assert.True(stable.ScheduleChr(chr.ID, 0));
         Assert.Equal(DispatchType.StableTravel, SchoolModel.Instance.GetWorkData(chr.ID).Dispatch);
         Assert.Equal("area_stable", stable.GetWorkData(chr.ID).AreaID);
+        // the character list's row names where the disciple is heading
+        Engine.RunFrames(2);
+        var row = BootedGame.Panel<PanelCharacterList>().GetComponentsInChildren<UIChrItem>().First(r => r.ChrID == chr.ID);
+        string area = MapModel.Instance.GetMapInfo(stable.GetAreaInfo("area_stable").MapID).GetName();
+        Assert.Equal("前往" + area, row.GetComponentsInChildren<TMPro.TextMeshProUGUI>(true).First(t => t.name == "DispatchText").text);
         // the way there, one event on the road, and home again with a full (zero-capacity) backpack
         Assert.True(BuildingTests.RunTime(() => stable.GetWorkData(chr.ID) == null, 600));
         ClosePrompt();
