@@ -134,6 +134,7 @@ public class JobGapsATests
         var entity = MapEntityModel.Instance.mUserData.mEntityDataDict.Values.OfType<CharacterEntity>().First(e => e.TargetID != poisoner.ID
             && CharacterModel.Instance.GetChrByID(e.TargetID) != null && e.LocationID == map.mUserData.LocationID);
         // the party walks to the character's region (disciples the schedule sends work at their buildings)
+        string from = map.mUserData.RegionID;
         map.MoveTo(entity.LocationID, entity.RegionID, false);
         Assert.True(Engine.RunUntil(() => map.mUserData.RegionID == entity.RegionID && !map.IsMoving, 300));
         var target = entity.GetTarget<Character>();
@@ -187,6 +188,8 @@ public class JobGapsATests
         Assert.Equal(moral - 2, poisoner.GetCurrentValue(CharacterPropertyType.Moral));
         poisoner.ChangeAttribute(CharacterPropertyType.Stamina, 10000, ValueAlterMode.Decrease);
         target.ClearPoison(); // cured, so later fights don't inherit it
+        map.MoveTo(map.mUserData.LocationID, from, false); // and walks back
+        Assert.True(Engine.RunUntil(() => map.mUserData.RegionID == from && !map.IsMoving, 300));
         Dump();
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
     }

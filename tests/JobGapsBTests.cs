@@ -119,6 +119,7 @@ public class JobGapsBTests
         NewGameSetup.EnsureSchoolConfirmed();
         // in the daytime, when schoolmates are up (asleep, nobody can be sought out)
         Assert.True(BuildingTests.RunTime(() => TimeModel.Instance.TotalMinutes % 1440 is >= 540 and < 1020, 3000));
+        Assert.True(NewGameSetup.PlayThroughOverture()); // a talk that came up meanwhile is clicked through
         var chars = CharacterModel.Instance;
         var manager = Singleton<MapEntityAIManager>.Instance;
         var socials = SocialContactModel.Instance;
@@ -126,10 +127,12 @@ public class JobGapsBTests
             e.TargetID != chars.mUserData.LeaderChrID && manager.AIDataMap.TryGetValue(e.ID, out var d) && d.EntityAI.AIType == EntityAIType.Disciple).ToList();
         // Preferably one without a lover yet who has a schoolmate to seek out (the game's own courtship
         // checks); the shared world's earlier courtships may have paired everyone off.
-        var entity = disciples.FirstOrDefault(e => socials.GetSocialData(e.TargetID).LoversCount == 0 && disciples.Any(t =>
+        // Idle (one the schedule sent to work goes to its work instead).
+        bool Idle(CharacterEntity e) => SchoolModel.Instance.GetWorkData(e.TargetID).Dispatch == DispatchType.None;
+        var entity = disciples.FirstOrDefault(e => Idle(e) && socials.GetSocialData(e.TargetID).LoversCount == 0 && disciples.Any(t =>
             socials.WantRelationshipWithOthers(t.GetTarget<Character>(), socials.GetSocialData(t.TargetID)) && t.CanBeWooed(e.GetTarget<Character>())));
         bool canSeek = entity != null;
-        entity ??= disciples.First();
+        entity ??= disciples.First(Idle);
         var ai = manager.AIDataMap[entity.ID];
         var chr = chars.GetChrByID(entity.TargetID);
         var social = socials.GetSocialData(chr.ID);

@@ -55,6 +55,7 @@ public class MartialTests
     public void TechTreeStartsResearchThatResearchersFinish()
     {
         NewGameSetup.EnsureSchoolConfirmed();
+        CraftTests.Room(BuildingType.MainHall, "17"); // researchers work in the main hall
         Engine.ClearLog();
         var tech = TechnologyModel.Instance;
         var data = tech.GetResearchDataById("research_basic");
@@ -79,10 +80,9 @@ public class MartialTests
         Assert.Equal("research_basic", tech.GetCurResearch());
         Assert.Equal(money - 10, ItemModel.Instance.GetMoney());
         Assert.Null(BootedGame.Panel<PanelTechTree>());
-        // a researcher is scheduled in the main hall and game time passes
-        var chr = CharacterModel.Instance.GetLeader();
-        tech.ScheduleChr(BuildingModel.Instance.GetFinishedBuildingID((int)BuildingType.MainHall), chr.ID);
+        // the schedule sends an idle disciple to research in the main hall while game time passes
         Assert.True(BuildingTests.RunTime(() => data.status == ResearchStatus.Completed, 600));
+        Assert.True(RecipeModel.Instance.HasCollected("r_rice_dish")); // the research unlocks its recipes
         Dump();
         Assert.Null(tech.GetCurResearch());
         Assert.Empty(tech.GetResearchChrList());
