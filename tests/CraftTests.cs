@@ -150,13 +150,15 @@ public class CraftTests
         Assert.Equal(stamina - 5000, chr.GetCurrentValue(CharacterPropertyType.Stamina));
         UIManager.Instance.Close(make);
         // the room's empoison screen: pick the poison and a sword in the vault, and Empoison coats the sword
-        var sword = vault.GetInventoryList((int)ItemType.Equipment).Select(id => ItemModel.Instance.GetItemDataByID(id)).First(i => i.InfoID == "iron_sword" && i.ContainPoison == null);
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(roomPanel, "EmpoisonBtn").gameObject));
         var empoison = BootedGame.Panel<PanelEmpoison>();
         Assert.True(Engine.Click(Row(empoison.PoisonList, poison.ID)));
+        // a sword it lists (the vault's, or one a disciple in school wears)
+        var sword = Enumerable.Range(0, empoison.ItemList.Count).Select(i => ItemModel.Instance.GetItemDataByID(empoison.ItemList.GetItem(i).GetComponent<UIItemData>().ItemID))
+            .First(i => ItemModel.Instance.TryGetItemInfo(i.InfoID, out var info) && info.SubType == 9 && i.ContainPoison == null);
         Assert.True(Engine.Click(Row(empoison.ItemList, sword.ID)));
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(empoison, "EmpoisonBtn").gameObject));
-        var coated = vault.GetInventoryList((int)ItemType.Equipment).Select(id => ItemModel.Instance.GetItemDataByID(id)).Single(i => i.ContainPoison != null);
+        var coated = ItemModel.Instance.GetItemDataByID(sword.ID);
         Assert.Equal("p_numb", coated.ContainPoison.PoisonEffects.Single().EffectID);
         Assert.Null(ItemModel.Instance.GetItemDataByID(poison.ID)); // the poison is used up
         UIManager.Instance.Close(empoison);
