@@ -61,6 +61,8 @@ public static class PrefabParts
         var buildings = (DynamicItemList)typeof(PanelSelectBuilding).GetField("m_BuildingList", flags).GetValue(Part<PanelSelectBuilding>("PanelSelectBuilding"));
         ((RectTransform)typeof(DynamicItemList).GetField("m_template", flags).GetValue(buildings)).sizeDelta = new Vector2(200, 30);
         ((ScrollRect)typeof(DynamicItemList).GetField("m_ScrollRect", flags).GetValue(buildings)).viewport.sizeDelta = new Vector2(200, 800);
+        // CharacterUIEquipPanel.InitEquipList: one slot icon per EquipmentPosition.
+        Part<CharacterUIEquipPanel>("CharacterUIEquipPanel").EquipIcons.AddRange(Enumerable.Range(0, (int)EquipmentPosition.Count).Select(i => Resources.Load<Sprite>("EquipIcon" + i)));
         // PanelForge.Show: three part sliders, each with its percentage, value and max value text.
         var forge = Part<PanelForge>("PanelForge");
         forge.PartSliders = Enumerable.Range(0, 3).Select(i => Slot<Slider>(forge, "PartSlider" + i)).ToArray();

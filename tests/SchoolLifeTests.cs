@@ -1,0 +1,53 @@
+using System.Linq;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>School life on the shipped data, as a player plays it from a new game.</summary>
+[Collection("Game")]
+public class SchoolLifeTests
+{
+    public SchoolLifeTests(BootedGame game) { }
+
+    static int IdleDisciple() => CharacterModel.Instance.GetPlayerChrIDList().Last(id => id != CharacterModel.Instance.GetLeader().ID
+        && SchoolModel.Instance.GetWorkData(id).Dispatch == DispatchType.None);
+
+    /// <summary>The character list's row opens the disciple's detail on the given tab.</summary>
+    static PanelCharacterDetailWithList Detail(int chrID, int tab)
+    {
+        Assert.True(Engine.Click(BootedGame.Panel<PanelCharacterList>().GetComponentsInChildren<UIChrItem>().First(r => r.ChrID == chrID).gameObject));
+        Engine.RunFrames(2);
+        var detail = BootedGame.Panel<PanelCharacterDetailWithList>();
+        detail.CharacterDetailUI.TabToggleItemList.GetItem(tab).GetComponent<Toggle>().isOn = true;
+        Engine.RunFrames(2);
+        return detail;
+    }
+
+    [Fact]
+    public void ARobeIsPutOnAndTakenOffInTheCharacterDetail()
+    {
+        BuildingTests.School();
+        int chrID = IdleDisciple();
+        var chr = CharacterModel.Instance.GetChrByID(chrID);
+        var vault = ItemModel.Instance.Inventory[InventoryType.Vault];
+        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "robe", 1);
+        int robes = vault.GetItemAmount("robe");
+        Engine.ClearLog();
+        // the equipment tab lists the vault's gear for a disciple in school; a click on the robe's row puts it on
+        var detail = Detail(chrID, 4);
+        var equip = detail.GetComponentInChildren<CharacterUIEquipPanel>();
+        var list = equip.OptionalEquipmentItemList;
+        var row = Enumerable.Range(0, list.DataCount).Select(i => list.GetItem(i)).First(t => t != null && list.TryGetData(t, out ItemData d) && d.InfoID == "robe");
+        Assert.True(Engine.Click(row.Find("button").gameObject));
+        Assert.True(chr.TryGetEquipItem((int)EquipmentPosition.Body, out var worn));
+        Assert.Equal("robe", worn.InfoID);
+        Assert.Equal(robes - 1, vault.GetItemAmount("robe"));
+        // a click on the worn robe's slot takes it off, back into the vault
+        Assert.True(Engine.Click(equip.EquipmentItemList.GetItem((int)EquipmentPosition.Body).Find("bg2").gameObject));
+        Assert.False(chr.TryGetEquipItem((int)EquipmentPosition.Body, out _));
+        Assert.Equal(robes, vault.GetItemAmount("robe"));
+        UIManager.Instance.Close(detail);
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+    }
+}
