@@ -50,4 +50,27 @@ public class SchoolLifeTests
         UIManager.Instance.Close(detail);
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
     }
+
+    [Fact]
+    public void AHungryDiscipleEatsACookedDishFromTheVault()
+    {
+        BuildingTests.School();
+        var chr = CharacterModel.Instance.GetChrByID(IdleDisciple());
+        var vault = ItemModel.Instance.Inventory[InventoryType.Vault];
+        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "rice_dish", 5); // a dish for every disciple, as the kitchen cooks them
+        int dishes = vault.GetItemAmount("rice_dish");
+        Engine.ClearLog();
+        // time passes: the disciple gets hungry, and at the threshold eats a dish from the vault and is fed
+        int hunger = chr.GetCurrentValue(CharacterPropertyType.Hunger), low = hunger;
+        Assert.True(BuildingTests.RunTime(() =>
+        {
+            int now = chr.GetCurrentValue(CharacterPropertyType.Hunger), last = hunger;
+            (hunger, low) = (now, System.Math.Min(low, now));
+            return now > last;
+        }, 3000));
+        Assert.True(low < chr.GetMaxValue(CharacterPropertyType.Hunger));
+        Assert.True(hunger > CharacterModel.Instance.GetConstantValue(PlayerConstantProperty.HungerLackThreshold));
+        Assert.True(vault.GetItemAmount("rice_dish") < dishes);
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+    }
 }

@@ -1012,7 +1012,7 @@ public partial class Character
                 if (TryChooseFood(InventoryType.Vault, out var item))
                 {
                     SingletonMonoBehaviour<ForestModel>.Instance.UnScheduleChr(this.ID);
-                    UseItem(item, 1, false);
+                    UseItem(item, 1, false, useFromVault: true);
                 }
             }
         }
@@ -1041,7 +1041,7 @@ public partial class Character
                 SingletonMonoBehaviour<StableModel>.Instance.UnScheduleChr(this.ID);
                 if (TryChooseFood(InventoryType.Vault, out var item))
                 {
-                    UseItem(item, 1, false);
+                    UseItem(item, 1, false, useFromVault: true);
                 }
             }
         }
@@ -1054,7 +1054,7 @@ public partial class Character
                 {
                     if (TryChooseFood(InventoryType.Vault, out var item))
                     {
-                        UseItem(item, 1, false);
+                        UseItem(item, 1, false, useFromVault: true);
                     }
                 }
             }
@@ -1063,7 +1063,7 @@ public partial class Character
         {
             if (TryChooseFood(InventoryType.Vault, out var foodData))
             {
-                UseItem(foodData, 1, false);
+                UseItem(foodData, 1, false, useFromVault: true);
             }
         }
     }
