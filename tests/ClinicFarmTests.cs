@@ -14,7 +14,7 @@ public class ClinicFarmTests
         BuildingTests.School();
         var clinic = CraftTests.Room(BuildingType.Clinic, "20");
         var idle = CharacterModel.Instance.GetPlayerChrIDList().Where(id => id != CharacterModel.Instance.GetLeader().ID
-            && SchoolModel.Instance.GetWorkData(id).Dispatch == DispatchType.None).ToList();
+            && SchoolModel.Instance.GetWorkData(id).Dispatch is DispatchType.None or DispatchType.Train).ToList(); // free for the schedule
         Assert.True(idle.Count >= 2);
         var patient = CharacterModel.Instance.GetChrByID(idle[0]);
         ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "salve", 1);

@@ -10,8 +10,9 @@ public class SchoolLifeTests
 {
     public SchoolLifeTests(BootedGame game) { }
 
-    static int IdleDisciple() => CharacterModel.Instance.GetPlayerChrIDList().Last(id => id != CharacterModel.Instance.GetLeader().ID
-        && SchoolModel.Instance.GetWorkData(id).Dispatch == DispatchType.None);
+    /// <summary>A disciple at home, idle or at the school's work.</summary>
+    static int Disciple() => CharacterModel.Instance.GetPlayerChrIDList().Last(id => id != CharacterModel.Instance.GetLeader().ID
+        && CharacterModel.Instance.GetChrByID(id).IsInSchool());
 
     /// <summary>The character list's row opens the disciple's detail on the given tab.</summary>
     static PanelCharacterDetailWithList Detail(int chrID, int tab)
@@ -28,7 +29,7 @@ public class SchoolLifeTests
     public void ARobeIsPutOnAndTakenOffInTheCharacterDetail()
     {
         BuildingTests.School();
-        int chrID = IdleDisciple();
+        int chrID = Disciple();
         var chr = CharacterModel.Instance.GetChrByID(chrID);
         var vault = ItemModel.Instance.Inventory[InventoryType.Vault];
         ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "robe", 1);
@@ -55,7 +56,7 @@ public class SchoolLifeTests
     public void AHungryDiscipleEatsACookedDishFromTheVault()
     {
         BuildingTests.School();
-        var chr = CharacterModel.Instance.GetChrByID(IdleDisciple());
+        var chr = CharacterModel.Instance.GetChrByID(Disciple());
         var vault = ItemModel.Instance.Inventory[InventoryType.Vault];
         ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "rice_dish", 5); // a dish for every disciple, as the kitchen cooks them
         int dishes = vault.GetItemAmount("rice_dish");
@@ -71,6 +72,23 @@ public class SchoolLifeTests
         Assert.True(low < chr.GetMaxValue(CharacterPropertyType.Hunger));
         Assert.True(hunger > CharacterModel.Instance.GetConstantValue(PlayerConstantProperty.HungerLackThreshold));
         Assert.True(vault.GetItemAmount("rice_dish") < dishes);
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+    }
+
+    [Fact]
+    public void ADiscipleTrainsABasicSkillInTheTrainingRoom()
+    {
+        BuildingTests.School();
+        CraftTests.Room(BuildingType.TrainingRoom, "11");
+        Engine.ClearLog();
+        // the schedule picks a basic skill a disciple with nothing else to do can train and sends it to the training room
+        Character chr = null;
+        Assert.True(BuildingTests.RunTime(() => (chr = CharacterModel.Instance.GetPlayerChrIDList().Select(CharacterModel.Instance.GetChrByID)
+            .FirstOrDefault(c => SchoolModel.Instance.GetWorkData(c.ID).Dispatch == DispatchType.Train)) != null, 600));
+        var skill = chr.GetMartialSkillDataByID(chr.GetTrainingMartialID());
+        Assert.StartsWith("basic", skill.ID);
+        int level = skill.Lvl;
+        Assert.True(BuildingTests.RunTime(() => skill.Lvl > level, 3000)); // where the skill rises
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
     }
 }
