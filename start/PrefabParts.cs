@@ -120,6 +120,12 @@ public static class PrefabParts
         // as all art here, loads as a blank placeholder).
         var nativeAssets = ScriptableObject.CreateInstance<NativeAssetCollection>();
         nativeAssets.Sprites.Add(new AnimSprite { Name = "emptypng.png" });
+        // CharacterImageManager.Init sorts the native sprites named "{part}_{gender}_{n}" into the face parts' lists: three
+        // blank placeholders a part and gender, so that a random face (PanelPlasticSurgery's RandomBtn) differs.
+        for (var part = (CharacterImagePartType)0; part < CharacterImagePartType.Count; part++)
+            for (int gender = 0; gender < CharacterImageManager.GenderCount; gender++)
+                for (int n = 0; n < 3; n++)
+                    nativeAssets.Sprites.Add(new AnimSprite { Name = $"{part}_{gender}_{n}.png" });
         Engine.RegisterAsset("NativeAssetCollection.asset", nativeAssets);
         // PanelSchoolShop.UpdateShopInfo and PanelSchoolTheatre.UpdateInfo: their info texts (8 and 15).
         var schoolShop = Part<PanelSchoolShop>("PanelSchoolShop");

@@ -48,6 +48,7 @@ public class JobGapsATests
         Assert.Null(BootedGame.Panel<PanelPlasticSurgery>());
         Assert.Same(edited, CharacterModel.Instance.GetChrImage(chr, true));
         Assert.NotSame(before, edited);
+        Assert.Contains(edited.PartDict, p => p.Value.SPName != before.PartDict[p.Key].SPName); // the random face differs
         Dump();
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
     }
