@@ -15,7 +15,7 @@ public class CraftTests
 
     /// <summary>
     /// A produce room (kitchen, tailor, handwork, workshop, dispensary): the room's plan list gets the
-    /// recipe (PanelProduce's add button), a disciple is scheduled to the room's work, and time runs
+    /// recipe (PanelProduce's add button), the schedule sends a disciple to the room's work, and time runs
     /// until the product reaches the vault.
     /// </summary>
     static void Produce(BuildingType type, string regionID, string recipeID)
@@ -23,7 +23,6 @@ public class CraftTests
         BuildingTests.School();
         var room = Room(type, regionID);
         var recipe = RecipeModel.Instance.GetRecipeInfoByID(recipeID);
-        var typeInfo = RecipeModel.Instance.GetRecipeTypeInfo(recipe.RecipeType);
         var vault = ItemModel.Instance.Inventory[InventoryType.Vault];
         foreach (var m in recipe.Materials)
             ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, m.InfoID, m.Amount);
@@ -33,14 +32,12 @@ public class CraftTests
         var produce = ProduceModel.Instance.GetProduceData(room.ID);
         Assert.NotNull(produce);
         Assert.True(produce.AddProduct(recipeID));
-        int chrID = CharacterModel.Instance.GetPlayerChrIDList().First(id => id != CharacterModel.Instance.GetLeader().ID);
-        Assert.True(ScheduleModel.Instance.ScheduleChr(chrID, room.ID, (int)typeInfo.Dispatch));
-        // the materials are taken when the work starts
+        // the schedule sends a disciple to the room's work; the materials are taken when the work starts
+        Assert.True(BuildingTests.RunTime(() => vault.GetItemAmount(recipe.Materials[0].InfoID) < material, 600));
         Assert.Equal(material - recipe.Materials[0].Amount, vault.GetItemAmount(recipe.Materials[0].InfoID));
         Assert.True(BuildingTests.RunTime(() => vault.GetItemAmount(recipe.ItemInfoID) > product, 3000));
         Assert.Equal(product + recipe.Amount, vault.GetItemAmount(recipe.ItemInfoID));
         Assert.Empty(BuildingTests.ErrorsFrom("Produce", "Recipe", "Building", type + "Model"));
-        ScheduleModel.Instance.UnScheduleChr(chrID);
     }
 
     [Fact]
