@@ -143,7 +143,7 @@ public class PanelPenaltyRoom : PanelBase
         // 头像
         if (container["ImageItem"].transform.childCount == 0)
         {
-            var avatar = CharacterImageItem.Get(container["ImageItem"].transform);
+            var avatar = CharacterImageItem.Get(container["ImageItem"].transform, 0.32f);
             avatar.SetCharacterImageSet(chr);
         }
         else

@@ -5,8 +5,8 @@ using UnityEngine;
 
 /// <summary>
 /// Model for the single wine workshop: one WorkshopData with a fixed list of vats (fields), each
-/// holding at most one WineData that moves Idle -&gt; Brewing -&gt; Fermentating -&gt; Complete
-/// -&gt; Idle or Stopped.
+/// holding at most one WineData that moves WaitForProduction -&gt; Brewing -&gt; InTheFermentation -&gt;
+/// Complete -&gt; WaitForProduction (cyclic) or Idle (stopped).
 /// </summary>
 public class WineWorkshopModel : ModelBase<WineWorkshopModel>, IModel, IBuildingModel
 {
@@ -188,7 +188,7 @@ public class WineWorkshopModel : ModelBase<WineWorkshopModel>, IModel, IBuilding
                             {
                                 WaitProductionCount += 1;
                             }
-                            else if (fieldData.Wine.Status == (int)WineStatus.Idle)
+                            else if (fieldData.Wine.Status == (int)WineStatus.WaitForProduction)
                             {
                                 if (fieldData.Wine.LackMaterial)
                                 {
@@ -315,15 +315,15 @@ public class WineWorkshopModel : ModelBase<WineWorkshopModel>, IModel, IBuilding
 
                                 fieldData.Wine.ChrID = -1;
 
-                                // Cyclic vats go back to Idle to brew the same recipe again;
-                                // others stop until restarted.
+                                // Cyclic vats go back to WaitForProduction to brew the same recipe again;
+                                // others stop (Idle) until restarted.
                                 if (fieldData.Cyclic)
                                 {
-                                    fieldData.Wine.Status = (int)WineStatus.Idle;
+                                    fieldData.Wine.Status = (int)WineStatus.WaitForProduction;
                                 }
                                 else
                                 {
-                                    fieldData.Wine.Status = (int)WineStatus.WaitForProduction;
+                                    fieldData.Wine.Status = (int)WineStatus.Idle;
                                 }
                                 fieldData.Wine.FermentationTime = 0f;
                             }
@@ -412,13 +412,13 @@ public class WineWorkshopModel : ModelBase<WineWorkshopModel>, IModel, IBuilding
     {
         WineFieldData fieldData = workshopData.FieldDataList[fieldIdx];
         int buildingID = workshopData.ID;
-        // A stopped cyclic vat restarts as Idle so it can be brewed again.
-        if (fieldData.Wine.Status == (int)WineStatus.WaitForProduction && fieldData.Cyclic)//酿酒模式
+        // A stopped (Idle) cyclic vat restarts as WaitForProduction so it can be brewed again.
+        if (fieldData.Wine.Status == (int)WineStatus.Idle && fieldData.Cyclic)//酿酒模式
         {
-            fieldData.Wine.Status = (int)WineStatus.Idle;//进入酿酒环节
+            fieldData.Wine.Status = (int)WineStatus.WaitForProduction;//进入酿酒环节
         }
 
-        if (fieldData.Wine.Status == (int)WineStatus.Idle)//酿酒环节
+        if (fieldData.Wine.Status == (int)WineStatus.WaitForProduction)//酿酒环节
         {
             RecipeInfo recipeInfo = SingletonMonoBehaviour<RecipeModel>.Instance.GetRecipeInfoByID(fieldData.Wine.RecipeID);
             if (recipeInfo == null)

@@ -78,6 +78,11 @@ public class ZipThread : System.IDisposable {
 	private Thread curThread;
 
 	/// <summary>
+	/// Set by Stop: the worker ends its job before its next entry
+	/// </summary>
+	private volatile bool stopping;
+
+	/// <summary>
 	/// 用于说明是否已经调用过 Dispose
 	/// </summary>
 	private bool disposed = false;
@@ -143,7 +148,7 @@ public class ZipThread : System.IDisposable {
 				
 				DoZip(UnZipDirectory, UnZipDirectory);
 				
-				IsSuccess = true;
+				IsSuccess = !stopping;
 			}
 			catch(System.Exception e) {
 				// Streams and progress are reset here and again in finally. CloseStreams sets each
@@ -209,6 +214,7 @@ public class ZipThread : System.IDisposable {
 		
 		#region 写入列表文件
 		foreach (string curFile in CurFiles) {
+			if(stopping) return;
 			// Locking os makes CloseStreams, called from Stop on another thread, wait until the
 			// current entry is written.
 			lock(os) {
@@ -330,7 +336,7 @@ public class ZipThread : System.IDisposable {
 
 				DoUnzip(UnZipDirectory);
 				
-				IsSuccess = true;
+				IsSuccess = !stopping;
 			}
 			catch(System.Exception e) {
 				CloseStreams();
@@ -371,7 +377,7 @@ public class ZipThread : System.IDisposable {
 	private void DoUnzip(string RootDirectory) {
 		ZipEntry Entry;
 		
-		for(int i = 0; i < zip.Count; ++i) {
+		for(int i = 0; i < zip.Count && !stopping; ++i) {
 			Entry = zip[i];
 
 			string FileName = Path.Combine(RootDirectory, Entry.Name);
@@ -478,16 +484,17 @@ public class ZipThread : System.IDisposable {
 	/// 停止压缩过程
 	/// </summary>
 	public void Stop() {
-		if(curThread!=null && curThread.IsAlive)
+		if(curThread!=null && curThread.IsAlive && curThread != Thread.CurrentThread)
 		{
-			// Aborting raises ThreadAbortException in the worker, and its finally block then calls
-			// OnFinish(false).
-			curThread.Abort();
+			// The worker ends its job before its next entry, and its finally block then calls
+			// OnFinish(false); Stop returns once it has.
+			stopping = true;
+			curThread.Join();
+			stopping = false;
 		}
 		
 		CloseStreams();
 	
-		// Resets here as well, because the aborted thread may not have run its finally yet.
 		TotalCount = CurCount = 0;
 		Status = ZipThreadStatus.Idle;
 	}

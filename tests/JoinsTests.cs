@@ -1,0 +1,101 @@
+using System.IO;
+using System.Linq;
+using System.Threading;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>Parts that nothing joined: each is reached the way a player reaches it.</summary>
+[Collection("Game")]
+public class JoinsTests
+{
+    public JoinsTests(BootedGame game) { }
+
+    [Fact]
+    public void StopEndsARunningZipAndLeavesNoArchive()
+    {
+        string dir = Path.Combine(Engine.DataFolder, "zip-tests", "stop");
+        if (Directory.Exists(dir)) Directory.Delete(dir, true);
+        Directory.CreateDirectory(Path.Combine(dir, "src"));
+        var bytes = new byte[1 << 16];
+        new System.Random(1).NextBytes(bytes);
+        for (int i = 0; i < 400; i++) File.WriteAllBytes(Path.Combine(dir, "src", i + ".bin"), bytes);
+        bool? ok = null;
+        var job = new ZipThread { UnZipDirectory = Path.Combine(dir, "src"), ZipFilePath = Path.Combine(dir, "data.zip"), Level = 9, OnFinish = r => ok = r };
+        job.DoZipAsync();
+        Assert.True(SpinWait.SpinUntil(() => job.CurCount > 0, 10000));
+        job.Stop();
+        Assert.False(ok); // the job ended unfinished before Stop returned
+        Assert.False(job.IsRunning());
+        Assert.False(File.Exists(job.ZipFilePath));
+    }
+
+    static void PickRecipe(string id)
+    {
+        var select = BootedGame.Panel<PanelSelectRecipe>();
+        var pick = (System.Func<RecipeInfo, bool>)typeof(PanelSelectRecipe).GetField("m_Callback", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(select);
+        Assert.True(pick(RecipeModel.Instance.GetRecipeInfoByID(id)));
+        UIManager.Instance.Close(select);
+    }
+
+    [Fact]
+    public void AOneTimeAndACyclicVatBrewUntilTheRiceRunsOut()
+    {
+        BuildingTests.School();
+        var room = CraftTests.Room(BuildingType.WineWorkshop, "18");
+        var vault = ItemModel.Instance.Inventory[InventoryType.Vault];
+        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "rice", 2);
+        int rice = vault.GetItemAmount("rice"), wine = vault.GetItemAmount("rice_wine");
+        Engine.ClearLog();
+        // two empty vats are clicked and filled with rice wine; the second is made cyclic from its menu
+        var panel = UIManager.Instance.OpenUnique(PanelEnum.WineWorkshop, room.ID) as PanelWineWorkshop;
+        var vats = WineWorkshopModel.Instance.mUserData.WorkshopData.FieldDataList;
+        for (int i = 0; i < 2; i++)
+        {
+            if (vats[i].Wine != null) WineWorkshopModel.Instance.RemoveWine(i);
+            Assert.True(Engine.Click(panel.mFieldList.GetItem(i).gameObject));
+            PickRecipe("r_rice_wine");
+        }
+        Assert.True(Engine.Click(panel.mFieldList.GetItem(1).gameObject));
+        Assert.True(Engine.Click(BootedGame.Panel<PanelPopupMenu>().mItemList.GetItem(2).gameObject));
+        Assert.True(vats[1].Cyclic && !vats[0].Cyclic);
+        // a disciple with only wine making on works both; the one-time vat stops after its bottle, the cyclic one brews on until the rice is gone
+        int chrID = CharacterModel.Instance.GetPlayerChrIDList().First(id => id != CharacterModel.Instance.GetLeader().ID);
+        var schedule = ScheduleModel.Instance.GetScheduleData(chrID);
+        schedule.EnableAll(false);
+        schedule.SetPriority((int)DispatchType.MakeWine, 1);
+        ScheduleModel.Instance.UnScheduleChr(chrID);
+        var warning = panel.mFieldList.GetItem(1).Find("Warning").gameObject;
+        Assert.True(BuildingTests.RunTime(() => warning.activeSelf, 20000));
+        Assert.Equal(0, vault.GetItemAmount("rice"));
+        Assert.Equal(wine + rice, vault.GetItemAmount("rice_wine"));
+        Assert.Equal((int)WineStatus.Idle, vats[0].Wine.Status);
+        UIManager.Instance.Close(panel);
+        Assert.Empty(BuildingTests.ErrorsFrom("Wine", "Recipe"));
+        schedule.EnableAll(true);
+        ScheduleModel.Instance.UnScheduleChr(chrID);
+    }
+
+    [Fact]
+    public void ADiscipleSentToThePenaltyRoomShowsInARowThatForbidsFoodAndCancels()
+    {
+        BuildingTests.School();
+        var room = CraftTests.Room(BuildingType.PenaltyRoom, "14");
+        var chr = CharacterModel.Instance.GetChrByID(CharacterModel.Instance.GetPlayerChrIDList().Last(id => id != CharacterModel.Instance.GetLeader().ID));
+        Engine.ClearLog();
+        var panel = UIManager.Instance.OpenUnique(PanelEnum.PenaltyRoom, room.ID) as PanelPenaltyRoom;
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "DispatchBtn").gameObject));
+        var select = BootedGame.Panel<PanelSelectCharacter>();
+        select.OnChrSelected(chr.ID, true);
+        select.OnOKBtnClick();
+        Assert.True(PenaltyRoomModel.Instance.TryGetPenaltyData(chr.ID, out var data));
+        var row = panel.ChrItemList.GetItem(panel.ChrItemList.Count - 1);
+        Assert.Equal(chr.GetGroupOrName(), row.Find("DetailBtn/Name").GetComponent<TMPro.TextMeshProUGUI>().text);
+        row.Find("EatToggle").GetComponent<Toggle>().isOn = true;
+        Assert.True(data.ForbidEat);
+        Assert.True(Engine.Click(row.Find("CancelBtn").gameObject));
+        Assert.False(PenaltyRoomModel.Instance.TryGetPenaltyData(chr.ID, out _));
+        UIManager.Instance.Close(panel);
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+    }
+}
