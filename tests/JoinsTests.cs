@@ -98,4 +98,58 @@ public class JoinsTests
         UIManager.Instance.Close(panel);
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
     }
+
+    /// <summary>A party member competes with an NPC on auto battle and the result panel is closed; returns the result.</summary>
+    static BattleResult Compete(int chrID, Character foe)
+    {
+        var battle = BattleManager.Instance;
+        var clock = TimeModel.Instance;
+        var (timeScale, stop, speed, auto) = (Time.timeScale, clock.TimeStop, clock.PlayerTimeScale, battle.mAutoBattle);
+        (Time.timeScale, clock.TimeStop, clock.PlayerTimeScale) = (1f, 0, 1);
+        try
+        {
+            new CharacterEntity { ID = "joins-npc", TargetID = foe.ID }.CompetePlayer(BattleType.Compete, chrID);
+            var prepare = BootedGame.Panel<PanelBattlePrepare>();
+            prepare.GetComponentsInChildren<Toggle>(true).First(t => t.gameObject.name == "Toggle").isOn = true;
+            Assert.True(Engine.Click(NewGameSetup.ButtonNamed(prepare, "PrepareDoneBtn").gameObject));
+            Assert.True(Engine.RunUntil(() => battle.IsCurrentState<BattleStateOver>(), 20000));
+            var result = battle.GetBattleResult();
+            Engine.RunFrames(30);
+            Assert.True(Engine.Click(NewGameSetup.ButtonNamed(BootedGame.Panel<PanelBattleOver>(), "CloseBtn").gameObject));
+            Engine.RunFrames(2);
+            return result;
+        }
+        finally
+        {
+            battle.ForceToExit();
+            (Time.timeScale, clock.TimeStop, clock.PlayerTimeScale, battle.mAutoBattle) = (timeScale, stop, speed, auto);
+            CharacterModel.Instance.RemoveChr(foe.ID);
+        }
+    }
+
+    [Fact]
+    public void AWonAndALostBattleLeaveTheHurtSchoolMembersInjured()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        var chr = CharacterModel.Instance.GetChrByID(MapModel.Instance.mUserData.DispatchedChrIDList[0]);
+        int Cut() => chr.InjuryMap != null && chr.InjuryMap.TryGetValue("cut", out var injury) ? injury.Progress : 0;
+        int strength = chr.GetCurrentValue(CharacterPropertyType.LvLi);
+        // the party member's strength and health are set as the debug menu does; the NPC's blows cut in both fights
+        BattleResult Fight(int own, int foe)
+        {
+            chr.ChangeAttribute(CharacterPropertyType.LvLi, own, ValueAlterMode.Set);
+            chr.Recover(true, true, true, true);
+            return Compete(chr.ID, BattleTests.Fighter(foe));
+        }
+        int before = Cut();
+        Engine.ClearLog();
+        Assert.Equal(BattleResult.PlayerWin, Fight(100, 0));
+        int won = Cut();
+        Assert.True(won > before);
+        Assert.Equal(BattleResult.PlayerLose, Fight(0, 20));
+        Assert.True(Cut() > won);
+        Assert.Empty(BuildingTests.ErrorsFrom("Battle", "Injur"));
+        chr.ChangeAttribute(CharacterPropertyType.LvLi, strength, ValueAlterMode.Set);
+        chr.Recover(true, true, true, true);
+    }
 }

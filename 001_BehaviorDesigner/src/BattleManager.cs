@@ -402,6 +402,7 @@ public partial class BattleManager : MachineBehaviour
         {
             pair.Value.TriggerModifierEffect(CustomFunctionType.ModifierBattleOver);
             pair.Value.TriggerItemEffect(CustomFunctionType.ItemBattleEnd);
+            pair.Value.AddInjury();
         }
         Context context = SingletonMonoBehaviour<ContextModel>.Instance.GetContext();
         SingletonMonoBehaviour<TriggerModel>.Instance.TriggerEvent(CustomFunctionType.BattleOver, context);
