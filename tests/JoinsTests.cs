@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using System.Threading;
+using Custom.Distribution;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -151,5 +152,28 @@ public class JoinsTests
         Assert.Empty(BuildingTests.ErrorsFrom("Battle", "Injur"));
         chr.ChangeAttribute(CharacterPropertyType.LvLi, strength, ValueAlterMode.Set);
         chr.Recover(true, true, true, true);
+    }
+
+    [Fact]
+    public void TheEditorMenusModButtonBringsBackTheHiddenModEditor()
+    {
+        var modEditor = ModEditorSetup.OpenModEditor();
+        Assert.Null(ModManager.CurInEditMod);
+        Engine.ClearLog();
+        // with no mod open, the anim editor hides the mod editor and, closed (No), leads to the editor menu
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(modEditor, "动画").gameObject));
+        ModEditorSetup.SwitchOffSpareFighterViews(BootedGame.Panel<PanelEditableAnimEditor>());
+        Engine.RunFrames(2);
+        BootedGame.Panel<PanelEditableAnimEditor>().OnCancel();
+        ModEditorSetup.AnswerPrompt("NoBtn");
+        var main = BootedGame.Panel<PanelEditorMain>();
+        Assert.False(modEditor.gameObject.activeSelf);
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(main, "Mod").gameObject));
+        Engine.RunFrames(2);
+        Assert.Null(BootedGame.Panel<PanelEditorMain>());
+        Assert.Same(modEditor, BootedGame.Panel<PanelModEditor>());
+        Assert.True(modEditor.gameObject.activeInHierarchy);
+        Assert.Empty(ModEditorSetup.JobErrors());
+        ModEditorSetup.ToLogin();
     }
 }

@@ -259,7 +259,12 @@ public abstract class PanelBase : MonoBehaviour
                 BlocksRaycasts = true;
                 break;
             case UIStatus.Refresh:
-                // A refresh during the fade-in leaves the fade to finish and switch to Idle.
+                // An open panel that was hidden (UIManager.ShowPanel) is shown again. A refresh
+                // during the fade-in leaves the fade to finish and switch to Idle.
+                if (!gameObject.activeSelf)
+                {
+                    gameObject.SetActive(true);
+                }
                 Refresh(args);
                 SingletonMonoBehaviour<UIManager>.Instance.PlayIdleAudio(IdleAudio);
                 if (mStatus != UIStatus.Show)
