@@ -176,4 +176,49 @@ public class JoinsTests
         Assert.Empty(ModEditorSetup.JobErrors());
         ModEditorSetup.ToLogin();
     }
+
+    /// <summary>A left click on the board at the point's intersection, as the engine delivers it to the board's mask.</summary>
+    static void ClickPoint(PanelWeiqi board, int point)
+    {
+        var root = board.Container["StoneItemList"].rectTransform;
+        float grid = root.rect.width / (WeiqiModel.Instance.GetKifu(1).Size - 1);
+        Vector2 at = root.TransformPoint(new Vector3(WeiqiModel.Instance.GetPosX(point) * grid, WeiqiModel.Instance.GetPosY(point) * grid));
+        var click = new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { button = UnityEngine.EventSystems.PointerEventData.InputButton.Left, position = at, pressPosition = at };
+        Assert.True(UnityEngine.EventSystems.ExecuteEvents.Execute(board.Container["BoardMask"].transform.gameObject, click, UnityEngine.EventSystems.ExecuteEvents.pointerClickHandler));
+    }
+
+    [Fact]
+    public void TheXuanyuanHostsGoProblemEndsOnAWrongPointAndIsSolvedOnTheRightOne()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        var map = MapModel.Instance;
+        var weiqi = WeiqiModel.Instance;
+        string location = map.mUserData.LocationID, region = map.mUserData.RegionID;
+        var host = MapEntityModel.Instance.mUserData.mEntityDataDict.Values.Single(e => e.InfoID == "xuanyuan_host");
+        int right = weiqi.GetKifu(1).Answer[0];
+        map.MoveTo(host.LocationID, host.RegionID); // the party travels to the host
+        Engine.ClearLog();
+        foreach (var (point, text) in new[] { (right + 1, 95031), (right, 95030) })
+        {
+            // the host's row on the map opens his detail, whose interaction list offers the go problem
+            UIEntityData row = null;
+            Assert.True(Engine.RunUntil(() => (row = BootedGame.Panel<PanelMap>().GetComponentsInChildren<UIEntityData>().FirstOrDefault(u => u.EntityID == host.ID)) != null, 300));
+            Assert.True(Engine.Click(row.gameObject));
+            var detail = BootedGame.Panel<PanelEntityDetail>();
+            Assert.True(Engine.Click(detail.GetComponentsInChildren<UIInteraction>().Single(u => u.Type == UIInteractionType.Special && u.SpecialInteractionID == "weiqi").gameObject));
+            var board = BootedGame.Panel<PanelWeiqi>();
+            var exit = NewGameSetup.ButtonNamed(board, "ExitBtn").gameObject;
+            Assert.False(exit.activeSelf);
+            ClickPoint(board, point);
+            Engine.RunFrames(2);
+            Assert.True(exit.activeSelf); // the problem is over
+            Assert.Equal(LocalizationManager.Instance.GetText(text), board.Container["RecordItemList"].ItemList.GetItem(0).GetComponentInChildren<Text>().text);
+            Assert.True(Engine.Click(exit));
+            UIManager.Instance.CloseUnique(PanelEnum.CharacterList);
+            UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
+        }
+        Assert.True(weiqi.GetKifuFinish(1));
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+        map.MoveTo(location, region);
+    }
 }

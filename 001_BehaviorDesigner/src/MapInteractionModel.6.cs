@@ -307,6 +307,15 @@ public partial class MapInteractionModel : ModelBase<MapInteractionModel>, IMode
     }
 
     /// <summary>
+    /// Opens the go board on the kifu that the weiqi editor gave this entity's info.
+    /// </summary>
+    private void PlayWeiqi(SpecialInteractionContext context)
+    {
+        int kifuID = SingletonMonoBehaviour<WeiqiModel>.Instance.GetMapEntityKifu(SingletonMonoBehaviour<MapModel>.Instance.InteractingEntity.InfoID);
+        SingletonMonoBehaviour<UIManager>.Instance.OpenUnique(PanelEnum.Weiqi, SingletonMonoBehaviour<WeiqiModel>.Instance.GetKifu(kifuID));
+    }
+
+    /// <summary>
     /// Handles a request to spar with the interacting entity, made by character chrID.
     /// </summary>
     private void CompeteAction(int chrID)
