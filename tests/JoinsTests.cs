@@ -48,13 +48,14 @@ public class JoinsTests
         ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "rice", 2);
         int rice = vault.GetItemAmount("rice"), wine = vault.GetItemAmount("rice_wine");
         Engine.ClearLog();
-        // two empty vats are clicked and filled with rice wine; the second is made cyclic from its menu
+        // two vats are clicked (a filled one's menu offers to replace its wine) and filled with rice wine; the second is made cyclic from its menu
         var panel = UIManager.Instance.OpenUnique(PanelEnum.WineWorkshop, room.ID) as PanelWineWorkshop;
         var vats = WineWorkshopModel.Instance.mUserData.WorkshopData.FieldDataList;
         for (int i = 0; i < 2; i++)
         {
-            if (vats[i].Wine != null) WineWorkshopModel.Instance.RemoveWine(i);
             Assert.True(Engine.Click(panel.mFieldList.GetItem(i).gameObject));
+            if (BootedGame.Panel<PanelPopupMenu>() is PanelPopupMenu menu)
+                Assert.True(Engine.Click(menu.mItemList.GetItem(0).gameObject));
             PickRecipe("r_rice_wine");
         }
         Assert.True(Engine.Click(panel.mFieldList.GetItem(1).gameObject));
