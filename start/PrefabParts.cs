@@ -1,7 +1,8 @@
 // The parts of screen prefabs that code indexes in serialized arrays and lists. A screen's prefab is
 // otherwise the engine stand-in's blank placeholder (its parts grow on lookup); these arrays have the
 // length the prefab gives them, so they are filled here with blank slots, as the prefab's structure. The
-// native asset collection (an asset listing the built-in sprites) gets the one entry screens name.
+// native asset collection (an asset listing the built-in sprites and music) gets the one sprite screens name
+// and one music list per music type.
 using System.Linq;
 using TMPro;
 using UnityEngine;
@@ -70,6 +71,30 @@ public static class PrefabParts
         knowledge.Tooltips = Enumerable.Range(0, 3).Select(i => Slot<ToolTip>(knowledge, "Tooltip" + i)).ToArray();
         // PanelMartialList: rows alternate between two colours.
         Part<PanelMartialList>("PanelMartialList").ItemColors = new[] { Color.white, new Color(0.9f, 0.9f, 0.9f) };
+        // The martial lists of a character and of a picker: rows alternate between two colours.
+        Part<PanelSelectMartialList>("PanelSelectMartialList").ItemColors = new[] { Color.white, new Color(0.9f, 0.9f, 0.9f) };
+        typeof(PanelCharacterMartialList).GetField("m_ItemColors", flags).SetValue(Part<PanelCharacterMartialList>("PanelCharacterMartialList"),
+            new[] { Color.white, new Color(0.9f, 0.9f, 0.9f) });
+        // The character detail's equipment page: one icon per equipment position; its martial page: one per
+        // technique category (8).
+        Part<CharacterUIEquipPanel>("CharacterUIEquipPanel").EquipIcons = Enumerable.Range(0, (int)EquipmentPosition.Count).Select(i => Resources.Load<Sprite>("EquipIcon" + i)).ToList();
+        Part<CharacterUIMartialPanel>("CharacterUIMartialPanel").MartialIcons = Enumerable.Range(0, 8).Select(i => Resources.Load<Sprite>("MartialIcon" + i)).ToList();
+        // PanelSetting: the volume sliders run 0..100 (Show and OnSoundChanged/OnMusicChanged), the auto-save
+        // interval in whole minutes; the four and eight direction toggles are one group.
+        var settingPanel = Part<PanelSetting>("PanelSetting");
+        foreach (var slider in new[] { settingPanel.SoundSlider, settingPanel.MusicSlider })
+            Range(slider, 0, 100);
+        Range(settingPanel.transform.Find("SavaIntervalSlider").GetComponent<Slider>(), 1, 60);
+        Group(settingPanel.transform.Find("root/Content/HotkeyRoot/Direction"), "FourToggle", "EightToggle");
+        // PanelMap: the pause and speed toggles are one group (PanelMap.OnPauseToggleValueChanged).
+        Group(Part<PanelMap>("PanelMap").transform.Find("root/Image/ControlRoot"), "PauseToggle", "X1Toggle", "X2Toggle", "X6Toggle");
+        // PanelGamble: the stake slider counts steps of 50 from the smallest stake, 1.
+        Range(Part<PanelGamble>("PanelGamble").AmountSlider, 1, 20);
+        // PanelEditableAnimEditor: its AnimPlayer is taken from the pool when it opens (InitAnimPlayerView); the
+        // prefab holds none.
+        var animEditor = Part<PanelEditableAnimEditor>("PanelEditableAnimEditor");
+        Object.DestroyImmediate(animEditor.AnimPlayer.gameObject);
+        animEditor.AnimPlayer = null;
         // PanelSmallMap.AddMapMark: one mark sprite per SmallMapMarkType.
         typeof(PanelSmallMap).GetField("m_MarkSprites", flags).SetValue(Part<PanelSmallMap>("PanelSmallMap"),
             Enumerable.Range(0, System.Enum.GetValues(typeof(SmallMapMarkType)).Length).Select(i => Resources.Load<Sprite>("MapMark" + i)).ToArray());
@@ -113,6 +138,12 @@ public static class PrefabParts
         // as all art here, loads as a blank placeholder).
         var nativeAssets = ScriptableObject.CreateInstance<NativeAssetCollection>();
         nativeAssets.Sprites.Add(new AnimSprite { Name = "emptypng.png" });
+        // AudioManager.GetBGMList: one background-music list per BackgroundMusicType, each naming one listed clip.
+        nativeAssets.BGMLists = System.Enum.GetNames(typeof(BackgroundMusicType)).Select(type =>
+        {
+            nativeAssets.Audios.Add(new AnimAudio { Name = "bgm_" + type.ToLowerInvariant() });
+            return new System.Collections.Generic.List<string> { "bgm_" + type.ToLowerInvariant() };
+        }).ToArray();
         Engine.RegisterAsset("NativeAssetCollection.asset", nativeAssets);
         // PanelSchoolShop.UpdateShopInfo and PanelSchoolTheatre.UpdateInfo: their info texts (8 and 15).
         var schoolShop = Part<PanelSchoolShop>("PanelSchoolShop");
@@ -143,6 +174,21 @@ public static class PrefabParts
         var flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic;
         object treeData = panel.GetType().GetField(data, flags).GetValue(panel);
         treeData.GetType().GetField("TreeView", flags).SetValue(treeData, panel.GetType().GetField(tree, flags).GetValue(panel));
+    }
+
+    static void Range(Slider slider, float min, float max)
+    {
+        slider.minValue = min;
+        slider.maxValue = max;
+        slider.wholeNumbers = true;
+    }
+
+    /// <summary>The named toggles under the parent are one toggle group, held by the parent.</summary>
+    static void Group(Transform parent, params string[] toggles)
+    {
+        var group = parent.gameObject.AddComponent<ToggleGroup>();
+        foreach (var name in toggles)
+            parent.Find(name).GetComponent<Toggle>().group = group;
     }
 
     static T Part<T>(string prefab) where T : Component =>

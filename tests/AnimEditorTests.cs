@@ -23,7 +23,6 @@ public class AnimEditorTests
         Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(modEditor, "动画").gameObject));
         var animEditor = BootedGame.Panel<PanelEditableAnimEditor>();
         Assert.NotNull(animEditor);
-        ModEditorSetup.SwitchOffSpareFighterViews(animEditor);
         Engine.RunFrames(2);
 
         // A new anim with one frame.

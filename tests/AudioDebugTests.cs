@@ -23,7 +23,6 @@ public class AudioDebugTests
         Engine.RunFrames(1);
         var setting = BootedGame.Panel<PanelSetting>();
         Assert.NotNull(setting);
-        setting.MusicSlider.maxValue = setting.SoundSlider.maxValue = 100; // the screen's sliders run 0..100
         setting.MusicSlider.value = 40;
         Assert.Equal(0.2f, MusicSource.volume, 3); // playback is half the slider's share
         setting.MusicSlider.value = music * 100;

@@ -19,17 +19,6 @@ static class ModEditorSetup
         BuildingTests.ErrorsFrom("ModManager", "ModInfo", "PanelMod", "PanelSelectMod", "PanelEditor", "PanelEditable", "PanelImagePicker",
             "EditableAssetsManager", "DataManager", "ArchiveModel", "ItemModel", "SwitchEditMod");
 
-    /// <summary>
-    /// The blank placeholder of the anim editor fills its AnimPlayer field (which Init replaces with
-    /// a pooled player) with a spare player whose fighter view has no fighter; the real panel holds
-    /// no running view, so that one is switched off.
-    /// </summary>
-    public static void SwitchOffSpareFighterViews(Component animEditor)
-    {
-        foreach (var view in animEditor.GetComponentsInChildren<BattleEntityView>(true).Where(v => v.Entity == null))
-            view.enabled = false;
-    }
-
     public static Button ButtonWithText(Component panel, string text) =>
         panel.GetComponentsInChildren<Button>(true).First(b =>
             b.GetComponentsInChildren<TMPro.TMP_Text>(true).Any(t => t.text == text) ||
@@ -155,8 +144,8 @@ public class EditorTests
         Engine.ClearLog();
         Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(modEditor, "动画").gameObject));
         var animEditor = BootedGame.Panel<PanelEditableAnimEditor>();
-        ModEditorSetup.SwitchOffSpareFighterViews(animEditor);
-        Engine.RunFrames(2);
+        Engine.RunFrames(600);
+        Assert.Empty(BootedGame.Errors(Engine.GetLog())); // ten seconds open, its players idle
 
         // Closing without a mod in edit (answer No to saving) leads to the developer menu.
         animEditor.OnCancel();

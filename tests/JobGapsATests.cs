@@ -280,7 +280,7 @@ public class JobGapsATests
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
     }
 
-    static PanelSetting OpenSetting()
+    internal static PanelSetting OpenSetting()
     {
         UIManager.Instance.OpenUnique(PanelEnum.Option);
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(BootedGame.Panel<PanelOption>(), "SettingBtn").gameObject));
@@ -291,7 +291,7 @@ public class JobGapsATests
         return setting;
     }
 
-    static void CloseSetting(PanelSetting setting)
+    internal static void CloseSetting(PanelSetting setting)
     {
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(setting, "CloseBtn").gameObject));
         Engine.RunFrames(1);

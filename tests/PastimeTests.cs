@@ -43,12 +43,13 @@ public class PastimeTests
         MapInteractionModel.Instance.GeneralInteraction((int)GeneralInteractionType.Bet);
         var gamble = BootedGame.Panel<PanelGamble>();
         Assert.NotNull(gamble);
-        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(gamble, "BetBtn").gameObject)); // the smallest stake on the first prize
-        Assert.Equal(money - 50, ItemModel.Instance.GetMoney());
+        gamble.AmountSlider.value = 2; // a stake of 100 on the first prize
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(gamble, "BetBtn").gameObject));
+        Assert.Equal(money - 100, ItemModel.Instance.GetMoney());
         Assert.True(Engine.RunUntil(() => BootedGame.Panel<PanelInteractionProgress>() == null, 600),
             $"the shake did not end: timeScale {Time.timeScale}, active {BootedGame.Panel<PanelInteractionProgress>()?.gameObject.activeInHierarchy}");
         int after = ItemModel.Instance.GetMoney();
-        Assert.True(after == money - 50 || after == money - 50 + 50 * GambleModel.Instance.GetOdds(0).Odds);
+        Assert.True(after == money - 100 || after == money - 100 + 100 * GambleModel.Instance.GetOdds(0).Odds);
         EventDispatcher.RemoveListener("Record.AddRecord", onRecord);
         Assert.True(records >= 2); // the roll and its outcome are told
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));

@@ -63,11 +63,12 @@ public class ItemList : MonoBehaviour
     private Dictionary<int, int> m_IntUIData;
 
     /// <summary>
-    /// Hides the template. A non-null action turns the list dynamic; calling Init again replaces the
-    /// action.
+    /// Takes out the rows of an earlier fill and hides the template. A non-null action turns the
+    /// list dynamic; calling Init again replaces the action.
     /// </summary>
     public void Init(Action<Transform, int> dynamicInitAction = null)
     {
+        Clear();
         if (m_template != null && m_template.gameObject.activeSelf)
         {
             m_template.gameObject.SetActive(false);
@@ -178,15 +179,18 @@ public class ItemList : MonoBehaviour
         {
             m_trans_list.Add(item);
         }
-        if (item.gameObject.activeSelf != active)
+        // Not active: the row is shown or hidden as the template is.
+        bool shown = active || m_template.gameObject.activeSelf;
+        if (item.gameObject.activeSelf != shown)
         {
-            item.gameObject.SetActive(active);
+            item.gameObject.SetActive(shown);
         }
         return item;
     }
 
     /// <summary>
-    /// -1 appends; another index inserts the row at that place in the list.
+    /// -1 appends; another index inserts the row at that place in the list. Not active leaves the
+    /// row shown or hidden as the template is.
     /// </summary>
     public Transform InstantiateItem(int index = -1, bool active = true)
     {
