@@ -34,6 +34,13 @@ public static class PrefabParts
         var detailSetting = (PanelDynamicSetting)setting.GetValue(detailPanel);
         detailSetting.EnabledFlags |= PanelSettingFlags.ShowRecord;
         setting.SetValue(detailPanel, detailSetting);
+        // Its item tab: the vault and backpack toggles are one group, the vault's on (UpdateUI turns the
+        // backpack's on without notifying when the tab is to show it).
+        var props = Part<CharacterUIPropPanel>("CharacterUIPropPanel");
+        var stores = props.gameObject.AddComponent<ToggleGroup>();
+        props.InventoryToggle.isOn = true;
+        props.InventoryToggle.group = stores;
+        props.BackpackToggle.group = stores;
         // The travel preparation: its two panel toggles (backpack, default items), one toggle with a
         // tooltip per travel group.
         var travel = Part<PanelTravelPrepare>("PanelTravelPrepare");

@@ -155,6 +155,7 @@ public class AllianceContestTests
 
         Engine.ClearLog();
         var panel = OpenMainHall();
+        Assert.NotEmpty(chars.GetChrByID(applicant).GetName());
         Assert.Contains(chars.GetChrByID(applicant).GetName(), panel.mEnrollTitleText.text); // the first applicant is shown
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "EnrollBtn").gameObject));
         Assert.Contains(applicant, chars.GetPlayerChrIDList());

@@ -154,6 +154,10 @@ public class CraftTests
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(roomPanel, "EmpoisonBtn").gameObject));
         var empoison = BootedGame.Panel<PanelEmpoison>();
         Assert.True(Engine.Click(Row(empoison.PoisonList, poison.ID)));
+        // the founders' worn swords come first: the list is scrolled down to the vault's
+        var shown = (System.Collections.Generic.List<int>)typeof(PanelEmpoison).GetField("ItemIDList", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(empoison);
+        empoison.ItemList.LookatByIdx(shown.IndexOf(sword.ID));
+        Engine.RunFrames(1);
         Assert.True(Engine.Click(Row(empoison.ItemList, sword.ID)));
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(empoison, "EmpoisonBtn").gameObject));
         var coated = vault.GetInventoryList((int)ItemType.Equipment).Select(id => ItemModel.Instance.GetItemDataByID(id)).Single(i => i.ContainPoison != null);

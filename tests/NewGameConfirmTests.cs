@@ -20,6 +20,7 @@ public class NewGameConfirmTests
             create.mSchoolNameInputField.onEndEdit.Invoke("青山");
             Engine.ClearLog();
             Assert.True(Engine.Click(NewGameSetup.ButtonNamed(create, "ConfirmBtn").gameObject));
+            BuildingTests.AnswerYes(); // the founders' talent points left unspent
             Engine.RunFrames(5);
             Assert.Empty(BootedGame.Errors(Engine.GetLog()));
             Assert.Equal("青山", SchoolModel.Instance.mUserData.SchoolName);
@@ -64,6 +65,7 @@ public class NewGameConfirmTests
         create.mSchoolNameInputField.onEndEdit.Invoke("紫竹");
         Engine.ClearLog();
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(create, "ConfirmBtn").gameObject));
+        BuildingTests.AnswerYes(); // the founders' talent points left unspent
         Engine.RunFrames(5);
         // exactly the five new candidates joined, as the player's school
         var ids = CharacterModel.Instance.GetPlayerChrIDList();

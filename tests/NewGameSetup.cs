@@ -63,6 +63,7 @@ static class NewGameSetup
             create.mSchoolNameInputField.text = "青山";
             create.mSchoolNameInputField.onEndEdit.Invoke("青山");
             Engine.Click(ButtonNamed(create, "ConfirmBtn").gameObject);
+            BuildingTests.AnswerYes(); // the founders' talent points left unspent
             Engine.RunFrames(5);
         }
         if (GameTempValue.IsOverture || BootedGame.Panel<PanelPrologue>() != null)

@@ -1,0 +1,131 @@
+using System.Linq;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>New game, items and tips on the shipped data alone, through the game's own screens.</summary>
+[Collection("Game")]
+public class NewGameDataTests
+{
+    public NewGameDataTests(BootedGame game) { }
+
+    static TextMeshProUGUI Text(Component root, string name) =>
+        root.GetComponentsInChildren<TextMeshProUGUI>(true).First(t => t.gameObject.name == name);
+
+    static void RightClick(GameObject go) =>
+        UIClickListener.Get(go).OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Right });
+
+    /// <summary>The item tab's row of the item, its type picked on the tab's type toggles.</summary>
+    static Transform Row(CharacterUIPropPanel items, string itemID)
+    {
+        ItemModel.Instance.TryGetItemInfo(itemID, out var info);
+        items.ItemTypeToggleList.GetItem(1 + ItemModel.Instance.mGameData.SortedItemTypeList.IndexOf(info.Type)).GetComponent<Toggle>().isOn = true;
+        Engine.RunFrames(1);
+        var list = items.OptionalPropItemList;
+        return Enumerable.Range(0, list.Count).Select(list.GetItem).First(t => t.gameObject.activeSelf
+            && list.TryGetItemIndex(t, out int n) && list.TryGetData<ItemData>(n, out var d) && d.InfoID == itemID);
+    }
+
+    static void ClickMenuEntry(string textID)
+    {
+        var menu = BootedGame.Panel<PanelItemPopMenu>();
+        Assert.NotNull(menu);
+        var entry = menu.mItemList.m_trans_list.First(t => t.gameObject.activeSelf && Text(t, "Text").text == LocalizationManager.Instance.GetText(textID));
+        Assert.True(Engine.Click(entry.gameObject));
+    }
+
+    [Fact]
+    public void ANewSchoolSpendsTalentPointsAndItsFoundersStartWithKnowledgeNamesAndPotential()
+    {
+        NewGameSetup.EnsureGameLoaded();
+        if (BootedGame.Panel<PanelCreateSchool>() == null)
+        {
+            GlobalManager.Instance.EndGame(); // back to the title for a new game
+            Engine.RunFrames(3);
+            NewGameSetup.StartFromLogin();
+        }
+        var create = BootedGame.Panel<PanelCreateSchool>();
+        Assert.NotNull(create);
+        create.mSchoolNameInputField.text = "白鹤";
+        create.mSchoolNameInputField.onEndEdit.Invoke("白鹤");
+        // the leader's first talent takes a point from the pool
+        var row = create.PropertyList.GetItem(0);
+        var add = row.GetComponentsInChildren<Button>(true).First(b => b.gameObject.name == "AddBtn");
+        var value = Text(row, "Value");
+        int before = int.Parse(value.text);
+        Assert.True(add.interactable);
+        Assert.True(Engine.Click(add.gameObject));
+        Assert.Equal(before + 1, int.Parse(value.text));
+        Engine.ClearLog();
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(create, "ConfirmBtn").gameObject));
+        BuildingTests.AnswerYes(); // the points still left
+        Assert.True(NewGameSetup.PlayThroughOverture());
+        var founders = CharacterModel.Instance.GetPlayerChrIDList().Select(CharacterModel.Instance.GetChrByID).ToList();
+        var leader = CharacterModel.Instance.GetLeader();
+        Assert.Equal(before + 1, leader.GetStat(CharacterModel.Instance.mGameData.TalentPropertyList[0]).RawValue);
+        Assert.NotEmpty(leader.KnowledgeSkills);
+        Assert.All(leader.KnowledgeSkills.Keys, id => Assert.Contains(id, KnowledgeModel.Instance.mGameData.SchoolKnowledgeIDList));
+        Assert.True(founders.Select(c => c.GetName()).Distinct().Count() > 1);
+        Assert.All(founders, c => Assert.True(c.GetCurrentValue(CharacterPropertyType.GenGu) > 0));
+        // with game time their potential grows
+        Assert.True(BuildingTests.RunTime(() => founders.All(c => c.Potential > 0), 300));
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+    }
+
+    [Fact]
+    public void ASalveUsedFromADisciplesItemMenuTreatsTheirInjury()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        var vault = ItemModel.Instance.Inventory[InventoryType.Vault];
+        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "salve", 1);
+        int salves = vault.GetItemAmount("salve");
+        var disciple = CharacterModel.Instance.GetChrByID(CharacterModel.Instance.GetPlayerChrIDList()[1]);
+        disciple.AddInjury("cut", 500); // as the debug menu's add-injury does
+        Engine.ClearLog();
+        // the disciple's row in the character list opens its detail; its item tab lists the vault
+        var list = BootedGame.Panel<PanelCharacterList>();
+        Assert.True(Engine.Click(list.GetComponentsInChildren<UIChrItem>().First(r => r.ChrID == disciple.ID).gameObject));
+        Engine.RunFrames(3);
+        var detail = BootedGame.Panel<PanelCharacterDetailWithList>();
+        detail.CharacterDetailUI.TabToggleItemList.GetItem(5).GetComponent<Toggle>().isOn = true;
+        Engine.RunFrames(2);
+        var items = detail.GetComponentInChildren<CharacterUIPropPanel>();
+        RightClick(Row(items, "salve").Find("button").gameObject);
+        ClickMenuEntry("1034"); // Use
+        Assert.Null(disciple.GetInjuryData("cut"));
+        Assert.Equal(salves - 1, vault.GetItemAmount("salve"));
+        Engine.Click(NewGameSetup.ButtonNamed(detail, "CloseBtn").gameObject);
+        Engine.RunFrames(3);
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+    }
+
+    [Fact]
+    public void AnItemDroppedFromTheBackpackLiesOnTheMapAndIsPickedUpAgain()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        var backpack = ItemModel.Instance.Inventory[InventoryType.Backpack];
+        ItemModel.Instance.Inventory.AddItem(InventoryType.Backpack, "fan", 1);
+        int fans = backpack.GetItemAmount("fan");
+        Engine.ClearLog();
+        // the main screen's backpack button opens the leader's item tab on the backpack
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(BootedGame.Panel<PanelMain>(), "BackpackBtn").gameObject));
+        Engine.RunFrames(3);
+        var detail = BootedGame.Panel<PanelCharacterDetailWithList>();
+        var items = detail.GetComponentInChildren<CharacterUIPropPanel>();
+        RightClick(Row(items, "fan").Find("button").gameObject);
+        ClickMenuEntry("1036"); // Drop
+        var amount = BootedGame.Panel<PanelEditAmount>();
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(amount, "ConfirmBtn").gameObject));
+        Assert.Equal(0, backpack.GetItemAmount("fan"));
+        Engine.Click(NewGameSetup.ButtonNamed(detail, "CloseBtn").gameObject);
+        Engine.RunFrames(3);
+        // it lies in the region's entity list on the map; a right click picks it up
+        var lying = BootedGame.Panel<PanelMap>().GetComponentsInChildren<UIEntityData>()
+            .Single(u => MapEntityModel.Instance.GetEntityData(u.EntityID) is ItemEntity e && e.InfoID == "fan");
+        lying.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Right });
+        Assert.Equal(fans, backpack.GetItemAmount("fan"));
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+    }
+}
