@@ -48,10 +48,8 @@ public class ModTests
     }
 
     /// <summary>
-    /// Login Start opens the mod list, which asks Steam for the user's subscribed workshop mods;
-    /// the Steam client is not running, so the query stops at SteamClient.SteamId. The list
-    /// begins where Steam would hand back: no page for this query, after which it shows the
-    /// local mods.
+    /// Login Start opens the mod list, which asks the workshop for the user's subscribed mods (an
+    /// empty page behind the sign-in check) and shows the local mods.
     /// </summary>
     static PanelModList OpenModList(PanelLogin login)
     {
@@ -60,10 +58,7 @@ public class ModTests
         Engine.RunFrames(2);
         var modList = BootedGame.Panel<PanelModList>();
         Assert.NotNull(modList);
-        Assert.Contains(BootedGame.Errors(Engine.GetLog()), e => e.Contains("Steam client is not initialized"));
-        int queryID = (int)typeof(PanelModList).GetField("QueryID", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(modList);
-        EventDispatcher.Broadcast<int, Steamworks.Ugc.ResultPage?>("Mod.UpdateModList", queryID, null);
-        Engine.ClearLog();
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
         return modList;
     }
 

@@ -226,7 +226,7 @@ public class ScreenTests
     /// <summary>Screens not opened here, each with its reason (another test opens it where it lives, or it can't open).</summary>
     static readonly Dictionary<PanelEnum, string> Excluded = new()
     {
-        [PanelEnum.ModList] = "its workshop query asks Steam for the signed-in user (SteamClient.SteamId), which throws as Steam is not running",
+        [PanelEnum.ModList] = "opened from Login's Start by ModTests",
         [PanelEnum.MovesInfo] = "opened inside a battle by BattleScreenTests",
         [PanelEnum.SelectWeaponInBattle] = "opened inside a battle by BattleScreenTests",
         [PanelEnum.TerrainEffectTooltip] = "opened inside a battle by BattleScreenTests",

@@ -1,6 +1,7 @@
 // Stand-in for the Steamworks client library (Facepunch.Steamworks API): there is no Steam here,
 // so the client never starts. Init throws as the real one does when Steam is not running,
-// IsValid and IsLoggedOn stay false, and reading the signed-in user fails.
+// IsValid and IsLoggedOn stay false, and the signed-in user reads as the stand-in's own empty user
+// (id 0, no name).
 using System;
 
 namespace Steamworks
@@ -10,8 +11,8 @@ namespace Steamworks
         public static bool IsValid => false;
         public static bool IsLoggedOn => false;
 
-        public static SteamId SteamId => throw NotRunning();
-        public static string Name => throw NotRunning();
+        public static SteamId SteamId => default;
+        public static string Name => string.Empty;
 
         public static void Init(uint appid, bool asyncCallbacks = true)
         {
@@ -20,11 +21,6 @@ namespace Steamworks
 
         public static void Shutdown()
         {
-        }
-
-        internal static Exception NotRunning()
-        {
-            return new InvalidOperationException("Steam client is not initialized");
         }
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for the Steamworks client library (Facepunch.Steamworks API): workshop queries, items
-// and uploads. Without Steam a query finds nothing (no page), an item can't be fetched, and an
+// and uploads. Without Steam a query gives an empty page, an item can't be fetched, and an
 // upload or download fails.
 using System;
 using System.Collections.Generic;
@@ -29,8 +29,8 @@ namespace Steamworks.Ugc
         public Query WithTag(string tag) => this;
         public Query WithFileId(params PublishedFileId[] files) => this;
 
-        /// <summary>No Steam client: no page comes back.</summary>
-        public Task<ResultPage?> GetPageAsync(int page = 1) => Task.FromResult<ResultPage?>(null);
+        /// <summary>No Steam client: the page holds no items.</summary>
+        public Task<ResultPage?> GetPageAsync(int page = 1) => Task.FromResult<ResultPage?>(new ResultPage());
     }
 
     public struct ResultPage
