@@ -88,7 +88,7 @@ public class EnvironmentObjModel : ModelBase<EnvironmentObjModel>, IModel
             buildPackData.TextMap.Add(item.Key, item.Value.GetLanguageData());
         }
         string path = SingletonMonoBehaviour<GlobalManager>.Instance.GetPackGameDataDir("EnvironmentObj");
-        LitJson.JsonMapper.ToJson(path, buildPackData);
+        LitJson.JsonMapper.ToJson(path, buildPackData, true);
     }
 
     void IModel.SaveMod(ulong modID)

@@ -885,6 +885,11 @@ public class GlobalManager : SingletonMonoBehaviour<GlobalManager>
 
     public void PackGameData()
     {
-
+        PackGameDataDirMap = DataManager.Instance.Load<Dictionary<string, string>>("PackGameDataDir", DataType.Game);
+        foreach (var model in ModelGOList)
+        {
+            model.GetType().GetMethod(nameof(PackGameData)).Invoke(model, null);
+        }
+        Singleton<LocalizationManager>.Instance.PackGameData();
     }
 }

@@ -403,6 +403,7 @@ public class LocalizationManager : Singleton<LocalizationManager> {
         string dir = string.Format(localizationTypeFileConfig.Path, configKey);
         string fileName = mGameData.ConfigList[mlocalizationId].File;
         if (modID == 0) {
+            DataManager.Instance.Save(dir + fileName, data, DataType.Game);
         } else {
             DataManager.Instance.Save(dir + fileName, data, DataType.ModProject, null, modID);
         }
@@ -1105,7 +1106,8 @@ public class LocalizationManager : Singleton<LocalizationManager> {
     }
 
     public void Save() {
-
+        Singleton<DataManager>.Instance.Save(DefaultDataPath + mGameData.ConfigList[mlocalizationId].File, mLanguageData, DataType.Game);
+        Singleton<DataManager>.Instance.Save(LocalizationConfigName, mGameData, DataType.Game);
     }
 
     /// <summary>

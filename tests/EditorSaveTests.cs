@@ -1,0 +1,75 @@
+using System.Linq;
+using UIWidgets;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+[Collection("Game")]
+public class EditorSaveTests
+{
+    public EditorSaveTests(BootedGame game) { }
+
+    /// <summary>
+    /// The developer menu (the anim editor closed without a mod, as EditorTests reaches it) edits the
+    /// base game: its Save packs the data where the game reads it; the localization editor's Save
+    /// writes the texts, and its Reload reads them back from disk as a restart does.
+    /// </summary>
+    [Fact]
+    public void TheEditorMenuSavesTheBaseGamesDataAndTexts()
+    {
+        var modEditor = ModEditorSetup.OpenModEditor();
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(modEditor, "动画").gameObject));
+        ModEditorSetup.SwitchOffSpareFighterViews(BootedGame.Panel<PanelEditableAnimEditor>());
+        BootedGame.Panel<PanelEditableAnimEditor>().OnCancel();
+        ModEditorSetup.AnswerPrompt("NoBtn");
+        var main = BootedGame.Panel<PanelEditorMain>();
+        Engine.ClearLog();
+
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(main, "物品").gameObject));
+        var itemEditor = BootedGame.Panel<PanelEditorItem>();
+        var row = itemEditor.GetComponentsInChildren<TMPro.TMP_Text>(true).First(t => t.name == "ItemNameText" && t.text.Contains("hanjing")).transform.parent;
+        Assert.True(Engine.Click(row.GetComponentsInChildren<Toggle>(true).First().gameObject));
+        var price = itemEditor.GetComponentsInChildren<InputField>(true).First(f => f.name == "PriceInputField");
+        price.text = "321";
+        price.onEndEdit.Invoke("321");
+        UIManager.Instance.Close(itemEditor);
+
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(main, "任务").gameObject));
+        var questEditor = BootedGame.Panel<PanelEditorQuest>();
+        TreeViewComponentBase<ITreeViewCustomItem> Row(System.Func<TreeNode<ITreeViewCustomItem>, bool> match) =>
+            questEditor.CatalogTree.GetComponentsInChildren<TreeViewComponentBase<ITreeViewCustomItem>>(true).First(c => c.Node != null && match(c.Node));
+        bool IsVisit(TreeNode<ITreeViewCustomItem> n) => n.Item is TreeViewCustomItem item && item.StringID == "q_visit";
+        Row(n => n.Nodes != null && n.Nodes.Any(IsVisit)).ToggleNode(); // its catalog opens
+        Assert.True(Engine.Click(Row(IsVisit).gameObject));
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(questEditor.GetComponentsInChildren<Transform>(true).First(t => t.name == "NameRoot"), "EditNameBtn").gameObject));
+        var name = BootedGame.Panel<PanelEditorString>();
+        name.mInputField.text = "拜山门";
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(name, "OKBtn").gameObject));
+        UIManager.Instance.Close(questEditor);
+
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(main, "SaveBtn").gameObject));
+        var items = Singleton<DataManager>.Instance.Load<BuildPackData<ItemInfo>>("ItemInfo/ItemInfo", DataType.Game);
+        Assert.Equal(321, items.DataMap["hanjing"].GetProperty(ItemProperty.Value));
+        var quests = Singleton<DataManager>.Instance.Load<BuildPackData<QuestInfo>>("QuestInfo/QuestInfo", DataType.Game);
+        Assert.Equal("拜山门", quests.TextMap["q_visit"].Map["Name"]);
+
+        // The localization editor opens on the first text; edited, saved and reloaded it shows the
+        // new text, then the old one goes back.
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(main, "本地化").gameObject));
+        var texts = BootedGame.Panel<PanelEditorLocalization>();
+        var text = texts.GetComponentsInChildren<InputField>(true).First(f => f.name == "TextInputField");
+        string old = text.text;
+        foreach (var content in new[] { "新文本", old })
+        {
+            text.text = content;
+            text.onEndEdit.Invoke(content);
+            Assert.True(Engine.Click(NewGameSetup.ButtonNamed(texts, "SaveBtn").gameObject));
+            text.text = "";
+            Assert.True(Engine.Click(NewGameSetup.ButtonNamed(texts, "ReloadBtn").gameObject));
+            Assert.Equal(content, text.text);
+        }
+        Assert.Empty(ModEditorSetup.JobErrors());
+        UIManager.Instance.Close(texts);
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(main, "BackBtn").gameObject));
+    }
+}
