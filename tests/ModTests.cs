@@ -92,7 +92,7 @@ public class ModTests
         Engine.RunFrames(2);
         var shop = BootedGame.Panel<PanelModShop>();
         Assert.NotNull(shop);
-        // The stand-in is never logged on: the workshop query gives no page, so the shop shows
+        // The stand-in is never logged on: the workshop query gives an empty page, so the shop shows
         // one page without rows and paging stays off.
         Assert.Empty(ModManager.UGCModPageCacheDict);
         Assert.False(NewGameSetup.ButtonNamed(shop, "NextPageBtn").interactable);
