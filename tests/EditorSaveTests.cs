@@ -19,7 +19,6 @@ public class EditorSaveTests
     {
         var modEditor = ModEditorSetup.OpenModEditor();
         Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(modEditor, "动画").gameObject));
-        ModEditorSetup.SwitchOffSpareFighterViews(BootedGame.Panel<PanelEditableAnimEditor>());
         BootedGame.Panel<PanelEditableAnimEditor>().OnCancel();
         ModEditorSetup.AnswerPrompt("NoBtn");
         var main = BootedGame.Panel<PanelEditorMain>();
