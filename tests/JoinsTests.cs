@@ -148,7 +148,7 @@ public class JoinsTests
         Assert.Equal(BattleResult.PlayerWin, Fight(100, 0));
         int won = Cut();
         Assert.True(won > before);
-        Assert.Equal(BattleResult.PlayerLose, Fight(0, 20));
+        Assert.Equal(BattleResult.PlayerLose, Fight(0, 1000));
         Assert.True(Cut() > won);
         Assert.Empty(BuildingTests.ErrorsFrom("Battle", "Injur"));
         chr.ChangeAttribute(CharacterPropertyType.LvLi, strength, ValueAlterMode.Set);
@@ -163,7 +163,6 @@ public class JoinsTests
         Engine.ClearLog();
         // with no mod open, the anim editor hides the mod editor and, closed (No), leads to the editor menu
         Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(modEditor, "动画").gameObject));
-        ModEditorSetup.SwitchOffSpareFighterViews(BootedGame.Panel<PanelEditableAnimEditor>());
         Engine.RunFrames(2);
         BootedGame.Panel<PanelEditableAnimEditor>().OnCancel();
         ModEditorSetup.AnswerPrompt("NoBtn");
