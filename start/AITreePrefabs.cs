@@ -31,6 +31,9 @@ public static class AITreePrefabs
 
     static Task Seq(params Task[] children) => With(new Sequence(), children);
     static Task Sel(params Task[] children) => With(new Selector(), children);
+    // Many actions succeed whenever they find a target (some always), so where several stand side by
+    // side one of them is drawn at random each time.
+    static Task Rnd(params Task[] children) => With(new RandomSelector(), children);
 
     static Task With(ParentTask parent, Task[] children)
     {
@@ -53,28 +56,28 @@ public static class AITreePrefabs
             Seq(new EAIConditionNeedWork(), MoveTo(), new EAIActionWork()),
             new EAIActionUseItem(),
             Seq(new EAIConditionInteraction(), Sel(
-                Seq(new EAIConditionInteractionSocial(), Sel(new EAIActionWooPlayer(), new EAIActionChase(),
+                Seq(new EAIConditionInteractionSocial(), Rnd(new EAIActionWooPlayer(), new EAIActionChase(),
                     new EAIActionMarryPlayer(), new EAIActionMarry(), new EAIActionBreakupPlayer(), new EAIActionBreakup(),
                     new EAIActionDivorcePlayer(), new EAIActionDivorce(), new EAIActionGiftPlayer(), new EAIActionGift(),
                     new EAIActionBecomeGoodFriend(), new EAIActionMakeFriend(), new EAIActionVisit(), new EAIActionTalk())),
-                Seq(new EAIConditionInteractionGrow(), Sel(
+                Seq(new EAIConditionInteractionGrow(), Rnd(
                     Seq(new EAIConditionTrain(), MoveTo(), new EAIActionTrain()),
                     Seq(new EAIConditionRead(), MoveTo(), new EAIActionRead()),
                     Seq(new EAIConditionZazen(), MoveTo(), new EAIActionZazen()),
                     new EAIActionUseMartialPaper(), new EAIActionLearnMartialFromBook())),
-                Seq(new EAIConditionInteractionShopping(), Sel(
+                Seq(new EAIConditionInteractionShopping(), Rnd(
                     Seq(new EAIConditionBuyWeapon(), MoveTo(), new EAIActionBuyWeapon()),
                     Seq(new EAIConditionBuyArmor(), MoveTo(), new EAIActionBuyArmor()),
                     Seq(new EAIConditionBuyCloth(), MoveTo(), new EAIActionBuyCloth()),
                     Seq(new EAIConditionBuyMedicine(), MoveTo(), new EAIActionBuyMedicine()))),
-                Seq(new EAIConditionInteractionEntertainment(), Sel(
+                Seq(new EAIConditionInteractionEntertainment(), Rnd(
                     Seq(new EAIConditionGamble(), MoveTo(), new EAIActionGamble()),
                     Seq(new EAIConditionWhore(), MoveTo(), new EAIActionWhore()),
                     Seq(new EAIConditionBuyWine(), MoveTo(), new EAIActionBuyWine(), new EAIActionDrink()),
                     Seq(new EAIConditionPerformMartial(), MoveTo(), new EAIActionPerformMartial()))),
-                Seq(new EAIConditionDoGood(), Sel(new EAIActionPunish(), new EAIActionPreach(), new EAIActionCure(),
+                Seq(new EAIConditionDoGood(), Rnd(new EAIActionPunish(), new EAIActionPreach(), new EAIActionCure(),
                     new EAIActionGiveTip(), Seq(new EAIConditionConfession(), MoveTo(), new EAIActionConfession()))),
-                Seq(new EAIConditionDoEvil(), Sel(new EAIActionRevengePlayer(), new EAIActionRevenge(), new EAIActionRob(),
+                Seq(new EAIConditionDoEvil(), Rnd(new EAIActionRevengePlayer(), new EAIActionRevenge(), new EAIActionRob(),
                     new EAIActionStole(), new EAIActionHarass(), new EAIActionHatred(), new EAIActionCompete())))),
             new EAIActionTravel(),
             new EAIActionWalkAround());
@@ -86,7 +89,7 @@ public static class AITreePrefabs
     {
         return Sel(
             Seq(new DAIConditionInteraction(), Sel(
-                Seq(new DAIConditionInteractionSocial(), Sel(new DAIActionChase(), new DAIActionMarry(),
+                Seq(new DAIConditionInteractionSocial(), Rnd(new DAIActionChase(), new DAIActionMarry(),
                     new DAIActionSeparate(), new DAIActionDivorce(), new DAIActionArgue(), new DAIActionInsult(),
                     new DAIActionHarass(), new DAIActionCompete(), new DAIActionJoke(), new DAIActionTalk())),
                 Seq(new DAIConditionInteractionEntertainment(), new DAIConditionVisitGarden(), MoveTo(),

@@ -163,8 +163,12 @@ public class JobGapsBTests
                 // social or entertainment (MapEntityAI.DiscipleInteractionWeightMap), and with no garden the latter strolls on
                 foreach (var d in disciples.Where(d => d != entity))
                     d.MoveTo(-1, map.LocationID, map.RegionID);
-                for (int i = 0; i < 20 && social.GetTime(SocialTimeEnum.NextInteraction) != now + cooldown; i++)
+                // (the social actions are drawn in random order: while another one is drawn, the next interaction is made due again)
+                for (int i = 0; i < 100 && !records.Skip(records.IndexOf(last) + 1).Any(r => r.Text.StartsWith(chr.GetName() + "去找")); i++)
+                {
+                    social.SetTime(SocialTimeEnum.NextInteraction, now);
                     BehaviorManager.instance.Tick(ai.AITree);
+                }
                 Assert.Equal(now + cooldown, social.GetTime(SocialTimeEnum.NextInteraction));
                 var told = records.Skip(records.IndexOf(last) + 1).Select(r => r.Text).ToList(); // the chase, then its answer
                 int chase = told.FindIndex(t => t.StartsWith(chr.GetName() + "去找"));

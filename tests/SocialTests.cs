@@ -40,7 +40,8 @@ public class SocialTests
         var social = SocialContactModel.Instance;
         var chars = CharacterModel.Instance;
         int leader = chars.mUserData.LeaderChrID;
-        int other = chars.mUserData.PlayerChrIDList.First(id => id != leader);
+        // (with game time running, schoolmates may have quarrelled with the leader since: the closest one)
+        int other = chars.mUserData.PlayerChrIDList.Where(id => id != leader).OrderByDescending(id => social.GetSocialData(id).GetImpression(leader)).First();
         Assert.Equal(100000, social.GetSocialData(other).GetImpression(leader)); // school creation made the founders close
         bool won = social.PlayerTryToPursue(other);
         Assert.Equal(won, social.GetSocialData(leader).LoverList?.Contains(other) == true);

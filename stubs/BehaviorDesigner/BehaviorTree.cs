@@ -43,6 +43,19 @@ namespace BehaviorDesigner.Runtime
             return null;
         }
 
+        /// <summary>This tree's tasks of type T (its own copies, built on first use).</summary>
+        public List<T> FindTasks<T>() where T : Task
+        {
+            EnsureBuilt();
+            var found = new List<T>();
+            foreach (Task task in allTasks)
+            {
+                if (task is T match)
+                    found.Add(match);
+            }
+            return found;
+        }
+
         public void EnableBehavior()
         {
             EnsureBuilt();
@@ -121,6 +134,7 @@ namespace BehaviorDesigner.Runtime
                 task.OnStart();
             }
             TaskStatus status = task is ParentTask parent ? parent.Execute(Run) : task.OnUpdate();
+            task.NodeData.ExecutionStatus = status;
             if (status != TaskStatus.Running)
             {
                 task.IsRunning = false;
@@ -175,6 +189,7 @@ namespace BehaviorDesigner.Runtime
         {
             Task task = template.ShallowCopy();
             task.IsRunning = false;
+            task.NodeData = new NodeData();
             task.Bind(this);
             allTasks.Add(task);
             for (Type type = task.GetType(); type != null && type != typeof(Task); type = type.BaseType)

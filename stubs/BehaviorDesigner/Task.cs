@@ -1,7 +1,8 @@
 // Stand-in for the Behavior Designer runtime: the tasks a tree is made of. Leaf tasks (Action,
 // Conditional) do their work in OnUpdate; parent tasks (Sequence, Selector) run their children in
-// order. OnAwake runs once when the tree is built, OnStart when a task begins running, OnEnd when
-// it has returned Success or Failure (or the tree is restarted or stopped while it runs).
+// order, RandomSelector in an order shuffled each time it starts. OnAwake runs once when the tree
+// is built, OnStart when a task begins running, OnEnd when it has returned Success or Failure (or
+// the tree is restarted or stopped while it runs). NodeData keeps the status of a task's last run.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -15,6 +16,9 @@ namespace BehaviorDesigner.Runtime.Tasks
         public Behavior Owner { get; private set; }
 
         internal bool IsRunning;
+
+        /// <summary>What the runner keeps of the task: the status of its last run.</summary>
+        public NodeData NodeData { get; set; } = new NodeData();
 
         public virtual void OnAwake() { }
         public virtual void OnStart() { }
@@ -36,6 +40,11 @@ namespace BehaviorDesigner.Runtime.Tasks
         }
 
         internal Task ShallowCopy() => (Task)MemberwiseClone();
+    }
+
+    public class NodeData
+    {
+        public TaskStatus ExecutionStatus { get; set; } = TaskStatus.Inactive;
     }
 
     public abstract class Action : Task
@@ -100,6 +109,20 @@ namespace BehaviorDesigner.Runtime.Tasks
                 currentChildIndex++;
             }
             return TaskStatus.Failure;
+        }
+    }
+
+    /// <summary>Runs the children in a new random order each time it starts, until one succeeds.</summary>
+    public class RandomSelector : Selector
+    {
+        public override void OnStart()
+        {
+            base.OnStart();
+            for (int i = Children.Count - 1; i > 0; i--)
+            {
+                int j = Random.Range(0, i + 1);
+                (Children[i], Children[j]) = (Children[j], Children[i]);
+            }
         }
     }
 }
