@@ -80,7 +80,7 @@ public static class AITreePrefabs
                 Seq(new EAIConditionDoEvil(), Rnd(new EAIActionRevengePlayer(), new EAIActionRevenge(), new EAIActionRob(),
                     new EAIActionStole(), new EAIActionHarass(), new EAIActionHatred(), new EAIActionCompete())))),
             new EAIActionTravel(),
-            new EAIActionWalkAround());
+            Rnd(Seq(new EAIConditionWork(), MoveTo(), new EAIActionWork()), new EAIActionWalkAround()));
         // Followers fail CheckFollow; for them only the companion check runs.
         return Sel(Seq(new EAIConditionCheckFollow(), needs), new EAIActionCheckMate());
     }

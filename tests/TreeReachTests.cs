@@ -11,7 +11,8 @@ public class TreeReachTests
 
     // Job 33, the behaviour trees: with game time running from a new game, the disciples' tree reaches
     // every one of its tasks at school (a garden standing for the visit), and the NPCs of the shipped
-    // maps (MapEntityAI) meet encounters, eat, sleep, walk and travel on their maps, with no error.
+    // maps (MapEntityAI) meet encounters, eat, sleep, work, walk and travel between their maps, with
+    // no error.
     [Fact]
     public void GameTimeReachesEveryDiscipleTaskAndTheNpcsNeeds()
     {
@@ -21,7 +22,8 @@ public class TreeReachTests
             task.NodeData.ExecutionStatus = TaskStatus.Inactive;
         var disciple = trees.Values.First(d => d.EntityAI.AIType == EntityAIType.Disciple).AITree.FindTasks<Task>()
             .Where(t => t is not ParentTask).Select(t => t.GetType().Name).ToHashSet();
-        var needs = new[] { "EAIActionEncounter:Success", "EAIActionEat:Success", "EAIActionSleep:Success", "EAIActionMoveTo:Success", "EAIActionTravel:Success" };
+        var needs = new[] { "EAIActionEncounter:Success", "EAIActionEat:Success", "EAIActionSleep:Success", "EAIActionMoveTo:Success", "EAIActionTravel:Success",
+            "EAIActionWork:Success" };
         var reached = new HashSet<string>();
         var maps = new HashSet<string>();
         bool Reached(params string[] tasks)
@@ -44,7 +46,7 @@ public class TreeReachTests
             // No garden yet: a disciple who draws entertainment has nothing to do and walks around.
             Assert.True(BuildingTests.RunTime(() => Reached("DAIActionWalkAround"), 1000));
             garden = BuildingTests.Build((int)BuildingType.Garden, "25");
-            Assert.True(BuildingTests.RunTime(() => Reached(disciple.Concat(needs).ToArray()), 4000),
+            Assert.True(BuildingTests.RunTime(() => Reached(disciple.Concat(needs).ToArray()), 6000),
                 string.Join(" ", disciple.Concat(needs).Except(reached)));
             Assert.True(maps.Count >= 2);
             Assert.Empty(BootedGame.Errors(Engine.GetLog()));
