@@ -86,8 +86,16 @@ public static class PrefabParts
         foreach (var editor in new[] { typeof(PanelTriggerEditor), typeof(PanelEditorCharacter), typeof(PanelEditorQuest), typeof(PanelEditorModifier),
             typeof(PanelEditorMartialSkill), typeof(PanelEditorRecipe), typeof(PanelEditorCrop), typeof(PanelEnvironmentObjEditor),
             typeof(PanelEditMapInteraction), typeof(PanelTerrainEffectEditor), typeof(PanelSelectCharacterInfo),
-            typeof(PanelSelectMapInteraction), typeof(PanelSelectModifier), typeof(PanelSelectQuest), typeof(PanelEditorFormularList) })
+            typeof(PanelSelectMapInteraction), typeof(PanelSelectModifier), typeof(PanelSelectQuest), typeof(PanelEditorFormularList), typeof(PanelEditMapEntity) })
             FillsTree(Resources.Load<GameObject>(editor.Name + GameStart.Consts.Suffix).GetComponent(editor), "TreeViewData", "CatalogTree");
+        FillsTree(Part<PanelSelectMapEntity>("PanelSelectMapEntity"), "TreeViewEntityData", "CatalogTree");
+        // The knowledge and poison editors' catalog trees: the node their pool copies, under the nodes root whose
+        // toggle group holds the nodes' content toggles (TreeView.SelectNode leaves switching the others off to it).
+        NodeTemplate(Part<PanelEditorKnowledge>("PanelEditorKnowledge").CatalogTree);
+        NodeTemplate(Part<PanelEditorPoisonEffect>("PanelEditorPoisonEffect").CatalogTree);
+        // PanelCreateSchool: the character rows are one toggle group, held by their list (SwitchCharacterSelection).
+        var chrRows = Part<PanelCreateSchool>("PanelCreateSchool").CharacterList;
+        chrRows.m_template.GetComponent<Toggle>().group = chrRows.gameObject.AddComponent<ToggleGroup>();
         FillsTree(Part<PanelEditorRandomQuest>("PanelEditorRandomQuest"), "m_TreeViewData", "m_CatalogTree");
         FillsTree(Part<PanelSelectRecipe>("PanelSelectRecipe"), "m_TreeViewData", "m_RecipeTreeView");
         // PanelEditorAttackEffect/PanelEditorDefenceEffect.ShowContent: the two choke texts (GetChokeText(1), (2)).
@@ -143,6 +151,24 @@ public static class PrefabParts
         var flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic;
         object treeData = panel.GetType().GetField(data, flags).GetValue(panel);
         treeData.GetType().GetField("TreeView", flags).SetValue(treeData, panel.GetType().GetField(tree, flags).GetValue(panel));
+    }
+
+    /// <summary>
+    /// The tree's nodes root (TreeView.Template) and its first child, the node: child 0 of a node holds its
+    /// collapse toggle, content toggle and text (TreeViewNode), the content toggles share the root's group.
+    /// </summary>
+    static void NodeTemplate(TreeView tree)
+    {
+        var field = typeof(TreeView).GetField("Template", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+        Object.DestroyImmediate(((Transform)field.GetValue(tree)).gameObject);
+        var nodes = Slot<CustomToggleGroup>(tree, "Template");
+        field.SetValue(tree, nodes.transform);
+        var node = Slot<TreeViewNode>(nodes, "Node");
+        var content = Slot<RectTransform>(node, "Content");
+        node.mCollapseToggle = Slot<Toggle>(content, "CollapseToggle");
+        node.mContentToggle = Slot<CustomToggle>(content, "ContentToggle");
+        node.mContentToggle.group = nodes;
+        node.mText = Slot<TextMeshProUGUI>(content, "Text");
     }
 
     static T Part<T>(string prefab) where T : Component =>

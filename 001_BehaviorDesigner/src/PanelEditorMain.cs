@@ -318,11 +318,9 @@ public class PanelEditorMain : PanelBase
         UIManager.Instance.OpenUnique(PanelEnum.TriggerEditor, (ulong)0, null, null);
     }
 
-    /// <summary>
-    /// Listed in the menu but does nothing when clicked.
-    /// </summary>
     public void OnTriggerEditorConfigBtnClick()
     {
+        UIManager.Instance.OpenUnique(PanelEnum.FunctionConfig);
     }
 
     public void OnQuestEditorBtnClick()
