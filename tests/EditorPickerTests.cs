@@ -84,4 +84,89 @@ public class EditorPickerTests
         UIManager.Instance.Close(editor);
         ModEditorSetup.ToLogin();
     }
+
+    [Fact]
+    public void TheNewGameCharacterRowsSwitchWithWAndSAndClicks()
+    {
+        var create = BootedGame.Panel<PanelCreateSchool>();
+        if (create == null)
+        {
+            ModEditorSetup.ToLogin();
+            NewGameSetup.StartFromLogin();
+            create = BootedGame.Panel<PanelCreateSchool>();
+        }
+        Engine.ClearLog();
+        var rows = Enumerable.Range(0, 5).Select(i => create.CharacterList.GetItem(i).GetComponent<Toggle>()).ToArray();
+        string name(int i) => rows[i].transform.Find("Name").GetComponent<TMPro.TextMeshProUGUI>().text;
+        void Shows(int i)
+        {
+            Assert.Equal(new[] { i }, Enumerable.Range(0, 5).Where(j => rows[j].isOn));
+            Assert.Equal(name(i), create.mSurnameInputField.text + create.mPersonalNameInputField.text);
+        }
+        Shows(0);
+        foreach (var (key, row) in new[] { (KeyCode.W, 4), (KeyCode.S, 0), (KeyCode.S, 1), (KeyCode.W, 0) })
+        {
+            Engine.TapKey(key);
+            Engine.RunFrames(2); // pressed, then released
+            Shows(row);
+        }
+        foreach (int row in new[] { 3, 0, 3 })
+        {
+            Assert.True(Engine.Click(rows[row].gameObject));
+            Shows(row);
+        }
+        Dump();
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+        NewGameSetup.EnsureSchoolConfirmed();
+    }
+
+    [Fact]
+    public void TheModifierEditorShowsANewModifierWithItsTriggerEventsAndSavesIt()
+    {
+        var editor = OpenEditor<PanelEditorModifier>("状态效果");
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(editor, "添加").gameObject));
+        EnterString("calm");
+        string id = Custom.Util.CheckInfoID("calm", ModEditorSetup.TestModID);
+        Assert.Equal(id, ((TreeViewCustomItem)editor.CatalogTree.SelectedNode.Item).StringID);
+        var events = editor.GetComponentsInChildren<Dropdown>(true).Single(d => d.name == "AddTriggerBtn");
+        Assert.Equal(new[] { "当前状态效果附加" }, events.options.Select(o => o.text));
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(editor, "保存当前").gameObject));
+        Assert.Equal(ModEditorSetup.TestModID, Singleton<DataManager>.Instance.Load<ModifierInfo>("ModifierInfo/" + id + "/" + id, DataType.ModProject, null, ModEditorSetup.TestModID).ModID);
+        Dump();
+        Assert.Empty(ModEditorSetup.JobErrors());
+        UIManager.Instance.Close(editor);
+        ModEditorSetup.ToLogin();
+    }
+
+    [Fact]
+    public void TheEditorMenusTriggerConfigEntryOpensTheFunctionConfigsWhichSaveAnEditedOne()
+    {
+        // The editor menu: the anim editor closed without a mod (and without saving) leads there.
+        var modEditor = ModEditorSetup.OpenModEditor();
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(modEditor, "动画").gameObject));
+        ModEditorSetup.SwitchOffSpareFighterViews(BootedGame.Panel<PanelEditableAnimEditor>());
+        Engine.RunFrames(2);
+        BootedGame.Panel<PanelEditableAnimEditor>().OnCancel();
+        ModEditorSetup.AnswerPrompt("NoBtn");
+        var main = BootedGame.Panel<PanelEditorMain>();
+        Engine.ClearLog();
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(main, "触发器配置").gameObject));
+        var configs = BootedGame.Panel<PanelFunctionConfig>();
+        Assert.NotNull(configs);
+
+        var row = configs.GetComponentsInChildren<TMPro.TMP_Text>().Single(t => t.name == "Name" && t.text == "PlayAudio").transform.parent;
+        Assert.True(Engine.Click(row.Find("EditBtn").gameObject));
+        var editor = BootedGame.Panel<PanelEditorTriggerConfig>();
+        editor.CommentInput.text = "按名字播放";
+        editor.CommentInput.onEndEdit.Invoke("按名字播放");
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(editor, "OKBtn").gameObject));
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(configs, "SaveBtn").gameObject));
+        var saved = Singleton<DataManager>.Instance.Load<FunctionGameData>("Function", DataType.Game);
+        Assert.Equal("按名字播放", saved.FunctionConfigMap["PlayAudio"].Comment);
+        Dump();
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(configs, "CloseBtn").gameObject));
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(main, "BackBtn").gameObject));
+        ModEditorSetup.ToLogin();
+    }
 }

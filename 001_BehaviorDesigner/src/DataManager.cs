@@ -74,6 +74,7 @@ public class DataManager : Singleton<DataManager>
         }
         else if (type == DataType.Game)
         {
+            LitJson.JsonMapper.ToJson(FileUtil.GameDataDir + p, data, true, false, null);
         }
         else if (type == DataType.ModProject)
         {
