@@ -169,4 +169,43 @@ public class EditorPickerTests
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(main, "BackBtn").gameObject));
         ModEditorSetup.ToLogin();
     }
+
+    static void DoubleClick(GameObject target) =>
+        UnityEngine.EventSystems.ExecuteEvents.Execute(target, new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current)
+            { button = UnityEngine.EventSystems.PointerEventData.InputButton.Left, clickCount = 2 }, UnityEngine.EventSystems.ExecuteEvents.pointerClickHandler);
+
+    [Fact]
+    public void TheShopEditorMakesAShopForAMapEntityPickedInItsPickerAndSavesItsGoods()
+    {
+        var editor = OpenEditor<PanelEditorShop>("商店");
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(editor, "添加").gameObject));
+        var picker = BootedGame.Panel<PanelSelectMapEntity>();
+        static UIWidgets.TreeViewComponentBase<ITreeViewEntityItem>[] Rows(PanelSelectMapEntity picker) =>
+            picker.CatalogTree.GetComponentsInChildren<UIWidgets.TreeViewComponentBase<ITreeViewEntityItem>>();
+        Rows(picker).Single(c => c.Node?.Item is TreeViewEntityCatalog).ToggleNode(); // the characters' catalog unfolds
+        var host = Rows(picker).First(c => c.Node?.Item is TreeViewEntityItem item && item.ID == "wulin_host");
+        Assert.True(Engine.Click(host.gameObject));
+        Assert.Null(BootedGame.Panel<PanelSelectMapEntity>());
+        var shop = ShopModel.Instance.GetShopInfo("wulin_host");
+        Assert.Equal(ModEditorSetup.TestModID, shop.ModID);
+
+        // Its goods: the shop's extra goods row opens the goods list, whose Add picks an item.
+        var goodsRow = editor.GetComponentsInChildren<Text>(true).Single(t => t.name == "Name" && t.text == "额外出售商品").transform.parent;
+        DoubleClick(goodsRow.gameObject);
+        var goods = BootedGame.Panel<PanelEditorShopItemList>();
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(goods, "AddBtn").gameObject));
+        var items = BootedGame.Panel<PanelSelectItemList>();
+        var rice = items.GetComponentsInChildren<TMPro.TMP_Text>().First(t => t.name == "Name" && t.text.EndsWith("（iron_ore）")).transform.parent;
+        Assert.True(Engine.Click(rice.gameObject));
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(items, "OKBtn").gameObject));
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(goods, "ConfirmBtn").gameObject));
+        Assert.Equal(new[] { "iron_ore" }, shop.GoodsList.Select(g => g.InfoID));
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(editor, "保存").gameObject));
+        var saved = Singleton<DataManager>.Instance.Load<ShopModGameData>("Shop", DataType.ModProject, null, ModEditorSetup.TestModID);
+        Assert.Equal(new[] { "iron_ore" }, saved.ShopInfoMap["wulin_host"].GoodsList.Select(g => g.InfoID));
+        Dump();
+        Assert.Empty(ModEditorSetup.JobErrors());
+        UIManager.Instance.Close(editor);
+        ModEditorSetup.ToLogin();
+    }
 }
