@@ -203,9 +203,29 @@ public class EditorPickerTests
         Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(editor, "保存").gameObject));
         var saved = Singleton<DataManager>.Instance.Load<ShopModGameData>("Shop", DataType.ModProject, null, ModEditorSetup.TestModID);
         Assert.Equal(new[] { "iron_ore" }, saved.ShopInfoMap["wulin_host"].GoodsList.Select(g => g.InfoID));
-        Dump();
         Assert.Empty(ModEditorSetup.JobErrors());
         UIManager.Instance.Close(editor);
-        ModEditorSetup.ToLogin();
+
+        // The mod saved and ticked for a new game: trading with the entity shows the goods.
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(BootedGame.Panel<PanelModEditor>(), "SaveModBtn").gameObject));
+        Assert.True(Engine.RunUntil(() => BootedGame.Panel<PanelAutoSave>() == null, 600, 2));
+        var modList = ModTests.OpenModList(ModEditorSetup.ToLogin());
+        Assert.True(Engine.Click(modList.GetComponentsInChildren<Toggle>().Single(t => t.name == "EnableToggle").gameObject));
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(modList, "ConfirmBtn").gameObject));
+        Assert.True(Engine.RunUntil(() => GameTempValue.SaveFileLoaded && GlobalManager.CurProgress >= GlobalManager.MaxProgress, 3000, 2));
+        Engine.RunFrames(5);
+        NewGameSetup.EnsureSchoolConfirmed();
+        MapModel.Instance.InteractingEntity = MapEntityModel.Instance.GetEntityData("wulin_host");
+        MapInteractionModel.Instance.GeneralInteraction((int)GeneralInteractionType.Trade);
+        var trade = BootedGame.Panel<PanelTrade>();
+        Assert.NotNull(trade);
+        Assert.Equal(new[] { "iron_ore" }, ShopModel.Instance.mUserData.ShopDataMap["wulin_host"].GoodsList.Select(id => ItemModel.Instance.GetItemDataByID(id).InfoID));
+        Dump();
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+        UIManager.Instance.Close(trade);
+        // Later new games start without the mod.
+        modList = ModTests.OpenModList(ModEditorSetup.ToLogin());
+        Assert.True(Engine.Click(modList.GetComponentsInChildren<Toggle>().Single(t => t.name == "EnableToggle").gameObject));
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(modList, "CloseBtn").gameObject));
     }
 }

@@ -53,7 +53,7 @@ public class ModTests
     /// begins where Steam would hand back: no page for this query, after which it shows the
     /// local mods.
     /// </summary>
-    static PanelModList OpenModList(PanelLogin login)
+    internal static PanelModList OpenModList(PanelLogin login)
     {
         Engine.ClearLog();
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(login, "StartBtn").gameObject));
