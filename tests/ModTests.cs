@@ -51,7 +51,7 @@ public class ModTests
     /// Login Start opens the mod list, which asks the workshop for the user's subscribed mods (an
     /// empty page behind the sign-in check) and shows the local mods.
     /// </summary>
-    static PanelModList OpenModList(PanelLogin login)
+    internal static PanelModList OpenModList(PanelLogin login)
     {
         Engine.ClearLog();
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(login, "StartBtn").gameObject));
