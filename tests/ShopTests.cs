@@ -27,6 +27,8 @@ public class ShopTests
             }
             Assert.True(GlobalUserSettingManager.Setting.GuideMap.ContainsKey((int)GuideType.TravelingMerchant));
         }
+        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "salve", 2);
+        int salve = ItemModel.Instance.Inventory[InventoryType.Vault].GetItemAmount("salve");
         Engine.ClearLog();
         var tip = tips.GetComponentsInChildren<UITipItem>().First(t => t.TipType == (int)TipType.TravelingMerchant);
         Assert.True(Engine.Click(tip.gameObject));
@@ -41,6 +43,11 @@ public class ShopTests
         Assert.Equal(rice + 5, ItemModel.Instance.GetResourceCount(3));
         Assert.Equal(money - 5, ItemModel.Instance.GetMoney()); // value 1 at 1.4 less the contact factor
         Assert.Empty(shop.mUserData.TravelShopData.GoodsList);
+        // and sells him the salve from the vault, at his price for medicine
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(trade, "AllSellBtn").gameObject));
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(trade, "ConfirmTradeBtn").gameObject));
+        Assert.Equal(0, ItemModel.Instance.Inventory[InventoryType.Vault].GetItemAmount("salve"));
+        Assert.InRange(ItemModel.Instance.GetMoney(), money - 5 + salve, money - 5 + salve * 10);
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(trade, "CancelTradeBtn").gameObject)); // leaving asks once
         Engine.RunFrames(30);
