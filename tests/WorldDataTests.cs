@@ -21,7 +21,8 @@ public class WorldDataTests
         Assert.True(Engine.Click(mapRow.gameObject));
         var detail = BootedGame.Panel<PanelEntityDetail>();
         Assert.NotNull(detail);
-        var row = detail.GetComponentsInChildren<UIInteraction>().Single(u => u.Type == UIInteractionType.General && u.GeneralInteractionID == (int)type);
+        var rows = detail.GetComponentsInChildren<UIInteraction>();
+        var row = rows.Single(u => u.Type == UIInteractionType.General && u.GeneralInteractionID == (int)type);
         Assert.True(Engine.Click(row.gameObject));
     }
 
@@ -85,5 +86,64 @@ public class WorldDataTests
             Time.timeScale = timeScale;
             UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
         }
+    }
+
+    [Fact]
+    public void WithAMapRoomBuiltTheLeaderPicksTheIslandOnTheLocationMapAndTravelsThere()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        var map = MapModel.Instance;
+        if (BuildingModel.Instance.GetAnyBuildingByInfoID(12) == null)
+            BuildingTests.Build(12, "19");
+        if (MapModel.IsTraveling)
+        {
+            map.LeaveMap();
+            Assert.True(Engine.RunUntil(() => map.mUserData.LocationID == map.mGameData.HomeMapID && !map.IsMoving, 300));
+        }
+        Engine.ClearLog();
+        map.Travel(); // the main screen's travel button
+        var location = BootedGame.Panel<PanelLocation>();
+        Assert.NotNull(location);
+        var names = location.GetComponentsInChildren<TMPro.TextMeshProUGUI>(true).Where(t => t.gameObject.name == "LocationName").ToList();
+        Assert.Equal(3, names.Count);
+        var island = names.Single(t => t.text == "轩").GetComponentInParent<Button>();
+        Assert.True(island.interactable);
+        Assert.True(Engine.Click(island.gameObject));
+        var prepare = BootedGame.Panel<PanelTravelPrepare>();
+        Assert.NotNull(prepare);
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(prepare, "OKBtn").gameObject));
+        Assert.True(Engine.RunUntil(() => map.mUserData.LocationID == "xuanyuandao" && !map.IsMoving, 300));
+        Assert.Equal("wuchang", map.mUserData.RegionID);
+        map.LeaveMap();
+        Assert.True(Engine.RunUntil(() => map.mUserData.LocationID == map.mGameData.HomeMapID && !map.IsMoving, 300));
+        Dump();
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+    }
+
+    [Fact]
+    public void TheHomeChestIsLookedAtAndOpenedAndItsSalveTaken()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        var chest = MapEntityModel.Instance.GetEntityData("home_chest");
+        WalkTo(chest.LocationID, chest.RegionID);
+        var backpack = ItemModel.Instance.Inventory[InventoryType.Backpack];
+        int salve = backpack.GetItemAmount("salve");
+        Engine.ClearLog();
+        try
+        {
+            Interact(chest, GeneralInteractionType.Investigate); // its contents are told in the record
+            Assert.Contains(RecordModel.Instance.mUserData.RecordList, r => r.Text.Contains("药膏(2)"));
+            UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
+            Interact(chest, GeneralInteractionType.PutInAndTakeOut);
+            var box = BootedGame.Panel<PanelPutInItem>();
+            Assert.NotNull(box);
+            Assert.True(Engine.Click(NewGameSetup.ButtonNamed(box, "PickAllBtn").gameObject));
+            Assert.Equal(salve + 2, backpack.GetItemAmount("salve"));
+            Assert.Empty(chest.GetBackpackList(false));
+            Assert.True(Engine.Click(NewGameSetup.ButtonNamed(box, "CloseBtn").gameObject));
+            Dump();
+            Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+        }
+        finally { UIManager.Instance.CloseUnique(PanelEnum.EntityDetail); }
     }
 }
