@@ -25,12 +25,12 @@ public class WorldSystemTests
     }
 
     [Fact]
-    public void ReadingALetterFromTheItemMenuShowsItsText()
+    public void ReadingABookFromTheItemMenuShowsItsText()
     {
         NewGameSetup.EnsureSchoolConfirmed();
         var items = ItemModel.Instance;
-        items.Inventory.AddItem(InventoryType.Vault, "old_letter", 1);
-        var letter = items.Inventory[InventoryType.Vault].GetInventoryList(6).Select(items.GetItemDataByID).Last(i => i?.InfoID == "old_letter");
+        items.Inventory.AddItem(InventoryType.Vault, "book_wenxue", 1);
+        var letter = items.Inventory[InventoryType.Vault].GetInventoryList(6).Select(items.GetItemDataByID).Last(i => i?.InfoID == "book_wenxue");
         Assert.True(letter.TryGetReadableContent(out string text));
         Engine.ClearLog();
         var near = (RectTransform)BootedGame.Panel<PanelMain>().transform;
