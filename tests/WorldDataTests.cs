@@ -29,6 +29,11 @@ public class WorldDataTests
     static void WalkTo(string location, string region)
     {
         var map = MapModel.Instance;
+        if (map.mUserData.LocationID != location && location == map.mGameData.HomeMapID)
+        {
+            map.LeaveMap();
+            Assert.True(Engine.RunUntil(() => map.mUserData.LocationID == location && !map.IsMoving, 300));
+        }
         map.MoveTo(location, region);
         Assert.True(Engine.RunUntil(() => map.mUserData.RegionID == region && !map.IsMoving, 300));
     }
@@ -88,32 +93,41 @@ public class WorldDataTests
         }
     }
 
-    [Fact]
-    public void WithAMapRoomBuiltTheLeaderPicksTheIslandOnTheLocationMapAndTravelsThere()
+    /// <summary>From home through the map room's location map (the stable) and the travel preparation to the map's start.</summary>
+    static void TravelTo(string mapID, string initial)
     {
-        NewGameSetup.EnsureSchoolConfirmed();
         var map = MapModel.Instance;
         if (BuildingModel.Instance.GetAnyBuildingByInfoID(12) == null)
             BuildingTests.Build(12, "19");
+        if (map.mUserData.LocationID == mapID)
+            return;
         if (MapModel.IsTraveling)
         {
             map.LeaveMap();
             Assert.True(Engine.RunUntil(() => map.mUserData.LocationID == map.mGameData.HomeMapID && !map.IsMoving, 300));
         }
-        Engine.ClearLog();
         map.Travel(); // the main screen's travel button
         var location = BootedGame.Panel<PanelLocation>();
         Assert.NotNull(location);
         var names = location.GetComponentsInChildren<TMPro.TextMeshProUGUI>(true).Where(t => t.gameObject.name == "LocationName").ToList();
         Assert.Equal(3, names.Count);
-        var island = names.Single(t => t.text == "轩").GetComponentInParent<Button>();
-        Assert.True(island.interactable);
-        Assert.True(Engine.Click(island.gameObject));
+        var pick = names.Single(t => t.text == initial).GetComponentInParent<Button>();
+        Assert.True(pick.interactable);
+        Assert.True(Engine.Click(pick.gameObject));
         var prepare = BootedGame.Panel<PanelTravelPrepare>();
         Assert.NotNull(prepare);
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(prepare, "OKBtn").gameObject));
-        Assert.True(Engine.RunUntil(() => map.mUserData.LocationID == "xuanyuandao" && !map.IsMoving, 300));
-        Assert.Equal("wuchang", map.mUserData.RegionID);
+        Assert.True(Engine.RunUntil(() => map.mUserData.LocationID == mapID && !map.IsMoving, 300));
+        Assert.Equal(map.GetMapInfo(mapID).StartRegionID, map.mUserData.RegionID);
+    }
+
+    [Fact]
+    public void WithAMapRoomBuiltTheLeaderPicksTheIslandOnTheLocationMapAndTravelsThere()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        var map = MapModel.Instance;
+        Engine.ClearLog();
+        TravelTo("xuanyuandao", "轩");
         map.LeaveMap();
         Assert.True(Engine.RunUntil(() => map.mUserData.LocationID == map.mGameData.HomeMapID && !map.IsMoving, 300));
         Dump();
@@ -145,5 +159,54 @@ public class WorldDataTests
             Assert.Empty(BootedGame.Errors(Engine.GetLog()));
         }
         finally { UIManager.Instance.CloseUnique(PanelEnum.EntityDetail); }
+    }
+
+    static PanelDialog ArrestDialog() => BootedGame.Panel<PanelDialog>() is { } d && d.ButtonList.Count > 0 ? d : null;
+
+    [Fact]
+    public void HittingAConstableBeforeHimIsFinedAndThenJailedUntilTheTermEnds()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        var map = MapModel.Instance;
+        var criminal = CriminalModel.Instance;
+        TravelTo("xuanyuandao", "轩");
+        var constable = MapEntityModel.Instance.GetEntityData("constable");
+        WalkTo(constable.LocationID, constable.RegionID);
+        ItemModel.Instance.AddMoney(50000, MsgShowType.None);
+        Engine.ClearLog();
+        try
+        {
+            // a blow before the law: the party is caught and may pay its fine
+            Interact(constable, GeneralInteractionType.Hit);
+            BuildingTests.AnswerYes();
+            Assert.True(Engine.RunUntil(() => ArrestDialog() != null, 100));
+            int money = ItemModel.Instance.GetMoney();
+            int fine = criminal.GetCriminalMoney();
+            Assert.Equal(5000 * map.mUserData.DispatchedChrIDList.Count, fine); // 5 for the witnessed blow, each member
+            Assert.True(Engine.Click(ArrestDialog().ButtonList.GetItem(0).gameObject));
+            Assert.Equal(money - fine, ItemModel.Instance.GetMoney());
+            Assert.Equal(0, criminal.GetCriminalMoney());
+            Engine.RunFrames(2);
+            UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
+
+            // a second blow, and this time the party goes to jail for its term
+            Interact(constable, GeneralInteractionType.Hit);
+            BuildingTests.AnswerYes();
+            Assert.True(Engine.RunUntil(() => ArrestDialog() != null, 100));
+            var dialog = ArrestDialog();
+            Assert.Equal(3, dialog.ButtonList.Count); // the fine, jail, or resisting
+            Assert.True(Engine.Click(dialog.ButtonList.GetItem(1).gameObject));
+            Assert.Equal(("prison", "cell"), (map.mUserData.LocationID, map.mUserData.RegionID));
+            Assert.True(BuildingTests.RunTime(() => criminal.mUserData.RemainingPrisonTerm < 0, 3000));
+            Assert.Equal(("xuanyuandao", "dating"), (map.mUserData.LocationID, map.mUserData.RegionID));
+            Assert.Null(BootedGame.Panel<PanelDialog>());
+            Dump();
+            Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+        }
+        finally
+        {
+            UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
+            WalkTo(map.mGameData.HomeMapID, map.GetMapInfo(map.mGameData.HomeMapID).StartRegionID);
+        }
     }
 }
