@@ -70,19 +70,56 @@ public class QuestTests
         Assert.Equal(("initialmap0", "7"), (target.LocationID, target.RegionID));
         Assert.StartsWith("缉拿山贼", data.GetDesc());
         Assert.DoesNotContain("{0}", data.GetDesc());
-        // the player kills the target: the reward waits to be claimed from the officer
+        // the party goes out and strikes the target down, then finishes him off where he lies
+        WorldDataTests.TravelTo("initialmap0", "青");
+        WorldDataTests.WalkTo(target.LocationID, target.RegionID);
         int money = ItemModel.Instance.GetMoney();
-        ((CharacterEntity)target).Die(true);
+        WorldDataTests.Interact(target, GeneralInteractionType.Hit);
+        BuildingTests.AnswerYes();
+        Assert.True(FightOut());
+        Assert.True(target.CheckState(EntityState.Comatose));
+        UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
+        WorldDataTests.Interact(target, GeneralInteractionType.Hit);
+        UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
         Assert.Empty(bounty.mUserData.BountyDataMap);
         Assert.Equal(50, bounty.mUserData.UnClaimedMoney);
-        var officerChr = CharacterModel.Instance.GenerateCharacter("bounty_officer");
-        var officer = new System.Collections.Generic.List<MapEntityData>();
-        MapEntityModel.Instance.CreateEntityDataWithTargetID(officerChr.InfoID, 1, officer, officerChr.ID);
-        Assert.True(bounty.Submit(officer[0]));
+        // the reward waits to be claimed from the officer on the island
+        var map = MapModel.Instance;
+        map.LeaveMap();
+        Assert.True(Engine.RunUntil(() => map.mUserData.LocationID == map.mGameData.HomeMapID && !map.IsMoving, 300));
+        WorldDataTests.TravelTo("xuanyuandao", "轩");
+        var officer = MapEntityModel.Instance.GetEntityData("bounty_officer");
+        WorldDataTests.WalkTo(officer.LocationID, officer.RegionID);
+        WorldDataTests.Interact(officer, GeneralInteractionType.Talk);
+        UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
         Dump();
         Assert.Equal(money + 50, ItemModel.Instance.GetMoney());
         Assert.Equal(0, bounty.mUserData.UnClaimedMoney);
-        Assert.False(bounty.Submit(officer[0]));
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+        map.LeaveMap();
+        Assert.True(Engine.RunUntil(() => map.mUserData.LocationID == map.mGameData.HomeMapID && !map.IsMoving, 300));
+    }
+
+    /// <summary>The fight the blow starts, as the battle prepare screen offers it: fought out in auto battle.</summary>
+    static bool FightOut()
+    {
+        float timeScale = Time.timeScale;
+        Time.timeScale = 1f;
+        try
+        {
+            bool prepared = false;
+            return Engine.RunUntil(() =>
+            {
+                if (BootedGame.Panel<PanelBattlePrepare>() is { } prepare && (prepared = true))
+                {
+                    prepare.GetComponentsInChildren<UnityEngine.UI.Toggle>(true).First(t => t.gameObject.name == "Toggle").isOn = true;
+                    Engine.Click(NewGameSetup.ButtonNamed(prepare, "PrepareDoneBtn").gameObject);
+                }
+                if (BootedGame.Panel<PanelBattleOver>() is { } over && BattleManager.Instance.IsCurrentState<BattleStateOver>())
+                    Engine.Click(NewGameSetup.ButtonNamed(over, "CloseBtn").gameObject);
+                return prepared && BattleManager.Instance.BattleState == BattleState.Exited && BootedGame.Panel<PanelBattlePrepare>() == null;
+            }, 20000);
+        }
+        finally { Time.timeScale = timeScale; }
     }
 }
