@@ -17,6 +17,7 @@ public class WorldDataTests
     internal static void Interact(MapEntityData entity, GeneralInteractionType type)
     {
         Engine.RunFrames(2);
+        AnswerDialogs();
         var mapRow = BootedGame.Panel<PanelMap>().GetComponentsInChildren<UIEntityData>().First(u => u.EntityID == entity.ID);
         Assert.True(Engine.Click(mapRow.gameObject));
         var detail = BootedGame.Panel<PanelEntityDetail>();
@@ -38,6 +39,11 @@ public class WorldDataTests
         Assert.True(Engine.RunUntil(() => map.mUserData.RegionID == region && !map.IsMoving, 300));
     }
 
+    /// <summary>A disciple at home up for a spar (one who sparred lately says no).</summary>
+    static CharacterEntity SparringDisciple() => MapEntityModel.Instance.mUserData.mEntityDataDict.Values.OfType<CharacterEntity>().First(e =>
+        e.TargetID != CharacterModel.Instance.mUserData.LeaderChrID && CharacterModel.Instance.GetPlayerChrIDList().Contains(e.TargetID)
+        && e.LocationID == MapModel.Instance.mUserData.LocationID && e.CheckState(EntityState.Normal) && !e.TryGetTempValue(EntityTempValue.CompeteFlag, out _));
+
     [Fact]
     public void TheLeaderSparsWithADiscipleTakingABattlePillAndRestsOnHisTurn()
     {
@@ -45,8 +51,7 @@ public class WorldDataTests
         var map = MapModel.Instance;
         var battle = BattleManager.Instance;
         var leader = CharacterModel.Instance.GetLeader();
-        var disciple = MapEntityModel.Instance.mUserData.mEntityDataDict.Values.OfType<CharacterEntity>().First(e => e.TargetID != leader.ID
-            && CharacterModel.Instance.GetPlayerChrIDList().Contains(e.TargetID) && e.LocationID == map.mUserData.LocationID && e.CheckState(EntityState.Normal));
+        var disciple = SparringDisciple();
         WalkTo(disciple.LocationID, disciple.RegionID);
         var backpack = ItemModel.Instance.Inventory[InventoryType.Backpack];
         ItemModel.Instance.Inventory.AddItem(InventoryType.Backpack, "battle_pill", 1);
@@ -161,7 +166,29 @@ public class WorldDataTests
         finally { UIManager.Instance.CloseUnique(PanelEnum.EntityDetail); }
     }
 
-    static PanelDialog ArrestDialog() => BootedGame.Panel<PanelDialog>() is { } d && d.ButtonList.Count > 0 ? d : null;
+    static readonly System.Reflection.FieldInfo ShownDialog = typeof(PanelDialog).GetField("CurData", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+
+    /// <summary>The dialog of the given ID once it shows; the world's other dialogs before it (a courtship's...) are answered with their last option.</summary>
+    static PanelDialog Dialog(string id) => Engine.RunUntil(() =>
+    {
+        var open = BootedGame.Panel<PanelDialog>();
+        if (open == null || open.ButtonList.Count == 0) return false;
+        if (((DialogData)ShownDialog.GetValue(open)).DialogID == id) return true;
+        Engine.Click(open.ButtonList.GetItem(open.ButtonList.Count - 1).gameObject);
+        return false;
+    }, 200) ? BootedGame.Panel<PanelDialog>() : null;
+
+    static PanelDialog ArrestDialog() => Dialog(CriminalModel.Instance.mGameData.DialogID);
+
+    /// <summary>Answers the dialogs the world has put up (a courtship's...) with their last option, as a player does before going on.</summary>
+    static void AnswerDialogs()
+    {
+        for (int i = 0; i < 50 && BootedGame.Panel<PanelDialog>() is { } open && open.ButtonList.Count > 0; i++)
+        {
+            Engine.Click(open.ButtonList.GetItem(open.ButtonList.Count - 1).gameObject);
+            Engine.RunFrames(1);
+        }
+    }
 
     [Fact]
     public void HittingAConstableBeforeHimIsFinedAndThenJailedUntilTheTermEnds()
@@ -179,7 +206,7 @@ public class WorldDataTests
             // a blow before the law: the party is caught and may pay its fine
             Interact(constable, GeneralInteractionType.Hit);
             BuildingTests.AnswerYes();
-            Assert.True(Engine.RunUntil(() => ArrestDialog() != null, 100));
+            Assert.NotNull(ArrestDialog());
             int money = ItemModel.Instance.GetMoney();
             int fine = criminal.GetCriminalMoney();
             Assert.True(fine >= 5000 * map.mUserData.DispatchedChrIDList.Count); // 5 for the witnessed blow, each member
@@ -192,7 +219,7 @@ public class WorldDataTests
             // a second blow, and this time the party goes to jail for its term
             Interact(constable, GeneralInteractionType.Hit);
             BuildingTests.AnswerYes();
-            Assert.True(Engine.RunUntil(() => ArrestDialog() != null, 100));
+            Assert.NotNull(ArrestDialog());
             var dialog = ArrestDialog();
             Assert.Equal(3, dialog.ButtonList.Count); // the fine, jail, or resisting
             Assert.True(Engine.Click(dialog.ButtonList.GetItem(1).gameObject));
@@ -207,6 +234,62 @@ public class WorldDataTests
         {
             UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
             WalkTo(map.mGameData.HomeMapID, map.GetMapInfo(map.mGameData.HomeMapID).StartRegionID);
+        }
+    }
+
+    [Fact]
+    public void ATriggerListeningForTheOutcomeOfASparRunsWhenTheLeaderSparsWithADisciple()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        var map = MapModel.Instance;
+        var triggers = TriggerModel.Instance;
+        var leader = CharacterModel.Instance.GetLeader();
+        WalkTo(map.mGameData.HomeMapID, map.GetMapInfo(map.mGameData.HomeMapID).StartRegionID);
+        var disciple = SparringDisciple();
+        WalkTo(disciple.LocationID, disciple.RegionID);
+        const string key = "world.spar.outcome";
+        var ids = new[] { PlayerEvent.WinCompete, PlayerEvent.LoseCompete }.Select(e =>
+        {
+            string id = "world.spar." + e;
+            var trigger = triggers.CreateTrigger(id, 0);
+            trigger.mEvents.Add(TriggerTests.Function("{\"FuncType\":\"PlayerEvent\",\"ArgList\":[{\"fields\":[1,0,0],\"value\":" + (int)e + "}]}"));
+            trigger.mActions.Add(TriggerTests.Function("{\"FuncType\":\"CacheGlobalObj\",\"ArgList\":[{\"fields\":[3,0,0],\"value\":\"" + key + "\"},{\"fields\":[1,1,0],\"value\":" + (int)e + "}]}"));
+            triggers.SetTriggerState(id, true, true); // as the action that switches a trigger on does
+            Assert.True(triggers.IsTriggerEnabled(id));
+            return id;
+        }).ToList();
+        float timeScale = Time.timeScale;
+        Time.timeScale = 1f;
+        Engine.ClearLog();
+        try
+        {
+            Interact(disciple, GeneralInteractionType.Compete);
+            Assert.True(Engine.RunUntil(() =>
+            {
+                if (BootedGame.Panel<PanelBattlePrepare>() is { } prepare)
+                {
+                    prepare.GetComponentsInChildren<Toggle>(true).First(t => t.gameObject.name == "Toggle").isOn = true;
+                    Engine.Click(NewGameSetup.ButtonNamed(prepare, "PrepareDoneBtn").gameObject);
+                }
+                if (BootedGame.Panel<PanelBattleOver>() is { } over && BattleManager.Instance.IsCurrentState<BattleStateOver>())
+                    Engine.Click(NewGameSetup.ButtonNamed(over, "CloseBtn").gameObject);
+                return BattleManager.Instance.BattleState == BattleState.Exited && BootedGame.Panel<PanelBattlePrepare>() == null;
+            }, 20000));
+            // the outcome of the spar was the player event the one trigger waited on
+            Assert.Contains(triggers.GetCacheObj(key), new object[] { (int)PlayerEvent.WinCompete, (int)PlayerEvent.LoseCompete });
+            Dump();
+            Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+        }
+        finally
+        {
+            Time.timeScale = timeScale;
+            foreach (var id in ids)
+            {
+                triggers.SetTriggerState(id, false, true);
+                triggers.GetAllTriggers().Remove(id);
+            }
+            triggers.RemoveCacheObj(key);
+            UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
         }
     }
 }
