@@ -144,7 +144,6 @@ public class EditorPickerTests
         // The editor menu: the anim editor closed without a mod (and without saving) leads there.
         var modEditor = ModEditorSetup.OpenModEditor();
         Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(modEditor, "动画").gameObject));
-        ModEditorSetup.SwitchOffSpareFighterViews(BootedGame.Panel<PanelEditableAnimEditor>());
         Engine.RunFrames(2);
         BootedGame.Panel<PanelEditableAnimEditor>().OnCancel();
         ModEditorSetup.AnswerPrompt("NoBtn");

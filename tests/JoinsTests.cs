@@ -163,7 +163,6 @@ public class JoinsTests
         Engine.ClearLog();
         // with no mod open, the anim editor hides the mod editor and, closed (No), leads to the editor menu
         Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(modEditor, "动画").gameObject));
-        ModEditorSetup.SwitchOffSpareFighterViews(BootedGame.Panel<PanelEditableAnimEditor>());
         Engine.RunFrames(2);
         BootedGame.Panel<PanelEditableAnimEditor>().OnCancel();
         ModEditorSetup.AnswerPrompt("NoBtn");
