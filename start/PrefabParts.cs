@@ -56,14 +56,19 @@ public static class PrefabParts
         // PanelTips: one icon per tip importance.
         Part<PanelTips>("PanelTips").Icons = new[] { Resources.Load<Sprite>("TipIcon0") };
         // PanelSchedule: UpdateChrItem/OnItemInstantiate index the character row's job cells, one per
-        // schedule type of the game data (5); the row list (DynamicItemList.SetPageSize) divides its
+        // schedule type of the game data (15); the row list (DynamicItemList.SetPageSize) divides its
         // page by the row height, so the page and the row have a size.
         var schedule = Part<PanelSchedule>("PanelSchedule").mChrItemList;
         var row = (RectTransform)typeof(DynamicItemList).GetField("m_template", flags).GetValue(schedule);
         row.sizeDelta = new Vector2(800, 40);
-        row.Find("ScheduleItemList").GetComponent<ItemList>().InstantiateItemList(5);
+        row.Find("ScheduleItemList").GetComponent<ItemList>().InstantiateItemList(15);
         ((ScrollRect)typeof(DynamicItemList).GetField("m_ScrollRect", flags).GetValue(schedule)).viewport.sizeDelta = new Vector2(800, 600);
         typeof(DynamicItemList).GetField("mPadding", flags).SetValue(schedule, new RectOffset());
+        // PanelSelectBuilding: its building list (DynamicItemList.SetPageSize) shows the rows its page holds, so the page
+        // (tall enough for the shipped buildings) and the row have a size.
+        var buildings = (DynamicItemList)typeof(PanelSelectBuilding).GetField("m_BuildingList", flags).GetValue(Part<PanelSelectBuilding>("PanelSelectBuilding"));
+        ((RectTransform)typeof(DynamicItemList).GetField("m_template", flags).GetValue(buildings)).sizeDelta = new Vector2(200, 30);
+        ((ScrollRect)typeof(DynamicItemList).GetField("m_ScrollRect", flags).GetValue(buildings)).viewport.sizeDelta = new Vector2(200, 800);
         // PanelForge.Show: three part sliders, each with its percentage, value and max value text.
         var forge = Part<PanelForge>("PanelForge");
         forge.PartSliders = Enumerable.Range(0, 3).Select(i => Slot<Slider>(forge, "PartSlider" + i)).ToArray();
@@ -118,8 +123,16 @@ public static class PrefabParts
         foreach (var editor in new[] { typeof(PanelTriggerEditor), typeof(PanelEditorCharacter), typeof(PanelEditorQuest), typeof(PanelEditorModifier),
             typeof(PanelEditorMartialSkill), typeof(PanelEditorRecipe), typeof(PanelEditorCrop), typeof(PanelEnvironmentObjEditor),
             typeof(PanelEditMapInteraction), typeof(PanelTerrainEffectEditor), typeof(PanelSelectCharacterInfo),
-            typeof(PanelSelectMapInteraction), typeof(PanelSelectModifier), typeof(PanelSelectQuest), typeof(PanelEditorFormularList) })
+            typeof(PanelSelectMapInteraction), typeof(PanelSelectModifier), typeof(PanelSelectQuest), typeof(PanelEditorFormularList), typeof(PanelEditMapEntity) })
             FillsTree(Resources.Load<GameObject>(editor.Name + GameStart.Consts.Suffix).GetComponent(editor), "TreeViewData", "CatalogTree");
+        FillsTree(Part<PanelSelectMapEntity>("PanelSelectMapEntity"), "TreeViewEntityData", "CatalogTree");
+        // The knowledge and poison editors' catalog trees: the node their pool copies, under the nodes root whose
+        // toggle group holds the nodes' content toggles (TreeView.SelectNode leaves switching the others off to it).
+        NodeTemplate(Part<PanelEditorKnowledge>("PanelEditorKnowledge").CatalogTree);
+        NodeTemplate(Part<PanelEditorPoisonEffect>("PanelEditorPoisonEffect").CatalogTree);
+        // PanelCreateSchool: the character rows are one toggle group, held by their list (SwitchCharacterSelection).
+        var chrRows = Part<PanelCreateSchool>("PanelCreateSchool").CharacterList;
+        chrRows.m_template.GetComponent<Toggle>().group = chrRows.gameObject.AddComponent<ToggleGroup>();
         FillsTree(Part<PanelEditorRandomQuest>("PanelEditorRandomQuest"), "m_TreeViewData", "m_CatalogTree");
         FillsTree(Part<PanelSelectRecipe>("PanelSelectRecipe"), "m_TreeViewData", "m_RecipeTreeView");
         // PanelEditorAttackEffect/PanelEditorDefenceEffect.ShowContent: the two choke texts (GetChokeText(1), (2)).
@@ -196,6 +209,24 @@ public static class PrefabParts
         var group = parent.gameObject.AddComponent<ToggleGroup>();
         foreach (var name in toggles)
             parent.Find(name).GetComponent<Toggle>().group = group;
+    }
+
+    /// <summary>
+    /// The tree's nodes root (TreeView.Template) and its first child, the node: child 0 of a node holds its
+    /// collapse toggle, content toggle and text (TreeViewNode), the content toggles share the root's group.
+    /// </summary>
+    static void NodeTemplate(TreeView tree)
+    {
+        var field = typeof(TreeView).GetField("Template", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+        Object.DestroyImmediate(((Transform)field.GetValue(tree)).gameObject);
+        var nodes = Slot<CustomToggleGroup>(tree, "Template");
+        field.SetValue(tree, nodes.transform);
+        var node = Slot<TreeViewNode>(nodes, "Node");
+        var content = Slot<RectTransform>(node, "Content");
+        node.mCollapseToggle = Slot<Toggle>(content, "CollapseToggle");
+        node.mContentToggle = Slot<CustomToggle>(content, "ContentToggle");
+        node.mContentToggle.group = nodes;
+        node.mText = Slot<TextMeshProUGUI>(content, "Text");
     }
 
     static T Part<T>(string prefab) where T : Component =>

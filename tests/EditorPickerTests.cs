@@ -1,0 +1,230 @@
+using System.Collections.Generic;
+using System.Linq;
+using Custom.Distribution;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using Xunit.Abstractions;
+
+/// <summary>The editors whose trees, pickers and menu entries issue 24 joins up.</summary>
+[Collection("Game")]
+public class EditorPickerTests
+{
+    readonly ITestOutputHelper output;
+    public EditorPickerTests(BootedGame game, ITestOutputHelper output) { this.output = output; }
+    void Dump() { foreach (var e in Engine.GetLog().Where(e => e.type == LogType.Error || e.type == LogType.Exception)) output.WriteLine(e.message + "\n" + e.stackTrace); }
+
+    static T OpenEditor<T>(string button) where T : PanelBase
+    {
+        var modEditor = ModEditorSetup.OpenTestMod();
+        Engine.ClearLog();
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(modEditor, button).gameObject));
+        Engine.RunFrames(2);
+        var editor = BootedGame.Panel<T>();
+        Assert.NotNull(editor);
+        return editor;
+    }
+
+    static void EnterString(string text)
+    {
+        var editor = BootedGame.Panel<PanelEditorString>();
+        Assert.NotNull(editor);
+        editor.mInputField.text = text;
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(editor, "OKBtn").gameObject));
+        Engine.RunFrames(2);
+    }
+
+    static TreeViewNode Row(TreeView tree, object content) =>
+        tree.GetComponentsInChildren<TreeViewNode>().Single(n => n.Data?.mContent == content);
+
+    // The catalog tree selects the row clicked and only that one: a catalog, its new entry, the catalog again.
+    static void ClickRows(TreeView tree, object catalog, object entry)
+    {
+        foreach (var content in new[] { catalog, entry, catalog, entry })
+        {
+            Assert.True(Engine.Click(Row(tree, content).mContentToggle.gameObject));
+            Assert.Same(content, tree.GetSelectedNode().Data.mContent);
+            Assert.Equal(new[] { content }, tree.GetComponentsInChildren<TreeViewNode>().Where(n => n.mContentToggle.isOn).Select(n => n.Data.mContent));
+        }
+    }
+
+    [Fact]
+    public void TheKnowledgeEditorAddsAKnowledgeToTheCatalogPickedInItsTreeAndSavesIt()
+    {
+        var editor = OpenEditor<PanelEditorKnowledge>("知识");
+        var catalog = editor.CatalogTree.GetSelectedNode().Data.mContent;
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(editor, "新建").gameObject));
+        EnterString("lore");
+        var info = KnowledgeModel.Instance.GetKnowledgeInfoByID(Custom.Util.CheckInfoID("lore", ModEditorSetup.TestModID));
+        Assert.Equal(ModEditorSetup.TestModID, info.ModID);
+        ClickRows(editor.CatalogTree, catalog, info);
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(editor, "保存当前").gameObject));
+        Assert.NotNull(Singleton<DataManager>.Instance.Load<KnowledgeSkillInfo>("Knowledge/" + info.ID + "/" + info.ID, DataType.ModProject, null, ModEditorSetup.TestModID));
+        Dump();
+        Assert.Empty(ModEditorSetup.JobErrors());
+        UIManager.Instance.Close(editor);
+        ModEditorSetup.ToLogin();
+    }
+
+    [Fact]
+    public void ThePoisonEditorAddsAnEffectToTheCatalogPickedInItsTreeAndSavesIt()
+    {
+        var editor = OpenEditor<PanelEditorPoisonEffect>("毒性");
+        var catalog = editor.CatalogTree.GetSelectedNode().Data.mContent;
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(editor, "添加").gameObject));
+        EnterString("venom");
+        var effect = PoisonModel.Instance.GetPoisonEffect(Custom.Util.CheckInfoID("venom", ModEditorSetup.TestModID));
+        Assert.Equal(ModEditorSetup.TestModID, effect.ModID);
+        ClickRows(editor.CatalogTree, catalog, effect);
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(editor, "保存").gameObject));
+        var saved = Singleton<DataManager>.Instance.Load<Dictionary<string, PoisonEffect>>("Poison/PoisonEffect", DataType.ModProject, null, ModEditorSetup.TestModID);
+        Assert.Equal(new[] { effect.ID }, saved.Keys);
+        Dump();
+        Assert.Empty(ModEditorSetup.JobErrors());
+        UIManager.Instance.Close(editor);
+        ModEditorSetup.ToLogin();
+    }
+
+    [Fact]
+    public void TheNewGameCharacterRowsSwitchWithWAndSAndClicks()
+    {
+        var create = BootedGame.Panel<PanelCreateSchool>();
+        if (create == null)
+        {
+            ModEditorSetup.ToLogin();
+            NewGameSetup.StartFromLogin();
+            create = BootedGame.Panel<PanelCreateSchool>();
+        }
+        Engine.ClearLog();
+        var rows = Enumerable.Range(0, 5).Select(i => create.CharacterList.GetItem(i).GetComponent<Toggle>()).ToArray();
+        string name(int i) => rows[i].transform.Find("Name").GetComponent<TMPro.TextMeshProUGUI>().text;
+        void Shows(int i)
+        {
+            Assert.Equal(new[] { i }, Enumerable.Range(0, 5).Where(j => rows[j].isOn));
+            Assert.Equal(name(i), create.mSurnameInputField.text + create.mPersonalNameInputField.text);
+        }
+        Shows(0);
+        foreach (var (key, row) in new[] { (KeyCode.W, 4), (KeyCode.S, 0), (KeyCode.S, 1), (KeyCode.W, 0) })
+        {
+            Engine.TapKey(key);
+            Engine.RunFrames(2); // pressed, then released
+            Shows(row);
+        }
+        foreach (int row in new[] { 3, 0, 3 })
+        {
+            Assert.True(Engine.Click(rows[row].gameObject));
+            Shows(row);
+        }
+        Dump();
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+        NewGameSetup.EnsureSchoolConfirmed();
+    }
+
+    [Fact]
+    public void TheModifierEditorShowsANewModifierWithItsTriggerEventsAndSavesIt()
+    {
+        var editor = OpenEditor<PanelEditorModifier>("状态效果");
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(editor, "添加").gameObject));
+        EnterString("calm");
+        string id = Custom.Util.CheckInfoID("calm", ModEditorSetup.TestModID);
+        Assert.Equal(id, ((TreeViewCustomItem)editor.CatalogTree.SelectedNode.Item).StringID);
+        var events = editor.GetComponentsInChildren<Dropdown>(true).Single(d => d.name == "AddTriggerBtn");
+        Assert.Equal(new[] { "当前状态效果附加" }, events.options.Select(o => o.text));
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(editor, "保存当前").gameObject));
+        Assert.Equal(ModEditorSetup.TestModID, Singleton<DataManager>.Instance.Load<ModifierInfo>("ModifierInfo/" + id + "/" + id, DataType.ModProject, null, ModEditorSetup.TestModID).ModID);
+        Dump();
+        Assert.Empty(ModEditorSetup.JobErrors());
+        UIManager.Instance.Close(editor);
+        ModEditorSetup.ToLogin();
+    }
+
+    [Fact]
+    public void TheEditorMenusTriggerConfigEntryOpensTheFunctionConfigsWhichSaveAnEditedOne()
+    {
+        // The editor menu: the anim editor closed without a mod (and without saving) leads there.
+        var modEditor = ModEditorSetup.OpenModEditor();
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(modEditor, "动画").gameObject));
+        Engine.RunFrames(2);
+        BootedGame.Panel<PanelEditableAnimEditor>().OnCancel();
+        ModEditorSetup.AnswerPrompt("NoBtn");
+        var main = BootedGame.Panel<PanelEditorMain>();
+        Engine.ClearLog();
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(main, "触发器配置").gameObject));
+        var configs = BootedGame.Panel<PanelFunctionConfig>();
+        Assert.NotNull(configs);
+
+        var row = configs.GetComponentsInChildren<TMPro.TMP_Text>().Single(t => t.name == "Name" && t.text == "PlayAudio").transform.parent;
+        Assert.True(Engine.Click(row.Find("EditBtn").gameObject));
+        var editor = BootedGame.Panel<PanelEditorTriggerConfig>();
+        editor.CommentInput.text = "按名字播放";
+        editor.CommentInput.onEndEdit.Invoke("按名字播放");
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(editor, "OKBtn").gameObject));
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(configs, "SaveBtn").gameObject));
+        var saved = Singleton<DataManager>.Instance.Load<FunctionGameData>("Function", DataType.Game);
+        Assert.Equal("按名字播放", saved.FunctionConfigMap["PlayAudio"].Comment);
+        Dump();
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(configs, "CloseBtn").gameObject));
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(main, "BackBtn").gameObject));
+        ModEditorSetup.ToLogin();
+    }
+
+    static void DoubleClick(GameObject target) =>
+        UnityEngine.EventSystems.ExecuteEvents.Execute(target, new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current)
+            { button = UnityEngine.EventSystems.PointerEventData.InputButton.Left, clickCount = 2 }, UnityEngine.EventSystems.ExecuteEvents.pointerClickHandler);
+
+    [Fact]
+    public void TheShopEditorMakesAShopForAMapEntityPickedInItsPickerAndSavesItsGoods()
+    {
+        var editor = OpenEditor<PanelEditorShop>("商店");
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(editor, "添加").gameObject));
+        var picker = BootedGame.Panel<PanelSelectMapEntity>();
+        static UIWidgets.TreeViewComponentBase<ITreeViewEntityItem>[] Rows(PanelSelectMapEntity picker) =>
+            picker.CatalogTree.GetComponentsInChildren<UIWidgets.TreeViewComponentBase<ITreeViewEntityItem>>();
+        Rows(picker).Single(c => c.Node?.Item is TreeViewEntityCatalog).ToggleNode(); // the characters' catalog unfolds
+        var host = Rows(picker).First(c => c.Node?.Item is TreeViewEntityItem item && item.ID == "wulin_host");
+        Assert.True(Engine.Click(host.gameObject));
+        Assert.Null(BootedGame.Panel<PanelSelectMapEntity>());
+        var shop = ShopModel.Instance.GetShopInfo("wulin_host");
+        Assert.Equal(ModEditorSetup.TestModID, shop.ModID);
+
+        // Its goods: the shop's extra goods row opens the goods list, whose Add picks an item.
+        var goodsRow = editor.GetComponentsInChildren<Text>(true).Single(t => t.name == "Name" && t.text == "额外出售商品").transform.parent;
+        DoubleClick(goodsRow.gameObject);
+        var goods = BootedGame.Panel<PanelEditorShopItemList>();
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(goods, "AddBtn").gameObject));
+        var items = BootedGame.Panel<PanelSelectItemList>();
+        var rice = items.GetComponentsInChildren<TMPro.TMP_Text>().First(t => t.name == "Name" && t.text.EndsWith("（iron_ore）")).transform.parent;
+        Assert.True(Engine.Click(rice.gameObject));
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(items, "OKBtn").gameObject));
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(goods, "ConfirmBtn").gameObject));
+        Assert.Equal(new[] { "iron_ore" }, shop.GoodsList.Select(g => g.InfoID));
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(editor, "保存").gameObject));
+        var saved = Singleton<DataManager>.Instance.Load<ShopModGameData>("Shop", DataType.ModProject, null, ModEditorSetup.TestModID);
+        Assert.Equal(new[] { "iron_ore" }, saved.ShopInfoMap["wulin_host"].GoodsList.Select(g => g.InfoID));
+        Assert.Empty(ModEditorSetup.JobErrors());
+        UIManager.Instance.Close(editor);
+
+        // The mod saved and ticked for a new game: trading with the entity shows the goods.
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(BootedGame.Panel<PanelModEditor>(), "SaveModBtn").gameObject));
+        Assert.True(Engine.RunUntil(() => BootedGame.Panel<PanelAutoSave>() == null, 600, 2));
+        var modList = ModTests.OpenModList(ModEditorSetup.ToLogin());
+        Assert.True(Engine.Click(modList.GetComponentsInChildren<Toggle>().Single(t => t.name == "EnableToggle").gameObject));
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(modList, "ConfirmBtn").gameObject));
+        Assert.True(Engine.RunUntil(() => GameTempValue.SaveFileLoaded && GlobalManager.CurProgress >= GlobalManager.MaxProgress, 3000, 2));
+        Engine.RunFrames(5);
+        NewGameSetup.EnsureSchoolConfirmed();
+        MapModel.Instance.InteractingEntity = MapEntityModel.Instance.GetEntityData("wulin_host");
+        MapInteractionModel.Instance.GeneralInteraction((int)GeneralInteractionType.Trade);
+        var trade = BootedGame.Panel<PanelTrade>();
+        Assert.NotNull(trade);
+        Assert.Equal(new[] { "iron_ore" }, ShopModel.Instance.mUserData.ShopDataMap["wulin_host"].GoodsList.Select(id => ItemModel.Instance.GetItemDataByID(id).InfoID));
+        Dump();
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+        UIManager.Instance.Close(trade);
+        // Later new games start without the mod.
+        modList = ModTests.OpenModList(ModEditorSetup.ToLogin());
+        Assert.True(Engine.Click(modList.GetComponentsInChildren<Toggle>().Single(t => t.name == "EnableToggle").gameObject));
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(modList, "CloseBtn").gameObject));
+    }
+}
