@@ -1,0 +1,224 @@
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Custom.Distribution;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>Parts that nothing joined: each is reached the way a player reaches it.</summary>
+[Collection("Game")]
+public class JoinsTests
+{
+    public JoinsTests(BootedGame game) { }
+
+    [Fact]
+    public void StopEndsARunningZipAndLeavesNoArchive()
+    {
+        string dir = Path.Combine(Engine.DataFolder, "zip-tests", "stop");
+        if (Directory.Exists(dir)) Directory.Delete(dir, true);
+        Directory.CreateDirectory(Path.Combine(dir, "src"));
+        var bytes = new byte[1 << 16];
+        new System.Random(1).NextBytes(bytes);
+        for (int i = 0; i < 400; i++) File.WriteAllBytes(Path.Combine(dir, "src", i + ".bin"), bytes);
+        bool? ok = null;
+        var job = new ZipThread { UnZipDirectory = Path.Combine(dir, "src"), ZipFilePath = Path.Combine(dir, "data.zip"), Level = 9, OnFinish = r => ok = r };
+        job.DoZipAsync();
+        Assert.True(SpinWait.SpinUntil(() => job.CurCount > 0, 10000));
+        job.Stop();
+        Assert.False(ok); // the job ended unfinished before Stop returned
+        Assert.False(job.IsRunning());
+        Assert.False(File.Exists(job.ZipFilePath));
+    }
+
+    static void PickRecipe(string id)
+    {
+        var select = BootedGame.Panel<PanelSelectRecipe>();
+        var pick = (System.Func<RecipeInfo, bool>)typeof(PanelSelectRecipe).GetField("m_Callback", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(select);
+        Assert.True(pick(RecipeModel.Instance.GetRecipeInfoByID(id)));
+        UIManager.Instance.Close(select);
+    }
+
+    [Fact]
+    public void AOneTimeAndACyclicVatBrewUntilTheRiceRunsOut()
+    {
+        BuildingTests.School();
+        var room = CraftTests.Room(BuildingType.WineWorkshop, "18");
+        var vault = ItemModel.Instance.Inventory[InventoryType.Vault];
+        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "rice", 2);
+        int rice = vault.GetItemAmount("rice"), wine = vault.GetItemAmount("rice_wine");
+        Engine.ClearLog();
+        // two vats are clicked (a filled one's menu offers to replace its wine) and filled with rice wine; the second is made cyclic from its menu
+        var panel = UIManager.Instance.OpenUnique(PanelEnum.WineWorkshop, room.ID) as PanelWineWorkshop;
+        var vats = WineWorkshopModel.Instance.mUserData.WorkshopData.FieldDataList;
+        for (int i = 0; i < 2; i++)
+        {
+            Assert.True(Engine.Click(panel.mFieldList.GetItem(i).gameObject));
+            if (BootedGame.Panel<PanelPopupMenu>() is PanelPopupMenu menu)
+                Assert.True(Engine.Click(menu.mItemList.GetItem(0).gameObject));
+            PickRecipe("r_rice_wine");
+        }
+        Assert.True(Engine.Click(panel.mFieldList.GetItem(1).gameObject));
+        Assert.True(Engine.Click(BootedGame.Panel<PanelPopupMenu>().mItemList.GetItem(2).gameObject));
+        Assert.True(vats[1].Cyclic && !vats[0].Cyclic);
+        // a disciple with only wine making on works both; the one-time vat stops after its bottle, the cyclic one brews on until the rice is gone
+        int chrID = CharacterModel.Instance.GetPlayerChrIDList().First(id => id != CharacterModel.Instance.GetLeader().ID);
+        var schedule = ScheduleModel.Instance.GetScheduleData(chrID);
+        schedule.EnableAll(false);
+        schedule.SetPriority((int)DispatchType.MakeWine, 1);
+        ScheduleModel.Instance.UnScheduleChr(chrID);
+        var warning = panel.mFieldList.GetItem(1).Find("Warning").gameObject;
+        Assert.True(BuildingTests.RunTime(() => warning.activeSelf, 20000));
+        Assert.Equal(0, vault.GetItemAmount("rice"));
+        Assert.Equal(wine + rice, vault.GetItemAmount("rice_wine"));
+        Assert.Equal((int)WineStatus.Idle, vats[0].Wine.Status);
+        UIManager.Instance.Close(panel);
+        Assert.Empty(BuildingTests.ErrorsFrom("Wine", "Recipe"));
+        schedule.EnableAll(true);
+        ScheduleModel.Instance.UnScheduleChr(chrID);
+    }
+
+    [Fact]
+    public void ADiscipleSentToThePenaltyRoomShowsInARowThatForbidsFoodAndCancels()
+    {
+        BuildingTests.School();
+        var room = CraftTests.Room(BuildingType.PenaltyRoom, "14");
+        var chr = CharacterModel.Instance.GetChrByID(CharacterModel.Instance.GetPlayerChrIDList().Last(id => id != CharacterModel.Instance.GetLeader().ID));
+        Engine.ClearLog();
+        var panel = UIManager.Instance.OpenUnique(PanelEnum.PenaltyRoom, room.ID) as PanelPenaltyRoom;
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "DispatchBtn").gameObject));
+        var select = BootedGame.Panel<PanelSelectCharacter>();
+        select.OnChrSelected(chr.ID, true);
+        select.OnOKBtnClick();
+        Assert.True(PenaltyRoomModel.Instance.TryGetPenaltyData(chr.ID, out var data));
+        var row = panel.ChrItemList.GetItem(panel.ChrItemList.Count - 1);
+        Assert.Equal(chr.GetGroupOrName(), row.Find("DetailBtn/Name").GetComponent<TMPro.TextMeshProUGUI>().text);
+        row.Find("EatToggle").GetComponent<Toggle>().isOn = true;
+        Assert.True(data.ForbidEat);
+        Assert.True(Engine.Click(row.Find("CancelBtn").gameObject));
+        Assert.False(PenaltyRoomModel.Instance.TryGetPenaltyData(chr.ID, out _));
+        UIManager.Instance.Close(panel);
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+    }
+
+    /// <summary>A party member competes with an NPC on auto battle and the result panel is closed; returns the result.</summary>
+    static BattleResult Compete(int chrID, Character foe)
+    {
+        var battle = BattleManager.Instance;
+        var clock = TimeModel.Instance;
+        var (timeScale, stop, speed, auto) = (Time.timeScale, clock.TimeStop, clock.PlayerTimeScale, battle.mAutoBattle);
+        (Time.timeScale, clock.TimeStop, clock.PlayerTimeScale) = (1f, 0, 1);
+        try
+        {
+            new CharacterEntity { ID = "joins-npc", TargetID = foe.ID }.CompetePlayer(BattleType.Compete, chrID);
+            var prepare = BootedGame.Panel<PanelBattlePrepare>();
+            prepare.GetComponentsInChildren<Toggle>(true).First(t => t.gameObject.name == "Toggle").isOn = true;
+            Assert.True(Engine.Click(NewGameSetup.ButtonNamed(prepare, "PrepareDoneBtn").gameObject));
+            Assert.True(Engine.RunUntil(() => battle.IsCurrentState<BattleStateOver>(), 20000));
+            var result = battle.GetBattleResult();
+            Engine.RunFrames(30);
+            Assert.True(Engine.Click(NewGameSetup.ButtonNamed(BootedGame.Panel<PanelBattleOver>(), "CloseBtn").gameObject));
+            Engine.RunFrames(2);
+            return result;
+        }
+        finally
+        {
+            battle.ForceToExit();
+            (Time.timeScale, clock.TimeStop, clock.PlayerTimeScale, battle.mAutoBattle) = (timeScale, stop, speed, auto);
+            CharacterModel.Instance.RemoveChr(foe.ID);
+        }
+    }
+
+    [Fact]
+    public void AWonAndALostBattleLeaveTheHurtSchoolMembersInjured()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        var chr = CharacterModel.Instance.GetChrByID(MapModel.Instance.mUserData.DispatchedChrIDList[0]);
+        int Cut() => chr.InjuryMap != null && chr.InjuryMap.TryGetValue("cut", out var injury) ? injury.Progress : 0;
+        int strength = chr.GetCurrentValue(CharacterPropertyType.LvLi);
+        // the party member's strength and health are set as the debug menu does; the NPC's blows cut in both fights
+        BattleResult Fight(int own, int foe)
+        {
+            chr.ChangeAttribute(CharacterPropertyType.LvLi, own, ValueAlterMode.Set);
+            chr.Recover(true, true, true, true);
+            return Compete(chr.ID, BattleTests.Fighter(foe));
+        }
+        int before = Cut();
+        Engine.ClearLog();
+        Assert.Equal(BattleResult.PlayerWin, Fight(100, 0));
+        int won = Cut();
+        Assert.True(won > before);
+        Assert.Equal(BattleResult.PlayerLose, Fight(0, 1000));
+        Assert.True(Cut() > won);
+        Assert.Empty(BuildingTests.ErrorsFrom("Battle", "Injur"));
+        chr.ChangeAttribute(CharacterPropertyType.LvLi, strength, ValueAlterMode.Set);
+        chr.Recover(true, true, true, true);
+    }
+
+    [Fact]
+    public void TheEditorMenusModButtonBringsBackTheHiddenModEditor()
+    {
+        var modEditor = ModEditorSetup.OpenModEditor();
+        Assert.Null(ModManager.CurInEditMod);
+        Engine.ClearLog();
+        // with no mod open, the anim editor hides the mod editor and, closed (No), leads to the editor menu
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(modEditor, "动画").gameObject));
+        Engine.RunFrames(2);
+        BootedGame.Panel<PanelEditableAnimEditor>().OnCancel();
+        ModEditorSetup.AnswerPrompt("NoBtn");
+        var main = BootedGame.Panel<PanelEditorMain>();
+        Assert.False(modEditor.gameObject.activeSelf);
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(main, "Mod").gameObject));
+        Engine.RunFrames(2);
+        Assert.Null(BootedGame.Panel<PanelEditorMain>());
+        Assert.Same(modEditor, BootedGame.Panel<PanelModEditor>());
+        Assert.True(modEditor.gameObject.activeInHierarchy);
+        Assert.Empty(ModEditorSetup.JobErrors());
+        ModEditorSetup.ToLogin();
+    }
+
+    /// <summary>A left click on the board at the point's intersection, as the engine delivers it to the board's mask.</summary>
+    static void ClickPoint(PanelWeiqi board, int point)
+    {
+        var root = board.Container["StoneItemList"].rectTransform;
+        float grid = root.rect.width / (WeiqiModel.Instance.GetKifu(1).Size - 1);
+        Vector2 at = root.TransformPoint(new Vector3(WeiqiModel.Instance.GetPosX(point) * grid, WeiqiModel.Instance.GetPosY(point) * grid));
+        var click = new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { button = UnityEngine.EventSystems.PointerEventData.InputButton.Left, position = at, pressPosition = at };
+        Assert.True(UnityEngine.EventSystems.ExecuteEvents.Execute(board.Container["BoardMask"].transform.gameObject, click, UnityEngine.EventSystems.ExecuteEvents.pointerClickHandler));
+    }
+
+    [Fact]
+    public void TheXuanyuanHostsGoProblemEndsOnAWrongPointAndIsSolvedOnTheRightOne()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        var map = MapModel.Instance;
+        var weiqi = WeiqiModel.Instance;
+        string location = map.mUserData.LocationID, region = map.mUserData.RegionID;
+        var host = MapEntityModel.Instance.mUserData.mEntityDataDict.Values.Single(e => e.InfoID == "xuanyuan_host");
+        int right = weiqi.GetKifu(1).Answer[0];
+        map.MoveTo(host.LocationID, host.RegionID); // the party travels to the host
+        Engine.ClearLog();
+        foreach (var (point, text) in new[] { (right + 1, 95031), (right, 95030) })
+        {
+            // the host's row on the map opens his detail, whose interaction list offers the go problem
+            UIEntityData row = null;
+            Assert.True(Engine.RunUntil(() => (row = BootedGame.Panel<PanelMap>().GetComponentsInChildren<UIEntityData>().FirstOrDefault(u => u.EntityID == host.ID)) != null, 300));
+            Assert.True(Engine.Click(row.gameObject));
+            var detail = BootedGame.Panel<PanelEntityDetail>();
+            Assert.True(Engine.Click(detail.GetComponentsInChildren<UIInteraction>().Single(u => u.Type == UIInteractionType.Special && u.SpecialInteractionID == "weiqi").gameObject));
+            var board = BootedGame.Panel<PanelWeiqi>();
+            var exit = NewGameSetup.ButtonNamed(board, "ExitBtn").gameObject;
+            Assert.False(exit.activeSelf);
+            ClickPoint(board, point);
+            Engine.RunFrames(2);
+            Assert.True(exit.activeSelf); // the problem is over
+            Assert.Equal(LocalizationManager.Instance.GetText(text), board.Container["RecordItemList"].ItemList.GetItem(0).GetComponentInChildren<Text>().text);
+            Assert.True(Engine.Click(exit));
+            UIManager.Instance.CloseUnique(PanelEnum.CharacterList);
+            UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
+        }
+        Assert.True(weiqi.GetKifuFinish(1));
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+        map.MoveTo(location, region);
+    }
+}
