@@ -280,8 +280,8 @@ namespace UnityEngine
             {
                 if (budget <= 0) return;
                 var ft = f.FieldType; var v = f.GetValue(target);
-                // a stand-in UI control's toggle group is left empty, as on Unity's default controls
-                if (ft == typeof(UI.ToggleGroup) && f.DeclaringType.Assembly == typeof(Resources).Assembly) continue;
+                // a toggle's group (the stand-in's or a toggle built on Selectable) is left empty, as on Unity's default controls
+                if (typeof(UI.Selectable).IsAssignableFrom(f.DeclaringType) && ft.Name.EndsWith("ToggleGroup")) continue;
                 if (ft == typeof(GameObject))
                 {
                     if (!(v as Object)) { f.SetValue(target, NewChild(owner, f.Name)); budget--; }
