@@ -119,6 +119,7 @@ public class JobGapsBTests
         NewGameSetup.EnsureSchoolConfirmed();
         // in the daytime, when schoolmates are up (asleep, nobody can be sought out)
         Assert.True(BuildingTests.RunTime(() => TimeModel.Instance.TotalMinutes % 1440 is >= 540 and < 1020, 3000));
+        Assert.True(NewGameSetup.PlayThroughOverture()); // a talk that came up meanwhile is clicked through
         var chars = CharacterModel.Instance;
         var manager = Singleton<MapEntityAIManager>.Instance;
         var socials = SocialContactModel.Instance;
@@ -126,10 +127,12 @@ public class JobGapsBTests
             e.TargetID != chars.mUserData.LeaderChrID && manager.AIDataMap.TryGetValue(e.ID, out var d) && d.EntityAI.AIType == EntityAIType.Disciple).ToList();
         // Preferably one without a lover yet who has a schoolmate to seek out (the game's own courtship
         // checks); the shared world's earlier courtships may have paired everyone off.
-        var entity = disciples.FirstOrDefault(e => socials.GetSocialData(e.TargetID).LoversCount == 0 && disciples.Any(t =>
+        // Idle (one the schedule sent to work goes to its work instead).
+        bool Idle(CharacterEntity e) => SchoolModel.Instance.GetWorkData(e.TargetID).Dispatch == DispatchType.None;
+        var entity = disciples.FirstOrDefault(e => Idle(e) && socials.GetSocialData(e.TargetID).LoversCount == 0 && disciples.Any(t =>
             socials.WantRelationshipWithOthers(t.GetTarget<Character>(), socials.GetSocialData(t.TargetID)) && t.CanBeWooed(e.GetTarget<Character>())));
         bool canSeek = entity != null;
-        entity ??= disciples.First();
+        entity ??= disciples.First(Idle);
         var ai = manager.AIDataMap[entity.ID];
         var chr = chars.GetChrByID(entity.TargetID);
         var social = socials.GetSocialData(chr.ID);
@@ -163,8 +166,12 @@ public class JobGapsBTests
                 // social or entertainment (MapEntityAI.DiscipleInteractionWeightMap), and with no garden the latter strolls on
                 foreach (var d in disciples.Where(d => d != entity))
                     d.MoveTo(-1, map.LocationID, map.RegionID);
-                for (int i = 0; i < 20 && social.GetTime(SocialTimeEnum.NextInteraction) != now + cooldown; i++)
+                // (the social actions are drawn in random order: while another one is drawn, the next interaction is made due again)
+                for (int i = 0; i < 100 && !records.Skip(records.IndexOf(last) + 1).Any(r => r.Text.StartsWith(chr.GetName() + "去找")); i++)
+                {
+                    social.SetTime(SocialTimeEnum.NextInteraction, now);
                     BehaviorManager.instance.Tick(ai.AITree);
+                }
                 Assert.Equal(now + cooldown, social.GetTime(SocialTimeEnum.NextInteraction));
                 var told = records.Skip(records.IndexOf(last) + 1).Select(r => r.Text).ToList(); // the chase, then its answer
                 int chase = told.FindIndex(t => t.StartsWith(chr.GetName() + "去找"));
