@@ -153,15 +153,16 @@ public class EditorPickerTests
         var configs = BootedGame.Panel<PanelFunctionConfig>();
         Assert.NotNull(configs);
 
-        var row = configs.GetComponentsInChildren<TMPro.TMP_Text>().Single(t => t.name == "Name" && t.text == "PlayAudio").transform.parent;
-        Assert.True(Engine.Click(row.Find("EditBtn").gameObject));
+        var name = configs.GetComponentsInChildren<TMPro.TMP_Text>().First(t => t.name == "Name" && t.text != "");
+        string key = FunctionModel.Instance.mGameData.FunctionConfigMap.Single(kv => kv.Value.Name == name.text).Key;
+        Assert.True(Engine.Click(name.transform.parent.Find("EditBtn").gameObject));
         var editor = BootedGame.Panel<PanelEditorTriggerConfig>();
-        editor.CommentInput.text = "按名字播放";
-        editor.CommentInput.onEndEdit.Invoke("按名字播放");
+        editor.CommentInput.text = "改过的说明";
+        editor.CommentInput.onEndEdit.Invoke("改过的说明");
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(editor, "OKBtn").gameObject));
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(configs, "SaveBtn").gameObject));
         var saved = Singleton<DataManager>.Instance.Load<FunctionGameData>("Function", DataType.Game);
-        Assert.Equal("按名字播放", saved.FunctionConfigMap["PlayAudio"].Comment);
+        Assert.Equal("改过的说明", saved.FunctionConfigMap[key].Comment);
         Dump();
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(configs, "CloseBtn").gameObject));
