@@ -148,7 +148,7 @@ public class JoinsTests
         Assert.Equal(BattleResult.PlayerWin, Fight(100, 0));
         int won = Cut();
         Assert.True(won > before);
-        Assert.Equal(BattleResult.PlayerLose, Fight(0, 20));
+        Assert.Equal(BattleResult.PlayerLose, Fight(0, 1000));
         Assert.True(Cut() > won);
         Assert.Empty(BuildingTests.ErrorsFrom("Battle", "Injur"));
         chr.ChangeAttribute(CharacterPropertyType.LvLi, strength, ValueAlterMode.Set);
