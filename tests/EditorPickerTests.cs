@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Custom.Distribution;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -25,15 +24,6 @@ public class EditorPickerTests
         return editor;
     }
 
-    static void EnterString(string text)
-    {
-        var editor = BootedGame.Panel<PanelEditorString>();
-        Assert.NotNull(editor);
-        editor.mInputField.text = text;
-        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(editor, "OKBtn").gameObject));
-        Engine.RunFrames(2);
-    }
-
     static TreeViewNode Row(TreeView tree, object content) =>
         tree.GetComponentsInChildren<TreeViewNode>().Single(n => n.Data?.mContent == content);
 
@@ -54,7 +44,7 @@ public class EditorPickerTests
         var editor = OpenEditor<PanelEditorKnowledge>("知识");
         var catalog = editor.CatalogTree.GetSelectedNode().Data.mContent;
         Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(editor, "新建").gameObject));
-        EnterString("lore");
+        JobGapsBTests.EnterString("lore");
         var info = KnowledgeModel.Instance.GetKnowledgeInfoByID(Custom.Util.CheckInfoID("lore", ModEditorSetup.TestModID));
         Assert.Equal(ModEditorSetup.TestModID, info.ModID);
         ClickRows(editor.CatalogTree, catalog, info);
@@ -72,7 +62,7 @@ public class EditorPickerTests
         var editor = OpenEditor<PanelEditorPoisonEffect>("毒性");
         var catalog = editor.CatalogTree.GetSelectedNode().Data.mContent;
         Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(editor, "添加").gameObject));
-        EnterString("venom");
+        JobGapsBTests.EnterString("venom");
         var effect = PoisonModel.Instance.GetPoisonEffect(Custom.Util.CheckInfoID("venom", ModEditorSetup.TestModID));
         Assert.Equal(ModEditorSetup.TestModID, effect.ModID);
         ClickRows(editor.CatalogTree, catalog, effect);
@@ -125,7 +115,7 @@ public class EditorPickerTests
     {
         var editor = OpenEditor<PanelEditorModifier>("状态效果");
         Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(editor, "添加").gameObject));
-        EnterString("calm");
+        JobGapsBTests.EnterString("calm");
         string id = Custom.Util.CheckInfoID("calm", ModEditorSetup.TestModID);
         Assert.Equal(id, ((TreeViewCustomItem)editor.CatalogTree.SelectedNode.Item).StringID);
         var events = editor.GetComponentsInChildren<Dropdown>(true).Single(d => d.name == "AddTriggerBtn");

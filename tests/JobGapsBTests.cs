@@ -16,7 +16,7 @@ public class JobGapsBTests
 
     void Dump() { foreach (var e in Engine.GetLog().Where(e => e.type == LogType.Error || e.type == LogType.Exception)) output.WriteLine(e.message + "\n" + e.stackTrace); }
 
-    static void EnterString(string text)
+    internal static void EnterString(string text)
     {
         var editor = BootedGame.Panel<PanelEditorString>();
         Assert.NotNull(editor);
