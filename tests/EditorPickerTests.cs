@@ -132,12 +132,7 @@ public class EditorPickerTests
     public void TheEditorMenusTriggerConfigEntryOpensTheFunctionConfigsWhichSaveAnEditedOne()
     {
         // The editor menu: the anim editor closed without a mod (and without saving) leads there.
-        var modEditor = ModEditorSetup.OpenModEditor();
-        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(modEditor, "动画").gameObject));
-        Engine.RunFrames(2);
-        BootedGame.Panel<PanelEditableAnimEditor>().OnCancel();
-        ModEditorSetup.AnswerPrompt("NoBtn");
-        var main = BootedGame.Panel<PanelEditorMain>();
+        var main = ModEditorSetup.OpenEditorMenu(ModEditorSetup.OpenModEditor());
         Engine.ClearLog();
         Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(main, "触发器配置").gameObject));
         var configs = BootedGame.Panel<PanelFunctionConfig>();

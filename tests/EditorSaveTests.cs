@@ -17,11 +17,7 @@ public class EditorSaveTests
     [Fact]
     public void TheEditorMenuSavesTheBaseGamesDataAndTexts()
     {
-        var modEditor = ModEditorSetup.OpenModEditor();
-        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(modEditor, "动画").gameObject));
-        BootedGame.Panel<PanelEditableAnimEditor>().OnCancel();
-        ModEditorSetup.AnswerPrompt("NoBtn");
-        var main = BootedGame.Panel<PanelEditorMain>();
+        var main = ModEditorSetup.OpenEditorMenu(ModEditorSetup.OpenModEditor());
         Engine.ClearLog();
 
         Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(main, "物品").gameObject));

@@ -76,6 +76,16 @@ static class ModEditorSetup
         return modEditor;
     }
 
+    /// <summary>With no mod open, the anim editor hides the mod editor and, closed (No), leads to the editor menu.</summary>
+    public static PanelEditorMain OpenEditorMenu(PanelModEditor modEditor)
+    {
+        Assert.True(Engine.Click(ButtonWithText(modEditor, "动画").gameObject));
+        Engine.RunFrames(2);
+        BootedGame.Panel<PanelEditableAnimEditor>().OnCancel();
+        AnswerPrompt("NoBtn");
+        return BootedGame.Panel<PanelEditorMain>();
+    }
+
     /// <summary>The mod editor's "open mod" → the mod picker (the local mod is preselected) → Confirm.</summary>
     public static PanelModEditor OpenTestMod()
     {

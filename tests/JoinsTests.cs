@@ -161,12 +161,7 @@ public class JoinsTests
         var modEditor = ModEditorSetup.OpenModEditor();
         Assert.Null(ModManager.CurInEditMod);
         Engine.ClearLog();
-        // with no mod open, the anim editor hides the mod editor and, closed (No), leads to the editor menu
-        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(modEditor, "动画").gameObject));
-        Engine.RunFrames(2);
-        BootedGame.Panel<PanelEditableAnimEditor>().OnCancel();
-        ModEditorSetup.AnswerPrompt("NoBtn");
-        var main = BootedGame.Panel<PanelEditorMain>();
+        var main = ModEditorSetup.OpenEditorMenu(modEditor);
         Assert.False(modEditor.gameObject.activeSelf);
         Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(main, "Mod").gameObject));
         Engine.RunFrames(2);
