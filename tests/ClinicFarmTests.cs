@@ -17,16 +17,19 @@ public class ClinicFarmTests
             && SchoolModel.Instance.GetWorkData(id).Dispatch is DispatchType.None or DispatchType.Train).ToList(); // free for the schedule
         Assert.True(idle.Count >= 2);
         var patient = CharacterModel.Instance.GetChrByID(idle[0]);
-        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "salve", 1);
+        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "salve", 3); // enough for others a battle wounded
         int salves = ItemModel.Instance.Inventory[InventoryType.Vault].GetItemAmount("salve");
         Engine.ClearLog();
         // hurt (as a battle leaves a disciple): the schedule sends it to the clinic and an idle disciple to treat it
-        patient.AddInjury("cut", 500);
+        patient.AddInjury("cut", 50000); // deep enough not to heal on its own before the doctor comes
         Assert.Equal(0, patient.GetInjuryData("cut").Status);
         Assert.True(BuildingTests.RunTime(() => patient.GetInjuryData("cut")?.Status == 2, 3000));
         Assert.Equal(clinic.ID, ClinicModel.Instance.GetPatientData(patient.ID).BuildingID);
         Assert.True(patient.GetInjuryData("cut").TreatEffect > 0);
-        Assert.Equal(salves - 1, ItemModel.Instance.Inventory[InventoryType.Vault].GetItemAmount("salve"));
+        Assert.True(ItemModel.Instance.Inventory[InventoryType.Vault].GetItemAmount("salve") < salves);
+        // the treated wound heals as time passes, and the healed disciple leaves the clinic
+        Assert.True(BuildingTests.RunTime(() => patient.GetInjuryData("cut") == null, 3000));
+        Assert.True(BuildingTests.RunTime(() => ClinicModel.Instance.GetPatientData(patient.ID) == null, 300));
         Assert.Empty(BuildingTests.ErrorsFrom("Clinic", "Injur"));
     }
 

@@ -89,6 +89,19 @@ public class SchoolLifeTests
         Assert.StartsWith("basic", skill.ID);
         int level = skill.Lvl;
         Assert.True(BuildingTests.RunTime(() => skill.Lvl > level, 3000)); // where the skill rises
+        // and practised in the detail's training tab: the practice list opens on the first basic skill, and Practice
+        // spends potential on it
+        var basic = chr.GetMartialSkillDataByID("basic0");
+        (level, float potential) = (basic.Lvl, chr.Potential);
+        var detail = Detail(chr.ID, 3);
+        Assert.True(Engine.Click(detail.GetComponentsInChildren<Button>(true).First(b => b.name == "MartialBtn" && b.transform.parent.name == "PracticeRoot").gameObject));
+        var pick = BootedGame.Panel<PanelCharacterMartialList>();
+        Assert.True(Engine.Click(pick.GetComponentsInChildren<TextMeshProUGUI>().First(t => t.name == "Name" && t.text.Contains(MartialSkillModel.Instance.GetSkillInfoByID("basic0").GetName())).gameObject));
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(pick, "OKBtn").gameObject));
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(detail, "PracticeBtn").gameObject));
+        Assert.True(basic.Lvl > level);
+        Assert.True(chr.Potential < potential);
+        UIManager.Instance.Close(detail);
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
     }
 }
