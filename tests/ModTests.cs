@@ -48,22 +48,17 @@ public class ModTests
     }
 
     /// <summary>
-    /// Login Start opens the mod list, which asks Steam for the user's subscribed workshop mods;
-    /// the Steam client is not running, so the query stops at SteamClient.SteamId. The list
-    /// begins where Steam would hand back: no page for this query, after which it shows the
-    /// local mods.
+    /// Login Start opens the mod list, which asks the workshop for the user's subscribed mods (an
+    /// empty page behind the sign-in check) and shows the local mods.
     /// </summary>
-    static PanelModList OpenModList(PanelLogin login)
+    internal static PanelModList OpenModList(PanelLogin login)
     {
         Engine.ClearLog();
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(login, "StartBtn").gameObject));
         Engine.RunFrames(2);
         var modList = BootedGame.Panel<PanelModList>();
         Assert.NotNull(modList);
-        Assert.Contains(BootedGame.Errors(Engine.GetLog()), e => e.Contains("Steam client is not initialized"));
-        int queryID = (int)typeof(PanelModList).GetField("QueryID", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(modList);
-        EventDispatcher.Broadcast<int, Steamworks.Ugc.ResultPage?>("Mod.UpdateModList", queryID, null);
-        Engine.ClearLog();
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
         return modList;
     }
 
@@ -97,7 +92,7 @@ public class ModTests
         Engine.RunFrames(2);
         var shop = BootedGame.Panel<PanelModShop>();
         Assert.NotNull(shop);
-        // The stand-in is never logged on: the workshop query gives no page, so the shop shows
+        // The stand-in is never logged on: the workshop query gives an empty page, so the shop shows
         // one page without rows and paging stays off.
         Assert.Empty(ModManager.UGCModPageCacheDict);
         Assert.False(NewGameSetup.ButtonNamed(shop, "NextPageBtn").interactable);
