@@ -69,6 +69,8 @@ public static class PrefabParts
         var buildings = (DynamicItemList)typeof(PanelSelectBuilding).GetField("m_BuildingList", flags).GetValue(Part<PanelSelectBuilding>("PanelSelectBuilding"));
         ((RectTransform)typeof(DynamicItemList).GetField("m_template", flags).GetValue(buildings)).sizeDelta = new Vector2(200, 30);
         ((ScrollRect)typeof(DynamicItemList).GetField("m_ScrollRect", flags).GetValue(buildings)).viewport.sizeDelta = new Vector2(200, 800);
+        // CharacterUIEquipPanel.InitEquipList: one slot icon per EquipmentPosition.
+        Part<CharacterUIEquipPanel>("CharacterUIEquipPanel").EquipIcons.AddRange(Enumerable.Range(0, (int)EquipmentPosition.Count).Select(i => Resources.Load<Sprite>("EquipIcon" + i)));
         // PanelForge.Show: three part sliders, each with its percentage, value and max value text.
         var forge = Part<PanelForge>("PanelForge");
         forge.PartSliders = Enumerable.Range(0, 3).Select(i => Slot<Slider>(forge, "PartSlider" + i)).ToArray();
@@ -158,6 +160,12 @@ public static class PrefabParts
         // as all art here, loads as a blank placeholder).
         var nativeAssets = ScriptableObject.CreateInstance<NativeAssetCollection>();
         nativeAssets.Sprites.Add(new AnimSprite { Name = "emptypng.png" });
+        // CharacterImageManager.Init sorts the native sprites named "{part}_{gender}_{n}" into the face parts' lists: three
+        // blank placeholders a part and gender, so that a random face (PanelPlasticSurgery's RandomBtn) differs.
+        for (var part = (CharacterImagePartType)0; part < CharacterImagePartType.Count; part++)
+            for (int gender = 0; gender < CharacterImageManager.GenderCount; gender++)
+                for (int n = 0; n < 3; n++)
+                    nativeAssets.Sprites.Add(new AnimSprite { Name = $"{part}_{gender}_{n}.png" });
         // AudioManager.GetBGMList: one background-music list per BackgroundMusicType, each naming one listed clip.
         nativeAssets.BGMLists = System.Enum.GetNames(typeof(BackgroundMusicType)).Select(type =>
         {
