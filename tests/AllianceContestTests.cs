@@ -306,53 +306,69 @@ public class AllianceContestTests
     }
 
     [Fact]
-    public void AWudaoStoneOpensTheTowerWhoseCushionBoutIsFoughtAndTheGateLeadsOut()
+    public void AWudaoStoneOpensTheTowerWhoseFiveCushionBoutsClearAFloorAndTheGateLeadsOut()
     {
         NewGameSetup.EnsureSchoolConfirmed();
         var tower = WudaoModel.Instance;
         var data = tower.mGameData;
         var map = MapModel.Instance;
-        var interactions = MapInteractionModel.Instance;
-        string location = map.mUserData.LocationID, region = map.mUserData.RegionID;
         var backpack = ItemModel.Instance.Inventory[InventoryType.Backpack];
+        // the party travels to the island, where the tower's stone stand is
+        WorldDataTests.TravelTo(data.EntranceMapID, "轩");
+        WorldDataTests.WalkTo(data.EntranceMapID, data.EntranceRegionID);
         ItemModel.Instance.Inventory.AddItem(InventoryType.Backpack, data.KeyID, 1);
         int stones = backpack.GetItemAmount(data.KeyID);
         int points = PointStoreModel.Instance.mUserData.PointMap.GetValueOrDefault(data.PointID);
         Engine.ClearLog();
-        map.MoveTo(data.EntranceMapID, data.EntranceRegionID);
-        Engine.RunFrames(3);
-        map.InteractingEntity = MapEntityModel.Instance.GetEntityData("wudao_entrance"); // the stone goes into the tower's stand
-        interactions.GetSpecialInteraction("wudao_enter").Execute();
+        WorldDataTests.InteractSpecial(MapEntityModel.Instance.GetEntityData("wudao_entrance"), "wudao_enter"); // the stone goes into the stand
         var floors = Question("wudao_start");
         Assert.Equal(2, floors.ButtonList.Count); // the first floor, or let it be
         Assert.True(Engine.Click(floors.ButtonList.GetItem(0).gameObject));
         Assert.True(Engine.RunUntil(() => map.mUserData.LocationID == data.MapID, 100), map.mUserData.LocationID); // the party enters the first floor
         Assert.Equal(0, tower.mUserData.CurrentStage);
         Assert.Equal(stones - 1, backpack.GetItemAmount(data.KeyID));
-        var (room, cushionID) = tower.mUserData.CushionMap.Select(c => (MapEntityModel.Instance.GetEntityData(c.Value).RegionID, c.Value)).First();
-        var foes = tower.mUserData.EnemyIDMap.Values.First().ToArray();
-        Assert.All(foes, id => Assert.Equal(room, MapEntityModel.Instance.GetEntityData(id).RegionID)); // the room's foes wait by the cushion
+        var start = map.GetRegionInfo(data.MapID, map.GetMapInfo(data.MapID).StartRegionID);
+        Assert.NotEmpty(start.ExitInfoList); // the floor's rooms open from the start room
+        Assert.Equal(5, tower.mUserData.CushionMap.Count);
 
-        map.MoveTo(data.MapID, room);
-        Engine.RunFrames(3);
-        map.InteractingEntity = MapEntityModel.Instance.GetEntityData(cushionID); // sitting on the cushion calls the foes
-        interactions.GetSpecialInteraction("wudao_jingzuo").Execute();
-        Assert.True(FightBout());
-        Assert.True(tower.IsStageOn()); // the leader beat the first floor's weakest foe: the room is cleared and pays its merit
-        Assert.Equal(1, tower.mUserData.FinishedCountInCurrentStage);
-        Assert.Equal(points + data.WudaoEnemyInfos[0].Bonus, PointStoreModel.Instance.mUserData.PointMap[data.PointID]);
-        Engine.RunFrames(2);
-        Assert.All(foes.Append(cushionID), id => Assert.Null(MapEntityModel.Instance.GetEntityData(id)));
+        // each of the floor's five rooms: sitting on the cushion calls the room's foes, and the bout clears it
+        foreach (var cushionID in tower.mUserData.CushionMap.Values.ToList())
+        {
+            var cushion = MapEntityModel.Instance.GetEntityData(cushionID);
+            WorldDataTests.WalkTo(data.MapID, cushion.RegionID);
+            WorldDataTests.InteractSpecial(cushion, "wudao_jingzuo");
+            Assert.True(FightBout());
+            Assert.True(tower.IsStageOn());
+        }
+        Assert.Equal(5, tower.mUserData.FinishedCountInCurrentStage);
+        Assert.Equal(points + 5 * data.WudaoEnemyInfos[0].Bonus, PointStoreModel.Instance.mUserData.PointMap[data.PointID]);
 
-        map.MoveTo(data.MapID, MapModel.Instance.GetMapInfo(data.MapID).StartRegionID);
-        Engine.RunFrames(3);
-        map.InteractingEntity = MapEntityModel.Instance.GetEntityData(tower.mUserData.CreatedEntityIDList.Last()); // the gate
-        interactions.GetSpecialInteraction("wudao_leave").Execute();
+        // a chest in the floor's treasure rooms is opened
+        var box = tower.mUserData.CreatedEntityIDList.Select(MapEntityModel.Instance.GetEntityData).First(e => e?.InfoID == data.BoxID);
+        WorldDataTests.WalkTo(data.MapID, box.RegionID);
+        if (BootedGame.Panel<PanelPrompt>() != null)
+            BuildingTests.AnswerYes(); // a trap in the room
+        WorldDataTests.InteractSpecial(box, "wudao_box");
+        Assert.True(box.GetTarget<EnvironmentObjData>().IsOn); // opened
+
+        // the stair leads up to the next floor
+        var stair = tower.mUserData.CreatedEntityIDList.Select(MapEntityModel.Instance.GetEntityData).First(e => e?.InfoID == data.StairID);
+        WorldDataTests.WalkTo(data.MapID, stair.RegionID);
+        WorldDataTests.InteractSpecial(stair, "wudao_stair");
         BuildingTests.AnswerYes();
-        Assert.False(tower.IsStageOn()); // the gate sends the party out
+        Assert.Equal(1, tower.mUserData.CurrentStage);
+        Assert.Equal(0, tower.mUserData.FinishedCountInCurrentStage);
+        Assert.True(Engine.RunUntil(() => map.mUserData.RegionID == start.ID && !map.IsMoving, 300));
+
+        // the gate in the start room sends the party out
+        var gate = MapEntityModel.Instance.GetEntityData(tower.mUserData.CreatedEntityIDList.Last());
+        WorldDataTests.InteractSpecial(gate, "wudao_leave");
+        BuildingTests.AnswerYes();
+        Assert.False(tower.IsStageOn());
         Assert.Equal((data.EntranceMapID, data.EntranceRegionID), (map.mUserData.LocationID, map.mUserData.RegionID));
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
-        map.MoveTo(location, region);
+        map.LeaveMap();
+        Assert.True(Engine.RunUntil(() => map.mUserData.LocationID == map.mGameData.HomeMapID && !map.IsMoving, 300));
     }
 
     [Fact]

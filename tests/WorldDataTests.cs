@@ -27,6 +27,20 @@ public class WorldDataTests
         Assert.True(Engine.Click(row.gameObject));
     }
 
+    /// <summary>The entity's row on the map opens its detail; the row of the given special interaction is clicked.</summary>
+    internal static void InteractSpecial(MapEntityData entity, string id)
+    {
+        Engine.RunFrames(2);
+        AnswerDialogs();
+        var mapRow = BootedGame.Panel<PanelMap>().GetComponentsInChildren<UIEntityData>().First(u => u.EntityID == entity.ID);
+        Assert.True(Engine.Click(mapRow.gameObject));
+        var detail = BootedGame.Panel<PanelEntityDetail>();
+        Assert.NotNull(detail);
+        var row = detail.GetComponentsInChildren<UIInteraction>().Single(u => u.Type == UIInteractionType.Special && u.SpecialInteractionID == id);
+        Assert.True(Engine.Click(row.gameObject));
+        UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
+    }
+
     internal static void WalkTo(string location, string region)
     {
         var map = MapModel.Instance;
@@ -103,7 +117,7 @@ public class WorldDataTests
     {
         var map = MapModel.Instance;
         if (BuildingModel.Instance.GetAnyBuildingByInfoID(12) == null)
-            BuildingTests.Build(12, "19");
+            BuildingTests.Build(12, "16");
         if (map.mUserData.LocationID == mapID)
             return;
         if (MapModel.IsTraveling)
