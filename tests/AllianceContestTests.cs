@@ -372,7 +372,7 @@ public class AllianceContestTests
     }
 
     [Fact]
-    public void TheWulinGatheringIsAnnouncedAndCalledOffWhenTooFewFamiliesCome()
+    public void TheWulinGatheringIsAnnouncedAndItsEightFamiliesFightItOutToAWinner()
     {
         NewGameSetup.EnsureSchoolConfirmed();
         var wulin = WulinCompetitionModel.Instance;
@@ -390,21 +390,29 @@ public class AllianceContestTests
         Assert.Equal(WulinCompetitionModel.CompetitionState.Ready, wulin.mUserData.State);
 
         var map = MapModel.Instance;
-        string location = map.mUserData.LocationID, region = map.mUserData.RegionID;
-        map.MoveTo(data.CompetitionMapID, data.CompetitionRegionID);
-        Engine.RunFrames(3);
-        map.InteractingEntity = MapEntityModel.Instance.GetEntityData(data.HostEntityID); // the player asks the host to begin
-        MapInteractionModel.Instance.GetSpecialInteraction("wulin_start").Execute();
+        WorldDataTests.TravelTo(data.CompetitionMapID, "武"); // the party travels to the gathering
+        WorldDataTests.WalkTo(data.CompetitionMapID, data.CompetitionRegionID);
+        WorldDataTests.InteractSpecial(MapEntityModel.Instance.GetEntityData(data.HostEntityID), "wulin_start"); // the player asks the host to begin
+        Assert.Equal(8, wulin.mUserData.TeamDataMap.Count);
+        Assert.All(wulin.mUserData.TeamDataMap.Values, team => Assert.Equal(5, team.Competitors.Count)); // a family's head and four of its fighters
+        // the rounds are told and watched (a school below the prestige to enter looks on) until one family is left
         Assert.True(Engine.RunUntil(() =>
         {
-            var talk = BootedGame.Panel<PanelQuestMessage>();
-            if (talk != null) Engine.Click(talk.gameObject);
-            return talk == null && wulin.mUserData.State == WulinCompetitionModel.CompetitionState.NotStarted;
-        }, 300)); // one family is not the eight a gathering needs: the host calls it off
-        Assert.Empty(wulin.mUserData.TeamDataMap);
+            if (BootedGame.Panel<PanelQuestMessage>() is { } talk)
+                Engine.Click(talk.gameObject);
+            else if (BootedGame.Panel<PanelDialog>() is { } dialog && dialog.ButtonList.Count > 0)
+                Engine.Click(dialog.ButtonList.GetItem(((DialogData)ShownDialog.GetValue(dialog)).DialogID.StartsWith("Competition_") ? 0 : dialog.ButtonList.Count - 1).gameObject); // watch on; others declined
+            else if (BootedGame.Panel<PanelPrompt>() is { } prompt)
+                Engine.Click(NewGameSetup.ButtonNamed(prompt, "YesBtn").gameObject);
+            return wulin.mUserData.State == WulinCompetitionModel.CompetitionState.CompetitionEnd && BootedGame.Panel<PanelQuestMessage>() == null;
+        }, 5000));
+        string winner = wulin.mUserData.RankingList[0];
+        Assert.True(AllianceModel.Instance.GetAllianceInfo(winner).IsFamily);
+        Assert.Equal(3, wulin.mUserData.ScoreMap[winner]); // three bouts won: eight, four, two
         Assert.True(festival.mUserData.FestivalDataMap[7].Disabled);
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
-        map.MoveTo(location, region);
+        map.LeaveMap();
+        Assert.True(Engine.RunUntil(() => map.mUserData.LocationID == map.mGameData.HomeMapID && !map.IsMoving, 300));
     }
 
     [Fact]
