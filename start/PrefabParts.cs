@@ -1,7 +1,8 @@
 // The parts of screen prefabs that code indexes in serialized arrays and lists. A screen's prefab is
 // otherwise the engine stand-in's blank placeholder (its parts grow on lookup); these arrays have the
 // length the prefab gives them, so they are filled here with blank slots, as the prefab's structure. The
-// native asset collection (an asset listing the built-in sprites) gets the one entry screens name.
+// native asset collection (an asset listing the built-in sprites and music) gets the one sprite screens name
+// and one music list per music type.
 using System.Linq;
 using TMPro;
 using UnityEngine;
@@ -34,6 +35,13 @@ public static class PrefabParts
         var detailSetting = (PanelDynamicSetting)setting.GetValue(detailPanel);
         detailSetting.EnabledFlags |= PanelSettingFlags.ShowRecord;
         setting.SetValue(detailPanel, detailSetting);
+        // Its item tab: the vault and backpack toggles are one group, the vault's on (UpdateUI turns the
+        // backpack's on without notifying when the tab is to show it).
+        var props = Part<CharacterUIPropPanel>("CharacterUIPropPanel");
+        var stores = props.gameObject.AddComponent<ToggleGroup>();
+        props.InventoryToggle.isOn = true;
+        props.InventoryToggle.group = stores;
+        props.BackpackToggle.group = stores;
         // The travel preparation: its two panel toggles (backpack, default items), one toggle with a
         // tooltip per travel group.
         var travel = Part<PanelTravelPrepare>("PanelTravelPrepare");
@@ -48,14 +56,19 @@ public static class PrefabParts
         // PanelTips: one icon per tip importance.
         Part<PanelTips>("PanelTips").Icons = new[] { Resources.Load<Sprite>("TipIcon0") };
         // PanelSchedule: UpdateChrItem/OnItemInstantiate index the character row's job cells, one per
-        // schedule type of the game data (5); the row list (DynamicItemList.SetPageSize) divides its
+        // schedule type of the game data (15); the row list (DynamicItemList.SetPageSize) divides its
         // page by the row height, so the page and the row have a size.
         var schedule = Part<PanelSchedule>("PanelSchedule").mChrItemList;
         var row = (RectTransform)typeof(DynamicItemList).GetField("m_template", flags).GetValue(schedule);
         row.sizeDelta = new Vector2(800, 40);
-        row.Find("ScheduleItemList").GetComponent<ItemList>().InstantiateItemList(5);
+        row.Find("ScheduleItemList").GetComponent<ItemList>().InstantiateItemList(15);
         ((ScrollRect)typeof(DynamicItemList).GetField("m_ScrollRect", flags).GetValue(schedule)).viewport.sizeDelta = new Vector2(800, 600);
         typeof(DynamicItemList).GetField("mPadding", flags).SetValue(schedule, new RectOffset());
+        // PanelSelectBuilding: its building list (DynamicItemList.SetPageSize) shows the rows its page holds, so the page
+        // (tall enough for the shipped buildings) and the row have a size.
+        var buildings = (DynamicItemList)typeof(PanelSelectBuilding).GetField("m_BuildingList", flags).GetValue(Part<PanelSelectBuilding>("PanelSelectBuilding"));
+        ((RectTransform)typeof(DynamicItemList).GetField("m_template", flags).GetValue(buildings)).sizeDelta = new Vector2(200, 30);
+        ((ScrollRect)typeof(DynamicItemList).GetField("m_ScrollRect", flags).GetValue(buildings)).viewport.sizeDelta = new Vector2(200, 800);
         // PanelForge.Show: three part sliders, each with its percentage, value and max value text.
         var forge = Part<PanelForge>("PanelForge");
         forge.PartSliders = Enumerable.Range(0, 3).Select(i => Slot<Slider>(forge, "PartSlider" + i)).ToArray();
@@ -70,6 +83,30 @@ public static class PrefabParts
         knowledge.Tooltips = Enumerable.Range(0, 3).Select(i => Slot<ToolTip>(knowledge, "Tooltip" + i)).ToArray();
         // PanelMartialList: rows alternate between two colours.
         Part<PanelMartialList>("PanelMartialList").ItemColors = new[] { Color.white, new Color(0.9f, 0.9f, 0.9f) };
+        // The martial lists of a character and of a picker: rows alternate between two colours.
+        Part<PanelSelectMartialList>("PanelSelectMartialList").ItemColors = new[] { Color.white, new Color(0.9f, 0.9f, 0.9f) };
+        typeof(PanelCharacterMartialList).GetField("m_ItemColors", flags).SetValue(Part<PanelCharacterMartialList>("PanelCharacterMartialList"),
+            new[] { Color.white, new Color(0.9f, 0.9f, 0.9f) });
+        // The character detail's equipment page: one icon per equipment position; its martial page: one per
+        // technique category (8).
+        Part<CharacterUIEquipPanel>("CharacterUIEquipPanel").EquipIcons = Enumerable.Range(0, (int)EquipmentPosition.Count).Select(i => Resources.Load<Sprite>("EquipIcon" + i)).ToList();
+        Part<CharacterUIMartialPanel>("CharacterUIMartialPanel").MartialIcons = Enumerable.Range(0, 8).Select(i => Resources.Load<Sprite>("MartialIcon" + i)).ToList();
+        // PanelSetting: the volume sliders run 0..100 (Show and OnSoundChanged/OnMusicChanged), the auto-save
+        // interval in whole minutes; the four and eight direction toggles are one group.
+        var settingPanel = Part<PanelSetting>("PanelSetting");
+        foreach (var slider in new[] { settingPanel.SoundSlider, settingPanel.MusicSlider })
+            Range(slider, 0, 100);
+        Range(settingPanel.transform.Find("SavaIntervalSlider").GetComponent<Slider>(), 1, 60);
+        Group(settingPanel.transform.Find("root/Content/HotkeyRoot/Direction"), "FourToggle", "EightToggle");
+        // PanelMap: the pause and speed toggles are one group (PanelMap.OnPauseToggleValueChanged).
+        Group(Part<PanelMap>("PanelMap").transform.Find("root/Image/ControlRoot"), "PauseToggle", "X1Toggle", "X2Toggle", "X6Toggle");
+        // PanelGamble: the stake slider counts steps of 50 from the smallest stake, 1.
+        Range(Part<PanelGamble>("PanelGamble").AmountSlider, 1, 20);
+        // PanelEditableAnimEditor: its AnimPlayer is taken from the pool when it opens (InitAnimPlayerView); the
+        // prefab holds none.
+        var animEditor = Part<PanelEditableAnimEditor>("PanelEditableAnimEditor");
+        Object.DestroyImmediate(animEditor.AnimPlayer.gameObject);
+        animEditor.AnimPlayer = null;
         // PanelSmallMap.AddMapMark: one mark sprite per SmallMapMarkType.
         typeof(PanelSmallMap).GetField("m_MarkSprites", flags).SetValue(Part<PanelSmallMap>("PanelSmallMap"),
             Enumerable.Range(0, System.Enum.GetValues(typeof(SmallMapMarkType)).Length).Select(i => Resources.Load<Sprite>("MapMark" + i)).ToArray());
@@ -86,8 +123,16 @@ public static class PrefabParts
         foreach (var editor in new[] { typeof(PanelTriggerEditor), typeof(PanelEditorCharacter), typeof(PanelEditorQuest), typeof(PanelEditorModifier),
             typeof(PanelEditorMartialSkill), typeof(PanelEditorRecipe), typeof(PanelEditorCrop), typeof(PanelEnvironmentObjEditor),
             typeof(PanelEditMapInteraction), typeof(PanelTerrainEffectEditor), typeof(PanelSelectCharacterInfo),
-            typeof(PanelSelectMapInteraction), typeof(PanelSelectModifier), typeof(PanelSelectQuest), typeof(PanelEditorFormularList) })
+            typeof(PanelSelectMapInteraction), typeof(PanelSelectModifier), typeof(PanelSelectQuest), typeof(PanelEditorFormularList), typeof(PanelEditMapEntity) })
             FillsTree(Resources.Load<GameObject>(editor.Name + GameStart.Consts.Suffix).GetComponent(editor), "TreeViewData", "CatalogTree");
+        FillsTree(Part<PanelSelectMapEntity>("PanelSelectMapEntity"), "TreeViewEntityData", "CatalogTree");
+        // The knowledge and poison editors' catalog trees: the node their pool copies, under the nodes root whose
+        // toggle group holds the nodes' content toggles (TreeView.SelectNode leaves switching the others off to it).
+        NodeTemplate(Part<PanelEditorKnowledge>("PanelEditorKnowledge").CatalogTree);
+        NodeTemplate(Part<PanelEditorPoisonEffect>("PanelEditorPoisonEffect").CatalogTree);
+        // PanelCreateSchool: the character rows are one toggle group, held by their list (SwitchCharacterSelection).
+        var chrRows = Part<PanelCreateSchool>("PanelCreateSchool").CharacterList;
+        chrRows.m_template.GetComponent<Toggle>().group = chrRows.gameObject.AddComponent<ToggleGroup>();
         FillsTree(Part<PanelEditorRandomQuest>("PanelEditorRandomQuest"), "m_TreeViewData", "m_CatalogTree");
         FillsTree(Part<PanelSelectRecipe>("PanelSelectRecipe"), "m_TreeViewData", "m_RecipeTreeView");
         // PanelEditorAttackEffect/PanelEditorDefenceEffect.ShowContent: the two choke texts (GetChokeText(1), (2)).
@@ -113,6 +158,12 @@ public static class PrefabParts
         // as all art here, loads as a blank placeholder).
         var nativeAssets = ScriptableObject.CreateInstance<NativeAssetCollection>();
         nativeAssets.Sprites.Add(new AnimSprite { Name = "emptypng.png" });
+        // AudioManager.GetBGMList: one background-music list per BackgroundMusicType, each naming one listed clip.
+        nativeAssets.BGMLists = System.Enum.GetNames(typeof(BackgroundMusicType)).Select(type =>
+        {
+            nativeAssets.Audios.Add(new AnimAudio { Name = "bgm_" + type.ToLowerInvariant() });
+            return new System.Collections.Generic.List<string> { "bgm_" + type.ToLowerInvariant() };
+        }).ToArray();
         Engine.RegisterAsset("NativeAssetCollection.asset", nativeAssets);
         // PanelSchoolShop.UpdateShopInfo and PanelSchoolTheatre.UpdateInfo: their info texts (8 and 15).
         var schoolShop = Part<PanelSchoolShop>("PanelSchoolShop");
@@ -143,6 +194,39 @@ public static class PrefabParts
         var flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic;
         object treeData = panel.GetType().GetField(data, flags).GetValue(panel);
         treeData.GetType().GetField("TreeView", flags).SetValue(treeData, panel.GetType().GetField(tree, flags).GetValue(panel));
+    }
+
+    static void Range(Slider slider, float min, float max)
+    {
+        slider.minValue = min;
+        slider.maxValue = max;
+        slider.wholeNumbers = true;
+    }
+
+    /// <summary>The named toggles under the parent are one toggle group, held by the parent.</summary>
+    static void Group(Transform parent, params string[] toggles)
+    {
+        var group = parent.gameObject.AddComponent<ToggleGroup>();
+        foreach (var name in toggles)
+            parent.Find(name).GetComponent<Toggle>().group = group;
+    }
+
+    /// <summary>
+    /// The tree's nodes root (TreeView.Template) and its first child, the node: child 0 of a node holds its
+    /// collapse toggle, content toggle and text (TreeViewNode), the content toggles share the root's group.
+    /// </summary>
+    static void NodeTemplate(TreeView tree)
+    {
+        var field = typeof(TreeView).GetField("Template", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+        Object.DestroyImmediate(((Transform)field.GetValue(tree)).gameObject);
+        var nodes = Slot<CustomToggleGroup>(tree, "Template");
+        field.SetValue(tree, nodes.transform);
+        var node = Slot<TreeViewNode>(nodes, "Node");
+        var content = Slot<RectTransform>(node, "Content");
+        node.mCollapseToggle = Slot<Toggle>(content, "CollapseToggle");
+        node.mContentToggle = Slot<CustomToggle>(content, "ContentToggle");
+        node.mContentToggle.group = nodes;
+        node.mText = Slot<TextMeshProUGUI>(content, "Text");
     }
 
     static T Part<T>(string prefab) where T : Component =>
