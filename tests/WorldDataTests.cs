@@ -112,12 +112,10 @@ public class WorldDataTests
         }
     }
 
-    /// <summary>From home through the map room's location map (the stable) and the travel preparation to the map's start.</summary>
+    /// <summary>From home through the cart driver at the gate, the location map he offers and the travel preparation to the map's start.</summary>
     internal static void TravelTo(string mapID, string initial)
     {
         var map = MapModel.Instance;
-        if (BuildingModel.Instance.GetAnyBuildingByInfoID(12) == null)
-            BuildingTests.Build(12, "16");
         if (map.mUserData.LocationID == mapID)
             return;
         if (MapModel.IsTraveling)
@@ -125,7 +123,10 @@ public class WorldDataTests
             map.LeaveMap();
             Assert.True(Engine.RunUntil(() => map.mUserData.LocationID == map.mGameData.HomeMapID && !map.IsMoving, 300));
         }
-        map.Travel(); // the main screen's travel button
+        var driver = MapEntityModel.Instance.GetEntityData("home_cart_driver");
+        WalkTo(driver.LocationID, driver.RegionID);
+        Interact(driver, GeneralInteractionType.Ride);
+        UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
         var location = BootedGame.Panel<PanelLocation>();
         Assert.NotNull(location);
         var names = location.GetComponentsInChildren<TMPro.TextMeshProUGUI>(true).Where(t => t.gameObject.name == "LocationName").ToList();
@@ -141,7 +142,7 @@ public class WorldDataTests
     }
 
     [Fact]
-    public void WithAMapRoomBuiltTheLeaderPicksTheIslandOnTheLocationMapAndTravelsThere()
+    public void TheCartDriverAtTheGateTakesThePartyToTheIslandPickedOnTheLocationMap()
     {
         NewGameSetup.EnsureSchoolConfirmed();
         var map = MapModel.Instance;
