@@ -435,8 +435,7 @@ public class AllianceContestTests
         var regard = SocialContactModel.Instance.GetSocialData(applicant);
         int before = regard.GetImpression(CharacterModel.Instance.mUserData.LeaderChrID);
         Engine.ClearLog();
-        map.InteractingEntity = MapEntityModel.Instance.GetEntityByChrID(applicant);
-        MapInteractionModel.Instance.GeneralInteraction((int)GeneralInteractionType.Give);
+        WorldDataTests.Interact(MapEntityModel.Instance.GetEntityByChrID(applicant), GeneralInteractionType.Give);
         var give = BootedGame.Panel<PanelSelectBackpack>();
         Assert.NotNull(give);
         Engine.RunFrames(2); // the backpack list lays out its rows

@@ -200,8 +200,10 @@ public class EditorPickerTests
         Assert.True(Engine.RunUntil(() => GameTempValue.SaveFileLoaded && GlobalManager.CurProgress >= GlobalManager.MaxProgress, 3000, 2));
         Engine.RunFrames(5);
         NewGameSetup.EnsureSchoolConfirmed();
-        MapModel.Instance.InteractingEntity = MapEntityModel.Instance.GetEntityData("wulin_host");
-        MapInteractionModel.Instance.GeneralInteraction((int)GeneralInteractionType.Trade);
+        var wulinHost = MapEntityModel.Instance.GetEntityData("wulin_host");
+        WorldDataTests.TravelTo(wulinHost.LocationID, "武");
+        WorldDataTests.WalkTo(wulinHost.LocationID, wulinHost.RegionID);
+        WorldDataTests.Interact(wulinHost, GeneralInteractionType.Trade);
         var trade = BootedGame.Panel<PanelTrade>();
         Assert.NotNull(trade);
         Assert.Equal(new[] { "iron_ore" }, ShopModel.Instance.mUserData.ShopDataMap["wulin_host"].GoodsList.Select(id => ItemModel.Instance.GetItemDataByID(id).InfoID));

@@ -219,7 +219,8 @@ public class ShopTheatreTests
         var backpack = ItemModel.Instance.Inventory[InventoryType.Backpack];
         int swords = backpack.GetItemAmount("tiejian");
         Engine.ClearLog();
-        MapInteractionModel.Instance.GeneralInteraction((int)GeneralInteractionType.PointShop);
+        WorldDataTests.WalkTo(officer.LocationID, officer.RegionID);
+        WorldDataTests.Interact(officer, GeneralInteractionType.PointShop);
         var shop = BootedGame.Panel<PanelPointShop>();
         Assert.NotNull(shop);
         Assert.Equal(points.ToString(), shop.PointValueText.text);
@@ -248,7 +249,8 @@ public class ShopTheatreTests
         var backpack = ItemModel.Instance.Inventory[InventoryType.Backpack];
         int salve = backpack.GetItemAmount("salve");
         Engine.ClearLog();
-        MapInteractionModel.Instance.GeneralInteraction((int)GeneralInteractionType.AllianceShop);
+        WorldDataTests.WalkTo(entity.LocationID, entity.RegionID);
+        WorldDataTests.Interact(entity, GeneralInteractionType.AllianceShop);
         var shop = BootedGame.Panel<PanelAllianceShop>();
         Assert.NotNull(shop);
         Assert.Equal(favor.ToString(), shop.FavorText.text);

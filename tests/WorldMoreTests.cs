@@ -118,8 +118,8 @@ public class WorldMoreTests
         int wood = vault.GetItemAmount("wood");
         Engine.ClearLog();
         // investigating it opens its screen; Clear orders it cleared
-        MapModel.Instance.InteractingEntity = entity;
-        MapInteractionModel.Instance.GeneralInteraction((int)GeneralInteractionType.Investigate);
+        WorldDataTests.WalkTo(entity.LocationID, entity.RegionID);
+        WorldDataTests.Interact(entity, GeneralInteractionType.Investigate);
         var panel = BootedGame.Panel<PanelObstacle>();
         Assert.NotNull(panel);
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "ClearBtn").gameObject));
