@@ -30,12 +30,43 @@ public class StableTests
     public void StableSendsADiscipleTravellingWhoComesBackWithATale()
     {
         NewGameSetup.EnsureSchoolConfirmed();
-        CraftTests.Room(BuildingType.Stable, "24");
+        var building = CraftTests.Room(BuildingType.Stable, "24");
+        var regions = CommonRegionModel.Instance;
+        if (regions.GetRegionData("stable1") == null)
+        {
+            // the officer at the island's hall sells the stable region, which brings its travel area
+            WorldDataTests.TravelTo("xuanyuandao", "轩");
+            var officer = MapEntityModel.Instance.GetEntityData("bounty_officer");
+            WorldDataTests.WalkTo(officer.LocationID, officer.RegionID);
+            ItemModel.Instance.AddMoney(regions.GetRegionInfo("stable1").Price + 1, MsgShowType.None);
+            WorldDataTests.InteractSpecial(officer, "region_shop");
+            var shop = BootedGame.Panel<PanelRegionShop>();
+            Engine.RunFrames(1);
+            Assert.True(Engine.Click(shop.Container["GoodItemList"].ItemList.GetItem(0).gameObject));
+            BuildingTests.AnswerYes();
+            UIManager.Instance.Close(shop);
+            var map = MapModel.Instance;
+            WorldDataTests.WalkTo(map.mGameData.HomeMapID, map.GetMapInfo(map.mGameData.HomeMapID).StartRegionID);
+        }
         Engine.ClearLog();
         var stable = StableModel.Instance;
         var chr = Disciple();
-        // the stable's travel button sends the disciple out to the prepared area
-        Assert.True(stable.ScheduleChr(chr.ID, 0));
+        // the stable's screen: its travel button, the disciple picked and the prepared area confirmed
+        BuildingModel.Instance.OpenBuildingUI(building.ID);
+        var panel = BootedGame.Panel<PanelStable>();
+        if (stable.GetChrCount() >= stable.mUserData.ManPower)
+        {
+            // a hand is hired first
+            ItemModel.Instance.AddMoney(stable.mGameData.ManPowerPrice, MsgShowType.None);
+            Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "AddManPowerBtn").gameObject));
+            Assert.True(Engine.Click(NewGameSetup.ButtonNamed(BootedGame.Panel<PanelEditAmount>(), "ConfirmBtn").gameObject));
+        }
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "ScheduleBtn").gameObject));
+        var select = BootedGame.Panel<PanelSelectCharacter>();
+        select.OnChrSelected(chr.ID, true);
+        select.OnOKBtnClick();
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(BootedGame.Panel<PanelStablePrepare>(), "ConfirmBtn").gameObject));
+        UIManager.Instance.CloseUnique(PanelEnum.Stable);
         Assert.Equal(DispatchType.StableTravel, SchoolModel.Instance.GetWorkData(chr.ID).Dispatch);
         Assert.Equal("area_stable", stable.GetWorkData(chr.ID).AreaID);
         // the character list's row names where the disciple is heading
