@@ -17,20 +17,27 @@ public class JobGapsATests
 
     void Dump() { foreach (var e in Engine.GetLog().Where(e => e.type == LogType.Error || e.type == LogType.Exception)) output.WriteLine(e.message + "\n" + e.stackTrace); }
 
+    static MapEntityData Surgeon()
+    {
+        var surgeon = MapEntityModel.Instance.GetEntityData("xuanyuandao-daozhu_0_20200513224554");
+        WorldDataTests.TravelTo(surgeon.LocationID, "轩");
+        WorldDataTests.WalkTo(surgeon.LocationID, surgeon.RegionID);
+        return surgeon;
+    }
+
     [Fact]
     public void PlasticSurgeryGivesTheChosenPartyMemberANewFaceForItsFee()
     {
         NewGameSetup.EnsureSchoolConfirmed();
         var map = MapModel.Instance;
         var chr = CharacterModel.Instance.GetChrByID(map.mUserData.DispatchedChrIDList[0]);
-        map.InteractingEntity = MapEntityModel.Instance.mUserData.mEntityDataDict.Values
-            .OfType<CharacterEntity>().First(e => e.TargetID != chr.ID); // the player turns to the surgeon
+        var surgeon = Surgeon(); // the island's host also does faces
         ItemModel.Instance.AddMoney(10000, MsgShowType.None);
         int money = ItemModel.Instance.GetMoney();
         var before = CharacterModel.Instance.GetChrImage(chr, true);
         Engine.ClearLog();
         // the surgeon asks whom of the party, names the fee, and the paid surgery opens on that face
-        MapInteractionModel.Instance.GeneralInteraction((int)GeneralInteractionType.PlasticSurgery);
+        WorldDataTests.Interact(surgeon, GeneralInteractionType.PlasticSurgery);
         var select = BootedGame.Panel<PanelSelectCharacter>();
         Assert.NotNull(select);
         select.OnChrSelected(chr.ID, true);
@@ -51,6 +58,7 @@ public class JobGapsATests
         Assert.Contains(edited.PartDict, p => p.Value.SPName != before.PartDict[p.Key].SPName); // the random face differs
         Dump();
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+        WorldDataTests.WalkTo(MapModel.Instance.mGameData.HomeMapID, MapModel.Instance.GetMapInfo(MapModel.Instance.mGameData.HomeMapID).StartRegionID);
     }
 
     [Fact]

@@ -31,16 +31,16 @@ public class PastimeTests
     {
         NewGameSetup.EnsureSchoolConfirmed();
         var map = MapModel.Instance;
-        int leader = CharacterModel.Instance.mUserData.LeaderChrID;
-        map.InteractingEntity = MapEntityModel.Instance.mUserData.mEntityDataDict.Values
-            .OfType<CharacterEntity>().First(e => e.TargetID != leader); // the player turns to a gambler
+        var banker = MapEntityModel.Instance.GetEntityData("xuanyuandao-daozhu_0_20200513224554"); // the island's host keeps the dice table
+        WorldDataTests.TravelTo(banker.LocationID, "轩");
+        WorldDataTests.WalkTo(banker.LocationID, banker.RegionID);
         ItemModel.Instance.AddMoney(100, MsgShowType.None);
         int money = ItemModel.Instance.GetMoney();
         int records = 0;
         System.Action<RecordData> onRecord = r => records++;
         EventDispatcher.AddListener("Record.AddRecord", onRecord);
         Engine.ClearLog();
-        MapInteractionModel.Instance.GeneralInteraction((int)GeneralInteractionType.Bet);
+        WorldDataTests.Interact(banker, GeneralInteractionType.Bet);
         var gamble = BootedGame.Panel<PanelGamble>();
         Assert.NotNull(gamble);
         gamble.AmountSlider.value = 2; // a stake of 100 on the first prize
@@ -53,5 +53,6 @@ public class PastimeTests
         EventDispatcher.RemoveListener("Record.AddRecord", onRecord);
         Assert.True(records >= 2); // the roll and its outcome are told
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+        WorldDataTests.WalkTo(MapModel.Instance.mGameData.HomeMapID, MapModel.Instance.GetMapInfo(MapModel.Instance.mGameData.HomeMapID).StartRegionID);
     }
 }
