@@ -13,8 +13,8 @@ public class WorldDataTests
 
     void Dump() { foreach (var e in Engine.GetLog().Where(e => e.type == LogType.Error || e.type == LogType.Exception)) output.WriteLine(e.message + "\n" + e.stackTrace); }
 
-    /// <summary>The entity's row on the map opens its detail; the row of the given interaction is clicked.</summary>
-    internal static void Interact(MapEntityData entity, GeneralInteractionType type)
+    /// <summary>The entity's row on the map opens its detail, whose interaction row that matches is clicked.</summary>
+    static void Pick(MapEntityData entity, System.Func<UIInteraction, bool> match)
     {
         Engine.RunFrames(2);
         AnswerDialogs();
@@ -22,22 +22,15 @@ public class WorldDataTests
         Assert.True(Engine.Click(mapRow.gameObject));
         var detail = BootedGame.Panel<PanelEntityDetail>();
         Assert.NotNull(detail);
-        var rows = detail.GetComponentsInChildren<UIInteraction>();
-        var row = rows.Single(u => u.Type == UIInteractionType.General && u.GeneralInteractionID == (int)type);
-        Assert.True(Engine.Click(row.gameObject));
+        Assert.True(Engine.Click(detail.GetComponentsInChildren<UIInteraction>().Single(match).gameObject));
     }
 
-    /// <summary>The entity's row on the map opens its detail; the row of the given special interaction is clicked.</summary>
+    internal static void Interact(MapEntityData entity, GeneralInteractionType type) =>
+        Pick(entity, u => u.Type == UIInteractionType.General && u.GeneralInteractionID == (int)type);
+
     internal static void InteractSpecial(MapEntityData entity, string id)
     {
-        Engine.RunFrames(2);
-        AnswerDialogs();
-        var mapRow = BootedGame.Panel<PanelMap>().GetComponentsInChildren<UIEntityData>().First(u => u.EntityID == entity.ID);
-        Assert.True(Engine.Click(mapRow.gameObject));
-        var detail = BootedGame.Panel<PanelEntityDetail>();
-        Assert.NotNull(detail);
-        var row = detail.GetComponentsInChildren<UIInteraction>().Single(u => u.Type == UIInteractionType.Special && u.SpecialInteractionID == id);
-        Assert.True(Engine.Click(row.gameObject));
+        Pick(entity, u => u.Type == UIInteractionType.Special && u.SpecialInteractionID == id);
         UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
     }
 
