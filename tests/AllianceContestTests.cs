@@ -411,6 +411,7 @@ public class AllianceContestTests
         Assert.True(AllianceModel.Instance.GetAllianceInfo(winner).IsFamily);
         Assert.Equal(3, wulin.mUserData.ScoreMap[winner]); // three bouts won: eight, four, two
         Assert.True(festival.mUserData.FestivalDataMap[7].Disabled);
+        Assert.Contains(RecordModel.Instance.mUserData.RecordList, r => r.Text == AllianceModel.Instance.GetAllianceInfo(winner).GetName() + "在武林大会上夺魁。"); // the news goes round
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
         map.LeaveMap();
         Assert.True(Engine.RunUntil(() => map.mUserData.LocationID == map.mGameData.HomeMapID && !map.IsMoving, 300));
