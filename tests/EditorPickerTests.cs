@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Custom.Distribution;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -25,15 +24,6 @@ public class EditorPickerTests
         return editor;
     }
 
-    static void EnterString(string text)
-    {
-        var editor = BootedGame.Panel<PanelEditorString>();
-        Assert.NotNull(editor);
-        editor.mInputField.text = text;
-        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(editor, "OKBtn").gameObject));
-        Engine.RunFrames(2);
-    }
-
     static TreeViewNode Row(TreeView tree, object content) =>
         tree.GetComponentsInChildren<TreeViewNode>().Single(n => n.Data?.mContent == content);
 
@@ -54,7 +44,7 @@ public class EditorPickerTests
         var editor = OpenEditor<PanelEditorKnowledge>("知识");
         var catalog = editor.CatalogTree.GetSelectedNode().Data.mContent;
         Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(editor, "新建").gameObject));
-        EnterString("lore");
+        JobGapsBTests.EnterString("lore");
         var info = KnowledgeModel.Instance.GetKnowledgeInfoByID(Custom.Util.CheckInfoID("lore", ModEditorSetup.TestModID));
         Assert.Equal(ModEditorSetup.TestModID, info.ModID);
         ClickRows(editor.CatalogTree, catalog, info);
@@ -72,7 +62,7 @@ public class EditorPickerTests
         var editor = OpenEditor<PanelEditorPoisonEffect>("毒性");
         var catalog = editor.CatalogTree.GetSelectedNode().Data.mContent;
         Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(editor, "添加").gameObject));
-        EnterString("venom");
+        JobGapsBTests.EnterString("venom");
         var effect = PoisonModel.Instance.GetPoisonEffect(Custom.Util.CheckInfoID("venom", ModEditorSetup.TestModID));
         Assert.Equal(ModEditorSetup.TestModID, effect.ModID);
         ClickRows(editor.CatalogTree, catalog, effect);
@@ -125,7 +115,7 @@ public class EditorPickerTests
     {
         var editor = OpenEditor<PanelEditorModifier>("状态效果");
         Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(editor, "添加").gameObject));
-        EnterString("calm");
+        JobGapsBTests.EnterString("calm");
         string id = Custom.Util.CheckInfoID("calm", ModEditorSetup.TestModID);
         Assert.Equal(id, ((TreeViewCustomItem)editor.CatalogTree.SelectedNode.Item).StringID);
         var events = editor.GetComponentsInChildren<Dropdown>(true).Single(d => d.name == "AddTriggerBtn");
@@ -142,26 +132,22 @@ public class EditorPickerTests
     public void TheEditorMenusTriggerConfigEntryOpensTheFunctionConfigsWhichSaveAnEditedOne()
     {
         // The editor menu: the anim editor closed without a mod (and without saving) leads there.
-        var modEditor = ModEditorSetup.OpenModEditor();
-        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(modEditor, "动画").gameObject));
-        Engine.RunFrames(2);
-        BootedGame.Panel<PanelEditableAnimEditor>().OnCancel();
-        ModEditorSetup.AnswerPrompt("NoBtn");
-        var main = BootedGame.Panel<PanelEditorMain>();
+        var main = ModEditorSetup.OpenEditorMenu(ModEditorSetup.OpenModEditor());
         Engine.ClearLog();
         Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(main, "触发器配置").gameObject));
         var configs = BootedGame.Panel<PanelFunctionConfig>();
         Assert.NotNull(configs);
 
-        var row = configs.GetComponentsInChildren<TMPro.TMP_Text>().Single(t => t.name == "Name" && t.text == "PlayAudio").transform.parent;
-        Assert.True(Engine.Click(row.Find("EditBtn").gameObject));
+        var name = configs.GetComponentsInChildren<TMPro.TMP_Text>().First(t => t.name == "Name" && t.text != "");
+        string key = FunctionModel.Instance.mGameData.FunctionConfigMap.Single(kv => kv.Value.Name == name.text).Key;
+        Assert.True(Engine.Click(name.transform.parent.Find("EditBtn").gameObject));
         var editor = BootedGame.Panel<PanelEditorTriggerConfig>();
-        editor.CommentInput.text = "按名字播放";
-        editor.CommentInput.onEndEdit.Invoke("按名字播放");
+        editor.CommentInput.text = "改过的说明";
+        editor.CommentInput.onEndEdit.Invoke("改过的说明");
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(editor, "OKBtn").gameObject));
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(configs, "SaveBtn").gameObject));
         var saved = Singleton<DataManager>.Instance.Load<FunctionGameData>("Function", DataType.Game);
-        Assert.Equal("按名字播放", saved.FunctionConfigMap["PlayAudio"].Comment);
+        Assert.Equal("改过的说明", saved.FunctionConfigMap[key].Comment);
         Dump();
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(configs, "CloseBtn").gameObject));
