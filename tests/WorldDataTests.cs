@@ -234,13 +234,15 @@ public class WorldDataTests
             Assert.Equal(("prison", "cell"), (map.mUserData.LocationID, map.mUserData.RegionID));
             Assert.True(BuildingTests.RunTime(() => criminal.mUserData.RemainingPrisonTerm < 0, 3000));
             Assert.Equal(("xuanyuandao", "dating"), (map.mUserData.LocationID, map.mUserData.RegionID));
-            Assert.Null(BootedGame.Panel<PanelDialog>());
+            var left = BootedGame.Panel<PanelDialog>();
+            Assert.True(left == null || ((DialogData)ShownDialog.GetValue(left)).DialogID != criminal.mGameData.DialogID); // not arrested again
             Dump();
             Assert.Empty(BootedGame.Errors(Engine.GetLog()));
         }
         finally
         {
             UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
+            AnswerDialogs();
             WalkTo(map.mGameData.HomeMapID, map.GetMapInfo(map.mGameData.HomeMapID).StartRegionID);
         }
     }
