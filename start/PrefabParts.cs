@@ -29,6 +29,8 @@ public static class PrefabParts
         var detail = detailPanel.CharacterDetailUI;
         for (int i = 0; i < 6; i++)
             detail.PropertyItemTransformList.Add(Slot<RectTransform>(detail, "PropertyCategory" + i));
+        // Its tabs are one toggle group, held by their list (the tab turned on turns the open one off).
+        detail.TabToggleItemList.m_template.GetComponent<Toggle>().group = detail.TabToggleItemList.gameObject.AddComponent<ToggleGroup>();
         // Its setting shows the record on top (Show stops time without it, and only a battle's Hide
         // restores time).
         var setting = typeof(PanelBase).GetField("m_DefaultSetting", flags);

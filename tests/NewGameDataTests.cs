@@ -14,11 +14,11 @@ public class NewGameDataTests
     static TextMeshProUGUI Text(Component root, string name) =>
         root.GetComponentsInChildren<TextMeshProUGUI>(true).First(t => t.gameObject.name == name);
 
-    static void RightClick(GameObject go) =>
+    internal static void RightClick(GameObject go) =>
         UIClickListener.Get(go).OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Right });
 
     /// <summary>The item tab's row of the item, its type picked on the tab's type toggles.</summary>
-    static Transform Row(CharacterUIPropPanel items, string itemID)
+    internal static Transform Row(CharacterUIPropPanel items, string itemID)
     {
         ItemModel.Instance.TryGetItemInfo(itemID, out var info);
         items.ItemTypeToggleList.GetItem(1 + ItemModel.Instance.mGameData.SortedItemTypeList.IndexOf(info.Type)).GetComponent<Toggle>().isOn = true;
@@ -28,7 +28,7 @@ public class NewGameDataTests
             && list.TryGetItemIndex(t, out int n) && list.TryGetData<ItemData>(n, out var d) && d.InfoID == itemID);
     }
 
-    static void ClickMenuEntry(string textID)
+    internal static void ClickMenuEntry(string textID)
     {
         var menu = BootedGame.Panel<PanelItemPopMenu>();
         Assert.NotNull(menu);

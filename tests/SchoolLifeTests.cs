@@ -15,7 +15,7 @@ public class SchoolLifeTests
         && CharacterModel.Instance.GetChrByID(id).IsInSchool());
 
     /// <summary>The character list's row opens the disciple's detail on the given tab.</summary>
-    static PanelCharacterDetailWithList Detail(int chrID, int tab)
+    internal static PanelCharacterDetailWithList Detail(int chrID, int tab)
     {
         Assert.True(Engine.Click(BootedGame.Panel<PanelCharacterList>().GetComponentsInChildren<UIChrItem>().First(r => r.ChrID == chrID).gameObject));
         Engine.RunFrames(2);
