@@ -70,4 +70,39 @@ public class LeftoverTests
         UIManager.Instance.Close(detail);
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
     }
+
+    /// <summary>The mod's editor (its button) adds the entry (its add button, the ID) and saves it (its save button).</summary>
+    static void MakeInMod<T>(string editorButton, string addButton, string saveButton, string id) where T : PanelBase
+    {
+        var editor = EditorPickerTests.OpenEditor<T>(editorButton);
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(editor, addButton).gameObject));
+        JobGapsBTests.EnterString(id);
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(editor, saveButton).gameObject));
+        UIManager.Instance.Close(editor);
+    }
+
+    [Fact]
+    public void AKnowledgeAndAPoisonMadeInTheModsEditorsAreInANewGameWithTheMod()
+    {
+        MakeInMod<PanelEditorKnowledge>("知识", "新建", "保存当前", "rites");
+        MakeInMod<PanelEditorPoisonEffect>("毒性", "添加", "保存", "toxin");
+        string rites = Custom.Util.CheckInfoID("rites", ModEditorSetup.TestModID), toxin = Custom.Util.CheckInfoID("toxin", ModEditorSetup.TestModID);
+        // the mod saved, and ticked in the Login's mod list, starts a new game with its knowledge and poison effect
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(BootedGame.Panel<PanelModEditor>(), "SaveModBtn").gameObject));
+        Assert.True(Engine.RunUntil(() => BootedGame.Panel<PanelAutoSave>() == null, 600, 2));
+        var modList = ModTests.OpenModList(ModEditorSetup.ToLogin());
+        Assert.Null(KnowledgeModel.Instance.GetKnowledgeInfoByID(rites));
+        Assert.True(Engine.Click(modList.GetComponentsInChildren<Toggle>().Single(t => t.name == "EnableToggle").gameObject));
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(modList, "ConfirmBtn").gameObject));
+        Assert.True(Engine.RunUntil(() => GameTempValue.SaveFileLoaded && GlobalManager.CurProgress >= GlobalManager.MaxProgress, 3000, 2));
+        Engine.RunFrames(5);
+        NewGameSetup.EnsureSchoolConfirmed();
+        Assert.Equal(ModEditorSetup.TestModID, KnowledgeModel.Instance.GetKnowledgeInfoByID(rites).ModID);
+        Assert.Equal(ModEditorSetup.TestModID, PoisonModel.Instance.GetPoisonEffect(toxin).ModID);
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+        // later new games start without the mod
+        modList = ModTests.OpenModList(ModEditorSetup.ToLogin());
+        Assert.True(Engine.Click(modList.GetComponentsInChildren<Toggle>().Single(t => t.name == "EnableToggle").gameObject));
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(modList, "CloseBtn").gameObject));
+    }
 }
