@@ -22,6 +22,7 @@ public class DiscipleTalkTests
         var chars = CharacterModel.Instance;
         var socials = SocialContactModel.Instance;
         var map = MapModel.Instance.mUserData;
+        string region = map.RegionID;
         var ids = chars.GetPlayerChrIDList().ToList();
         foreach (var d in MapEntityModel.Instance.mUserData.mEntityDataDict.Values.OfType<CharacterEntity>().Where(e => ids.Contains(e.TargetID)))
             d.MoveTo(-1, map.LocationID, map.RegionID);
@@ -34,7 +35,7 @@ public class DiscipleTalkTests
         int now = 0;
         System.Action<int, SocialRecord> listen = (id, r) =>
         {
-            if (told.Count == 0 && r.Text == "60088" && MapEntityModel.Instance.GetEntityByChrID(id) is MapEntityData e && MapModel.Instance.IsPlayerPosition(e.LocationID, e.RegionID))
+            if (told.Count == 0 && r.Text == "60088" && MapEntityModel.Instance.GetEntityByChrID(id) is MapEntityData e && MapModel.Instance.IsPlayerPosition(e.LocationID, e.RegionID) && !MapModel.Instance.IsAnimating())
             {
                 told.Add((id, r));
                 now = TimeModel.Instance.TotalMinutes;
@@ -53,6 +54,11 @@ public class DiscipleTalkTests
             {
                 if (told.Count == 2) return true;
                 foreach (var p in pairs) last[p] = socials.GetSocialData(p.a).GetImpression(p.b);
+                // the disciples walk about the school; the player goes where they are when none is with him
+                var mates = ids.Where(id => id != chars.mUserData.LeaderChrID).Select(id => MapEntityModel.Instance.GetEntityByChrID(id))
+                    .Where(e => e?.LocationID == map.LocationID).ToList();
+                if (told.Count == 0 && !MapModel.Instance.IsAnimating() && mates.Count > 0 && mates.All(e => e.RegionID != map.RegionID))
+                    MapModel.Instance.MoveTo(mates[0].LocationID, mates[0].RegionID);
                 return false;
             }, 3000));
             var (chrID, mine) = told[0];
@@ -80,6 +86,7 @@ public class DiscipleTalkTests
             EventDispatcher.RemoveListener(Events.Character.AddContactRecord, listen);
             foreach (var ((a, b), value) in before)
                 socials.GetSocialData(a).SetImpression(b, value);
+            MapModel.Instance.MoveTo(map.LocationID, region);
         }
     }
 }
