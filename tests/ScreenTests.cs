@@ -294,12 +294,15 @@ public class ScreenTests
         .Select(e => new object[] { e });
 
     static PanelEnum[] OpenScreens() => Enum.GetValues<PanelEnum>().Where(UIManager.Instance.IsUniquePanelOpened).ToArray();
+    // an autosave shows its panel (and hides the character list) while its writing task runs
+    static bool NoSaveRunning() => Engine.RunUntil(() => !UIManager.Instance.IsUniquePanelOpened(PanelEnum.AutoSave), 3000, 10);
 
     [Theory]
     [MemberData(nameof(Screens))]
     public void ScreenOpensAndCloses(PanelEnum screen)
     {
         NewGameSetup.EnsureSchoolConfirmed();
+        Assert.True(NoSaveRunning());
         bool wasOpen = UIManager.Instance.IsUniquePanelOpened(screen);
         var openBefore = OpenScreens();
         Engine.ClearLog();
@@ -328,6 +331,7 @@ public class ScreenTests
         foreach (var other in OpenScreens().Except(openBefore)) // a screen that hands over on closing (the mod editor back to Login)
             UIManager.Instance.Close(UIManager.Instance.GetUniquePanel(other));
         Engine.RunFrames(2);
+        Assert.True(NoSaveRunning());
         Assert.Equal(openBefore, OpenScreens());
         var errors = Engine.GetLog().Where(e => e.type == LogType.Error || e.type == LogType.Exception).Select(e => e.message + "\n" + e.stackTrace).ToArray();
         Assert.True(errors.Length == 0, string.Join("\n---\n", errors.Take(2)));
