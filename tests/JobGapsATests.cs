@@ -142,20 +142,19 @@ public class JobGapsATests
         var poisoner = CharacterModel.Instance.GetChrByID(map.mUserData.DispatchedChrIDList[0]);
         var entity = MapEntityModel.Instance.mUserData.mEntityDataDict.Values.OfType<CharacterEntity>().First(e => e.TargetID != poisoner.ID
             && CharacterModel.Instance.GetChrByID(e.TargetID) != null && e.LocationID == map.mUserData.LocationID);
-        // the party walks to the character's region (disciples the schedule sends work at their buildings)
         string from = map.mUserData.RegionID;
-        map.MoveTo(entity.LocationID, entity.RegionID, false);
-        Assert.True(Engine.RunUntil(() => map.mUserData.RegionID == entity.RegionID && !map.IsMoving, 300));
         var target = entity.GetTarget<Character>();
-        map.InteractingEntity = entity;
         ItemModel.Instance.Inventory.AddItem(InventoryType.Backpack, "snake_gall", 1);
         ItemModel.Instance.Inventory.AddItem(InventoryType.Backpack, "toad_skin", 1);
         poisoner.ChangeAttribute(CharacterPropertyType.Stamina, 10000, ValueAlterMode.Increase); // a make takes 5000 stamina
         poisoner.ChangeStatRawValue(CharacterPropertyType.Stamina, 10000);
         int moral = poisoner.GetCurrentValue(CharacterPropertyType.Moral);
         Engine.ClearLog();
-        // the make-poison interaction mixes from the backpack, worked by the party member picked
-        MapInteractionModel.Instance.GeneralInteraction((int)GeneralInteractionType.MakePoison);
+        // the poison tool's make-poison interaction mixes from the backpack, worked by the party member picked
+        var tool = MapEntityModel.Instance.GetEntityData("home_poison_tool");
+        WorldDataTests.WalkTo(tool.LocationID, tool.RegionID);
+        WorldDataTests.Interact(tool, GeneralInteractionType.MakePoison);
+        UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
         var make = BootedGame.Panel<PanelMakePoison>();
         var select = BootedGame.Panel<PanelSelectCharacter>();
         select.OnChrSelected(poisoner.ID, true);
@@ -164,6 +163,9 @@ public class JobGapsATests
             make.ItemList.GetItem(i).GetComponent<Toggle>().isOn = true;
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(make, "MakeBtn").gameObject));
         UIManager.Instance.Close(make);
+        // the party walks to the character's region (disciples the schedule sends work at their buildings)
+        map.MoveTo(entity.LocationID, entity.RegionID, false);
+        Assert.True(Engine.RunUntil(() => map.mUserData.RegionID == entity.RegionID && !map.IsMoving, 300));
         var poison = backpack.GetInventoryList((int)ItemType.Medicine).Select(id => ItemModel.Instance.GetItemDataByID(id)).Last(i => i.InfoID == "poison");
         Assert.Equal(-1, poison.ContainPoison.EmpoisonChrID);
         int poisons = poison.Amount;
