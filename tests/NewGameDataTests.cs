@@ -85,12 +85,7 @@ public class NewGameDataTests
         disciple.AddInjury("cut", 500); // as the debug menu's add-injury does
         Engine.ClearLog();
         // the disciple's row in the character list opens its detail; its item tab lists the vault
-        var list = BootedGame.Panel<PanelCharacterList>();
-        Assert.True(Engine.Click(list.GetComponentsInChildren<UIChrItem>().First(r => r.ChrID == disciple.ID).gameObject));
-        Engine.RunFrames(3);
-        var detail = BootedGame.Panel<PanelCharacterDetailWithList>();
-        detail.CharacterDetailUI.TabToggleItemList.GetItem(5).GetComponent<Toggle>().isOn = true;
-        Engine.RunFrames(2);
+        var detail = SchoolLifeTests.Detail(disciple.ID, 5);
         var items = detail.GetComponentInChildren<CharacterUIPropPanel>();
         RightClick(Row(items, "salve").Find("button").gameObject);
         ClickMenuEntry("1034"); // Use
