@@ -356,7 +356,7 @@ public class CorpseModel : ModelBase<CorpseModel>, IModel
                 else
                 {
                     headItem.SetCustomStringValue(ItemStringValueType.CustomName, Singleton<LocalizationManager>.Instance.GetText(ConstText.RotHeadName));
-                    headItem.SetCustomStringValue(ItemStringValueType.CustomName, Singleton<LocalizationManager>.Instance.GetText(ConstText.RotHeadDesc));
+                    headItem.SetCustomStringValue(ItemStringValueType.CustomDesc, Singleton<LocalizationManager>.Instance.GetText(ConstText.RotHeadDesc));
                 }
                 // The corpse is marked headless before the head goes anywhere, so a head that does
                 // not fit the backpack and is dropped still counts as taken.
