@@ -351,6 +351,7 @@ public class AllianceContestTests
             BuildingTests.AnswerYes(); // a trap in the room
         WorldDataTests.InteractSpecial(box, "wudao_box");
         Assert.True(box.GetTarget<EnvironmentObjData>().IsOn); // opened
+        Assert.Equal("打开的宝箱", box.GetName()); // and still named
 
         // the stair leads up to the next floor
         var stair = tower.mUserData.CreatedEntityIDList.Select(MapEntityModel.Instance.GetEntityData).First(e => e?.InfoID == data.StairID);

@@ -141,6 +141,7 @@ public class CraftTests
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(make, "MakeBtn").gameObject));
         var poison = vault.GetInventoryList((int)ItemType.Medicine).Select(id => ItemModel.Instance.GetItemDataByID(id)).Last(i => i.InfoID == "poison");
         Assert.Equal("p_numb", poison.ContainPoison.PoisonEffects.Single().EffectID);
+        Assert.Contains("麻痹之毒", poison.GetName()); // named after its effect
         Assert.Equal(gall - 1, vault.GetItemAmount("snake_gall"));
         Assert.Equal(skin - 1, vault.GetItemAmount("toad_skin"));
         Assert.True(ItemModel.Instance.IsPoisonEffectUnlocked("toad_skin", "p_numb")); // the shared effect is now known

@@ -1,4 +1,9 @@
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Text.Json;
+using System.Text.RegularExpressions;
 using TMPro;
 using UnityEngine;
 using Xunit;
@@ -32,4 +37,39 @@ public class TextsTests
         UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
         Assert.DoesNotContain(Engine.GetLog(), e => e.message.StartsWith("找不到文本"));
     }
+
+    /// <summary>
+    /// The lister's rule (../shared/gaps/missing-texts): every text ID that the game's code names, a
+    /// literal ID given to LocalizationManager's GetText, Format or FormatTextID, or a ConstText /
+    /// ConstTextID member, is in the shipped language data.
+    /// </summary>
+    [Fact]
+    public void EveryTextIdTheCodeNamesIsInTheShippedLanguageData()
+    {
+        string root = Path.GetDirectoryName(Path.GetDirectoryName(SourceFile()));
+        var texts = JsonDocument.Parse(File.ReadAllText(Path.Combine(root, "data/game_data/Game/Localizations/Chinese.json"))).RootElement.GetProperty("Map");
+        var consts = new Dictionary<string, string>();
+        foreach (var name in new[] { "ConstText.cs", "ConstTextID.cs" })
+            foreach (Match m in Regex.Matches(File.ReadAllText(Path.Combine(root, "001_BehaviorDesigner/src", name)), @"(?:static string|const string)\s+(\w+)\s*=\s*""(\d+)"""))
+                consts[m.Groups[1].Value] = m.Groups[2].Value;
+        var literal = new Regex(@"LocalizationManager>?(?:\.Instance)?\.(?:GetText|FormatTextID|Format)\(\s*""?(\d+)""?\s*[,)]");
+        var member = new Regex(@"(?:ConstText|ConstTextID)\.(\w+)");
+        var missing = new List<string>();
+        foreach (var file in new[] { "001_BehaviorDesigner", "002_RTSCam" }.SelectMany(d => Directory.EnumerateFiles(Path.Combine(root, d), "*.cs", SearchOption.AllDirectories)))
+        {
+            if (Path.GetFileName(file) is "ConstText.cs" or "ConstTextID.cs")
+                continue;
+            int n = 0;
+            foreach (var line in File.ReadLines(file))
+            {
+                n++;
+                var ids = literal.Matches(line).Select(m => m.Groups[1].Value)
+                    .Concat(member.Matches(line).Select(m => consts.GetValueOrDefault(m.Groups[1].Value)).Where(id => id != null));
+                missing.AddRange(ids.Where(id => !texts.TryGetProperty(id, out _)).Select(id => $"{id} {Path.GetRelativePath(root, file)}:{n}"));
+            }
+        }
+        Assert.Empty(missing);
+    }
+
+    static string SourceFile([CallerFilePath] string path = "") => path;
 }
