@@ -8,7 +8,7 @@ public class MapTests
     public MapTests(BootedGame game) { }
 
     [Fact]
-    public void TheLeaderTravelsOutWithAPartyWalksTheMapAndComesHome()
+    public void TheLeaderTravelsOutWithAPartyWalksTheMapAndComesHomeThroughTheGate()
     {
         NewGameSetup.EnsureSchoolConfirmed();
         var map = MapModel.Instance;
@@ -25,15 +25,25 @@ public class MapTests
         Assert.True(MapModel.IsTraveling);
         Assert.Equal(map.GetMapInfo(map.mGameData.StartLocationID).StartRegionID, map.mUserData.RegionID);
         Assert.Contains(CharacterModel.Instance.mUserData.LeaderChrID, map.mUserData.DispatchedChrIDList);
-        // walking to the next region through its exit
-        var exit = map.GetCurRegionInfo().ExitInfoList[0];
-        map.MoveTo(exit.LocationID, exit.RegionID, false);
-        Assert.True(Engine.RunUntil(() => map.mUserData.RegionID == exit.RegionID && !map.IsMoving, 300));
-        // and back home, where the travel ends
-        map.LeaveMap();
-        Assert.True(Engine.RunUntil(() => map.mUserData.LocationID == map.mGameData.HomeMapID && !map.IsMoving, 300));
+        // walking the mountain path and back to its gate through the map's exits
+        string gate = map.mUserData.RegionID;
+        Walk(map.mUserData.LocationID, map.GetCurRegionInfo().ExitInfoList[0].RegionID);
+        Walk(map.mUserData.LocationID, gate);
+        // and through the gate's exit into the school, where the travel ends
+        Walk(map.mGameData.HomeMapID, map.mGameData.HomeExitRegionID);
         Assert.False(MapModel.IsTraveling);
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+    }
+
+    /// <summary>The map screen's exit towards the given place is clicked, and the party walks there as time runs.</summary>
+    static void Walk(string location, string region)
+    {
+        var map = MapModel.Instance;
+        Engine.RunFrames(30);
+        var exit = BootedGame.Panel<PanelMap>().GetComponentsInChildren<UIRegionItem>().First(i => i.Direction != -1
+            && map.GetCurRegionInfo().ExitInfoList.Any(e => e.Direction == i.Direction && e.LocationID == location && e.RegionID == region));
+        Assert.True(Engine.Click(exit.gameObject));
+        Assert.True(BuildingTests.RunTime(() => (map.mUserData.LocationID, map.mUserData.RegionID) == (location, region) && !map.IsMoving, 600));
     }
 
     [Fact]

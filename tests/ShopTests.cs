@@ -55,4 +55,44 @@ public class ShopTests
         Engine.RunFrames(1);
         Assert.Null(BootedGame.Panel<PanelTrade>());
     }
+
+    [Fact]
+    public void TheShopkeeperOnTheIslandSellsTwoSalvesAndBuysOneBack()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        var keeper = ShopTheatreTests.GoTo("shopkeeper");
+        ItemModel.Instance.AddMoney(100, MsgShowType.None);
+        var backpack = ItemModel.Instance.Inventory[InventoryType.Backpack]; // on the road the backpack trades
+        int salve = backpack.GetItemAmount("salve");
+        int money = ItemModel.Instance.GetMoney();
+        Engine.ClearLog();
+        WorldDataTests.Interact(keeper, GeneralInteractionType.Trade);
+        var trade = BootedGame.Panel<PanelTrade>();
+        Assert.NotNull(trade);
+        Transform Row(ItemList list) => list.m_trans_list.First(t => t.gameObject.activeSelf && t.Find("Name").GetComponent<TMPro.TextMeshProUGUI>().text == "药膏");
+        void Amount(int n)
+        {
+            var amount = BootedGame.Panel<PanelEditAmount>();
+            amount.InputField.text = n.ToString();
+            Assert.True(Engine.Click(NewGameSetup.ButtonNamed(amount, "ConfirmBtn").gameObject));
+        }
+        // two of his salves, at 1.4 of their value less the contact factor
+        Assert.True(Engine.Click(Row(trade.GoodsList).gameObject));
+        Amount(2);
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(trade, "ConfirmTradeBtn").gameObject));
+        Assert.Equal(salve + 2, backpack.GetItemAmount("salve"));
+        Assert.Equal(money - 2 * 13, ItemModel.Instance.GetMoney());
+        // and one sold back, at his price for medicine
+        Assert.True(Engine.Click(Row(trade.BackpackList).gameObject));
+        Amount(1);
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(trade, "ConfirmTradeBtn").gameObject));
+        Assert.Equal(salve + 1, backpack.GetItemAmount("salve"));
+        Assert.Equal(money - 2 * 13 + 5, ItemModel.Instance.GetMoney());
+        Assert.Equal(5 - 2 + 1, ShopModel.Instance.GetShopData(keeper.ID).GoodsList.Sum(id => ItemModel.Instance.GetItemDataByID(id).Amount)); // the one bought back is on his shelf
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(trade, "CancelTradeBtn").gameObject));
+        Engine.RunFrames(1);
+        Assert.Null(BootedGame.Panel<PanelTrade>());
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+        WorldDataTests.RideHome();
+    }
 }

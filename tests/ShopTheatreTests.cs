@@ -9,18 +9,16 @@ public class ShopTheatreTests
 
     static Transform[] Rows(ItemList list) => Enumerable.Range(0, list.Count).Select(list.GetItem).Where(t => t.gameObject.activeSelf).ToArray();
 
-    /// <summary>A character of the given info placed on the start map, the one the player turns to.</summary>
-    static CharacterEntity TurnTo(string chrInfoID)
+    /// <summary>The world's own character of the given map entity, reached as a player does: the cart driver's ride to its map and a walk to its region.</summary>
+    internal static MapEntityData GoTo(string entityID)
     {
-        var chr = CharacterModel.Instance.GenerateCharacter(chrInfoID);
-        var created = new System.Collections.Generic.List<MapEntityData>();
-        MapEntityModel.Instance.CreateEntityDataWithTargetID(chr.InfoID, 1, created, chr.ID);
-        MapModel.Instance.MoveEntity(MapModel.Instance.mGameData.StartLocationID, MapModel.Instance.GetMapInfo(MapModel.Instance.mGameData.StartLocationID).StartRegionID, created[0]);
-        MapModel.Instance.InteractingEntity = created[0];
-        return (CharacterEntity)created[0];
+        var entity = MapEntityModel.Instance.GetEntityData(entityID);
+        WorldDataTests.TravelTo(entity.LocationID, MapModel.Instance.GetMapInfo(entity.LocationID).GetName().Substring(0, 1));
+        WorldDataTests.WalkTo(entity.LocationID, entity.RegionID);
+        return entity;
     }
 
-    /// <summary>A region of the start map is bought at its region shop (the special interaction a character there offers) and its building returned.</summary>
+    /// <summary>A region is bought at its region shop (the special interaction its seller offers on the map it is sold on), the party rides home, and the region's building is returned.</summary>
     static BuildingData BuyRegion(string regionID)
     {
         NewGameSetup.EnsureSchoolConfirmed();
@@ -28,25 +26,23 @@ public class ShopTheatreTests
         var info = regions.GetRegionInfo(regionID);
         if (regions.GetRegionData(regionID) == null)
         {
-            // the officer on the region's map offers its region shop
-            var officer = TurnTo("bounty_officer");
-            var offered = new System.Collections.Generic.List<string>();
-            officer.GetSpecialInteractions(offered);
-            Assert.Contains("region_shop", offered);
+            // the officer in the island's hall sells the plots listed for sale there
+            var officer = GoTo("bounty_officer");
+            Assert.Equal(info.SellLocationId, officer.LocationID);
             ItemModel.Instance.AddMoney(info.Price + 1, MsgShowType.None);
             int money = ItemModel.Instance.GetMoney();
-            MapInteractionModel.Instance.GetSpecialInteraction("region_shop").Execute();
+            WorldDataTests.InteractSpecial(officer, "region_shop");
             var shop = BootedGame.Panel<PanelRegionShop>();
             Assert.NotNull(shop);
             var list = shop.Container["GoodItemList"].ItemList;
-            int row = regions.GetShopRegionList(info.MapID).Where(id => regions.GetRegionData(id) == null).ToList().IndexOf(regionID);
+            int row = regions.GetShopRegionList(officer.LocationID).Where(id => regions.GetRegionData(id) == null).ToList().IndexOf(regionID);
             int rows = Rows(list).Length;
             Assert.True(Engine.Click(Rows(list)[row].gameObject));
             BuildingTests.AnswerYes();
             Assert.Equal(money - info.Price, ItemModel.Instance.GetMoney());
             Assert.Equal(rows - 1, Rows(list).Length); // the bought region leaves the list
             UIManager.Instance.Close(shop);
-            MapEntityModel.Instance.AddToDestructionList(officer.ID); // the placed character leaves again
+            WorldDataTests.RideHome();
         }
         var building = BuildingModel.Instance.GetBuildingDataByID(regions.GetRegionData(regionID).BuildingID);
         Assert.Equal((int)CityBuildStatus.Finished, building.BuildStatus);
@@ -212,14 +208,13 @@ public class ShopTheatreTests
     {
         NewGameSetup.EnsureSchoolConfirmed();
         var store = PointStoreModel.Instance;
-        var officer = TurnTo("bounty_officer");
+        var officer = GoTo("bounty_officer");
         store.SetAccumulatePoint("merit", 25, ValueAlterMode.Increase, false); // merit earned on bounties
         int points = store.GetAccumulatePoint("merit");
         Assert.True(points >= 25);
         var backpack = ItemModel.Instance.Inventory[InventoryType.Backpack];
         int swords = backpack.GetItemAmount("tiejian");
         Engine.ClearLog();
-        WorldDataTests.WalkTo(officer.LocationID, officer.RegionID);
         WorldDataTests.Interact(officer, GeneralInteractionType.PointShop);
         var shop = BootedGame.Panel<PanelPointShop>();
         Assert.NotNull(shop);
@@ -233,7 +228,7 @@ public class ShopTheatreTests
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(shop, "CloseBtn").gameObject));
         Engine.RunFrames(1);
         Assert.Null(BootedGame.Panel<PanelPointShop>());
-        MapEntityModel.Instance.AddToDestructionList(officer.ID);
+        WorldDataTests.RideHome();
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
     }
 
@@ -241,7 +236,7 @@ public class ShopTheatreTests
     public void AnAlliancesMerchantTradesItsFavorForSalve()
     {
         NewGameSetup.EnsureSchoolConfirmed();
-        var entity = TurnTo("challenger");
+        var entity = GoTo("alliance_merchant"); // a merchant of the 外派 stands in the island's hall
         string alliance = entity.GetTarget<Character>().Alliance;
         var alliances = AllianceModel.Instance;
         alliances.ChangeAllianceOwnFavor(alliance, 25, ValueAlterMode.Increase, MsgShowType.None); // favor owed by the alliance
@@ -249,7 +244,6 @@ public class ShopTheatreTests
         var backpack = ItemModel.Instance.Inventory[InventoryType.Backpack];
         int salve = backpack.GetItemAmount("salve");
         Engine.ClearLog();
-        WorldDataTests.WalkTo(entity.LocationID, entity.RegionID);
         WorldDataTests.Interact(entity, GeneralInteractionType.AllianceShop);
         var shop = BootedGame.Panel<PanelAllianceShop>();
         Assert.NotNull(shop);
@@ -262,7 +256,7 @@ public class ShopTheatreTests
         Assert.Equal((favor - 20).ToString(), shop.FavorText.text);
         Assert.Equal(salve + 2, backpack.GetItemAmount("salve"));
         UIManager.Instance.Close(shop);
-        MapEntityModel.Instance.AddToDestructionList(entity.ID);
+        WorldDataTests.RideHome();
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
     }
 

@@ -123,7 +123,7 @@ public class WorldDataTests
         var location = BootedGame.Panel<PanelLocation>();
         Assert.NotNull(location);
         var names = location.GetComponentsInChildren<TMPro.TextMeshProUGUI>(true).Where(t => t.gameObject.name == "LocationName").ToList();
-        Assert.Equal(3, names.Count);
+        Assert.Equal(4, names.Count); // 青, 轩, 武 and the school itself, where the party stands
         var pick = names.Single(t => t.text == initial).GetComponentInParent<Button>();
         Assert.True(pick.interactable);
         Assert.True(Engine.Click(pick.gameObject));
@@ -134,15 +134,45 @@ public class WorldDataTests
         Assert.Equal(map.GetMapInfo(mapID).StartRegionID, map.mUserData.RegionID);
     }
 
+    /// <summary>
+    /// From a map away from home back to the school: the map's own cart driver's ride opens the location map,
+    /// where the school is offered free to a party on a connected map, and the prompt is answered.
+    /// </summary>
+    internal static void RideHome()
+    {
+        var map = MapModel.Instance;
+        var entities = MapEntityModel.Instance;
+        string home = map.mGameData.HomeMapID;
+        if (map.mUserData.LocationID == home)
+            return;
+        var driver = entities.mUserData.mEntityDataDict.Values.First(e => e.LocationID == map.mUserData.LocationID
+            && entities.GetEntityInfo(e.InfoID).HaveFunctionValue(EntityFunctionType.CartDriver));
+        WalkTo(driver.LocationID, driver.RegionID);
+        Interact(driver, GeneralInteractionType.Ride);
+        UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
+        var location = BootedGame.Panel<PanelLocation>();
+        Assert.NotNull(location);
+        var school = location.GetComponentsInChildren<TMPro.TextMeshProUGUI>(true)
+            .Single(t => t.gameObject.name == "LocationName" && t.text == map.GetMapInfo(home).GetName().Substring(0, 1)).GetComponentInParent<Button>();
+        Assert.True(school.interactable);
+        int money = ItemModel.Instance.GetMoney();
+        Assert.True(Engine.Click(school.gameObject));
+        BuildingTests.AnswerYes();
+        Assert.True(Engine.RunUntil(() => map.mUserData.LocationID == home && !map.IsMoving, 300));
+        Assert.Null(BootedGame.Panel<PanelLocation>());
+        Assert.Equal(map.mGameData.stableInfoMap[home].Region, map.mUserData.RegionID);
+        Assert.Equal(money, ItemModel.Instance.GetMoney()); // the ride home is free
+        Assert.False(MapModel.IsTraveling);
+    }
+
     [Fact]
-    public void TheCartDriverAtTheGateTakesThePartyToTheIslandPickedOnTheLocationMap()
+    public void TheCartDriverAtTheGateTakesThePartyToTheIslandAndTheIslandsDriverBringsItHome()
     {
         NewGameSetup.EnsureSchoolConfirmed();
-        var map = MapModel.Instance;
         Engine.ClearLog();
         TravelTo("xuanyuandao", "轩");
-        map.LeaveMap();
-        Assert.True(Engine.RunUntil(() => map.mUserData.LocationID == map.mGameData.HomeMapID && !map.IsMoving, 300));
+        // the island's own cart driver takes the party home again
+        RideHome();
         Dump();
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
     }
