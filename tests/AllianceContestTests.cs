@@ -351,6 +351,13 @@ public class AllianceContestTests
             BuildingTests.AnswerYes(); // a trap in the room
         WorldDataTests.InteractSpecial(box, "wudao_box");
         Assert.True(box.GetTarget<EnvironmentObjData>().IsOn); // opened
+        // an opened chest's detail offers it no more
+        Engine.RunFrames(2);
+        Assert.True(Engine.Click(BootedGame.Panel<PanelMap>().GetComponentsInChildren<UIEntityData>().First(u => u.EntityID == box.ID).gameObject));
+        var detail = BootedGame.Panel<PanelEntityDetail>();
+        Assert.NotNull(detail);
+        Assert.DoesNotContain(detail.GetComponentsInChildren<UIInteraction>(), u => u.Type == UIInteractionType.Special && u.SpecialInteractionID == "wudao_box");
+        UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
 
         // the stair leads up to the next floor
         var stair = tower.mUserData.CreatedEntityIDList.Select(MapEntityModel.Instance.GetEntityData).First(e => e?.InfoID == data.StairID);

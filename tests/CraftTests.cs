@@ -124,9 +124,7 @@ public class CraftTests
         int gall = vault.GetItemAmount("snake_gall"), skin = vault.GetItemAmount("toad_skin");
         int chrID = CharacterModel.Instance.GetPlayerChrIDList().First(id => id != CharacterModel.Instance.GetLeader().ID);
         var chr = CharacterModel.Instance.GetChrByID(chrID);
-        chr.ChangeAttribute(CharacterPropertyType.Stamina, 10000, ValueAlterMode.Increase); // a make takes 5000 stamina
-        chr.ChangeStatRawValue(CharacterPropertyType.Stamina, 10000);
-        int stamina = chr.GetCurrentValue(CharacterPropertyType.Stamina);
+        int stamina = chr.GetCurrentValue(CharacterPropertyType.Stamina); // a make takes 5000 stamina
         Engine.ClearLog();
         // the poison room's make-poison button opens the screen, which asks who works it
         var roomPanel = UIManager.Instance.OpenUnique(PanelEnum.PoisonRoom, room.ID);
@@ -162,7 +160,6 @@ public class CraftTests
         Assert.Null(ItemModel.Instance.GetItemDataByID(poison.ID)); // the poison is used up
         UIManager.Instance.Close(empoison);
         UIManager.Instance.Close(roomPanel);
-        chr.ChangeAttribute(CharacterPropertyType.Stamina, 10000, ValueAlterMode.Decrease);
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
     }
 

@@ -49,6 +49,21 @@ public class JobGapsATests
         // a fresh random face, then OK and yes: the character wears it
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(surgery, "RandomBtn").gameObject));
         var edited = (CharacterImageSet)typeof(PanelPlasticSurgery).GetField("EditingSet", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(surgery);
+        // each part's selector: Next walks all its pictures round to the one shown, and Prev walks back
+        var selectors = surgery.ConfigUI.GetComponentsInChildren<Button>().Where(b => b.name == "NextBtn").Select(b => b.transform.parent).ToList();
+        Assert.NotEmpty(selectors);
+        foreach (var selector in selectors)
+        {
+            var shown = selector.Find("SpNameText").GetComponent<TMPro.TextMeshProUGUI>();
+            string start = shown.text; // "n/count"
+            int count = int.Parse(start.Split('/')[1]);
+            foreach (var button in new[] { "NextBtn", "PreBtn" })
+                for (int i = 0; i < count; i++)
+                {
+                    Assert.True(Engine.Click(selector.Find(button).gameObject));
+                    Assert.Equal(i == count - 1, shown.text == start);
+                }
+        }
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(surgery, "OKBtn").gameObject));
         BuildingTests.AnswerYes();
         Engine.RunFrames(2);
@@ -146,8 +161,7 @@ public class JobGapsATests
         var target = entity.GetTarget<Character>();
         ItemModel.Instance.Inventory.AddItem(InventoryType.Backpack, "snake_gall", 1);
         ItemModel.Instance.Inventory.AddItem(InventoryType.Backpack, "toad_skin", 1);
-        poisoner.ChangeAttribute(CharacterPropertyType.Stamina, 10000, ValueAlterMode.Increase); // a make takes 5000 stamina
-        poisoner.ChangeStatRawValue(CharacterPropertyType.Stamina, 10000);
+        int stamina = poisoner.GetCurrentValue(CharacterPropertyType.Stamina); // as the data starts it, no stamina given
         int moral = poisoner.GetCurrentValue(CharacterPropertyType.Moral);
         Engine.ClearLog();
         // the poison tool's make-poison interaction mixes from the backpack, worked by the party member picked
@@ -162,6 +176,7 @@ public class JobGapsATests
         for (int i = 0; i < 2; i++)
             make.ItemList.GetItem(i).GetComponent<Toggle>().isOn = true;
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(make, "MakeBtn").gameObject));
+        Assert.Equal(stamina - 5000, poisoner.GetCurrentValue(CharacterPropertyType.Stamina)); // a make takes 5000
         UIManager.Instance.Close(make);
         // the party walks to the character's region (disciples the schedule sends work at their buildings)
         map.MoveTo(entity.LocationID, entity.RegionID, false);
@@ -197,7 +212,6 @@ public class JobGapsATests
         Assert.Contains(target.PoisonList, id => PoisonModel.Instance.GetPoison(id).EffectID == "p_numb");
         Assert.Equal(poisons - 1, ItemModel.Instance.GetItemDataByID(poison.ID)?.Amount ?? 0);
         Assert.Equal(moral - 2, poisoner.GetCurrentValue(CharacterPropertyType.Moral));
-        poisoner.ChangeAttribute(CharacterPropertyType.Stamina, 10000, ValueAlterMode.Decrease);
         target.ClearPoison(); // cured, so later fights don't inherit it
         map.MoveTo(map.mUserData.LocationID, from, false); // and walks back
         Assert.True(Engine.RunUntil(() => map.mUserData.RegionID == from && !map.IsMoving, 300));

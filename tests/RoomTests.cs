@@ -49,11 +49,26 @@ public class RoomTests
         var room = CraftTests.Room(BuildingType.ClassRoom, "12");
         Engine.ClearLog();
         var chr = Disciple();
-        // the school's library holds the book; the disciple picks the knowledge to study and goes reading
-        ItemModel.Instance.TryGetItemInfo("book_wenxue", out var book);
-        book.Collect(false);
+        // the book in the vault goes to the school's library from the item tab's menu
+        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "book_wenxue", 1);
+        var detail = SchoolLifeTests.Detail(chr.ID, 5);
+        NewGameDataTests.RightClick(NewGameDataTests.Row(detail.GetComponentInChildren<CharacterUIPropPanel>(), "book_wenxue").Find("button").gameObject);
+        NewGameDataTests.ClickMenuEntry("1037"); // Collect
         Assert.True(KnowledgeModel.Instance.HasCollectKnowledgeBook("book_wenxue"));
-        chr.SetLearningKnowledgeID("wenxue");
+        // the training tab's knowledge button lists the library's knowledge; the disciple picks it to study
+        detail.CharacterDetailUI.TabToggleItemList.GetItem(3).GetComponent<UnityEngine.UI.Toggle>().isOn = true;
+        Engine.RunFrames(2);
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(detail.GetComponentInChildren<CharacterUITrainPanel>(), "KnowledgeBtn").gameObject));
+        var pick = BootedGame.Panel<PanelSelectKnowledge>();
+        Assert.NotNull(pick);
+        string name = KnowledgeModel.Instance.GetKnowledgeInfoByID("wenxue").GetName();
+        var list = pick.GetComponentsInChildren<ItemList>().First(l => l.name == "MartialSkillList");
+        var row = Enumerable.Range(0, list.Count).Select(list.GetItem).First(t => t.gameObject.activeSelf && t.Find("Name").GetComponent<TMPro.TextMeshProUGUI>().text == name);
+        row.Find("Toggle").GetComponent<UnityEngine.UI.Toggle>().isOn = true;
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(pick, "OKBtn").gameObject));
+        Assert.Equal("wenxue", chr.playerData.KnowledgeID);
+        UIManager.Instance.Close(detail);
+        // and goes reading in the class room
         int before = chr.GetKnowledgeData("wenxue")?.Exp ?? 0;
         ClassRoomModel.Instance.ScheduleReading(room.ID, chr);
         Assert.Equal(DispatchType.Reading, SchoolModel.Instance.GetWorkData(chr.ID).Dispatch);

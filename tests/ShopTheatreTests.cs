@@ -190,9 +190,7 @@ public class ShopTheatreTests
             items.Inventory.AddItem(kept, "guqin", 1);
         // the map's Play action asks who plays, then the music screen picks instrument and score
         var leader = CharacterModel.Instance.GetLeader();
-        leader.ChangeAttribute(CharacterPropertyType.Stamina, 10000, ValueAlterMode.Increase); // playing takes 5000 stamina
-        leader.ChangeStatRawValue(CharacterPropertyType.Stamina, 10000);
-        int stamina = leader.GetCurrentValue(CharacterPropertyType.Stamina);
+        int stamina = leader.GetCurrentValue(CharacterPropertyType.Stamina); // playing takes 5000 stamina
         MapModel.Instance.GetMapAction((int)MapActionType.Play).DoAction();
         var select = BootedGame.Panel<PanelSelectCharacter>();
         select.OnChrSelected(leader.ID, true);
@@ -200,6 +198,9 @@ public class ShopTheatreTests
         var play = BootedGame.Panel<PanelPlayMusic>();
         Assert.NotNull(play);
         Assert.Equal("瑶琴", play.InstrumentName.text);
+        // the player's row shows the stamina in thousands
+        var row = Enumerable.Range(0, play.ChrList.Count).Select(play.ChrList.GetItem).First(t => t.Find("Name").GetComponent<TMPro.TextMeshProUGUI>().text == leader.GetName());
+        Assert.Equal((stamina / 1000).ToString(), row.Find("Stamina").GetComponent<TMPro.TextMeshProUGUI>().text);
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(play, "ConfirmBtn").gameObject));
         Assert.Null(BootedGame.Panel<PanelPlayMusic>());
         Assert.Equal(stamina - 5000, leader.GetCurrentValue(CharacterPropertyType.Stamina));
