@@ -52,26 +52,64 @@ public class SchoolLifeTests
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
     }
 
+    /// <summary>The kitchen screen and its plan's row of the rice dish.</summary>
+    static (PanelBase, Transform) DishRow(int kitchenID)
+    {
+        var panel = UIManager.Instance.OpenUnique(PanelEnum.Kitchen, kitchenID);
+        Engine.RunFrames(1);
+        var rows = (DynamicItemList)typeof(PanelProduce).GetField("m_ProductList", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(panel.GetComponentInChildren<PanelProduce>(true));
+        return (panel, rows.GetItem(ProduceModel.Instance.GetProduceData(kitchenID).ProductList.FindIndex(p => p.RecipeID == "r_rice_dish")));
+    }
+
     [Fact]
-    public void AHungryDiscipleEatsACookedDishFromTheVault()
+    public void OverTwoDaysTheKitchensDishesKeepTheSchoolFedAndAMealLiftsTheMood()
     {
         BuildingTests.School();
-        var chr = CharacterModel.Instance.GetChrByID(Disciple());
+        var kitchen = CraftTests.Room(BuildingType.Kitchen, "5");
         var vault = ItemModel.Instance.Inventory[InventoryType.Vault];
-        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "rice_dish", 5); // a dish for every disciple, as the kitchen cooks them
-        int dishes = vault.GetItemAmount("rice_dish");
+        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "rice", 40); // the kitchen's rice for two days
+        var produce = ProduceModel.Instance.GetProduceData(kitchen.ID);
+        produce.AddProduct("r_rice_dish"); // PanelProduce's add button
+        // the kitchen screen's row of the dish: its plan is set to forty dishes
+        var (panel, row) = DishRow(kitchen.ID);
+        var amount = row.Find("InputField").GetComponent<TMP_InputField>();
+        amount.text = "40";
+        amount.onEndEdit.Invoke(amount.text);
+        UIManager.Instance.Close(panel);
+        var dish = produce.ProductList.Single(p => p.RecipeID == "r_rice_dish");
+        Assert.Equal((ProducePlanType.Once, 40), (dish.PlanType, dish.PlannedAmount));
+        var school = CharacterModel.Instance.GetPlayerChrIDList().Select(CharacterModel.Instance.GetChrByID).Where(c => c.IsInSchool()).ToList();
+        int hungry = CharacterModel.Instance.GetConstantValue(PlayerConstantProperty.HungerUseUpThreshold);
         Engine.ClearLog();
-        // time passes: the disciple gets hungry, and at the threshold eats a dish from the vault and is fed
-        int hunger = chr.GetCurrentValue(CharacterPropertyType.Hunger), low = hunger;
+        // two game days: the schedule sends a cook to the kitchen, and each one at home eats a dish from the store when hungry
+        int end = TimeModel.Instance.TotalMinutes + 2 * 24 * 60;
+        var last = school.ToDictionary(c => c.ID, c => c.GetCurrentValue(CharacterPropertyType.Hunger));
+        var meals = school.ToDictionary(c => c.ID, c => 0);
+        var low = school.ToDictionary(c => c.ID, c => int.MaxValue); // the lowest hunger after a first meal
         Assert.True(BuildingTests.RunTime(() =>
         {
-            int now = chr.GetCurrentValue(CharacterPropertyType.Hunger), last = hunger;
-            (hunger, low) = (now, System.Math.Min(low, now));
-            return now > last;
-        }, 3000));
-        Assert.True(low < chr.GetMaxValue(CharacterPropertyType.Hunger));
-        Assert.True(hunger > CharacterModel.Instance.GetConstantValue(PlayerConstantProperty.HungerLackThreshold));
-        Assert.True(vault.GetItemAmount("rice_dish") < dishes);
+            foreach (var chr in school)
+            {
+                int now = chr.GetCurrentValue(CharacterPropertyType.Hunger);
+                if (now > last[chr.ID]) meals[chr.ID]++;
+                else if (meals[chr.ID] > 0) low[chr.ID] = System.Math.Min(low[chr.ID], now);
+                last[chr.ID] = now;
+            }
+            return TimeModel.Instance.TotalMinutes >= end;
+        }, 2 * 24 * 6 + 10));
+        Assert.All(school, c => Assert.InRange(meals[c.ID], 2, 8)); // a few meals a day
+        Assert.All(school, c => Assert.True(low[c.ID] >= hungry)); // none went hungry once fed
+        // a disciple's detail shows the meal's mood modifier
+        var fed = school.First(c => c.ID != CharacterModel.Instance.GetLeader().ID && c.HasModifier("meal0"));
+        var detail = Detail(fed.ID, 0);
+        var modifiers = detail.GetComponentsInChildren<ItemList>(true).First(l => l.name == "ModifierItemList");
+        Assert.Contains(Enumerable.Range(0, modifiers.Count).Select(modifiers.GetItem), t => t.gameObject.activeSelf
+            && t.Find("name").GetComponent<TextMeshProUGUI>().text == ModifierModel.Instance.GetModifierInfoByID("meal0").GetShortName());
+        UIManager.Instance.Close(detail);
+        (panel, row) = DishRow(kitchen.ID); // the plan's row is cancelled: later tests count their rice
+        Assert.True(Engine.Click(row.Find("CancelBtn").gameObject));
+        UIManager.Instance.Close(panel);
+        Assert.DoesNotContain(dish, produce.ProductList);
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
     }
 
