@@ -100,23 +100,50 @@ public class RoomTests
     }
 
     [Fact]
-    public void PenaltyRoomHoldsTheDiscipleUntilReleased()
+    public void PenaltyRoomHoldsTheDiscipleUntilReleasedAndAfterAWeekItGrowsDepressed()
     {
         NewGameSetup.EnsureSchoolConfirmed();
         var room = CraftTests.Room(BuildingType.PenaltyRoom, "14");
         Engine.ClearLog();
         var chr = Disciple();
+        int id = chr.ID;
         var penalty = PenaltyRoomModel.Instance;
         // the disciple is sent to reflect on faults; the days there are counted
-        Assert.True(penalty.ScheduleChr(chr.ID));
-        Assert.Equal(DispatchType.Introspection, SchoolModel.Instance.GetWorkData(chr.ID).Dispatch);
-        Assert.Equal(room.ID, SchoolModel.Instance.GetWorkData(chr.ID).DispatchBuildingID);
-        Assert.True(penalty.TryGetPenaltyData(chr.ID, out var data));
+        Assert.True(penalty.ScheduleChr(id));
+        Assert.Equal(DispatchType.Introspection, SchoolModel.Instance.GetWorkData(id).Dispatch);
+        Assert.Equal(room.ID, SchoolModel.Instance.GetWorkData(id).DispatchBuildingID);
+        Assert.True(penalty.TryGetPenaltyData(id, out var data));
         Assert.True(BuildingTests.RunTime(() => data.Duration >= 60, 600));
-        penalty.UnScheduleChr(chr.ID);
+        // past a week there, at each day's end the disciple may leave the school, or stays on depressed.
+        // The game is quick-saved (F5) shortly before the eighth day's end; while the disciple leaves, the
+        // save is quick-loaded (F6) and the day ends again.
+        const int beforeTheEnd = 24 * 60 - 200;
+        Assert.True(BuildingTests.RunTime(() => data.SadDuration >= beforeTheEnd, 5000));
+        Assert.True(ArchiveLoadTests.AnswerYesUntil(() => !UIManager.Instance.IsCovered(BootedGame.Panel<PanelMain>(), out _)));
+        var autoSlots = ArchiveModel.Instance.CurArchiveData.GetAutoSlots();
+        var saved = autoSlots.LastOrDefault();
+        Engine.TapKey(KeyCode.F5);
+        Assert.True(Engine.RunUntil(() => autoSlots.LastOrDefault() != saved && BootedGame.Panel<PanelAutoSave>() == null, 600, 2));
+        for (int tries = 0; ; tries++)
+        {
+            Assert.True(penalty.TryGetPenaltyData(id, out data) && data.SadDuration >= beforeTheEnd); // the day has not ended yet
+            Assert.True(BuildingTests.RunTime(() => !penalty.TryGetPenaltyData(id, out _) || data.SadDuration < beforeTheEnd, 3000));
+            if (penalty.TryGetPenaltyData(id, out _))
+                break;
+            Assert.True(tries < 10); // at each day's end the disciple stays with a chance of at least seven in ten
+            string archive = ArchiveModel.Instance.CurArchiveData.ID;
+            GlobalUserSettingManager.Setting.LastLoadTimeMap?.Remove(archive);
+            Engine.TapKey(KeyCode.F6);
+            Assert.True(ArchiveLoadTests.AnswerYesUntil(() => GlobalUserSettingManager.Setting.GetLastLoadTime(archive) > 0));
+            Engine.RunFrames(5);
+        }
+        chr = CharacterModel.Instance.GetChrByID(id);
+        Assert.True(chr.HasModifier("school-yiyu"));
+        SchoolLifeTests.ShowsModifier(id, "school-yiyu"); // the disciple's detail shows it
+        penalty.UnScheduleChr(id);
         Dump();
-        Assert.False(penalty.TryGetPenaltyData(chr.ID, out _));
-        Assert.Equal(DispatchType.None, SchoolModel.Instance.GetWorkData(chr.ID).Schedule);
+        Assert.False(penalty.TryGetPenaltyData(id, out _));
+        Assert.Equal(DispatchType.None, SchoolModel.Instance.GetWorkData(id).Schedule);
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
     }
 }

@@ -52,6 +52,16 @@ public class SchoolLifeTests
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
     }
 
+    /// <summary>The character's detail lists the modifier among its modifiers (by its short name).</summary>
+    internal static void ShowsModifier(int chrID, string modifierID)
+    {
+        var detail = Detail(chrID, 0);
+        var modifiers = detail.GetComponentsInChildren<ItemList>(true).First(l => l.name == "ModifierItemList");
+        Assert.Contains(Enumerable.Range(0, modifiers.Count).Select(modifiers.GetItem), t => t.gameObject.activeSelf
+            && t.Find("name").GetComponent<TextMeshProUGUI>().text == ModifierModel.Instance.GetModifierInfoByID(modifierID).GetShortName());
+        UIManager.Instance.Close(detail);
+    }
+
     /// <summary>The kitchen screen and its plan's row of the rice dish.</summary>
     static (PanelBase, Transform) DishRow(int kitchenID)
     {
@@ -101,11 +111,7 @@ public class SchoolLifeTests
         Assert.All(school, c => Assert.True(low[c.ID] >= hungry)); // none went hungry once fed
         // a disciple's detail shows the meal's mood modifier
         var fed = school.First(c => c.ID != CharacterModel.Instance.GetLeader().ID && c.HasModifier("meal0"));
-        var detail = Detail(fed.ID, 0);
-        var modifiers = detail.GetComponentsInChildren<ItemList>(true).First(l => l.name == "ModifierItemList");
-        Assert.Contains(Enumerable.Range(0, modifiers.Count).Select(modifiers.GetItem), t => t.gameObject.activeSelf
-            && t.Find("name").GetComponent<TextMeshProUGUI>().text == ModifierModel.Instance.GetModifierInfoByID("meal0").GetShortName());
-        UIManager.Instance.Close(detail);
+        ShowsModifier(fed.ID, "meal0");
         (panel, row) = DishRow(kitchen.ID); // the plan's row is cancelled: later tests count their rice
         Assert.True(Engine.Click(row.Find("CancelBtn").gameObject));
         UIManager.Instance.Close(panel);
