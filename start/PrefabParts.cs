@@ -153,6 +153,9 @@ public static class PrefabParts
         // PanelEditorTimePeriod.Show: the unit dropdown holds one option per TimeUnit (indexed by the unit).
         Part<PanelEditorTimePeriod>("PanelEditorTimePeriod").transform.Find("TotalUnitDropdown").GetComponent<Dropdown>()
             .AddOptions(new System.Collections.Generic.List<string> { "秒", "分", "刻", "时", "日" });
+        // PanelEditorCommonRegion.UpdateCurRegionInfo: the type dropdown holds one option per CommonRegionType (indexed by the type).
+        Part<PanelEditorCommonRegion>("PanelEditorCommonRegion").transform.Find("RegionInfoRoot/TypeDropdown").GetComponent<Dropdown>()
+            .AddOptions(new System.Collections.Generic.List<string> { "森林", "矿场", "店铺", "马厩", "青楼", "医馆" });
         // PanelStablePrepare: one moral toggle per moral type the stay takes (0 inherit, 1, 2; PanelStable.InitWorkerItem).
         var stablePrepare = Part<PanelStablePrepare>("PanelStablePrepare");
         var morals = (System.Collections.Generic.List<Toggle>)typeof(PanelStablePrepare).GetField("m_MoralToggles", flags).GetValue(stablePrepare);
@@ -223,7 +226,8 @@ public static class PrefabParts
 
     /// <summary>
     /// The tree's nodes root (TreeView.Template) and its first child, the node: child 0 of a node holds its
-    /// collapse toggle, content toggle and text (TreeViewNode), the content toggles share the root's group.
+    /// collapse toggle, content toggle and text (TreeViewNode), the content toggles share the root's group. The
+    /// node is a template, inactive as the others (the pool activates its copies).
     /// </summary>
     static void NodeTemplate(TreeView tree)
     {
@@ -237,6 +241,7 @@ public static class PrefabParts
         node.mContentToggle = Slot<CustomToggle>(content, "ContentToggle");
         node.mContentToggle.group = nodes;
         node.mText = Slot<TextMeshProUGUI>(content, "Text");
+        node.gameObject.SetActive(false);
     }
 
     static T Part<T>(string prefab) where T : Component =>

@@ -32,13 +32,15 @@ public static class Program
     }
 
     /// <summary>
-    /// Sets the engine up as the boot scene would have it: the shipped game data in place, the UIRoot
+    /// Sets the engine up as the boot scene would have it: the shipped game data in place (installed where the
+    /// data folder has none yet, as an installer would: what the data editor saved there stays), the UIRoot
     /// prefabs that code looks up by name, and the one object carrying GameStart.
     /// </summary>
     public static void Boot(string dataFolder, string shippedData)
     {
         Engine.Reset(dataFolder);
-        InstallGameData(shippedData);
+        if (Directory.GetFileSystemEntries(FileUtil.GameDataDir).Length == 0)
+            InstallGameData(shippedData);
         RegisterPrefabs();
         new GameObject("GameStart").AddComponent<GameStart>();
     }

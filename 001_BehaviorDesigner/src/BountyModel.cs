@@ -296,7 +296,7 @@ public class BountyModel : ModelBase<BountyModel>, IModel
         if (bountyInfo != null)
         {
             string commonPath = Singleton<LocalizationManager>.Instance.Format("{0}{1}/{1}", InfoPath, ID);
-            DataManager.Instance.Save(commonPath, bountyInfo);
+            DataManager.Instance.Save(commonPath, bountyInfo, DataType.Game);
             Singleton<LocalizationManager>.Instance.SaveLanguageData((int)LocalizationType.Bounty, ID, bountyInfo.GetLanguageData());
         }
     }

@@ -41,6 +41,15 @@ public class PanelEditorBounty : PanelBase
         mBountyItemList = mContainer[UIs.BountyItemList].ItemList;
         mCoagentItemList = mContainer[UIs.CoagentItemList].ItemList;
         mLocationItemList = mContainer[UIs.LocationItemList].ItemList;
+        mRewardItemList = mContainer["RewardItemList"].ItemList;
+        mContainer[UIs.CreateBountyBtn].SetButtonOnClick(OnCreateBountyBtn);
+        mContainer[UIs.AddLocationBtn].SetButtonOnClick(OnAddLocationBtn);
+        mContainer["SetBountyIDBtn"].SetButtonOnClick(OnSetBountyIDBtn);
+        mContainer["BountyDescBtn"].SetButtonOnClick(OnBountyDescBtn);
+        mContainer["EntityDescBtn"].SetButtonOnClick(OnEntityDescBtn);
+        mContainer["CoagentDescBtn"].SetButtonOnClick(OnCoagentDescBtn);
+        mContainer[UIs.SaveBtn].SetButtonOnClick(OnSaveBtn);
+        mContainer[UIs.CloseBtn].SetButtonOnClick(OnCloseBtnClick);
     }
 
     //在此写显示逻辑

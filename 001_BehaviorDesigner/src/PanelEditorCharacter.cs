@@ -809,6 +809,9 @@ public class PanelEditorCharacter : PanelBase
 		mContainer["NickNameRoot"]["EditBtn"].SetButtonOnClick(OnEditNickNameBtn);
 		mContainer["NameRoot"]["EditBtn"].SetButtonOnClick(OnEditNameBtn);
 		mContainer["DescRoot"]["EditBtn"].SetButtonOnClick(OnEditDescBtn);
+		mContainer["IDRoot"]["EditBtn"].SetButtonOnClick(OnIDBtnClick);
+		m_ZhenfaBtn.SetOnEditBtn(OnEditZhenfaBtn);
+		m_ZhenfaBtn.SetOnClearBtn(OnClearZhenfaBtn);
 		mContainer["AddBasicSkillBtn"].SetButtonOnClick(OnAddBasicMartialBtn);
 		mContainer["AddPrimarySkillBtn"].SetButtonOnClick(OnAddPrimaryMartialBtn);
 		mContainer["SetAllMartialLevelBtn"].SetButtonOnClick(OnSetAllMartialLevelBtn);

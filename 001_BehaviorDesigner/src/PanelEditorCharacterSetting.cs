@@ -54,6 +54,10 @@ public class PanelEditorCharacterSetting : PanelBase
         mIncludeCharacteristicList.Init(null);
         mWorkList.Init(null);
         mKnowledgeList.Init(null);
+        mContainer["AddMartialSkillBtn"].SetButtonOnClick(OnAddMartialSkillBtnClick);
+        mContainer["AddKnowledgeBtn"].SetButtonOnClick(OnAddKnowledgeBtnClick);
+        mContainer["AddExcludeCharacteristicBtn"].SetButtonOnClick(OnAddExcludeCharacteristicBtn);
+        mContainer["AddInclusiveCharacteristicBtn"].SetButtonOnClick(OnAddInclusiveCharacteristicBtn);
         
         //RightRoot
         mContainer["RightRoot/Viewport/Content/BasicRoot/DeleteBtn"].SetButtonOnClick(OnDeleteSettingBtn);

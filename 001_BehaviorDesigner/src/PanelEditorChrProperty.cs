@@ -35,6 +35,19 @@ public class PanelEditorChrProperty : PanelBase
 
     public override void Init(params object[] args)
     {
+        mContainer["CloseBtn"].SetButtonOnClick(OnCloseBtn);
+        mContainer["SaveBtn"].SetButtonOnClick(OnSaveBtn);
+        foreach (FieldInfo f in typeof(CharacterProperty).GetFields())
+        {
+            mFieldInfoMap[f.Name] = f;
+        }
+        mPropertyList = mContainer["PropertyList"].ItemList;
+        mPropertyList.Init(null);
+        mInfoList = mContainer["InfoList"].ItemList;
+        mInfoList.Init(null);
+        mCommentText = mContainer["Comment"].Text;
+        mContainer["InfoList"].SetActive(false);
+        InitInfoItems();
     }
 
     public override void UnInit()
@@ -43,6 +56,8 @@ public class PanelEditorChrProperty : PanelBase
 
     public override void Show(params object[] args)
     {
+        mSortedInfoList = new List<CharacterProperty>(CharacterModel.Instance.mGameData.ChrPropertyInfoMap.Values);
+        UpdatePropertyList();
     }
 
     public override void Refresh(params object[] args)

@@ -24,6 +24,19 @@ public class PanelEditorCommonRegion : PanelBase
         mRegionItemList = mContainer["RegionItemList"].ItemList;
         mShopItemList = mContainer["ShopItemList"].ItemList;
         mShopRegionItemList = mContainer["ShopRegionItemList"].ItemList;
+        var regionInfoRoot = mContainer["RegionInfoRoot"];
+        regionInfoRoot["SetIDBtn"].SetButtonOnClick(OnSetIDBtnClick);
+        regionInfoRoot["SetMapIDBtn"].SetButtonOnClick(OnSetMapIDBtnClick);
+        regionInfoRoot["PriceInputField"].SetInputFieldOnEndEdit(OnPriceInputFieldEndEdit);
+        regionInfoRoot["ForestInputField"].SetInputFieldOnEndEdit(OnForestInputFieldEndEdit);
+        regionInfoRoot["StopeInputField"].SetInputFieldOnEndEdit(OnStopeInputFieldEndEdit);
+        regionInfoRoot["StableInputField"].SetInputFieldOnEndEdit(OnStableInputFieldEndEdit);
+        regionInfoRoot["TypeDropdown"].SetDropdownOnValueChanged(OnTypeDropdownValueChanged);
+        mContainer["AddToCurShopBtn"].SetButtonOnClick(OnAddToCurShopBtnClick);
+        mContainer["AddRegionBtn"].SetButtonOnClick(OnAddRegionBtnClick);
+        mContainer["AddShopBtn"].SetButtonOnClick(OnAddShopBtnClick);
+        mContainer["SaveBtn"].SetButtonOnClick(OnSaveBtnClick);
+        mContainer["CloseBtn"].SetButtonOnClick(OnCloseBtnClick);
     }
 
     public override void Show(params object[] args)

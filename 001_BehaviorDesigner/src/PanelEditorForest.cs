@@ -77,6 +77,17 @@ public class PanelEditorForest : PanelBase
 		mObjectWeightItemList = mContainer[UIs.ObjectWeightItemList].ItemList;
 		mForestObjectItemList = mContainer[UIs.ForestObjectItemList].ItemList;
 		mProductItemList = mContainer[UIs.ProductItemList].ItemList;
+		mWorkTypeDropdown = mContainer[UIs.WorkTypeDropdown].Dropdown;
+		WorkNameDropdown = mContainer[UIs.WorkNameDropdown].Dropdown;
+		mContainer[UIs.AddProductBtn].SetButtonOnClick(OnAddProductBtnClick);
+		mContainer[UIs.AddToCurAreaBtn].SetButtonOnClick(OnAddToCurAreaBtnClick);
+		mContainer[UIs.AddForestAreaBtn].SetButtonOnClick(OnAddForestAreaBtnClick);
+		mContainer[UIs.AddForestObjectBtn].SetButtonOnClick(OnAddForestObjectBtnClick);
+		mContainer[UIs.SaveForestAreaBtn].SetButtonOnClick(OnSaveAreaBtnClick);
+		mContainer[UIs.SaveForestObjectBtn].SetButtonOnClick(OnSaveObjectBtnClick);
+		mContainer[UIs.SaveAllBtn].SetButtonOnClick(OnSaveAllBtnClick);
+		mContainer[UIs.FixBtn].SetButtonOnClick(OnFixBtn);
+		mContainer[UIs.CloseBtn].SetButtonOnClick(OnCloseBtnClick);
 	}
 
 	public override void UnInit()

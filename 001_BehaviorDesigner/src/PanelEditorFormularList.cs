@@ -34,6 +34,7 @@ public class PanelEditorFormularList : PanelBase
         mContainer["EditBtn"].SetButtonOnClick(OnEditBtn);
         mContainer["IDInputField"].InputField.interactable = false;       // ID不可修改
         mContainer["SortIDRoot"].Active = true;
+        mContainer["SortIDInput"].SetInputFieldOnEndEdit(OnSortIDInputEndEdit);
 
         mContainer["CatalogInputField"].SetInputFieldOnEndEdit((string value) => {
             if (mContainer["CatalogInputField"].InputField.wasCanceled)

@@ -57,6 +57,7 @@ public class PanelEditorItem : PanelBase
         EditorPanel.CreateButton("保存当前", OnSaveBtnClick);
         EditorPanel.CreateButton("全部保存", OnSaveAllBtnClick);
         EditorPanel.CreateButton("删除物品",OnDeleteBtn);
+        EditorPanel.CreateButton("导入物品", OnImportItemBtn);
 
         TriggerList.Init();
         // The event key list is kept for the panel's lifetime and recycled in UnInit.
@@ -83,6 +84,7 @@ public class PanelEditorItem : PanelBase
         mContainer["EquipEffectTextBtn"].SetButtonOnClick(OnEquipEffectTextBtn);
         mContainer["ReadableContentBtn"].SetButtonOnClick(OnReadableContentBtn);
         mContainer["EffectiveUseDesc"].SetButtonOnClick(OnEffectiveUseDescEditBtn);
+        mContainer["InfoIDEditBtn"].SetButtonOnClick(OnInfoIDEditBtnClick);
 
         mContainer["PriceInputField"].InputField.onEndEdit.AddListener(OnPriceInputFieldEndEdit);
         mContainer["GradeInputField"].InputField.onEndEdit.AddListener(OnGradeInputFieldEndEdit);

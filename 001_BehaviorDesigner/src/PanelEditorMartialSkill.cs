@@ -2067,6 +2067,8 @@ public class PanelEditorMartialSkill : PanelBase
         mContainer["MovesAnimPlayBtn"].SetButtonOnClick(OnMovesAnimPlayBtnClick);
 
         mContainer["TrailRoot"].Active = false;
+        mContainer["TrailRoot"]["TrailPresetBtn"].SetButtonOnClick(OnTrailPresetBtnClick);
+        mContainer["TrailRoot"]["ClearTrailBtn"].SetButtonOnClick(OnClearTrailBtnClick);
         mContainer["ContentRoot/MaritalInfoRoot/MovesInfoRoot/Viewport/content/CommonRoot/ProjectileRoot/ProjectileBtn"].SetButtonOnClick(OnProjectileBtnClick);
         mContainer["ContentRoot/MaritalInfoRoot/MovesInfoRoot/Viewport/content/CommonRoot/ProjectileRoot/ClearProjectileBtn"].SetButtonOnClick(OnClearProjectileBtnClick);
         mContainer["ContentRoot/MaritalInfoRoot/MovesInfoRoot/Viewport/content/CommonRoot/IconRoot/IconBtn"].SetButtonOnClick(OnIconBtnClick);

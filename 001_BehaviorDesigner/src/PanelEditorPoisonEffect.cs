@@ -145,6 +145,7 @@ public class PanelEditorPoisonEffect : PanelBase
         });
         //基础
         IDInput.interactable = false;
+        IDInput.onEndEdit.AddListener(OnIDInputFieldEndEdit);
         NameInput.onEndEdit.AddListener((string value) =>
         {
             if (NameInput.wasCanceled) GameTempValue.CanCancel = false;

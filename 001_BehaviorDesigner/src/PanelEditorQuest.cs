@@ -71,6 +71,7 @@ public class PanelEditorQuest : PanelBase
 		EditorPanel.CreateButton("保存当前", OnSaveBtn);
 		EditorPanel.CreateButton("全部保存", OnSaveAllBtn);
 		EditorPanel.CreateButton("删除任务", OnDeleteBtn);
+		EditorPanel.CreateButton("导出任务", OnExportBtn);
 
 		UIDataMap = DictionaryPool<int, int>.Get();
 		UIMessageMap = DictionaryPool<int, QuestMessage>.Get();

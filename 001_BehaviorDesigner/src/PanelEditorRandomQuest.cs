@@ -278,6 +278,7 @@ public class PanelEditorRandomQuest : PanelBase
 
         InitStageUIComponents();
 
+        m_IDInput.onEndEdit.AddListener(OnEndEditID);
         m_NameInput.onEndEdit.AddListener(OnEndEditName);
         m_WeightInput.onEndEdit.AddListener(OnQuestWeightEndEdit);
         m_MinDurationInput.onEndEdit.AddListener(OnMinDurationEndEdit);

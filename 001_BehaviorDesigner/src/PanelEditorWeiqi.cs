@@ -151,9 +151,10 @@ public class PanelEditorWeiqi : PanelBase
     {
         mCurKifu = mKifuDataList[mCurKifuIdx];
         // The listener is detached before the field is set, so loading a kifu does not fire an
-        // edit back into it. Only komi gets its listener attached again.
+        // edit back into it; each gets its listener attached again after.
         mContainer["SizeInputField"].SetInputFieldOnEndEdit(null);
         mContainer["SizeInputField"].InputField.text = mCurKifu.Size.ToString();
+        mContainer["SizeInputField"].SetInputFieldOnEndEdit(OnSizeInputFieldEndEdit);
         mContainer["KomiInputField"].SetInputFieldOnEndEdit(null);
         mContainer["KomiInputField"].InputField.text = mCurKifu.Komi.ToString();
         mContainer["KomiInputField"].SetInputFieldOnEndEdit(OnKomiInputFieldEndEdit);

@@ -74,6 +74,7 @@ public class PanelMapEditor : PanelBase
         mContainer["RegionIDEditBtn"].SetButtonOnClick(OnRegionIDEditBtnClick);
         
         mContainer["MoveRegionBtn"].Active = false;
+        mContainer["MoveRegionBtn"].SetButtonOnClick(OnMoveRegionBtnClick);
         
         mRegionIDList = new List<string>();
         mMapFlags = new Dictionary<string, bool>();

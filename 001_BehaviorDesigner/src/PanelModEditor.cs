@@ -192,6 +192,8 @@ public class PanelModEditor : PanelBase
         mActionList.Add(OnShopEditorBtn);
         mOperationList.Add("兑换商店");
         mActionList.Add(OnPointStoreEditorBtn);
+        mOperationList.Add("公共区域");
+        mActionList.Add(OnCommonRegionBtnClick);
 
         mOperationList.Add("动画");
         mActionList.Add(OnAnimBtnClick);

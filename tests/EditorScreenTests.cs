@@ -1,0 +1,222 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using Xunit.Abstractions;
+
+/// <summary>The editor screens whose buttons, fields and dropdowns issue 32 binds.</summary>
+[Collection("Game")]
+public class EditorScreenTests
+{
+    readonly ITestOutputHelper output;
+    public EditorScreenTests(BootedGame game, ITestOutputHelper output) { this.output = output; }
+    void Dump() { foreach (var e in Engine.GetLog().Where(e => e.type == LogType.Error || e.type == LogType.Exception)) output.WriteLine(e.message + "\n" + e.stackTrace); }
+
+    static void Click(Component panel, string button) => Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, button).gameObject));
+
+    /// <summary>The editor menu (base game) opens one of its editors.</summary>
+    static T OpenFromMenu<T>(string button, out PanelEditorMain main) where T : PanelBase
+    {
+        main = ModEditorSetup.OpenEditorMenu(ModEditorSetup.OpenModEditor());
+        Engine.ClearLog();
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(main, button).gameObject));
+        Engine.RunFrames(2);
+        var editor = BootedGame.Panel<T>();
+        Assert.NotNull(editor);
+        return editor;
+    }
+
+    static TMPro.TMP_Text Text(Component panel, string name, string text) =>
+        panel.GetComponentsInChildren<TMPro.TMP_Text>().First(t => t.name == name && (text == null || t.text == text));
+
+    static T Field<T>(Component panel, string name) where T : Component =>
+        panel.GetComponentsInChildren<T>(true).First(c => c.name == name);
+
+    [Fact]
+    public void TheBountyEditorMakesABountyWithItsTextsAndPlaceWhichItsSaveAndTheMenusSaveWrite()
+    {
+        var editor = OpenFromMenu<PanelEditorBounty>("悬赏", out var main);
+        Click(editor, "CreateBountyBtn");
+        JobGapsBTests.EnterString("b_test");
+        Assert.Equal("b_test", Field<TMPro.TMP_InputField>(editor, "BountyIDInputField").text);
+        Click(editor, "SetBountyIDBtn"); // its handler is empty: the ID stays
+        foreach (var (button, text) in new[] { ("BountyDescBtn", "缉拿盗匪，赏银{0}。"), ("EntityDescBtn", "被悬赏的盗匪。"), ("CoagentDescBtn", "盗匪的同伙。") })
+        {
+            Click(editor, button);
+            JobGapsBTests.EnterString(text);
+        }
+        Assert.Equal("被悬赏的盗匪。", Field<TMPro.TMP_InputField>(editor, "EntityDescInputField").text);
+
+        // Its place: a region of 青峰山 picked in the region picker.
+        Click(editor, "AddLocationBtn");
+        var regions = BootedGame.Panel<PanelSelectAllRegion>();
+        Engine.RunFrames(2); // its lists fill
+        Assert.True(Engine.Click(Text(regions, "Name", "青峰山（initialmap0）").transform.parent.gameObject));
+        Engine.RunFrames(2);
+        var region = Text(regions, "ID", "7");
+        Assert.True(Engine.Click(region.transform.parent.gameObject));
+        Click(regions, "OKBtn");
+        Assert.Contains("7", Text(editor, "RegionText", null).text);
+
+        Click(editor, "SaveBtn");
+        var saved = Singleton<DataManager>.Instance.Load<BountyInfo>("Bounty/b_test/b_test", DataType.Game);
+        Assert.Equal(new[] { "7" }, saved.PositionMap["initialmap0"]);
+        Assert.Equal(1, saved.Rewards.Count); // one reward a level, from MinLevel to MaxLevel (0..0)
+        Assert.Equal("被悬赏的盗匪。", LocalizationManager.Instance.LoadLanguageData((int)LocalizationType.Bounty, "b_test", DataType.Game).GetText("EntityDesc"));
+        Click(editor, "CloseBtn");
+        Assert.Null(BootedGame.Panel<PanelEditorBounty>());
+
+        // The editor menu's Save packs it where the game reads its bounties.
+        Click(main, "SaveBtn");
+        var pack = Singleton<DataManager>.Instance.Load<BuildPackData<BountyInfo>>("Bounty/BountyInfo", DataType.Game);
+        Assert.Equal("缉拿盗匪，赏银{0}。", pack.TextMap["b_test"].Map["Desc"]);
+        Assert.Equal(new[] { "7" }, pack.DataMap["b_test"].PositionMap["initialmap0"]);
+        Dump();
+        Assert.Empty(ModEditorSetup.JobErrors());
+        Click(main, "BackBtn");
+    }
+
+    /// <summary>A row of an editor's list, found by the text it shows.</summary>
+    static Transform Row(Component panel, string textName, string text) =>
+        panel.GetComponentsInChildren<Text>().First(t => t.name == textName && t.text == text).transform.parent;
+
+    [Fact]
+    public void TheForestEditorMakesAnAreaAndAnObjectThatDropsWoodInItAndSavesBoth()
+    {
+        var editor = OpenFromMenu<PanelEditorForest>("森林", out var main);
+        Click(editor, "AddForestAreaBtn");
+        Click(editor, "AddForestObjectBtn");
+        string areaID = "ForestArea1", objectID = "ForestObject1"; // numbered after the shipped area and object
+        Assert.True(Engine.Click(Row(editor, "IDText", areaID).Find("Toggle").gameObject));
+        Click(editor, "AreaNameEditBtn");
+        JobGapsBTests.EnterString("竹林");
+        Assert.True(Engine.Click(Row(editor, "IDText", objectID).Find("Toggle").gameObject));
+        Click(editor, "ObjectNameEditBtn");
+        JobGapsBTests.EnterString("竹子");
+        Assert.Equal("竹子", Row(editor, "IDText", objectID).Find("NameText").GetComponent<Text>().text);
+
+        // It drops wood (picked in the item list) and stands in the area.
+        Click(editor, "AddProductBtn");
+        var items = BootedGame.Panel<PanelSelectItemList>();
+        Engine.RunFrames(2); // its list fills
+        Assert.True(Engine.Click(items.GetComponentsInChildren<TMPro.TMP_Text>().First(t => t.name == "Name" && t.text.EndsWith("（wood）")).transform.parent.gameObject));
+        Click(items, "OKBtn");
+        Click(editor, "AddToCurAreaBtn");
+        Assert.NotNull(Row(editor, "ObejctIDText", objectID));
+
+        Click(editor, "SaveForestAreaBtn");
+        Click(editor, "SaveForestObjectBtn");
+        var area = Singleton<DataManager>.Instance.Load<ForestAreaInfo>("Forest/ForestAreaInfo/" + areaID + "/" + areaID, DataType.Game);
+        Assert.Equal(0, area.ObjectMap[0][objectID]);
+        var obj = Singleton<DataManager>.Instance.Load<ForestObjectInfo>("Forest/ForestObjectInfo/" + objectID + "/" + objectID, DataType.Game);
+        Assert.Equal("wood", obj.ProductList.Single().ItemInfoID);
+        Assert.Equal("竹子", LocalizationManager.Instance.LoadLanguageData((int)LocalizationType.ForestObject, objectID, DataType.Game).GetText("Name"));
+        Click(editor, "SaveAllBtn");
+        Click(editor, "FixBtn");
+        Dump();
+        Assert.Empty(ModEditorSetup.JobErrors());
+
+        // Removed again, the shipped forest stays as it was.
+        Assert.True(Engine.Click(Row(editor, "IDText", areaID).Find("RemoveBtn").gameObject));
+        Assert.True(Engine.Click(Row(editor, "IDText", objectID).Find("RemoveBtn").gameObject));
+        Assert.Equal(new[] { "area_forest" }, ForestModel.Instance.GetForestAreaInfoMap().Keys);
+        Click(editor, "CloseBtn");
+        Assert.Null(BootedGame.Panel<PanelEditorForest>());
+        Click(main, "BackBtn");
+    }
+
+    /// <summary>The map picker (one pick): the map's row confirms it.</summary>
+    static void PickMap(string mapID)
+    {
+        var maps = BootedGame.Panel<PanelSelectMap>();
+        Engine.RunFrames(2); // its list fills
+        Assert.True(Engine.Click(maps.GetComponentsInChildren<TMPro.TMP_Text>().First(t => t.name == "Name" && t.text.EndsWith("（" + mapID + "）")).transform.parent.gameObject));
+        Assert.Null(BootedGame.Panel<PanelSelectMap>());
+    }
+
+    [Fact]
+    public void TheCommonRegionEditorFromTheModEditorMakesARegionAndOffersItInAShop()
+    {
+        var modEditor = ModEditorSetup.OpenTestMod();
+        Engine.ClearLog();
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(modEditor, "公共区域").gameObject));
+        var editor = BootedGame.Panel<PanelEditorCommonRegion>();
+        Assert.NotNull(editor);
+        var regions = CommonRegionModel.Instance.GetAllCommonRegionInfoMap();
+        var shipped = regions.Keys.ToArray();
+        Click(editor, "AddRegionBtn");
+        string id = regions.Keys.Except(shipped).Single();
+        var row = editor.GetComponentsInChildren<TMPro.TMP_Text>().First(t => t.name == "IDText" && t.text == id).transform.parent;
+        Assert.True(Engine.Click(row.gameObject));
+
+        // A forest region of 青峰山 for 500, its areas typed in.
+        var info = editor.transform.Find("RegionInfoRoot");
+        foreach (var (field, value) in new[] { ("PriceInputField", "500"), ("ForestInputField", "area_forest"), ("StopeInputField", "area_mine"), ("StableInputField", "area_stable") })
+        {
+            var input = info.GetComponentsInChildren<InputField>().First(f => f.name == field);
+            input.text = value;
+            input.onEndEdit.Invoke(value);
+        }
+        info.GetComponentsInChildren<Dropdown>().First(d => d.name == "TypeDropdown").value = (int)CommonRegionType.Forest;
+        Click(info, "SetMapIDBtn");
+        PickMap("initialmap0");
+        Click(info, "SetIDBtn");
+        JobGapsBTests.EnterString("r_test"); // the model keeps region IDs (SetRegionID refuses)
+        var region = CommonRegionModel.Instance.GetRegionInfo(id);
+        Assert.Equal((500, CommonRegionType.Forest, "area_forest", "area_mine", "area_stable"), (region.Price, region.Type, region.ForestAreaID, region.StopeAreaID, region.StableAreaID));
+        Assert.Equal("initialmap0", info.GetComponentsInChildren<InputField>().First(f => f.name == "MapIDInputField").text);
+
+        // A shop on 武林会 that sells it.
+        Click(editor, "AddShopBtn");
+        PickMap("wulinhui");
+        var shop = editor.GetComponentsInChildren<TMPro.TMP_Text>().First(t => t.name == "MapIDText" && t.text == "wulinhui").transform.parent;
+        Assert.True(Engine.Click(shop.gameObject));
+        Click(editor, "AddToCurShopBtn");
+        Assert.Contains(editor.GetComponentsInChildren<TMPro.TMP_Text>(), t => t.name == "RegionIDText" && t.text == id);
+        Click(editor, "SaveBtn");
+        Assert.Equal(new[] { id }, CommonRegionModel.Instance.GetShopRegionList("wulinhui"));
+        Assert.Equal("wulinhui", region.SellLocationId);
+        Dump();
+        Assert.Empty(ModEditorSetup.JobErrors());
+
+        // Removed again (shop and region), the shipped regions stay as they were.
+        Assert.True(Engine.Click(shop.Find("RemoveBtn").gameObject));
+        Assert.True(Engine.Click(editor.GetComponentsInChildren<TMPro.TMP_Text>().First(t => t.name == "IDText" && t.text == id).transform.parent.Find("RemoveBtn").gameObject));
+        Click(editor, "SaveBtn");
+        Assert.Equal(shipped, regions.Keys);
+        Click(editor, "CloseBtn");
+        Assert.Null(BootedGame.Panel<PanelEditorCommonRegion>());
+        ModEditorSetup.ToLogin();
+    }
+
+    [Fact]
+    public void TheCharacterPropertyEditorListsThePropertiesAndRenamesOneWhoseTextItsSaveWrites()
+    {
+        var editor = OpenFromMenu<PanelEditorChrProperty>("角色属性", out var main);
+        Assert.Equal(CharacterModel.Instance.mGameData.ChrPropertyInfoMap.Count, editor.GetComponentsInChildren<Text>().Count(t => t.name == "Category"));
+        // The first property is shown; its name row, picked, opens the text editor on Return.
+        var name = Row(editor, "Name", "名字");
+        string old = name.Find("Value").GetComponent<Text>().text;
+        Assert.True(Engine.Click(name.gameObject));
+        foreach (string content in new[] { "膂力", old })
+        {
+            Engine.TapKey(KeyCode.Return);
+            Engine.RunFrames(2);
+            var texts = BootedGame.Panel<PanelEditorLocalization>();
+            var text = Field<InputField>(texts, "TextInputField");
+            int id = int.Parse(Field<InputField>(texts, "IDInputField").text);
+            text.text = content;
+            text.onEndEdit.Invoke(content);
+            Click(texts, "OKBtn");
+            Assert.Equal(content, name.Find("Value").GetComponent<Text>().text);
+            Click(editor, "SaveBtn");
+            var saved = Singleton<DataManager>.Instance.Load<LanguageData>("Localizations/Chinese", DataType.Game);
+            Assert.Equal(content, saved.Map[id.ToString()]);
+        }
+        Dump();
+        Assert.Empty(ModEditorSetup.JobErrors());
+        Click(editor, "CloseBtn");
+        Assert.Null(BootedGame.Panel<PanelEditorChrProperty>());
+        Click(main, "BackBtn");
+    }
+}
