@@ -28,9 +28,20 @@ public class BootedGame
         StartQuit = Engine.RunUntilQuit(60);
         StartLog = Engine.GetLog();
 
+        DataLoaded = StartBehindTheCheck(dataFolder, () => Program.InstallGameData(shippedData));
+        BootLog = Engine.GetLog();
+        LoginOpenAfterBoot = Panel<PanelLogin>() != null;
+    }
+
+    /// <summary>
+    /// A start on the data folder, begun where the sign-in check hands back (a new world: the engine reset, the
+    /// game data installed first when install is given); runs frames until the data is loaded.
+    /// </summary>
+    public static bool StartBehindTheCheck(string dataFolder, Action install = null)
+    {
         Engine.Reset(dataFolder);
         KeepDistributionChannel();
-        Program.InstallGameData(shippedData);
+        install?.Invoke();
         Program.RegisterPrefabs();
         Singleton<DataManager>.Instance.Init();
         Singleton<ResourcesManager>.Instance.Init(loaded =>
@@ -40,10 +51,9 @@ public class BootedGame
             root.SetActive(true);
             GlobalManager global = SingletonMonoBehaviour<GlobalManager>.Instance;
         });
-        DataLoaded = Engine.RunUntil(() => SingletonMonoBehaviour<GlobalManager>.Instance.mGlobalState == GlobalState.DataLoaded, 3000, 5);
+        bool loaded = Engine.RunUntil(() => SingletonMonoBehaviour<GlobalManager>.Instance.mGlobalState == GlobalState.DataLoaded, 3000, 5);
         Engine.RunFrames(10);
-        BootLog = Engine.GetLog();
-        LoginOpenAfterBoot = Panel<PanelLogin>() != null;
+        return loaded;
     }
 
     /// <summary>

@@ -219,4 +219,19 @@ public class EditorScreenTests
         Assert.Null(BootedGame.Panel<PanelEditorChrProperty>());
         Click(main, "BackBtn");
     }
+
+    [Fact]
+    public void TheKnowledgeAndPoisonCatalogTreesShowNoBlankRow()
+    {
+        var main = ModEditorSetup.OpenEditorMenu(ModEditorSetup.OpenModEditor());
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(main, "知识").gameObject));
+        var knowledge = BootedGame.Panel<PanelEditorKnowledge>();
+        Assert.All(knowledge.CatalogTree.GetComponentsInChildren<TreeViewNode>(), row => Assert.NotEqual("", row.mText.text));
+        UIManager.Instance.Close(knowledge);
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(main, "毒性").gameObject));
+        var poison = BootedGame.Panel<PanelEditorPoisonEffect>();
+        Assert.All(poison.CatalogTree.GetComponentsInChildren<TreeViewNode>(), row => Assert.NotEqual("", row.mText.text));
+        UIManager.Instance.Close(poison);
+        Click(main, "BackBtn");
+    }
 }
