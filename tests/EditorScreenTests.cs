@@ -234,4 +234,122 @@ public class EditorScreenTests
         UIManager.Instance.Close(poison);
         Click(main, "BackBtn");
     }
+
+    /// <summary>The mod editor (the test mod open) opens one of its editors.</summary>
+    static T OpenInMod<T>(string button) where T : PanelBase
+    {
+        var modEditor = ModEditorSetup.OpenTestMod();
+        Engine.ClearLog();
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(modEditor, button).gameObject));
+        Engine.RunFrames(2);
+        var editor = BootedGame.Panel<T>();
+        Assert.NotNull(editor);
+        return editor;
+    }
+
+    static Transform Find(Component panel, string name) => panel.GetComponentsInChildren<Transform>(true).First(t => t.name == name);
+
+    [Fact]
+    public void TheCharacterEditorsIDButtonRenamesAModCharacterAndItsFormationButtonsPickAndClear()
+    {
+        var editor = OpenInMod<PanelEditorCharacter>("角色");
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(editor, "新建角色").gameObject));
+        JobGapsBTests.EnterString("sage");
+        var info = CharacterModel.Instance.GetChrInfoByID(Custom.Util.CheckInfoID("sage", ModEditorSetup.TestModID));
+        var row = editor.CatalogTree.GetComponentsInChildren<UIWidgets.TreeViewComponentBase<ITreeViewCustomItem>>(true)
+            .First(c => c.Node?.Item is TreeViewCustomItem item && item.StringID == info.ID);
+        Assert.True(Engine.Click(row.gameObject));
+
+        Assert.True(Engine.Click(Find(editor, "IDRoot").Find("EditBtn").gameObject));
+        JobGapsBTests.EnterString("hermit_sage");
+        string id = Custom.Util.CheckInfoID("hermit_sage", ModEditorSetup.TestModID);
+        Assert.Equal(id, info.ID);
+        Assert.Equal(id, Find(editor, "IDRoot").Find("ID").GetComponent<Text>().text);
+
+        // The formation: its edit button opens the formation picker (the data ships no formation), its clear
+        // button leaves the character without one.
+        var formation = editor.GetComponentsInChildren<InfoButtonUI>(true).Single();
+        Assert.True(Engine.Click(formation.EditBtn.gameObject));
+        var picker = BootedGame.Panel<PanelSelectZhenfa>();
+        Assert.NotNull(picker);
+        Click(picker, "CloseBtn");
+        Assert.True(Engine.Click(formation.ClearBtn.gameObject));
+        Assert.Null(info.ZhenfaId);
+        Assert.Equal("", formation.InfoText.text);
+
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(editor, "删除角色").gameObject));
+        ModEditorSetup.AnswerPrompt("YesBtn");
+        Assert.Null(CharacterModel.Instance.GetChrInfoByID(id));
+        Dump();
+        Assert.Empty(ModEditorSetup.JobErrors());
+        UIManager.Instance.Close(editor);
+        ModEditorSetup.ToLogin();
+    }
+
+    static Transform RowOf(Component panel, string name) =>
+        panel.GetComponentsInChildren<TMPro.TMP_Text>().Select(t => t as Component).Concat(panel.GetComponentsInChildren<Text>())
+            .First(t => t.name == "Name" && (t is TMPro.TMP_Text m ? m.text : ((Text)t).text).Contains(name)).transform.parent;
+
+    [Fact]
+    public void TheCharacterSettingEditorAddsASkillKnowledgeAndCharacteristicsToANewSetting()
+    {
+        var editor = OpenInMod<PanelEditorCharacterSetting>("人物设定");
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(editor, "新建").gameObject));
+        JobGapsBTests.EnterString("scholar");
+        var setting = CharacterModel.Instance.mChrSettingMaps[0][Custom.Util.CheckInfoID("scholar", ModEditorSetup.TestModID)];
+
+        Click(editor, "AddMartialSkillBtn");
+        var skills = BootedGame.Panel<PanelSelectMartialSkill>();
+        Engine.RunFrames(2); // its list fills
+        Assert.True(Engine.Click(RowOf(skills, "基本内功").gameObject));
+        Click(skills, "OKBtn");
+        Click(editor, "AddKnowledgeBtn");
+        var knowledge = BootedGame.Panel<PanelSelectKnowledge>();
+        Engine.RunFrames(2);
+        Assert.True(Engine.Click(RowOf(knowledge, "文学").Find("Toggle").gameObject));
+        Click(knowledge, "OKBtn");
+        foreach (var button in new[] { "AddExcludeCharacteristicBtn", "AddInclusiveCharacteristicBtn" })
+        {
+            Click(editor, button);
+            var characteristics = BootedGame.Panel<PanelSelectCharacteristic>();
+            Engine.RunFrames(2);
+            Assert.True(Engine.Click(RowOf(characteristics, "沉稳").gameObject));
+            Click(characteristics, "OKBtn");
+        }
+        Assert.Single(setting.MartialSkillMap);
+        Assert.Equal(1, setting.KnowledgeMap.Values.Single());
+        Assert.Single(setting.ExclusiveCharacteristics);
+        Assert.Equal(setting.ExclusiveCharacteristics, setting.InclusiveCharacteristics);
+        foreach (var list in new[] { editor.mMartialSkillList, editor.mKnowledgeList, editor.mExcludeCharacteristicList, editor.mIncludeCharacteristicList })
+            Assert.Equal(1, list.Count);
+        Dump();
+        Assert.Empty(ModEditorSetup.JobErrors());
+        UIManager.Instance.Close(editor);
+        ModEditorSetup.ToLogin();
+    }
+
+    [Fact]
+    public void TheItemEditorsIDButtonRenamesAModItem()
+    {
+        var editor = OpenInMod<PanelEditorItem>("物品");
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(editor, "添加物品").gameObject));
+        JobGapsBTests.EnterString("gem");
+        string id = Custom.Util.CheckInfoID("gem", ModEditorSetup.TestModID, "1");
+        var row = editor.GetComponentsInChildren<TMPro.TMP_Text>(true).First(t => t.name == "ItemNameText" && t.text.Contains(id)).transform.parent;
+        Assert.True(Engine.Click(row.GetComponentsInChildren<Toggle>(true).First().gameObject));
+        Click(editor, "InfoIDEditBtn");
+        JobGapsBTests.EnterString("jewel");
+        string newID = Custom.Util.CheckInfoID("jewel", ModEditorSetup.TestModID, "1");
+        Assert.Equal(newID, Find(editor, "InfoIDText").GetComponent<Text>().text);
+        Assert.True(ItemModel.Instance.TryGetItemInfo(newID, out _));
+        Assert.False(ItemModel.Instance.TryGetItemInfo(id, out _));
+
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(editor, "删除物品").gameObject));
+        ModEditorSetup.AnswerPrompt("YesBtn");
+        Assert.False(ItemModel.Instance.TryGetItemInfo(newID, out _));
+        Dump();
+        Assert.Empty(ModEditorSetup.JobErrors());
+        UIManager.Instance.Close(editor);
+        ModEditorSetup.ToLogin();
+    }
 }

@@ -137,10 +137,11 @@ public class EditorTests
         var saved = Singleton<DataManager>.Instance.Load<ItemInfo>("ItemInfo/" + id + "/" + id, DataType.ModProject, null, ModEditorSetup.TestModID);
         Assert.Equal(120, saved.GetProperty(ItemProperty.Value));
 
+        Assert.Empty(ModEditorSetup.JobErrors());
         // Excel import opens the Windows file dialog (Comdlg32.dll), which this machine lacks, and
         // reads the chosen file in the same call: it stops at the dialog.
-        Assert.Throws<System.DllNotFoundException>(() => itemEditor.OnImportItemBtn());
-        Assert.Empty(ModEditorSetup.JobErrors());
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(itemEditor, "导入物品").gameObject));
+        Assert.Contains(Engine.GetLog(), e => e.type == LogType.Exception && e.message.Contains("DllNotFoundException"));
 
         UIManager.Instance.Close(itemEditor);
         ModEditorSetup.ToLogin();
