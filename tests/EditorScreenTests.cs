@@ -352,4 +352,72 @@ public class EditorScreenTests
         UIManager.Instance.Close(editor);
         ModEditorSetup.ToLogin();
     }
+
+    [Fact]
+    public void TheQuestEditorExportsTheTalkOfTheQuestPicked()
+    {
+        var editor = OpenFromMenu<PanelEditorQuest>("任务", out var main);
+        UIWidgets.TreeViewComponentBase<ITreeViewCustomItem> Row(System.Func<UIWidgets.TreeNode<ITreeViewCustomItem>, bool> match) =>
+            editor.CatalogTree.GetComponentsInChildren<UIWidgets.TreeViewComponentBase<ITreeViewCustomItem>>(true).First(c => c.Node != null && match(c.Node));
+        bool IsVisit(UIWidgets.TreeNode<ITreeViewCustomItem> n) => n.Item is TreeViewCustomItem item && item.StringID == "q_visit";
+        Row(n => n.Nodes != null && n.Nodes.Any(IsVisit)).ToggleNode(); // its catalog opens
+        Assert.True(Engine.Click(Row(IsVisit).gameObject));
+        string file = System.IO.Path.Combine(Application.dataPath, "..", "quest.txt");
+        if (System.IO.File.Exists(file)) System.IO.File.Delete(file);
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(editor, "导出任务").gameObject));
+        var quest = QuestModel.Instance.GetQuestInfo("q_visit");
+        var stage = quest.QuestStageMap[0];
+        Assert.Equal("阶段1\n", System.IO.File.ReadAllText(file).Substring(0, 4));
+        Assert.Contains(quest.GetStageText(stage.ID, stage.MessageList[0].TextID), System.IO.File.ReadAllText(file));
+        Dump();
+        Assert.Empty(ModEditorSetup.JobErrors());
+        UIManager.Instance.Close(editor);
+        Click(main, "BackBtn");
+    }
+
+    [Fact]
+    public void ThePoisonEditorsIDFieldRenamesAModEffect()
+    {
+        var editor = OpenInMod<PanelEditorPoisonEffect>("毒性");
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(editor, "添加").gameObject));
+        JobGapsBTests.EnterString("sting");
+        var effect = PoisonModel.Instance.GetPoisonEffect(Custom.Util.CheckInfoID("sting", ModEditorSetup.TestModID));
+        Assert.True(Engine.Click(editor.CatalogTree.GetComponentsInChildren<TreeViewNode>().Single(n => n.Data.mContent == effect).mContentToggle.gameObject));
+        editor.IDInput.text = "bite";
+        editor.IDInput.onEndEdit.Invoke("bite");
+        string id = Custom.Util.CheckInfoID("bite", ModEditorSetup.TestModID);
+        Assert.Equal(id, effect.ID);
+        Assert.Same(effect, PoisonModel.Instance.GetPoisonEffect(id));
+        Assert.Same(effect, editor.CatalogTree.GetSelectedNode().Data.mContent);
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(editor, "删除").gameObject));
+        ModEditorSetup.AnswerPrompt("YesBtn");
+        Assert.Null(PoisonModel.Instance.GetPoisonEffect(id));
+        Dump();
+        Assert.Empty(ModEditorSetup.JobErrors());
+        UIManager.Instance.Close(editor);
+        ModEditorSetup.ToLogin();
+    }
+
+    [Fact]
+    public void TheRandomQuestEditorsIDFieldRenamesAModQuest()
+    {
+        var editor = OpenInMod<PanelEditorRandomQuest>("随机任务");
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(editor, "新建").gameObject));
+        JobGapsBTests.EnterString("errand");
+        var quest = RandomQuestModel.Instance.GetQuestInfo(Custom.Util.CheckInfoID("errand", ModEditorSetup.TestModID));
+        var idInput = Field<TMPro.TMP_InputField>(editor, "m_IDInput");
+        Assert.Equal(quest.ID, idInput.text);
+        idInput.text = "chore";
+        idInput.onEndEdit.Invoke("chore");
+        string id = Custom.Util.CheckInfoID("chore", ModEditorSetup.TestModID);
+        Assert.Equal(id, quest.ID);
+        Assert.Equal(id, idInput.text);
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(editor, "删除").gameObject));
+        ModEditorSetup.AnswerPrompt("YesBtn");
+        Assert.Null(RandomQuestModel.Instance.GetQuestInfo(id));
+        Dump();
+        Assert.Empty(ModEditorSetup.JobErrors());
+        UIManager.Instance.Close(editor);
+        ModEditorSetup.ToLogin();
+    }
 }
