@@ -250,7 +250,7 @@ public class EditorScreenTests
     static Transform Find(Component panel, string name) => panel.GetComponentsInChildren<Transform>(true).First(t => t.name == name);
 
     [Fact]
-    public void TheCharacterEditorsIDButtonRenamesAModCharacterAndItsFormationButtonsPickAndClear()
+    public void TheCharacterEditorsIDButtonRenamesAModCharacterAndItsFormationButtonsOpenThePickerAndClear()
     {
         var editor = OpenInMod<PanelEditorCharacter>("角色");
         Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(editor, "新建角色").gameObject));
