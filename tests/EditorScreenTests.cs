@@ -1,0 +1,423 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using Xunit.Abstractions;
+
+/// <summary>The editor screens whose buttons, fields and dropdowns issue 32 binds.</summary>
+[Collection("Game")]
+public class EditorScreenTests
+{
+    readonly ITestOutputHelper output;
+    public EditorScreenTests(BootedGame game, ITestOutputHelper output) { this.output = output; }
+    void Dump() { foreach (var e in Engine.GetLog().Where(e => e.type == LogType.Error || e.type == LogType.Exception)) output.WriteLine(e.message + "\n" + e.stackTrace); }
+
+    static void Click(Component panel, string button) => Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, button).gameObject));
+
+    /// <summary>The editor menu (base game) opens one of its editors.</summary>
+    static T OpenFromMenu<T>(string button, out PanelEditorMain main) where T : PanelBase
+    {
+        main = ModEditorSetup.OpenEditorMenu(ModEditorSetup.OpenModEditor());
+        Engine.ClearLog();
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(main, button).gameObject));
+        Engine.RunFrames(2);
+        var editor = BootedGame.Panel<T>();
+        Assert.NotNull(editor);
+        return editor;
+    }
+
+    static TMPro.TMP_Text Text(Component panel, string name, string text) =>
+        panel.GetComponentsInChildren<TMPro.TMP_Text>().First(t => t.name == name && (text == null || t.text == text));
+
+    static T Field<T>(Component panel, string name) where T : Component =>
+        panel.GetComponentsInChildren<T>(true).First(c => c.name == name);
+
+    [Fact]
+    public void TheBountyEditorMakesABountyWithItsTextsAndPlaceWhichItsSaveAndTheMenusSaveWrite()
+    {
+        var editor = OpenFromMenu<PanelEditorBounty>("悬赏", out var main);
+        Click(editor, "CreateBountyBtn");
+        JobGapsBTests.EnterString("b_test");
+        Assert.Equal("b_test", Field<TMPro.TMP_InputField>(editor, "BountyIDInputField").text);
+        Click(editor, "SetBountyIDBtn"); // its handler is empty: the ID stays
+        foreach (var (button, text) in new[] { ("BountyDescBtn", "缉拿盗匪，赏银{0}。"), ("EntityDescBtn", "被悬赏的盗匪。"), ("CoagentDescBtn", "盗匪的同伙。") })
+        {
+            Click(editor, button);
+            JobGapsBTests.EnterString(text);
+        }
+        Assert.Equal("被悬赏的盗匪。", Field<TMPro.TMP_InputField>(editor, "EntityDescInputField").text);
+
+        // Its place: a region of 青峰山 picked in the region picker.
+        Click(editor, "AddLocationBtn");
+        var regions = BootedGame.Panel<PanelSelectAllRegion>();
+        Engine.RunFrames(2); // its lists fill
+        Assert.True(Engine.Click(Text(regions, "Name", "青峰山（initialmap0）").transform.parent.gameObject));
+        Engine.RunFrames(2);
+        var region = Text(regions, "ID", "7");
+        Assert.True(Engine.Click(region.transform.parent.gameObject));
+        Click(regions, "OKBtn");
+        Assert.Contains("7", Text(editor, "RegionText", null).text);
+
+        Click(editor, "SaveBtn");
+        var saved = Singleton<DataManager>.Instance.Load<BountyInfo>("Bounty/b_test/b_test", DataType.Game);
+        Assert.Equal(new[] { "7" }, saved.PositionMap["initialmap0"]);
+        Assert.Equal(1, saved.Rewards.Count); // one reward a level, from MinLevel to MaxLevel (0..0)
+        Assert.Equal("被悬赏的盗匪。", LocalizationManager.Instance.LoadLanguageData((int)LocalizationType.Bounty, "b_test", DataType.Game).GetText("EntityDesc"));
+        Click(editor, "CloseBtn");
+        Assert.Null(BootedGame.Panel<PanelEditorBounty>());
+
+        // The editor menu's Save packs it where the game reads its bounties.
+        Click(main, "SaveBtn");
+        var pack = Singleton<DataManager>.Instance.Load<BuildPackData<BountyInfo>>("Bounty/BountyInfo", DataType.Game);
+        Assert.Equal("缉拿盗匪，赏银{0}。", pack.TextMap["b_test"].Map["Desc"]);
+        Assert.Equal(new[] { "7" }, pack.DataMap["b_test"].PositionMap["initialmap0"]);
+        Dump();
+        Assert.Empty(ModEditorSetup.JobErrors());
+        Click(main, "BackBtn");
+    }
+
+    /// <summary>A row of an editor's list, found by the text it shows.</summary>
+    static Transform Row(Component panel, string textName, string text) =>
+        panel.GetComponentsInChildren<Text>().First(t => t.name == textName && t.text == text).transform.parent;
+
+    [Fact]
+    public void TheForestEditorMakesAnAreaAndAnObjectThatDropsWoodInItAndSavesBoth()
+    {
+        var editor = OpenFromMenu<PanelEditorForest>("森林", out var main);
+        Click(editor, "AddForestAreaBtn");
+        Click(editor, "AddForestObjectBtn");
+        string areaID = "ForestArea1", objectID = "ForestObject1"; // numbered after the shipped area and object
+        Assert.True(Engine.Click(Row(editor, "IDText", areaID).Find("Toggle").gameObject));
+        Click(editor, "AreaNameEditBtn");
+        JobGapsBTests.EnterString("竹林");
+        Assert.True(Engine.Click(Row(editor, "IDText", objectID).Find("Toggle").gameObject));
+        Click(editor, "ObjectNameEditBtn");
+        JobGapsBTests.EnterString("竹子");
+        Assert.Equal("竹子", Row(editor, "IDText", objectID).Find("NameText").GetComponent<Text>().text);
+
+        // It drops wood (picked in the item list) and stands in the area.
+        Click(editor, "AddProductBtn");
+        var items = BootedGame.Panel<PanelSelectItemList>();
+        Engine.RunFrames(2); // its list fills
+        Assert.True(Engine.Click(items.GetComponentsInChildren<TMPro.TMP_Text>().First(t => t.name == "Name" && t.text.EndsWith("（wood）")).transform.parent.gameObject));
+        Click(items, "OKBtn");
+        Click(editor, "AddToCurAreaBtn");
+        Assert.NotNull(Row(editor, "ObejctIDText", objectID));
+
+        Click(editor, "SaveForestAreaBtn");
+        Click(editor, "SaveForestObjectBtn");
+        var area = Singleton<DataManager>.Instance.Load<ForestAreaInfo>("Forest/ForestAreaInfo/" + areaID + "/" + areaID, DataType.Game);
+        Assert.Equal(0, area.ObjectMap[0][objectID]);
+        var obj = Singleton<DataManager>.Instance.Load<ForestObjectInfo>("Forest/ForestObjectInfo/" + objectID + "/" + objectID, DataType.Game);
+        Assert.Equal("wood", obj.ProductList.Single().ItemInfoID);
+        Assert.Equal("竹子", LocalizationManager.Instance.LoadLanguageData((int)LocalizationType.ForestObject, objectID, DataType.Game).GetText("Name"));
+        Click(editor, "SaveAllBtn");
+        Click(editor, "FixBtn");
+        Dump();
+        Assert.Empty(ModEditorSetup.JobErrors());
+
+        // Removed again, the shipped forest stays as it was.
+        Assert.True(Engine.Click(Row(editor, "IDText", areaID).Find("RemoveBtn").gameObject));
+        Assert.True(Engine.Click(Row(editor, "IDText", objectID).Find("RemoveBtn").gameObject));
+        Assert.Equal(new[] { "area_forest" }, ForestModel.Instance.GetForestAreaInfoMap().Keys);
+        Click(editor, "CloseBtn");
+        Assert.Null(BootedGame.Panel<PanelEditorForest>());
+        Click(main, "BackBtn");
+    }
+
+    /// <summary>The map picker (one pick): the map's row confirms it.</summary>
+    static void PickMap(string mapID)
+    {
+        var maps = BootedGame.Panel<PanelSelectMap>();
+        Engine.RunFrames(2); // its list fills
+        Assert.True(Engine.Click(maps.GetComponentsInChildren<TMPro.TMP_Text>().First(t => t.name == "Name" && t.text.EndsWith("（" + mapID + "）")).transform.parent.gameObject));
+        Assert.Null(BootedGame.Panel<PanelSelectMap>());
+    }
+
+    [Fact]
+    public void TheCommonRegionEditorFromTheModEditorMakesARegionAndOffersItInAShop()
+    {
+        var modEditor = ModEditorSetup.OpenTestMod();
+        Engine.ClearLog();
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(modEditor, "公共区域").gameObject));
+        var editor = BootedGame.Panel<PanelEditorCommonRegion>();
+        Assert.NotNull(editor);
+        var regions = CommonRegionModel.Instance.GetAllCommonRegionInfoMap();
+        var shipped = regions.Keys.ToArray();
+        Click(editor, "AddRegionBtn");
+        string id = regions.Keys.Except(shipped).Single();
+        var row = editor.GetComponentsInChildren<TMPro.TMP_Text>().First(t => t.name == "IDText" && t.text == id).transform.parent;
+        Assert.True(Engine.Click(row.gameObject));
+
+        // A forest region of 青峰山 for 500, its areas typed in.
+        var info = editor.transform.Find("RegionInfoRoot");
+        foreach (var (field, value) in new[] { ("PriceInputField", "500"), ("ForestInputField", "area_forest"), ("StopeInputField", "area_mine"), ("StableInputField", "area_stable") })
+        {
+            var input = info.GetComponentsInChildren<InputField>().First(f => f.name == field);
+            input.text = value;
+            input.onEndEdit.Invoke(value);
+        }
+        info.GetComponentsInChildren<Dropdown>().First(d => d.name == "TypeDropdown").value = (int)CommonRegionType.Forest;
+        Click(info, "SetMapIDBtn");
+        PickMap("initialmap0");
+        Click(info, "SetIDBtn");
+        JobGapsBTests.EnterString("r_test"); // the model keeps region IDs (SetRegionID refuses)
+        var region = CommonRegionModel.Instance.GetRegionInfo(id);
+        Assert.Equal((500, CommonRegionType.Forest, "area_forest", "area_mine", "area_stable"), (region.Price, region.Type, region.ForestAreaID, region.StopeAreaID, region.StableAreaID));
+        Assert.Equal("initialmap0", info.GetComponentsInChildren<InputField>().First(f => f.name == "MapIDInputField").text);
+
+        // A shop on 武林会 that sells it.
+        Click(editor, "AddShopBtn");
+        PickMap("wulinhui");
+        var shop = editor.GetComponentsInChildren<TMPro.TMP_Text>().First(t => t.name == "MapIDText" && t.text == "wulinhui").transform.parent;
+        Assert.True(Engine.Click(shop.gameObject));
+        Click(editor, "AddToCurShopBtn");
+        Assert.Contains(editor.GetComponentsInChildren<TMPro.TMP_Text>(), t => t.name == "RegionIDText" && t.text == id);
+        Click(editor, "SaveBtn");
+        Assert.Equal(new[] { id }, CommonRegionModel.Instance.GetShopRegionList("wulinhui"));
+        Assert.Equal("wulinhui", region.SellLocationId);
+        Dump();
+        Assert.Empty(ModEditorSetup.JobErrors());
+
+        // Removed again (shop and region), the shipped regions stay as they were.
+        Assert.True(Engine.Click(shop.Find("RemoveBtn").gameObject));
+        Assert.True(Engine.Click(editor.GetComponentsInChildren<TMPro.TMP_Text>().First(t => t.name == "IDText" && t.text == id).transform.parent.Find("RemoveBtn").gameObject));
+        Click(editor, "SaveBtn");
+        Assert.Equal(shipped, regions.Keys);
+        Click(editor, "CloseBtn");
+        Assert.Null(BootedGame.Panel<PanelEditorCommonRegion>());
+        ModEditorSetup.ToLogin();
+    }
+
+    [Fact]
+    public void TheCharacterPropertyEditorListsThePropertiesAndRenamesOneWhoseTextItsSaveWrites()
+    {
+        var editor = OpenFromMenu<PanelEditorChrProperty>("角色属性", out var main);
+        Assert.Equal(CharacterModel.Instance.mGameData.ChrPropertyInfoMap.Count, editor.GetComponentsInChildren<Text>().Count(t => t.name == "Category"));
+        // The first property is shown; its name row, picked, opens the text editor on Return.
+        var name = Row(editor, "Name", "名字");
+        string old = name.Find("Value").GetComponent<Text>().text;
+        Assert.True(Engine.Click(name.gameObject));
+        foreach (string content in new[] { "膂力", old })
+        {
+            Engine.TapKey(KeyCode.Return);
+            Engine.RunFrames(2);
+            var texts = BootedGame.Panel<PanelEditorLocalization>();
+            var text = Field<InputField>(texts, "TextInputField");
+            int id = int.Parse(Field<InputField>(texts, "IDInputField").text);
+            text.text = content;
+            text.onEndEdit.Invoke(content);
+            Click(texts, "OKBtn");
+            Assert.Equal(content, name.Find("Value").GetComponent<Text>().text);
+            Click(editor, "SaveBtn");
+            var saved = Singleton<DataManager>.Instance.Load<LanguageData>("Localizations/Chinese", DataType.Game);
+            Assert.Equal(content, saved.Map[id.ToString()]);
+        }
+        Dump();
+        Assert.Empty(ModEditorSetup.JobErrors());
+        Click(editor, "CloseBtn");
+        Assert.Null(BootedGame.Panel<PanelEditorChrProperty>());
+        Click(main, "BackBtn");
+    }
+
+    [Fact]
+    public void TheKnowledgeAndPoisonCatalogTreesShowNoBlankRow()
+    {
+        var main = ModEditorSetup.OpenEditorMenu(ModEditorSetup.OpenModEditor());
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(main, "知识").gameObject));
+        var knowledge = BootedGame.Panel<PanelEditorKnowledge>();
+        Assert.All(knowledge.CatalogTree.GetComponentsInChildren<TreeViewNode>(), row => Assert.NotEqual("", row.mText.text));
+        UIManager.Instance.Close(knowledge);
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(main, "毒性").gameObject));
+        var poison = BootedGame.Panel<PanelEditorPoisonEffect>();
+        Assert.All(poison.CatalogTree.GetComponentsInChildren<TreeViewNode>(), row => Assert.NotEqual("", row.mText.text));
+        UIManager.Instance.Close(poison);
+        Click(main, "BackBtn");
+    }
+
+    /// <summary>The mod editor (the test mod open) opens one of its editors.</summary>
+    static T OpenInMod<T>(string button) where T : PanelBase
+    {
+        var modEditor = ModEditorSetup.OpenTestMod();
+        Engine.ClearLog();
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(modEditor, button).gameObject));
+        Engine.RunFrames(2);
+        var editor = BootedGame.Panel<T>();
+        Assert.NotNull(editor);
+        return editor;
+    }
+
+    static Transform Find(Component panel, string name) => panel.GetComponentsInChildren<Transform>(true).First(t => t.name == name);
+
+    [Fact]
+    public void TheCharacterEditorsIDButtonRenamesAModCharacterAndItsFormationButtonsOpenThePickerAndClear()
+    {
+        var editor = OpenInMod<PanelEditorCharacter>("角色");
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(editor, "新建角色").gameObject));
+        JobGapsBTests.EnterString("sage");
+        var info = CharacterModel.Instance.GetChrInfoByID(Custom.Util.CheckInfoID("sage", ModEditorSetup.TestModID));
+        var row = editor.CatalogTree.GetComponentsInChildren<UIWidgets.TreeViewComponentBase<ITreeViewCustomItem>>(true)
+            .First(c => c.Node?.Item is TreeViewCustomItem item && item.StringID == info.ID);
+        Assert.True(Engine.Click(row.gameObject));
+
+        Assert.True(Engine.Click(Find(editor, "IDRoot").Find("EditBtn").gameObject));
+        JobGapsBTests.EnterString("hermit_sage");
+        string id = Custom.Util.CheckInfoID("hermit_sage", ModEditorSetup.TestModID);
+        Assert.Equal(id, info.ID);
+        Assert.Equal(id, Find(editor, "IDRoot").Find("ID").GetComponent<Text>().text);
+
+        // The formation: its edit button opens the formation picker (the data ships no formation), its clear
+        // button leaves the character without one.
+        var formation = editor.GetComponentsInChildren<InfoButtonUI>(true).Single();
+        Assert.True(Engine.Click(formation.EditBtn.gameObject));
+        var picker = BootedGame.Panel<PanelSelectZhenfa>();
+        Assert.NotNull(picker);
+        Click(picker, "CloseBtn");
+        Assert.True(Engine.Click(formation.ClearBtn.gameObject));
+        Assert.Null(info.ZhenfaId);
+        Assert.Equal("", formation.InfoText.text);
+
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(editor, "删除角色").gameObject));
+        ModEditorSetup.AnswerPrompt("YesBtn");
+        Assert.Null(CharacterModel.Instance.GetChrInfoByID(id));
+        Dump();
+        Assert.Empty(ModEditorSetup.JobErrors());
+        UIManager.Instance.Close(editor);
+        ModEditorSetup.ToLogin();
+    }
+
+    static Transform RowOf(Component panel, string name) =>
+        panel.GetComponentsInChildren<TMPro.TMP_Text>().Select(t => t as Component).Concat(panel.GetComponentsInChildren<Text>())
+            .First(t => t.name == "Name" && (t is TMPro.TMP_Text m ? m.text : ((Text)t).text).Contains(name)).transform.parent;
+
+    [Fact]
+    public void TheCharacterSettingEditorAddsASkillKnowledgeAndCharacteristicsToANewSetting()
+    {
+        var editor = OpenInMod<PanelEditorCharacterSetting>("人物设定");
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(editor, "新建").gameObject));
+        JobGapsBTests.EnterString("scholar");
+        var setting = CharacterModel.Instance.mChrSettingMaps[0][Custom.Util.CheckInfoID("scholar", ModEditorSetup.TestModID)];
+
+        Click(editor, "AddMartialSkillBtn");
+        var skills = BootedGame.Panel<PanelSelectMartialSkill>();
+        Engine.RunFrames(2); // its list fills
+        Assert.True(Engine.Click(RowOf(skills, "基本内功").gameObject));
+        Click(skills, "OKBtn");
+        Click(editor, "AddKnowledgeBtn");
+        var knowledge = BootedGame.Panel<PanelSelectKnowledge>();
+        Engine.RunFrames(2);
+        Assert.True(Engine.Click(RowOf(knowledge, "文学").Find("Toggle").gameObject));
+        Click(knowledge, "OKBtn");
+        foreach (var button in new[] { "AddExcludeCharacteristicBtn", "AddInclusiveCharacteristicBtn" })
+        {
+            Click(editor, button);
+            var characteristics = BootedGame.Panel<PanelSelectCharacteristic>();
+            Engine.RunFrames(2);
+            Assert.True(Engine.Click(RowOf(characteristics, "沉稳").gameObject));
+            Click(characteristics, "OKBtn");
+        }
+        Assert.Single(setting.MartialSkillMap);
+        Assert.Equal(1, setting.KnowledgeMap.Values.Single());
+        Assert.Single(setting.ExclusiveCharacteristics);
+        Assert.Equal(setting.ExclusiveCharacteristics, setting.InclusiveCharacteristics);
+        foreach (var list in new[] { editor.mMartialSkillList, editor.mKnowledgeList, editor.mExcludeCharacteristicList, editor.mIncludeCharacteristicList })
+            Assert.Equal(1, list.Count);
+        Dump();
+        Assert.Empty(ModEditorSetup.JobErrors());
+        UIManager.Instance.Close(editor);
+        ModEditorSetup.ToLogin();
+    }
+
+    [Fact]
+    public void TheItemEditorsIDButtonRenamesAModItem()
+    {
+        var editor = OpenInMod<PanelEditorItem>("物品");
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(editor, "添加物品").gameObject));
+        JobGapsBTests.EnterString("gem");
+        string id = Custom.Util.CheckInfoID("gem", ModEditorSetup.TestModID, "1");
+        var row = editor.GetComponentsInChildren<TMPro.TMP_Text>(true).First(t => t.name == "ItemNameText" && t.text.Contains(id)).transform.parent;
+        Assert.True(Engine.Click(row.GetComponentsInChildren<Toggle>(true).First().gameObject));
+        Click(editor, "InfoIDEditBtn");
+        JobGapsBTests.EnterString("jewel");
+        string newID = Custom.Util.CheckInfoID("jewel", ModEditorSetup.TestModID, "1");
+        Assert.Equal(newID, Find(editor, "InfoIDText").GetComponent<Text>().text);
+        Assert.True(ItemModel.Instance.TryGetItemInfo(newID, out _));
+        Assert.False(ItemModel.Instance.TryGetItemInfo(id, out _));
+
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(editor, "删除物品").gameObject));
+        ModEditorSetup.AnswerPrompt("YesBtn");
+        Assert.False(ItemModel.Instance.TryGetItemInfo(newID, out _));
+        Dump();
+        Assert.Empty(ModEditorSetup.JobErrors());
+        UIManager.Instance.Close(editor);
+        ModEditorSetup.ToLogin();
+    }
+
+    [Fact]
+    public void TheQuestEditorExportsTheTalkOfTheQuestPicked()
+    {
+        var editor = OpenFromMenu<PanelEditorQuest>("任务", out var main);
+        UIWidgets.TreeViewComponentBase<ITreeViewCustomItem> Row(System.Func<UIWidgets.TreeNode<ITreeViewCustomItem>, bool> match) =>
+            editor.CatalogTree.GetComponentsInChildren<UIWidgets.TreeViewComponentBase<ITreeViewCustomItem>>(true).First(c => c.Node != null && match(c.Node));
+        bool IsVisit(UIWidgets.TreeNode<ITreeViewCustomItem> n) => n.Item is TreeViewCustomItem item && item.StringID == "q_visit";
+        Row(n => n.Nodes != null && n.Nodes.Any(IsVisit)).ToggleNode(); // its catalog opens
+        Assert.True(Engine.Click(Row(IsVisit).gameObject));
+        string file = System.IO.Path.Combine(Application.dataPath, "..", "quest.txt");
+        if (System.IO.File.Exists(file)) System.IO.File.Delete(file);
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(editor, "导出任务").gameObject));
+        var quest = QuestModel.Instance.GetQuestInfo("q_visit");
+        var stage = quest.QuestStageMap[0];
+        Assert.Equal("阶段1\n", System.IO.File.ReadAllText(file).Substring(0, 4));
+        Assert.Contains(quest.GetStageText(stage.ID, stage.MessageList[0].TextID), System.IO.File.ReadAllText(file));
+        Dump();
+        Assert.Empty(ModEditorSetup.JobErrors());
+        UIManager.Instance.Close(editor);
+        Click(main, "BackBtn");
+    }
+
+    [Fact]
+    public void ThePoisonEditorsIDFieldRenamesAModEffect()
+    {
+        var editor = OpenInMod<PanelEditorPoisonEffect>("毒性");
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(editor, "添加").gameObject));
+        JobGapsBTests.EnterString("sting");
+        var effect = PoisonModel.Instance.GetPoisonEffect(Custom.Util.CheckInfoID("sting", ModEditorSetup.TestModID));
+        Assert.True(Engine.Click(editor.CatalogTree.GetComponentsInChildren<TreeViewNode>().Single(n => n.Data.mContent == effect).mContentToggle.gameObject));
+        editor.IDInput.text = "bite";
+        editor.IDInput.onEndEdit.Invoke("bite");
+        string id = Custom.Util.CheckInfoID("bite", ModEditorSetup.TestModID);
+        Assert.Equal(id, effect.ID);
+        Assert.Same(effect, PoisonModel.Instance.GetPoisonEffect(id));
+        Assert.Same(effect, editor.CatalogTree.GetSelectedNode().Data.mContent);
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(editor, "删除").gameObject));
+        ModEditorSetup.AnswerPrompt("YesBtn");
+        Assert.Null(PoisonModel.Instance.GetPoisonEffect(id));
+        Dump();
+        Assert.Empty(ModEditorSetup.JobErrors());
+        UIManager.Instance.Close(editor);
+        ModEditorSetup.ToLogin();
+    }
+
+    [Fact]
+    public void TheRandomQuestEditorsIDFieldRenamesAModQuest()
+    {
+        var editor = OpenInMod<PanelEditorRandomQuest>("随机任务");
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(editor, "新建").gameObject));
+        JobGapsBTests.EnterString("errand");
+        var quest = RandomQuestModel.Instance.GetQuestInfo(Custom.Util.CheckInfoID("errand", ModEditorSetup.TestModID));
+        var idInput = Field<TMPro.TMP_InputField>(editor, "m_IDInput");
+        Assert.Equal(quest.ID, idInput.text);
+        idInput.text = "chore";
+        idInput.onEndEdit.Invoke("chore");
+        string id = Custom.Util.CheckInfoID("chore", ModEditorSetup.TestModID);
+        Assert.Equal(id, quest.ID);
+        Assert.Equal(id, idInput.text);
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(editor, "删除").gameObject));
+        ModEditorSetup.AnswerPrompt("YesBtn");
+        Assert.Null(RandomQuestModel.Instance.GetQuestInfo(id));
+        Dump();
+        Assert.Empty(ModEditorSetup.JobErrors());
+        UIManager.Instance.Close(editor);
+        ModEditorSetup.ToLogin();
+    }
+}
