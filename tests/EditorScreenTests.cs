@@ -176,6 +176,8 @@ public class EditorScreenTests
         Click(editor, "SaveBtn");
         Assert.Equal(new[] { id }, CommonRegionModel.Instance.GetShopRegionList("wulinhui"));
         Assert.Equal("wulinhui", region.SellLocationId);
+        Engine.RunFrames(1); // written at the frame's end, where the base game's data reads it back
+        Assert.Equal(new[] { id }, DataManager.Instance.Load<CommonRegionGameData>("CommonRegion", DataType.Game).ShopRegionListMap["wulinhui"]);
         Dump();
         Assert.Empty(ModEditorSetup.JobErrors());
 

@@ -848,6 +848,9 @@ public class GlobalManager : SingletonMonoBehaviour<GlobalManager>
 
     public void SaveGameData(GameDataType type)
     {
+        // Saves asked for in one frame are written once, at its end.
+        if (GameDataSaveFlagMap.TryAdd(type.ToString(), true))
+            StartCoroutine(SaveGameData(type.ToString()));
     }
 
     /// <summary>
