@@ -356,7 +356,7 @@ public class JobGapsATests
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
     }
 
-    static void WalkByRightClick(MapOverviewItem item, string region)
+    internal static void WalkByRightClick(MapOverviewItem item, string region)
     {
         var map = MapModel.Instance;
         var time = TimeModel.Instance;

@@ -21,6 +21,8 @@ public class MapTests
         Assert.NotNull(prepare);
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(prepare, "OKBtn").gameObject));
         Assert.True(Engine.RunUntil(() => map.mUserData.LocationID == map.mGameData.StartLocationID && !map.IsMoving, 300));
+        WorldDataTests.Arrive();
+        OverviewShowsTheMapThePartyIsOn();
         Assert.Null(BootedGame.Panel<PanelTravelPrepare>());
         Assert.True(MapModel.IsTraveling);
         Assert.Equal(map.GetMapInfo(map.mGameData.StartLocationID).StartRegionID, map.mUserData.RegionID);
@@ -33,7 +35,19 @@ public class MapTests
         map.LeaveMap();
         Assert.True(Engine.RunUntil(() => map.mUserData.LocationID == map.mGameData.HomeMapID && !map.IsMoving, 300));
         Assert.False(MapModel.IsTraveling);
+        WorldDataTests.Arrive();
+        OverviewShowsTheMapThePartyIsOn();
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+    }
+
+    /// <summary>The map overview lays out the regions of the map the party stands on, the party's region among them.</summary>
+    internal static void OverviewShowsTheMapThePartyIsOn()
+    {
+        var map = MapModel.Instance;
+        var items = BootedGame.Panel<PanelMapOverview>().GetComponentsInChildren<MapOverviewItem>();
+        Assert.Equal(new[] { map.mUserData.LocationID }, items.Select(i => i.MapID).Distinct());
+        Assert.Equal(map.GetMapInfo(map.mUserData.LocationID).RegionDataDict.Values.Count(r => r.IsShownOnMap), items.Length);
+        Assert.Contains(items, i => i.RegionInfo.ID == map.mUserData.RegionID);
     }
 
     [Fact]

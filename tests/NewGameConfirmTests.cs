@@ -49,6 +49,9 @@ public class NewGameConfirmTests
             Assert.Equal(MapModel.Instance.mGameData.HomeMapID, MapEntityModel.Instance.GetEntityByChrID(id).LocationID);
         Assert.NotNull(BootedGame.Panel<PanelMain>());
         Assert.NotNull(BootedGame.Panel<PanelMap>());
+        // once the map screen has ended the arrival, the overview shows the home map's regions
+        WorldDataTests.Arrive();
+        MapTests.OverviewShowsTheMapThePartyIsOn();
     }
 
     [Fact]

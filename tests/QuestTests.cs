@@ -13,32 +13,48 @@ public class QuestTests
     void Dump() { foreach (var e in Engine.GetLog().Where(e => e.type == LogType.Error || e.type == LogType.Exception)) output.WriteLine(e.message + "\n" + e.stackTrace); }
 
     [Fact]
-    public void RegionQuestShowsItsTalkAndEndsWithItsReward()
+    public void RegionQuestStartsWhenThePartyWalksIntoItsRegionAfterTheRideAndEndsWithItsReward()
     {
         NewGameSetup.EnsureSchoolConfirmed();
         Engine.ClearLog();
         var quests = QuestModel.Instance;
+        var map = MapModel.Instance;
         int prestige = SchoolModel.Instance.GetPrestige();
-        // arriving in the region starts the quest whose first stage waits there
-        quests.TriggerQuestInPosition("initialmap0", "6");
-        Engine.RunFrames(2);
-        var panel = BootedGame.Panel<PanelQuestMessage>();
-        Assert.NotNull(panel);
+        Assert.Equal(0, Told("有人来拜山。"));
+        // the cart takes the party to 青; on the overview the party walks east to region 5, where nothing waits
+        WorldDataTests.TravelTo("initialmap0", "青");
+        var overview = BootedGame.Panel<PanelMapOverview>();
+        MapOverviewItem Region(string id) => overview.GetComponentsInChildren<MapOverviewItem>().Single(i => i.MapID == "initialmap0" && i.RegionInfo.ID == id);
+        JobGapsATests.WalkByRightClick(Region("5"), "5");
+        Assert.False(quests.IsQuestProcessing("q_visit"));
+        ClickThroughTalks(); // the world's news of the days on the road (an arrival during a talk starts nothing)
+        // one region on, the arrival starts the quest whose first stage waits there
+        JobGapsATests.WalkByRightClick(Region("6"), "6");
         Assert.True(quests.IsQuestProcessing("q_visit"));
-        // the player clicks through the talk; the end stage pays the prestige
-        Assert.True(Engine.RunUntil(() =>
-        {
-            var p = BootedGame.Panel<PanelQuestMessage>();
-            if (p != null) Engine.Click(p.gameObject);
-            return p == null;
-        }, 100));
-        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
-        Assert.True(quests.IsQuestOver("q_visit"));
+        ClickThroughTalks();
+        Assert.Equal(1, Told("有人来拜山。"));
+        Assert.True(quests.IsQuestOver("q_visit")); // its end stage pays the prestige
         Assert.Equal(prestige + 10, SchoolModel.Instance.GetPrestige());
-        // an ended quest is not started again
-        quests.TriggerQuestInPosition("initialmap0", "6");
-        Assert.Null(BootedGame.Panel<PanelQuestMessage>());
+        // back to 5 and in again: an ended quest is not started again
+        JobGapsATests.WalkByRightClick(Region("5"), "5");
+        JobGapsATests.WalkByRightClick(Region("6"), "6");
+        ClickThroughTalks();
+        Assert.Equal(1, Told("有人来拜山。"));
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+        map.LeaveMap();
+        Assert.True(Engine.RunUntil(() => map.mUserData.LocationID == map.mGameData.HomeMapID && !map.IsMoving, 300));
+        WorldDataTests.Arrive();
     }
+
+    /// <summary>The player clicks through the talks on screen (a quest's lines reach the record when the talk closes).</summary>
+    static void ClickThroughTalks() => Assert.True(Engine.RunUntil(() =>
+    {
+        var p = BootedGame.Panel<PanelQuestMessage>();
+        if (p != null) Engine.Click(p.gameObject);
+        return p == null;
+    }, 100));
+
+    static int Told(string line) => RecordModel.Instance.mUserData.RecordList.Count(r => r.Text == line);
 
     [Fact]
     public void RandomQuestIsGeneratedAsTimePassesAndPlaysOut()

@@ -41,9 +41,22 @@ public class WorldDataTests
         {
             map.LeaveMap();
             Assert.True(Engine.RunUntil(() => map.mUserData.LocationID == location && !map.IsMoving, 300));
+            Arrive();
         }
         map.MoveTo(location, region);
         Assert.True(Engine.RunUntil(() => map.mUserData.RegionID == region && !map.IsMoving, 300));
+        Arrive();
+    }
+
+    /// <summary>
+    /// The arrival that the map screen ends: a transfer sets the position at once and its arrival (the
+    /// region's quests and events, the overview) comes when the screen has laid out the exits, 0.2 s
+    /// later; a move ordered before that waits in the queue and the arrival it passes is skipped.
+    /// </summary>
+    internal static void Arrive()
+    {
+        Engine.RunFrames(1);
+        Assert.True(Engine.RunUntil(() => !MapModel.Instance.IsAnimating(), 300));
     }
 
     /// <summary>A disciple at home up for a spar (one who sparred lately says no).</summary>
@@ -131,6 +144,7 @@ public class WorldDataTests
         Assert.NotNull(prepare);
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(prepare, "OKBtn").gameObject));
         Assert.True(Engine.RunUntil(() => map.mUserData.LocationID == mapID && !map.IsMoving, 300));
+        Arrive();
         Assert.Equal(map.GetMapInfo(mapID).StartRegionID, map.mUserData.RegionID);
     }
 
