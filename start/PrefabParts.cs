@@ -196,6 +196,212 @@ public static class PrefabParts
                 scroll.viewport = Slot<RectTransform>(scroll, "Viewport");
             }
         }
+        Choices();
+    }
+
+    /// <summary>
+    /// The toggles that pick one choice among several (their handlers act only on the toggle turned on) are
+    /// one toggle group each, as their prefabs held them: the turned-on one turns the chosen one off.
+    /// </summary>
+    static void Choices()
+    {
+        // The record's filters: all, normal and one per record type.
+        var record = Part<PanelRecord>("PanelRecord");
+        Choice(Rows(record.ToggleList), Path<Toggle>(record, "AllToggle"), Path<Toggle>(record, "NormalToggle"));
+        // The character detail's pages: item, equipment and diet type filters, channels and acupoints, the
+        // martial loadouts (held by their root, as CharacterUIMartialPanel reads it), the contacts' filters.
+        Rows(Part<CharacterUIPropPanel>("CharacterUIPropPanel").ItemTypeToggleList);
+        Rows(Field<ItemList>(Part<CharacterUIDietPanel>("CharacterUIDietPanel"), "ItemTypeToggleList"));
+        Rows(Part<CharacterUIEquipPanel>("CharacterUIEquipPanel").EquipTypeToggleList);
+        var channels = Part<CharacterUIChannelPanel>("CharacterUIChannelPanel");
+        Rows(channels.ChannelItemList);
+        Rows(channels.AcupointItemList);
+        var loadouts = Part<CharacterUIMartialPanel>("CharacterUIMartialPanel");
+        Template<Toggle>(loadouts.MartialPresetList).group = Path<ToggleGroup>(loadouts, "GroupRoot");
+        var social = Part<CharacterUIContactPanel>("CharacterUIContactPanel").mPanelSocialDetail;
+        Choice(social.AllToggle, social.RelativeToggle, social.FellowToggle, social.OtherToggle, social.HatredToggle, social.DeadRelativeToggle);
+        // Item and equipment type filters, two where a screen lists two stores.
+        var backpackPrepare = Part<PanelBackpackPrepare>("PanelBackpackPrepare");
+        Rows(backpackPrepare.VaultTypeList);
+        Rows(backpackPrepare.BackpackTypeList);
+        var defaultItems = Part<PanelDefaultTravelItems>("PanelDefaultTravelItems");
+        Rows(Field<ItemList>(defaultItems, "m_DefaultToggleList"));
+        Rows(Field<ItemList>(defaultItems, "m_InventoryToggleList"));
+        var putIn = Part<PanelPutInItem>("PanelPutInItem");
+        Rows(putIn.BackpackTypeList);
+        Rows(putIn.EntityBackpackTypeList);
+        var trade = Part<PanelTrade>("PanelTrade");
+        Rows(trade.mSelfTogglesList);
+        Rows(trade.mShopTogglesList);
+        var mixedForge = Part<PanelMixedForge>("PanelMixedForge");
+        Rows(Field<ItemList>(mixedForge, "m_MainEquipTypeToggles"));
+        Rows(Field<ItemList>(mixedForge, "m_SecondEquipTypeToggles"));
+        Rows(Part<PanelInventory>("PanelInventory").mTogglesList);
+        Rows(Part<PanelSelectBackpack>("PanelSelectBackpack").mTogglesList);
+        Rows(Part<PanelEmpoison>("PanelEmpoison").ToggleList);
+        Rows(Part<PanelEnchase>("PanelEnchase").EquipTypeToggleList);
+        Rows(Part<PanelSelectEquip>("PanelSelectEquip").EquipTypeToggleList);
+        Rows(Part<PanelSelectWeaponInBattle>("PanelSelectWeaponInBattle").EquipTypeToggleList);
+        var travel = Part<PanelTravelPrepare>("PanelTravelPrepare");
+        Rows(travel.BackpackTypeList);
+        Rows(Field<ItemList>(travel, "m_ItemTypeList"));
+        // ... its two panels and its travel groups.
+        Choice(Field<Toggle[]>(travel, "m_PanelToggles"));
+        var travelGroups = travel.GroupToggles[0].transform.parent.gameObject.AddComponent<CustomToggleGroup>();
+        foreach (var group in travel.GroupToggles)
+            group.group = travelGroups;
+        // Martial art types.
+        Rows(Path<ItemList>(Part<PanelMartialList>("PanelMartialList"), "TypeToggles"));
+        Rows(Path<ItemList>(Part<PanelCharacterMartialList>("PanelCharacterMartialList"), "TypeToggles"));
+        Rows(Part<PanelSelectMartialList>("PanelSelectMartialList").TypeList);
+        Rows(Part<PanelSelectMartialSkill>("PanelSelectMartialSkill").TypeItemList);
+        Rows(Part<PanelSelectMove>("PanelSelectMove").TypeItemList);
+        // The one character, area, slot or entry a screen works on.
+        Rows(Part<PanelClinic>("PanelClinic").mPatientItemList);
+        Rows(Part<PanelStable>("PanelStable").mWorkerInfoList);
+        Rows(Path<ItemList>(Part<PanelTrainingRoom>("PanelTrainingRoom"), "ChrList"));
+        Rows(Part<PanelPlayMusic>("PanelPlayMusic").ChrList);
+        Rows(Part<PanelPoisoning>("PanelPoisoning").ChrList);
+        Rows(Field<ItemList>(Part<PanelSelectStolenItem>("PanelSelectStolenItem"), "m_ChrList"));
+        Rows(Part<PanelMakePoison>("PanelMakePoison").EffectTypeList);
+        Rows(Part<PanelSelectBattleCell>("PanelSelectBattleCell").CellList);
+        Rows(Part<PanelSelectChrSetting>("PanelSelectChrSetting").mItemList);
+        Rows(Path<ItemList>(Part<PanelSelectMapEntity>("PanelSelectMapEntity"), "CatalogToggleGroup"));
+        Rows(Path<ItemList>(Part<PanelSelectTrailPreset>("PanelSelectTrailPreset"), "PresetItemList"), "Toggle");
+        Rows(Path<ItemList>(Part<PanelSelectEffect>("PanelSelectEffect"), "EffectItemList"), "Toggle");
+        Rows(Part<PanelSelectFormation>("PanelSelectFormation").FormationList);
+        var archive = Part<PanelArchive>("PanelArchive");
+        Rows(Path<ItemList>(archive, "ArchiveList"), "Toggle");
+        Rows(archive.SlotItemList);
+        Rows(Path<ItemList>(Part<PanelModList>("PanelModList"), "ModItemList"), "Toggle");
+        Rows(Path<ItemList>(Part<PanelModShop>("PanelModShop"), "ModItemList"), "Toggle");
+        var mainHall = Part<PanelMainHall>("PanelMainHall");
+        CustomRows(Path<ItemList>(mainHall, "EnrollList"));
+        CustomRows(Path<ItemList>(mainHall, "FamilyList"));
+        var stope = Part<PanelStope>("PanelStope");
+        Rows(Path<ItemList>(stope, "AreaItemList"));
+        var stablePrepare = Part<PanelStablePrepare>("PanelStablePrepare");
+        Rows(stablePrepare.AreaItemList);
+        Choice(Field<System.Collections.Generic.List<Toggle>>(stablePrepare, "m_MoralToggles").ToArray());
+        // The help's entries, whichever topic lists them.
+        var help = Part<PanelHelp>("PanelHelp");
+        Template<Toggle>(Template<ItemList>(help.CatalogList)).group = Slot<ToggleGroup>(help, "EntryGroup");
+        // Tabs and two- or three-way switches.
+        foreach (var room in new[] { "PanelSmithy", "PanelWorkshop", "PanelTailorRoom", "PanelHandworkRoom" })
+            Rows(Field<ItemList>(Path<PanelBuildingRoot>(Resources.Load<GameObject>(room + GameStart.Consts.Suffix).transform, "PanelBuildingRoot"), "m_TabItemList"));
+        var entityDetail = Part<PanelEntityDetail>("PanelEntityDetail");
+        Choice(Path<Toggle>(entityDetail, "BasicInfoToggle"), Path<Toggle>(entityDetail, "SocialToggle"));
+        var classRoom = Part<PanelClassRoom>("PanelClassRoom");
+        Choice(Path<Toggle>(classRoom, "WriteToggle"), Path<Toggle>(classRoom, "ReadToggle"));
+        var forest = Part<PanelForest>("PanelForest");
+        Choice(Path<Toggle>(forest, "AutoOnToggle"), Path<Toggle>(forest, "AutoOffToggle"));
+        Choice(Path<Toggle>(stope, "AutoOnToggle"), Path<Toggle>(stope, "AutoOffToggle"));
+        var createSchool = Part<PanelCreateSchool>("PanelCreateSchool");
+        Rows(createSchool.NatureList);
+        Choice(createSchool.MaleToggle, createSchool.FemaleToggle);
+        // The editors: their lists of entries, catalogs, types and tabs.
+        var mapEntity = Part<PanelEditMapEntity>("PanelEditMapEntity");
+        Rows(Path<ItemList>(mapEntity, "ContentToggleGroup"));
+        Rows(Path<ItemList>(mapEntity, "CatalogToggleGroup"));
+        var mapInteraction = Part<PanelEditMapInteraction>("PanelEditMapInteraction");
+        Choice(Enumerable.Range(1, 3).Select(i => Path<Toggle>(mapInteraction, "InfoRoot/SelectCharacterRoot/SelectToggle" + i)).ToArray());
+        var alliance = Part<PanelEditorAlliance>("PanelEditorAlliance");
+        CustomRows(Path<ItemList>(alliance, "AllianceList"));
+        CustomRows(Path<ItemList>(alliance, "InfoList"));
+        CustomRows(Part<PanelEditorAllianceEntityInfo>("PanelEditorAllianceEntityInfo").mPresetItemList);
+        CustomRows(Part<PanelEditorAllianceGoods>("PanelEditorAllianceGoods").mItemList);
+        Rows(Part<PanelEditorAttackEffect>("PanelEditorAttackEffect").TriggerTypeList);
+        Rows(Part<PanelEditorDefenceEffect>("PanelEditorDefenceEffect").TriggerTypeList);
+        Rows(Part<PanelEditorPerformEffect>("PanelEditorPerformEffect").TriggerTypeList);
+        Rows(Part<PanelEditorPerformModifier>("PanelEditorPerformModifier").TriggerTypeList);
+        Rows(Path<ItemList>(Part<PanelEditorBounty>("PanelEditorBounty"), "BountyItemList"));
+        var character = Part<PanelEditorCharacter>("PanelEditorCharacter");
+        Rows(Path<ItemList>(character, "ContentToggleGroup"));
+        character.ShadowToggle.isOn = true; // the image choices show one chosen before a character is (the group would turn one on at its start)
+        Choice(character.ShadowToggle, character.RandomImageToggle, character.CustomImageToggle, character.EditImageToggle);
+        var chrSetting = Part<PanelEditorCharacterSetting>("PanelEditorCharacterSetting");
+        Choice(Path<Toggle>(chrSetting, "AllToggle"), Path<Toggle>(chrSetting, "MaleToggle"), Path<Toggle>(chrSetting, "FemaleToggle"));
+        Rows(chrSetting.mTypeToggleList);
+        Rows(Part<PanelEditorCharacteristic>("PanelEditorCharacteristic").mCharacteristicList);
+        var commonRegion = Part<PanelEditorCommonRegion>("PanelEditorCommonRegion");
+        Rows(Path<ItemList>(commonRegion, "RegionItemList"));
+        Rows(Path<ItemList>(commonRegion, "ShopItemList"));
+        var overTime = Part<PanelEditorEffectOverTime>("PanelEditorEffectOverTime");
+        Choice(overTime.TurnStartToggle, overTime.TurnEndToggle);
+        Choice(overTime.HPToggle, overTime.MPToggle);
+        var forestEditor = Part<PanelEditorForest>("PanelEditorForest");
+        Rows(Path<ItemList>(forestEditor, "ForestAreaItemList"), "Toggle");
+        Rows(Path<ItemList>(forestEditor, "ForestObjectItemList"), "Toggle");
+        var formation = Part<PanelEditorFormation>("PanelEditorFormation");
+        formation.TogglePlayer.isOn = true; // the player's side, as a formation without data shows
+        Choice(formation.ToggleEnemy, formation.TogglePlayer);
+        var functionArg = Part<PanelEditorFunctionArg>("PanelEditorFunctionArg");
+        Choice(Path<Toggle>(functionArg, "ValueToggle"), Path<Toggle>(functionArg, "VariableToggle"), Path<Toggle>(functionArg, "FunctionToggle"));
+        var itemEditor = Part<PanelEditorItem>("PanelEditorItem");
+        Rows(Path<ItemList>(itemEditor, "TypeItemList"), "Toggle");
+        Choice(new[] { "BasicTabToggle", "PropertyTabToggle", "DecorationTabToggle", "PoisonEffectTabToggle", "TriggerTabToggle" }.Select(n => Path<Toggle>(itemEditor, n)).ToArray());
+        var modifier = Part<PanelEditorModifier>("PanelEditorModifier");
+        Choice(Path<Toggle>(modifier, "BasicToggle"), Path<Toggle>(modifier, "TriggerToggle"));
+        Group(modifier.transform.Find("BaiscInfoRoot/Viewport/Content/TextureRoot/ToggleRoot"), "DefaultIconToggle", "CustomIconToggle");
+        CustomRows(Path<ItemList>(Part<PanelEditorModifierGroup>("PanelEditorModifierGroup"), "ItemList"));
+        CustomRows(Path<ItemList>(Part<PanelEditorNormalItem>("PanelEditorNormalItem"), "ItemList"));
+        CustomRows(Path<ItemList>(Part<PanelEditorRandomItemList>("PanelEditorRandomItemList"), "ItemList"));
+        var quest = Part<PanelEditorQuest>("PanelEditorQuest");
+        Rows(quest.StageList);
+        Choice(new[] { "MessageToggle", "RewardToggle", "OptionToggle", "ObjectiveToggle", "TalkMsgToggle", "ResetStagesToggle" }.Select(n => Path<Toggle>(quest, n)).ToArray());
+        var randomQuest = Part<PanelEditorRandomQuest>("PanelEditorRandomQuest");
+        Field<Toggle>(randomQuest, "m_ItemTabToggle").isOn = true; // the first tab shows
+        Choice(new[] { "m_ItemTabToggle", "m_AllianceTabToggle", "m_EntityTabToggle", "m_MapRegionTabToggle", "m_TriggerTabToggle" }.Select(n => Field<Toggle>(randomQuest, n)).ToArray());
+        Choice(Path<Toggle>(randomQuest, "DungeonRoomRandomToggle"), Path<Toggle>(randomQuest, "DungeonRoomIdxToggle"));
+        Rows(Path<ItemList>(randomQuest, "StageItemList"), "Toggle");
+        Rows(Part<PanelEditorRegionEntity>("PanelEditorRegionEntity").CatalogToggleItemList);
+        CustomRows(Path<ItemList>(Part<PanelEditorShop>("PanelEditorShop"), "InfoList"));
+        CustomRows(Part<PanelEditorStable>("PanelEditorStable").StableList);
+        var weiqi = Part<PanelEditorWeiqi>("PanelEditorWeiqi");
+        Rows(Path<ItemList>(weiqi, "KifuItemList"), "Toggle");
+        Choice(Path<Toggle>(weiqi, "BlackToggle"), Path<Toggle>(weiqi, "WhiteToggle"), Path<Toggle>(weiqi, "EmptyToggle"));
+        var mapEditor = Part<PanelMapEditor>("PanelMapEditor");
+        Choice(Path<Toggle>(mapEditor, "CurEntityListToggle"), Path<Toggle>(mapEditor, "AllEntityListToggle"));
+        Rows(mapEditor.CatalogToggleItemList);
+        Rows(Path<ItemList>(Part<PanelLocationPosEditor>("PanelLocationPosEditor"), "LocationRoot"));
+        Rows(Path<ItemList>(Part<PanelEditorMartialSkill>("PanelEditorMartialSkill"), "ContentRoot/MaritalInfoRoot/BasicInfoRoot/Viewport/Content/AnimRoot/SkillTypeList"));
+        var triggerEditor = Part<PanelTriggerEditor>("PanelTriggerEditor");
+        Choice(triggerEditor.FilterNameToggle, triggerEditor.FilterFunctionToggle);
+    }
+
+    /// <summary>The field of that name (a serialized private one too).</summary>
+    static T Field<T>(Component owner, string name) =>
+        (T)owner.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).GetValue(owner);
+
+    /// <summary>The part at the path under the owner, as the screen's container finds it by name.</summary>
+    static T Path<T>(Component owner, string path) where T : Component => Path<T>(owner.transform, path);
+
+    static T Path<T>(Transform owner, string path) where T : Component => owner.Find(path).GetComponent<T>();
+
+    /// <summary>The row template of an item list (ItemList or DynamicItemList), or its part at the path, with its toggle.</summary>
+    static T Template<T>(Component list, string path = null) where T : Component
+    {
+        var template = (Transform)list.GetType().GetField("m_template", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).GetValue(list);
+        return (path == null ? template : template.Find(path)).GetComponent<T>();
+    }
+
+    /// <summary>The list's rows (their toggle, or the one at the path in the row) are one group, held by the list; its toggle comes back.</summary>
+    static Toggle Rows(Component list, string path = null)
+    {
+        var toggle = Template<Toggle>(list, path);
+        toggle.group = list.GetComponent<ToggleGroup>() ?? list.gameObject.AddComponent<ToggleGroup>();
+        return toggle;
+    }
+
+    static void CustomRows(Component list, string path = null) =>
+        Template<CustomToggle>(list, path).group = list.GetComponent<CustomToggleGroup>() ?? list.gameObject.AddComponent<CustomToggleGroup>();
+
+    /// <summary>The toggles are one group: the first one's, or else one held beside them.</summary>
+    static void Choice(params Toggle[] toggles)
+    {
+        var group = toggles[0].group ?? Slot<ToggleGroup>(toggles[0].transform.parent, "ChoiceGroup");
+        foreach (var toggle in toggles)
+            toggle.group = group;
     }
 
     /// <summary>The screen's tree data (a TreeViewCustomData or TreeViewTriggerData field) fills the screen's tree.</summary>

@@ -1,6 +1,7 @@
 using System.Linq;
 using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 [Collection("Game")]
@@ -42,6 +43,66 @@ public class RecordTests
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(message, "CloseBtn").gameObject));
         Engine.RunFrames(1);
         Assert.Null(BootedGame.Panel<PanelMessage>());
+    }
+
+    /// <summary>
+    /// The record's filters and the item tab's type toggles are one choice each: after any filter 全部
+    /// shows every record again, and a reopened item tab shows the one type it filters by.
+    /// </summary>
+    [Fact]
+    public void AfterAnyFilterAllShowsEveryRecordAndEachToggleSetHoldsOneChoice()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        var record = (PanelRecord)UIManager.Instance.OpenUnique(PanelEnum.Record);
+        var filters = record.GetComponentsInChildren<Toggle>().Where(t => t.gameObject.activeInHierarchy).ToArray();
+        var all = filters.Single(t => t.name == "AllToggle");
+        Toggle Filter(string label) => filters.Single(t => t.GetComponentsInChildren<TextMeshProUGUI>().Any(x => x.name == "Label" && x.text == label));
+        string[] Shown() => record.mRecordItemList.m_trans_list.Select(t => t.Find("Text").GetComponent<TextMeshProUGUI>().text).ToArray();
+        string[] Records(RecordType? type = null) => RecordModel.Instance.mUserData.RecordList.Where(r => type == null || r.Type == (int)type).Select(r => r.Text).ToArray();
+        Engine.ClearLog();
+        var everything = Records();
+        Assert.NotEmpty(everything);
+        foreach (var (label, type) in new[] { ("任务", RecordType.Quest), ("物品", RecordType.UseItem) })
+        {
+            Assert.True(Engine.Click(Filter(label).gameObject));
+            Assert.Equal(Records(type), Shown());
+            Assert.Equal(new[] { Filter(label) }, filters.Where(t => t.isOn));
+            Assert.True(Engine.Click(all.gameObject));
+            Assert.Equal(everything, Shown());
+            Assert.Equal(new[] { all }, filters.Where(t => t.isOn));
+        }
+        Assert.True(Engine.Click(all.gameObject)); // the chosen one stays chosen
+        Assert.True(all.isOn);
+        Assert.Equal(everything, Shown());
+
+        // a disciple's item tab: one type at a time, and the tab opened again shows the type it lists
+        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "salve", 1);
+        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "robe", 1);
+        int disciple = CharacterModel.Instance.GetPlayerChrIDList()[1];
+        var detail = SchoolLifeTests.Detail(disciple, 5);
+        var items = detail.GetComponentInChildren<CharacterUIPropPanel>();
+        Toggle[] Types() => items.ItemTypeToggleList.m_trans_list.Select(t => t.GetComponent<Toggle>()).ToArray();
+        int TypeID(string id) => ItemModel.Instance.TryGetItemInfo(id, out var info) ? info.Type : -1;
+        Toggle TypeOf(string id) => Types()[1 + ItemModel.Instance.mGameData.SortedItemTypeList.IndexOf(TypeID(id))];
+        string[] Listed() => Enumerable.Range(0, items.OptionalPropItemList.DataCount)
+            .Select(i => items.OptionalPropItemList.TryGetData<ItemData>(i, out var d) ? d.InfoID : null).ToArray();
+        Assert.True(Engine.Click(TypeOf("salve").gameObject));
+        Assert.True(Engine.Click(TypeOf("robe").gameObject));
+        Assert.Equal(new[] { TypeOf("robe") }, Types().Where(t => t.isOn));
+        Assert.Contains("robe", Listed());
+        Assert.DoesNotContain("salve", Listed());
+        Engine.Click(NewGameSetup.ButtonNamed(detail, "CloseBtn").gameObject);
+        Engine.RunFrames(3);
+        detail = SchoolLifeTests.Detail(disciple, 5);
+        items = detail.GetComponentInChildren<CharacterUIPropPanel>();
+        Assert.Equal(new[] { TypeOf("robe") }, Types().Where(t => t.isOn));
+        Assert.All(Listed(), id => Assert.Equal(TypeID("robe"), TypeID(id)));
+        Assert.True(Engine.Click(Types()[0].gameObject)); // 全部
+        Assert.Equal(new[] { Types()[0] }, Types().Where(t => t.isOn));
+        Assert.Contains("salve", Listed());
+        Engine.Click(NewGameSetup.ButtonNamed(detail, "CloseBtn").gameObject);
+        Engine.RunFrames(3);
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
     }
 
     [Fact]
