@@ -396,8 +396,9 @@ public class AllianceContestTests
         WorldDataTests.InteractSpecial(MapEntityModel.Instance.GetEntityData(data.HostEntityID), "wulin_start"); // the player asks the host to begin
         Assert.Equal(8, wulin.mUserData.TeamDataMap.Count);
         Assert.All(wulin.mUserData.TeamDataMap.Values, team => Assert.Equal(5, team.Competitors.Count)); // a family's head and four of its fighters
-        // the rounds are told and watched (a school below the prestige to enter looks on) until one family is left
-        Assert.True(Engine.RunUntil(() =>
+        // with the world running, the rounds are told and watched (a school below the prestige to enter looks on)
+        // until one family is left
+        Assert.True(CompetitionTests.RunGameTimeUntil(() =>
         {
             if (BootedGame.Panel<PanelQuestMessage>() is { } talk)
                 Engine.Click(talk.gameObject);
@@ -412,6 +413,9 @@ public class AllianceContestTests
         Assert.Equal(3, wulin.mUserData.ScoreMap[winner]); // three bouts won: eight, four, two
         Assert.True(festival.mUserData.FestivalDataMap[7].Disabled);
         Assert.Contains(RecordModel.Instance.mUserData.RecordList, r => r.Text == AllianceModel.Instance.GetAllianceInfo(winner).GetName() + "在武林大会上夺魁。"); // the news goes round
+        // four hours on the gathering breaks up: its fighters go, the host waits for the next
+        Assert.True(CompetitionTests.RunGameTimeUntil(() => wulin.mUserData.State == WulinCompetitionModel.CompetitionState.NotStarted, 400));
+        Assert.Empty(wulin.mUserData.TeamDataMap);
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
         map.LeaveMap();
         Assert.True(Engine.RunUntil(() => map.mUserData.LocationID == map.mGameData.HomeMapID && !map.IsMoving, 300));
