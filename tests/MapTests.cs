@@ -21,6 +21,8 @@ public class MapTests
         Assert.NotNull(prepare);
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(prepare, "OKBtn").gameObject));
         Assert.True(Engine.RunUntil(() => map.mUserData.LocationID == map.mGameData.StartLocationID && !map.IsMoving, 300));
+        WorldDataTests.Arrive();
+        OverviewShowsTheMapThePartyIsOn();
         Assert.Null(BootedGame.Panel<PanelTravelPrepare>());
         Assert.True(MapModel.IsTraveling);
         Assert.Equal(map.GetMapInfo(map.mGameData.StartLocationID).StartRegionID, map.mUserData.RegionID);
@@ -32,6 +34,8 @@ public class MapTests
         // and through the gate's exit into the school, where the travel ends
         Walk(map.mGameData.HomeMapID, map.mGameData.HomeExitRegionID);
         Assert.False(MapModel.IsTraveling);
+        WorldDataTests.Arrive();
+        OverviewShowsTheMapThePartyIsOn();
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
     }
 
@@ -44,6 +48,16 @@ public class MapTests
             && map.GetCurRegionInfo().ExitInfoList.Any(e => e.Direction == i.Direction && e.LocationID == location && e.RegionID == region));
         Assert.True(Engine.Click(exit.gameObject));
         Assert.True(BuildingTests.RunTime(() => (map.mUserData.LocationID, map.mUserData.RegionID) == (location, region) && !map.IsMoving, 600));
+    }
+
+    /// <summary>The map overview lays out the regions of the map the party stands on, the party's region among them.</summary>
+    internal static void OverviewShowsTheMapThePartyIsOn()
+    {
+        var map = MapModel.Instance;
+        var items = BootedGame.Panel<PanelMapOverview>().GetComponentsInChildren<MapOverviewItem>();
+        Assert.Equal(new[] { map.mUserData.LocationID }, items.Select(i => i.MapID).Distinct());
+        Assert.Equal(map.GetMapInfo(map.mUserData.LocationID).RegionDataDict.Values.Count(r => r.IsShownOnMap), items.Length);
+        Assert.Contains(items, i => i.RegionInfo.ID == map.mUserData.RegionID);
     }
 
     [Fact]
