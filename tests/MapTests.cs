@@ -50,13 +50,18 @@ public class MapTests
         Assert.True(BuildingTests.RunTime(() => (map.mUserData.LocationID, map.mUserData.RegionID) == (location, region) && !map.IsMoving, 600));
     }
 
-    /// <summary>The map overview lays out the regions of the map the party stands on, the party's region among them.</summary>
+    /// <summary>
+    /// The map overview lays out the regions of the map the party stands on, the party's region among them, and
+    /// of other maps only the cells its exits lead to.
+    /// </summary>
     internal static void OverviewShowsTheMapThePartyIsOn()
     {
         var map = MapModel.Instance;
         var items = BootedGame.Panel<PanelMapOverview>().GetComponentsInChildren<MapOverviewItem>();
-        Assert.Equal(new[] { map.mUserData.LocationID }, items.Select(i => i.MapID).Distinct());
-        Assert.Equal(map.GetMapInfo(map.mUserData.LocationID).RegionDataDict.Values.Count(r => r.IsShownOnMap), items.Length);
+        var regions = map.GetMapInfo(map.mUserData.LocationID).RegionDataDict.Values;
+        Assert.Equal(regions.Count(r => r.IsShownOnMap), items.Count(i => i.MapID == map.mUserData.LocationID));
+        Assert.All(items.Where(i => i.MapID != map.mUserData.LocationID), i =>
+            Assert.Contains(regions.SelectMany(r => r.ExitInfoList), e => e.LocationID == i.MapID && e.RegionID == i.RegionInfo.ID));
         Assert.Contains(items, i => i.RegionInfo.ID == map.mUserData.RegionID);
     }
 
