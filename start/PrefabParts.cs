@@ -198,6 +198,9 @@ public static class PrefabParts
                 var scroll = (ScrollRect)typeof(DynamicItemList).GetField("m_ScrollRect", flags).GetValue(typeof(PanelProduce).GetField(list, flags).GetValue(produce));
                 scroll.viewport = Slot<RectTransform>(scroll, "Viewport");
             }
+            // The plan row's type dropdown holds one option per ProducePlanType (indexed by the type).
+            var planRow = (Transform)typeof(DynamicItemList).GetField("m_template", flags).GetValue(typeof(PanelProduce).GetField("m_ProductList", flags).GetValue(produce));
+            planRow.Find("PlanTypeDropdown").GetComponent<TMP_Dropdown>().AddOptions(new System.Collections.Generic.List<string> { "定量", "保持库存", "重复" });
         }
     }
 

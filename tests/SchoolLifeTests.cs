@@ -71,6 +71,15 @@ public class SchoolLifeTests
         return (panel, rows.GetItem(ProduceModel.Instance.GetProduceData(kitchenID).ProductList.FindIndex(p => p.RecipeID == "r_rice_dish")));
     }
 
+    /// <summary>The row's plan type dropdown opens, and its option with this label is picked.</summary>
+    static void PickPlan(Transform row, string label)
+    {
+        var dropdown = row.Find("PlanTypeDropdown").gameObject;
+        Assert.True(Engine.Click(dropdown));
+        Assert.True(Engine.Click(dropdown.GetComponentsInChildren<Toggle>().Single(t => t.GetComponentInChildren<TextMeshProUGUI>().text == label).gameObject));
+        Engine.RunFrames(1); // the list closes
+    }
+
     [Fact]
     public void OverTwoDaysTheKitchensDishesKeepTheSchoolFedAndAMealLiftsTheMood()
     {
@@ -80,14 +89,19 @@ public class SchoolLifeTests
         ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "rice", 40); // the kitchen's rice for two days
         var produce = ProduceModel.Instance.GetProduceData(kitchen.ID);
         produce.AddProduct("r_rice_dish"); // PanelProduce's add button
-        // the kitchen screen's row of the dish: its plan is set to forty dishes
+        // the kitchen screen's row of the dish: its plan type 重复 hides the amount, 保持库存 shows it, set to three dishes
         var (panel, row) = DishRow(kitchen.ID);
+        var dish = produce.ProductList.Single(p => p.RecipeID == "r_rice_dish");
+        PickPlan(row, "重复");
+        Assert.Equal(ProducePlanType.Repeat, dish.PlanType);
+        Assert.False(row.Find("InputRoot").gameObject.activeSelf);
+        PickPlan(row, "保持库存");
+        Assert.True(row.Find("InputRoot").gameObject.activeSelf);
         var amount = row.Find("InputField").GetComponent<TMP_InputField>();
-        amount.text = "40";
+        amount.text = "3";
         amount.onEndEdit.Invoke(amount.text);
         UIManager.Instance.Close(panel);
-        var dish = produce.ProductList.Single(p => p.RecipeID == "r_rice_dish");
-        Assert.Equal((ProducePlanType.Once, 40), (dish.PlanType, dish.PlannedAmount));
+        Assert.Equal((ProducePlanType.Remain, 3), (dish.PlanType, dish.PlannedAmount));
         var school = CharacterModel.Instance.GetPlayerChrIDList().Select(CharacterModel.Instance.GetChrByID).Where(c => c.IsInSchool()).ToList();
         int hungry = CharacterModel.Instance.GetConstantValue(PlayerConstantProperty.HungerUseUpThreshold);
         Engine.ClearLog();
@@ -96,8 +110,11 @@ public class SchoolLifeTests
         var last = school.ToDictionary(c => c.ID, c => c.GetCurrentValue(CharacterPropertyType.Hunger));
         var meals = school.ToDictionary(c => c.ID, c => 0);
         var low = school.ToDictionary(c => c.ID, c => int.MaxValue); // the lowest hunger after a first meal
+        int dishes = vault.GetItemAmount("rice_dish"), stock = 0; // the most dishes the cooks brought the vault to
         Assert.True(BuildingTests.RunTime(() =>
         {
+            if (vault.GetItemAmount("rice_dish") > dishes) stock = System.Math.Max(stock, vault.GetItemAmount("rice_dish"));
+            dishes = vault.GetItemAmount("rice_dish");
             foreach (var chr in school)
             {
                 int now = chr.GetCurrentValue(CharacterPropertyType.Hunger);
@@ -112,6 +129,18 @@ public class SchoolLifeTests
         // a disciple's detail shows the meal's mood modifier
         var fed = school.First(c => c.ID != CharacterModel.Instance.GetLeader().ID && c.HasModifier("meal0"));
         ShowsModifier(fed.ID, "meal0");
+        Assert.Equal(3, stock); // the cooks kept the vault at three dishes, no more
+        // on 重复 the cooks go on cooking past that
+        (panel, row) = DishRow(kitchen.ID);
+        PickPlan(row, "重复");
+        UIManager.Instance.Close(panel);
+        dishes = vault.GetItemAmount("rice_dish");
+        Assert.True(BuildingTests.RunTime(() =>
+        {
+            bool cooked = vault.GetItemAmount("rice_dish") > dishes;
+            dishes = vault.GetItemAmount("rice_dish");
+            return cooked && dishes > 3;
+        }, 600));
         (panel, row) = DishRow(kitchen.ID); // the plan's row is cancelled: later tests count their rice
         Assert.True(Engine.Click(row.Find("CancelBtn").gameObject));
         UIManager.Instance.Close(panel);
