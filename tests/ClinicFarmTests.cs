@@ -13,9 +13,10 @@ public class ClinicFarmTests
     {
         BuildingTests.School();
         var clinic = CraftTests.Room(BuildingType.Clinic, "20");
-        var idle = CharacterModel.Instance.GetPlayerChrIDList().Where(id => id != CharacterModel.Instance.GetLeader().ID
-            && SchoolModel.Instance.GetWorkData(id).Dispatch is DispatchType.None or DispatchType.Train).ToList(); // free for the schedule
-        Assert.True(idle.Count >= 2);
+        // two disciples free for the schedule (the school sleeps at night: game time runs until they are up)
+        System.Collections.Generic.List<int> idle = null;
+        Assert.True(BuildingTests.RunTime(() => (idle = CharacterModel.Instance.GetPlayerChrIDList().Where(id => id != CharacterModel.Instance.GetLeader().ID
+            && SchoolModel.Instance.GetWorkData(id).Dispatch is DispatchType.None or DispatchType.Train).ToList()).Count >= 2, 100));
         var patient = CharacterModel.Instance.GetChrByID(idle[0]);
         ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "salve", 3); // enough for others a battle wounded
         int salves = ItemModel.Instance.Inventory[InventoryType.Vault].GetItemAmount("salve");

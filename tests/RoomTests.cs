@@ -100,7 +100,7 @@ public class RoomTests
     }
 
     [Fact]
-    public void PenaltyRoomHoldsTheDiscipleUntilReleasedAndAfterAWeekItGrowsDepressed()
+    public void PenaltyRoomHoldsTheDiscipleUntilReleasedAndAfterAWeekItGrowsDepressedAndKeptFromFoodHungry()
     {
         NewGameSetup.EnsureSchoolConfirmed();
         var room = CraftTests.Room(BuildingType.PenaltyRoom, "14");
@@ -113,6 +113,13 @@ public class RoomTests
         Assert.Equal(DispatchType.Introspection, SchoolModel.Instance.GetWorkData(id).Dispatch);
         Assert.Equal(room.ID, SchoolModel.Instance.GetWorkData(id).DispatchBuildingID);
         Assert.True(penalty.TryGetPenaltyData(id, out var data));
+        // the room's screen forbids the disciple food
+        var panel = (PanelPenaltyRoom)UIManager.Instance.OpenUnique(PanelEnum.PenaltyRoom, room.ID);
+        var row = Enumerable.Range(0, panel.ChrItemList.Count).Select(panel.ChrItemList.GetItem)
+            .First(t => t.Find("DetailBtn/Name").GetComponent<TMPro.TextMeshProUGUI>().text == chr.GetGroupOrName());
+        row.Find("EatToggle").GetComponent<UnityEngine.UI.Toggle>().isOn = true;
+        Assert.True(data.ForbidEat);
+        UIManager.Instance.Close(panel);
         Assert.True(BuildingTests.RunTime(() => data.Duration >= 60, 600));
         // past a week there, at each day's end the disciple may leave the school, or stays on depressed.
         // The game is quick-saved (F5) shortly before the eighth day's end; while the disciple leaves, the
@@ -140,6 +147,7 @@ public class RoomTests
         chr = CharacterModel.Instance.GetChrByID(id);
         Assert.True(chr.HasModifier("school-yiyu"));
         SchoolLifeTests.ShowsModifier(id, "school-yiyu"); // the disciple's detail shows it
+        SchoolLifeTests.ShowsModifier(id, "hungry"); // and, kept from food, that it is hungry
         penalty.UnScheduleChr(id);
         Dump();
         Assert.False(penalty.TryGetPenaltyData(id, out _));

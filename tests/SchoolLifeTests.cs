@@ -71,6 +71,10 @@ public class SchoolLifeTests
         return (panel, rows.GetItem(ProduceModel.Instance.GetProduceData(kitchenID).ProductList.FindIndex(p => p.RecipeID == "r_rice_dish")));
     }
 
+    /// <summary>The mood level modifier that the character's mood stands at (levels of 15000 from 20000 up).</summary>
+    static string MoodLevel(Character chr) =>
+        CharacterModel.Instance.mGameData.MoodsModifierList[Mathf.CeilToInt((Mathf.Clamp(chr.GetCurrentValue(CharacterPropertyType.Mood), 20000, 95000) - 20000f) / 15000f)];
+
     [Fact]
     public void OverTwoDaysTheKitchensDishesKeepTheSchoolFedAndAMealLiftsTheMood()
     {
@@ -90,12 +94,16 @@ public class SchoolLifeTests
         Assert.Equal((ProducePlanType.Once, 40), (dish.PlanType, dish.PlannedAmount));
         var school = CharacterModel.Instance.GetPlayerChrIDList().Select(CharacterModel.Instance.GetChrByID).Where(c => c.IsInSchool()).ToList();
         int hungry = CharacterModel.Instance.GetConstantValue(PlayerConstantProperty.HungerUseUpThreshold);
+        int lack = CharacterModel.Instance.GetConstantValue(PlayerConstantProperty.StaminaLackThreshold);
         Engine.ClearLog();
-        // two game days: the schedule sends a cook to the kitchen, and each one at home eats a dish from the store when hungry
+        // two game days: the schedule sends a cook to the kitchen, and each one at home eats a dish from the store when hungry;
+        // the waking day wears each one's stamina down until it goes to sleep, and it wakes rested
         int end = TimeModel.Instance.TotalMinutes + 2 * 24 * 60;
         var last = school.ToDictionary(c => c.ID, c => c.GetCurrentValue(CharacterPropertyType.Hunger));
         var meals = school.ToDictionary(c => c.ID, c => 0);
         var low = school.ToDictionary(c => c.ID, c => int.MaxValue); // the lowest hunger after a first meal
+        var asleep = school.ToDictionary(c => c.ID, c => c.IsSleeping());
+        var nights = school.ToDictionary(c => c.ID, c => (fellAsleepAt: -1, wokeAt: -1)); // the stamina it fell asleep and woke at
         Assert.True(BuildingTests.RunTime(() =>
         {
             foreach (var chr in school)
@@ -104,18 +112,74 @@ public class SchoolLifeTests
                 if (now > last[chr.ID]) meals[chr.ID]++;
                 else if (meals[chr.ID] > 0) low[chr.ID] = System.Math.Min(low[chr.ID], now);
                 last[chr.ID] = now;
+                if (chr.IsSleeping() != asleep[chr.ID])
+                {
+                    asleep[chr.ID] = chr.IsSleeping();
+                    int stamina = chr.GetCurrentValue(CharacterPropertyType.Stamina);
+                    if (asleep[chr.ID]) nights[chr.ID] = (stamina, -1);
+                    else if (nights[chr.ID].fellAsleepAt >= 0) nights[chr.ID] = (nights[chr.ID].fellAsleepAt, stamina);
+                }
             }
             return TimeModel.Instance.TotalMinutes >= end;
         }, 2 * 24 * 6 + 10));
         Assert.All(school, c => Assert.InRange(meals[c.ID], 2, 8)); // a few meals a day
         Assert.All(school, c => Assert.True(low[c.ID] >= hungry)); // none went hungry once fed
-        // a disciple's detail shows the meal's mood modifier
+        // each disciple fell asleep once its stamina ran below the lack threshold, and slept until it was full
+        var disciples = school.Where(c => c.ID != CharacterModel.Instance.GetLeader().ID).ToList();
+        Assert.All(disciples, c => Assert.InRange(nights[c.ID].fellAsleepAt, 0, lack - 1));
+        Assert.All(disciples.Where(c => nights[c.ID].wokeAt >= 0), c => Assert.Equal(c.GetMaxValue(CharacterPropertyType.Stamina), nights[c.ID].wokeAt));
+        Assert.Contains(disciples, c => nights[c.ID].wokeAt >= 0);
+        // a disciple's detail shows the meal's mood modifier, and the one of the mood level it stands at
         var fed = school.First(c => c.ID != CharacterModel.Instance.GetLeader().ID && c.HasModifier("meal0"));
         ShowsModifier(fed.ID, "meal0");
+        ShowsModifier(fed.ID, MoodLevel(fed));
+        Assert.Single(CharacterModel.Instance.mGameData.MoodsModifierList, fed.HasModifier); // one level at a time
         (panel, row) = DishRow(kitchen.ID); // the plan's row is cancelled: later tests count their rice
         Assert.True(Engine.Click(row.Find("CancelBtn").gameObject));
         UIManager.Instance.Close(panel);
         Assert.DoesNotContain(dish, produce.ProductList);
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+    }
+
+    [Fact]
+    public void ADiscipleWhoMakesPoisonUntilSpentIsTiredAndSleepsItOff()
+    {
+        BuildingTests.School();
+        var room = CraftTests.Room(BuildingType.PoisonRoom, "22");
+        var chr = CharacterModel.Instance.GetChrByID(Disciple());
+        int makes = chr.GetCurrentValue(CharacterPropertyType.Stamina) / 5000 + 1;
+        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "snake_gall", makes);
+        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "toad_skin", makes);
+        var vault = ItemModel.Instance.Inventory[InventoryType.Vault];
+        Engine.ClearLog();
+        // the poison room's make-poison screen, worked by the disciple: each make takes 5000 stamina, until it has too little
+        var roomPanel = UIManager.Instance.OpenUnique(PanelEnum.PoisonRoom, room.ID);
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(roomPanel, "MakePoisonBtn").gameObject));
+        var make = BootedGame.Panel<PanelMakePoison>();
+        var select = BootedGame.Panel<PanelSelectCharacter>();
+        select.OnChrSelected(chr.ID, true);
+        select.OnOKBtnClick();
+        for (int i = 0; i < 2; i++)
+            make.ItemList.GetItem(i).GetComponent<Toggle>().isOn = true;
+        int gall;
+        do
+        {
+            gall = vault.GetItemAmount("snake_gall");
+            Assert.True(Engine.Click(NewGameSetup.ButtonNamed(make, "MakeBtn").gameObject));
+        }
+        while (vault.GetItemAmount("snake_gall") < gall);
+        Assert.InRange(chr.GetCurrentValue(CharacterPropertyType.Stamina), 0, 4999); // the last make was refused
+        for (PanelMessage note; (note = BootedGame.Panel<PanelMessage>()) != null;) // a first make notes the effect it found
+            Assert.True(Engine.Click(NewGameSetup.ButtonNamed(note, "CloseBtn").gameObject));
+        UIManager.Instance.Close(make);
+        UIManager.Instance.Close(roomPanel);
+        // spent, the disciple is tired (its detail shows it); with game time it goes to sleep and wakes rested, tired no more
+        Assert.True(chr.HasModifier("tired"));
+        ShowsModifier(chr.ID, "tired");
+        Assert.True(BuildingTests.RunTime(() => chr.IsSleeping(), 10));
+        Assert.True(BuildingTests.RunTime(() => !chr.IsSleeping(), 200));
+        Assert.Equal(chr.GetMaxValue(CharacterPropertyType.Stamina), chr.GetCurrentValue(CharacterPropertyType.Stamina));
+        Assert.False(chr.HasModifier("tired"));
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
     }
 
