@@ -52,7 +52,6 @@ public static class AITreePrefabs
                 Seq(new EAIConditionBuyFood(), MoveTo(), new EAIActionBuyFood(), new EAIActionEat()))),
             Seq(new EAIConditionHeal(), Sel(new EAIActionTakeMedicine(), Seq(MoveTo(), new EAIActionHeal()))),
             new EAIActionEncounter(),
-            Seq(new EAIConditionSellGoods(), MoveTo(), new EAIActionSellGoods()),
             Seq(new EAIConditionNeedWork(), MoveTo(), new EAIActionWork()),
             new EAIActionUseItem(),
             Seq(new EAIConditionInteraction(), Sel(
@@ -65,11 +64,14 @@ public static class AITreePrefabs
                     Seq(new EAIConditionRead(), MoveTo(), new EAIActionRead()),
                     Seq(new EAIConditionZazen(), MoveTo(), new EAIActionZazen()),
                     new EAIActionUseMartialPaper(), new EAIActionLearnMartialFromBook())),
+                // Selling at the pawnshop is trade too; as a need it would hold anyone under 100 coins
+                // there every pass, since its action succeeds whether or not anything is sold.
                 Seq(new EAIConditionInteractionShopping(), Rnd(
                     Seq(new EAIConditionBuyWeapon(), MoveTo(), new EAIActionBuyWeapon()),
                     Seq(new EAIConditionBuyArmor(), MoveTo(), new EAIActionBuyArmor()),
                     Seq(new EAIConditionBuyCloth(), MoveTo(), new EAIActionBuyCloth()),
-                    Seq(new EAIConditionBuyMedicine(), MoveTo(), new EAIActionBuyMedicine()))),
+                    Seq(new EAIConditionBuyMedicine(), MoveTo(), new EAIActionBuyMedicine()),
+                    Seq(new EAIConditionSellGoods(), MoveTo(), new EAIActionSellGoods()))),
                 Seq(new EAIConditionInteractionEntertainment(), Rnd(
                     Seq(new EAIConditionGamble(), MoveTo(), new EAIActionGamble()),
                     Seq(new EAIConditionWhore(), MoveTo(), new EAIActionWhore()),

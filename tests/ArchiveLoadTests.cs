@@ -151,7 +151,7 @@ public class ArchiveLoadTests
     }
 
     /// <summary>Answers Yes to each prompt that shows (a prompt takes clicks after 0.2 s) until the condition holds.</summary>
-    static bool AnswerYesUntil(System.Func<bool> condition) => Engine.RunUntil(() =>
+    internal static bool AnswerYesUntil(System.Func<bool> condition) => Engine.RunUntil(() =>
     {
         var prompt = BootedGame.Panel<PanelPrompt>();
         if (prompt != null) Engine.Click(NewGameSetup.ButtonNamed(prompt, "YesBtn").gameObject);

@@ -11,15 +11,18 @@ public class BuildingTests
 
     public static void School() => NewGameSetup.EnsureSchoolConfirmed();
 
-    /// <summary>Lets game time run (the speed buttons' state) until the condition holds.</summary>
-    public static bool RunTime(System.Func<bool> until, int maxFrames)
+    /// <summary>
+    /// Lets game time run (the speed buttons' state) until the condition holds; a frame is a second
+    /// (ten game minutes), or the given part of one.
+    /// </summary>
+    public static bool RunTime(System.Func<bool> until, int maxFrames, float frameSeconds = 1f)
     {
         var time = TimeModel.Instance;
         float frame = Engine.FrameDeltaTime;
         var (stop, scale) = (time.TimeStop, time.PlayerTimeScale);
         try
         {
-            Engine.FrameDeltaTime = 1f;
+            Engine.FrameDeltaTime = frameSeconds;
             time.PlayerTimeScale = 1;
             time.TimeStop = 0;
             return Engine.RunUntil(until, maxFrames);

@@ -125,11 +125,11 @@ public class JobGapsBTests
         var socials = SocialContactModel.Instance;
         var disciples = MapEntityModel.Instance.mUserData.mEntityDataDict.Values.OfType<CharacterEntity>().Where(e =>
             e.TargetID != chars.mUserData.LeaderChrID && manager.AIDataMap.TryGetValue(e.ID, out var d) && d.EntityAI.AIType == EntityAIType.Disciple).ToList();
-        // Preferably one without a lover yet who has a schoolmate to seek out (the game's own courtship
-        // checks); the shared world's earlier courtships may have paired everyone off.
+        // Preferably one without a lover or a spouse yet who has a schoolmate to seek out (the game's own
+        // courtship checks); the shared world's earlier courtships (the NPCs' too) may have paired everyone off.
         // Idle (one the schedule sent to work goes to its work instead).
         bool Idle(CharacterEntity e) => SchoolModel.Instance.GetWorkData(e.TargetID).Dispatch == DispatchType.None;
-        var entity = disciples.FirstOrDefault(e => Idle(e) && socials.GetSocialData(e.TargetID).LoversCount == 0 && disciples.Any(t =>
+        var entity = disciples.FirstOrDefault(e => Idle(e) && socials.GetSocialData(e.TargetID) is { LoversCount: 0 } single && !single.HasMate() && disciples.Any(t =>
             socials.WantRelationshipWithOthers(t.GetTarget<Character>(), socials.GetSocialData(t.TargetID)) && t.CanBeWooed(e.GetTarget<Character>())));
         bool canSeek = entity != null;
         entity ??= disciples.First(Idle);

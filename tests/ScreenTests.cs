@@ -268,6 +268,10 @@ public class ScreenTests
         else
         {
             Assert.True(BuildingTests.RunTime(() => !model.mUserData.constructingBuildings.Contains(Built.ID), 10)); // the site leaves the list on the next tick
+            // whom the schedule sent into the finished room (readers, once the library holds a book) leave it first
+            if (model.mBuildingModelMap.TryGetValue(Built.InfoID, out var rooms))
+                foreach (int chr in CharacterModel.Instance.GetPlayerChrIDList())
+                    rooms.UnScheduleChr(chr);
             model.RemoveBuilding(Built.ID);
         }
         Built = null;

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using BehaviorDesigner.Runtime.Tasks;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 [Collection("Game")]
@@ -57,6 +58,160 @@ public class TreeReachTests
             {
                 Assert.True(BuildingTests.RunTime(() => !model.mUserData.constructingBuildings.Contains(garden.ID), 10));
                 model.RemoveBuilding(garden.ID);
+            }
+        }
+    }
+
+    /// <summary>
+    /// The player's answers to what the world puts up while time runs: a dialog's last option (no to
+    /// a courtship or a challenge, the money for hired killers), yes to a notice, and a battle begun
+    /// from its preparation on auto and left from its result.
+    /// </summary>
+    static void AnswerTheWorld()
+    {
+        T Open<T>(PanelEnum panel) where T : PanelBase => UIManager.Instance.GetUniquePanel(panel) is T open && open.isOpen ? open : null;
+        if (Open<PanelDialog>(PanelEnum.Dialog) is { } dialog && dialog.ButtonList.Count > 0)
+            Engine.Click(dialog.ButtonList.GetItem(dialog.ButtonList.Count - 1).gameObject);
+        if (Open<PanelPrompt>(PanelEnum.Prompt) is { } prompt)
+            Engine.Click(NewGameSetup.ButtonNamed(prompt, "YesBtn").gameObject);
+        if (Open<PanelBattlePrepare>(PanelEnum.BattlePrepare) is { } prepare)
+        {
+            prepare.GetComponentsInChildren<Toggle>(true).First(t => t.gameObject.name == "Toggle").isOn = true;
+            Engine.Click(NewGameSetup.ButtonNamed(prepare, "PrepareDoneBtn").gameObject);
+        }
+        if (Open<PanelBattleOver>(PanelEnum.BattleOver) is { } over)
+            Engine.Click(NewGameSetup.ButtonNamed(over, "CloseBtn").gameObject);
+    }
+
+    /// <summary>No battle is set or fought and no dialog or notice waits for an answer.</summary>
+    static bool Calm() => BattleManager.Instance.BattleState == BattleState.Exited && BattleManager.Instance.GetBattlePlayers().Count == 0
+        && BootedGame.Panel<PanelBattlePrepare>() == null && BootedGame.Panel<PanelDialog>() == null && BootedGame.Panel<PanelPrompt>() == null;
+
+    /// <summary>The party walks to the character and gives it money through the give screen's money button.</summary>
+    static void GiveMoney(MapEntityData chr, int money)
+    {
+        WorldDataTests.WalkTo(chr.LocationID, chr.RegionID);
+        WorldDataTests.Interact(chr, GeneralInteractionType.Give);
+        var give = BootedGame.Panel<PanelSelectBackpack>();
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(give, "MoneyBtn").gameObject));
+        var amount = BootedGame.Panel<PanelInputAmount>();
+        amount.InputField.text = money.ToString();
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(amount, "ConfirmBtn").gameObject));
+        UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
+    }
+
+    /// <summary>A character of the given kind that is on the island and up (they travel between the cities).</summary>
+    static MapEntityData OnTheIsland(string infoID)
+    {
+        MapEntityData found = null;
+        Assert.True(BuildingTests.RunTime(() =>
+        {
+            AnswerTheWorld();
+            found = MapEntityModel.Instance.mUserData.mEntityDataDict.Values.FirstOrDefault(e =>
+                e.InfoID == infoID && e.LocationID == "xuanyuandao" && e.State == EntityState.Normal);
+            return found != null;
+        }, 3000, 0.5f));
+        return found;
+    }
+
+    // Job 33, the NPCs of the shipped world: from a new game the leader rides to the island with two
+    // disciples and stays in its hall while game time runs. The island's shops, gambling house,
+    // brothel, temple and clinic, its wanderers, monks and family disciples and the party give every
+    // task of the NPCs' tree (MapEntityAI) its place: each runs, and the ones that look for a place,
+    // a state or the party succeed, the party's courtship, marriage, gifts and revenge among them.
+    // The player only plays: collects a book into the library (the monks read it), courts a monk
+    // with money (he gives back) and has a family disciple along for a while, for whom the companion
+    // check runs; that check succeeds only for a companion who comes to hate the leader, which the
+    // game lets no player cause to one who follows (no blow, no theft), so it is only seen to run.
+    [Fact]
+    public void GameTimeOnTheShippedWorldRunsEveryNpcTask()
+    {
+        // a new game: back to the main menu from the option screen (earlier tests have aged the world)
+        NewGameSetup.EnsureSchoolConfirmed();
+        UIManager.Instance.OpenUnique(PanelEnum.Option);
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(BootedGame.Panel<PanelOption>(), "RestartBtn").gameObject));
+        Assert.True(ArchiveLoadTests.AnswerYesUntil(() => BootedGame.Panel<PanelLogin>() != null));
+        NewGameSetup.EnsureSchoolConfirmed();
+        var map = MapModel.Instance;
+        var entities = MapEntityModel.Instance;
+        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "book_wenxue", 1);
+        var inventory = UIManager.Instance.OpenUnique(PanelEnum.Inventory);
+        Engine.RunFrames(1);
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(inventory, "AllCollectBtn").gameObject));
+        UIManager.Instance.Close(inventory);
+        Assert.True(KnowledgeModel.Instance.HasCollectKnowledgeBook("book_wenxue"));
+        ItemModel.Instance.AddMoney(200000, MsgShowType.None);
+        Engine.ClearLog();
+        try
+        {
+            // two unattached disciples, women where there are such: most of the island's NPCs who court are men
+            var chars = CharacterModel.Instance;
+            bool Attached(int id) => SocialContactModel.Instance.GetSocialData(id) is var social && (social.LoversCount > 0 || social.HasMate());
+            var party = chars.GetPlayerChrIDList().Where(id => id != chars.mUserData.LeaderChrID && chars.GetChrByID(id).IsInSchool())
+                .OrderBy(Attached).ThenBy(id => chars.GetChrByID(id).GetGender() != 1).Take(2).ToList();
+            WorldDataTests.TravelTo("xuanyuandao", "轩", party.Contains);
+            Assert.Equal(party.Count + 1, map.mUserData.DispatchedChrIDList.Count);
+            var monk = OnTheIsland("heshang");
+            GiveMoney(monk, 25000);
+            GiveMoney(monk, 25000);
+            var companion = OnTheIsland("family_member");
+            WorldDataTests.WalkTo(companion.LocationID, companion.RegionID);
+            WorldDataTests.Interact(companion, GeneralInteractionType.Talk);
+            UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
+            WorldDataTests.Interact(companion, GeneralInteractionType.InviteMate);
+            UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
+            Assert.Equal(companion.ID, entities.mUserData.MateID);
+            WorldDataTests.WalkTo("xuanyuandao", "dating");
+
+            var trees = Singleton<MapEntityAIManager>.Instance.AIDataMap;
+            var npcTasks = trees.Values.Where(d => d.EntityAI.AIType == EntityAIType.Entity).SelectMany(d => d.AITree.FindTasks<Task>()).ToList();
+            foreach (var task in npcTasks)
+                task.NodeData.ExecutionStatus = TaskStatus.Inactive;
+            var eai = typeof(EAIActionCheckMate).Assembly.GetTypes().Where(t => t.Name.StartsWith("EAI") && typeof(Task).IsAssignableFrom(t)).Select(t => t.Name).ToList();
+            Assert.Equal(eai.OrderBy(n => n), npcTasks.Where(t => t is not ParentTask).Select(t => t.GetType().Name).Distinct().OrderBy(n => n));
+            var succeed = new[] { "BuyArmor", "BuyCloth", "BuyMedicine", "BuyWeapon", "Confession", "Gamble", "Heal", "PerformMartial", "Read",
+                "SellGoods", "TakeMedicine", "Whore", "WooPlayer", "MarryPlayer", "GiftPlayer", "Revenge", "RevengePlayer", "Preach", "Punish",
+                "Cure", "BecomeGoodFriend" }.Select(t => "EAIAction" + t).ToList();
+            var ran = new HashSet<string>();
+            var succeeded = new HashSet<string>();
+            bool Reached(IEnumerable<string> run, IEnumerable<string> success)
+            {
+                AnswerTheWorld();
+                foreach (var data in trees.Values)
+                {
+                    if (data.EntityAI.AIType != EntityAIType.Entity)
+                        continue;
+                    foreach (var task in data.AITree.FindTasks<Task>())
+                    {
+                        if (task.NodeData.ExecutionStatus == TaskStatus.Inactive || task is ParentTask)
+                            continue;
+                        ran.Add(task.GetType().Name);
+                        if (task.NodeData.ExecutionStatus == TaskStatus.Success)
+                            succeeded.Add(task.GetType().Name);
+                    }
+                }
+                return run.All(ran.Contains) && success.All(succeeded.Contains);
+            }
+            // half a second a frame: five game minutes, a group of trees ticked each frame
+            Assert.True(BuildingTests.RunTime(() => Reached(new[] { nameof(EAIActionCheckMate) }, new string[0]), 400, 0.5f));
+            WorldDataTests.Interact(companion, GeneralInteractionType.RemoveMate);
+            BuildingTests.AnswerYes();
+            Assert.Null(entities.mUserData.MateID);
+            Assert.True(BuildingTests.RunTime(() => Reached(eai, succeed), 200000, 0.5f),
+                "not run: " + string.Join(" ", eai.Except(ran)) + "; not succeeded: " + string.Join(" ", succeed.Except(succeeded)));
+            Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+        }
+        finally
+        {
+            // a fight or a question the world has just put up is seen through, not left to the next test
+            BuildingTests.RunTime(() => { AnswerTheWorld(); return Calm(); }, 3000, 0.5f);
+            UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
+            if (entities.mUserData.MateID != null)
+                entities.UnsetMate(); // only when the test stopped before the party parted from the companion
+            if (MapModel.IsTraveling)
+            {
+                map.LeaveMap();
+                Engine.RunUntil(() => map.mUserData.LocationID == map.mGameData.HomeMapID && !map.IsMoving, 300);
             }
         }
     }

@@ -105,8 +105,11 @@ public class WorldDataTests
         }
     }
 
-    /// <summary>From home through the cart driver at the gate, the location map he offers and the travel preparation to the map's start.</summary>
-    internal static void TravelTo(string mapID, string initial)
+    /// <summary>
+    /// From home through the cart driver at the gate, the location map he offers and the travel
+    /// preparation to the map's start; the rows of the disciples picked there join the party.
+    /// </summary>
+    internal static void TravelTo(string mapID, string initial, System.Func<int, bool> party = null)
     {
         var map = MapModel.Instance;
         if (map.mUserData.LocationID == mapID)
@@ -129,6 +132,9 @@ public class WorldDataTests
         Assert.True(Engine.Click(pick.gameObject));
         var prepare = BootedGame.Panel<PanelTravelPrepare>();
         Assert.NotNull(prepare);
+        if (party != null)
+            foreach (var row in prepare.GetComponentsInChildren<UIChrItem>().Where(row => party(row.ChrID)))
+                row.GetComponent<Toggle>().isOn = true;
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(prepare, "OKBtn").gameObject));
         Assert.True(Engine.RunUntil(() => map.mUserData.LocationID == mapID && !map.IsMoving, 300));
         Assert.Equal(map.GetMapInfo(mapID).StartRegionID, map.mUserData.RegionID);
