@@ -22,7 +22,12 @@ public class BuildingTests
             Engine.FrameDeltaTime = 1f;
             time.PlayerTimeScale = 1;
             time.TimeStop = 0;
-            return Engine.RunUntil(until, maxFrames);
+            // An autosave holds the world while its thread writes (wall-clock time, longer under load):
+            // its frames are not counted.
+            bool met = false;
+            int frames = 0;
+            Engine.RunUntil(() => (met = until()) || !UIManager.Instance.IsUniquePanelOpened(PanelEnum.AutoSave) && ++frames > maxFrames, maxFrames * 100);
+            return met;
         }
         finally
         {
