@@ -158,26 +158,36 @@ public class BattleTests
             Engine.ClearLog();
             var panel = BootedGame.Panel<PanelBattle>();
             BattleEntity foeEntity = battle.GetEntityByChrID(foe.ID);
-            Assert.True(battle.mGrid.TryGetCell(foeEntity.GridPos, out BattleGridCell foeCell));
+            // A strike can be dodged or parried (the game's own rolls): the foe then takes its turn, and
+            // on the hero's next one he strikes again, as a player would.
+            for (int turn = 1; !battle.IsCurrentState<BattleStateOver>(); turn++)
+            {
+                Assert.True(turn <= 5, "five strikes did not end the fight");
+                Assert.True(battle.mGrid.TryGetCell(foeEntity.GridPos, out BattleGridCell foeCell));
+                Assert.True(battle.mGrid.TryGetCell(heroEntity.GridPos, out BattleGridCell heroCell));
+                if (turn == 1 || !foeCell.Neighbors.Contains(heroCell.ID))
+                {
+                    // The grid marks the cells the hero can reach; a click on one beside the foe walks there.
+                    var beside = foeCell.Neighbors.Select(id => battle.mGrid.TryGetCell(id, out var c) ? c : null)
+                        .FirstOrDefault(c => c != null && c.mState == BattleGridCellState.Reachable);
+                    Assert.NotNull(beside);
+                    Mouse(beside, "OnMouseDown");
+                    Assert.Equal(beside.AxialPos, heroEntity.CurrentAction.ActionPoint);
+                    Assert.True(Engine.RunUntil(() => battle.GetEntityViewByID(heroEntity.ID).IsCurrentState<BattleEntityStateCommandAction>() && CommandShown(), 600));
+                }
 
-            // The grid marks the cells the hero can reach; a click on one beside the foe walks there.
-            var beside = foeCell.Neighbors.Select(id => battle.mGrid.TryGetCell(id, out var c) ? c : null)
-                .FirstOrDefault(c => c != null && c.mState == BattleGridCellState.Reachable);
-            Assert.NotNull(beside);
-            Mouse(beside, "OnMouseDown");
-            Assert.Equal(beside.AxialPos, heroEntity.CurrentAction.ActionPoint);
-            Assert.True(Engine.RunUntil(() => battle.GetEntityViewByID(heroEntity.ID).IsCurrentState<BattleEntityStateCommandAction>() && CommandShown(), 600));
-
-            // The active move's slot asks for a target; the foe's cell is in its cast range and a
-            // click there casts it.
-            Assert.True(Engine.Click(panel.MoveItemList.GetItem(0).gameObject));
-            Assert.True(Engine.RunUntil(() => battle.IsCurrentState<BattleStateCommandScope>() && !battle.IsChangingState(), 10));
-            Assert.Equal(BattleGridCellState.InCastScope, foeCell.mState);
-            Mouse(foeCell, "OnMouseEnter");
-            Assert.Equal(BattleGridCellState.InCastArea, foeCell.mState);
-            Mouse(foeCell, "OnMouseDown");
-            Assert.Equal("changquan", heroEntity.CurrentAction.AtkMartialInfo.ID);
-            Assert.True(Engine.RunUntil(() => battle.IsCurrentState<BattleStateOver>(), 600));
+                // The active move's slot asks for a target; the foe's cell is in its cast range (where the
+                // pointer still rests from a strike before, the cast area shows at once) and a click there casts it.
+                Assert.True(Engine.Click(panel.MoveItemList.GetItem(0).gameObject));
+                Assert.True(Engine.RunUntil(() => battle.IsCurrentState<BattleStateCommandScope>() && !battle.IsChangingState(), 10));
+                Assert.Equal(BattleGrid.SelectedCellId == foeCell.ID ? BattleGridCellState.InCastArea : BattleGridCellState.InCastScope, foeCell.mState);
+                Mouse(foeCell, "OnMouseEnter");
+                Assert.Equal(BattleGridCellState.InCastArea, foeCell.mState);
+                Mouse(foeCell, "OnMouseDown");
+                Assert.Equal("changquan", heroEntity.CurrentAction.AtkMartialInfo.ID);
+                Assert.True(Engine.RunUntil(() => battle.IsCurrentState<BattleStateOver>()
+                    || battle.IsCurrentState<BattleStateCommandMove>() && battle.CurrentEntityID == heroEntity.ID && CommandShown(), 600));
+            }
             Assert.Equal(BattleResult.PlayerWin, battle.GetBattleResult());
             Assert.Contains(damage, d => d.type == BattleValueType.WaigongDmg && d.entity == foeEntity.ID && d.value >= 200);
             Assert.Empty(BootedGame.Errors(Engine.GetLog()));
