@@ -201,7 +201,7 @@ public class EditorPickerTests
         Engine.RunFrames(5);
         NewGameSetup.EnsureSchoolConfirmed();
         var wulinHost = MapEntityModel.Instance.GetEntityData("wulin_host");
-        WorldDataTests.TravelTo(wulinHost.LocationID, "武");
+        WorldDataTests.TravelTo(wulinHost.LocationID, MapModel.Instance.GetMapInfo(wulinHost.LocationID).GetName().Substring(0, 1)); // he travels between the cities (his AI)
         WorldDataTests.WalkTo(wulinHost.LocationID, wulinHost.RegionID);
         WorldDataTests.Interact(wulinHost, GeneralInteractionType.Trade);
         var trade = BootedGame.Panel<PanelTrade>();

@@ -20,7 +20,7 @@ public class JobGapsATests
     static MapEntityData Surgeon()
     {
         var surgeon = MapEntityModel.Instance.GetEntityData("xuanyuandao-daozhu_0_20200513224554");
-        WorldDataTests.TravelTo(surgeon.LocationID, "轩");
+        WorldDataTests.TravelTo(surgeon.LocationID, MapModel.Instance.GetMapInfo(surgeon.LocationID).GetName().Substring(0, 1)); // he travels between the cities (his AI)
         WorldDataTests.WalkTo(surgeon.LocationID, surgeon.RegionID);
         return surgeon;
     }
