@@ -29,22 +29,21 @@ public class AllianceContestTests
         Assert.Null(BootedGame.Panel<PanelMainHall>());
     }
 
-    /// <summary>A newcomer needs a free house (one per member): houses are placed and finished until there is one.</summary>
+    /// <summary>A newcomer needs a free house (one per member): houses are built as a player builds them, in the
+    /// home regions still free (first those that no other test builds on), until there is one.</summary>
     static List<BuildingData> FreeHouse()
     {
         var model = BuildingModel.Instance;
-        var info = model.GetBuildingInfoByID((int)BuildingType.House);
+        string home = MapModel.Instance.mGameData.HomeMapID;
         var placed = new List<BuildingData>();
-        foreach (var region in new[] { "19", "8", "7", "6", "5", "2" })
+        foreach (var region in new[] { "19", "2", "16" }.Concat(MapModel.Instance.GetMapInfo(home).RegionDataDict.Keys).Distinct())
         {
-            if (CharacterModel.Instance.GetPlayerChrAmount() < model.GetBuildingCount(info.ID, CityBuildStatus.Finished))
+            if (CharacterModel.Instance.GetPlayerChrAmount() < model.GetBuildingCount((int)BuildingType.House, CityBuildStatus.Finished))
                 break;
-            ItemModel.Instance.AddMoney(info.Cost, MsgShowType.None);
-            foreach (var m in info.MaterialMap)
-                ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, m.Key, m.Value);
-            var house = model.AddBuilding(info.ID, MapModel.Instance.mGameData.HomeMapID, region);
-            model.FinishBuilding(house);
-            placed.Add(house);
+            var info = MapModel.Instance.GetRegionInfo(home, region);
+            if (info.CheckAttributes(RegionAttributes.BuildingRegion) && info.EntityIDList.All(id => MapEntityModel.Instance.GetEntityData(id) is not { } e
+                || !e.HasProperty(EntityProperty.SchoolBuilding) && !e.HasProperty(EntityProperty.Obstacle)))
+                placed.Add(BuildingTests.Build((int)BuildingType.House, region));
         }
         return placed;
     }
@@ -399,9 +398,10 @@ public class AllianceContestTests
         Assert.Equal(WulinCompetitionModel.CompetitionState.Ready, wulin.mUserData.State);
 
         var map = MapModel.Instance;
-        WorldDataTests.TravelTo(data.CompetitionMapID, "武"); // the party travels to the gathering
-        WorldDataTests.WalkTo(data.CompetitionMapID, data.CompetitionRegionID);
-        WorldDataTests.InteractSpecial(MapEntityModel.Instance.GetEntityData(data.HostEntityID), "wulin_start"); // the player asks the host to begin
+        var host = MapEntityModel.Instance.GetEntityData(data.HostEntityID); // he travels between the cities (his AI): the party goes to him
+        WorldDataTests.TravelTo(host.LocationID, map.GetMapInfo(host.LocationID).GetName().Substring(0, 1));
+        WorldDataTests.WalkTo(host.LocationID, host.RegionID);
+        WorldDataTests.InteractSpecial(host, "wulin_start"); // the player asks the host to begin
         Assert.Equal(8, wulin.mUserData.TeamDataMap.Count);
         Assert.All(wulin.mUserData.TeamDataMap.Values, team => Assert.Equal(5, team.Competitors.Count)); // a family's head and four of its fighters
         // with the world running, the rounds are told and watched (a school below the prestige to enter looks on)
