@@ -89,7 +89,7 @@ public class StableTests
         NewGameSetup.EnsureSchoolConfirmed();
         var agency = BuildingModel.Instance.GetFinishedBuilding((int)BuildingType.EscortAgency) ?? BuildingTests.Build((int)BuildingType.EscortAgency, "15");
         // a hungry disciple takes no order: dishes in the vault, which the hungry eat as time passes
-        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "rice_dish", 5);
+        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "rice_dish", 20); // a day's meals: sleepers eat when they wake
         int fed = CharacterModel.Instance.GetConstantValue(PlayerConstantProperty.HungerLackThreshold);
         Assert.True(BuildingTests.RunTime(() => CharacterModel.Instance.GetPlayerChrIDList().All(id => CharacterModel.Instance.GetChrByID(id).GetCurrentValue(CharacterPropertyType.Hunger) >= fed), 300));
         Engine.ClearLog();
