@@ -37,11 +37,22 @@ public class AudioDebugTests
     {
         NewGameSetup.EnsureSchoolConfirmed();
         Assert.NotNull(BootedGame.Panel<PanelMain>());
-        var map = MapModel.Instance.GetMapInfo(MapModel.Instance.mUserData.LocationID);
-        Assert.NotEmpty(map.Musics);
-        Assert.True(MusicSource.isPlaying);
-        Assert.Contains(MusicSource.clip.name, map.Musics);
-        Assert.True(MusicSource.loop);
+        var map = MapModel.Instance;
+        void HearsTheMapsMusic()
+        {
+            var musics = map.GetMapInfo(map.mUserData.LocationID).Musics;
+            Assert.NotEmpty(musics);
+            Assert.True(MusicSource.isPlaying);
+            Assert.Contains(MusicSource.clip.name, musics);
+            Assert.True(MusicSource.loop);
+        }
+        HearsTheMapsMusic(); // after a new game: the home map's
+        WorldDataTests.TravelTo("xuanyuandao", "轩"); // a ride to the island
+        HearsTheMapsMusic();
+        WorldDataTests.RideHome();
+        WorldDataTests.Arrive();
+        Assert.Equal(map.mGameData.HomeMapID, map.mUserData.LocationID);
+        HearsTheMapsMusic(); // home's again
     }
 
     [Fact]

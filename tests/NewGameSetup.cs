@@ -67,7 +67,10 @@ static class NewGameSetup
             Engine.RunFrames(5);
         }
         if (GameTempValue.IsOverture || BootedGame.Panel<PanelPrologue>() != null)
+        {
             Assert.True(PlayThroughOverture());
+            WorldDataTests.Arrive(); // the move home ends 0.2 s later, with the home map's arrival (its music, events)
+        }
         Assert.NotNull(CharacterModel.Instance.GetLeader());
     }
 }
