@@ -181,19 +181,15 @@ public class AllianceContestTests
         Assert.Equal(3, contest.mUserData.CompetitorMap.Count); // the island's default entrants fill the field
         Assert.All(contest.mUserData.CompetitorMap.Values, c => Assert.Equal(info.MapID, MapEntityModel.Instance.GetEntityData(c.EntityID).LocationID));
 
-        var map = MapModel.Instance;
-        string location = map.mUserData.LocationID, region = map.mUserData.RegionID;
-        map.MoveTo(info.MapID, info.RegionID); // the party arrives at the arena
-        Engine.RunFrames(3);
         var host = MapEntityModel.Instance.GetEntityData(contest.mGameData.HostEntityID);
+        WorldDataTests.GoTo(host); // the party rides to the host (he travels between the cities)
         var backpack = ItemModel.Instance.Inventory[InventoryType.Backpack];
         int salves = backpack.GetItemAmount(contest.mGameData.CommonPrizeID), prestige = SchoolModel.Instance.GetPrestige();
         int points = PointStoreModel.Instance.mUserData.PointMap.GetValueOrDefault(contest.mGameData.LunwuPointID);
-        map.InteractingEntity = host; // the player asks the host to begin
         int bouts = 0;
         float timeScale = Time.timeScale;
         Time.timeScale = 1f; // bouts run on engine time
-        MapInteractionModel.Instance.GetSpecialInteraction("lunwu").Execute();
+        WorldDataTests.InteractSpecial(host, "lunwu"); // the player asks the host to begin
         Assert.True(Engine.RunUntil(() =>
         {
             var talk = BootedGame.Panel<PanelQuestMessage>();
@@ -220,7 +216,7 @@ public class AllianceContestTests
         Assert.True(CompetitionTests.RunGameTimeUntil(() => contest.mUserData.State == LunWuState.NotStarted, 400)); // a day later the island is cleared
         Assert.All(entrants, id => Assert.Null(MapEntityModel.Instance.GetEntityData(id)));
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
-        map.MoveTo(location, region);
+        WorldDataTests.GoHome();
     }
 
     [Fact]
@@ -335,7 +331,7 @@ public class AllianceContestTests
         foreach (var cushionID in tower.mUserData.CushionMap.Values.ToList())
         {
             var cushion = MapEntityModel.Instance.GetEntityData(cushionID);
-            WorldDataTests.WalkTo(data.MapID, cushion.RegionID);
+            WorldDataTests.WalkTo(cushion);
             WorldDataTests.InteractSpecial(cushion, "wudao_jingzuo");
             Assert.True(FightBout());
             Assert.True(tower.IsStageOn());
@@ -345,7 +341,7 @@ public class AllianceContestTests
 
         // a chest in the floor's treasure rooms is opened
         var box = tower.mUserData.CreatedEntityIDList.Select(MapEntityModel.Instance.GetEntityData).First(e => e?.InfoID == data.BoxID);
-        WorldDataTests.WalkTo(data.MapID, box.RegionID);
+        WorldDataTests.WalkTo(box);
         if (BootedGame.Panel<PanelPrompt>() != null)
             BuildingTests.AnswerYes(); // a trap in the room
         WorldDataTests.InteractSpecial(box, "wudao_box");
@@ -361,7 +357,7 @@ public class AllianceContestTests
 
         // the stair leads up to the next floor
         var stair = tower.mUserData.CreatedEntityIDList.Select(MapEntityModel.Instance.GetEntityData).First(e => e?.InfoID == data.StairID);
-        WorldDataTests.WalkTo(data.MapID, stair.RegionID);
+        WorldDataTests.WalkTo(stair);
         WorldDataTests.InteractSpecial(stair, "wudao_stair");
         BuildingTests.AnswerYes();
         Assert.Equal(1, tower.mUserData.CurrentStage);
@@ -375,8 +371,7 @@ public class AllianceContestTests
         Assert.False(tower.IsStageOn());
         Assert.Equal((data.EntranceMapID, data.EntranceRegionID), (map.mUserData.LocationID, map.mUserData.RegionID));
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
-        map.LeaveMap();
-        Assert.True(Engine.RunUntil(() => map.mUserData.LocationID == map.mGameData.HomeMapID && !map.IsMoving, 300));
+        WorldDataTests.GoHome(); // by the island's cart driver
     }
 
     [Fact]
@@ -400,7 +395,7 @@ public class AllianceContestTests
         var map = MapModel.Instance;
         var host = MapEntityModel.Instance.GetEntityData(data.HostEntityID); // he travels between the cities (his AI): the party goes to him
         WorldDataTests.TravelTo(host.LocationID, map.GetMapInfo(host.LocationID).GetName().Substring(0, 1));
-        WorldDataTests.WalkTo(host.LocationID, host.RegionID);
+        WorldDataTests.WalkTo(host);
         WorldDataTests.InteractSpecial(host, "wulin_start"); // the player asks the host to begin
         Assert.Equal(8, wulin.mUserData.TeamDataMap.Count);
         Assert.All(wulin.mUserData.TeamDataMap.Values, team => Assert.Equal(5, team.Competitors.Count)); // a family's head and four of its fighters
@@ -425,8 +420,7 @@ public class AllianceContestTests
         Assert.True(CompetitionTests.RunGameTimeUntil(() => wulin.mUserData.State == WulinCompetitionModel.CompetitionState.NotStarted, 400));
         Assert.Empty(wulin.mUserData.TeamDataMap);
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
-        map.LeaveMap();
-        Assert.True(Engine.RunUntil(() => map.mUserData.LocationID == map.mGameData.HomeMapID && !map.IsMoving, 300));
+        WorldDataTests.GoHome(); // by the cart driver of the map the host was on
     }
 
     [Fact]
@@ -440,8 +434,7 @@ public class AllianceContestTests
         int applicant = school.GetEnrollList()[0];
         var map = MapModel.Instance;
         string location = map.mUserData.LocationID, region = map.mUserData.RegionID;
-        map.MoveTo(map.mGameData.HomeMapID, "0"); // the leader walks to the gate
-        Engine.RunFrames(3);
+        WorldDataTests.WalkTo(MapEntityModel.Instance.GetEntityByChrID(applicant)); // the leader walks to him at the gate
         ItemModel.Instance.Inventory.AddItem(InventoryType.Backpack, "vase", 1);
         var backpack = ItemModel.Instance.Inventory[InventoryType.Backpack];
         int vases = backpack.GetItemAmount("vase");
@@ -459,6 +452,6 @@ public class AllianceContestTests
         Assert.Equal(vases - 1, backpack.GetItemAmount("vase")); // he took it
         Assert.True(regard.GetImpression(CharacterModel.Instance.mUserData.LeaderChrID) > before);
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
-        map.MoveTo(location, region);
+        WorldDataTests.WalkTo(location, region);
     }
 }

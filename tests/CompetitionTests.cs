@@ -47,8 +47,9 @@ public class CompetitionTests
             e => e.Type == TrackingType.Festival && e.IntID == 1); // the trace log lists it
 
         var map = MapModel.Instance;
-        string location = map.mUserData.LocationID, region = map.mUserData.RegionID;
-        map.MoveTo(info.MapID, info.RegionID); // the party arrives where the festival is held
+        // the party rides out and walks to where the festival is held
+        WorldDataTests.TravelTo(info.MapID, map.GetMapInfo(info.MapID).GetName().Substring(0, 1));
+        WorldDataTests.WalkTo(info.MapID, info.RegionID);
         Assert.True(Engine.RunUntil(() => festival.mUserData.FestivalDataMap[1].Triggered, 300));
         int rolls = festival.mUserData.SunriseRandomValues.Count;
         Assert.True(Engine.RunUntil(() => // the party watches the scene to its end
@@ -59,6 +60,6 @@ public class CompetitionTests
         }, 300));
         Assert.Equal(rolls - 1, festival.mUserData.SunriseRandomValues.Count); // its reward was rolled
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
-        map.MoveTo(location, region);
+        WorldDataTests.GoHome();
     }
 }

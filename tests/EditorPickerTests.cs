@@ -202,7 +202,7 @@ public class EditorPickerTests
         NewGameSetup.EnsureSchoolConfirmed();
         var wulinHost = MapEntityModel.Instance.GetEntityData("wulin_host");
         WorldDataTests.TravelTo(wulinHost.LocationID, MapModel.Instance.GetMapInfo(wulinHost.LocationID).GetName().Substring(0, 1)); // he travels between the cities (his AI)
-        WorldDataTests.WalkTo(wulinHost.LocationID, wulinHost.RegionID);
+        WorldDataTests.WalkTo(wulinHost);
         WorldDataTests.Interact(wulinHost, GeneralInteractionType.Trade);
         var trade = BootedGame.Panel<PanelTrade>();
         Assert.NotNull(trade);

@@ -21,7 +21,7 @@ public class JobGapsATests
     {
         var surgeon = MapEntityModel.Instance.GetEntityData("xuanyuandao-daozhu_0_20200513224554");
         WorldDataTests.TravelTo(surgeon.LocationID, MapModel.Instance.GetMapInfo(surgeon.LocationID).GetName().Substring(0, 1)); // he travels between the cities (his AI)
-        WorldDataTests.WalkTo(surgeon.LocationID, surgeon.RegionID);
+        WorldDataTests.WalkTo(surgeon);
         return surgeon;
     }
 
@@ -166,7 +166,7 @@ public class JobGapsATests
         Engine.ClearLog();
         // the poison tool's make-poison interaction mixes from the backpack, worked by the party member picked
         var tool = MapEntityModel.Instance.GetEntityData("home_poison_tool");
-        WorldDataTests.WalkTo(tool.LocationID, tool.RegionID);
+        WorldDataTests.WalkTo(tool);
         WorldDataTests.Interact(tool, GeneralInteractionType.MakePoison);
         UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
         var make = BootedGame.Panel<PanelMakePoison>();
@@ -179,8 +179,7 @@ public class JobGapsATests
         Assert.Equal(stamina - 5000, poisoner.GetCurrentValue(CharacterPropertyType.Stamina)); // a make takes 5000
         UIManager.Instance.Close(make);
         // the party walks to the character's region (disciples the schedule sends work at their buildings)
-        map.MoveTo(entity.LocationID, entity.RegionID, false);
-        Assert.True(Engine.RunUntil(() => map.mUserData.RegionID == entity.RegionID && !map.IsMoving, 300));
+        WorldDataTests.WalkTo(entity);
         var poison = backpack.GetInventoryList((int)ItemType.Medicine).Select(id => ItemModel.Instance.GetItemDataByID(id)).Last(i => i.InfoID == "poison");
         Assert.Equal(-1, poison.ContainPoison.EmpoisonChrID);
         int poisons = poison.Amount;
@@ -213,8 +212,7 @@ public class JobGapsATests
         Assert.Equal(poisons - 1, ItemModel.Instance.GetItemDataByID(poison.ID)?.Amount ?? 0);
         Assert.Equal(moral - 2, poisoner.GetCurrentValue(CharacterPropertyType.Moral));
         target.ClearPoison(); // cured, so later fights don't inherit it
-        map.MoveTo(map.mUserData.LocationID, from, false); // and walks back
-        Assert.True(Engine.RunUntil(() => map.mUserData.RegionID == from && !map.IsMoving, 300));
+        WorldDataTests.WalkTo(map.mUserData.LocationID, from); // and walks back
         Dump();
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
     }
@@ -360,11 +358,7 @@ public class JobGapsATests
         finally
         {
             if (map.mUserData.RegionID != home) // the party is left where it was found
-            {
-                map.StopNavigation();
-                map.MoveTo(mapID, home, true);
-                Engine.RunFrames(30);
-            }
+                WorldDataTests.WalkTo(mapID, home);
         }
         Dump();
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));

@@ -188,10 +188,9 @@ public class JoinsTests
         NewGameSetup.EnsureSchoolConfirmed();
         var map = MapModel.Instance;
         var weiqi = WeiqiModel.Instance;
-        string location = map.mUserData.LocationID, region = map.mUserData.RegionID;
         var host = MapEntityModel.Instance.mUserData.mEntityDataDict.Values.Single(e => e.InfoID == "xuanyuan_host");
         int right = weiqi.GetKifu(1).Answer[0];
-        map.MoveTo(host.LocationID, host.RegionID); // the party travels to the host
+        WorldDataTests.GoTo(host); // the party rides to the host (he travels between the cities)
         Engine.ClearLog();
         foreach (var (point, text) in new[] { (right + 1, 95031), (right, 95030) })
         {
@@ -214,6 +213,6 @@ public class JoinsTests
         }
         Assert.True(weiqi.GetKifuFinish(1));
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
-        map.MoveTo(location, region);
+        WorldDataTests.GoHome();
     }
 }

@@ -33,7 +33,7 @@ public class PastimeTests
         var map = MapModel.Instance;
         var banker = MapEntityModel.Instance.GetEntityData("xuanyuandao-daozhu_0_20200513224554"); // the island's host keeps the dice table
         WorldDataTests.TravelTo(banker.LocationID, map.GetMapInfo(banker.LocationID).GetName().Substring(0, 1)); // he travels between the cities (his AI)
-        WorldDataTests.WalkTo(banker.LocationID, banker.RegionID);
+        WorldDataTests.WalkTo(banker);
         ItemModel.Instance.AddMoney(100, MsgShowType.None);
         int money = ItemModel.Instance.GetMoney();
         int records = 0;

@@ -41,9 +41,7 @@ public class QuestTests
         ClickThroughTalks();
         Assert.Equal(1, Told("有人来拜山。"));
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
-        map.LeaveMap();
-        Assert.True(Engine.RunUntil(() => map.mUserData.LocationID == map.mGameData.HomeMapID && !map.IsMoving, 300));
-        WorldDataTests.Arrive();
+        WorldDataTests.GoHome(); // by the path's first region into the school's gate
     }
 
     /// <summary>The player clicks through the talks on screen (a quest's lines reach the record when the talk closes).</summary>
@@ -88,7 +86,7 @@ public class QuestTests
         Assert.DoesNotContain("{0}", data.GetDesc());
         // the party goes out and strikes the target down, then finishes him off where he lies
         WorldDataTests.TravelTo("initialmap0", "青");
-        WorldDataTests.WalkTo(target.LocationID, target.RegionID);
+        WorldDataTests.WalkTo(target);
         int money = ItemModel.Instance.GetMoney();
         WorldDataTests.Interact(target, GeneralInteractionType.Hit);
         BuildingTests.AnswerYes();
@@ -101,19 +99,17 @@ public class QuestTests
         Assert.Equal(50, bounty.mUserData.UnClaimedMoney);
         // the reward waits to be claimed from the officer on the island
         var map = MapModel.Instance;
-        map.LeaveMap();
-        Assert.True(Engine.RunUntil(() => map.mUserData.LocationID == map.mGameData.HomeMapID && !map.IsMoving, 300));
+        WorldDataTests.GoHome();
         WorldDataTests.TravelTo("xuanyuandao", "轩");
         var officer = MapEntityModel.Instance.GetEntityData("bounty_officer");
-        WorldDataTests.WalkTo(officer.LocationID, officer.RegionID);
+        WorldDataTests.WalkTo(officer);
         WorldDataTests.Interact(officer, GeneralInteractionType.Talk);
         UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
         Dump();
         Assert.Equal(money + 50, ItemModel.Instance.GetMoney());
         Assert.Equal(0, bounty.mUserData.UnClaimedMoney);
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
-        map.LeaveMap();
-        Assert.True(Engine.RunUntil(() => map.mUserData.LocationID == map.mGameData.HomeMapID && !map.IsMoving, 300));
+        WorldDataTests.GoHome(); // by the island's cart driver
     }
 
     /// <summary>The fight the blow starts, as the battle prepare screen offers it: fought out in auto battle.</summary>

@@ -14,7 +14,7 @@ public class ShopTheatreTests
     {
         var entity = MapEntityModel.Instance.GetEntityData(entityID);
         WorldDataTests.TravelTo(entity.LocationID, MapModel.Instance.GetMapInfo(entity.LocationID).GetName().Substring(0, 1));
-        WorldDataTests.WalkTo(entity.LocationID, entity.RegionID);
+        WorldDataTests.WalkTo(entity);
         return entity;
     }
 

@@ -37,7 +37,7 @@ public class StableTests
             // the officer at the island's hall sells the stable region, which brings its travel area
             WorldDataTests.TravelTo("xuanyuandao", "轩");
             var officer = MapEntityModel.Instance.GetEntityData("bounty_officer");
-            WorldDataTests.WalkTo(officer.LocationID, officer.RegionID);
+            WorldDataTests.WalkTo(officer);
             ItemModel.Instance.AddMoney(regions.GetRegionInfo("stable1").Price + 1, MsgShowType.None);
             WorldDataTests.InteractSpecial(officer, "region_shop");
             var shop = BootedGame.Panel<PanelRegionShop>();

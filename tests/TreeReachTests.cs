@@ -90,7 +90,7 @@ public class TreeReachTests
     /// <summary>The party walks to the character and gives it money through the give screen's money button.</summary>
     static void GiveMoney(MapEntityData chr, int money)
     {
-        WorldDataTests.WalkTo(chr.LocationID, chr.RegionID);
+        WorldDataTests.WalkTo(chr);
         WorldDataTests.Interact(chr, GeneralInteractionType.Give);
         var give = BootedGame.Panel<PanelSelectBackpack>();
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(give, "MoneyBtn").gameObject));
@@ -155,7 +155,7 @@ public class TreeReachTests
             GiveMoney(monk, 25000);
             GiveMoney(monk, 25000);
             var companion = OnTheIsland("family_member");
-            WorldDataTests.WalkTo(companion.LocationID, companion.RegionID);
+            WorldDataTests.WalkTo(companion);
             WorldDataTests.Interact(companion, GeneralInteractionType.Talk);
             UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
             WorldDataTests.Interact(companion, GeneralInteractionType.InviteMate);
@@ -209,10 +209,7 @@ public class TreeReachTests
             if (entities.mUserData.MateID != null)
                 entities.UnsetMate(); // only when the test stopped before the party parted from the companion
             if (MapModel.IsTraveling)
-            {
-                map.LeaveMap();
-                Engine.RunUntil(() => map.mUserData.LocationID == map.mGameData.HomeMapID && !map.IsMoving, 300);
-            }
+                WorldDataTests.GoHome();
         }
     }
 }

@@ -34,20 +34,142 @@ public class WorldDataTests
         UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
     }
 
+    /// <summary>
+    /// The party walks to the region: on the map it stands on, by a right click on the region in the map overview
+    /// (it steps there while game time runs); away from home, to home first by the way out of where it is (GoHome).
+    /// Other maps are reached by TravelTo.
+    /// </summary>
     internal static void WalkTo(string location, string region)
     {
         var map = MapModel.Instance;
-        if (map.mUserData.LocationID != location && location == map.mGameData.HomeMapID)
+        if (map.mUserData.LocationID != location)
         {
-            map.LeaveMap();
-            Assert.True(Engine.RunUntil(() => map.mUserData.LocationID == location && !map.IsMoving, 300));
-            Arrive();
+            Assert.Equal(map.mGameData.HomeMapID, location);
+            GoHome();
         }
-        map.MoveTo(location, region);
-        Assert.True(Engine.RunUntil(() => map.mUserData.RegionID == region && !map.IsMoving, 300));
+        Walk(location, region);
+    }
+
+    /// <summary>The party walks to where the entity stands, after it when it has walked on meanwhile.</summary>
+    internal static void WalkTo(MapEntityData entity)
+    {
+        for (int i = 0; i < 10 && !MapModel.Instance.IsPlayerPosition(entity.LocationID, entity.RegionID); i++)
+            WalkTo(entity.LocationID, entity.RegionID);
+        Assert.True(MapModel.Instance.IsPlayerPosition(entity.LocationID, entity.RegionID), entity.LocationID + "/" + entity.RegionID);
+    }
+
+    /// <summary>The party goes to the entity: by the cart to the map it is on (people travel between the cities), then on foot.</summary>
+    internal static void GoTo(MapEntityData entity)
+    {
+        var map = MapModel.Instance;
+        if (entity.LocationID != map.mGameData.HomeMapID)
+            TravelTo(entity.LocationID, map.GetMapInfo(entity.LocationID).GetName().Substring(0, 1));
+        WalkTo(entity);
+    }
+
+    /// <summary>A right click on the region's cell in the map overview: the party sets off there.</summary>
+    internal static void RightClick(string location, string region)
+    {
+        var cell = BootedGame.Panel<PanelMapOverview>().GetComponentsInChildren<MapOverviewItem>().First(c => c.MapID == location && c.RegionInfo.ID == region);
+        var click = new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { button = UnityEngine.EventSystems.PointerEventData.InputButton.Right };
+        Assert.True(UnityEngine.EventSystems.ExecuteEvents.Execute(cell.gameObject, click, UnityEngine.EventSystems.ExecuteEvents.pointerClickHandler));
+    }
+
+    /// <summary>
+    /// The region's cell in the map overview (of this map, or one its exits lead to) is right-clicked: the party
+    /// steps there as game time runs (at the first speed, as a right click in a paused game sets; the speed the test
+    /// had is put back after, the helpers that run game time set it directly, past the speed toggles). A question
+    /// or talk that the world puts up on the way stops the walk: it is answered and the cell clicked again.
+    /// </summary>
+    internal static void Walk(string location, string region)
+    {
+        var map = MapModel.Instance;
+        var time = TimeModel.Instance;
+        int scale = time.PlayerTimeScale;
+        try
+        {
+            time.PlayerTimeScale = 1;
+            for (int i = 0; i < 10 && !(map.IsPlayerPosition(location, region) && !map.IsAnimating()); i++)
+            {
+                Arrive();
+                AnswerDialogs();
+                if (BootedGame.Panel<PanelQuestMessage>() is { } talk)
+                    Engine.Click(talk.gameObject);
+                if (map.IsPlayerPosition(location, region))
+                    continue;
+                if (map.GetRegionInfo(location, region).CheckAttributes(RegionAttributes.NeedExplore) && !map.IsRegionExplored(location, region))
+                {
+                    // a region not yet explored is no target on the overview (the wudao tower's rooms): the map screen's
+                    // exits are clicked one by one on the way there
+                    StepTowards(location, region);
+                    continue;
+                }
+                RightClick(location, region);
+                int still = 0;
+                Engine.RunUntil(() => map.IsPlayerPosition(location, region) && !map.IsAnimating() || (map.IsAnimating() ? still = 0 : ++still) > 30, 3000);
+            }
+        }
+        finally { time.PlayerTimeScale = scale; }
+        Assert.True(map.IsPlayerPosition(location, region), map.mUserData.LocationID + "/" + map.mUserData.RegionID + " -> " + location + "/" + region
+            + $" state {map.CurrentState} scale {time.PlayerTimeScale} stop {time.TimeStop} " + string.Join("|", RecordModel.Instance.mUserData.RecordList.TakeLast(5).Select(r => r.Text)));
         Arrive();
     }
 
+    /// <summary>The map screen's exit on the shortest way to the region (of the map the party stands on) is clicked, and the party steps there.</summary>
+    static void StepTowards(string location, string region)
+    {
+        var map = MapModel.Instance;
+        string here = map.mUserData.RegionID;
+        var came = new System.Collections.Generic.Dictionary<string, (string from, int direction)>();
+        var queue = new System.Collections.Generic.Queue<string>(new[] { here });
+        while (queue.Count > 0 && !came.ContainsKey(region))
+        {
+            string at = queue.Dequeue();
+            foreach (var e in map.GetRegionInfo(location, at).ExitInfoList.Where(e => e.LocationID == location && e.RegionID != here && !came.ContainsKey(e.RegionID)))
+            {
+                came[e.RegionID] = (at, e.Direction);
+                queue.Enqueue(e.RegionID);
+            }
+        }
+        Assert.True(came.ContainsKey(region), "no way to " + region);
+        string step = region;
+        while (came[step].from != here)
+            step = came[step].from;
+        Engine.RunFrames(2);
+        var exit = BootedGame.Panel<PanelMap>().GetComponentsInChildren<UIRegionItem>().First(i => i.Direction == came[step].direction);
+        Assert.True(Engine.Click(exit.gameObject));
+        Assert.True(Engine.RunUntil(() => map.IsPlayerPosition(location, step) && !map.IsAnimating(), 300));
+    }
+
+    /// <summary>
+    /// The party goes home from where it is, by the way out that each place offers: the prison lets it out on the
+    /// island when its term ends, the wudao tower's gate in the start room leads out to the island, the mountain path's
+    /// first region opens on the school's gate, and a city's cart driver rides home (RideHome).
+    /// </summary>
+    internal static void GoHome()
+    {
+        var map = MapModel.Instance;
+        string home = map.mGameData.HomeMapID;
+        var criminal = CriminalModel.Instance;
+        if (map.IsPlayerPosition(criminal.mGameData.PrisonRegion[0], criminal.mGameData.PrisonRegion[1]))
+            Assert.True(BuildingTests.RunTime(() => criminal.mUserData.RemainingPrisonTerm < 0 && !map.IsAnimating(), 5000));
+        var tower = WudaoModel.Instance;
+        if (map.mUserData.LocationID == tower.mGameData.MapID)
+        {
+            var gate = MapEntityModel.Instance.GetEntityData(tower.mUserData.CreatedEntityIDList.Last());
+            WalkTo(gate);
+            InteractSpecial(gate, "wudao_leave");
+            BuildingTests.AnswerYes();
+            Arrive();
+        }
+        if (map.mUserData.LocationID == home)
+            return;
+        if (map.GetCurLocation().RegionDataDict.Values.Any(r => r.ExitInfoList.Any(e => e.LocationID == home)))
+            Walk(home, map.mGameData.HomeExitRegionID);
+        else
+            RideHome();
+        Assert.False(MapModel.IsTraveling);
+    }
     /// <summary>
     /// The arrival that the map screen ends: a transfer sets the position at once and its arrival (the
     /// region's quests and events, the overview) comes when the screen has laid out the exits, 0.2 s
@@ -72,7 +194,7 @@ public class WorldDataTests
         var battle = BattleManager.Instance;
         var leader = CharacterModel.Instance.GetLeader();
         var disciple = SparringDisciple();
-        WalkTo(disciple.LocationID, disciple.RegionID);
+        WalkTo(disciple);
         var backpack = ItemModel.Instance.Inventory[InventoryType.Backpack];
         ItemModel.Instance.Inventory.AddItem(InventoryType.Backpack, "battle_pill", 1);
         int pills = backpack.GetItemAmount("battle_pill");
@@ -128,12 +250,9 @@ public class WorldDataTests
         if (map.mUserData.LocationID == mapID)
             return;
         if (MapModel.IsTraveling)
-        {
-            map.LeaveMap();
-            Assert.True(Engine.RunUntil(() => map.mUserData.LocationID == map.mGameData.HomeMapID && !map.IsMoving, 300));
-        }
+            GoHome();
         var driver = MapEntityModel.Instance.GetEntityData("home_cart_driver");
-        WalkTo(driver.LocationID, driver.RegionID);
+        WalkTo(driver);
         Interact(driver, GeneralInteractionType.Ride);
         UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
         var location = BootedGame.Panel<PanelLocation>();
@@ -167,7 +286,7 @@ public class WorldDataTests
             return;
         var driver = entities.mUserData.mEntityDataDict.Values.First(e => e.LocationID == map.mUserData.LocationID
             && entities.GetEntityInfo(e.InfoID).HaveFunctionValue(EntityFunctionType.CartDriver));
-        WalkTo(driver.LocationID, driver.RegionID);
+        WalkTo(driver);
         Interact(driver, GeneralInteractionType.Ride);
         UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
         var location = BootedGame.Panel<PanelLocation>();
@@ -202,7 +321,7 @@ public class WorldDataTests
     {
         NewGameSetup.EnsureSchoolConfirmed();
         var chest = MapEntityModel.Instance.GetEntityData("home_chest");
-        WalkTo(chest.LocationID, chest.RegionID);
+        WalkTo(chest);
         var backpack = ItemModel.Instance.Inventory[InventoryType.Backpack];
         int salve = backpack.GetItemAmount("salve");
         Engine.ClearLog();
@@ -256,7 +375,7 @@ public class WorldDataTests
         var criminal = CriminalModel.Instance;
         TravelTo("xuanyuandao", "轩");
         var constable = MapEntityModel.Instance.GetEntityData("constable");
-        WalkTo(constable.LocationID, constable.RegionID);
+        WalkTo(constable);
         ItemModel.Instance.AddMoney(50000, MsgShowType.None);
         Engine.ClearLog();
         try
@@ -306,7 +425,7 @@ public class WorldDataTests
         var leader = CharacterModel.Instance.GetLeader();
         WalkTo(map.mGameData.HomeMapID, map.GetMapInfo(map.mGameData.HomeMapID).StartRegionID);
         var disciple = SparringDisciple();
-        WalkTo(disciple.LocationID, disciple.RegionID);
+        WalkTo(disciple);
         const string key = "world.spar.outcome";
         var ids = new[] { PlayerEvent.WinCompete, PlayerEvent.LoseCompete }.Select(e =>
         {

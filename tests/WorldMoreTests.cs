@@ -118,7 +118,7 @@ public class WorldMoreTests
         int wood = vault.GetItemAmount("wood");
         Engine.ClearLog();
         // investigating it opens its screen; Clear orders it cleared
-        WorldDataTests.WalkTo(entity.LocationID, entity.RegionID);
+        WorldDataTests.WalkTo(entity);
         WorldDataTests.Interact(entity, GeneralInteractionType.Investigate);
         var panel = BootedGame.Panel<PanelObstacle>();
         Assert.NotNull(panel);
