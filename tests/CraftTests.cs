@@ -59,6 +59,7 @@ public class CraftTests
     public void TheWineWorkshopBrewsFermentsAndBottles()
     {
         BuildingTests.School();
+        MartialTests.ResearchBasic(); // the research that unlocks the wine recipe
         var room = Room(BuildingType.WineWorkshop, "18");
         var vault = ItemModel.Instance.Inventory[InventoryType.Vault];
         ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "rice", 1);
@@ -67,12 +68,13 @@ public class CraftTests
         // a vat's button opens the wine recipes; picking one fills the vat, and the vat is set to brew again and again
         var panel = UIManager.Instance.OpenUnique(PanelEnum.WineWorkshop, room.ID) as PanelWineWorkshop;
         var vat = WineWorkshopModel.Instance.mUserData.WorkshopData.FieldDataList[0];
-        panel.OnNewWineBtn(vat);
-        var select = BootedGame.Panel<PanelSelectRecipe>();
-        var pick = (System.Func<RecipeInfo, bool>)typeof(PanelSelectRecipe).GetField("m_Callback", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(select);
-        Assert.True(pick(RecipeModel.Instance.GetRecipeInfoByID("r_rice_wine")));
-        UIManager.Instance.Close(select);
-        vat.Cyclic = true; // the vat menu's cyclic-brew entry
+        Assert.True(Engine.Click(panel.mFieldList.GetItem(0).gameObject));
+        if (BootedGame.Panel<PanelPopupMenu>() is PanelPopupMenu menu) // a filled vat's menu offers to replace its wine
+            Assert.True(Engine.Click(menu.mItemList.GetItem(0).gameObject));
+        JoinsTests.PickRecipe("r_rice_wine");
+        if (!vat.Cyclic)
+            CyclicEntry(panel); // the vat menu's cyclic-brew entry
+        Assert.True(vat.Cyclic);
         // a disciple whose schedule has only wine making on brews it, it ferments, and is bottled into the vault
         int chrID = CharacterModel.Instance.GetPlayerChrIDList().First(id => id != CharacterModel.Instance.GetLeader().ID);
         var schedule = ScheduleModel.Instance.GetScheduleData(chrID);
@@ -81,10 +83,18 @@ public class CraftTests
         ScheduleModel.Instance.UnScheduleChr(chrID);
         Assert.True(BuildingTests.RunTime(() => vault.GetItemAmount("rice_wine") > wine, 3000));
         Assert.True(vault.GetItemAmount("rice") < rice); // each brew takes its rice
+        CyclicEntry(panel); // brewed once again, as before
+        Assert.False(vat.Cyclic);
         UIManager.Instance.Close(panel);
         Assert.Empty(BuildingTests.ErrorsFrom("Wine", "Recipe"));
         schedule.EnableAll(true);
-        vat.Cyclic = false;
+    }
+
+    /// <summary>The first vat's menu, and its entry that turns brewing again and again on or off.</summary>
+    static void CyclicEntry(PanelWineWorkshop panel)
+    {
+        Assert.True(Engine.Click(panel.mFieldList.GetItem(0).gameObject));
+        Assert.True(Engine.Click(BootedGame.Panel<PanelPopupMenu>().mItemList.GetItem(2).gameObject));
     }
 
     [Fact]

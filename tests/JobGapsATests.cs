@@ -82,7 +82,7 @@ public class JobGapsATests
         NewGameSetup.EnsureSchoolConfirmed();
         var map = MapModel.Instance;
         var chr = CharacterModel.Instance.GetChrByID(map.mUserData.DispatchedChrIDList[0]);
-        map.InteractingEntity = MapEntityModel.Instance.mUserData.mEntityDataDict.Values.OfType<CharacterEntity>().First(e => e.TargetID != chr.ID);
+        var surgeon = Surgeon();
         int held = ItemModel.Instance.GetMoney();
         ItemModel.Instance.AddMoney(9999 - held, MsgShowType.None); // one short of the fee
         var face = CharacterModel.Instance.GetChrImage(chr, true);
@@ -90,8 +90,9 @@ public class JobGapsATests
         System.Action<RecordData> onRecord = r => records.Add(r.Text);
         EventDispatcher.AddListener("Record.AddRecord", onRecord);
         Engine.ClearLog();
-        MapInteractionModel.Instance.GeneralInteraction((int)GeneralInteractionType.PlasticSurgery);
+        WorldDataTests.Interact(surgeon, GeneralInteractionType.PlasticSurgery);
         var select = BootedGame.Panel<PanelSelectCharacter>();
+        Assert.NotNull(select);
         select.OnChrSelected(chr.ID, true);
         select.OnOKBtnClick();
         BuildingTests.AnswerYes();
@@ -103,6 +104,8 @@ public class JobGapsATests
         ItemModel.Instance.AddMoney(held - 9999, MsgShowType.None);
         Dump();
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+        UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
+        WorldDataTests.GoHome();
     }
 
     [Fact]

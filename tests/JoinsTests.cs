@@ -31,18 +31,29 @@ public class JoinsTests
         Assert.False(File.Exists(job.ZipFilePath));
     }
 
-    static void PickRecipe(string id)
+    /// <summary>The recipe's row in the picker's tree is clicked (its category row first, which unfolds it); the picker closes on it.</summary>
+    internal static void PickRecipe(string id)
     {
         var select = BootedGame.Panel<PanelSelectRecipe>();
-        var pick = (System.Func<RecipeInfo, bool>)typeof(PanelSelectRecipe).GetField("m_Callback", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(select);
-        Assert.True(pick(RecipeModel.Instance.GetRecipeInfoByID(id)));
-        UIManager.Instance.Close(select);
+        Assert.NotNull(select);
+        UIWidgets.TreeViewComponentBase<ITreeViewCustomItem> Row(System.Func<UIWidgets.TreeNode<ITreeViewCustomItem>, bool> match) =>
+            select.GetComponentsInChildren<UIWidgets.TreeViewComponentBase<ITreeViewCustomItem>>().FirstOrDefault(c => c.Node != null && match(c.Node));
+        bool IsRecipe(UIWidgets.TreeNode<ITreeViewCustomItem> n) => n.Item is TreeViewCustomItem item && item.StringID == id;
+        Engine.RunFrames(1);
+        if (Row(IsRecipe) == null)
+        {
+            Assert.True(Engine.Click(Row(n => n.Nodes != null && n.Nodes.Any(IsRecipe)).gameObject)); // the category unfolds
+            Engine.RunFrames(1);
+        }
+        Assert.True(Engine.Click(Row(IsRecipe).gameObject));
+        Assert.Null(BootedGame.Panel<PanelSelectRecipe>());
     }
 
     [Fact]
     public void AOneTimeAndACyclicVatBrewUntilTheRiceRunsOut()
     {
         BuildingTests.School();
+        MartialTests.ResearchBasic(); // the research that unlocks the wine recipe
         var room = CraftTests.Room(BuildingType.WineWorkshop, "18");
         var vault = ItemModel.Instance.Inventory[InventoryType.Vault];
         ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "rice", 2);

@@ -51,6 +51,22 @@ public class MartialTests
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
     }
 
+    /// <summary>The basic research, unless done: the tech tree's start button begins it and the researchers finish it
+    /// while game time passes (it unlocks the first recipes).</summary>
+    internal static void ResearchBasic()
+    {
+        CraftTests.Room(BuildingType.MainHall, "17"); // researchers work in the main hall
+        var data = TechnologyModel.Instance.GetResearchDataById("research_basic");
+        if (data.status == ResearchStatus.Unlocked)
+        {
+            UIManager.Instance.OpenUnique(PanelEnum.TechTree);
+            Engine.RunFrames(2);
+            ItemModel.Instance.AddMoney(10, MsgShowType.None);
+            Assert.True(Engine.Click(NewGameSetup.ButtonNamed(BootedGame.Panel<PanelTechTree>(), "StartBtn").gameObject));
+        }
+        Assert.True(BuildingTests.RunTime(() => data.status == ResearchStatus.Completed, 600));
+    }
+
     [Fact]
     public void TechTreeStartsResearchThatResearchersFinish()
     {

@@ -88,19 +88,31 @@ public class StableTests
     {
         NewGameSetup.EnsureSchoolConfirmed();
         var agency = BuildingModel.Instance.GetFinishedBuilding((int)BuildingType.EscortAgency) ?? BuildingTests.Build((int)BuildingType.EscortAgency, "15");
+        var escort = EscortAgencyModel.Instance;
+        var data = escort.GetEscortAgencyData(agency.ID);
+        Assert.True(BuildingTests.RunTime(() => data.SelectableOrderMap.Count > 0, 1200)); // the agency posts orders when built and each week
         // a hungry disciple takes no order: dishes in the vault, which the hungry eat as time passes
         ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "rice_dish", 20); // a day's meals: sleepers eat when they wake
         int fed = CharacterModel.Instance.GetConstantValue(PlayerConstantProperty.HungerLackThreshold);
         Assert.True(BuildingTests.RunTime(() => CharacterModel.Instance.GetPlayerChrIDList().All(id => CharacterModel.Instance.GetChrByID(id).GetCurrentValue(CharacterPropertyType.Hunger) >= fed), 300));
         Engine.ClearLog();
-        var escort = EscortAgencyModel.Instance;
-        var data = escort.GetEscortAgencyData(agency.ID);
-        if (data.SelectableOrderMap.Count == 0) escort.RefreshOrder();
         var order = data.SelectableOrderMap.Values.First();
         int money = ItemModel.Instance.GetMoney(), prestige = SchoolModel.Instance.GetPrestige(), manPower = data.FreeManPower;
         var chr = Disciple();
-        // the agency screen: a disciple takes the order and leaves with its men
-        Assert.True(escort.AddChrSchedule(order.ID, chr.ID));
+        // the agency screen: on its escort tab the order's dispatch button, a disciple picked, who leaves with its men
+        BuildingModel.Instance.OpenBuildingUI(agency.ID); // what a click on the building does
+        var panel = BootedGame.Panel<PanelEscortAgency>();
+        Assert.NotNull(panel);
+        var tab = panel.GetComponentsInChildren<UnityEngine.UI.Toggle>(true).First(t => t.GetComponentsInChildren<TMPro.TextMeshProUGUI>(true).Any(x => x.text == "走镖"));
+        Assert.True(Engine.Click(tab.gameObject));
+        Engine.RunFrames(1);
+        var row = Enumerable.Range(0, panel.OrderItemList.Count).Select(panel.OrderItemList.GetItem).First(r => r.Find("DispatchBtn").gameObject.activeSelf);
+        Assert.True(Engine.Click(row.Find("DispatchBtn").gameObject));
+        var select = BootedGame.Panel<PanelSelectCharacter>();
+        Assert.NotNull(select);
+        select.OnChrSelected(chr.ID, true);
+        select.OnOKBtnClick();
+        UIManager.Instance.CloseUnique(PanelEnum.EscortAgency);
         Assert.Equal(DispatchType.Escort, SchoolModel.Instance.GetWorkData(chr.ID).Dispatch);
         Assert.Equal(manPower - order.ManPower, data.FreeManPower);
         Assert.True(BuildingTests.RunTime(() => data.StartedOrderMap.Count == 0, 600));
