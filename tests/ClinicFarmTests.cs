@@ -46,24 +46,22 @@ public class ClinicFarmTests
         Engine.ClearLog();
         // the farm screen's field button opens the crop list; picking a crop plants it
         var panel = UIManager.Instance.OpenUnique(PanelEnum.Farm, farm.ID) as PanelFarm;
-        var field = FarmModel.Instance.mUserData.Data.FieldDataList.First(f => f.Crop == null);
-        panel.OnFarmBtn(field);
+        var fields = FarmModel.Instance.mUserData.Data.FieldDataList;
+        var field = fields.First(f => f.Crop == null);
+        Assert.True(Engine.Click(panel.Container["FieldList"].ItemList.GetItem(fields.IndexOf(field)).gameObject));
         var select = BootedGame.Panel<PanelSelectCrop>();
-        var pick = (System.Action<CropInfo>)typeof(PanelSelectCrop).GetField("mCallback", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(select);
-        pick(FarmModel.Instance.GetCropInfo(0, 1));
-        UIManager.Instance.Close(select);
+        Assert.NotNull(select);
+        var crop = FarmModel.Instance.GetCropInfo(0, 1);
+        Assert.True(Engine.Click(select.GetComponentsInChildren<TMPro.TextMeshProUGUI>().First(t => t.name == "Name" && t.text == crop.GetName()).transform.parent.gameObject));
+        Assert.Null(BootedGame.Panel<PanelSelectCrop>());
         Assert.Equal((int)CropState.WaitSeeding, field.Crop.Status);
-        // a farmer sows it, it grows, and a farmer harvests it into the vault
-        int chrID = CharacterModel.Instance.GetPlayerChrIDList().First(id => id != CharacterModel.Instance.GetLeader().ID);
-        Assert.True(ScheduleModel.Instance.ScheduleChr(chrID, farm.ID, (int)DispatchType.Cultivate));
+        // the schedule sends a farmer who sows it, it grows, and a farmer harvests it into the vault
         Assert.True(BuildingTests.RunTime(() => field.Crop.Status == (int)CropState.Growing, 3000));
         Assert.Equal(seeds - 1, vault.GetItemAmount("rice_seed"));
         Assert.True(BuildingTests.RunTime(() => field.Crop.Status == (int)CropState.Riped, 3000));
-        ScheduleModel.Instance.ScheduleChr(chrID, farm.ID, (int)DispatchType.Cultivate);
         Assert.True(BuildingTests.RunTime(() => vault.GetItemAmount("rice") >= rice + 5, 3000));
         Assert.NotEqual((int)CropState.Riped, field.Crop.Status); // back to sowing (a harvested seed may be sown at once)
         UIManager.Instance.Close(panel);
         Assert.Empty(BuildingTests.ErrorsFrom("Farm", "Crop"));
-        ScheduleModel.Instance.UnScheduleChr(chrID);
     }
 }

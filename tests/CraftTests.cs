@@ -77,17 +77,14 @@ public class CraftTests
         Assert.True(vat.Cyclic);
         // a disciple whose schedule has only wine making on brews it, it ferments, and is bottled into the vault
         int chrID = CharacterModel.Instance.GetPlayerChrIDList().First(id => id != CharacterModel.Instance.GetLeader().ID);
-        var schedule = ScheduleModel.Instance.GetScheduleData(chrID);
-        schedule.EnableAll(false);
-        schedule.SetPriority((int)DispatchType.MakeWine, 1);
-        ScheduleModel.Instance.UnScheduleChr(chrID);
+        SocialTests.ScheduleOnly(chrID, DispatchType.MakeWine);
         Assert.True(BuildingTests.RunTime(() => vault.GetItemAmount("rice_wine") > wine, 3000));
         Assert.True(vault.GetItemAmount("rice") < rice); // each brew takes its rice
         CyclicEntry(panel); // brewed once again, as before
         Assert.False(vat.Cyclic);
         UIManager.Instance.Close(panel);
         Assert.Empty(BuildingTests.ErrorsFrom("Wine", "Recipe"));
-        schedule.EnableAll(true);
+        SocialTests.ScheduleAll(chrID);
     }
 
     /// <summary>The first vat's menu, and its entry that turns brewing again and again on or off.</summary>

@@ -24,8 +24,6 @@ public class DiscipleTalkTests
         var map = MapModel.Instance.mUserData;
         string region = map.RegionID;
         var ids = chars.GetPlayerChrIDList().ToList();
-        foreach (var d in MapEntityModel.Instance.mUserData.mEntityDataDict.Values.OfType<CharacterEntity>().Where(e => ids.Contains(e.TargetID)))
-            d.MoveTo(-1, map.LocationID, map.RegionID);
         var pairs = ids.SelectMany(a => ids.Where(b => b != a).Select(b => (a, b))).ToList();
         var before = pairs.ToDictionary(p => p, p => socials.GetSocialData(p.a).GetImpression(p.b));
         foreach (var (a, b) in pairs) // (schoolmates begin at the top of the scale; put back after)
@@ -45,6 +43,7 @@ public class DiscipleTalkTests
         };
         var records = RecordModel.Instance.mUserData.RecordList;
         var lastRecord = records.LastOrDefault();
+        (string location, string region) heading = default;
         Engine.ClearLog();
         EventDispatcher.AddListener(Events.Character.AddContactRecord, listen);
         try
@@ -57,8 +56,12 @@ public class DiscipleTalkTests
                 // the disciples walk about the school; the player goes where they are when none is with him
                 var mates = ids.Where(id => id != chars.mUserData.LeaderChrID).Select(id => MapEntityModel.Instance.GetEntityByChrID(id))
                     .Where(e => e?.LocationID == map.LocationID).ToList();
-                if (told.Count == 0 && !MapModel.Instance.IsAnimating() && mates.Count > 0 && mates.All(e => e.RegionID != map.RegionID))
-                    MapModel.Instance.MoveTo(mates[0].LocationID, mates[0].RegionID);
+                if (told.Count == 0 && !MapModel.Instance.IsAnimating() && mates.Count > 0 && mates.All(e => e.RegionID != map.RegionID)
+                    && heading != (mates[0].LocationID, mates[0].RegionID))
+                {
+                    heading = (mates[0].LocationID, mates[0].RegionID);
+                    WorldDataTests.RightClick(heading.location, heading.region); // on the overview
+                }
                 return false;
             }, 3000));
             var (chrID, mine) = told[0];
@@ -86,7 +89,7 @@ public class DiscipleTalkTests
             EventDispatcher.RemoveListener(Events.Character.AddContactRecord, listen);
             foreach (var ((a, b), value) in before)
                 socials.GetSocialData(a).SetImpression(b, value);
-            MapModel.Instance.MoveTo(map.LocationID, region);
+            WorldDataTests.WalkTo(map.LocationID, region);
         }
     }
 }

@@ -74,10 +74,7 @@ public class JoinsTests
         Assert.True(vats[1].Cyclic && !vats[0].Cyclic);
         // a disciple with only wine making on works both; the one-time vat stops after its bottle, the cyclic one brews on until the rice is gone
         int chrID = CharacterModel.Instance.GetPlayerChrIDList().First(id => id != CharacterModel.Instance.GetLeader().ID);
-        var schedule = ScheduleModel.Instance.GetScheduleData(chrID);
-        schedule.EnableAll(false);
-        schedule.SetPriority((int)DispatchType.MakeWine, 1);
-        ScheduleModel.Instance.UnScheduleChr(chrID);
+        SocialTests.ScheduleOnly(chrID, DispatchType.MakeWine);
         var warning = panel.mFieldList.GetItem(1).Find("Warning").gameObject;
         Assert.True(BuildingTests.RunTime(() => warning.activeSelf, 20000));
         Assert.Equal(0, vault.GetItemAmount("rice"));
@@ -85,8 +82,7 @@ public class JoinsTests
         Assert.Equal((int)WineStatus.Idle, vats[0].Wine.Status);
         UIManager.Instance.Close(panel);
         Assert.Empty(BuildingTests.ErrorsFrom("Wine", "Recipe"));
-        schedule.EnableAll(true);
-        ScheduleModel.Instance.UnScheduleChr(chrID);
+        SocialTests.ScheduleAll(chrID);
     }
 
     [Fact]

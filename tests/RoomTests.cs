@@ -12,13 +12,11 @@ public class RoomTests
 
     void Dump() { foreach (var e in Engine.GetLog().Where(e => e.type == LogType.Error || e.type == LogType.Exception)) output.WriteLine(e.message + "\n" + e.stackTrace); }
 
-    /// <summary>A founder other than the leader, free of work.</summary>
+    /// <summary>A founder other than the leader (the rooms' pickers take one at work too: the room's work replaces it).</summary>
     static Character Disciple()
     {
         var leader = CharacterModel.Instance.GetLeader();
-        var chr = CharacterModel.Instance.GetChrByID(CharacterModel.Instance.GetPlayerChrIDList().Last(id => id != leader.ID));
-        ScheduleModel.Instance.UnScheduleChr(chr.ID);
-        return chr;
+        return CharacterModel.Instance.GetChrByID(CharacterModel.Instance.GetPlayerChrIDList().Last(id => id != leader.ID));
     }
 
     [Fact]

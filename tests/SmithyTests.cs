@@ -179,22 +179,22 @@ public class SmithyTests
     public void BadaosSmithReforgesABonusOfABackpackBladeForFavor()
     {
         BuildingTests.School();
+        var smith = MapEntityModel.Instance.GetEntityData("badao_smith");
+        WorldDataTests.GoTo(smith); // Badao's smith, at the island's smithy
         var blade = NewIn(InventoryType.Backpack, "steel_blade", 1);
         var old = blade.RandomPropertyList[0];
-        var reforgeAt = MapInteractionModel.Instance.GetSpecialInteraction("badao_reforge");
         SchoolModel.Instance.ChangeAllianceRelationValue("18", 499, ValueAlterMode.Set, MsgShowType.None);
         AllianceModel.Instance.ChangeAllianceOwnFavor("18", 30, ValueAlterMode.Increase, MsgShowType.None); // favor earned with Badao
         var alliance = AllianceModel.Instance.GetAllianceData("18");
         int favor = alliance.OwnFavor;
         Engine.ClearLog();
-        // the player asks a character of Badao for the reforge; below 500 relation (a good friend) he refuses
-        MapModel.Instance.InteractingEntity = MapEntityModel.Instance.mUserData.mEntityDataDict.Values
-            .First(e => e.GetEntityType() == MapEntityType.Character && !CharacterModel.Instance.GetPlayerChrIDList().Contains(e.GetTarget<Character>().ID));
-        reforgeAt.Execute();
+        // the player asks the smith for the reforge (his detail's entry); below 500 relation (a good friend) he refuses
+        WorldDataTests.InteractSpecial(smith, "badao_reforge");
         Assert.Null(BootedGame.Panel<PanelReforge>());
+        Assert.Contains(RecordModel.Instance.mUserData.RecordList, r => r.Text.StartsWith(smith.GetName() + "说："));
         SchoolModel.Instance.ChangeAllianceRelationValue("18", 1, ValueAlterMode.Increase, MsgShowType.None, false);
         // at 500 the screen lists the blade of the leader's backpack
-        reforgeAt.Execute();
+        WorldDataTests.InteractSpecial(smith, "badao_reforge");
         var reforge = BootedGame.Panel<PanelReforge>();
         Assert.NotNull(reforge);
         var rows = (Dictionary<int, int>)typeof(PanelReforge).GetField("UIItemIDMap", Private).GetValue(reforge);
@@ -214,6 +214,7 @@ public class SmithyTests
         Assert.True(Engine.RunUntil(() => reforge.BlocksRaycasts, 120));
         UIManager.Instance.Close(reforge);
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+        WorldDataTests.GoHome();
     }
 
     /// <summary>The "button" of the mixed forge list row that shows the item.</summary>

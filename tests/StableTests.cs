@@ -12,12 +12,11 @@ public class StableTests
 
     void Dump() { foreach (var e in Engine.GetLog().Where(e => e.type == LogType.Error || e.type == LogType.Exception)) output.WriteLine(e.message + "\n" + e.stackTrace); }
 
+    /// <summary>A founder other than the leader (the pickers take one at work too: the trip or the escort replaces its work).</summary>
     static Character Disciple()
     {
         var leader = CharacterModel.Instance.GetLeader();
-        var chr = CharacterModel.Instance.GetChrByID(CharacterModel.Instance.GetPlayerChrIDList().Last(id => id != leader.ID));
-        ScheduleModel.Instance.UnScheduleChr(chr.ID);
-        return chr;
+        return CharacterModel.Instance.GetChrByID(CharacterModel.Instance.GetPlayerChrIDList().Last(id => id != leader.ID));
     }
 
     static void ClosePrompt()

@@ -126,16 +126,13 @@ public class WorldMoreTests
         Assert.True(debris.NeedClear);
         // a disciple whose schedule has only clearing on goes to it, and time runs until it is gone
         int chrID = CharacterModel.Instance.GetPlayerChrIDList().First(id => id != CharacterModel.Instance.GetLeader().ID);
-        var schedule = ScheduleModel.Instance.GetScheduleData(chrID);
-        schedule.EnableAll(false);
-        schedule.SetPriority((int)DispatchType.Clear, 1);
-        ScheduleModel.Instance.UnScheduleChr(chrID);
+        SocialTests.ScheduleOnly(chrID, DispatchType.Clear);
         try
         {
             Assert.True(BuildingTests.RunTime(() => debris.ChrList.Contains(chrID), 400));
             Assert.True(BuildingTests.RunTime(() => obstacles.GetObstacleData(debris.EntityID) == null, 3000));
         }
-        finally { schedule.EnableAll(true); }
+        finally { SocialTests.ScheduleAll(chrID); }
         Assert.Null(MapEntityModel.Instance.GetEntityData(debris.EntityID));
         Assert.Equal(wood + 2, vault.GetItemAmount("wood")); // what lay in it goes to the vault
         Assert.Null(BootedGame.Panel<PanelObstacle>()); // its screen closes
