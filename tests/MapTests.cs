@@ -14,14 +14,9 @@ public class MapTests
         var map = MapModel.Instance;
         Assert.Equal(map.mGameData.HomeMapID, map.mUserData.LocationID);
         Engine.ClearLog();
-        // leaving home: the travel preparation screen picks the party, OK sets off
-        map.Travel();
-        Engine.RunFrames(2);
-        var prepare = BootedGame.Panel<PanelTravelPrepare>();
-        Assert.NotNull(prepare);
-        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(prepare, "OKBtn").gameObject));
-        Assert.True(Engine.RunUntil(() => map.mUserData.LocationID == map.mGameData.StartLocationID && !map.IsMoving, 300));
-        WorldDataTests.Arrive();
+        // leaving home: the cart driver at the gate offers the location map, whose pick opens the travel preparation
+        // screen that picks the party; OK sets off
+        WorldDataTests.TravelTo(map.mGameData.StartLocationID, map.GetMapInfo(map.mGameData.StartLocationID).GetName().Substring(0, 1));
         OverviewShowsTheMapThePartyIsOn();
         Assert.Null(BootedGame.Panel<PanelTravelPrepare>());
         Assert.True(MapModel.IsTraveling);

@@ -106,16 +106,20 @@ public class RoomTests
         var chr = Disciple();
         int id = chr.ID;
         var penalty = PenaltyRoomModel.Instance;
-        // the disciple is sent to reflect on faults; the days there are counted
-        Assert.True(penalty.ScheduleChr(id));
+        // the room's screen sends the disciple to reflect on faults (its dispatch button, the disciple picked); the days there are counted
+        var panel = (PanelPenaltyRoom)UIManager.Instance.OpenUnique(PanelEnum.PenaltyRoom, room.ID);
+        Transform Row() => Enumerable.Range(0, panel.ChrItemList.Count).Select(panel.ChrItemList.GetItem)
+            .First(t => t.Find("DetailBtn/Name").GetComponent<TMPro.TextMeshProUGUI>().text == chr.GetGroupOrName());
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "DispatchBtn").gameObject));
+        var select = BootedGame.Panel<PanelSelectCharacter>();
+        Assert.NotNull(select);
+        select.OnChrSelected(id, true);
+        select.OnOKBtnClick();
         Assert.Equal(DispatchType.Introspection, SchoolModel.Instance.GetWorkData(id).Dispatch);
         Assert.Equal(room.ID, SchoolModel.Instance.GetWorkData(id).DispatchBuildingID);
         Assert.True(penalty.TryGetPenaltyData(id, out var data));
-        // the room's screen forbids the disciple food
-        var panel = (PanelPenaltyRoom)UIManager.Instance.OpenUnique(PanelEnum.PenaltyRoom, room.ID);
-        var row = Enumerable.Range(0, panel.ChrItemList.Count).Select(panel.ChrItemList.GetItem)
-            .First(t => t.Find("DetailBtn/Name").GetComponent<TMPro.TextMeshProUGUI>().text == chr.GetGroupOrName());
-        row.Find("EatToggle").GetComponent<UnityEngine.UI.Toggle>().isOn = true;
+        // and forbids it food
+        Row().Find("EatToggle").GetComponent<UnityEngine.UI.Toggle>().isOn = true;
         Assert.True(data.ForbidEat);
         UIManager.Instance.Close(panel);
         Assert.True(BuildingTests.RunTime(() => data.Duration >= 60, 600));
@@ -146,7 +150,10 @@ public class RoomTests
         Assert.True(chr.HasModifier("school-yiyu"));
         SchoolLifeTests.ShowsModifier(id, "school-yiyu"); // the disciple's detail shows it
         SchoolLifeTests.ShowsModifier(id, "hungry"); // and, kept from food, that it is hungry
-        penalty.UnScheduleChr(id);
+        // the room's screen lets the disciple go (its row's cancel button)
+        panel = (PanelPenaltyRoom)UIManager.Instance.OpenUnique(PanelEnum.PenaltyRoom, room.ID);
+        Assert.True(Engine.Click(Row().Find("CancelBtn").gameObject));
+        UIManager.Instance.Close(panel);
         Dump();
         Assert.False(penalty.TryGetPenaltyData(id, out _));
         Assert.Equal(DispatchType.None, SchoolModel.Instance.GetWorkData(id).Schedule);
