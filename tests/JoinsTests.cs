@@ -193,7 +193,6 @@ public class JoinsTests
     public void TheXuanyuanHostsGoProblemEndsOnAWrongPointAndIsSolvedOnTheRightOne()
     {
         NewGameSetup.EnsureSchoolConfirmed();
-        var map = MapModel.Instance;
         var weiqi = WeiqiModel.Instance;
         var host = MapEntityModel.Instance.mUserData.mEntityDataDict.Values.Single(e => e.InfoID == "xuanyuan_host");
         int right = weiqi.GetKifu(1).Answer[0];

@@ -110,8 +110,7 @@ public class WorldDataTests
             }
         }
         finally { time.PlayerTimeScale = scale; }
-        Assert.True(map.IsPlayerPosition(location, region), map.mUserData.LocationID + "/" + map.mUserData.RegionID + " -> " + location + "/" + region
-            + $" state {map.CurrentState} scale {time.PlayerTimeScale} stop {time.TimeStop} " + string.Join("|", RecordModel.Instance.mUserData.RecordList.TakeLast(5).Select(r => r.Text)));
+        Assert.True(map.IsPlayerPosition(location, region), map.mUserData.LocationID + "/" + map.mUserData.RegionID + " -> " + location + "/" + region);
         Arrive();
     }
 
@@ -156,7 +155,7 @@ public class WorldDataTests
         var tower = WudaoModel.Instance;
         if (map.mUserData.LocationID == tower.mGameData.MapID)
         {
-            var gate = MapEntityModel.Instance.GetEntityData(tower.mUserData.CreatedEntityIDList.Last());
+            var gate = tower.mUserData.CreatedEntityIDList.Select(MapEntityModel.Instance.GetEntityData).First(e => e?.InfoID == tower.mGameData.GateID);
             WalkTo(gate);
             InteractSpecial(gate, "wudao_leave");
             BuildingTests.AnswerYes();
@@ -170,6 +169,7 @@ public class WorldDataTests
             RideHome();
         Assert.False(MapModel.IsTraveling);
     }
+
     /// <summary>
     /// The arrival that the map screen ends: a transfer sets the position at once and its arrival (the
     /// region's quests and events, the overview) comes when the screen has laid out the exits, 0.2 s
