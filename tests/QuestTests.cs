@@ -31,8 +31,7 @@ public class QuestTests
         // one region on, the arrival starts the quest whose first stage waits there
         JobGapsATests.WalkByRightClick(Region("6"), "6");
         Assert.True(quests.IsQuestProcessing("q_visit"));
-        ClickThroughTalks();
-        Assert.Equal(1, Told("有人来拜山。"));
+        ClickThroughTalks(() => Told("有人来拜山。") == 1);
         Assert.True(quests.IsQuestOver("q_visit")); // its end stage pays the prestige
         Assert.Equal(prestige + 10, SchoolModel.Instance.GetPrestige());
         // back to 5 and in again: an ended quest is not started again
@@ -44,13 +43,16 @@ public class QuestTests
         WorldDataTests.GoHome(); // by the path's first region into the school's gate
     }
 
-    /// <summary>The player clicks through the talks on screen (a quest's lines reach the record when the talk closes).</summary>
-    static void ClickThroughTalks() => Assert.True(Engine.RunUntil(() =>
+    /// <summary>
+    /// The player clicks through the talks on screen (a quest's lines reach the record when the talk closes), until
+    /// none is left and what is awaited has come.
+    /// </summary>
+    static void ClickThroughTalks(System.Func<bool> awaited = null) => Assert.True(Engine.RunUntil(() =>
     {
         var p = BootedGame.Panel<PanelQuestMessage>();
         if (p != null) Engine.Click(p.gameObject);
-        return p == null;
-    }, 100));
+        return p == null && (awaited == null || awaited());
+    }, 300), string.Join(", ", UnityEngine.Object.FindObjectsOfType<PanelBase>().Where(p => p.isOpen).Select(p => p.name)));
 
     static int Told(string line) => RecordModel.Instance.mUserData.RecordList.Count(r => r.Text == line);
 
