@@ -31,18 +31,29 @@ public class JoinsTests
         Assert.False(File.Exists(job.ZipFilePath));
     }
 
-    static void PickRecipe(string id)
+    /// <summary>The recipe's row in the picker's tree is clicked (its category row first, which unfolds it); the picker closes on it.</summary>
+    internal static void PickRecipe(string id)
     {
         var select = BootedGame.Panel<PanelSelectRecipe>();
-        var pick = (System.Func<RecipeInfo, bool>)typeof(PanelSelectRecipe).GetField("m_Callback", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(select);
-        Assert.True(pick(RecipeModel.Instance.GetRecipeInfoByID(id)));
-        UIManager.Instance.Close(select);
+        Assert.NotNull(select);
+        UIWidgets.TreeViewComponentBase<ITreeViewCustomItem> Row(System.Func<UIWidgets.TreeNode<ITreeViewCustomItem>, bool> match) =>
+            select.GetComponentsInChildren<UIWidgets.TreeViewComponentBase<ITreeViewCustomItem>>().FirstOrDefault(c => c.Node != null && match(c.Node));
+        bool IsRecipe(UIWidgets.TreeNode<ITreeViewCustomItem> n) => n.Item is TreeViewCustomItem item && item.StringID == id;
+        Engine.RunFrames(1);
+        if (Row(IsRecipe) == null)
+        {
+            Assert.True(Engine.Click(Row(n => n.Nodes != null && n.Nodes.Any(IsRecipe)).gameObject)); // the category unfolds
+            Engine.RunFrames(1);
+        }
+        Assert.True(Engine.Click(Row(IsRecipe).gameObject));
+        Assert.Null(BootedGame.Panel<PanelSelectRecipe>());
     }
 
     [Fact]
     public void AOneTimeAndACyclicVatBrewUntilTheRiceRunsOut()
     {
         BuildingTests.School();
+        MartialTests.ResearchBasic(); // the research that unlocks the wine recipe
         var room = CraftTests.Room(BuildingType.WineWorkshop, "18");
         var vault = ItemModel.Instance.Inventory[InventoryType.Vault];
         ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "rice", 2);
@@ -63,10 +74,7 @@ public class JoinsTests
         Assert.True(vats[1].Cyclic && !vats[0].Cyclic);
         // a disciple with only wine making on works both; the one-time vat stops after its bottle, the cyclic one brews on until the rice is gone
         int chrID = CharacterModel.Instance.GetPlayerChrIDList().First(id => id != CharacterModel.Instance.GetLeader().ID);
-        var schedule = ScheduleModel.Instance.GetScheduleData(chrID);
-        schedule.EnableAll(false);
-        schedule.SetPriority((int)DispatchType.MakeWine, 1);
-        ScheduleModel.Instance.UnScheduleChr(chrID);
+        SocialTests.ScheduleOnly(chrID, DispatchType.MakeWine);
         var warning = panel.mFieldList.GetItem(1).Find("Warning").gameObject;
         Assert.True(BuildingTests.RunTime(() => warning.activeSelf, 20000));
         Assert.Equal(0, vault.GetItemAmount("rice"));
@@ -74,8 +82,7 @@ public class JoinsTests
         Assert.Equal((int)WineStatus.Idle, vats[0].Wine.Status);
         UIManager.Instance.Close(panel);
         Assert.Empty(BuildingTests.ErrorsFrom("Wine", "Recipe"));
-        schedule.EnableAll(true);
-        ScheduleModel.Instance.UnScheduleChr(chrID);
+        SocialTests.ScheduleAll(chrID);
     }
 
     [Fact]
@@ -186,12 +193,10 @@ public class JoinsTests
     public void TheXuanyuanHostsGoProblemEndsOnAWrongPointAndIsSolvedOnTheRightOne()
     {
         NewGameSetup.EnsureSchoolConfirmed();
-        var map = MapModel.Instance;
         var weiqi = WeiqiModel.Instance;
-        string location = map.mUserData.LocationID, region = map.mUserData.RegionID;
         var host = MapEntityModel.Instance.mUserData.mEntityDataDict.Values.Single(e => e.InfoID == "xuanyuan_host");
         int right = weiqi.GetKifu(1).Answer[0];
-        map.MoveTo(host.LocationID, host.RegionID); // the party travels to the host
+        WorldDataTests.GoTo(host); // the party rides to the host (he travels between the cities)
         Engine.ClearLog();
         foreach (var (point, text) in new[] { (right + 1, 95031), (right, 95030) })
         {
@@ -214,6 +219,6 @@ public class JoinsTests
         }
         Assert.True(weiqi.GetKifuFinish(1));
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
-        map.MoveTo(location, region);
+        WorldDataTests.GoHome();
     }
 }
