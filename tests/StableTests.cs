@@ -114,11 +114,13 @@ public class StableTests
         UIManager.Instance.CloseUnique(PanelEnum.EscortAgency);
         Assert.Equal(DispatchType.Escort, SchoolModel.Instance.GetWorkData(chr.ID).Dispatch);
         Assert.Equal(manPower - order.ManPower, data.FreeManPower);
-        Assert.True(BuildingTests.RunTime(() => data.StartedOrderMap.Count == 0, 600));
+        // the money held the frame before the delivery (the school's own trade goes on meanwhile)
+        int before = money;
+        Assert.True(BuildingTests.RunTime(() => data.StartedOrderMap.Count == 0 || (before = ItemModel.Instance.GetMoney()) < 0, 600));
         ClosePrompt();
         Dump();
         // delivered: the cargo's reward share and the order's prestige; men and disciple come back
-        Assert.Equal(money + (int)(order.Value * 0.1f), ItemModel.Instance.GetMoney());
+        Assert.Equal(before + (int)(order.Value * 0.1f), ItemModel.Instance.GetMoney());
         Assert.Equal(prestige + 5, SchoolModel.Instance.GetPrestige());
         Assert.Equal(manPower, data.FreeManPower);
         Assert.NotEqual(DispatchType.Escort, SchoolModel.Instance.GetWorkData(chr.ID).Dispatch);
