@@ -50,6 +50,26 @@ public class ShopTheatreTests
         return building;
     }
 
+    /// <summary>On the open shop screen, a shop with no type yet gets the first one from the type button's list.</summary>
+    static void SetFirstType(PanelSchoolShop panel, SchoolShopData data)
+    {
+        if (data.Type >= 0)
+            return;
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "SetTypeBtn").gameObject));
+        Assert.True(Engine.Click(BootedGame.Panel<PanelChangeShopType>().mItemList.GetItem(0).gameObject));
+        Assert.Equal(0, data.Type);
+    }
+
+    /// <summary>On the open shop screen, the goods screen takes all the vault's goods of the shop's type onto the shelf.</summary>
+    static void StockAll(PanelSchoolShop panel)
+    {
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "SetGoodsBtn").gameObject));
+        var goods = BootedGame.Panel<PanelGoodsSetting>();
+        Assert.NotNull(goods);
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(goods, "AddAllGoodsBtn").gameObject));
+        UIManager.Instance.Close(goods);
+    }
+
     [Fact]
     public void ABoughtShopRegionRunsASchoolShopThatSellsItsGoodsOverTime()
     {
@@ -63,13 +83,7 @@ public class ShopTheatreTests
         BuildingModel.Instance.OpenBuildingUI(building.ID);
         var panel = BootedGame.Panel<PanelSchoolShop>();
         Assert.NotNull(panel);
-        if (data.Type < 0)
-        {
-            Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "SetTypeBtn").gameObject));
-            var types = BootedGame.Panel<PanelChangeShopType>();
-            Assert.True(Engine.Click(types.mItemList.GetItem(0).gameObject));
-            Assert.Equal(0, data.Type);
-        }
+        SetFirstType(panel, data);
         if (data.ChrID < 0)
         {
             int chrID = CharacterModel.Instance.GetPlayerChrIDList().First(id => id != CharacterModel.Instance.GetLeader().ID);
@@ -83,14 +97,10 @@ public class ShopTheatreTests
         ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "rice_dish", 20);
         var vault = ItemModel.Instance.Inventory[InventoryType.Vault];
         int dishes = vault.GetItemAmount("rice_dish");
-        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "SetGoodsBtn").gameObject));
-        var goods = BootedGame.Panel<PanelGoodsSetting>();
-        Assert.NotNull(goods);
-        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(goods, "AddAllGoodsBtn").gameObject));
+        StockAll(panel);
         Assert.Equal(0, vault.GetItemAmount("rice_dish"));
         int onShelf() => data.GoodsList.Sum(id => ItemModel.Instance.GetItemDataByID(id).Amount);
         Assert.Equal(dishes, onShelf());
-        UIManager.Instance.Close(goods);
         // time passes: passers-by buy dishes and the shop earns
         int money = ItemModel.Instance.GetMoney();
         Assert.True(BuildingTests.RunTime(() => data.IncomeToday > 0, 2000));
@@ -318,17 +328,16 @@ public class ShopTheatreTests
         NewGameSetup.EnsureSchoolConfirmed();
         var building = BuyRegion("shop1");
         var data = SchoolShopModel.Instance.GetShopData(building.ID);
-        if (data.Type < 0)
-            SchoolShopModel.Instance.SetShopType(building.ID, 0); // the type set before (see above)
-        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "rice_dish", 3);
-        var vault = ItemModel.Instance.Inventory[InventoryType.Vault];
-        var dish = vault.GetInventoryList((int)ItemType.CookedFood).Select(ItemModel.Instance.GetItemDataByID).First(i => i.InfoID == "rice_dish");
-        SchoolShopModel.Instance.AddGoodsItem(building.ID, dish.ID, dish.Amount, true); // stocked on the goods screen (see above)
-        int dishes = vault.GetItemAmount("rice_dish") + data.GoodsList.Sum(id => ItemModel.Instance.GetItemDataByID(id).Amount);
-        Assert.NotEmpty(data.GoodsList);
         Engine.ClearLog();
         BuildingModel.Instance.OpenBuildingUI(building.ID);
         var panel = BootedGame.Panel<PanelSchoolShop>();
+        // a type is set and the vault's dishes stocked on the shop's screens (as above)
+        SetFirstType(panel, data);
+        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "rice_dish", 3);
+        var vault = ItemModel.Instance.Inventory[InventoryType.Vault];
+        StockAll(panel);
+        int dishes = vault.GetItemAmount("rice_dish") + data.GoodsList.Sum(id => ItemModel.Instance.GetItemDataByID(id).Amount);
+        Assert.NotEmpty(data.GoodsList);
         foreach (int type in new[] { 1, 0 })
         {
             Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "ChangeTypeBtn").gameObject));
