@@ -126,12 +126,17 @@ public class BuildingTests
         var panel = UIManager.Instance.OpenUnique(PanelEnum.House, house.ID);
         Engine.RunFrames(1);
         int comfort = house.GetProperty(BuildingProperty.Comfort);
+        var decoration = panel.Container["PanelDecoration"].GetComponent<PanelDecoration>();
+        var vaultRows = (ItemList)typeof(PanelDecoration).GetField("m_VaultItemList", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(decoration);
         var vase = ItemModel.Instance.GetItemDataByID(ItemModel.Instance.Inventory[InventoryType.Vault].GetInventoryList((int)ItemType.Decoration).First());
-        BuildingModel.Instance.AddDecorationItem(house.ID, vase.ID);
+        var vaseRow = Enumerable.Range(0, vaultRows.Count).Select(vaultRows.GetItem).First(t => t.gameObject.activeSelf && panel.Container[t]["Name"].TextMeshProUGUI.text == vase.GetName());
+        Assert.True(Engine.Click(panel.Container[vaseRow]["button"].transform.gameObject));
         Assert.True(house.HasDecoration("vase"));
         Assert.Equal(comfort + 2, house.GetProperty(BuildingProperty.Comfort));
         Assert.Equal(vases, ItemModel.Instance.Inventory[InventoryType.Vault].GetItemAmount("vase"));
-        BuildingModel.Instance.RemoveDecorationItem(house.ID, 0);
+        // the placed slot's remove button takes it off, back to the vault
+        var slots = (ItemList)typeof(PanelDecoration).GetField("m_DecorationItemList", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(decoration);
+        Assert.True(Engine.Click(panel.Container[slots.GetItem(0)]["RemoveBtn"].transform.gameObject));
         Assert.Equal(vases + 1, ItemModel.Instance.Inventory[InventoryType.Vault].GetItemAmount("vase"));
         UIManager.Instance.Close(panel);
         Assert.Empty(ErrorsFrom("Building", "HouseModel", "PanelHouse", "Decoration"));
