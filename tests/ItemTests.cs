@@ -63,32 +63,32 @@ public class ItemTests
     public void AChestTakesPutInItemsAndGivesItsOwnToTheBackpack()
     {
         NewGameSetup.EnsureSchoolConfirmed();
+        // the chest that stands in the island's training ground
+        var chest = MapEntityModel.Instance.GetEntityData("xuanyuandao_chest");
+        WorldDataTests.GoTo(chest);
         Engine.ClearLog();
         var backpack = ItemModel.Instance.Inventory[InventoryType.Backpack];
-        var list = new System.Collections.Generic.List<MapEntityData>();
-        Assert.True(MapEntityModel.Instance.CreateEntityData("chest", 1, list));
-        var chest = list[0];
-        // the chest is filled from its item pool when made
+        // the chest was filled from its item pool when the world was made
         Assert.Equal(new[] { "salve" }, chest.GetBackpackList(true).Select(id => ItemModel.Instance.GetItemDataByID(id).InfoID).ToArray());
-        // the put-in interaction: the backpack's fan goes into the chest
+        // its put-in/take-out interaction: the backpack's fan goes into the chest
         ItemModel.Instance.Inventory.AddItem(InventoryType.Backpack, "fan", 1);
         int fans = backpack.GetItemAmount("fan"), salves = backpack.GetItemAmount("salve");
-        MapModel.Instance.InteractingEntity = chest;
-        var putIn = UIManager.Instance.OpenUnique(PanelEnum.PutInItem);
-        Engine.RunFrames(1);
-        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(putIn, "PutInAllBtn").gameObject));
+        WorldDataTests.Interact(chest, GeneralInteractionType.PutInAndTakeOut);
+        var box = BootedGame.Panel<PanelPutInItem>();
+        Assert.NotNull(box);
+        Assert.Equal("箱子", box.EntityName.text);
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(box, "PutInAllBtn").gameObject));
         Assert.Equal(0, backpack.GetItemAmount("fan"));
         Assert.Contains(chest.GetBackpackList(true), id => ItemModel.Instance.GetItemDataByID(id).InfoID == "fan");
-        UIManager.Instance.Close(putIn);
-        // the take-out interaction opens the container; Pick All moves everything to the backpack
-        var container = UIManager.Instance.OpenUnique(PanelEnum.Container, false) as PanelContainer;
-        Engine.RunFrames(1);
-        Assert.Equal("箱子", container.EntityNameText.text);
-        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(container, "PickAllBtn").gameObject));
+        // Pick All takes everything into the backpack, and the box is closed
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(box, "PickAllBtn").gameObject));
         Assert.Empty(chest.GetBackpackList(true));
         Assert.Equal(fans, backpack.GetItemAmount("fan"));
         Assert.Equal(salves + 2, backpack.GetItemAmount("salve"));
-        Assert.False(container.isOpen);
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(box, "CloseBtn").gameObject));
+        Assert.False(box.isOpen);
+        UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
+        WorldDataTests.RideHome();
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
     }
 }
