@@ -19,6 +19,68 @@ public class RoomTests
         return CharacterModel.Instance.GetChrByID(CharacterModel.Instance.GetPlayerChrIDList().Last(id => id != leader.ID));
     }
 
+    /// <summary>The picker's row of the skill is clicked, and its OK button.</summary>
+    static void Pick(PanelBase pick, string martialID)
+    {
+        string name = MartialSkillModel.Instance.GetSkillInfoByID(martialID).GetName();
+        Assert.True(Engine.Click(pick.GetComponentsInChildren<TMPro.TextMeshProUGUI>().First(t => t.name == "Name" && t.text.Contains(name)).gameObject));
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(pick, "OKBtn").gameObject));
+    }
+
+    /// <summary>The schedule screen (the main screen's button), its rows laid out; closed after the change.</summary>
+    static void OnScheduleScreen(Action<PanelSchedule> change)
+    {
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(BootedGame.Panel<PanelMain>(), "ScheduleBtn").gameObject));
+        var panel = BootedGame.Panel<PanelSchedule>();
+        Engine.RunFrames(2);
+        change(panel);
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "CloseBtn").gameObject));
+        Engine.RunFrames(1);
+    }
+
+    /// <summary>A click on the disciple's cell of the job turns it on or off.</summary>
+    static void ClickScheduleCell(int chrID, DispatchType job) => OnScheduleScreen(panel =>
+    {
+        var row = Enumerable.Range(0, panel.mChrItemList.Count).Select(panel.mChrItemList.GetItem).First(r => panel.mChrItemList.TryGetData(r, out int id) && id == chrID);
+        var cells = row.GetComponentsInChildren<ItemList>(true).First(l => l.name == "ScheduleItemList");
+        Assert.True(Engine.Click(cells.GetItem(ScheduleModel.Instance.GetScheduleTypeList().IndexOf((int)job)).gameObject));
+    });
+
+    /// <summary>The job's column menu turns it on (entry 0) or off (entry 1) for everyone.</summary>
+    static void ScheduleColumn(DispatchType job, int entry) => OnScheduleScreen(panel =>
+    {
+        Assert.True(Engine.Click(panel.mTitleItemList.GetItem(ScheduleModel.Instance.GetScheduleTypeList().IndexOf((int)job)).GetComponentsInChildren<UnityEngine.UI.Button>(true).First(b => b.name == "Button").gameObject));
+        Assert.True(Engine.Click(BootedGame.Panel<PanelPopupMenu>().mItemList.GetItem(entry).gameObject));
+    });
+
+    /// <summary>
+    /// The schedule screen leaves the disciple only the job on (alone: the job's column is turned off for the
+    /// others first): the schedule sends it to the room, and time runs until the work shows; then a click turns
+    /// the job off too, and the schedule sends it out of the room. Its schedule (and the column) is all on again after.
+    /// </summary>
+    static void WorkInRoom(int chrID, DispatchType job, Func<bool> worked, bool alone = false)
+    {
+        SocialTests.ScheduleOnly(chrID, job);
+        if (alone)
+        {
+            ScheduleColumn(job, 1);
+            ClickScheduleCell(chrID, job);
+        }
+        try
+        {
+            Assert.True(BuildingTests.RunTime(() => SchoolModel.Instance.GetWorkData(chrID).Schedule == job, 600));
+            Assert.True(BuildingTests.RunTime(worked, 600));
+            ClickScheduleCell(chrID, job);
+            Assert.True(BuildingTests.RunTime(() => SchoolModel.Instance.GetWorkData(chrID).Schedule != job, 300));
+        }
+        finally
+        {
+            if (alone)
+                ScheduleColumn(job, 0);
+            SocialTests.ScheduleAll(chrID);
+        }
+    }
+
     [Fact]
     public void TrainingRoomPractisesTheChosenSkill()
     {
@@ -26,15 +88,33 @@ public class RoomTests
         var room = CraftTests.Room(BuildingType.TrainingRoom, "11");
         Engine.ClearLog();
         var chr = Disciple();
-        ItemModel.Instance.TryGetItemInfo("manual_changquan", out var manual);
-        manual.Collect(false);
-        var skill = chr.LearnMartialSkill("changquan", false);
+        // the manual in the vault goes to the school's collection from the item tab's menu
+        var detail = SchoolLifeTests.Detail(chr.ID, 5);
+        if (!MartialSkillModel.Instance.HasCollectMartial("changquan"))
+        {
+            ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "manual_changquan", 1);
+            NewGameDataTests.RightClick(NewGameDataTests.Row(detail.GetComponentInChildren<CharacterUIPropPanel>(), "manual_changquan").Find("button").gameObject);
+            NewGameDataTests.ClickMenuEntry("1037"); // Collect
+            Assert.True(MartialSkillModel.Instance.HasCollectMartial("changquan"));
+        }
+        // the training tab's learn button: the disciple learns it; the auto-training button picks it to train
+        detail.CharacterDetailUI.TabToggleItemList.GetItem(3).GetComponent<UnityEngine.UI.Toggle>().isOn = true;
+        Engine.RunFrames(2);
+        if (!chr.MartialSkills.ContainsKey("changquan"))
+        {
+            Assert.True(Engine.Click(NewGameSetup.ButtonNamed(detail, "LearnMartialBtn").gameObject));
+            Pick(BootedGame.Panel<PanelSelectMartialList>(), "changquan");
+        }
+        Assert.True(Engine.Click(detail.GetComponentsInChildren<UnityEngine.UI.Button>(true).First(b => b.name == "MartialBtn" && b.transform.parent.name == "AutoTrainningRoot").gameObject));
+        var trainable = BootedGame.Panel<PanelCharacterMartialList>(); // on the tab of the skill's type
+        trainable.GetComponentsInChildren<ItemList>().First(l => l.name == "TypeToggles").GetItem(MartialSkillModel.Instance.GetSkillInfoByID("changquan").TypeList[0]).GetComponent<UnityEngine.UI.Toggle>().isOn = true;
+        Pick(trainable, "changquan");
+        Assert.Equal("changquan", chr.GetTrainingMartialID());
+        UIManager.Instance.Close(detail);
+        // the schedule sends the disciple to the training room, where the chosen skill rises; then out of it
+        var skill = chr.GetMartialSkillDataByID("changquan");
         int level = skill.Lvl;
-        // the training room's worker list: the disciple trains the chosen skill there
-        Assert.True(TrainingRoomModel.Instance.ScheduleChr(room.ID, chr.ID, "changquan"));
-        Assert.Equal(DispatchType.Train, SchoolModel.Instance.GetWorkData(chr.ID).Dispatch);
-        Assert.True(BuildingTests.RunTime(() => skill.Lvl > level, 600));
-        TrainingRoomModel.Instance.UnScheduleChr(chr.ID);
+        WorkInRoom(chr.ID, DispatchType.Train, () => TrainingRoomModel.Instance.GetChrList(room.ID).Contains(chr.ID) && skill.Lvl > level);
         Dump();
         Assert.DoesNotContain(chr.ID, TrainingRoomModel.Instance.GetChrList(room.ID));
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
@@ -66,13 +146,12 @@ public class RoomTests
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(pick, "OKBtn").gameObject));
         Assert.Equal("wenxue", chr.playerData.KnowledgeID);
         UIManager.Instance.Close(detail);
-        // and goes reading in the class room
+        // the schedule sends the disciple reading in the class room, where the knowledge rises; then out of it
         int before = chr.GetKnowledgeData("wenxue")?.Exp ?? 0;
-        ClassRoomModel.Instance.ScheduleReading(room.ID, chr);
-        Assert.Equal(DispatchType.Reading, SchoolModel.Instance.GetWorkData(chr.ID).Dispatch);
-        Assert.True(BuildingTests.RunTime(() => chr.GetKnowledgeData("wenxue") is var k && k != null && (k.Lvl > 0 || k.Exp > before), 600));
-        ClassRoomModel.Instance.UnScheduleChr(chr.ID);
+        WorkInRoom(chr.ID, DispatchType.Reading, () => SchoolModel.Instance.GetWorkData(chr.ID).ScheduleBuildingID == room.ID
+            && chr.GetKnowledgeData("wenxue") is var k && k != null && (k.Lvl > 0 || k.Exp > before));
         Dump();
+        Assert.DoesNotContain(chr.ID, ClassRoomModel.Instance.GetClassRoomData(room.ID).ReadingChrList);
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
     }
 
@@ -84,14 +163,9 @@ public class RoomTests
         Engine.ClearLog();
         var chr = Disciple();
         var quiet = QuietroomModel.Instance;
-        Assert.Equal(room.ID, quiet.GetEmptyRoom().ID);
         float zhenqi = ChannelModel.Instance.GetChannelRootData(chr.ID).Zhenqi;
-        // the quiet room takes one sitter, who meditates there
-        quiet.ScheduleChr(room.ID, chr.ID);
-        Assert.Equal(DispatchType.Zazen, SchoolModel.Instance.GetWorkData(chr.ID).Dispatch);
-        Assert.Null(quiet.GetEmptyRoom());
-        Assert.True(BuildingTests.RunTime(() => ChannelModel.Instance.GetChannelRootData(chr.ID).Zhenqi > zhenqi, 600));
-        quiet.UnScheduleChr(chr.ID);
+        // the quiet room takes one sitter: the schedule sends the disciple there alone, where it gathers zhenqi; then out of it
+        WorkInRoom(chr.ID, DispatchType.Zazen, () => quiet.GetRoomByChrID(chr.ID)?.ID == room.ID && ChannelModel.Instance.GetChannelRootData(chr.ID).Zhenqi > zhenqi, alone: true);
         Dump();
         Assert.Equal(room.ID, quiet.GetEmptyRoom().ID);
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
