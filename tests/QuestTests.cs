@@ -20,7 +20,6 @@ public class QuestTests
         var quests = QuestModel.Instance;
         var map = MapModel.Instance;
         int prestige = SchoolModel.Instance.GetPrestige();
-        Assert.Equal(0, Told("有人来拜山。"));
         // the cart takes the party to 青; on the overview the party walks east to region 5, where nothing waits
         WorldDataTests.TravelTo("initialmap0", "青");
         var overview = BootedGame.Panel<PanelMapOverview>();
@@ -31,30 +30,36 @@ public class QuestTests
         // one region on, the arrival starts the quest whose first stage waits there
         JobGapsATests.WalkByRightClick(Region("6"), "6");
         Assert.True(quests.IsQuestProcessing("q_visit"));
-        ClickThroughTalks(() => Told("有人来拜山。") == 1);
+        Assert.Contains("有人来拜山。", ClickThroughTalks(() => quests.IsQuestOver("q_visit")));
         Assert.True(quests.IsQuestOver("q_visit")); // its end stage pays the prestige
         Assert.Equal(prestige + 10, SchoolModel.Instance.GetPrestige());
         // back to 5 and in again: an ended quest is not started again
         JobGapsATests.WalkByRightClick(Region("5"), "5");
         JobGapsATests.WalkByRightClick(Region("6"), "6");
-        ClickThroughTalks();
-        Assert.Equal(1, Told("有人来拜山。"));
+        Assert.DoesNotContain("有人来拜山。", ClickThroughTalks());
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
         WorldDataTests.GoHome(); // by the path's first region into the school's gate
     }
 
     /// <summary>
-    /// The player clicks through the talks on screen (a quest's lines reach the record when the talk closes), until
-    /// none is left and what is awaited has come.
+    /// The player clicks through the talks on screen until none is left and what is awaited has come; gives
+    /// the lines that the talks showed.
     /// </summary>
-    static void ClickThroughTalks(System.Func<bool> awaited = null) => Assert.True(Engine.RunUntil(() =>
+    static System.Collections.Generic.List<string> ClickThroughTalks(System.Func<bool> awaited = null)
     {
-        var p = BootedGame.Panel<PanelQuestMessage>();
-        if (p != null) Engine.Click(p.gameObject);
-        return p == null && (awaited == null || awaited());
-    }, 300), string.Join(", ", UnityEngine.Object.FindObjectsOfType<PanelBase>().Where(p => p.isOpen).Select(p => p.name)));
-
-    static int Told(string line) => RecordModel.Instance.mUserData.RecordList.Count(r => r.Text == line);
+        var shown = new System.Collections.Generic.List<string>();
+        Assert.True(Engine.RunUntil(() =>
+        {
+            var p = BootedGame.Panel<PanelQuestMessage>();
+            if (p != null)
+            {
+                shown.AddRange(p.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Select(t => t.text));
+                Engine.Click(p.gameObject);
+            }
+            return p == null && (awaited == null || awaited());
+        }, 300), string.Join(", ", UnityEngine.Object.FindObjectsOfType<PanelBase>().Where(p => p.isOpen).Select(p => p.name)));
+        return shown;
+    }
 
     [Fact]
     public void RandomQuestIsGeneratedAsTimePassesAndPlaysOut()
