@@ -10,49 +10,62 @@ public class BattleTests
     readonly BootedGame game;
     public BattleTests(BootedGame game) { this.game = game; }
 
-    /// <summary>A grown fighter made by the game's character generator: HP comes from age and GenGu,
-    /// attack from strength (LvLi); it enters the fight unhurt.</summary>
-    internal static Character Fighter(int strength)
+    /// <summary>A disciple at home up for a spar (one who sparred today says no until the next day; game time runs till one is free).</summary>
+    static CharacterEntity SparringDisciple()
     {
-        Character chr = CharacterModel.Instance.GenerateCharacter("player");
-        chr.Age = 20;
-        chr.SetStatRawValue(CharacterPropertyType.GenGu, 10);
-        chr.SetStatRawValue(CharacterPropertyType.LvLi, strength);
-        SingletonMonoBehaviour<CharacterStatUtility>.Instance.UpdateAllStat(chr);
-        chr.SetStatRawValue(CharacterPropertyType.HP, chr.GetMaxValue(CharacterPropertyType.HP));
-        return chr;
+        CharacterEntity found = null;
+        bool Free() => (found = MapEntityModel.Instance.mUserData.mEntityDataDict.Values.OfType<CharacterEntity>().FirstOrDefault(e =>
+            e.TargetID != CharacterModel.Instance.mUserData.LeaderChrID && CharacterModel.Instance.GetPlayerChrIDList().Contains(e.TargetID)
+            && e.LocationID == MapModel.Instance.mUserData.LocationID && e.CheckState(EntityState.Normal) && !e.TryGetTempValue(EntityTempValue.CompeteFlag, out _))) != null;
+        if (!Free())
+            Assert.True(BuildingTests.RunTime(Free, 3000));
+        return found;
+    }
+
+    /// <summary>
+    /// The leader asks a disciple at home for a spar: the party walks to him and his detail's compete
+    /// interaction is clicked; the battle prepare panel opens. Returns the disciple's character.
+    /// </summary>
+    internal static Character Spar()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        WorldDataTests.GoHome();
+        var disciple = SparringDisciple();
+        WorldDataTests.WalkTo(disciple);
+        WorldDataTests.Interact(disciple, GeneralInteractionType.Compete);
+        UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
+        Assert.NotNull(BootedGame.Panel<PanelBattlePrepare>());
+        return CharacterModel.Instance.GetChrByID(disciple.TargetID);
     }
 
     [Fact]
     public void ACompeteWithAnNpcIsFoughtFromThePreparePanelToTheResult()
     {
         Assert.True(game.DataLoaded);
-        NewGameSetup.EnsureGameLoaded();
+        NewGameSetup.EnsureSchoolConfirmed();
         BattleManager battle = BattleManager.Instance;
         Assert.Equal(BattleState.Exited, battle.BattleState);
-        Character hero = Fighter(1000);
-        Character foe = Fighter(0);
+        Character hero = CharacterModel.Instance.GetLeader();
         bool auto = battle.mAutoBattle;
         // The fight runs on engine time (speed gauges fill by Time.deltaTime), as on the running map.
         float timeScale = Time.timeScale;
         Time.timeScale = 1f;
-        // The world clock runs, as on the map; its tick refills every character's HP and MP.
+        // The world clock runs, as on the map (its tick refills every character's HP and MP); a set battle holds it.
         var clock = TimeModel.Instance;
         var (stop, speed) = (clock.TimeStop, clock.PlayerTimeScale);
-        (clock.TimeStop, clock.PlayerTimeScale) = (0, 1);
         var states = new List<string>();
         var damage = new List<(BattleValueType type, int entity, int value)>();
         System.Action<BattleValueType, int, int> onValue = (t, id, v) => damage.Add((t, id, v));
-        EventDispatcher.AddListener(Events.EventType.Battle_AddFloatingValue, onValue);
         try
         {
-            // The NPC's compete interaction: its character against the player's fighter.
-            new CharacterEntity { ID = "tests-battle-npc", TargetID = foe.ID }.CompetePlayer(BattleType.Compete, hero.ID);
+            // The disciple's compete interaction: his character against the leader.
+            (clock.TimeStop, clock.PlayerTimeScale) = (0, 1);
+            Character foe = Spar();
+            EventDispatcher.AddListener(Events.EventType.Battle_AddFloatingValue, onValue);
             Assert.True(battle.IsBattleEnemy(foe.ID));
             // A second battle is refused while this one is set.
             Assert.False(battle.TryPrepareBattle(BattleType.Compete, BattleSettings.None, new List<int> { foe.ID }, new List<int> { hero.ID }));
             var prepare = BootedGame.Panel<PanelBattlePrepare>();
-            Assert.NotNull(prepare);
 
             // Auto battle by the prepare panel's toggle, then its start button: the fade, EnterBattle,
             // the battle panel opens and starts the battle, whose states hand out the turns.
@@ -63,18 +76,21 @@ public class BattleTests
                 string name = battle.currentState?.GetType().Name;
                 if (states.Count == 0 || states[states.Count - 1] != name) states.Add(name);
                 return battle.IsCurrentState<BattleStateOver>();
-            }, 3000), string.Join(",", states) + " | open: " + string.Join(",", Object.FindObjectsOfType<PanelBase>().Where(p => p.isOpen).Select(p => p.GetType().Name)));
+            }, 20000), string.Join(",", states) + " | open: " + string.Join(",", Object.FindObjectsOfType<PanelBase>().Where(p => p.isOpen).Select(p => p.GetType().Name)));
             Assert.Equal(new[] { nameof(BattleStatePrepare), nameof(BattleStateInit), nameof(BattleStateIdle), nameof(BattleStateCommandMove) },
                 states.Skip(1).Take(4));
             Assert.Contains(nameof(BattleStateAttack), states);
 
-            // The strong fighter's normal attack (the fist's normal move) knocked the NPC out.
-            Assert.Equal(BattleResult.PlayerWin, battle.GetBattleResult());
-            BattleEntity foeEntity = battle.GetEntityByChrID(foe.ID);
-            Assert.False(foeEntity.IsAlive);
-            Assert.Equal(0, foe.GetCurrentValue(CharacterPropertyType.HP)); // the clock stands while a battle is set
-            Assert.Contains(damage, d => d.type == BattleValueType.WaigongDmg && d.entity == foeEntity.ID && d.value >= 200);
-            Assert.True(battle.GetEntityByChrID(hero.ID).IsAlive);
+            // The leader (the stronger founder) mostly wins, by some forty blows of the fist's normal move;
+            // whoever fell was knocked out by the other's blows, and the winner still stands.
+            BattleResult result = battle.GetBattleResult();
+            Assert.Contains(result, new[] { BattleResult.PlayerWin, BattleResult.PlayerLose });
+            Character loser = result == BattleResult.PlayerWin ? foe : hero, winner = result == BattleResult.PlayerWin ? hero : foe;
+            BattleEntity loserEntity = battle.GetEntityByChrID(loser.ID);
+            Assert.False(loserEntity.IsAlive);
+            Assert.Equal(0, loser.GetCurrentValue(CharacterPropertyType.HP)); // the clock stands while a battle is set
+            Assert.Contains(damage, d => d.type == BattleValueType.WaigongDmg && d.entity == loserEntity.ID && d.value > 0);
+            Assert.True(battle.GetEntityByChrID(winner.ID).IsAlive);
             var overPanel = BootedGame.Panel<PanelBattleOver>();
             Assert.NotNull(overPanel);
 
@@ -93,9 +109,18 @@ public class BattleTests
             battle.mAutoBattle = auto;
             Time.timeScale = timeScale;
             (clock.TimeStop, clock.PlayerTimeScale) = (stop, speed);
-            CharacterModel.Instance.RemoveChr(hero.ID);
-            CharacterModel.Instance.RemoveChr(foe.ID);
         }
+    }
+
+    internal static Character Fighter(int strength)
+    {
+        Character chr = CharacterModel.Instance.GenerateCharacter("player");
+        chr.Age = 20;
+        chr.SetStatRawValue(CharacterPropertyType.GenGu, 10);
+        chr.SetStatRawValue(CharacterPropertyType.LvLi, strength);
+        SingletonMonoBehaviour<CharacterStatUtility>.Instance.UpdateAllStat(chr);
+        chr.SetStatRawValue(CharacterPropertyType.HP, chr.GetMaxValue(CharacterPropertyType.HP));
+        return chr;
     }
 
     [Fact]
