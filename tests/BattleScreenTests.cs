@@ -28,14 +28,13 @@ public class BattleScreenTests
         hero.UnEquipItem(0, true);
         hero.LearnMartialSkill("changquan", false);
         hero.EquipMartialSkill(3, "changquan");
-        Character foe = BattleTests.Fighter(0);
         bool auto = battle.mAutoBattle;
         float timeScale = Time.timeScale;
         Time.timeScale = 1f;
         TerrainEffectTemplate template = null;
         try
         {
-            new CharacterEntity { ID = "tests-battle-screens", TargetID = foe.ID }.CompetePlayer(BattleType.Compete, hero.ID);
+            BattleTests.Spar(); // a disciple at home, asked for a spar on his detail
             var prepare = BootedGame.Panel<PanelBattlePrepare>();
             prepare.GetComponentsInChildren<Toggle>(true).First(t => t.gameObject.name == "Toggle").isOn = false;
             Assert.True(Engine.Click(NewGameSetup.ButtonNamed(prepare, "PrepareDoneBtn").gameObject));
@@ -89,7 +88,6 @@ public class BattleScreenTests
             if (template != null) BattleModel.Instance.RemoveTerrainEffectTemplate(template.ID);
             if (fist != null) hero.EquipMartialSkill(3, fist); else hero.EquipMartials.Remove(3);
             if (weapon != null) hero.EquipItem(weapon, ItemStorageType.PersonalBackpack);
-            CharacterModel.Instance.RemoveChr(foe.ID);
         }
     }
 }
