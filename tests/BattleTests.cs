@@ -10,13 +10,17 @@ public class BattleTests
     readonly BootedGame game;
     public BattleTests(BootedGame game) { this.game = game; }
 
-    /// <summary>A disciple at home up for a spar (one who sparred today says no until the next day; game time runs till one is free).</summary>
-    static CharacterEntity SparringDisciple()
+    /// <summary>
+    /// A disciple at home up for a spar: awake (the detail turns asleep or meditating people away) and not yet
+    /// sparred today (he says no until the next day); game time runs till one is.
+    /// </summary>
+    internal static CharacterEntity SparringDisciple()
     {
         CharacterEntity found = null;
         bool Free() => (found = MapEntityModel.Instance.mUserData.mEntityDataDict.Values.OfType<CharacterEntity>().FirstOrDefault(e =>
             e.TargetID != CharacterModel.Instance.mUserData.LeaderChrID && CharacterModel.Instance.GetPlayerChrIDList().Contains(e.TargetID)
-            && e.LocationID == MapModel.Instance.mUserData.LocationID && e.CheckState(EntityState.Normal) && !e.TryGetTempValue(EntityTempValue.CompeteFlag, out _))) != null;
+            && e.LocationID == MapModel.Instance.mUserData.LocationID && e.CheckState(EntityState.Normal) && !e.TryGetTempValue(EntityTempValue.CompeteFlag, out _)
+            && SchoolModel.Instance.GetWorkData(e.TargetID) is not { Dispatch: DispatchType.Sleeping or DispatchType.Introspection })) != null;
         if (!Free())
             Assert.True(BuildingTests.RunTime(Free, 3000));
         return found;
@@ -24,18 +28,24 @@ public class BattleTests
 
     /// <summary>
     /// The leader asks a disciple at home for a spar: the party walks to him and his detail's compete
-    /// interaction is clicked; the battle prepare panel opens. Returns the disciple's character.
+    /// interaction is clicked; the battle prepare panel opens (one who went to sleep meanwhile turns the
+    /// leader away, and another is asked). Returns the disciple's character.
     /// </summary>
     internal static Character Spar()
     {
         NewGameSetup.EnsureSchoolConfirmed();
         WorldDataTests.GoHome();
-        var disciple = SparringDisciple();
-        WorldDataTests.WalkTo(disciple);
-        WorldDataTests.Interact(disciple, GeneralInteractionType.Compete);
-        UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
-        Assert.NotNull(BootedGame.Panel<PanelBattlePrepare>());
-        return CharacterModel.Instance.GetChrByID(disciple.TargetID);
+        for (int i = 0; i < 5; i++)
+        {
+            var disciple = SparringDisciple();
+            WorldDataTests.WalkTo(disciple);
+            WorldDataTests.Interact(disciple, GeneralInteractionType.Compete);
+            UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
+            if (BootedGame.Panel<PanelBattlePrepare>() != null)
+                return CharacterModel.Instance.GetChrByID(disciple.TargetID);
+        }
+        Assert.Fail(string.Join(" | ", RecordModel.Instance.mUserData.RecordList.TakeLast(3).Select(r => r.Text)));
+        return null;
     }
 
     [Fact]

@@ -108,8 +108,8 @@ public class JoinsTests
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
     }
 
-    /// <summary>A party member competes with an NPC on auto battle and the result panel is closed; returns the result.</summary>
-    static BattleResult Compete(int chrID, Character foe)
+    /// <summary>The leader spars with a disciple at home (his compete interaction) on auto battle and the result panel is closed; returns the disciple.</summary>
+    static Character Compete()
     {
         var battle = BattleManager.Instance;
         var clock = TimeModel.Instance;
@@ -117,22 +117,21 @@ public class JoinsTests
         (Time.timeScale, clock.TimeStop, clock.PlayerTimeScale) = (1f, 0, 1);
         try
         {
-            new CharacterEntity { ID = "joins-npc", TargetID = foe.ID }.CompetePlayer(BattleType.Compete, chrID);
+            Character foe = BattleTests.Spar();
             var prepare = BootedGame.Panel<PanelBattlePrepare>();
             prepare.GetComponentsInChildren<Toggle>(true).First(t => t.gameObject.name == "Toggle").isOn = true;
             Assert.True(Engine.Click(NewGameSetup.ButtonNamed(prepare, "PrepareDoneBtn").gameObject));
             Assert.True(Engine.RunUntil(() => battle.IsCurrentState<BattleStateOver>(), 20000));
-            var result = battle.GetBattleResult();
+            Assert.Contains(battle.GetBattleResult(), new[] { BattleResult.PlayerWin, BattleResult.PlayerLose });
             Engine.RunFrames(30);
             Assert.True(Engine.Click(NewGameSetup.ButtonNamed(BootedGame.Panel<PanelBattleOver>(), "CloseBtn").gameObject));
             Engine.RunFrames(2);
-            return result;
+            return foe;
         }
         finally
         {
             battle.ForceToExit();
             (Time.timeScale, clock.TimeStop, clock.PlayerTimeScale, battle.mAutoBattle) = (timeScale, stop, speed, auto);
-            CharacterModel.Instance.RemoveChr(foe.ID);
         }
     }
 
@@ -140,26 +139,16 @@ public class JoinsTests
     public void AWonAndALostBattleLeaveTheHurtSchoolMembersInjured()
     {
         NewGameSetup.EnsureSchoolConfirmed();
-        var chr = CharacterModel.Instance.GetChrByID(MapModel.Instance.mUserData.DispatchedChrIDList[0]);
-        int Cut() => chr.InjuryMap != null && chr.InjuryMap.TryGetValue("cut", out var injury) ? injury.Progress : 0;
-        int strength = chr.GetCurrentValue(CharacterPropertyType.LvLi);
-        // the party member's strength and health are set as the debug menu does; the NPC's blows cut in both fights
-        BattleResult Fight(int own, int foe)
-        {
-            chr.ChangeAttribute(CharacterPropertyType.LvLi, own, ValueAlterMode.Set);
-            chr.Recover(true, true, true, true);
-            return Compete(chr.ID, BattleTests.Fighter(foe));
-        }
-        int before = Cut();
+        var leader = CharacterModel.Instance.GetLeader();
+        int Cut(Character chr) => chr.InjuryMap != null && chr.InjuryMap.TryGetValue("cut", out var injury) ? injury.Progress : 0;
+        var before = CharacterModel.Instance.GetPlayerChrIDList().Select(CharacterModel.Instance.GetChrByID).ToDictionary(c => c.ID, Cut);
         Engine.ClearLog();
-        Assert.Equal(BattleResult.PlayerWin, Fight(100, 0));
-        int won = Cut();
-        Assert.True(won > before);
-        Assert.Equal(BattleResult.PlayerLose, Fight(0, 1000));
-        Assert.True(Cut() > won);
+        // both sides of a spar are school members: the winner and the loser, each hurt by some forty of
+        // the other's blows (more than a tenth of his health), come out of it cut
+        var disciple = Compete();
+        Assert.True(Cut(leader) > before[leader.ID]);
+        Assert.True(Cut(disciple) > before[disciple.ID]);
         Assert.Empty(BuildingTests.ErrorsFrom("Battle", "Injur"));
-        chr.ChangeAttribute(CharacterPropertyType.LvLi, strength, ValueAlterMode.Set);
-        chr.Recover(true, true, true, true);
     }
 
     [Fact]

@@ -181,10 +181,8 @@ public class WorldDataTests
         Assert.True(Engine.RunUntil(() => !MapModel.Instance.IsAnimating(), 300));
     }
 
-    /// <summary>A disciple at home up for a spar (one who sparred lately says no).</summary>
-    static CharacterEntity SparringDisciple() => MapEntityModel.Instance.mUserData.mEntityDataDict.Values.OfType<CharacterEntity>().First(e =>
-        e.TargetID != CharacterModel.Instance.mUserData.LeaderChrID && CharacterModel.Instance.GetPlayerChrIDList().Contains(e.TargetID)
-        && e.LocationID == MapModel.Instance.mUserData.LocationID && e.CheckState(EntityState.Normal) && !e.TryGetTempValue(EntityTempValue.CompeteFlag, out _));
+    /// <summary>A disciple at home up for a spar (one who sparred today says no; game time runs till one is free).</summary>
+    static CharacterEntity SparringDisciple() => BattleTests.SparringDisciple();
 
     [Fact]
     public void TheLeaderSparsWithADiscipleTakingABattlePillAndRestsOnHisTurn()
