@@ -137,27 +137,21 @@ public class BattleTests
     public void LeavingToTheTitleClearsABattleThatWasOnlyPrepared()
     {
         Assert.True(game.DataLoaded);
-        NewGameSetup.EnsureGameLoaded();
         BattleManager battle = BattleManager.Instance;
-        Character hero = Fighter(10);
-        Character foe = Fighter(10);
-        var players = new List<int> { hero.ID };
-        var enemies = new List<int> { foe.ID };
         try
         {
-            Assert.True(battle.TryPrepareBattle(BattleType.Compete, BattleSettings.None, players, enemies));
-            Assert.NotNull(BootedGame.Panel<PanelBattlePrepare>());
+            Character foe = Spar();
+            Assert.True(battle.IsBattleEnemy(foe.ID));
             // As the options' return to the title (PanelOption.EndGame) leaves a battle.
             battle.ForceToExit();
             Assert.Null(BootedGame.Panel<PanelBattlePrepare>());
             Assert.False(battle.IsBattleEnemy(foe.ID));
-            Assert.True(battle.TryPrepareBattle(BattleType.Compete, BattleSettings.None, players, enemies));
+            // the spar never began: it is asked again, and prepared again
+            Assert.Equal(foe.ID, Spar().ID);
         }
         finally
         {
             battle.ForceToExit();
-            CharacterModel.Instance.RemoveChr(hero.ID);
-            CharacterModel.Instance.RemoveChr(foe.ID);
         }
     }
 
@@ -244,12 +238,11 @@ public class BattleTests
         NewGameSetup.EnsureSchoolConfirmed();
         BattleManager battle = BattleManager.Instance;
         Character leader = CharacterModel.Instance.GetLeader();
-        Character foe = Fighter(0);
         var layout = BattleModel.Instance.mUserData.TravelerPosList;
         var saved = new List<Vector2Int>(layout);
         try
         {
-            Assert.True(battle.TryPrepareBattle(BattleType.Compete, BattleSettings.None, new List<int> { leader.ID }, new List<int> { foe.ID }));
+            Spar();
             var prepare = BootedGame.Panel<PanelBattlePrepare>();
             Engine.ClearLog();
             Assert.True(Engine.Click(NewGameSetup.ButtonNamed(prepare, "FormationBtn").gameObject));
@@ -279,7 +272,6 @@ public class BattleTests
             battle.ForceToExit();
             layout.Clear();
             layout.AddRange(saved);
-            CharacterModel.Instance.RemoveChr(foe.ID);
         }
     }
 }
