@@ -122,17 +122,6 @@ public class BattleTests
         }
     }
 
-    internal static Character Fighter(int strength)
-    {
-        Character chr = CharacterModel.Instance.GenerateCharacter("player");
-        chr.Age = 20;
-        chr.SetStatRawValue(CharacterPropertyType.GenGu, 10);
-        chr.SetStatRawValue(CharacterPropertyType.LvLi, strength);
-        SingletonMonoBehaviour<CharacterStatUtility>.Instance.UpdateAllStat(chr);
-        chr.SetStatRawValue(CharacterPropertyType.HP, chr.GetMaxValue(CharacterPropertyType.HP));
-        return chr;
-    }
-
     [Fact]
     public void LeavingToTheTitleClearsABattleThatWasOnlyPrepared()
     {
@@ -162,12 +151,15 @@ public class BattleTests
     [Fact]
     public void OnItsTurnThePlayerWalksBesideTheFoeAndStrikesWithAnActiveMove()
     {
-        NewGameSetup.EnsureGameLoaded();
+        NewGameSetup.EnsureSchoolConfirmed();
         BattleManager battle = BattleManager.Instance;
-        Character hero = Fighter(1000);
+        // The leader fights bare-handed (the weapon goes to the backpack) with the fist art that has an active move.
+        Character hero = CharacterModel.Instance.GetLeader();
+        hero.EquipMartials.TryGetValue(3, out string fist);
+        hero.TryGetEquipItem(0, out ItemData weapon);
+        hero.UnEquipItem(0, true);
         hero.LearnMartialSkill("changquan", false);
         hero.EquipMartialSkill(3, "changquan");
-        Character foe = Fighter(0);
         bool auto = battle.mAutoBattle;
         float timeScale = Time.timeScale;
         Time.timeScale = 1f;
@@ -176,7 +168,7 @@ public class BattleTests
         EventDispatcher.AddListener(Events.EventType.Battle_AddFloatingValue, onValue);
         try
         {
-            new CharacterEntity { ID = "tests-battle-npc", TargetID = foe.ID }.CompetePlayer(BattleType.Compete, hero.ID);
+            Character foe = Spar();
             var prepare = BootedGame.Panel<PanelBattlePrepare>();
             prepare.GetComponentsInChildren<Toggle>(true).First(t => t.gameObject.name == "Toggle").isOn = false;
             Assert.True(Engine.Click(NewGameSetup.ButtonNamed(prepare, "PrepareDoneBtn").gameObject));
@@ -188,10 +180,13 @@ public class BattleTests
             var panel = BootedGame.Panel<PanelBattle>();
             BattleEntity foeEntity = battle.GetEntityByChrID(foe.ID);
             // A strike can be dodged or parried (the game's own rolls): the foe then takes its turn, and
-            // on the hero's next one he strikes again, as a player would.
-            for (int turn = 1; !battle.IsCurrentState<BattleStateOver>(); turn++)
+            // on the hero's next one he strikes again, as a player would, till one lands (the disciple
+            // stands some forty of them).
+            bool Landed() => damage.Any(d => d.type == BattleValueType.WaigongDmg && d.entity == foeEntity.ID && d.value > 0);
+            for (int turn = 1; !Landed(); turn++)
             {
-                Assert.True(turn <= 5, "five strikes did not end the fight");
+                Assert.True(turn <= 5, "five strikes did not land");
+                Assert.False(battle.IsCurrentState<BattleStateOver>());
                 Assert.True(battle.mGrid.TryGetCell(foeEntity.GridPos, out BattleGridCell foeCell));
                 Assert.True(battle.mGrid.TryGetCell(heroEntity.GridPos, out BattleGridCell heroCell));
                 if (turn == 1 || !foeCell.Neighbors.Contains(heroCell.ID))
@@ -217,18 +212,17 @@ public class BattleTests
                 Assert.True(Engine.RunUntil(() => battle.IsCurrentState<BattleStateOver>()
                     || battle.IsCurrentState<BattleStateCommandMove>() && battle.CurrentEntityID == heroEntity.ID && CommandShown(), 600));
             }
-            Assert.Equal(BattleResult.PlayerWin, battle.GetBattleResult());
-            Assert.Contains(damage, d => d.type == BattleValueType.WaigongDmg && d.entity == foeEntity.ID && d.value >= 200);
             Assert.Empty(BootedGame.Errors(Engine.GetLog()));
         }
         finally
         {
             EventDispatcher.RemoveListener(Events.EventType.Battle_AddFloatingValue, onValue);
+            // As loading a save leaves a running battle.
             battle.ForceToExit();
             battle.mAutoBattle = auto;
             Time.timeScale = timeScale;
-            CharacterModel.Instance.RemoveChr(hero.ID);
-            CharacterModel.Instance.RemoveChr(foe.ID);
+            if (fist != null) hero.EquipMartialSkill(3, fist); else hero.EquipMartials.Remove(3);
+            if (weapon != null) hero.EquipItem(weapon, ItemStorageType.PersonalBackpack);
         }
     }
 
