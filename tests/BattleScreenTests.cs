@@ -22,19 +22,17 @@ public class BattleScreenTests
         BattleManager battle = BattleManager.Instance;
         Character hero = CharacterModel.Instance.GetLeader();
         hero.EquipMartials.TryGetValue(3, out string fist);
-        // The leader fights bare-handed (the weapon goes to the backpack) with the fist art that
-        // has an active move.
-        hero.TryGetEquipItem(0, out ItemData weapon);
-        hero.UnEquipItem(0, true);
-        hero.LearnMartialSkill("changquan", false);
-        hero.EquipMartialSkill(3, "changquan");
+        ItemData weapon = null;
         bool auto = battle.mAutoBattle;
         float timeScale = Time.timeScale;
         Time.timeScale = 1f;
         TerrainEffectTemplate template = null;
         try
         {
-            BattleTests.Spar(); // a disciple at home, asked for a spar on his detail
+            // The leader fights bare-handed with the fist art that has an active move, against a disciple
+            // at home asked for a spar on his detail.
+            weapon = BattleTests.TakeUpChangquan(hero);
+            BattleTests.Spar();
             var prepare = BootedGame.Panel<PanelBattlePrepare>();
             prepare.GetComponentsInChildren<Toggle>(true).First(t => t.gameObject.name == "Toggle").isOn = false;
             Assert.True(Engine.Click(NewGameSetup.ButtonNamed(prepare, "PrepareDoneBtn").gameObject));
@@ -87,7 +85,7 @@ public class BattleScreenTests
             Time.timeScale = timeScale;
             if (template != null) BattleModel.Instance.RemoveTerrainEffectTemplate(template.ID);
             if (fist != null) hero.EquipMartialSkill(3, fist); else hero.EquipMartials.Remove(3);
-            if (weapon != null) hero.EquipItem(weapon, ItemStorageType.PersonalBackpack);
+            if (weapon != null) hero.EquipItem(weapon, ItemStorageType.Vault);
         }
     }
 }

@@ -48,6 +48,47 @@ public class BattleTests
         return null;
     }
 
+    /// <summary>
+    /// The leader takes up the fist art that has an active move, on his detail's tabs at home: his weapon's
+    /// slot is clicked (it goes to the vault: he fights bare-handed), the art's manual is collected from the
+    /// vault where it isn't yet, learned by the training tab's learn button and set in the martial tab's fist
+    /// slot. Returns the weapon he put down.
+    /// </summary>
+    internal static ItemData TakeUpChangquan(Character leader)
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        WorldDataTests.GoHome();
+        var detail = SchoolLifeTests.Detail(leader.ID, 4);
+        leader.TryGetEquipItem((int)EquipmentPosition.Weapon, out ItemData weapon);
+        if (weapon != null)
+            Assert.True(Engine.Click(detail.GetComponentInChildren<CharacterUIEquipPanel>().EquipmentItemList.GetItem((int)EquipmentPosition.Weapon).Find("bg2").gameObject));
+        Assert.False(leader.TryGetEquipItem((int)EquipmentPosition.Weapon, out _));
+        if (!MartialSkillModel.Instance.HasCollectMartial("changquan"))
+        {
+            detail.CharacterDetailUI.TabToggleItemList.GetItem(5).GetComponent<Toggle>().isOn = true;
+            Engine.RunFrames(2);
+            ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "manual_changquan", 1);
+            NewGameDataTests.RightClick(NewGameDataTests.Row(detail.GetComponentInChildren<CharacterUIPropPanel>(), "manual_changquan").Find("button").gameObject);
+            NewGameDataTests.ClickMenuEntry("1037"); // Collect
+        }
+        if (!leader.MartialSkills.ContainsKey("changquan"))
+        {
+            detail.CharacterDetailUI.TabToggleItemList.GetItem(3).GetComponent<Toggle>().isOn = true;
+            Engine.RunFrames(2);
+            Assert.True(Engine.Click(NewGameSetup.ButtonNamed(detail, "LearnMartialBtn").gameObject));
+            LeftoverTests.Pick(BootedGame.Panel<PanelSelectMartialList>(), "changquan");
+        }
+        detail.CharacterDetailUI.TabToggleItemList.GetItem(1).GetComponent<Toggle>().isOn = true;
+        Engine.RunFrames(2);
+        var martial = detail.GetComponentInChildren<CharacterUIMartialPanel>();
+        int type = MartialSkillModel.Instance.GetSkillInfoByID("changquan").TypeList[0];
+        Assert.True(Engine.Click(martial.mMartialSkillItemList.GetItem(type).Find("MainMartial").gameObject));
+        LeftoverTests.Pick(BootedGame.Panel<PanelCharacterMartialList>(), "changquan");
+        Assert.Equal("changquan", leader.GetEquipedMartialSkillByType(type)?.ID);
+        UIManager.Instance.Close(detail);
+        return weapon;
+    }
+
     [Fact]
     public void ACompeteWithAnNpcIsFoughtFromThePreparePanelToTheResult()
     {
@@ -153,13 +194,9 @@ public class BattleTests
     {
         NewGameSetup.EnsureSchoolConfirmed();
         BattleManager battle = BattleManager.Instance;
-        // The leader fights bare-handed (the weapon goes to the backpack) with the fist art that has an active move.
         Character hero = CharacterModel.Instance.GetLeader();
         hero.EquipMartials.TryGetValue(3, out string fist);
-        hero.TryGetEquipItem(0, out ItemData weapon);
-        hero.UnEquipItem(0, true);
-        hero.LearnMartialSkill("changquan", false);
-        hero.EquipMartialSkill(3, "changquan");
+        ItemData weapon = null;
         bool auto = battle.mAutoBattle;
         float timeScale = Time.timeScale;
         Time.timeScale = 1f;
@@ -168,6 +205,7 @@ public class BattleTests
         EventDispatcher.AddListener(Events.EventType.Battle_AddFloatingValue, onValue);
         try
         {
+            weapon = TakeUpChangquan(hero); // he fights bare-handed with the fist art that has an active move
             Character foe = Spar();
             var prepare = BootedGame.Panel<PanelBattlePrepare>();
             prepare.GetComponentsInChildren<Toggle>(true).First(t => t.gameObject.name == "Toggle").isOn = false;
@@ -222,7 +260,7 @@ public class BattleTests
             battle.mAutoBattle = auto;
             Time.timeScale = timeScale;
             if (fist != null) hero.EquipMartialSkill(3, fist); else hero.EquipMartials.Remove(3);
-            if (weapon != null) hero.EquipItem(weapon, ItemStorageType.PersonalBackpack);
+            if (weapon != null) hero.EquipItem(weapon, ItemStorageType.Vault);
         }
     }
 

@@ -10,7 +10,7 @@ public class LeftoverTests
 {
     public LeftoverTests(BootedGame game) { }
 
-    static void Pick(PanelBase pick, string martialID)
+    internal static void Pick(PanelBase pick, string martialID)
     {
         string name = MartialSkillModel.Instance.GetSkillInfoByID(martialID).GetName();
         Assert.True(Engine.Click(pick.GetComponentsInChildren<TextMeshProUGUI>().First(t => t.name == "Name" && t.text.Contains(name)).gameObject));
