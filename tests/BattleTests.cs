@@ -10,49 +10,113 @@ public class BattleTests
     readonly BootedGame game;
     public BattleTests(BootedGame game) { this.game = game; }
 
-    /// <summary>A grown fighter made by the game's character generator: HP comes from age and GenGu,
-    /// attack from strength (LvLi); it enters the fight unhurt.</summary>
-    internal static Character Fighter(int strength)
+    /// <summary>
+    /// A disciple at home up for a spar: awake (the detail turns asleep or meditating people away) and not yet
+    /// sparred today (he says no until the next day); game time runs till one is.
+    /// </summary>
+    internal static CharacterEntity SparringDisciple()
     {
-        Character chr = CharacterModel.Instance.GenerateCharacter("player");
-        chr.Age = 20;
-        chr.SetStatRawValue(CharacterPropertyType.GenGu, 10);
-        chr.SetStatRawValue(CharacterPropertyType.LvLi, strength);
-        SingletonMonoBehaviour<CharacterStatUtility>.Instance.UpdateAllStat(chr);
-        chr.SetStatRawValue(CharacterPropertyType.HP, chr.GetMaxValue(CharacterPropertyType.HP));
-        return chr;
+        CharacterEntity found = null;
+        bool Free() => (found = MapEntityModel.Instance.mUserData.mEntityDataDict.Values.OfType<CharacterEntity>().FirstOrDefault(e =>
+            e.TargetID != CharacterModel.Instance.mUserData.LeaderChrID && CharacterModel.Instance.GetPlayerChrIDList().Contains(e.TargetID)
+            && e.LocationID == MapModel.Instance.mUserData.LocationID && e.CheckState(EntityState.Normal) && !e.TryGetTempValue(EntityTempValue.CompeteFlag, out _)
+            && SchoolModel.Instance.GetWorkData(e.TargetID) is not { Dispatch: DispatchType.Sleeping or DispatchType.Introspection })) != null;
+        if (!Free())
+            Assert.True(BuildingTests.RunTime(Free, 3000));
+        return found;
+    }
+
+    /// <summary>
+    /// The leader asks a disciple at home for a spar: the party walks to him and his detail's compete
+    /// interaction is clicked; the battle prepare panel opens (one who went to sleep meanwhile turns the
+    /// leader away, and another is asked). Returns the disciple's character.
+    /// </summary>
+    internal static Character Spar()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        WorldDataTests.GoHome();
+        for (int i = 0; i < 5; i++)
+        {
+            var disciple = SparringDisciple();
+            WorldDataTests.WalkTo(disciple);
+            WorldDataTests.Interact(disciple, GeneralInteractionType.Compete);
+            UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
+            if (BootedGame.Panel<PanelBattlePrepare>() != null)
+                return CharacterModel.Instance.GetChrByID(disciple.TargetID);
+        }
+        Assert.Fail(string.Join(" | ", RecordModel.Instance.mUserData.RecordList.TakeLast(3).Select(r => r.Text)));
+        return null;
+    }
+
+    /// <summary>
+    /// The leader takes up the fist art that has an active move, on his detail's tabs at home: his weapon's
+    /// slot is clicked (it goes to the vault: he fights bare-handed), the art's manual is collected from the
+    /// vault where it isn't yet, learned by the training tab's learn button and set in the martial tab's fist
+    /// slot. Returns the weapon he put down.
+    /// </summary>
+    internal static ItemData TakeUpChangquan(Character leader)
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        WorldDataTests.GoHome();
+        var detail = SchoolLifeTests.Detail(leader.ID, 4);
+        leader.TryGetEquipItem((int)EquipmentPosition.Weapon, out ItemData weapon);
+        if (weapon != null)
+            Assert.True(Engine.Click(detail.GetComponentInChildren<CharacterUIEquipPanel>().EquipmentItemList.GetItem((int)EquipmentPosition.Weapon).Find("bg2").gameObject));
+        Assert.False(leader.TryGetEquipItem((int)EquipmentPosition.Weapon, out _));
+        if (!MartialSkillModel.Instance.HasCollectMartial("changquan"))
+        {
+            detail.CharacterDetailUI.TabToggleItemList.GetItem(5).GetComponent<Toggle>().isOn = true;
+            Engine.RunFrames(2);
+            ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "manual_changquan", 1);
+            NewGameDataTests.RightClick(NewGameDataTests.Row(detail.GetComponentInChildren<CharacterUIPropPanel>(), "manual_changquan").Find("button").gameObject);
+            NewGameDataTests.ClickMenuEntry("1037"); // Collect
+        }
+        if (!leader.MartialSkills.ContainsKey("changquan"))
+        {
+            detail.CharacterDetailUI.TabToggleItemList.GetItem(3).GetComponent<Toggle>().isOn = true;
+            Engine.RunFrames(2);
+            Assert.True(Engine.Click(NewGameSetup.ButtonNamed(detail, "LearnMartialBtn").gameObject));
+            LeftoverTests.Pick(BootedGame.Panel<PanelSelectMartialList>(), "changquan");
+        }
+        detail.CharacterDetailUI.TabToggleItemList.GetItem(1).GetComponent<Toggle>().isOn = true;
+        Engine.RunFrames(2);
+        var martial = detail.GetComponentInChildren<CharacterUIMartialPanel>();
+        int type = MartialSkillModel.Instance.GetSkillInfoByID("changquan").TypeList[0];
+        Assert.True(Engine.Click(martial.mMartialSkillItemList.GetItem(type).Find("MainMartial").gameObject));
+        LeftoverTests.Pick(BootedGame.Panel<PanelCharacterMartialList>(), "changquan");
+        Assert.Equal("changquan", leader.GetEquipedMartialSkillByType(type)?.ID);
+        UIManager.Instance.Close(detail);
+        return weapon;
     }
 
     [Fact]
     public void ACompeteWithAnNpcIsFoughtFromThePreparePanelToTheResult()
     {
         Assert.True(game.DataLoaded);
-        NewGameSetup.EnsureGameLoaded();
+        NewGameSetup.EnsureSchoolConfirmed();
         BattleManager battle = BattleManager.Instance;
         Assert.Equal(BattleState.Exited, battle.BattleState);
-        Character hero = Fighter(1000);
-        Character foe = Fighter(0);
+        Character hero = CharacterModel.Instance.GetLeader();
         bool auto = battle.mAutoBattle;
         // The fight runs on engine time (speed gauges fill by Time.deltaTime), as on the running map.
         float timeScale = Time.timeScale;
         Time.timeScale = 1f;
-        // The world clock runs, as on the map; its tick refills every character's HP and MP.
+        // The world clock runs, as on the map (its tick refills every character's HP and MP); a set battle holds it.
         var clock = TimeModel.Instance;
         var (stop, speed) = (clock.TimeStop, clock.PlayerTimeScale);
-        (clock.TimeStop, clock.PlayerTimeScale) = (0, 1);
         var states = new List<string>();
         var damage = new List<(BattleValueType type, int entity, int value)>();
         System.Action<BattleValueType, int, int> onValue = (t, id, v) => damage.Add((t, id, v));
-        EventDispatcher.AddListener(Events.EventType.Battle_AddFloatingValue, onValue);
         try
         {
-            // The NPC's compete interaction: its character against the player's fighter.
-            new CharacterEntity { ID = "tests-battle-npc", TargetID = foe.ID }.CompetePlayer(BattleType.Compete, hero.ID);
+            // The disciple's compete interaction: his character against the leader.
+            (clock.TimeStop, clock.PlayerTimeScale) = (0, 1);
+            Character foe = Spar();
+            EventDispatcher.AddListener(Events.EventType.Battle_AddFloatingValue, onValue);
             Assert.True(battle.IsBattleEnemy(foe.ID));
             // A second battle is refused while this one is set.
             Assert.False(battle.TryPrepareBattle(BattleType.Compete, BattleSettings.None, new List<int> { foe.ID }, new List<int> { hero.ID }));
             var prepare = BootedGame.Panel<PanelBattlePrepare>();
-            Assert.NotNull(prepare);
 
             // Auto battle by the prepare panel's toggle, then its start button: the fade, EnterBattle,
             // the battle panel opens and starts the battle, whose states hand out the turns.
@@ -63,18 +127,21 @@ public class BattleTests
                 string name = battle.currentState?.GetType().Name;
                 if (states.Count == 0 || states[states.Count - 1] != name) states.Add(name);
                 return battle.IsCurrentState<BattleStateOver>();
-            }, 3000), string.Join(",", states) + " | open: " + string.Join(",", Object.FindObjectsOfType<PanelBase>().Where(p => p.isOpen).Select(p => p.GetType().Name)));
+            }, 20000), string.Join(",", states) + " | open: " + string.Join(",", Object.FindObjectsOfType<PanelBase>().Where(p => p.isOpen).Select(p => p.GetType().Name)));
             Assert.Equal(new[] { nameof(BattleStatePrepare), nameof(BattleStateInit), nameof(BattleStateIdle), nameof(BattleStateCommandMove) },
                 states.Skip(1).Take(4));
             Assert.Contains(nameof(BattleStateAttack), states);
 
-            // The strong fighter's normal attack (the fist's normal move) knocked the NPC out.
-            Assert.Equal(BattleResult.PlayerWin, battle.GetBattleResult());
-            BattleEntity foeEntity = battle.GetEntityByChrID(foe.ID);
-            Assert.False(foeEntity.IsAlive);
-            Assert.Equal(0, foe.GetCurrentValue(CharacterPropertyType.HP)); // the clock stands while a battle is set
-            Assert.Contains(damage, d => d.type == BattleValueType.WaigongDmg && d.entity == foeEntity.ID && d.value >= 200);
-            Assert.True(battle.GetEntityByChrID(hero.ID).IsAlive);
+            // The leader (the stronger founder) mostly wins, by some forty blows of the fist's normal move;
+            // whoever fell was knocked out by the other's blows, and the winner still stands.
+            BattleResult result = battle.GetBattleResult();
+            Assert.Contains(result, new[] { BattleResult.PlayerWin, BattleResult.PlayerLose });
+            Character loser = result == BattleResult.PlayerWin ? foe : hero, winner = result == BattleResult.PlayerWin ? hero : foe;
+            BattleEntity loserEntity = battle.GetEntityByChrID(loser.ID);
+            Assert.False(loserEntity.IsAlive);
+            Assert.Equal(0, loser.GetCurrentValue(CharacterPropertyType.HP)); // the clock stands while a battle is set
+            Assert.Contains(damage, d => d.type == BattleValueType.WaigongDmg && d.entity == loserEntity.ID && d.value > 0);
+            Assert.True(battle.GetEntityByChrID(winner.ID).IsAlive);
             var overPanel = BootedGame.Panel<PanelBattleOver>();
             Assert.NotNull(overPanel);
 
@@ -93,8 +160,6 @@ public class BattleTests
             battle.mAutoBattle = auto;
             Time.timeScale = timeScale;
             (clock.TimeStop, clock.PlayerTimeScale) = (stop, speed);
-            CharacterModel.Instance.RemoveChr(hero.ID);
-            CharacterModel.Instance.RemoveChr(foe.ID);
         }
     }
 
@@ -102,27 +167,21 @@ public class BattleTests
     public void LeavingToTheTitleClearsABattleThatWasOnlyPrepared()
     {
         Assert.True(game.DataLoaded);
-        NewGameSetup.EnsureGameLoaded();
         BattleManager battle = BattleManager.Instance;
-        Character hero = Fighter(10);
-        Character foe = Fighter(10);
-        var players = new List<int> { hero.ID };
-        var enemies = new List<int> { foe.ID };
         try
         {
-            Assert.True(battle.TryPrepareBattle(BattleType.Compete, BattleSettings.None, players, enemies));
-            Assert.NotNull(BootedGame.Panel<PanelBattlePrepare>());
+            Character foe = Spar();
+            Assert.True(battle.IsBattleEnemy(foe.ID));
             // As the options' return to the title (PanelOption.EndGame) leaves a battle.
             battle.ForceToExit();
             Assert.Null(BootedGame.Panel<PanelBattlePrepare>());
             Assert.False(battle.IsBattleEnemy(foe.ID));
-            Assert.True(battle.TryPrepareBattle(BattleType.Compete, BattleSettings.None, players, enemies));
+            // the spar never began: it is asked again, and prepared again
+            Assert.Equal(foe.ID, Spar().ID);
         }
         finally
         {
             battle.ForceToExit();
-            CharacterModel.Instance.RemoveChr(hero.ID);
-            CharacterModel.Instance.RemoveChr(foe.ID);
         }
     }
 
@@ -133,12 +192,11 @@ public class BattleTests
     [Fact]
     public void OnItsTurnThePlayerWalksBesideTheFoeAndStrikesWithAnActiveMove()
     {
-        NewGameSetup.EnsureGameLoaded();
+        NewGameSetup.EnsureSchoolConfirmed();
         BattleManager battle = BattleManager.Instance;
-        Character hero = Fighter(1000);
-        hero.LearnMartialSkill("changquan", false);
-        hero.EquipMartialSkill(3, "changquan");
-        Character foe = Fighter(0);
+        Character hero = CharacterModel.Instance.GetLeader();
+        hero.EquipMartials.TryGetValue(3, out string fist);
+        ItemData weapon = null;
         bool auto = battle.mAutoBattle;
         float timeScale = Time.timeScale;
         Time.timeScale = 1f;
@@ -147,7 +205,8 @@ public class BattleTests
         EventDispatcher.AddListener(Events.EventType.Battle_AddFloatingValue, onValue);
         try
         {
-            new CharacterEntity { ID = "tests-battle-npc", TargetID = foe.ID }.CompetePlayer(BattleType.Compete, hero.ID);
+            weapon = TakeUpChangquan(hero); // he fights bare-handed with the fist art that has an active move
+            Character foe = Spar();
             var prepare = BootedGame.Panel<PanelBattlePrepare>();
             prepare.GetComponentsInChildren<Toggle>(true).First(t => t.gameObject.name == "Toggle").isOn = false;
             Assert.True(Engine.Click(NewGameSetup.ButtonNamed(prepare, "PrepareDoneBtn").gameObject));
@@ -159,10 +218,13 @@ public class BattleTests
             var panel = BootedGame.Panel<PanelBattle>();
             BattleEntity foeEntity = battle.GetEntityByChrID(foe.ID);
             // A strike can be dodged or parried (the game's own rolls): the foe then takes its turn, and
-            // on the hero's next one he strikes again, as a player would.
-            for (int turn = 1; !battle.IsCurrentState<BattleStateOver>(); turn++)
+            // on the hero's next one he strikes again, as a player would, till one lands (the disciple
+            // stands some forty of them).
+            bool Landed() => damage.Any(d => d.type == BattleValueType.WaigongDmg && d.entity == foeEntity.ID && d.value > 0);
+            for (int turn = 1; !Landed(); turn++)
             {
-                Assert.True(turn <= 5, "five strikes did not end the fight");
+                Assert.True(turn <= 5, "five strikes did not land");
+                Assert.False(battle.IsCurrentState<BattleStateOver>());
                 Assert.True(battle.mGrid.TryGetCell(foeEntity.GridPos, out BattleGridCell foeCell));
                 Assert.True(battle.mGrid.TryGetCell(heroEntity.GridPos, out BattleGridCell heroCell));
                 if (turn == 1 || !foeCell.Neighbors.Contains(heroCell.ID))
@@ -188,18 +250,17 @@ public class BattleTests
                 Assert.True(Engine.RunUntil(() => battle.IsCurrentState<BattleStateOver>()
                     || battle.IsCurrentState<BattleStateCommandMove>() && battle.CurrentEntityID == heroEntity.ID && CommandShown(), 600));
             }
-            Assert.Equal(BattleResult.PlayerWin, battle.GetBattleResult());
-            Assert.Contains(damage, d => d.type == BattleValueType.WaigongDmg && d.entity == foeEntity.ID && d.value >= 200);
             Assert.Empty(BootedGame.Errors(Engine.GetLog()));
         }
         finally
         {
             EventDispatcher.RemoveListener(Events.EventType.Battle_AddFloatingValue, onValue);
+            // As loading a save leaves a running battle.
             battle.ForceToExit();
             battle.mAutoBattle = auto;
             Time.timeScale = timeScale;
-            CharacterModel.Instance.RemoveChr(hero.ID);
-            CharacterModel.Instance.RemoveChr(foe.ID);
+            if (fist != null) hero.EquipMartialSkill(3, fist); else hero.EquipMartials.Remove(3);
+            if (weapon != null) hero.EquipItem(weapon, ItemStorageType.Vault);
         }
     }
 
@@ -209,12 +270,11 @@ public class BattleTests
         NewGameSetup.EnsureSchoolConfirmed();
         BattleManager battle = BattleManager.Instance;
         Character leader = CharacterModel.Instance.GetLeader();
-        Character foe = Fighter(0);
         var layout = BattleModel.Instance.mUserData.TravelerPosList;
         var saved = new List<Vector2Int>(layout);
         try
         {
-            Assert.True(battle.TryPrepareBattle(BattleType.Compete, BattleSettings.None, new List<int> { leader.ID }, new List<int> { foe.ID }));
+            Spar();
             var prepare = BootedGame.Panel<PanelBattlePrepare>();
             Engine.ClearLog();
             Assert.True(Engine.Click(NewGameSetup.ButtonNamed(prepare, "FormationBtn").gameObject));
@@ -244,7 +304,6 @@ public class BattleTests
             battle.ForceToExit();
             layout.Clear();
             layout.AddRange(saved);
-            CharacterModel.Instance.RemoveChr(foe.ID);
         }
     }
 }
