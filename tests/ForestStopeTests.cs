@@ -12,6 +12,41 @@ public class ForestStopeTests
 
     void Dump() { foreach (var e in Engine.GetLog().Where(e => e.type == LogType.Error || e.type == LogType.Exception)) output.WriteLine(e.message + "\n" + e.stackTrace); }
 
+    /// <summary>The region is bought at the region shop of the island's officer, who sells the plots listed there, and the party rides home.</summary>
+    internal static void BuyRegion(string regionID)
+    {
+        var regions = CommonRegionModel.Instance;
+        if (regions.GetRegionData(regionID) != null)
+            return;
+        var officer = ShopTheatreTests.GoTo("bounty_officer");
+        Assert.Equal(regions.GetRegionInfo(regionID).SellLocationId, officer.LocationID);
+        ItemModel.Instance.AddMoney(regions.GetRegionInfo(regionID).Price + 1, MsgShowType.None);
+        WorldDataTests.InteractSpecial(officer, "region_shop");
+        var shop = BootedGame.Panel<PanelRegionShop>();
+        Engine.RunFrames(1);
+        int row = regions.GetShopRegionList(officer.LocationID).Where(id => regions.GetRegionData(id) == null).ToList().IndexOf(regionID);
+        Assert.True(Engine.Click(shop.Container["GoodItemList"].ItemList.GetItem(row).gameObject));
+        BuildingTests.AnswerYes();
+        Assert.NotNull(regions.GetRegionData(regionID));
+        UIManager.Instance.Close(shop);
+        WorldDataTests.RideHome();
+    }
+
+    /// <summary>A founder other than the leader.</summary>
+    static int Disciple() => CharacterModel.Instance.GetPlayerChrIDList().Last(id => id != CharacterModel.Instance.GetLeader().ID);
+
+    /// <summary>The stope's screen (a click on the building) turns its own scheduling of miners on or off.</summary>
+    static void AutoSchedule(bool on)
+    {
+        BuildingModel.Instance.OpenBuildingUI(BuildingModel.Instance.GetFinishedBuildingID((int)BuildingType.Stope));
+        var panel = BootedGame.Panel<PanelStope>();
+        Assert.NotNull(panel);
+        var toggle = panel.GetComponentsInChildren<UnityEngine.UI.Toggle>(true).First(t => t.name == (on ? "AutoOnToggle" : "AutoOffToggle"));
+        if (!toggle.isOn)
+            Assert.True(Engine.Click(toggle.gameObject));
+        UIManager.Instance.Close(panel);
+    }
+
     [Fact]
     public void ForestWorkerCutsWoodIntoTheVault()
     {
@@ -19,19 +54,33 @@ public class ForestStopeTests
         Engine.ClearLog();
         var forest = ForestModel.Instance;
         // buying the forest region opens its area to the school's woodcutters
-        if (ItemModel.Instance.GetMoney() <= 0) ItemModel.Instance.AddMoney(10);
-        if (!forest.IsAreaDataExsist("area_forest")) Assert.True(CommonRegionModel.Instance.BuyRegion("forest1"));
+        BuyRegion("forest1");
         Assert.True(forest.GetAreaData("area_forest").Unlock);
         int wood = ItemModel.Instance.Inventory[InventoryType.Vault].GetItemAmount("wood");
+        int trees = forest.GetAreaData("area_forest").ObjMapList[0]["tree"];
         var chr = CharacterModel.Instance.GetLeader();
+        // no screen sends a woodcutter while the school has no forest lodge (a lodge under construction sends its builders away)
         Assert.True(forest.ScheduleChr(forest.GetForestBuildingID(), chr.ID, "area_forest", (int)DispatchType.Cutdown));
         // head out, search, cut a tree: the full backpack brings the wood home
         bool home = BuildingTests.RunTime(() => forest.GetWorkData(chr.ID) == null, 600);
         Dump();
         Assert.True(home);
         Assert.Equal(wood + 1, ItemModel.Instance.Inventory[InventoryType.Vault].GetItemAmount("wood"));
-        Assert.Equal(9, forest.GetAreaData("area_forest").ObjMapList[0]["tree"]);
+        Assert.Equal(trees - 1, forest.GetAreaData("area_forest").ObjMapList[0]["tree"]);
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+    }
+
+    /// <summary>The stope screen's toggle that lets the schedule send miners to dig the found ore.</summary>
+    static void MineOre(bool on)
+    {
+        BuildingModel.Instance.OpenBuildingUI(BuildingModel.Instance.GetFinishedBuildingID((int)BuildingType.Stope));
+        var panel = BootedGame.Panel<PanelStope>();
+        var ops = panel.GetComponentsInChildren<ItemList>(true).First(l => l.name == "AutoOreOperationList");
+        var toggle = ops.GetItem(Array.IndexOf(StopeModel.Instance.mGameData.OperationList, "iron_ore")).GetComponent<UnityEngine.UI.Toggle>();
+        if (toggle.isOn != on)
+            Assert.True(Engine.Click(toggle.gameObject));
+        Assert.Equal(on, toggle.isOn);
+        UIManager.Instance.Close(panel);
     }
 
     [Fact]
@@ -40,27 +89,30 @@ public class ForestStopeTests
         NewGameSetup.EnsureSchoolConfirmed();
         Engine.ClearLog();
         var stope = StopeModel.Instance;
-        if (ItemModel.Instance.GetMoney() <= 0) ItemModel.Instance.AddMoney(10);
-        if (!stope.IsAreaDataExsist("area_mine")) Assert.True(CommonRegionModel.Instance.BuyRegion("mine1"));
-        var ore = stope.GetAreaData("area_mine").ProductMap["iron_ore"];
-        int reserve = ore.Reserve;
-        var chr = CharacterModel.Instance.GetLeader();
-        int building = stope.GetStopeData().ID;
-        // prospecting turns reserve into stock that can be mined
-        Assert.True(stope.ScheduleChr(building, chr.ID, "area_mine", StopeModel.ProspectID));
-        Assert.True(BuildingTests.RunTime(() => ore.Stock > 0, 600));
-        Assert.True(ore.Reserve < reserve);
-        // mining the found ore carries it into the vault
-        int iron = ItemModel.Instance.Inventory[InventoryType.Vault].GetItemAmount("iron_ore");
-        stope.UnScheduleChr(chr.ID);
-        Assert.True(stope.ScheduleChr(building, chr.ID, "area_mine", "iron_ore"));
-        int stock = ore.Stock;
+        BuyRegion("mine1");
         var area = stope.GetAreaData("area_mine");
-        // when the found ore is all dug out the miner goes back to prospecting
-        Assert.True(BuildingTests.RunTime(() => area.WorkerMap[chr.ID] == StopeModel.ProspectID, 600));
-        Assert.Equal(0, ore.Stock);
-        Assert.Equal(iron + stock, ItemModel.Instance.Inventory[InventoryType.Vault].GetItemAmount("iron_ore"));
-        stope.UnScheduleChr(chr.ID);
+        var ore = area.ProductMap["iron_ore"];
+        int reserve = ore.Reserve;
+        CraftTests.Room(BuildingType.Stope, "2"); // the stope's pithead sends the miners
+        AutoSchedule(true);
+        MineOre(false);
+        // a disciple whose schedule has only mining prospects: reserve turns into stock that can be mined
+        int chrID = Disciple();
+        SocialTests.ScheduleOnly(chrID, DispatchType.Mine);
+        Assert.True(BuildingTests.RunTime(() => ore.Stock > 0 && area.WorkerMap.TryGetValue(chrID, out var job) && job == StopeModel.ProspectID, 600, 0.1f));
+        Assert.True(ore.Reserve < reserve);
+        // with the ore's mining let on, the schedule sets the miners to dig the found ore, which is carried into the vault
+        // (the few found are dug out at once)
+        var vault = ItemModel.Instance.Inventory[InventoryType.Vault];
+        int iron = vault.GetItemAmount("iron_ore"), stock = ore.Stock;
+        MineOre(true);
+        Assert.True(BuildingTests.RunTime(() => ore.Stock == 0, 600, 0.1f));
+        Assert.Equal(iron + stock, vault.GetItemAmount("iron_ore"));
+        // when the found ore is all dug out the miners go back to prospecting
+        Assert.Equal(StopeModel.ProspectID, area.WorkerMap[chrID]);
+        // the stope screen stops sending miners; the disciple's schedule has all its jobs again
+        AutoSchedule(false);
+        SocialTests.ScheduleAll(chrID);
         Dump();
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
     }
