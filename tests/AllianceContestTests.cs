@@ -226,8 +226,9 @@ public class AllianceContestTests
         var alliances = AllianceModel.Instance;
         var data = alliances.mGameData;
         Engine.ClearLog();
-        alliances.mUserData.NextCompeteTime = TimeModel.Instance.TotalQuarters; // the family's challenge is due
-        var dialog = Question(nameof(ConstText.AllianceSkillCompete));
+        PanelDialog dialog = null; // game time runs until a family's challenge comes
+        for (int i = 0; i < 30 && dialog == null; i++) dialog = Question(nameof(ConstText.AllianceSkillCompete));
+        Assert.NotNull(dialog);
         Assert.Equal(2, dialog.ButtonList.Count);
         Assert.True(Engine.Click(dialog.ButtonList.GetItem(0).gameObject)); // yes
         var select = BootedGame.Panel<PanelSelectCharacter>();
