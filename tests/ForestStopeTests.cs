@@ -13,7 +13,7 @@ public class ForestStopeTests
     void Dump() { foreach (var e in Engine.GetLog().Where(e => e.type == LogType.Error || e.type == LogType.Exception)) output.WriteLine(e.message + "\n" + e.stackTrace); }
 
     /// <summary>The region is bought at the region shop of the island's officer, who sells the plots listed there, and the party rides home.</summary>
-    internal static void BuyRegion(string regionID)
+    static void BuyRegion(string regionID)
     {
         var regions = CommonRegionModel.Instance;
         if (regions.GetRegionData(regionID) != null)
@@ -59,7 +59,8 @@ public class ForestStopeTests
         int wood = ItemModel.Instance.Inventory[InventoryType.Vault].GetItemAmount("wood");
         int trees = forest.GetAreaData("area_forest").ObjMapList[0]["tree"];
         var chr = CharacterModel.Instance.GetLeader();
-        // no screen sends a woodcutter while the school has no forest lodge (a lodge under construction sends its builders away)
+        // still sent by the model: the schedule's woodcutting needs a finished forest lodge, which builders cannot raise
+        // (their dispatch to a lodge site looks for forest work and sends them away), and no screen sends a woodcutter
         Assert.True(forest.ScheduleChr(forest.GetForestBuildingID(), chr.ID, "area_forest", (int)DispatchType.Cutdown));
         // head out, search, cut a tree: the full backpack brings the wood home
         bool home = BuildingTests.RunTime(() => forest.GetWorkData(chr.ID) == null, 600);
