@@ -52,6 +52,7 @@ public class BootedGame
             GlobalManager global = SingletonMonoBehaviour<GlobalManager>.Instance;
         });
         bool loaded = Engine.RunUntil(() => SingletonMonoBehaviour<GlobalManager>.Instance.mGlobalState == GlobalState.DataLoaded, 3000, 5);
+        UnityEngine.Random.InitState(1); // the load seeds by the clock; the tests take the same draws on every run
         Engine.RunFrames(10);
         return loaded;
     }

@@ -97,7 +97,8 @@ public class QuestTests
         int money = ItemModel.Instance.GetMoney();
         WorldDataTests.Interact(target, GeneralInteractionType.Hit);
         BuildingTests.AnswerYes();
-        Assert.True(FightOut());
+        Assert.True(FightOut(), BattleManager.Instance.BattleState + " " + BattleManager.Instance.currentState?.GetType().Name + " | open: "
+            + string.Join(",", UnityEngine.Object.FindObjectsOfType<PanelBase>().Where(p => p.isOpen).Select(p => p.name)));
         Assert.True(target.CheckState(EntityState.Comatose));
         UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
         WorldDataTests.Interact(target, GeneralInteractionType.Hit);

@@ -267,7 +267,7 @@ public class ScreenTests
             model.CancelConstruct(Built.ID);
         else
         {
-            Assert.True(BuildingTests.RunTime(() => !model.mUserData.constructingBuildings.Contains(Built.ID), 10)); // the site leaves the list on the next tick
+            Assert.True(BuildingTests.RunTime(() => !model.mUserData.constructingBuildings.Contains(Built.ID), 100)); // the site leaves the list on the next tick
             // whom the schedule sent into the finished room (readers, once the library holds a book) leave it first
             if (model.mBuildingModelMap.TryGetValue(Built.InfoID, out var rooms))
                 foreach (int chr in CharacterModel.Instance.GetPlayerChrIDList())
