@@ -17,11 +17,8 @@ public class CompetitionTests
         NewGameSetup.EnsureSchoolConfirmed();
         var challenge = ChallengeModel.Instance;
         Engine.ClearLog();
-        if (string.IsNullOrEmpty(challenge.mUserData.EntityID))
-        {
-            challenge.mUserData.NextQuestTime = TimeModel.Instance.TotalQuarters; // the challenger is due
-            Assert.True(RunGameTimeUntil(() => !string.IsNullOrEmpty(challenge.mUserData.EntityID)));
-        }
+        // the first challenger comes a day into the game, then one every Interval quarters (960, ten days; 2/3 quarter a frame)
+        Assert.True(RunGameTimeUntil(() => !string.IsNullOrEmpty(challenge.mUserData.EntityID), 1700));
         var data = challenge.mGameData;
         var challenger = MapEntityModel.Instance.GetEntityData(challenge.mUserData.EntityID);
         Assert.Equal(data.StartLocationID, challenger.LocationID);

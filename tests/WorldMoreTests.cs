@@ -75,15 +75,15 @@ public class WorldMoreTests
         var alliances = AllianceModel.Instance;
         string robbers = alliances.mGameData.RobberAllianceID;
         Assert.False(alliances.GetAllianceData(robbers).CanInvade()); // not while the relation is neutral
-        // a deed against the robbers makes them hostile, and the invasion check falls due
+        // a deed against the robbers makes them hostile
         school.ChangeAllianceRelationValue(robbers, alliances.mGameData.InvadeRelationValue, ValueAlterMode.Set, MsgShowType.None);
         Assert.True(alliances.GetAllianceData(robbers).CanInvade());
-        school.mUserData.NextInvadeTime = System.Math.Min(school.mUserData.NextInvadeTime, TimeModel.Instance.TotalQuarters + 1);
         Engine.ClearLog();
         try
         {
+            // the invasion check comes every InvadeIntervalMin..Max quarters (480..960; 2/3 quarter a frame):
             // first the rumour (a prompt), eight quarters later the robbers are at the gate
-            Assert.True(BuildingTests.RunTime(() => school.mUserData.PrepareInvade, 200));
+            Assert.True(BuildingTests.RunTime(() => school.mUserData.PrepareInvade, 1500));
             Assert.True(BuildingTests.RunTime(() => BootedGame.Panel<PanelInvade>() != null, 400));
             var invade = BootedGame.Panel<PanelInvade>();
             var intruders = (List<int>)typeof(PanelInvade).GetField("IntruderList", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(invade);
