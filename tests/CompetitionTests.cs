@@ -25,10 +25,17 @@ public class CompetitionTests
         Assert.Equal(data.StartRegionID, challenger.RegionID);
         Assert.True(challenge.mUserData.EndTime > TimeModel.Instance.TotalQuarters);
 
-        challenge.WinChallenge(); // what the won duel with the challenger ends in
+        // the party rides out to him and takes up his challenge: the duel, won or lost, ends it
+        WorldDataTests.TravelTo(challenger.LocationID, MapModel.Instance.GetMapInfo(challenger.LocationID).GetName().Substring(0, 1));
+        WorldDataTests.WalkTo(challenger);
+        QuestTests.ClickThroughTalks(); // the news of the road
+        WorldDataTests.Interact(challenger, GeneralInteractionType.Compete);
+        UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
+        Assert.True(QuestTests.FightOut());
         Assert.Equal(-1, challenge.mUserData.EndTime);
         Assert.Empty(challenge.mUserData.EntityID);
         Assert.DoesNotContain(Engine.GetLog(), e => e.type == LogType.Exception && e.stackTrace.Contains("ChallengeModel"));
+        WorldDataTests.GoHome();
     }
 
     [Fact]

@@ -45,7 +45,7 @@ public class QuestTests
     /// The player clicks through the talks on screen until none is left and what is awaited has come; gives
     /// the lines that the talks showed.
     /// </summary>
-    static System.Collections.Generic.List<string> ClickThroughTalks(System.Func<bool> awaited = null)
+    internal static System.Collections.Generic.List<string> ClickThroughTalks(System.Func<bool> awaited = null)
     {
         var shown = new System.Collections.Generic.List<string>();
         Assert.True(Engine.RunUntil(() =>
@@ -121,7 +121,7 @@ public class QuestTests
     }
 
     /// <summary>The fight the blow starts, as the battle prepare screen offers it: fought out in auto battle.</summary>
-    static bool FightOut()
+    internal static bool FightOut()
     {
         float timeScale = Time.timeScale;
         Time.timeScale = 1f;
