@@ -22,6 +22,17 @@ public class AllianceContestTests
         return panel;
     }
 
+    /// <summary>The player turns the main hall's enrolment toggle on (if it is off), as its screen offers.</summary>
+    static void TakeApplicants()
+    {
+        var panel = OpenMainHall();
+        var on = panel.GetComponentsInChildren<Toggle>(true).First(t => t.name == "OnToggle");
+        if (!on.isOn)
+            Assert.True(Engine.Click(on.gameObject));
+        Assert.True(on.isOn);
+        Close(panel);
+    }
+
     static void Close(PanelMainHall panel)
     {
         Engine.Click(panel.GetComponentInChildren<PanelBuildingRoot>(true).CloseBtn.gameObject);
@@ -144,8 +155,7 @@ public class AllianceContestTests
         NewGameSetup.EnsureSchoolConfirmed();
         var school = SchoolModel.Instance;
         var chars = CharacterModel.Instance;
-        MainHall(); // with a finished main hall, applicants come each new day
-        school.mUserData.DisableEnroll = false;
+        TakeApplicants(); // with a finished main hall that takes applicants, they come each new day
         Assert.True(BuildingTests.RunTime(() => school.GetEnrollList().Count > 0, 400));
         var houses = FreeHouse();
         int applicant = school.GetEnrollList()[0];
@@ -286,8 +296,7 @@ public class AllianceContestTests
     {
         NewGameSetup.EnsureSchoolConfirmed();
         var school = SchoolModel.Instance;
-        MainHall();
-        school.mUserData.DisableEnroll = false;
+        TakeApplicants();
         Assert.True(BuildingTests.RunTime(() => school.GetEnrollList().Count > 0, 400));
         Assert.True(CharacterModel.Instance.GetPlayerChrAmount() >= BuildingModel.Instance.GetBuildingCount((int)BuildingType.House, CityBuildStatus.Finished));
         int applicant = school.GetEnrollList()[0];
@@ -429,8 +438,7 @@ public class AllianceContestTests
     {
         NewGameSetup.EnsureSchoolConfirmed();
         var school = SchoolModel.Instance;
-        MainHall();
-        school.mUserData.DisableEnroll = false;
+        TakeApplicants();
         Assert.True(BuildingTests.RunTime(() => school.GetEnrollList().Count > 0, 400));
         int applicant = school.GetEnrollList()[0];
         var map = MapModel.Instance;

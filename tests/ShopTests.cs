@@ -15,8 +15,7 @@ public class ShopTests
         var shop = ShopModel.Instance;
         if (!shop.mUserData.TravelShopVisited)
         {
-            shop.mUserData.NextTravelShop = TimeModel.Instance.TotalQuarters; // the merchant is due
-            Assert.True(CompetitionTests.RunGameTimeUntil(() => shop.mUserData.TravelShopVisited));
+            Assert.True(CompetitionTests.RunGameTimeUntil(() => shop.mUserData.TravelShopVisited)); // the merchant comes when due
             Engine.RunFrames(30); // a prompt takes clicks after 0.2 s
             var guide = BootedGame.Panel<PanelPrompt>(); // the first visit is explained once by its guide
             if (guide != null)
