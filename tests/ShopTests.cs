@@ -15,7 +15,8 @@ public class ShopTests
         var shop = ShopModel.Instance;
         if (!shop.mUserData.TravelShopVisited)
         {
-            Assert.True(CompetitionTests.RunGameTimeUntil(() => shop.mUserData.TravelShopVisited)); // the merchant comes when due
+            // The merchant comes two days after the load, later 3-5 days after he left (up to 480 quarters, ~720 frames).
+            Assert.True(CompetitionTests.RunGameTimeUntil(() => shop.mUserData.TravelShopVisited, 800));
             Engine.RunFrames(30); // a prompt takes clicks after 0.2 s
             var guide = BootedGame.Panel<PanelPrompt>(); // the first visit is explained once by its guide
             if (guide != null)
