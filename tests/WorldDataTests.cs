@@ -18,6 +18,7 @@ public class WorldDataTests
     {
         Engine.RunFrames(2);
         AnswerDialogs();
+        WalkTo(entity); // after him, when he has walked on meanwhile
         var mapRow = BootedGame.Panel<PanelMap>().GetComponentsInChildren<UIEntityData>().First(u => u.EntityID == entity.ID);
         Assert.True(Engine.Click(mapRow.gameObject));
         var detail = BootedGame.Panel<PanelEntityDetail>();
