@@ -284,6 +284,7 @@ public static class PrefabParts
         var mainHall = Part<PanelMainHall>("PanelMainHall");
         CustomRows(Path<ItemList>(mainHall, "EnrollList"));
         CustomRows(Path<ItemList>(mainHall, "FamilyList"));
+        Choice(Path<Toggle>(mainHall, "OnToggle"), Path<Toggle>(mainHall, "OffToggle")); // enrolment on or off
         var stope = Part<PanelStope>("PanelStope");
         Rows(Path<ItemList>(stope, "AreaItemList"));
         var stablePrepare = Part<PanelStablePrepare>("PanelStablePrepare");
