@@ -15,7 +15,7 @@ public class AllianceContestTests
     static PanelMainHall OpenMainHall()
     {
         var hall = MainHall();
-        BuildingModel.Instance.OpenBuildingUI(hall.ID); // what a click on the building does
+        BuildingTests.OpenBuilding(hall.ID); // its row in the school overview
         Engine.RunFrames(3);
         var panel = BootedGame.Panel<PanelMainHall>();
         Assert.NotNull(panel);

@@ -66,6 +66,24 @@ public class BuildingTests
             && classes.Any(c => (e.message + e.stackTrace).Contains(c))).Select(e => e.message).ToArray();
 
 
+    /// <summary>
+    /// Opens a building's screen as the player does: the main screen's school button opens the school
+    /// overview, and a click on the building's row opens its screen beside it; the overview's close
+    /// button then puts the list away, leaving the building's screen open.
+    /// </summary>
+    internal static void OpenBuilding(int buildingID)
+    {
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(BootedGame.Panel<PanelMain>(), "SchoolBtn").gameObject));
+        Engine.RunFrames(1);
+        var city = BootedGame.Panel<PanelMainCity>();
+        Assert.NotNull(city);
+        var rows = (System.Collections.Generic.Dictionary<int, TransformContainer>)typeof(PanelMainCity).GetField("mUIMap", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(city);
+        Assert.True(Engine.Click(rows[buildingID].transform.gameObject));
+        Engine.RunFrames(1);
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(city, "CloseBtn").gameObject));
+        Engine.RunFrames(1);
+    }
+
     /// <summary>Builds a building of the given type in a free home region as a player does and returns it finished.</summary>
     public static BuildingData Build(int infoID, string regionID)
     {

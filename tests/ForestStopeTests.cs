@@ -35,10 +35,10 @@ public class ForestStopeTests
     /// <summary>A founder other than the leader.</summary>
     static int Disciple() => CharacterModel.Instance.GetPlayerChrIDList().Last(id => id != CharacterModel.Instance.GetLeader().ID);
 
-    /// <summary>The stope's screen (a click on the building) turns its own scheduling of miners on or off.</summary>
+    /// <summary>The stope's screen (its row in the school overview) turns its own scheduling of miners on or off.</summary>
     static void AutoSchedule(bool on)
     {
-        BuildingModel.Instance.OpenBuildingUI(BuildingModel.Instance.GetFinishedBuildingID((int)BuildingType.Stope));
+        BuildingTests.OpenBuilding(BuildingModel.Instance.GetFinishedBuildingID((int)BuildingType.Stope));
         var panel = BootedGame.Panel<PanelStope>();
         Assert.NotNull(panel);
         var toggle = panel.GetComponentsInChildren<UnityEngine.UI.Toggle>(true).First(t => t.name == (on ? "AutoOnToggle" : "AutoOffToggle"));
@@ -74,7 +74,7 @@ public class ForestStopeTests
     /// <summary>The stope screen's toggle that lets the schedule send miners to dig the found ore.</summary>
     static void MineOre(bool on)
     {
-        BuildingModel.Instance.OpenBuildingUI(BuildingModel.Instance.GetFinishedBuildingID((int)BuildingType.Stope));
+        BuildingTests.OpenBuilding(BuildingModel.Instance.GetFinishedBuildingID((int)BuildingType.Stope));
         var panel = BootedGame.Panel<PanelStope>();
         var ops = panel.GetComponentsInChildren<ItemList>(true).First(l => l.name == "AutoOreOperationList");
         var toggle = ops.GetItem(Array.IndexOf(StopeModel.Instance.mGameData.OperationList, "iron_ore")).GetComponent<UnityEngine.UI.Toggle>();

@@ -80,7 +80,7 @@ public class ShopTheatreTests
         var data = model.GetShopData(building.ID);
         Assert.Equal("shop1", data.CommonRegionID);
         // the building opens its shop screen; a type is set and a keeper sent
-        BuildingModel.Instance.OpenBuildingUI(building.ID);
+        BuildingTests.OpenBuilding(building.ID);
         var panel = BootedGame.Panel<PanelSchoolShop>();
         Assert.NotNull(panel);
         SetFirstType(panel, data);
@@ -121,7 +121,7 @@ public class ShopTheatreTests
         var building = BuyRegion("theatre1");
         var data = SchoolTheatreModel.Instance.GetTheatreData(building.ID);
         Assert.Equal("theatre1", data.CommonRegionID);
-        BuildingModel.Instance.OpenBuildingUI(building.ID);
+        BuildingTests.OpenBuilding(building.ID);
         var panel = BootedGame.Panel<PanelSchoolTheatre>();
         Assert.NotNull(panel);
         // a manager is sent and a hand hired
@@ -329,7 +329,7 @@ public class ShopTheatreTests
         var building = BuyRegion("shop1");
         var data = SchoolShopModel.Instance.GetShopData(building.ID);
         Engine.ClearLog();
-        BuildingModel.Instance.OpenBuildingUI(building.ID);
+        BuildingTests.OpenBuilding(building.ID);
         var panel = BootedGame.Panel<PanelSchoolShop>();
         // a type is set and the vault's dishes stocked on the shop's screens (as above)
         SetFirstType(panel, data);

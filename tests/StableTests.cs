@@ -51,7 +51,7 @@ public class StableTests
         var stable = StableModel.Instance;
         var chr = Disciple();
         // the stable's screen: its travel button, the disciple picked and the prepared area confirmed
-        BuildingModel.Instance.OpenBuildingUI(building.ID);
+        BuildingTests.OpenBuilding(building.ID);
         var panel = BootedGame.Panel<PanelStable>();
         if (stable.GetChrCount() >= stable.mUserData.ManPower)
         {
@@ -99,7 +99,7 @@ public class StableTests
         int money = ItemModel.Instance.GetMoney(), prestige = SchoolModel.Instance.GetPrestige(), manPower = data.FreeManPower;
         var chr = Disciple();
         // the agency screen: on its escort tab the order's dispatch button, a disciple picked, who leaves with its men
-        BuildingModel.Instance.OpenBuildingUI(agency.ID); // what a click on the building does
+        BuildingTests.OpenBuilding(agency.ID); // its row in the school overview
         var panel = BootedGame.Panel<PanelEscortAgency>();
         Assert.NotNull(panel);
         var tab = panel.GetComponentsInChildren<UnityEngine.UI.Toggle>(true).First(t => t.GetComponentsInChildren<TMPro.TextMeshProUGUI>(true).Any(x => x.text == "走镖"));

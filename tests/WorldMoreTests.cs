@@ -147,7 +147,7 @@ public class WorldMoreTests
         NewGameSetup.EnsureSchoolConfirmed();
         var room = CraftTests.Room(BuildingType.PoisonRoom, "22");
         Engine.ClearLog();
-        BuildingModel.Instance.OpenBuildingUI(room.ID); // a click on the building on the map
+        BuildingTests.OpenBuilding(room.ID); // its row in the school overview
         var panel = BootedGame.Panel<PanelPoisonRoom>();
         Assert.NotNull(panel);
         Assert.Null(BootedGame.Panel<PanelMakePoison>());
