@@ -67,9 +67,7 @@ public class BattleTests
         {
             detail.CharacterDetailUI.TabToggleItemList.GetItem(5).GetComponent<Toggle>().isOn = true;
             Engine.RunFrames(2);
-            ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "manual_changquan", 1);
-            NewGameDataTests.RightClick(NewGameDataTests.Row(detail.GetComponentInChildren<CharacterUIPropPanel>(), "manual_changquan").Find("button").gameObject);
-            NewGameDataTests.ClickMenuEntry("1037"); // Collect
+            LeftoverTests.CollectChangquan(detail);
         }
         if (!leader.MartialSkills.ContainsKey("changquan"))
         {

@@ -17,6 +17,18 @@ public class LeftoverTests
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(pick, "OKBtn").gameObject));
     }
 
+    /// <summary>Where the school hasn't the fist manual yet, one in the vault is collected from the detail's item tab menu.</summary>
+    internal static void CollectChangquan(PanelCharacterDetailWithList detail)
+    {
+        if (!MartialSkillModel.Instance.HasCollectMartial("changquan"))
+        {
+            ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "manual_changquan", 1);
+            NewGameDataTests.RightClick(NewGameDataTests.Row(detail.GetComponentInChildren<CharacterUIPropPanel>(), "manual_changquan").Find("button").gameObject);
+            NewGameDataTests.ClickMenuEntry("1037"); // Collect
+            Assert.True(MartialSkillModel.Instance.HasCollectMartial("changquan"));
+        }
+    }
+
     [Fact]
     public void ADiscipleLearnsACollectedManualsSkillAndSetsItInTheMartialTab()
     {
@@ -26,13 +38,7 @@ public class LeftoverTests
         Engine.ClearLog();
         // the manual in the vault is collected from the item tab's menu
         var detail = SchoolLifeTests.Detail(chr.ID, 5);
-        if (!MartialSkillModel.Instance.HasCollectMartial("changquan"))
-        {
-            ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "manual_changquan", 1);
-            NewGameDataTests.RightClick(NewGameDataTests.Row(detail.GetComponentInChildren<CharacterUIPropPanel>(), "manual_changquan").Find("button").gameObject);
-            NewGameDataTests.ClickMenuEntry("1037"); // Collect
-            Assert.True(MartialSkillModel.Instance.HasCollectMartial("changquan"));
-        }
+        CollectChangquan(detail);
         // the training tab's learn button lists the collected skills the disciple doesn't know
         detail.CharacterDetailUI.TabToggleItemList.GetItem(3).GetComponent<Toggle>().isOn = true;
         Engine.RunFrames(2);

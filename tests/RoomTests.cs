@@ -19,27 +19,8 @@ public class RoomTests
         return CharacterModel.Instance.GetChrByID(CharacterModel.Instance.GetPlayerChrIDList().Last(id => id != leader.ID));
     }
 
-    /// <summary>The picker's row of the skill is clicked, and its OK button.</summary>
-    static void Pick(PanelBase pick, string martialID)
-    {
-        string name = MartialSkillModel.Instance.GetSkillInfoByID(martialID).GetName();
-        Assert.True(Engine.Click(pick.GetComponentsInChildren<TMPro.TextMeshProUGUI>().First(t => t.name == "Name" && t.text.Contains(name)).gameObject));
-        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(pick, "OKBtn").gameObject));
-    }
-
-    /// <summary>The schedule screen (the main screen's button), its rows laid out; closed after the change.</summary>
-    static void OnScheduleScreen(Action<PanelSchedule> change)
-    {
-        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(BootedGame.Panel<PanelMain>(), "ScheduleBtn").gameObject));
-        var panel = BootedGame.Panel<PanelSchedule>();
-        Engine.RunFrames(2);
-        change(panel);
-        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "CloseBtn").gameObject));
-        Engine.RunFrames(1);
-    }
-
     /// <summary>A click on the disciple's cell of the job turns it on or off.</summary>
-    static void ClickScheduleCell(int chrID, DispatchType job) => OnScheduleScreen(panel =>
+    static void ClickScheduleCell(int chrID, DispatchType job) => SocialTests.OnScheduleScreen(panel =>
     {
         var row = Enumerable.Range(0, panel.mChrItemList.Count).Select(panel.mChrItemList.GetItem).First(r => panel.mChrItemList.TryGetData(r, out int id) && id == chrID);
         var cells = row.GetComponentsInChildren<ItemList>(true).First(l => l.name == "ScheduleItemList");
@@ -47,7 +28,7 @@ public class RoomTests
     });
 
     /// <summary>The job's column menu turns it on (entry 0) or off (entry 1) for everyone.</summary>
-    static void ScheduleColumn(DispatchType job, int entry) => OnScheduleScreen(panel =>
+    static void ScheduleColumn(DispatchType job, int entry) => SocialTests.OnScheduleScreen(panel =>
     {
         Assert.True(Engine.Click(panel.mTitleItemList.GetItem(ScheduleModel.Instance.GetScheduleTypeList().IndexOf((int)job)).GetComponentsInChildren<UnityEngine.UI.Button>(true).First(b => b.name == "Button").gameObject));
         Assert.True(Engine.Click(BootedGame.Panel<PanelPopupMenu>().mItemList.GetItem(entry).gameObject));
@@ -90,25 +71,19 @@ public class RoomTests
         var chr = Disciple();
         // the manual in the vault goes to the school's collection from the item tab's menu
         var detail = SchoolLifeTests.Detail(chr.ID, 5);
-        if (!MartialSkillModel.Instance.HasCollectMartial("changquan"))
-        {
-            ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "manual_changquan", 1);
-            NewGameDataTests.RightClick(NewGameDataTests.Row(detail.GetComponentInChildren<CharacterUIPropPanel>(), "manual_changquan").Find("button").gameObject);
-            NewGameDataTests.ClickMenuEntry("1037"); // Collect
-            Assert.True(MartialSkillModel.Instance.HasCollectMartial("changquan"));
-        }
+        LeftoverTests.CollectChangquan(detail);
         // the training tab's learn button: the disciple learns it; the auto-training button picks it to train
         detail.CharacterDetailUI.TabToggleItemList.GetItem(3).GetComponent<UnityEngine.UI.Toggle>().isOn = true;
         Engine.RunFrames(2);
         if (!chr.MartialSkills.ContainsKey("changquan"))
         {
             Assert.True(Engine.Click(NewGameSetup.ButtonNamed(detail, "LearnMartialBtn").gameObject));
-            Pick(BootedGame.Panel<PanelSelectMartialList>(), "changquan");
+            LeftoverTests.Pick(BootedGame.Panel<PanelSelectMartialList>(), "changquan");
         }
         Assert.True(Engine.Click(detail.GetComponentsInChildren<UnityEngine.UI.Button>(true).First(b => b.name == "MartialBtn" && b.transform.parent.name == "AutoTrainningRoot").gameObject));
         var trainable = BootedGame.Panel<PanelCharacterMartialList>(); // on the tab of the skill's type
         trainable.GetComponentsInChildren<ItemList>().First(l => l.name == "TypeToggles").GetItem(MartialSkillModel.Instance.GetSkillInfoByID("changquan").TypeList[0]).GetComponent<UnityEngine.UI.Toggle>().isOn = true;
-        Pick(trainable, "changquan");
+        LeftoverTests.Pick(trainable, "changquan");
         Assert.Equal("changquan", chr.GetTrainingMartialID());
         UIManager.Instance.Close(detail);
         // the schedule sends the disciple to the training room, where the chosen skill rises; then out of it

@@ -14,22 +14,31 @@ public class SocialTests
     /// <summary>On the schedule screen the disciple's row menu turns all its jobs on again.</summary>
     internal static void ScheduleAll(int chrID) => EditSchedule(chrID, 0, -1);
 
-    static void EditSchedule(int chrID, int menuEntry, int job)
+    /// <summary>The schedule screen (the main screen's button), its rows laid out; closed after the change.</summary>
+    internal static void OnScheduleScreen(System.Action<PanelSchedule> change)
     {
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(BootedGame.Panel<PanelMain>(), "ScheduleBtn").gameObject));
         var panel = BootedGame.Panel<PanelSchedule>();
         Assert.NotNull(panel);
         Engine.RunFrames(2); // the row list lays out its rows
-        var row = Enumerable.Range(0, panel.mChrItemList.Count).Select(panel.mChrItemList.GetItem).First(r => panel.mChrItemList.TryGetData(r, out int id) && id == chrID);
-        Assert.True(Engine.Click(row.GetComponentsInChildren<UnityEngine.UI.Button>(true).First(b => b.name == "Button").gameObject));
-        Assert.True(Engine.Click(BootedGame.Panel<PanelPopupMenu>().mItemList.GetItem(menuEntry).gameObject));
-        if (job >= 0)
-        {
-            var cells = row.GetComponentsInChildren<ItemList>(true).First(l => l.name == "ScheduleItemList");
-            Assert.True(Engine.Click(cells.GetItem(ScheduleModel.Instance.GetScheduleTypeList().IndexOf(job)).gameObject));
-        }
+        change(panel);
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "CloseBtn").gameObject));
         Engine.RunFrames(1);
+    }
+
+    static void EditSchedule(int chrID, int menuEntry, int job)
+    {
+        OnScheduleScreen(panel =>
+        {
+            var row = Enumerable.Range(0, panel.mChrItemList.Count).Select(panel.mChrItemList.GetItem).First(r => panel.mChrItemList.TryGetData(r, out int id) && id == chrID);
+            Assert.True(Engine.Click(row.GetComponentsInChildren<UnityEngine.UI.Button>(true).First(b => b.name == "Button").gameObject));
+            Assert.True(Engine.Click(BootedGame.Panel<PanelPopupMenu>().mItemList.GetItem(menuEntry).gameObject));
+            if (job >= 0)
+            {
+                var cells = row.GetComponentsInChildren<ItemList>(true).First(l => l.name == "ScheduleItemList");
+                Assert.True(Engine.Click(cells.GetItem(ScheduleModel.Instance.GetScheduleTypeList().IndexOf(job)).gameObject));
+            }
+        });
         Assert.Equal(ScheduleModel.Instance.GetScheduleTypeList().Where(t => job < 0 || t == job), ScheduleModel.Instance.GetScheduleData(chrID).GetSortedScheduleList().OrderBy(t => ScheduleModel.Instance.GetScheduleTypeList().IndexOf(t)));
     }
 

@@ -182,9 +182,6 @@ public class WorldDataTests
         Assert.True(Engine.RunUntil(() => !MapModel.Instance.IsAnimating(), 300));
     }
 
-    /// <summary>A disciple at home up for a spar (one who sparred today says no; game time runs till one is free).</summary>
-    static CharacterEntity SparringDisciple() => BattleTests.SparringDisciple();
-
     [Fact]
     public void TheLeaderSparsWithADiscipleTakingABattlePillAndRestsOnHisTurn()
     {
@@ -192,7 +189,7 @@ public class WorldDataTests
         var map = MapModel.Instance;
         var battle = BattleManager.Instance;
         var leader = CharacterModel.Instance.GetLeader();
-        var disciple = SparringDisciple();
+        var disciple = BattleTests.SparringDisciple();
         WalkTo(disciple);
         var backpack = ItemModel.Instance.Inventory[InventoryType.Backpack];
         ItemModel.Instance.Inventory.AddItem(InventoryType.Backpack, "battle_pill", 1);
@@ -423,7 +420,7 @@ public class WorldDataTests
         var triggers = TriggerModel.Instance;
         var leader = CharacterModel.Instance.GetLeader();
         WalkTo(map.mGameData.HomeMapID, map.GetMapInfo(map.mGameData.HomeMapID).StartRegionID);
-        var disciple = SparringDisciple();
+        var disciple = BattleTests.SparringDisciple();
         WalkTo(disciple);
         const string key = "world.spar.outcome";
         var ids = new[] { PlayerEvent.WinCompete, PlayerEvent.LoseCompete }.Select(e =>
