@@ -156,6 +156,9 @@ public static class PrefabParts
         // PanelEditorCommonRegion.UpdateCurRegionInfo: the type dropdown holds one option per CommonRegionType (indexed by the type).
         Part<PanelEditorCommonRegion>("PanelEditorCommonRegion").transform.Find("RegionInfoRoot/TypeDropdown").GetComponent<Dropdown>()
             .AddOptions(new System.Collections.Generic.List<string> { "森林", "矿场", "店铺", "马厩", "青楼", "医馆" });
+        // PanelEditorForest.UpdateCurObjectInfo: the work type dropdown holds one option per ForestWorkType (indexed by the type).
+        Part<PanelEditorForest>("PanelEditorForest").transform.Find("WorkTypeDropdown").GetComponent<Dropdown>()
+            .AddOptions(new System.Collections.Generic.List<string> { "伐木", "狩猎", "采集" });
         // PanelStablePrepare: one moral toggle per moral type the stay takes (0 inherit, 1, 2; PanelStable.InitWorkerItem).
         var stablePrepare = Part<PanelStablePrepare>("PanelStablePrepare");
         var morals = (System.Collections.Generic.List<Toggle>)typeof(PanelStablePrepare).GetField("m_MoralToggles", flags).GetValue(stablePrepare);

@@ -37,9 +37,15 @@ public class EditorScreenTests
     {
         var editor = OpenFromMenu<PanelEditorBounty>("悬赏", out var main);
         Click(editor, "CreateBountyBtn");
+        JobGapsBTests.EnterString("b_new");
+        // Its ID button renames it; the shipped bounty's ID is taken.
+        Click(editor, "SetBountyIDBtn");
+        JobGapsBTests.EnterString("b_bandit");
+        Assert.Equal("b_new", Field<TMPro.TMP_InputField>(editor, "BountyIDInputField").text);
+        Click(editor, "SetBountyIDBtn");
         JobGapsBTests.EnterString("b_test");
         Assert.Equal("b_test", Field<TMPro.TMP_InputField>(editor, "BountyIDInputField").text);
-        Click(editor, "SetBountyIDBtn"); // its handler is empty: the ID stays
+        Assert.Equal(new[] { "b_bandit", "b_test" }, editor.GetComponentsInChildren<TMPro.TMP_Text>().Where(t => t.name == "IDText").Select(t => t.text).OrderBy(t => t));
         foreach (var (button, text) in new[] { ("BountyDescBtn", "缉拿盗匪，赏银{0}。"), ("EntityDescBtn", "被悬赏的盗匪。"), ("CoagentDescBtn", "盗匪的同伙。") })
         {
             Click(editor, button);
@@ -69,7 +75,7 @@ public class EditorScreenTests
         // The editor menu's Save packs it where the game reads its bounties.
         Click(main, "SaveBtn");
         var pack = Singleton<DataManager>.Instance.Load<BuildPackData<BountyInfo>>("Bounty/BountyInfo", DataType.Game);
-        Assert.Equal("缉拿盗匪，赏银{0}。", pack.TextMap["b_test"].Map["Desc"]);
+        Assert.Equal(("b_test", "缉拿盗匪，赏银{0}。"), (pack.TextMap["b_test"].ID, pack.TextMap["b_test"].Map["Desc"]));
         Assert.Equal(new[] { "7" }, pack.DataMap["b_test"].PositionMap["initialmap0"]);
         Dump();
         Assert.Empty(ModEditorSetup.JobErrors());
@@ -94,22 +100,25 @@ public class EditorScreenTests
         Click(editor, "ObjectNameEditBtn");
         JobGapsBTests.EnterString("竹子");
         Assert.Equal("竹子", Row(editor, "IDText", objectID).Find("NameText").GetComponent<Text>().text);
+        // Its work type, picked in its dropdown: gathering.
+        var workType = Field<Dropdown>(editor, "WorkTypeDropdown").gameObject;
+        Assert.True(Engine.Click(workType));
+        Assert.True(Engine.Click(workType.GetComponentsInChildren<Toggle>().Single(t => t.GetComponentInChildren<Text>().text == "采集").gameObject));
 
-        // It drops wood (picked in the item list) and stands in the area.
+        // It drops wood (picked in the item list) and stands in the area, among its work type's objects.
         Click(editor, "AddProductBtn");
         var items = BootedGame.Panel<PanelSelectItemList>();
         Engine.RunFrames(2); // its list fills
         Assert.True(Engine.Click(items.GetComponentsInChildren<TMPro.TMP_Text>().First(t => t.name == "Name" && t.text.EndsWith("（wood）")).transform.parent.gameObject));
         Click(items, "OKBtn");
         Click(editor, "AddToCurAreaBtn");
-        Assert.NotNull(Row(editor, "ObejctIDText", objectID));
 
         Click(editor, "SaveForestAreaBtn");
         Click(editor, "SaveForestObjectBtn");
         var area = Singleton<DataManager>.Instance.Load<ForestAreaInfo>("Forest/ForestAreaInfo/" + areaID + "/" + areaID, DataType.Game);
-        Assert.Equal(0, area.ObjectMap[0][objectID]);
+        Assert.Equal(0, area.ObjectMap[(int)ForestWorkType.Gather][objectID]);
         var obj = Singleton<DataManager>.Instance.Load<ForestObjectInfo>("Forest/ForestObjectInfo/" + objectID + "/" + objectID, DataType.Game);
-        Assert.Equal("wood", obj.ProductList.Single().ItemInfoID);
+        Assert.Equal(("wood", (int)ForestWorkType.Gather), (obj.ProductList.Single().ItemInfoID, obj.WorkType));
         Assert.Equal("竹子", LocalizationManager.Instance.LoadLanguageData((int)LocalizationType.ForestObject, objectID, DataType.Game).GetText("Name"));
         Click(editor, "SaveAllBtn");
         Click(editor, "FixBtn");
@@ -420,6 +429,55 @@ public class EditorScreenTests
         Dump();
         Assert.Empty(ModEditorSetup.JobErrors());
         UIManager.Instance.Close(editor);
+        ModEditorSetup.ToLogin();
+    }
+
+    [Fact]
+    public void TheFormationEditorMovesAPositionOnTheGridAndSavesItAndItsCameraMovesAndZooms()
+    {
+        var editor = OpenInMod<PanelEditorFormation>("战斗阵型");
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(editor, "添加").gameObject));
+        editor.AmountInput.text = "2";
+        editor.AmountInput.onEndEdit.Invoke("2");
+        var formation = BattleModel.Instance.ModBattleDataMap[ModEditorSetup.TestModID].BattleFormationMap.Values.Last();
+
+        // Position 0, pressed on the grid, moves to a free cell of its side (the engine sends mouse
+        // messages to live cells only).
+        var cells = BattleManager.Instance.mGrid.CellDict.Values;
+        var from = cells.Single(c => c.PosIndex == 0);
+        Assert.True(from.gameObject.activeInHierarchy);
+        BattleTests.Mouse(from, "OnMouseDown");
+        var to = cells.First(c => c.mState == BattleGridCellState.Selectable && c.PosIndex == -1);
+        BattleTests.Mouse(to, "OnMouseDown");
+        Assert.Equal(to.AxialPos, formation.PosList[0]);
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(editor, "保存").gameObject));
+        var saved = Singleton<DataManager>.Instance.Load<ModBattleData>("Battle", DataType.ModProject, null, ModEditorSetup.TestModID);
+        Assert.Equal(to.AxialPos, saved.BattleFormationMap[formation.ID].PosList[0]);
+
+        // The battle camera, at zoomPos 1 (size 6.7), pans right (Horizontal) and zooms in (E) with
+        // the pointer amid the view (at its edge it pans that way): 10 frames of 1/60 s at speed 5
+        // move it 5/6 and take zoomPos to 2/3 (size 5.8).
+        var camera = BattleManager.Instance.SceneCamera;
+        Engine.SetMousePosition(new Vector3(Screen.width / 2, Screen.height / 2));
+        Engine.RunFrames(1);
+        Assert.Equal(6.7f, camera.orthographicSize, 3);
+        float x = camera.transform.position.x;
+        Engine.SetAxis("Horizontal", 1f);
+        Engine.SetKey(KeyCode.E, true);
+        Engine.RunFrames(10);
+        Engine.SetAxis("Horizontal", 0f);
+        Engine.SetKey(KeyCode.E, false);
+        Engine.SetMousePosition(Vector3.zero);
+        Assert.Equal(x + 5f / 6f, camera.transform.position.x, 3);
+        Assert.Equal(5.8f, camera.orthographicSize, 3);
+
+        // Deleted and saved again, the test mod keeps no formation.
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(editor, "删除").gameObject));
+        ModEditorSetup.AnswerPrompt("YesBtn");
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(editor, "保存").gameObject));
+        Dump();
+        Assert.Empty(ModEditorSetup.JobErrors());
+        editor.OnCancel();
         ModEditorSetup.ToLogin();
     }
 }

@@ -216,7 +216,6 @@ public partial class BattleManager : MachineBehaviour
             }
         }
 
-        mBattleRoot.gameObject.SetActive(false);
         BattleState = BattleState.Exited;
     }
 
@@ -299,7 +298,6 @@ public partial class BattleManager : MachineBehaviour
         mBattleDescAfterHit.Clear();
         mGrid.Clear();
         mGrid.RestState();
-        mBattleRoot.gameObject.SetActive(true);
         mRTSCamera.enabled = true;
 
         List<Vector2Int> playerPosList = GetPlayerPosList();
@@ -460,7 +458,6 @@ public partial class BattleManager : MachineBehaviour
         mGrid.Clear();
         mGrid.RestState();
         mRTSCamera.enabled = false;
-        mBattleRoot.gameObject.SetActive(false);
         mBattleData.Reset();
         mBrokenEquipmentList.Clear();
         AppliedAuras.Clear();

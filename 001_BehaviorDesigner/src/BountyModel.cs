@@ -632,6 +632,30 @@ public class BountyModel : ModelBase<BountyModel>, IModel
         return null;
     }
 
+    /// <summary>
+    /// Renames a bounty and its text; returns false instead of overwriting an ID that already exists.
+    /// </summary>
+    public bool SetBountyID(string srcID, string targetID)
+    {
+        if (srcID != targetID && !mBountyInfoMap.ContainsKey(targetID))
+        {
+            BountyInfo bountyInfo = GetBountyInfo(srcID);
+            bountyInfo.ID = targetID;
+            bountyInfo.GetLanguageData().ID = targetID;
+            mBountyInfoMap.Add(targetID, bountyInfo);
+            mBountyInfoMap.Remove(srcID);
+            // A loaded bounty stays in the random-pick list under its new ID.
+            int index = mBountyInfoIDList.IndexOf(srcID);
+            if (index >= 0)
+            {
+                mBountyInfoIDList[index] = targetID;
+            }
+            return true;
+        }
+
+        return false;
+    }
+
     void IModel.SaveMod(ulong modID)
     {
     }

@@ -399,6 +399,20 @@ public class PanelEditorBounty : PanelBase
 
     private void OnSetBountyIDBtn()
     {
+        Action<string> callback = (bountyID) =>
+        {
+            // A null, empty or taken ID renames nothing.
+            if(!String.IsNullOrEmpty(bountyID) && BountyModel.Instance.SetBountyID(mCurBountyID, bountyID))
+            {
+                mCurBountyID = bountyID;
+                UpdateBountyList();
+                UpdateCurBountyInfo();
+            }
+        };
+
+        UIManager.Instance.OpenUnique(PanelEnum.EditorString,
+                new EditorStringArgs(
+                    "ID", mCurBountyID, TMP_InputField.LineType.MultiLineSubmit, callback, null));
     }
     
     private void OnBountyDescBtn()
