@@ -93,20 +93,127 @@ public class EditorSaveTests
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(main, "SaveBtn").gameObject));
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(main, "BackBtn").gameObject));
 
-        string copy = Engine.DataFolder + "-second";
-        if (Directory.Exists(copy)) Directory.Delete(copy, true);
-        foreach (string file in Directory.GetFiles(Engine.DataFolder, "*", SearchOption.AllDirectories))
-        {
-            string target = Path.Combine(copy, Path.GetRelativePath(Engine.DataFolder, file));
-            Directory.CreateDirectory(Path.GetDirectoryName(target));
-            File.Copy(file, target);
-        }
-        var (quit, errors, login, hanjingPrice) = SecondStart.On(copy);
+        var (quit, errors, login, seen) = SecondStart.On(Engine.DataFolder);
         Assert.True(quit);
         Assert.Empty(errors);
         Assert.True(login);
-        Assert.Equal(654, hanjingPrice);
-        Directory.Delete(copy, true);
+        Assert.Equal(654, seen.hanjingPrice);
+    }
+
+    /// <summary>
+    /// What an editor saves of a type's game data (GlobalManager.SaveGameData) is there at the next start: the
+    /// character property editor's MP maximum and a region added in the common region editor, seen by a second
+    /// start on the data folder. Then both go back as they were.
+    /// </summary>
+    [Fact]
+    public void ACharacterPropertyAndARegionSavedInTheirEditorsAreThereAtASecondStart()
+    {
+        var main = ModEditorSetup.OpenEditorMenu(ModEditorSetup.OpenModEditor());
+        Engine.ClearLog();
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(main, "角色属性").gameObject));
+        var properties = BootedGame.Panel<PanelEditorChrProperty>();
+        Transform Row(string name) => properties.GetComponentsInChildren<Text>().First(t => t.name == "Name" && t.text == name).transform.parent;
+        Assert.True(Engine.Click(Row("MP").gameObject));
+        string oldMax = Row("最大值").Find("Value").GetComponent<Text>().text;
+        void SetMax(string value)
+        {
+            Assert.True(Engine.Click(Row("最大值").gameObject));
+            Engine.TapKey(KeyCode.Return);
+            Engine.RunFrames(2);
+            var integer = BootedGame.Panel<PanelEditorInteger>();
+            integer.ValueInput.text = value;
+            integer.ValueInput.onEndEdit.Invoke(value);
+            Assert.True(Engine.Click(NewGameSetup.ButtonNamed(integer, "ConfirmBtn").gameObject));
+            Assert.True(Engine.Click(NewGameSetup.ButtonNamed(properties, "SaveBtn").gameObject));
+        }
+        SetMax("888");
+
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(main, "公共区域").gameObject));
+        var regions = BootedGame.Panel<PanelEditorCommonRegion>();
+        var shipped = CommonRegionModel.Instance.GetAllCommonRegionInfoMap().Keys.ToArray();
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(regions, "AddRegionBtn").gameObject));
+        string id = CommonRegionModel.Instance.GetAllCommonRegionInfoMap().Keys.Except(shipped).Single();
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(regions, "SaveBtn").gameObject));
+        Engine.RunFrames(1); // the saves are written at the frame's end
+
+        var (quit, errors, login, seen) = SecondStart.On(Engine.DataFolder);
+        Assert.True(quit && login);
+        Assert.Empty(errors);
+        Assert.Equal(888, seen.mpMax);
+        Assert.Contains(id, seen.regionIDs);
+
+        Assert.True(Engine.Click(regions.GetComponentsInChildren<TMPro.TMP_Text>().First(t => t.name == "IDText" && t.text == id).transform.parent.Find("RemoveBtn").gameObject));
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(regions, "SaveBtn").gameObject));
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(regions, "CloseBtn").gameObject));
+        SetMax(oldMax);
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(properties, "CloseBtn").gameObject));
+        Engine.RunFrames(1);
+        Assert.Empty(ModEditorSetup.JobErrors());
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(main, "BackBtn").gameObject));
+    }
+
+    /// <summary>
+    /// The common region editor's Set ID renames the region picked, in the list, its fields and the shop that
+    /// sells it; a taken ID is refused.
+    /// </summary>
+    [Fact]
+    public void TheCommonRegionEditorRenamesARegionAndRefusesATakenID()
+    {
+        var main = ModEditorSetup.OpenEditorMenu(ModEditorSetup.OpenModEditor());
+        Engine.ClearLog();
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(main, "公共区域").gameObject));
+        var editor = BootedGame.Panel<PanelEditorCommonRegion>();
+        var shipped = CommonRegionModel.Instance.GetAllCommonRegionInfoMap().Keys.ToArray();
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(editor, "AddRegionBtn").gameObject));
+        string id = CommonRegionModel.Instance.GetAllCommonRegionInfoMap().Keys.Except(shipped).Single();
+        Transform Row(string name, string text) => editor.GetComponentsInChildren<TMPro.TMP_Text>().FirstOrDefault(t => t.name == name && t.text == text)?.transform.parent;
+        Assert.True(Engine.Click(Row("MapIDText", "xuanyuandao").gameObject)); // the shop of 轩辕岛 sells it
+        Assert.True(Engine.Click(Row("IDText", id).gameObject));
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(editor, "AddToCurShopBtn").gameObject));
+        var idField = editor.GetComponentsInChildren<InputField>().First(f => f.name == "IDInputField");
+
+        foreach (var (newID, shown) in new[] { ("shop1", id), ("r_renamed", "r_renamed") })
+        {
+            Assert.True(Engine.Click(NewGameSetup.ButtonNamed(editor, "SetIDBtn").gameObject));
+            JobGapsBTests.EnterString(newID);
+            Assert.Equal(shown, idField.text);
+            Assert.NotNull(Row("IDText", shown));
+        }
+        Assert.Null(Row("IDText", id));
+        Assert.Equal("shop1", CommonRegionModel.Instance.GetRegionInfo("shop1").ID);
+        Assert.Contains("r_renamed", CommonRegionModel.Instance.GetShopRegionList("xuanyuandao"));
+        Assert.DoesNotContain(id, CommonRegionModel.Instance.GetShopRegionList("xuanyuandao"));
+
+        Assert.True(Engine.Click(Row("IDText", "r_renamed").Find("RemoveBtn").gameObject));
+        Assert.Equal(shipped, CommonRegionModel.Instance.GetAllCommonRegionInfoMap().Keys);
+        Assert.Empty(ModEditorSetup.JobErrors());
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(editor, "CloseBtn").gameObject));
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(main, "BackBtn").gameObject));
+    }
+
+    /// <summary>The formula list keeps a sort ID typed for the mod's formula, and its Save writes it.</summary>
+    [Fact]
+    public void TheFormulaListKeepsASortIDAndSavesIt()
+    {
+        var editor = EditorPickerTests.OpenEditor<PanelEditorFormularList>("公式");
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(editor, "添加").gameObject));
+        JobGapsBTests.EnterString("sorted");
+        var formula = FormularModel.Instance.GetFormula(Custom.Util.CheckInfoID("sorted", ModEditorSetup.TestModID));
+        var row = editor.CatalogTree.GetComponentsInChildren<TreeViewComponentBase<ITreeViewCustomItem>>(true).First(c => c.Node?.Item is TreeViewCustomItem item && item.StringID == formula.ID);
+        Assert.True(Engine.Click(row.gameObject));
+        var sortID = editor.GetComponentsInChildren<InputField>(true).First(f => f.name == "SortIDInput");
+        sortID.text = "7";
+        sortID.onEndEdit.Invoke("7");
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(editor, "保存当前").gameObject));
+        var saved = Singleton<DataManager>.Instance.Load<Formular>("Formulars/" + formula.ID + "/" + formula.ID, DataType.ModProject, null, ModEditorSetup.TestModID);
+        Assert.Equal("7", saved.SortID);
+
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(editor, "删除").gameObject));
+        ModEditorSetup.AnswerPrompt("YesBtn");
+        Assert.Null(FormularModel.Instance.GetFormula(formula.ID));
+        Assert.Empty(ModEditorSetup.JobErrors());
+        UIManager.Instance.Close(editor);
+        ModEditorSetup.ToLogin();
     }
 
     /// <summary>
@@ -124,32 +231,44 @@ public class EditorSaveTests
             return File.Exists(path) && !framework ? LoadFromAssemblyPath(path) : null;
         }
 
-        public static (bool quit, string[] errors, bool login, int hanjingPrice) On(string dataFolder)
+        /// <summary>Starts on a copy of the data folder (the shared world keeps its own) and tells what the game loaded.</summary>
+        public static (bool quit, string[] errors, bool login, (int hanjingPrice, int mpMax, string[] regionIDs) seen) On(string dataFolder)
         {
+            string copy = dataFolder + "-second";
+            if (Directory.Exists(copy)) Directory.Delete(copy, true);
+            foreach (string file in Directory.GetFiles(dataFolder, "*", SearchOption.AllDirectories))
+            {
+                string target = Path.Combine(copy, Path.GetRelativePath(dataFolder, file));
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                File.Copy(file, target);
+            }
             var context = SynchronizationContext.Current;
             var start = new SecondStart();
             try
             {
                 var tests = start.LoadFromAssemblyPath(typeof(EditorSaveTests).Assembly.Location);
                 var run = tests.GetType(typeof(SecondStart).FullName).GetMethod(nameof(Run), BindingFlags.Static | BindingFlags.NonPublic);
-                return ((bool, string[], bool, int))run.Invoke(null, new object[] { dataFolder });
+                return ((bool, string[], bool, (int, int, string[])))run.Invoke(null, new object[] { copy });
             }
             finally
             {
                 SynchronizationContext.SetSynchronizationContext(context);
                 start.Unload();
+                Directory.Delete(copy, true);
             }
         }
 
         /// <summary>Runs in the fresh load context: the start program, then the start behind its sign-in check.</summary>
-        static (bool, string[], bool, int) Run(string dataFolder)
+        static (bool, string[], bool, (int, int, string[])) Run(string dataFolder)
         {
             Program.Boot(dataFolder, Path.Combine(AppContext.BaseDirectory, "data"));
             bool quit = Engine.RunUntilQuit(60);
             bool loaded = BootedGame.StartBehindTheCheck(dataFolder);
             var errors = BootedGame.Errors(Engine.GetLog());
             ItemModel.Instance.TryGetItemInfo("hanjing", out var hanjing);
-            return (quit && loaded, errors, BootedGame.Panel<PanelLogin>() != null, hanjing?.GetProperty(ItemProperty.Value) ?? -1);
+            var mp = CharacterModel.Instance.mGameData.ChrPropertyInfoMap.Values.First(p => p.property == CharacterPropertyType.MP);
+            var regionIDs = CommonRegionModel.Instance.GetAllCommonRegionInfoMap().Keys.ToArray();
+            return (quit && loaded, errors, BootedGame.Panel<PanelLogin>() != null, (hanjing?.GetProperty(ItemProperty.Value) ?? -1, mp.maxValue, regionIDs));
         }
     }
 }

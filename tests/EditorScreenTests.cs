@@ -160,8 +160,6 @@ public class EditorScreenTests
         info.GetComponentsInChildren<Dropdown>().First(d => d.name == "TypeDropdown").value = (int)CommonRegionType.Forest;
         Click(info, "SetMapIDBtn");
         PickMap("initialmap0");
-        Click(info, "SetIDBtn");
-        JobGapsBTests.EnterString("r_test"); // the model keeps region IDs (SetRegionID refuses)
         var region = CommonRegionModel.Instance.GetRegionInfo(id);
         Assert.Equal((500, CommonRegionType.Forest, "area_forest", "area_mine", "area_stable"), (region.Price, region.Type, region.ForestAreaID, region.StopeAreaID, region.StableAreaID));
         Assert.Equal("initialmap0", info.GetComponentsInChildren<InputField>().First(f => f.name == "MapIDInputField").text);

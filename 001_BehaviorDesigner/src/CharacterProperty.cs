@@ -6,13 +6,10 @@ using Custom;
 [Xml("CharacterPropertyConfig")]
 public class CharacterProperty
 {
-	[NonSerialized]
 	public ChrPropertyCategory category;
 
-	[NonSerialized]
 	public CharacterPropertyType property;
 
-	[NonSerialized]
 	public ChrPropertyFlags flags;
 
 	public int SortId;

@@ -337,7 +337,28 @@ public class CommonRegionModel : ModelBase<CommonRegionModel>, IModel
 
     public bool SetRegionID(string srcID, string newID)
     {
-        return false;
+        bool isSucceed = false;
+        var regionInfo = GetRegionInfo(srcID);
+        if (regionInfo != null && !string.IsNullOrEmpty(newID) && !mGameData.RegionInfoMap.ContainsKey(newID))
+        {
+            regionInfo.ID = newID;
+            mGameData.RegionInfoMap.Add(newID, regionInfo);
+            mGameData.RegionInfoMap.Remove(srcID);
+            foreach (var pair in mGameData.ShopRegionListMap)
+            {
+                var index = pair.Value.IndexOf(srcID);
+                if (index >= 0)
+                {
+                    pair.Value[index] = newID;
+                }
+            }
+            if (mGameData.InitRegionDataMap.Remove(srcID, out var initData))
+            {
+                mGameData.InitRegionDataMap.Add(newID, initData);
+            }
+            isSucceed = true;
+        }
+        return isSucceed;
     }
 
     public void AddMap(string mapID)

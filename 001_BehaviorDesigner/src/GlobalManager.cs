@@ -844,6 +844,9 @@ public class GlobalManager : SingletonMonoBehaviour<GlobalManager>
         {
             GameDataMap = new Dictionary<string, BaseGameData>();
         }
+        // SaveGameData writes a type under its own name; that file is read over the one in GameData.
+        foreach (string key in new List<string>(GameDataMap.Keys))
+            GameDataMap[key] = DataManager.Instance.Load<BaseGameData>(key, DataType.Game) ?? GameDataMap[key];
     }
 
     public void SaveGameData(GameDataType type)

@@ -104,8 +104,6 @@ public class PanelEditorCommonRegion : PanelBase
 
     private void UpdateCurRegionInfo()
     {
-        // The row toggle only sets mCurRegionID to an ID from the model, but SetRegionID changes
-        // that ID, so the lookup here can return null.
         var regionInfo = CommonRegionModel.Instance.GetRegionInfo(mCurRegionID);
         var itemContainer = mContainer["RegionInfoRoot"];
         itemContainer["IDInputField"].InputField.text = regionInfo.ID;
@@ -121,9 +119,10 @@ public class PanelEditorCommonRegion : PanelBase
     {
         System.Action<string> func = (string newID) =>
         {
-            // mCurRegionID is not updated to the new ID here; later lookups still use the old one.
             if (CommonRegionModel.Instance.SetRegionID(mCurRegionID, newID))
             {
+                mCurRegionID = newID;
+                UpdateRegionList();
                 UpdateCurRegionInfo();
             }
         };

@@ -134,7 +134,14 @@ public class PanelEditorFormularList : PanelBase
 
     void OnSortIDInputEndEdit(string sortID)
     {
-        
+        if (mFormular.ModID == ModManager.CurModID)
+        {
+            mFormular.SortID = sortID;
+        }
+        else
+        {
+            mContainer["SortIDInput"].InputField.text = mFormular.SortID;
+        }
     }
 
     void OnEditBtn()
