@@ -70,11 +70,9 @@ public class AudioDebugTests
     }
 
     [Fact]
-    public void ADebugMenuEntryRunsItsDebugFunction()
+    public void TheDebugMenuGivesItemsAndPrestige()
     {
         NewGameSetup.EnsureSchoolConfirmed();
-        var school = SchoolModel.Instance.mUserData;
-        school.EnableDailyEvent = false;
         int speed = TimeModel.Instance.PlayerTimeScale;
         try
         {
@@ -84,25 +82,50 @@ public class AudioDebugTests
             if (BootedGame.Panel<PanelPrompt>() is PanelPrompt left)
                 UIManager.Instance.Close(left); // a question another screen left open
             Engine.RunFrames(1);
-            Engine.TapKey(KeyCode.F9); // the debug key on the main screen asks once before it opens the menu
-            Engine.RunFrames(30); // a prompt takes clicks after 0.2 s
-            var prompt = BootedGame.Panel<PanelPrompt>();
-            if (prompt != null)
+            // the debug key on the main screen asks once before it opens the menu; the entry runs its command
+            void Run(string entryName)
             {
-                Assert.True(Engine.Click(NewGameSetup.ButtonNamed(prompt, "YesBtn").gameObject));
+                Engine.TapKey(KeyCode.F9);
+                Engine.RunFrames(30); // a prompt takes clicks after 0.2 s
+                if (BootedGame.Panel<PanelPrompt>() is PanelPrompt prompt)
+                {
+                    Assert.True(Engine.Click(NewGameSetup.ButtonNamed(prompt, "YesBtn").gameObject));
+                    Engine.RunFrames(1);
+                }
+                var panel = BootedGame.Panel<PanelDebug>();
+                Assert.NotNull(panel);
+                var entry = panel.GetComponentsInChildren<Button>(true)
+                    .First(b => b.transform.Find("Text")?.GetComponent<TMPro.TextMeshProUGUI>().text == entryName);
+                Assert.True(Engine.Click(entry.gameObject));
                 Engine.RunFrames(1);
+                Assert.Null(BootedGame.Panel<PanelDebug>());
             }
-            Assert.True(SchoolModel.Instance.mUserData.HadDebug, "F9 not taken; open: " + string.Join(",",
-                Object.FindObjectsOfType<PanelBase>().Where(p => p.isOpen).Select(p => p.GetType().Name + (p.ForbidInput ? "!" : ""))) + $" overture {GameTempValue.IsOverture}");
-            var panel = BootedGame.Panel<PanelDebug>();
-            Assert.NotNull(panel);
-            var entry = panel.GetComponentsInChildren<Button>(true)
-                .First(b => b.transform.Find("Text")?.GetComponent<TMPro.TextMeshProUGUI>().text == "触发门派事件");
-            Assert.True(Engine.Click(entry.gameObject));
-            Engine.RunFrames(1);
-            Assert.True(school.EnableDailyEvent);
-            Assert.Equal(1f, school.DailyEventChance);
-            Assert.Null(BootedGame.Panel<PanelDebug>());
+            void EnterAmount(int amount)
+            {
+                var amountPanel = BootedGame.Panel<PanelEditorInteger>();
+                amountPanel.ValueInput.text = amount.ToString();
+                amountPanel.ValueInput.onEndEdit.Invoke(amountPanel.ValueInput.text);
+                Assert.True(Engine.Click(NewGameSetup.ButtonNamed(amountPanel, "ConfirmBtn").gameObject));
+                Engine.RunFrames(1);
+                Assert.Null(BootedGame.Panel<PanelEditorInteger>());
+            }
+
+            Run("添加物品"); // the item list opens: a row picked, OK, then its amount
+            var items = BootedGame.Panel<PanelSelectItemList>();
+            Engine.RunFrames(2); // its list fills
+            var row = items.GetComponentsInChildren<TMPro.TMP_Text>().First(t => t.name == "Name" && t.text.EndsWith("）"));
+            string id = row.text.Substring(row.text.LastIndexOf('（') + 1).TrimEnd('）');
+            var vault = ItemModel.Instance.Inventory[InventoryType.Vault];
+            int had = vault.GetItemAmount(id);
+            Assert.True(Engine.Click(row.transform.parent.gameObject));
+            Assert.True(Engine.Click(NewGameSetup.ButtonNamed(items, "OKBtn").gameObject));
+            EnterAmount(3);
+            Assert.Equal(had + 3, vault.GetItemAmount(id));
+
+            int prestige = SchoolModel.Instance.GetPrestige();
+            Run("增加声望");
+            EnterAmount(10);
+            Assert.Equal(prestige + 10, SchoolModel.Instance.GetPrestige());
         }
         finally { TimeModel.Instance.PlayerTimeScale = speed; }
     }

@@ -66,4 +66,23 @@ public class CompetitionTests
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
         WorldDataTests.GoHome();
     }
+
+    [Fact]
+    public void TheWulinHostOffersNoStartBeforeTheGathering()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        var wulin = WulinCompetitionModel.Instance;
+        Assert.False(FestivalModel.Instance.IsFestivalStarted(7)); // the gathering's festival is not on
+        var host = MapEntityModel.Instance.GetEntityData(wulin.mGameData.HostEntityID); // he travels between the cities (his AI): the party goes to him
+        WorldDataTests.TravelTo(host.LocationID, MapModel.Instance.GetMapInfo(host.LocationID).GetName().Substring(0, 1));
+        WorldDataTests.WalkTo(host);
+        Engine.ClearLog();
+        WorldDataTests.InteractSpecial(host, "wulin_start"); // the player asks the host to begin
+        Engine.RunFrames(30);
+        Assert.Null(BootedGame.Panel<PanelQuestMessage>()); // nothing is told, nothing begins
+        Assert.Equal(WulinCompetitionModel.CompetitionState.NotStarted, wulin.mUserData.State);
+        Assert.Empty(wulin.mUserData.TeamDataMap);
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+        WorldDataTests.GoHome(); // by the cart driver of the map the host was on
+    }
 }
