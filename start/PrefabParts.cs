@@ -203,6 +203,11 @@ public static class PrefabParts
             planRow.Find("PlanTypeDropdown").GetComponent<TMP_Dropdown>().AddOptions(new System.Collections.Generic.List<string> { "定量", "保持库存", "重复" });
         }
         Choices();
+        // The screens that take the cancel and confirm keys (their OnCancel or OnConfirm, which UIManager.ProcessKeyDown
+        // gives the top popup) are popups.
+        foreach (var type in typeof(PanelBase).Assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(PanelBase)) && !t.IsAbstract
+            && (t.GetMethod("OnCancel").DeclaringType != typeof(PanelBase) || t.GetMethod("OnConfirm").DeclaringType != typeof(PanelBase))))
+            ((PanelBase)Resources.Load<GameObject>(type.Name + GameStart.Consts.Suffix).GetComponent(type)).panelType = PanelType.Popup;
     }
 
     /// <summary>

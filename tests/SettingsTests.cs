@@ -29,4 +29,50 @@ public class SettingsTests
         Assert.Equal(0.25f, loaded.MusicVolume);
         GlobalUserSettingManager.Save();
     }
+
+    /// <summary>
+    /// The cancel and confirm keys answer the top dialog: Escape on the map opens the option screen, under which F3
+    /// keeps the game paused; the save screen's delete question is cancelled by Escape and confirmed by the confirm key
+    /// (Space by default); Escape then closes the option screen.
+    /// </summary>
+    [Fact]
+    public void EscapeAndTheConfirmKeyAnswerTheTopDialog()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        void Tap(KeyCode key)
+        {
+            Engine.TapKey(key);
+            Engine.RunFrames(30); // a dialog takes keys once it has faded in
+        }
+        Tap(KeyCode.F1);
+        Tap(KeyCode.Space); // paused: no world event's dialog comes on top
+        Tap(KeyCode.Escape);
+        var option = BootedGame.Panel<PanelOption>();
+        Assert.NotNull(option);
+        Tap(KeyCode.F3);
+        Assert.Equal(0, TimeModel.Instance.PlayerTimeScale);
+
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(option, "SaveBtn").gameObject));
+        var save = BootedGame.Panel<PanelSaveArchive>();
+        var archive = ArchiveModel.Instance.CurArchiveData;
+        var slot = save.SlotItemList.GetItem(9);
+        Assert.True(Engine.Click(slot.gameObject)); // the empty last slot saves at once
+        Assert.True(Engine.RunUntil(() => archive.GetSlotData(false, 9) != null && BootedGame.Panel<PanelAutoSave>() == null, 600, 2));
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(slot, "DeleteBtn").gameObject));
+        Engine.RunFrames(30);
+        Tap(KeyCode.Escape);
+        Assert.Null(BootedGame.Panel<PanelPrompt>());
+        Assert.NotNull(archive.GetSlotData(false, 9));
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(slot, "DeleteBtn").gameObject));
+        Engine.RunFrames(30);
+        Tap(KeyCode.Space);
+        Assert.Null(BootedGame.Panel<PanelPrompt>());
+        Assert.Null(archive.GetSlotData(false, 9));
+
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(save, "CloseBtn").gameObject));
+        Tap(KeyCode.Escape);
+        Assert.Null(BootedGame.Panel<PanelOption>());
+        Assert.NotNull(BootedGame.Panel<PanelMain>());
+        Tap(KeyCode.Space);
+    }
 }

@@ -19,7 +19,7 @@ public class ShopTheatreTests
     }
 
     /// <summary>A region is bought at its region shop (the special interaction its seller offers on the map it is sold on), the party rides home, and the region's building is returned.</summary>
-    static BuildingData BuyRegion(string regionID)
+    internal static BuildingData BuyRegion(string regionID)
     {
         NewGameSetup.EnsureSchoolConfirmed();
         var regions = CommonRegionModel.Instance;

@@ -39,6 +39,36 @@ public class TextsTests
     }
 
     /// <summary>
+    /// Names read: the island officer's region shop row on his detail, his greeting when the leader asks him to
+    /// spar, and the school shop's four types on its type screen.
+    /// </summary>
+    [Fact]
+    public void InteractionRowsGreetingsAndShopTypesReadTheirNames()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        var officer = ShopTheatreTests.GoTo("bounty_officer");
+        Assert.True(Engine.Click(BootedGame.Panel<PanelMap>().GetComponentsInChildren<UIEntityData>().First(u => u.EntityID == officer.ID).gameObject));
+        var detail = BootedGame.Panel<PanelEntityDetail>();
+        string Name(UIInteraction row) => row.GetComponentsInChildren<TextMeshProUGUI>().First(t => t.name == "Name").text;
+        Assert.Matches(@"^\[\d\]\.购置产业$", Name(detail.GetComponentsInChildren<UIInteraction>().Single(u => u.SpecialInteractionID == "region_shop")));
+        var records = RecordModel.Instance.mUserData.RecordList;
+        var last = records.LastOrDefault();
+        Assert.True(Engine.Click(detail.GetComponentsInChildren<UIInteraction>().Single(u => u.Type == UIInteractionType.General && u.GeneralInteractionID == (int)GeneralInteractionType.Compete).gameObject));
+        Assert.Contains(records.Skip(records.IndexOf(last) + 1), r => Regex.IsMatch(r.Text, "^捕头连连摆手：.+说笑了，")); // he can't fight, and says so
+        UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
+
+        var building = ShopTheatreTests.BuyRegion("shop1");
+        WorldDataTests.RideHome();
+        BuildingTests.OpenBuilding(building.ID);
+        var shop = BootedGame.Panel<PanelSchoolShop>();
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(shop, SchoolShopModel.Instance.GetShopData(building.ID).Type < 0 ? "SetTypeBtn" : "ChangeTypeBtn").gameObject));
+        var types = BootedGame.Panel<PanelChangeShopType>();
+        Assert.Equal(new[] { "饭馆", "杂货铺", "药铺", "布庄" }, Enumerable.Range(0, 4).Select(i => types.mItemList.GetItem(i).GetComponentInChildren<TextMeshProUGUI>().text));
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(types, "CloseBtn").gameObject));
+        UIManager.Instance.Close(shop);
+    }
+
+    /// <summary>
     /// The lister's rule (../shared/gaps/missing-texts): every text ID that the game's code names, a
     /// literal ID given to LocalizationManager's GetText, Format or FormatTextID, or a ConstText /
     /// ConstTextID member, is in the shipped language data.

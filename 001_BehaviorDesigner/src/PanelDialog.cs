@@ -297,7 +297,8 @@ public class PanelDialog : PanelBase
             }
         }
 
-        DialogQueue.Dequeue();
+        // A handler that closed the panel (a battle's preparation closes the popups) emptied the queue in Hide.
+        DialogQueue.TryDequeue(out _);
         ShowDialogData();
     }
 

@@ -306,8 +306,9 @@ public class PanelQuestMessage : PanelBase
     private void NextMessageData()
     {
         // Must run after the finished batch is done, since Peek elsewhere always assumes the head
-        // is the current batch.
-        Messages.Dequeue();
+        // is the current batch. A batch whose end closed the panel (a battle's preparation closes the
+        // popups) finds the queue emptied by Hide.
+        Messages.TryDequeue(out _);
 
         if (Messages.Count > 0)
         {
