@@ -61,38 +61,71 @@ public class ShopTests
     {
         NewGameSetup.EnsureSchoolConfirmed();
         var keeper = ShopTheatreTests.GoTo("shopkeeper");
-        ItemModel.Instance.AddMoney(100, MsgShowType.None);
         var backpack = ItemModel.Instance.Inventory[InventoryType.Backpack]; // on the road the backpack trades
         int salve = backpack.GetItemAmount("salve");
-        int money = ItemModel.Instance.GetMoney();
+        int money = ItemModel.Instance.GetMoney(); // the new game's purse
+        int Shelf() => ShopModel.Instance.GetShopData(keeper.ID).GoodsList.Select(ItemModel.Instance.GetItemDataByID).Where(i => i.InfoID == "salve").Sum(i => i.Amount);
         Engine.ClearLog();
         WorldDataTests.Interact(keeper, GeneralInteractionType.Trade);
         var trade = BootedGame.Panel<PanelTrade>();
         Assert.NotNull(trade);
-        Transform Row(ItemList list) => list.m_trans_list.First(t => t.gameObject.activeSelf && t.Find("Name").GetComponent<TMPro.TextMeshProUGUI>().text == "药膏");
-        void Amount(int n)
-        {
-            var amount = BootedGame.Panel<PanelEditAmount>();
-            amount.InputField.text = n.ToString();
-            Assert.True(Engine.Click(NewGameSetup.ButtonNamed(amount, "ConfirmBtn").gameObject));
-        }
+        int shelf = Shelf();
         // two of his salves, at 1.4 of their value less the contact factor
-        Assert.True(Engine.Click(Row(trade.GoodsList).gameObject));
-        Amount(2);
+        Pick(trade.GoodsList, "salve", 2);
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(trade, "ConfirmTradeBtn").gameObject));
         Assert.Equal(salve + 2, backpack.GetItemAmount("salve"));
         Assert.Equal(money - 2 * 13, ItemModel.Instance.GetMoney());
         // and one sold back, at his price for medicine
-        Assert.True(Engine.Click(Row(trade.BackpackList).gameObject));
-        Amount(1);
+        Pick(trade.BackpackList, "salve", 1);
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(trade, "ConfirmTradeBtn").gameObject));
         Assert.Equal(salve + 1, backpack.GetItemAmount("salve"));
         Assert.Equal(money - 2 * 13 + 5, ItemModel.Instance.GetMoney());
-        Assert.Equal(5 - 2 + 1, ShopModel.Instance.GetShopData(keeper.ID).GoodsList.Sum(id => ItemModel.Instance.GetItemDataByID(id).Amount)); // the one bought back is on his shelf
+        Assert.Equal(shelf - 2 + 1, Shelf()); // the one bought back is on his shelf
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(trade, "CancelTradeBtn").gameObject));
         Engine.RunFrames(1);
         Assert.Null(BootedGame.Panel<PanelTrade>());
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
         WorldDataTests.RideHome();
+    }
+
+    /// <summary>
+    /// A row of the trade screen's list is clicked, once the screen has drawn (the list lays out the rows its page
+    /// holds), and the amount dialog, which a single item skips, takes the amount.
+    /// </summary>
+    internal static void Pick(ItemList list, string infoID, int amount)
+    {
+        Engine.RunFrames(1);
+        ItemModel.Instance.TryGetItemInfo(infoID, out var info);
+        var row = list.m_trans_list.First(t => t.gameObject.activeSelf && t.Find("Name").GetComponent<TMPro.TextMeshProUGUI>().text == info.GetText("Name"));
+        Assert.True(Engine.Click(row.gameObject));
+        if (BootedGame.Panel<PanelEditAmount>() is { } edit)
+        {
+            edit.InputField.text = amount.ToString();
+            Assert.True(Engine.Click(NewGameSetup.ButtonNamed(edit, "ConfirmBtn").gameObject));
+        }
+    }
+
+    /// <summary>
+    /// Goods bought as a player buys them, from the school's purse: the party goes to the island's shopkeeper, his
+    /// Trade row opens the trade screen, each good's row is picked for its amount and the trade confirmed (on the
+    /// road the backpack trades); the party rides home, where the backpack's goods are put in the vault, which the
+    /// school's buildings work from.
+    /// </summary>
+    internal static void Buy(params (string infoID, int amount)[] goods)
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        var vault = ItemModel.Instance.Inventory[InventoryType.Vault];
+        var held = goods.Select(g => vault.GetItemAmount(g.infoID)).ToArray();
+        var keeper = ShopTheatreTests.GoTo("shopkeeper");
+        WorldDataTests.Interact(keeper, GeneralInteractionType.Trade);
+        var trade = BootedGame.Panel<PanelTrade>();
+        foreach (var (infoID, amount) in goods)
+            Pick(trade.GoodsList, infoID, amount);
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(trade, "ConfirmTradeBtn").gameObject));
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(trade, "CancelTradeBtn").gameObject));
+        Engine.RunFrames(1);
+        Assert.Null(BootedGame.Panel<PanelTrade>());
+        WorldDataTests.RideHome();
+        Assert.Equal(goods.Select((g, i) => held[i] + g.amount), goods.Select(g => vault.GetItemAmount(g.infoID)));
     }
 }
