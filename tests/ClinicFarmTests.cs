@@ -11,14 +11,13 @@ public class ClinicFarmTests
     [Fact]
     public void AClinicDoctorTreatsAnInjuredDisciple()
     {
-        BuildingTests.School();
+        ShopTests.Buy(("salve", 3)); // enough for others a battle wounded
         var clinic = CraftTests.Room(BuildingType.Clinic, "20");
         // two disciples free for the schedule (the school sleeps at night: game time runs until they are up)
         System.Collections.Generic.List<int> idle = null;
         Assert.True(BuildingTests.RunTime(() => (idle = CharacterModel.Instance.GetPlayerChrIDList().Where(id => id != CharacterModel.Instance.GetLeader().ID
             && SchoolModel.Instance.GetWorkData(id).Dispatch is DispatchType.None or DispatchType.Train).ToList()).Count >= 2, 100));
         var patient = CharacterModel.Instance.GetChrByID(idle[0]);
-        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "salve", 3); // enough for others a battle wounded
         int salves = ItemModel.Instance.Inventory[InventoryType.Vault].GetItemAmount("salve");
         Engine.ClearLog();
         // hurt (as a battle leaves a disciple): the schedule sends it to the clinic and an idle disciple to treat it
@@ -37,10 +36,9 @@ public class ClinicFarmTests
     [Fact]
     public void AFarmerSowsAndHarvestsACrop()
     {
-        BuildingTests.School();
+        ShopTests.Buy(("rice_seed", 1));
         var farm = CraftTests.Room(BuildingType.Farm, "21");
         var vault = ItemModel.Instance.Inventory[InventoryType.Vault];
-        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "rice_seed", 1);
         int seeds = vault.GetItemAmount("rice_seed");
         int rice = vault.GetItemAmount("rice");
         Engine.ClearLog();

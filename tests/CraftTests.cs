@@ -16,7 +16,7 @@ public class CraftTests
     /// <summary>
     /// A produce room (kitchen, tailor, handwork, workshop, dispensary): the room's plan list gets the
     /// recipe (PanelProduce's add button), the schedule sends a disciple to the room's work, and time runs
-    /// until the product reaches the vault.
+    /// until the product reaches the vault. Its material is in the vault: the new game's wood and rice, or bought.
     /// </summary>
     static void Produce(BuildingType type, string regionID, string recipeID)
     {
@@ -24,8 +24,6 @@ public class CraftTests
         var room = Room(type, regionID);
         var recipe = RecipeModel.Instance.GetRecipeInfoByID(recipeID);
         var vault = ItemModel.Instance.Inventory[InventoryType.Vault];
-        foreach (var m in recipe.Materials)
-            ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, m.InfoID, m.Amount);
         int material = vault.GetItemAmount(recipe.Materials[0].InfoID);
         int product = vault.GetItemAmount(recipe.ItemInfoID);
         Engine.ClearLog();
@@ -44,7 +42,12 @@ public class CraftTests
     public void TheKitchenCooksADish() => Produce(BuildingType.Kitchen, "5", "r_rice_dish");
 
     [Fact]
-    public void TheTailorRoomSewsARobe() => Produce(BuildingType.TailorRoom, "6", "r_robe");
+    public void TheTailorRoomSewsARobe()
+    {
+        if (!RecipeModel.Instance.HasCollected("r_robe"))
+            JobGapsATests.CollectRobeRecipe();
+        Produce(BuildingType.TailorRoom, "6", "r_robe");
+    }
 
     [Fact]
     public void TheHandworkRoomMakesAFan() => Produce(BuildingType.HandworkRoom, "7", "r_fan");
@@ -53,7 +56,11 @@ public class CraftTests
     public void TheWorkshopProcessesPlanks() => Produce(BuildingType.Workshop, "8", "r_plank");
 
     [Fact]
-    public void TheDispensaryMakesASalve() => Produce(BuildingType.Dispensary, "16", "r_salve");
+    public void TheDispensaryMakesASalve()
+    {
+        ShopTests.Buy(("herb", 1));
+        Produce(BuildingType.Dispensary, "16", "r_salve");
+    }
 
     [Fact]
     public void TheWineWorkshopBrewsFermentsAndBottles()
@@ -61,8 +68,7 @@ public class CraftTests
         BuildingTests.School();
         MartialTests.ResearchBasic(); // the research that unlocks the wine recipe
         var room = Room(BuildingType.WineWorkshop, "18");
-        var vault = ItemModel.Instance.Inventory[InventoryType.Vault];
-        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "rice", 1);
+        var vault = ItemModel.Instance.Inventory[InventoryType.Vault]; // with the new game's rice
         int rice = vault.GetItemAmount("rice"), wine = vault.GetItemAmount("rice_wine");
         Engine.ClearLog();
         // a vat's button opens the wine recipes; picking one fills the vat, and the vat is set to brew again and again
@@ -98,15 +104,14 @@ public class CraftTests
     public void TheSmithyRepairsAWornSword()
     {
         BuildingTests.School();
-        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "iron_sword", 1);
+        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "iron_sword", 1); // a give: no seller on the island has swords
         var vault = ItemModel.Instance.Inventory[InventoryType.Vault];
         var sword = vault.GetInventoryList((int)ItemType.Equipment).Select(id => ItemModel.Instance.GetItemDataByID(id)).First(i => i.InfoID == "iron_sword");
         Assert.False(sword.IsDamaged());
         sword.SetProperty(ItemProperty.Durability, 40); // worn in use, as fights and work wear it
         int cost = sword.CalcRepairCost();
         Assert.True(cost > 0);
-        ItemModel.Instance.AddMoney(cost, MsgShowType.None);
-        int money = ItemModel.Instance.GetMoney();
+        int money = ItemModel.Instance.GetMoney(); // the new game's purse
         Engine.ClearLog();
         // the smithy's repair screen lists it; Repair All asks for the price, and yes repairs
         var panel = UIManager.Instance.OpenUnique(PanelEnum.RepairEquip, PanelRepairEquip.RepairType.Smithy);
@@ -122,12 +127,10 @@ public class CraftTests
     [Fact]
     public void ThePoisonRoomMakesAPoisonAndEmpoisonsASword()
     {
-        BuildingTests.School();
+        ShopTests.Buy(("snake_gall", 1), ("toad_skin", 1));
         var room = Room(BuildingType.PoisonRoom, "22");
         var vault = ItemModel.Instance.Inventory[InventoryType.Vault];
-        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "snake_gall", 1);
-        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "toad_skin", 1);
-        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "iron_sword", 1);
+        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "iron_sword", 1); // a give: no seller on the island has swords
         int gall = vault.GetItemAmount("snake_gall"), skin = vault.GetItemAmount("toad_skin");
         int chrID = CharacterModel.Instance.GetPlayerChrIDList().First(id => id != CharacterModel.Instance.GetLeader().ID);
         var chr = CharacterModel.Instance.GetChrByID(chrID);
@@ -156,6 +159,7 @@ public class CraftTests
         var sword = vault.GetInventoryList((int)ItemType.Equipment).Select(id => ItemModel.Instance.GetItemDataByID(id)).First(i => i.InfoID == "iron_sword" && i.ContainPoison == null);
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(roomPanel, "EmpoisonBtn").gameObject));
         var empoison = BootedGame.Panel<PanelEmpoison>();
+        Engine.RunFrames(1); // the screen draws: its lists lay out the rows their pages hold
         Assert.True(Engine.Click(Row(empoison.PoisonList, poison.ID)));
         // the founders' worn swords come first: the list is scrolled down to the vault's
         var shown = (System.Collections.Generic.List<int>)typeof(PanelEmpoison).GetField("ItemIDList", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(empoison);

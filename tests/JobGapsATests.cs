@@ -32,7 +32,7 @@ public class JobGapsATests
         var map = MapModel.Instance;
         var chr = CharacterModel.Instance.GetChrByID(map.mUserData.DispatchedChrIDList[0]);
         var surgeon = Surgeon(); // the island's host also does faces
-        ItemModel.Instance.AddMoney(10000, MsgShowType.None);
+        ItemModel.Instance.AddMoney(10000, MsgShowType.None); // a give: the fee is ten times the new game's purse, beyond what this play earns
         int money = ItemModel.Instance.GetMoney();
         var before = CharacterModel.Instance.GetChrImage(chr, true);
         Engine.ClearLog();
@@ -84,7 +84,7 @@ public class JobGapsATests
         var chr = CharacterModel.Instance.GetChrByID(map.mUserData.DispatchedChrIDList[0]);
         var surgeon = Surgeon();
         int held = ItemModel.Instance.GetMoney();
-        ItemModel.Instance.AddMoney(9999 - held, MsgShowType.None); // one short of the fee
+        ItemModel.Instance.AddMoney(9999 - held, MsgShowType.None); // a give (or take): the purse one short of the fee, a sum this play doesn't come to
         var face = CharacterModel.Instance.GetChrImage(chr, true);
         var records = new List<string>();
         System.Action<RecordData> onRecord = r => records.Add(r.Text);
@@ -101,7 +101,7 @@ public class JobGapsATests
         Assert.Equal(9999, ItemModel.Instance.GetMoney());
         Assert.Same(face, CharacterModel.Instance.GetChrImage(chr, true));
         Assert.Contains("银两不足，需要10000", records); // the record says the money is short
-        ItemModel.Instance.AddMoney(held - 9999, MsgShowType.None);
+        ItemModel.Instance.AddMoney(held - 9999, MsgShowType.None); // the purse put back as it was
         Dump();
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
         UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
@@ -127,8 +127,6 @@ public class JobGapsATests
         Assert.Equal(model.GetAllBuildingData().Count, Rows());
         // a site placed while the city is open gets its (masked) row, and loses it when taken down
         var info = model.GetBuildingInfoByID((int)BuildingType.Smithy);
-        ItemModel.Instance.AddMoney(info.Cost, MsgShowType.None);
-        foreach (var m in info.MaterialMap) ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, m.Key, m.Value);
         var site = model.AddBuilding(info.ID, MapModel.Instance.mGameData.HomeMapID, "4");
         Assert.Equal(model.GetAllBuildingData().Count, Rows());
         Assert.True(rows(city).ContainsKey(site.ID));
@@ -154,7 +152,16 @@ public class JobGapsATests
     [Fact]
     public void OnTheRoadAPoisonIsMixedFromTheBackpackAndSlippedToACharacter()
     {
-        NewGameSetup.EnsureSchoolConfirmed();
+        ShopTests.Buy(("snake_gall", 1), ("toad_skin", 1));
+        // the inventory's backpack button opens the backpack screen, where the vault's rows are put in the backpack
+        var inventory = UIManager.Instance.OpenUnique(PanelEnum.Inventory);
+        Engine.RunFrames(1);
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(inventory, "BackpackBtn").gameObject));
+        var prepare = BootedGame.Panel<PanelBackpackPrepare>();
+        ShopTests.Pick(prepare.VaultItemList, "snake_gall", 1);
+        ShopTests.Pick(prepare.VaultItemList, "toad_skin", 1);
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(prepare, "CloseBtn").gameObject));
+        UIManager.Instance.Close(inventory);
         var map = MapModel.Instance;
         var backpack = ItemModel.Instance.Inventory[InventoryType.Backpack];
         var poisoner = CharacterModel.Instance.GetChrByID(map.mUserData.DispatchedChrIDList[0]);
@@ -162,8 +169,6 @@ public class JobGapsATests
             && CharacterModel.Instance.GetChrByID(e.TargetID) != null && e.LocationID == map.mUserData.LocationID);
         string from = map.mUserData.RegionID;
         var target = entity.GetTarget<Character>();
-        ItemModel.Instance.Inventory.AddItem(InventoryType.Backpack, "snake_gall", 1);
-        ItemModel.Instance.Inventory.AddItem(InventoryType.Backpack, "toad_skin", 1);
         int stamina = poisoner.GetCurrentValue(CharacterPropertyType.Stamina); // as the data starts it, no stamina given
         int moral = poisoner.GetCurrentValue(CharacterPropertyType.Moral);
         Engine.ClearLog();
@@ -223,9 +228,7 @@ public class JobGapsATests
     [Fact]
     public void TheInventorysFilterAndSorterNarrowAndReorderItsList()
     {
-        NewGameSetup.EnsureSchoolConfirmed();
-        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "steel_blade", 1, 0); // grade 1
-        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "wood", 1);
+        ShopTests.Buy(("toad_skin", 1)); // grade 1, among the new game's wood and rice (grade 0)
         Engine.ClearLog();
         var panel = UIManager.Instance.OpenUnique(PanelEnum.Inventory) as PanelInventory;
         Engine.RunFrames(2);
@@ -415,6 +418,17 @@ public class JobGapsATests
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
     }
 
+    /// <summary>The robe recipe's scroll, bought at the shopkeeper; the inventory's collect-all takes it into the school's recipes.</summary>
+    internal static void CollectRobeRecipe()
+    {
+        ShopTests.Buy(("recipe_robe", 1));
+        var inventory = UIManager.Instance.OpenUnique(PanelEnum.Inventory);
+        Engine.RunFrames(1);
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(inventory, "AllCollectBtn").gameObject));
+        UIManager.Instance.Close(inventory);
+        Assert.True(RecipeModel.Instance.HasCollected("r_robe"));
+    }
+
     [Fact]
     public void ACollectedRecipeScrollListsItsRecipeInTheRoomsProduceScreenWhereItIsPlanned()
     {
@@ -422,16 +436,10 @@ public class JobGapsATests
         var room = CraftTests.Room(BuildingType.TailorRoom, "6");
         var vault = ItemModel.Instance.Inventory[InventoryType.Vault];
         bool known = RecipeModel.Instance.HasCollected("r_robe");
-        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "recipe_robe", 1);
         int scrolls = vault.GetItemAmount("recipe_robe");
         Engine.ClearLog();
-        // the inventory's collect-all takes the scroll into the school's recipes
-        var inventory = UIManager.Instance.OpenUnique(PanelEnum.Inventory);
-        Engine.RunFrames(1);
-        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(inventory, "AllCollectBtn").gameObject));
-        UIManager.Instance.Close(inventory);
-        Assert.True(RecipeModel.Instance.HasCollected("r_robe"));
-        Assert.Equal(known ? scrolls : scrolls - 1, vault.GetItemAmount("recipe_robe"));
+        CollectRobeRecipe();
+        Assert.Equal(known ? scrolls + 1 : scrolls, vault.GetItemAmount("recipe_robe")); // a known recipe's scroll stays
         // the tailor room's produce part lists the collected recipe; picking it plans one robe
         var panel = UIManager.Instance.OpenUnique(PanelEnum.TailorRoom, room.ID);
         Engine.RunFrames(1);

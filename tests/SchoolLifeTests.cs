@@ -32,7 +32,7 @@ public class SchoolLifeTests
         int chrID = Disciple();
         var chr = CharacterModel.Instance.GetChrByID(chrID);
         var vault = ItemModel.Instance.Inventory[InventoryType.Vault];
-        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "robe", 1);
+        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "robe", 1); // a give: no seller on the island has robes (the tailor room sews them)
         int robes = vault.GetItemAmount("robe");
         Engine.ClearLog();
         // the equipment tab lists the vault's gear for a disciple in school; a click on the robe's row puts it on
@@ -90,7 +90,6 @@ public class SchoolLifeTests
         BuildingTests.School();
         var kitchen = CraftTests.Room(BuildingType.Kitchen, "5");
         var vault = ItemModel.Instance.Inventory[InventoryType.Vault];
-        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "rice", 40); // the kitchen's rice for two days
         var produce = ProduceModel.Instance.GetProduceData(kitchen.ID);
         produce.AddProduct("r_rice_dish"); // PanelProduce's add button
         // the kitchen screen's row of the dish: its plan type 重复 hides the amount, 保持库存 shows it, set to three dishes
@@ -176,9 +175,8 @@ public class SchoolLifeTests
         BuildingTests.School();
         var room = CraftTests.Room(BuildingType.PoisonRoom, "22");
         var chr = CharacterModel.Instance.GetChrByID(Disciple());
-        int makes = chr.GetCurrentValue(CharacterPropertyType.Stamina) / 5000 + 1;
-        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "snake_gall", makes);
-        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "toad_skin", makes);
+        int makes = chr.GetMaxValue(CharacterPropertyType.Stamina) / 5000 + 1;
+        ShopTests.Buy(("snake_gall", makes), ("toad_skin", makes));
         var vault = ItemModel.Instance.Inventory[InventoryType.Vault];
         Engine.ClearLog();
         // the poison room's make-poison screen, worked by the disciple: each make takes 5000 stamina, until it has too little

@@ -11,6 +11,7 @@ public class ShopTests
     public void TheTravellingMerchantsTipOpensATradeThatBuysGoods()
     {
         NewGameSetup.EnsureSchoolConfirmed();
+        Buy(("salve", 2)); // salves to sell him
         var tips = (PanelTips)UIManager.Instance.OpenUnique(PanelEnum.Tips);
         var shop = ShopModel.Instance;
         if (!shop.mUserData.TravelShopVisited)
@@ -27,7 +28,6 @@ public class ShopTests
             }
             Assert.True(GlobalUserSettingManager.Setting.GuideMap.ContainsKey((int)GuideType.TravelingMerchant));
         }
-        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "salve", 2);
         int salve = ItemModel.Instance.Inventory[InventoryType.Vault].GetItemAmount("salve");
         Engine.ClearLog();
         var tip = tips.GetComponentsInChildren<UITipItem>().First(t => t.TipType == (int)TipType.TravelingMerchant);
@@ -35,8 +35,7 @@ public class ShopTests
         var trade = BootedGame.Panel<PanelTrade>();
         Assert.NotNull(trade);
 
-        ItemModel.Instance.AddMoney(100, MsgShowType.None);
-        int money = ItemModel.Instance.GetMoney();
+        int money = ItemModel.Instance.GetMoney(); // the new game's purse
         int rice = ItemModel.Instance.GetResourceCount(3);
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(trade, "AllBuyBtn").gameObject));
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(trade, "ConfirmTradeBtn").gameObject));
@@ -89,15 +88,16 @@ public class ShopTests
     }
 
     /// <summary>
-    /// A row of the trade screen's list is clicked, once the screen has drawn (the list lays out the rows its page
-    /// holds), and the amount dialog, which a single item skips, takes the amount.
+    /// The button of an item list's row (the trade screen's, the backpack screen's) is clicked, once the screen has
+    /// drawn (the list lays out the rows its page holds), and the amount dialog, which a single item skips, takes the
+    /// amount.
     /// </summary>
     internal static void Pick(ItemList list, string infoID, int amount)
     {
         Engine.RunFrames(1);
         ItemModel.Instance.TryGetItemInfo(infoID, out var info);
         var row = list.m_trans_list.First(t => t.gameObject.activeSelf && t.Find("Name").GetComponent<TMPro.TextMeshProUGUI>().text == info.GetText("Name"));
-        Assert.True(Engine.Click(row.gameObject));
+        Assert.True(Engine.Click(row.GetComponentInChildren<UnityEngine.UI.Button>().gameObject));
         if (BootedGame.Panel<PanelEditAmount>() is { } edit)
         {
             edit.InputField.text = amount.ToString();

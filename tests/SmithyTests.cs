@@ -20,7 +20,8 @@ public class SmithyTests
         return UIManager.Instance.OpenUnique(PanelEnum.Smithy);
     }
 
-    /// <summary>A new piece of equipment of the given quality, put in the vault or backpack.</summary>
+    /// <summary>A new piece of equipment of the given quality, put in the vault or backpack (a give: no seller on the island
+    /// has swords or blades, and a forge's quality is a roll).</summary>
     static ItemData NewIn(InventoryType inventory, string infoID, int quality)
     {
         var list = ItemModel.Instance.Inventory[inventory].GetInventoryList((int)ItemType.Equipment);
@@ -32,11 +33,11 @@ public class SmithyTests
     [Fact]
     public void TheSmithyForgesASword()
     {
+        ShopTests.Buy(("coal", 2), ("hanjing", 1)); // fuel for two runs, and a cold crystal for a better roll
         var smithy = OpenSmithy();
         var vault = ItemModel.Instance.Inventory[InventoryType.Vault];
-        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "iron_ore", 1);
-        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "coal", 1);
-        int ore = vault.GetItemAmount("iron_ore"), coal = vault.GetItemAmount("coal");
+        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "iron_ore", 2); // a give: the island sells no ore (the stope mines it)
+        int ore = vault.GetItemAmount("iron_ore"), coal = vault.GetItemAmount("coal"), hanjing = vault.GetItemAmount("hanjing");
         int chrID = CharacterModel.Instance.GetPlayerChrIDList().First(id => id != CharacterModel.Instance.GetLeader().ID);
         var smith = CharacterModel.Instance.GetChrByID(chrID);
         smith.ChangeStatRawValue(CharacterPropertyType.Stamina, smith.GetMaxValue(CharacterPropertyType.Stamina) - smith.GetCurrentValue(CharacterPropertyType.Stamina)); // a rested smith
@@ -53,6 +54,7 @@ public class SmithyTests
         var pick = (System.Func<RecipeInfo, bool>)typeof(PanelSelectRecipe).GetField("m_Callback", Private).GetValue(recipes);
         Assert.True(pick(RecipeModel.Instance.GetRecipeInfoByID("r_iron_sword")));
         UIManager.Instance.Close(recipes);
+        Assert.True(Engine.Click(forge.HanjingToggle.gameObject)); // the cold crystal is used when the weapon is made
         // one coal in the furnace, light the fire, and hammer each of the three parts until it is done
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(forge, "AddCoal").gameObject));
         var amount = BootedGame.Panel<PanelEditAmount>();
@@ -78,11 +80,11 @@ public class SmithyTests
         forge.Container["WeaponNameInputField"].InputField.text = "青锋";
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(forge, "FinishEditBtn").gameObject));
         Assert.Equal(swords + 1, vault.GetItemAmount("iron_sword"));
+        Assert.Equal(hanjing - 1, vault.GetItemAmount("hanjing"));
+        Assert.True(Engine.Click(forge.HanjingToggle.gameObject)); // and off again
         Assert.Contains("青锋", sword.GetName());
         // the run is the smith's template for this recipe: Quick Forge repeats it for its coal and stamina
         Assert.True(SmithyModel.Instance.TryGetForgedTemplate(chrID, "r_iron_sword", out var template));
-        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "iron_ore", 1);
-        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "coal", template.CoalCount);
         (ore, coal) = (vault.GetItemAmount("iron_ore"), vault.GetItemAmount("coal"));
         int stamina = smith.GetCurrentValue(CharacterPropertyType.Stamina);
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(forge, "QuickForge").gameObject));
@@ -99,11 +101,11 @@ public class SmithyTests
     [Fact]
     public void TheSmithySetsAGemInASwordAndResetsItForRefinedIron()
     {
+        ShopTests.Buy(("jingtie", 1));
         var smithy = OpenSmithy();
         var vault = ItemModel.Instance.Inventory[InventoryType.Vault];
         var sword = NewIn(InventoryType.Vault, "iron_sword", 2); // a quality-2 sword has two holes
-        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "jade", 1);
-        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "jingtie", 1);
+        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "jade", 1); // a give: no seller on the island has gems
         int jade = vault.GetItemAmount("jade"), iron = vault.GetItemAmount("jingtie");
         Engine.ClearLog();
         // the socket button opens the enchase screen; the sword's row is picked
@@ -140,11 +142,11 @@ public class SmithyTests
         var tech = TechnologyModel.Instance;
         if (!tech.GetFlag("special_forge")) // the high smithy research completes
             tech.OnResearchFinish(tech.GetResearchDataById("research_high_smithy"), false);
+        ShopTests.Buy(("jingtie", 1));
         var smithy = OpenSmithy();
         var vault = ItemModel.Instance.Inventory[InventoryType.Vault];
         var main = NewIn(InventoryType.Vault, "steel_blade", 1);
         var donor = NewIn(InventoryType.Vault, "steel_blade", 1);
-        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "jingtie", 1);
         int iron = vault.GetItemAmount("jingtie");
         var bonus = donor.RandomPropertyList[0];
         Engine.ClearLog();
