@@ -126,7 +126,7 @@ public class AllianceContestTests
         Assert.True(SchoolModel.Instance.TryGetAllianceRelation("family", out var relation));
         int before = relation.RelationValue, wanted = family.DemandItemAmount;
         var vault = ItemModel.Instance.Inventory[InventoryType.Vault];
-        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "vase", 1);
+        ShopTests.Buy(("vase", 1)); // from the island's shopkeeper
         int vases = vault.GetItemAmount("vase");
 
         Engine.ClearLog();
@@ -275,7 +275,6 @@ public class AllianceContestTests
             if (stock > 0) ItemModel.Instance.Inventory.ConsumeItemByInfoID(InventoryType.Vault, item, stock); // the vault holds none of it
             Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "AllianceGiftBtn").gameObject));
             family.DemandItemAmount = 0; // the family wants nothing now
-            ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, item, 1);
             Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "AllianceGiftBtn").gameObject));
             Assert.Null(BootedGame.Panel<PanelAllianceGiftGiving>());
             var text = Singleton<LocalizationManager>.Instance;
@@ -285,8 +284,7 @@ public class AllianceContestTests
         {
             EventDispatcher.RemoveListener("Record.AddFloatText", onNote);
             family.DemandItemAmount = amount;
-            ItemModel.Instance.Inventory.ConsumeItemByInfoID(InventoryType.Vault, item, vault.GetItemAmount(item));
-            if (stock > 0) ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, item, stock);
+            if (stock > 0) ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, item, stock); // the vault's own, taken out above, put back
             Close(panel);
         }
     }
@@ -319,11 +317,13 @@ public class AllianceContestTests
         var data = tower.mGameData;
         var map = MapModel.Instance;
         var backpack = ItemModel.Instance.Inventory[InventoryType.Backpack];
+        // the island's shopkeeper sells the stone; home, it goes from the vault into the backpack
+        ShopTests.Buy((data.KeyID, 1));
+        ItemTests.Pack(data.KeyID);
+        int stones = backpack.GetItemAmount(data.KeyID);
         // the party travels to the island, where the tower's stone stand is
         WorldDataTests.TravelTo(data.EntranceMapID, "轩");
         WorldDataTests.WalkTo(data.EntranceMapID, data.EntranceRegionID);
-        ItemModel.Instance.Inventory.AddItem(InventoryType.Backpack, data.KeyID, 1);
-        int stones = backpack.GetItemAmount(data.KeyID);
         int points = PointStoreModel.Instance.mUserData.PointMap.GetValueOrDefault(data.PointID);
         Engine.ClearLog();
         WorldDataTests.InteractSpecial(MapEntityModel.Instance.GetEntityData("wudao_entrance"), "wudao_enter"); // the stone goes into the stand
@@ -438,15 +438,17 @@ public class AllianceContestTests
     {
         NewGameSetup.EnsureSchoolConfirmed();
         var school = SchoolModel.Instance;
+        // the vase is bought from the island's shopkeeper; home, it goes from the vault into the backpack
+        ShopTests.Buy(("vase", 1));
+        ItemTests.Pack("vase");
+        var backpack = ItemModel.Instance.Inventory[InventoryType.Backpack];
+        int vases = backpack.GetItemAmount("vase");
         TakeApplicants();
         Assert.True(BuildingTests.RunTime(() => school.GetEnrollList().Count > 0, 400));
         int applicant = school.GetEnrollList()[0];
         var map = MapModel.Instance;
         string location = map.mUserData.LocationID, region = map.mUserData.RegionID;
         WorldDataTests.WalkTo(MapEntityModel.Instance.GetEntityByChrID(applicant)); // the leader walks to him at the gate
-        ItemModel.Instance.Inventory.AddItem(InventoryType.Backpack, "vase", 1);
-        var backpack = ItemModel.Instance.Inventory[InventoryType.Backpack];
-        int vases = backpack.GetItemAmount("vase");
         var regard = SocialContactModel.Instance.GetSocialData(applicant);
         int before = regard.GetImpression(CharacterModel.Instance.mUserData.LeaderChrID);
         Engine.ClearLog();

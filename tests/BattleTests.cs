@@ -50,25 +50,20 @@ public class BattleTests
 
     /// <summary>
     /// The leader takes up the fist art that has an active move, on his detail's tabs at home: his weapon's
-    /// slot is clicked (it goes to the vault: he fights bare-handed), the art's manual is collected from the
-    /// vault where it isn't yet, learned by the training tab's learn button and set in the martial tab's fist
+    /// slot is clicked (it goes to the vault: he fights bare-handed), the art's manual is bought and collected
+    /// where it isn't yet, learned by the training tab's learn button and set in the martial tab's fist
     /// slot. Returns the weapon he put down.
     /// </summary>
     internal static ItemData TakeUpChangquan(Character leader)
     {
         NewGameSetup.EnsureSchoolConfirmed();
-        WorldDataTests.GoHome();
-        var detail = SchoolLifeTests.Detail(leader.ID, 4);
+        var detail = LeftoverTests.CollectChangquan(leader.ID);
+        detail.CharacterDetailUI.TabToggleItemList.GetItem(4).GetComponent<Toggle>().isOn = true;
+        Engine.RunFrames(2);
         leader.TryGetEquipItem((int)EquipmentPosition.Weapon, out ItemData weapon);
         if (weapon != null)
             Assert.True(Engine.Click(detail.GetComponentInChildren<CharacterUIEquipPanel>().EquipmentItemList.GetItem((int)EquipmentPosition.Weapon).Find("bg2").gameObject));
         Assert.False(leader.TryGetEquipItem((int)EquipmentPosition.Weapon, out _));
-        if (!MartialSkillModel.Instance.HasCollectMartial("changquan"))
-        {
-            detail.CharacterDetailUI.TabToggleItemList.GetItem(5).GetComponent<Toggle>().isOn = true;
-            Engine.RunFrames(2);
-            LeftoverTests.CollectChangquan(detail);
-        }
         if (!leader.MartialSkills.ContainsKey("changquan"))
         {
             detail.CharacterDetailUI.TabToggleItemList.GetItem(3).GetComponent<Toggle>().isOn = true;

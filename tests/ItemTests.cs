@@ -15,6 +15,29 @@ public class ItemTests
     static string[] RowNames(ItemList list) =>
         list.m_trans_list.Where(t => t.gameObject.activeSelf).Select(t => Text(t, "Name")).ToArray();
 
+    /// <summary>
+    /// At home, the inventory screen's backpack button opens the packing screen, whose vault list, narrowed to the
+    /// item's type, moves one of the item into the backpack with a click on its row.
+    /// </summary>
+    internal static void Pack(string infoID)
+    {
+        var backpack = ItemModel.Instance.Inventory[InventoryType.Backpack];
+        int packed = backpack.GetItemAmount(infoID);
+        var inventory = UIManager.Instance.OpenUnique(PanelEnum.Inventory);
+        Engine.RunFrames(1);
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(inventory, "BackpackBtn").gameObject));
+        var prepare = BootedGame.Panel<PanelBackpackPrepare>();
+        Assert.True(ItemModel.Instance.TryGetItemInfo(infoID, out var info));
+        prepare.VaultTypeList.GetItem(1 + ItemModel.Instance.mGameData.SortedItemTypeList.IndexOf(info.Type)).GetComponent<Toggle>().isOn = true;
+        Engine.RunFrames(2);
+        string name = ItemModel.Instance.GetTempData(infoID, 1).GetName();
+        Assert.True(Engine.Click(prepare.VaultItemList.m_trans_list.First(t => t.gameObject.activeSelf && Text(t, "Name") == name).Find("button").gameObject));
+        if (BootedGame.Panel<PanelEditAmount>() is { } amount) // more than one: the amount asked is one
+            Assert.True(Engine.Click(NewGameSetup.ButtonNamed(amount, "ConfirmBtn").gameObject));
+        Assert.Equal(packed + 1, backpack.GetItemAmount(infoID));
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(prepare, "CloseBtn").gameObject));
+        UIManager.Instance.Close(inventory);
+    }
 
     [Fact]
     public void InventoryListsFiltersDetailsAndDropsVaultItems()
@@ -22,10 +45,8 @@ public class ItemTests
         NewGameSetup.EnsureSchoolConfirmed();
         Engine.ClearLog();
         var vault = ItemModel.Instance.Inventory[InventoryType.Vault];
-        int wood = vault.GetItemAmount("wood");
-        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "wood", 5);
-        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "vase", 1);
-        Assert.Equal(wood + 5, vault.GetItemAmount("wood"));
+        ShopTests.Buy(("vase", 1)); // from the island's shopkeeper
+        Assert.True(vault.GetItemAmount("wood") > 0); // the new game's
         var panel = UIManager.Instance.OpenUnique(PanelEnum.Inventory) as PanelInventory;
         Engine.RunFrames(2);
         Assert.Contains("木材", RowNames(panel.InventoryItemList));
@@ -63,27 +84,28 @@ public class ItemTests
     public void AChestTakesPutInItemsAndGivesItsOwnToTheBackpack()
     {
         NewGameSetup.EnsureSchoolConfirmed();
-        // the chest that stands in the island's training ground
+        // a herb bought from the island's shopkeeper is packed at home; the chest stands in the island's training ground
+        ShopTests.Buy(("herb", 1));
+        Pack("herb");
         var chest = MapEntityModel.Instance.GetEntityData("xuanyuandao_chest");
         WorldDataTests.GoTo(chest);
         Engine.ClearLog();
         var backpack = ItemModel.Instance.Inventory[InventoryType.Backpack];
         // the chest was filled from its item pool when the world was made
         Assert.Equal(new[] { "salve" }, chest.GetBackpackList(true).Select(id => ItemModel.Instance.GetItemDataByID(id).InfoID).ToArray());
-        // its put-in/take-out interaction: the backpack's fan goes into the chest
-        ItemModel.Instance.Inventory.AddItem(InventoryType.Backpack, "fan", 1);
-        int fans = backpack.GetItemAmount("fan"), salves = backpack.GetItemAmount("salve");
+        // its put-in/take-out interaction: the backpack's herb goes into the chest
+        int herbs = backpack.GetItemAmount("herb"), salves = backpack.GetItemAmount("salve");
         WorldDataTests.Interact(chest, GeneralInteractionType.PutInAndTakeOut);
         var box = BootedGame.Panel<PanelPutInItem>();
         Assert.NotNull(box);
         Assert.Equal("箱子", box.EntityName.text);
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(box, "PutInAllBtn").gameObject));
-        Assert.Equal(0, backpack.GetItemAmount("fan"));
-        Assert.Contains(chest.GetBackpackList(true), id => ItemModel.Instance.GetItemDataByID(id).InfoID == "fan");
+        Assert.Equal(0, backpack.GetItemAmount("herb"));
+        Assert.Contains(chest.GetBackpackList(true), id => ItemModel.Instance.GetItemDataByID(id).InfoID == "herb");
         // Pick All takes everything into the backpack, and the box is closed
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(box, "PickAllBtn").gameObject));
         Assert.Empty(chest.GetBackpackList(true));
-        Assert.Equal(fans, backpack.GetItemAmount("fan"));
+        Assert.Equal(herbs, backpack.GetItemAmount("herb"));
         Assert.Equal(salves + 2, backpack.GetItemAmount("salve"));
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(box, "CloseBtn").gameObject));
         Assert.False(box.isOpen);

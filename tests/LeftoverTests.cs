@@ -17,16 +17,24 @@ public class LeftoverTests
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(pick, "OKBtn").gameObject));
     }
 
-    /// <summary>Where the school hasn't the fist manual yet, one in the vault is collected from the detail's item tab menu.</summary>
-    internal static void CollectChangquan(PanelCharacterDetailWithList detail)
+    /// <summary>
+    /// The character's detail, opened on its item tab at home. Where the school hasn't the fist manual yet, one is
+    /// bought from the island's shopkeeper first (it goes to the vault on the way home) and collected from the tab's menu.
+    /// </summary>
+    internal static PanelCharacterDetailWithList CollectChangquan(int chrID)
     {
-        if (!MartialSkillModel.Instance.HasCollectMartial("changquan"))
+        bool collected = MartialSkillModel.Instance.HasCollectMartial("changquan");
+        if (!collected)
+            ShopTests.Buy(("manual_changquan", 1));
+        WorldDataTests.GoHome();
+        var detail = SchoolLifeTests.Detail(chrID, 5);
+        if (!collected)
         {
-            ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "manual_changquan", 1);
             NewGameDataTests.RightClick(NewGameDataTests.Row(detail.GetComponentInChildren<CharacterUIPropPanel>(), "manual_changquan").Find("button").gameObject);
             NewGameDataTests.ClickMenuEntry("1037"); // Collect
             Assert.True(MartialSkillModel.Instance.HasCollectMartial("changquan"));
         }
+        return detail;
     }
 
     [Fact]
@@ -36,9 +44,8 @@ public class LeftoverTests
         var chr = CharacterModel.Instance.GetPlayerChrIDList().Select(CharacterModel.Instance.GetChrByID)
             .Last(c => c.ID != CharacterModel.Instance.GetLeader().ID && c.IsInSchool() && !c.MartialSkills.ContainsKey("changquan"));
         Engine.ClearLog();
-        // the manual in the vault is collected from the item tab's menu
-        var detail = SchoolLifeTests.Detail(chr.ID, 5);
-        CollectChangquan(detail);
+        // the manual, bought, is collected from the item tab's menu
+        var detail = CollectChangquan(chr.ID);
         // the training tab's learn button lists the collected skills the disciple doesn't know
         detail.CharacterDetailUI.TabToggleItemList.GetItem(3).GetComponent<Toggle>().isOn = true;
         Engine.RunFrames(2);
@@ -66,7 +73,7 @@ public class LeftoverTests
         Engine.ClearLog();
         // time passes until the disciple is hungry; then a dish from the vault is used on it
         Assert.True(BuildingTests.RunTime(() => chr.GetCurrentValue(CharacterPropertyType.Hunger) < chr.GetMaxValue(CharacterPropertyType.Hunger), 3000));
-        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "rice_dish", 1);
+        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "rice_dish", 1); // a give: no seller sells dishes; the kitchen cooks them in its own test (CraftTests)
         int dishes = vault.GetItemAmount("rice_dish"), hunger = chr.GetCurrentValue(CharacterPropertyType.Hunger);
         var detail = SchoolLifeTests.Detail(chr.ID, 5);
         NewGameDataTests.RightClick(NewGameDataTests.Row(detail.GetComponentInChildren<CharacterUIPropPanel>(), "rice_dish").Find("button").gameObject);

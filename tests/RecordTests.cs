@@ -53,6 +53,8 @@ public class RecordTests
     public void AfterAnyFilterAllShowsEveryRecordAndEachToggleSetHoldsOneChoice()
     {
         NewGameSetup.EnsureSchoolConfirmed();
+        if (ItemModel.Instance.Inventory[InventoryType.Vault].GetItemAmount("salve") == 0)
+            ShopTests.Buy(("salve", 1)); // from the island's shopkeeper
         var record = (PanelRecord)UIManager.Instance.OpenUnique(PanelEnum.Record);
         var filters = record.GetComponentsInChildren<Toggle>().Where(t => t.gameObject.activeInHierarchy).ToArray();
         var all = filters.Single(t => t.name == "AllToggle");
@@ -75,9 +77,7 @@ public class RecordTests
         Assert.True(all.isOn);
         Assert.Equal(everything, Shown());
 
-        // a disciple's item tab: one type at a time, and the tab opened again shows the type it lists
-        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "salve", 1);
-        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "robe", 1);
+        // a disciple's item tab: one type at a time, and the tab opened again shows the type it lists (the vault's salve and the new game's wood)
         int disciple = CharacterModel.Instance.GetPlayerChrIDList()[1];
         var detail = SchoolLifeTests.Detail(disciple, 5);
         var items = detail.GetComponentInChildren<CharacterUIPropPanel>();
@@ -87,16 +87,16 @@ public class RecordTests
         string[] Listed() => Enumerable.Range(0, items.OptionalPropItemList.DataCount)
             .Select(i => items.OptionalPropItemList.TryGetData<ItemData>(i, out var d) ? d.InfoID : null).ToArray();
         Assert.True(Engine.Click(TypeOf("salve").gameObject));
-        Assert.True(Engine.Click(TypeOf("robe").gameObject));
-        Assert.Equal(new[] { TypeOf("robe") }, Types().Where(t => t.isOn));
-        Assert.Contains("robe", Listed());
+        Assert.True(Engine.Click(TypeOf("wood").gameObject));
+        Assert.Equal(new[] { TypeOf("wood") }, Types().Where(t => t.isOn));
+        Assert.Contains("wood", Listed());
         Assert.DoesNotContain("salve", Listed());
         Engine.Click(NewGameSetup.ButtonNamed(detail, "CloseBtn").gameObject);
         Engine.RunFrames(3);
         detail = SchoolLifeTests.Detail(disciple, 5);
         items = detail.GetComponentInChildren<CharacterUIPropPanel>();
-        Assert.Equal(new[] { TypeOf("robe") }, Types().Where(t => t.isOn));
-        Assert.All(Listed(), id => Assert.Equal(TypeID("robe"), TypeID(id)));
+        Assert.Equal(new[] { TypeOf("wood") }, Types().Where(t => t.isOn));
+        Assert.All(Listed(), id => Assert.Equal(TypeID("wood"), TypeID(id)));
         Assert.True(Engine.Click(Types()[0].gameObject)); // 全部
         Assert.Equal(new[] { Types()[0] }, Types().Where(t => t.isOn));
         Assert.Contains("salve", Listed());

@@ -69,9 +69,8 @@ public class RoomTests
         var room = CraftTests.Room(BuildingType.TrainingRoom, "11");
         Engine.ClearLog();
         var chr = Disciple();
-        // the manual in the vault goes to the school's collection from the item tab's menu
-        var detail = SchoolLifeTests.Detail(chr.ID, 5);
-        LeftoverTests.CollectChangquan(detail);
+        // the manual, bought, goes to the school's collection from the item tab's menu
+        var detail = LeftoverTests.CollectChangquan(chr.ID);
         // the training tab's learn button: the disciple learns it; the auto-training button picks it to train
         detail.CharacterDetailUI.TabToggleItemList.GetItem(3).GetComponent<UnityEngine.UI.Toggle>().isOn = true;
         Engine.RunFrames(2);
@@ -102,12 +101,17 @@ public class RoomTests
         var room = CraftTests.Room(BuildingType.ClassRoom, "12");
         Engine.ClearLog();
         var chr = Disciple();
-        // the book in the vault goes to the school's library from the item tab's menu
-        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "book_wenxue", 1);
+        // the book, bought from the island's shopkeeper, goes to the school's library from the item tab's menu
+        bool collected = KnowledgeModel.Instance.HasCollectKnowledgeBook("book_wenxue");
+        if (!collected)
+            ShopTests.Buy(("book_wenxue", 1));
         var detail = SchoolLifeTests.Detail(chr.ID, 5);
-        NewGameDataTests.RightClick(NewGameDataTests.Row(detail.GetComponentInChildren<CharacterUIPropPanel>(), "book_wenxue").Find("button").gameObject);
-        NewGameDataTests.ClickMenuEntry("1037"); // Collect
-        Assert.True(KnowledgeModel.Instance.HasCollectKnowledgeBook("book_wenxue"));
+        if (!collected)
+        {
+            NewGameDataTests.RightClick(NewGameDataTests.Row(detail.GetComponentInChildren<CharacterUIPropPanel>(), "book_wenxue").Find("button").gameObject);
+            NewGameDataTests.ClickMenuEntry("1037"); // Collect
+            Assert.True(KnowledgeModel.Instance.HasCollectKnowledgeBook("book_wenxue"));
+        }
         // the training tab's knowledge button lists the library's knowledge; the disciple picks it to study
         detail.CharacterDetailUI.TabToggleItemList.GetItem(3).GetComponent<UnityEngine.UI.Toggle>().isOn = true;
         Engine.RunFrames(2);

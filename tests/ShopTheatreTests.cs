@@ -29,7 +29,6 @@ public class ShopTheatreTests
             // the officer in the island's hall sells the plots listed for sale there
             var officer = GoTo("bounty_officer");
             Assert.Equal(info.SellLocationId, officer.LocationID);
-            ItemModel.Instance.AddMoney(info.Price + 1, MsgShowType.None);
             int money = ItemModel.Instance.GetMoney();
             WorldDataTests.InteractSpecial(officer, "region_shop");
             var shop = BootedGame.Panel<PanelRegionShop>();
@@ -94,7 +93,7 @@ public class ShopTheatreTests
             Assert.Equal(chrID, data.ChrID);
         }
         // the goods screen takes the vault's dishes (the type's goods) onto the shelf
-        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "rice_dish", 20);
+        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "rice_dish", 20); // a give: no seller sells dishes; the kitchen cooks them in its own test (CraftTests)
         var vault = ItemModel.Instance.Inventory[InventoryType.Vault];
         int dishes = vault.GetItemAmount("rice_dish");
         StockAll(panel);
@@ -135,7 +134,6 @@ public class ShopTheatreTests
             Assert.Equal(chrID, data.ProcuressChrID);
         }
         int hands = data.TotalManPower;
-        ItemModel.Instance.AddMoney(100, MsgShowType.None);
         int money = ItemModel.Instance.GetMoney();
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "AddManPowerBtn").gameObject));
         var amount = BootedGame.Panel<PanelEditAmount>();
@@ -143,7 +141,7 @@ public class ShopTheatreTests
         Assert.Equal(hands + 1, data.TotalManPower);
         Assert.Equal(money - SchoolTheatreModel.Instance.mGameData.ManPowerPrice, ItemModel.Instance.GetMoney());
         // its goods screen takes the vault's wine (the theatre's goods sub type) onto the shelf
-        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "rice_wine", 20);
+        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "rice_wine", 20); // a give: no seller sells wine; the wine workshop brews it in its own test (CraftTests)
         var vault = ItemModel.Instance.Inventory[InventoryType.Vault];
         int wine = vault.GetItemAmount("rice_wine");
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "SetGoodsBtn").gameObject));
@@ -177,10 +175,16 @@ public class ShopTheatreTests
         var items = ItemModel.Instance;
         var vault = items.Inventory[InventoryType.Vault];
         Engine.ClearLog();
+        // the score and the qin are bought from the island's shopkeeper
+        WorldDataTests.GoHome();
+        bool collected = MusicModel.Instance.IsMusicCollected("score_guqin");
+        if (!collected)
+            ShopTests.Buy(("score_guqin", 1));
+        if (vault.GetItemAmount("guqin") == 0)
+            ShopTests.Buy(("guqin", 1));
         // the score is collected from its item menu; the qin lies in the vault
-        if (!MusicModel.Instance.IsMusicCollected("score_guqin"))
+        if (!collected)
         {
-            items.Inventory.AddItem(InventoryType.Vault, "score_guqin", 1);
             var score = vault.GetInventoryList((int)ItemType.Book).Select(items.GetItemDataByID).Last(i => i?.InfoID == "score_guqin");
             var near = (RectTransform)BootedGame.Panel<PanelMain>().transform;
             PanelItemPopMenu.SetArgs(score, CharacterModel.Instance.GetLeader(), false);
@@ -191,9 +195,6 @@ public class ShopTheatreTests
             Assert.True(MusicModel.Instance.IsMusicCollected("score_guqin"));
             Assert.Equal(0, vault.GetItemAmount("score_guqin"));
         }
-        var kept = MapModel.IsTraveling ? InventoryType.Backpack : InventoryType.Vault; // on the road only the backpack counts
-        if (items.Inventory[kept].GetItemAmount("guqin") == 0)
-            items.Inventory.AddItem(kept, "guqin", 1);
         // the map's Play action asks who plays, then the music screen picks instrument and score
         var leader = CharacterModel.Instance.GetLeader();
         int stamina = leader.GetCurrentValue(CharacterPropertyType.Stamina); // playing takes 5000 stamina
@@ -333,7 +334,7 @@ public class ShopTheatreTests
         var panel = BootedGame.Panel<PanelSchoolShop>();
         // a type is set and the vault's dishes stocked on the shop's screens (as above)
         SetFirstType(panel, data);
-        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "rice_dish", 3);
+        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "rice_dish", 3); // a give: no seller sells dishes (as above)
         var vault = ItemModel.Instance.Inventory[InventoryType.Vault];
         StockAll(panel);
         int dishes = vault.GetItemAmount("rice_dish") + data.GoodsList.Sum(id => ItemModel.Instance.GetItemDataByID(id).Amount);

@@ -134,13 +134,13 @@ public class TreeReachTests
         NewGameSetup.EnsureSchoolConfirmed();
         var map = MapModel.Instance;
         var entities = MapEntityModel.Instance;
-        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "book_wenxue", 1);
+        ShopTests.Buy(("book_wenxue", 1)); // from the island's shopkeeper
         var inventory = UIManager.Instance.OpenUnique(PanelEnum.Inventory);
         Engine.RunFrames(1);
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(inventory, "AllCollectBtn").gameObject));
         UIManager.Instance.Close(inventory);
         Assert.True(KnowledgeModel.Instance.HasCollectKnowledgeBook("book_wenxue"));
-        ItemModel.Instance.AddMoney(200000, MsgShowType.None);
+        ItemModel.Instance.AddMoney(200000, MsgShowType.None); // a give: the 50000 given to the monk below is far beyond a new game's purse and what play earns here
         Engine.ClearLog();
         try
         {

@@ -189,11 +189,13 @@ public class WorldDataTests
         var map = MapModel.Instance;
         var battle = BattleManager.Instance;
         var leader = CharacterModel.Instance.GetLeader();
+        var backpack = ItemModel.Instance.Inventory[InventoryType.Backpack];
+        // the pill is bought from the island's shopkeeper; home, it goes from the vault into the backpack
+        ShopTests.Buy(("battle_pill", 1));
+        ItemTests.Pack("battle_pill");
+        int pills = backpack.GetItemAmount("battle_pill");
         var disciple = BattleTests.SparringDisciple();
         WalkTo(disciple);
-        var backpack = ItemModel.Instance.Inventory[InventoryType.Backpack];
-        ItemModel.Instance.Inventory.AddItem(InventoryType.Backpack, "battle_pill", 1);
-        int pills = backpack.GetItemAmount("battle_pill");
         bool auto = battle.mAutoBattle;
         float timeScale = Time.timeScale;
         Time.timeScale = 1f;
@@ -372,7 +374,7 @@ public class WorldDataTests
         TravelTo("xuanyuandao", "轩");
         var constable = MapEntityModel.Instance.GetEntityData("constable");
         WalkTo(constable);
-        ItemModel.Instance.AddMoney(50000, MsgShowType.None);
+        ItemModel.Instance.AddMoney(50000, MsgShowType.None); // a give: the fines are far beyond a new game's purse and what play earns here
         Engine.ClearLog();
         try
         {
