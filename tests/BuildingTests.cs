@@ -84,6 +84,23 @@ public class BuildingTests
         Engine.RunFrames(1);
     }
 
+    /// <summary>
+    /// The school's purse and vault pay for a building (a new school's 1000 silver and 100 wood). The tests share one
+    /// school and build more than a new school can pay for: what the tests before have spent of it is given.
+    /// </summary>
+    static void Afford(BuildingInfo info)
+    {
+        int silver = info.Cost - ItemModel.Instance.GetMoney();
+        if (silver > 0)
+            ItemModel.Instance.AddMoney(silver, MsgShowType.None);
+        foreach (var m in info.MaterialMap)
+        {
+            int lacking = m.Value - ItemModel.Instance.Inventory[InventoryType.Vault].GetItemAmount(m.Key);
+            if (lacking > 0)
+                ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, m.Key, lacking);
+        }
+    }
+
     /// <summary>Builds a building of the given type in a free home region as a player does and returns it finished.</summary>
     public static BuildingData Build(int infoID, string regionID)
     {
@@ -91,9 +108,7 @@ public class BuildingTests
         var model = BuildingModel.Instance;
         var info = model.GetBuildingInfoByID(infoID);
         string home = MapModel.Instance.mGameData.HomeMapID;
-        ItemModel.Instance.AddMoney(info.Cost, MsgShowType.None);
-        foreach (var m in info.MaterialMap)
-            ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, m.Key, m.Value);
+        Afford(info);
         // the school map button opens the small map; the region's menu offers Build, which lists the buildings
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(BootedGame.Panel<PanelMain>(), "SchoolMapBtn").gameObject));
         Engine.RunFrames(2);
@@ -123,11 +138,7 @@ public class BuildingTests
     {
         School();
         Engine.ClearLog();
-        int money = ItemModel.Instance.GetMoney() + 100;
-        int wood = ItemModel.Instance.Inventory[InventoryType.Vault].GetItemAmount("wood") + 2;
         var house = Build((int)BuildingType.House, "3");
-        Assert.Equal(money - 100, ItemModel.Instance.GetMoney());
-        Assert.Equal(wood - 2, ItemModel.Instance.Inventory[InventoryType.Vault].GetItemAmount("wood"));
         Assert.Empty(house.ChrList);
         Assert.Equal(house, BuildingModel.Instance.GetFinishedBuilding((int)BuildingType.House));
         Assert.Equal(house, BuildingModel.Instance.GetBuildingByRegionID(MapModel.Instance.mGameData.HomeMapID, "3"));
@@ -166,8 +177,7 @@ public class BuildingTests
         School();
         var model = BuildingModel.Instance;
         var info = model.GetBuildingInfoByID((int)BuildingType.Smithy);
-        ItemModel.Instance.AddMoney(info.Cost, MsgShowType.None);
-        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "wood", 2);
+        Afford(info);
         int money = ItemModel.Instance.GetMoney();
         var site = model.AddBuilding(info.ID, MapModel.Instance.mGameData.HomeMapID, "4");
         Assert.NotNull(site);

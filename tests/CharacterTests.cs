@@ -36,4 +36,32 @@ public class CharacterTests
         Assert.Equal(1f, Time.timeScale); // outside battle the detail never stopped game time
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
     }
+
+    [Fact]
+    public void TheStartingSwordIsTakenOffAndPutBackOnInTheEquipmentTab()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        int chrID = CharacterModel.Instance.GetPlayerChrIDList()[1];
+        var chr = CharacterModel.Instance.GetChrByID(chrID);
+        Assert.True(chr.TryGetEquipItem((int)EquipmentPosition.Weapon, out var sword));
+        Engine.ClearLog();
+        // a click on the weapon's slot of the disciple's equipment tab takes the sword off into the vault
+        var detail = SchoolLifeTests.Detail(chrID, 4);
+        var equip = detail.GetComponentInChildren<CharacterUIEquipPanel>();
+        Assert.True(Engine.Click(equip.EquipmentItemList.GetItem((int)EquipmentPosition.Weapon).Find("bg2").gameObject));
+        Assert.False(chr.TryGetEquipItem((int)EquipmentPosition.Weapon, out _));
+        // the tab's weapon toggle lists the vault's weapons; a click on the sword's row puts it back on
+        var types = ItemModel.Instance.mGameData.equipmentTypeInfos.OrderBy(t => t.SortID).Select(t => t.ID).ToList();
+        ItemModel.Instance.TryGetItemInfo(sword.InfoID, out var info);
+        Assert.True(Engine.Click(equip.EquipTypeToggleList.GetItem(1 + types.IndexOf(info.GetEquipType())).gameObject));
+        Engine.RunFrames(2); // the list lays out its rows
+        var list = equip.OptionalEquipmentItemList;
+        var row = Enumerable.Range(0, list.DataCount).Select(list.GetItem).First(t => t != null && list.TryGetData(t, out ItemData d) && d.ID == sword.ID);
+        Assert.True(Engine.Click(row.Find("button").gameObject));
+        Assert.True(chr.TryGetEquipItem((int)EquipmentPosition.Weapon, out var worn));
+        Assert.Equal(sword.ID, worn.ID);
+        Assert.True(Engine.Click(equip.EquipTypeToggleList.GetItem(0).gameObject)); // all gear listed again
+        UIManager.Instance.Close(detail);
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+    }
 }

@@ -86,7 +86,7 @@ public class EditorScreenTests
         var editor = OpenFromMenu<PanelEditorForest>("森林", out var main);
         Click(editor, "AddForestAreaBtn");
         Click(editor, "AddForestObjectBtn");
-        string areaID = "ForestArea1", objectID = "ForestObject1"; // numbered after the shipped area and object
+        string areaID = "ForestArea2", objectID = "ForestObject1"; // numbered after the shipped areas and object
         Assert.True(Engine.Click(Row(editor, "IDText", areaID).Find("Toggle").gameObject));
         Click(editor, "AreaNameEditBtn");
         JobGapsBTests.EnterString("竹林");
@@ -119,7 +119,7 @@ public class EditorScreenTests
         // Removed again, the shipped forest stays as it was.
         Assert.True(Engine.Click(Row(editor, "IDText", areaID).Find("RemoveBtn").gameObject));
         Assert.True(Engine.Click(Row(editor, "IDText", objectID).Find("RemoveBtn").gameObject));
-        Assert.Equal(new[] { "area_forest" }, ForestModel.Instance.GetForestAreaInfoMap().Keys);
+        Assert.Equal(new[] { "area_home", "area_forest" }, ForestModel.Instance.GetForestAreaInfoMap().Keys);
         Click(editor, "CloseBtn");
         Assert.Null(BootedGame.Panel<PanelEditorForest>());
         Click(main, "BackBtn");

@@ -20,7 +20,6 @@ public class ForestStopeTests
             return;
         var officer = ShopTheatreTests.GoTo("bounty_officer");
         Assert.Equal(regions.GetRegionInfo(regionID).SellLocationId, officer.LocationID);
-        ItemModel.Instance.AddMoney(regions.GetRegionInfo(regionID).Price + 1, MsgShowType.None);
         WorldDataTests.InteractSpecial(officer, "region_shop");
         var shop = BootedGame.Panel<PanelRegionShop>();
         Engine.RunFrames(1);
@@ -35,11 +34,11 @@ public class ForestStopeTests
     /// <summary>A founder other than the leader.</summary>
     static int Disciple() => CharacterModel.Instance.GetPlayerChrIDList().Last(id => id != CharacterModel.Instance.GetLeader().ID);
 
-    /// <summary>The stope's screen (its row in the school overview) turns its own scheduling of miners on or off.</summary>
-    static void AutoSchedule(bool on)
+    /// <summary>The stope's or forest's screen (its row in the school overview) turns its own scheduling of workers on or off.</summary>
+    static void AutoSchedule<T>(BuildingType type, bool on) where T : PanelBase
     {
-        BuildingTests.OpenBuilding(BuildingModel.Instance.GetFinishedBuildingID((int)BuildingType.Stope));
-        var panel = BootedGame.Panel<PanelStope>();
+        BuildingTests.OpenBuilding(BuildingModel.Instance.GetFinishedBuildingID((int)type));
+        var panel = BootedGame.Panel<T>();
         Assert.NotNull(panel);
         var toggle = panel.GetComponentsInChildren<UnityEngine.UI.Toggle>(true).First(t => t.name == (on ? "AutoOnToggle" : "AutoOffToggle"));
         if (!toggle.isOn)
@@ -53,21 +52,25 @@ public class ForestStopeTests
         NewGameSetup.EnsureSchoolConfirmed();
         Engine.ClearLog();
         var forest = ForestModel.Instance;
-        // buying the forest region opens its area to the school's woodcutters
-        BuyRegion("forest1");
-        Assert.True(forest.GetAreaData("area_forest").Unlock);
-        int wood = ItemModel.Instance.Inventory[InventoryType.Vault].GetItemAmount("wood");
-        int trees = forest.GetAreaData("area_forest").ObjMapList[0]["tree"];
-        var chr = CharacterModel.Instance.GetLeader();
-        // still sent by the model: the schedule's woodcutting needs a finished forest lodge, which builders cannot raise
-        // (their dispatch to a lodge site looks for forest work and sends them away), and no screen sends a woodcutter
-        Assert.True(forest.ScheduleChr(forest.GetForestBuildingID(), chr.ID, "area_forest", (int)DispatchType.Cutdown));
-        // head out, search, cut a tree: the full backpack brings the wood home
-        bool home = BuildingTests.RunTime(() => forest.GetWorkData(chr.ID) == null, 600);
+        // the new game's forest lodge lets the schedule send woodcutters (its screen's toggle), and a disciple's schedule
+        // has only woodcutting on; the school's own woodland is bare, so he waits for the forest region the player buys
+        int chrID = Disciple();
+        AutoSchedule<PanelForest>(BuildingType.Forest, true);
+        SocialTests.ScheduleOnly(chrID, DispatchType.Cutdown);
+        var vault = ItemModel.Instance.Inventory[InventoryType.Vault];
+        int wood = vault.GetItemAmount("wood");
+        try
+        {
+            BuyRegion("forest1");
+            Assert.True(forest.GetAreaData("area_forest").Unlock);
+            int trees = forest.GetAreaData("area_forest").ObjMapList[0]["tree"];
+            // he heads out, searches, cuts a tree, and the full backpack brings the wood home
+            Assert.True(BuildingTests.RunTime(() => forest.GetWorkData(chrID)?.AreaID == "area_forest", 300));
+            Assert.True(BuildingTests.RunTime(() => vault.GetItemAmount("wood") > wood, 600));
+            Assert.Equal(trees - (vault.GetItemAmount("wood") - wood), forest.GetAreaData("area_forest").ObjMapList[0]["tree"]);
+        }
+        finally { SocialTests.ScheduleAll(chrID); }
         Dump();
-        Assert.True(home);
-        Assert.Equal(wood + 1, ItemModel.Instance.Inventory[InventoryType.Vault].GetItemAmount("wood"));
-        Assert.Equal(trees - 1, forest.GetAreaData("area_forest").ObjMapList[0]["tree"]);
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
     }
 
@@ -95,7 +98,7 @@ public class ForestStopeTests
         var ore = area.ProductMap["iron_ore"];
         int reserve = ore.Reserve;
         CraftTests.Room(BuildingType.Stope, "2"); // the stope's pithead sends the miners
-        AutoSchedule(true);
+        AutoSchedule<PanelStope>(BuildingType.Stope, true);
         MineOre(false);
         // a disciple whose schedule has only mining prospects: reserve turns into stock that can be mined
         int chrID = Disciple();
@@ -112,7 +115,7 @@ public class ForestStopeTests
         // when the found ore is all dug out the miners go back to prospecting
         Assert.Equal(StopeModel.ProspectID, area.WorkerMap[chrID]);
         // the stope screen stops sending miners; the disciple's schedule has all its jobs again
-        AutoSchedule(false);
+        AutoSchedule<PanelStope>(BuildingType.Stope, false);
         SocialTests.ScheduleAll(chrID);
         Dump();
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));

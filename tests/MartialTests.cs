@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -61,7 +60,6 @@ public class MartialTests
         {
             UIManager.Instance.OpenUnique(PanelEnum.TechTree);
             Engine.RunFrames(2);
-            ItemModel.Instance.AddMoney(10, MsgShowType.None);
             Assert.True(Engine.Click(NewGameSetup.ButtonNamed(BootedGame.Panel<PanelTechTree>(), "StartBtn").gameObject));
         }
         Assert.True(BuildingTests.RunTime(() => data.status == ResearchStatus.Completed, 600));
@@ -87,7 +85,7 @@ public class MartialTests
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "StartBtn").gameObject));
         Assert.Equal(ResearchStatus.Unlocked, data.status);
         Assert.NotNull(BootedGame.Panel<PanelTechTree>());
-        ItemModel.Instance.AddMoney(Math.Max(held, 10), MsgShowType.None);
+        ItemModel.Instance.AddMoney(held, MsgShowType.None); // the purse back
         int money = ItemModel.Instance.GetMoney();
         // the tree's start button pays the cost and makes the selected research current
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "StartBtn").gameObject));

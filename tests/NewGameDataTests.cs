@@ -69,6 +69,18 @@ public class NewGameDataTests
         Assert.All(leader.KnowledgeSkills.Keys, id => Assert.Contains(id, KnowledgeModel.Instance.mGameData.SchoolKnowledgeIDList));
         Assert.True(founders.Select(c => c.GetName()).Distinct().Count() > 1);
         Assert.All(founders, c => Assert.True(c.GetCurrentValue(CharacterPropertyType.GenGu) > 0));
+        // the starting silver is in the purse, none of it lies in the vault as silver items
+        var vault = ItemModel.Instance.Inventory[InventoryType.Vault];
+        string silverID = ItemModel.Instance.mGameData.MoneyID;
+        int silver = SchoolModel.Instance.mGameData.InitialItemMap[silverID];
+        Assert.Equal(silver, ItemModel.Instance.GetMoney());
+        Assert.Equal(0, vault.GetItemAmount(silverID));
+        // the purse and the vault's wood pay for the main hall
+        var hall = BuildingModel.Instance.GetBuildingInfoByID((int)BuildingType.MainHall);
+        int wood = vault.GetItemAmount("wood");
+        BuildingTests.Build(hall.ID, "17");
+        Assert.Equal(silver - hall.Cost, ItemModel.Instance.GetMoney());
+        Assert.Equal(wood - hall.MaterialMap["wood"], vault.GetItemAmount("wood"));
         // with game time their potential grows
         Assert.True(BuildingTests.RunTime(() => founders.All(c => c.Potential > 0), 300));
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));

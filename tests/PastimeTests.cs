@@ -34,7 +34,6 @@ public class PastimeTests
         var banker = MapEntityModel.Instance.GetEntityData("xuanyuandao-daozhu_0_20200513224554"); // the island's host keeps the dice table
         WorldDataTests.TravelTo(banker.LocationID, map.GetMapInfo(banker.LocationID).GetName().Substring(0, 1)); // he travels between the cities (his AI)
         WorldDataTests.WalkTo(banker);
-        ItemModel.Instance.AddMoney(100, MsgShowType.None);
         int money = ItemModel.Instance.GetMoney();
         int records = 0;
         System.Action<RecordData> onRecord = r => records++;

@@ -211,12 +211,13 @@ public class ScreenTests
         [PanelEnum.MapPopMenu] = () => { PanelSmallMap.SetArgs(SmallMapMode.Show, MapModel.Instance.mUserData.LocationID, MapModel.Instance.mUserData.RegionID, true); return A(UIManager.Instance.OpenUnique(PanelEnum.SmallMap).GetComponentsInChildren<SmallMapUIItem>(true).First(i => i.MapID != null)); }, // PanelSmallMap (a region row of the open small map)
         [PanelEnum.EditorTimePeriod] = () => A(0, new Action<int>(_ => { }), (int)TimeUnit.Quater), // FunctionArg
         [PanelEnum.PlasticSurgery] = () => A(CharacterModel.Instance.GetChrImage(Chr, true), new Action<CharacterImageSet>(_ => { }), Chr.GetRealAge()), // MapInteractionModel
-        [PanelEnum.StablePrepare] = () => { if (StableModel.Instance.GetAllAreaDataMap().Count == 0) { ItemModel.Instance.AddMoney(1, MsgShowType.None); Assert.True(CommonRegionModel.Instance.BuyRegion("stable1")); } return A(Chr.ID); }, // PanelStable (the player's stable areas come from a bought stable region)
+        [PanelEnum.StablePrepare] = () => { if (StableModel.Instance.GetAllAreaDataMap().Count == 0) Assert.True(CommonRegionModel.Instance.BuyRegion("stable1")); return A(Chr.ID); }, // PanelStable (the player's stable areas come from a bought stable region)
         [PanelEnum.SelectTrailPreset] = () => A(new Action<string>(_ => { })), // PanelEditorMartialSkill
         [PanelEnum.Obstacle] = () => A(ObstacleModel.Instance.GetAllObstacles().Keys.First()), // MapInteractionModel.Investigate
         [PanelEnum.ItemAndRecipeDetail] = () => A(RecipeModel.Instance.GetRecipeInfoByID("r_rice_dish"), -1), // PanelProduce
         [PanelEnum.EditMapEntityData] = () => A("home_chest", new Action(() => { }), Mod), // PanelEditorRegionEntity
         [PanelEnum.SchoolShop] = () => A(Bought("shop1")), // PanelMain.OpenBuildingUI (building info 20)
+        [PanelEnum.Forest] = () => A(BuildingModel.Instance.GetFinishedBuildingID((int)BuildingType.Forest)), // PanelMain.OpenBuildingUI (the new game's forest lodge)
         [PanelEnum.SchoolTheatre] = () => A(Bought("theatre1")), // PanelMain.OpenBuildingUI (building info 21)
         [PanelEnum.GoodsSetting] = () => A(Bought("shop1"), true), // PanelSchoolShop
         [PanelEnum.PlayMusic] = () => { MusicModel.Instance.CollectMusic("score_guqin"); if (ItemModel.Instance.Inventory[InventoryType.Vault].GetItemAmount("guqin") == 0) ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "guqin", 1); return A(new Action<int, int, ItemInfo, MusicScore>((_, _, _, _) => { })); }, // MapModel.Play (at home: the vault's instrument)
@@ -240,7 +241,7 @@ public class ScreenTests
     {
         PanelEnum.Farm, PanelEnum.Smithy, PanelEnum.TrainingRoom, PanelEnum.House, PanelEnum.Kitchen, PanelEnum.Clinic,
         PanelEnum.Stable, PanelEnum.ClassRoom, PanelEnum.TailorRoom, PanelEnum.HandworkRoom, PanelEnum.Workshop, PanelEnum.Quietroom,
-        PanelEnum.WineWorkshop, PanelEnum.PenaltyRoom, PanelEnum.Garden, PanelEnum.EscortAgency, PanelEnum.Stope, PanelEnum.Forest,
+        PanelEnum.WineWorkshop, PanelEnum.PenaltyRoom, PanelEnum.Garden, PanelEnum.EscortAgency, PanelEnum.Stope,
         PanelEnum.BuildingConstruction, PanelEnum.MainHall, PanelEnum.PoisonRoom,
     };
 
@@ -251,6 +252,7 @@ public class ScreenTests
         var model = BuildingModel.Instance;
         bool site = screen == PanelEnum.BuildingConstruction;
         var info = model.GetAllBuildingInfoMap().Values.First(i => site ? i.ID == (int)BuildingType.House : i.panelEnum == screen);
+        // each building screen's case places a building (some twenty in all, beyond a new school's purse): its cost is given
         ItemModel.Instance.AddMoney(info.Cost, MsgShowType.None);
         foreach (var m in info.MaterialMap)
             ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, m.Key, m.Value);
@@ -287,7 +289,7 @@ public class ScreenTests
     static int Bought(string region)
     {
         var m = CommonRegionModel.Instance;
-        if (m.GetRegionData(region) == null) { ItemModel.Instance.AddMoney(m.GetRegionInfo(region).Price + 1, MsgShowType.None); Assert.True(m.BuyRegion(region)); }
+        if (m.GetRegionData(region) == null) Assert.True(m.BuyRegion(region));
         return m.GetRegionData(region).BuildingID;
     }
 

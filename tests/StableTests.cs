@@ -37,7 +37,6 @@ public class StableTests
             WorldDataTests.TravelTo("xuanyuandao", "轩");
             var officer = MapEntityModel.Instance.GetEntityData("bounty_officer");
             WorldDataTests.WalkTo(officer);
-            ItemModel.Instance.AddMoney(regions.GetRegionInfo("stable1").Price + 1, MsgShowType.None);
             WorldDataTests.InteractSpecial(officer, "region_shop");
             var shop = BootedGame.Panel<PanelRegionShop>();
             Engine.RunFrames(1);
@@ -56,7 +55,6 @@ public class StableTests
         if (stable.GetChrCount() >= stable.mUserData.ManPower)
         {
             // a hand is hired first
-            ItemModel.Instance.AddMoney(stable.mGameData.ManPowerPrice, MsgShowType.None);
             Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "AddManPowerBtn").gameObject));
             Assert.True(Engine.Click(NewGameSetup.ButtonNamed(BootedGame.Panel<PanelEditAmount>(), "ConfirmBtn").gameObject));
         }

@@ -74,33 +74,23 @@ public class WorldMoreTests
         var school = SchoolModel.Instance;
         var alliances = AllianceModel.Instance;
         string robbers = alliances.mGameData.RobberAllianceID;
-        Assert.False(alliances.GetAllianceData(robbers).CanInvade()); // not while the relation is neutral
-        // a deed against the robbers makes them hostile
-        school.ChangeAllianceRelationValue(robbers, alliances.mGameData.InvadeRelationValue, ValueAlterMode.Set, MsgShowType.None);
-        Assert.True(alliances.GetAllianceData(robbers).CanInvade());
+        Assert.True(alliances.GetAllianceData(robbers).CanInvade()); // the new game's start made them hostile
         Engine.ClearLog();
-        try
-        {
-            // the invasion check comes every InvadeIntervalMin..Max quarters (480..960; 2/3 quarter a frame):
-            // first the rumour (a prompt), eight quarters later the robbers are at the gate
-            Assert.True(BuildingTests.RunTime(() => school.mUserData.PrepareInvade, 1500));
-            Assert.True(BuildingTests.RunTime(() => BootedGame.Panel<PanelInvade>() != null, 400));
-            var invade = BootedGame.Panel<PanelInvade>();
-            var intruders = (List<int>)typeof(PanelInvade).GetField("IntruderList", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(invade);
-            Assert.Equal("bandit", CharacterModel.Instance.GetChrByID(intruders.Single()).InfoID);
-            int money = ItemModel.Instance.GetMoney();
-            // fleeing leaves the school undefended: it loses a share of its money, and the robbers leave
-            Assert.True(Engine.Click(NewGameSetup.ButtonNamed(invade, "EscapeBtn").gameObject));
-            Assert.Null(BootedGame.Panel<PanelInvade>());
-            Assert.Equal(money - (int)(money * school.mGameData.NoDefendMoneyRatio), ItemModel.Instance.GetMoney());
-            Assert.Null(CharacterModel.Instance.GetChrByID(intruders[0]));
-            BuildingTests.AnswerYes();
-            Assert.Empty(BuildingTests.ErrorsFrom("SchoolModel", "AllianceModel", "PanelInvade"));
-        }
-        finally
-        {
-            school.ChangeAllianceRelationValue(robbers, 0, ValueAlterMode.Set, MsgShowType.None);
-        }
+        // the invasion check comes every InvadeIntervalMin..Max quarters (480..960; 2/3 quarter a frame):
+        // first the rumour (a prompt), eight quarters later the robbers are at the gate
+        Assert.True(BuildingTests.RunTime(() => school.mUserData.PrepareInvade, 1500));
+        Assert.True(BuildingTests.RunTime(() => BootedGame.Panel<PanelInvade>() != null, 400));
+        var invade = BootedGame.Panel<PanelInvade>();
+        var intruders = (List<int>)typeof(PanelInvade).GetField("IntruderList", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(invade);
+        Assert.Equal("bandit", CharacterModel.Instance.GetChrByID(intruders.Single()).InfoID);
+        int money = ItemModel.Instance.GetMoney();
+        // fleeing leaves the school undefended: it loses a share of its money, and the robbers leave
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(invade, "EscapeBtn").gameObject));
+        Assert.Null(BootedGame.Panel<PanelInvade>());
+        Assert.Equal(money - (int)(money * school.mGameData.NoDefendMoneyRatio), ItemModel.Instance.GetMoney());
+        Assert.Null(CharacterModel.Instance.GetChrByID(intruders[0]));
+        BuildingTests.AnswerYes();
+        Assert.Empty(BuildingTests.ErrorsFrom("SchoolModel", "AllianceModel", "PanelInvade"));
     }
 
     [Fact]
