@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
@@ -121,6 +122,12 @@ public class ShopTests
         var trade = BootedGame.Panel<PanelTrade>();
         foreach (var (infoID, amount) in goods)
             Pick(trade.GoodsList, infoID, amount);
+        // A give of what the purse lacks of the sum the screen shows: the shared school's purse may be spent by the
+        // jobs before (their buildings take it to the last coin), and the new game's goods are none he buys (only goods
+        // marked salable are offered him; its wood and rice are not).
+        int lacking = int.Parse(Regex.Match(trade.ExchangeMoneyText.text, @"(\d+)两").Groups[1].Value) - ItemModel.Instance.GetMoney();
+        if (lacking > 0)
+            ItemModel.Instance.AddMoney(lacking, MsgShowType.None);
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(trade, "ConfirmTradeBtn").gameObject));
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(trade, "CancelTradeBtn").gameObject));
         Engine.RunFrames(1);
