@@ -102,8 +102,8 @@ public class EditorSaveTests
 
     /// <summary>
     /// What an editor saves of a type's game data (GlobalManager.SaveGameData) is there at the next start: the
-    /// character property editor's MP maximum and a region added in the common region editor, seen by a second
-    /// start on the data folder. Then both go back as they were.
+    /// character property editor's MP maximum, a region added in the common region editor and a recipe's work in
+    /// the recipe editor, seen by a second start on the data folder. Then all go back as they were.
     /// </summary>
     [Fact]
     public void ACharacterPropertyAndARegionSavedInTheirEditorsAreThereAtASecondStart()
@@ -134,6 +134,23 @@ public class EditorSaveTests
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(regions, "AddRegionBtn").gameObject));
         string id = CommonRegionModel.Instance.GetAllCommonRegionInfoMap().Keys.Except(shipped).Single();
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(regions, "SaveBtn").gameObject));
+
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(main, "配方").gameObject));
+        var recipes = BootedGame.Panel<PanelEditorRecipe>();
+        TreeViewComponentBase<ITreeViewCustomItem> Recipe(System.Func<TreeNode<ITreeViewCustomItem>, bool> match) =>
+            recipes.CatalogTree.GetComponentsInChildren<TreeViewComponentBase<ITreeViewCustomItem>>(true).First(c => c.Node != null && match(c.Node));
+        bool IsRiceDish(TreeNode<ITreeViewCustomItem> n) => n.Item is TreeViewCustomItem item && item.StringID == "r_rice_dish";
+        Recipe(n => n.Nodes != null && n.Nodes.Any(IsRiceDish)).ToggleNode(); // its catalog opens
+        Assert.True(Engine.Click(Recipe(IsRiceDish).gameObject));
+        var work = recipes.GetComponentsInChildren<InputField>().First(f => f.name == "WorkAmountInputField");
+        string oldWork = work.text;
+        void SetWork(string value)
+        {
+            work.text = value;
+            work.onEndEdit.Invoke(value);
+            Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(recipes, "全部保存").gameObject));
+        }
+        SetWork("90");
         Engine.RunFrames(1); // the saves are written at the frame's end
 
         var (quit, errors, login, seen) = SecondStart.On(Engine.DataFolder);
@@ -141,6 +158,10 @@ public class EditorSaveTests
         Assert.Empty(errors);
         Assert.Equal(888, seen.mpMax);
         Assert.Contains(id, seen.regionIDs);
+        Assert.Equal(90, seen.riceDishWork);
+
+        SetWork(oldWork);
+        UIManager.Instance.Close(recipes);
 
         Assert.True(Engine.Click(regions.GetComponentsInChildren<TMPro.TMP_Text>().First(t => t.name == "IDText" && t.text == id).transform.parent.Find("RemoveBtn").gameObject));
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(regions, "SaveBtn").gameObject));
@@ -232,7 +253,7 @@ public class EditorSaveTests
         }
 
         /// <summary>Starts on a copy of the data folder (the shared world keeps its own) and tells what the game loaded.</summary>
-        public static (bool quit, string[] errors, bool login, (int hanjingPrice, int mpMax, string[] regionIDs) seen) On(string dataFolder)
+        public static (bool quit, string[] errors, bool login, (int hanjingPrice, int mpMax, string[] regionIDs, int riceDishWork) seen) On(string dataFolder)
         {
             string copy = dataFolder + "-second";
             if (Directory.Exists(copy)) Directory.Delete(copy, true);
@@ -248,7 +269,7 @@ public class EditorSaveTests
             {
                 var tests = start.LoadFromAssemblyPath(typeof(EditorSaveTests).Assembly.Location);
                 var run = tests.GetType(typeof(SecondStart).FullName).GetMethod(nameof(Run), BindingFlags.Static | BindingFlags.NonPublic);
-                return ((bool, string[], bool, (int, int, string[])))run.Invoke(null, new object[] { copy });
+                return ((bool, string[], bool, (int, int, string[], int)))run.Invoke(null, new object[] { copy });
             }
             finally
             {
@@ -259,7 +280,7 @@ public class EditorSaveTests
         }
 
         /// <summary>Runs in the fresh load context: the start program, then the start behind its sign-in check.</summary>
-        static (bool, string[], bool, (int, int, string[])) Run(string dataFolder)
+        static (bool, string[], bool, (int, int, string[], int)) Run(string dataFolder)
         {
             Program.Boot(dataFolder, Path.Combine(AppContext.BaseDirectory, "data"));
             bool quit = Engine.RunUntilQuit(60);
@@ -268,7 +289,8 @@ public class EditorSaveTests
             ItemModel.Instance.TryGetItemInfo("hanjing", out var hanjing);
             var mp = CharacterModel.Instance.mGameData.ChrPropertyInfoMap.Values.First(p => p.property == CharacterPropertyType.MP);
             var regionIDs = CommonRegionModel.Instance.GetAllCommonRegionInfoMap().Keys.ToArray();
-            return (quit && loaded, errors, BootedGame.Panel<PanelLogin>() != null, (hanjing?.GetProperty(ItemProperty.Value) ?? -1, mp.maxValue, regionIDs));
+            int riceDishWork = RecipeModel.Instance.GetRecipeInfoByID("r_rice_dish").WorkToMake;
+            return (quit && loaded, errors, BootedGame.Panel<PanelLogin>() != null, (hanjing?.GetProperty(ItemProperty.Value) ?? -1, mp.maxValue, regionIDs, riceDishWork));
         }
     }
 }
