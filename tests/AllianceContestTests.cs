@@ -247,8 +247,15 @@ public class AllianceContestTests
         select.OnChrSelected(chrID, true);
         select.OnOKBtnClick();
         Assert.True(alliances.mUserData.CompeteDataMap.ContainsKey(chrID));
-        int prestige = SchoolModel.Instance.GetPrestige(), money = ItemModel.Instance.GetMoney();
-        Assert.True(CompetitionTests.RunGameTimeUntil(() => !alliances.mUserData.CompeteDataMap.ContainsKey(chrID), 400)); // a day's contest
+        int prestige = SchoolModel.Instance.GetPrestige(), money = 0;
+        // a day's contest; the purse is read until it ends (robbers who come meanwhile take their share of it)
+        Assert.True(CompetitionTests.RunGameTimeUntil(() =>
+        {
+            if (!alliances.mUserData.CompeteDataMap.ContainsKey(chrID))
+                return true;
+            money = ItemModel.Instance.GetMoney();
+            return false;
+        }, 400));
         int gained = SchoolModel.Instance.GetPrestige() - prestige;
         int rank = data.CompeteRewardPrestige.IndexOf(gained);
         Assert.True(rank >= 0, $"prestige +{gained}");

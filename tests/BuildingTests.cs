@@ -13,9 +13,10 @@ public class BuildingTests
 
     /// <summary>
     /// Lets game time run (the speed buttons' state) until the condition holds; a frame is a second
-    /// (ten game minutes), or the given part of one.
+    /// (ten game minutes), or the given part of one. The robbers are answered as they come, unless the
+    /// caller answers them itself.
     /// </summary>
-    public static bool RunTime(System.Func<bool> until, int maxFrames, float frameSeconds = 1f)
+    public static bool RunTime(System.Func<bool> until, int maxFrames, float frameSeconds = 1f, bool answerRobbers = true)
     {
         var time = TimeModel.Instance;
         float frame = Engine.FrameDeltaTime;
@@ -29,7 +30,14 @@ public class BuildingTests
             // its frames are not counted.
             bool met = false;
             int frames = 0;
-            Engine.RunUntil(() => (met = until()) || !UIManager.Instance.IsUniquePanelOpened(PanelEnum.AutoSave) && ++frames > maxFrames, maxFrames * 100);
+            Engine.RunUntil(() =>
+            {
+                if (answerRobbers)
+                    AnswerTheRobbers();
+                if (met = until())
+                    return true;
+                return !UIManager.Instance.IsUniquePanelOpened(PanelEnum.AutoSave) && ++frames > maxFrames;
+            }, maxFrames * 100);
             return met;
         }
         finally
@@ -40,10 +48,29 @@ public class BuildingTests
     }
 
     /// <summary>
+    /// The robbers, hostile from a new game's start, come every five to ten days while time runs: a rumour, and
+    /// two hours later their screen, which waits for the player's answer. He flees, which costs the school a tenth
+    /// of its silver and nothing else here (no goods of the vault are worth their taking); defending is a whole
+    /// battle (a picker, the preparation, which closes the open screens, the fight, its result) that stops the
+    /// clock and hurts the defenders. The rumour and the notice of the loss are confirmed.
+    /// </summary>
+    static void AnswerTheRobbers()
+    {
+        var ui = UIManager.Instance; // asked for the screens by name: this runs every frame
+        if (ui.IsUniquePanelOpened(PanelEnum.Invade))
+            Engine.Click(NewGameSetup.ButtonNamed(ui.GetUniquePanel(PanelEnum.Invade), "EscapeBtn").gameObject);
+        var texts = LocalizationManager.Instance;
+        if (ui.IsUniquePanelOpened(PanelEnum.Prompt) && ui.GetUniquePanel(PanelEnum.Prompt) is var prompt
+            && prompt.Container["Content"].TextMeshProUGUI.text is var text && (text == texts.GetText("717") || text == texts.GetText(ConstText.NoDefender)))
+            Engine.Click(NewGameSetup.ButtonNamed(prompt, "YesBtn").gameObject);
+    }
+
+    /// <summary>
     /// Answers Yes to the prompt the last action queued. Prompts queue up, so notices that an earlier
     /// action or a world event queued (the tutorial guide's, a courtship's) are confirmed first, as a
     /// player does. A prompt ignores clicks for its first 0.2 s and a yes-only notice may close itself
-    /// just before a click, so Yes is clicked until ours is answered.
+    /// just before a click, so Yes is clicked until ours is answered. The answer may uncover the main screen,
+    /// where an autosave that came due meanwhile starts: it holds the world while it writes, and is waited out.
     /// </summary>
     public static void AnswerYes()
     {
@@ -58,6 +85,7 @@ public class BuildingTests
         }
         Assert.DoesNotContain(own, queue);
         Engine.RunFrames(1);
+        Assert.True(Engine.RunUntil(() => !UIManager.Instance.IsUniquePanelOpened(PanelEnum.AutoSave), 3000, 10));
     }
 
     /// <summary>Errors logged from the given classes (time running also ticks every other system).</summary>

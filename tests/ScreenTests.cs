@@ -300,6 +300,9 @@ public class ScreenTests
         .Select(e => new object[] { e });
 
     static PanelEnum[] OpenScreens() => Enum.GetValues<PanelEnum>().Where(UIManager.Instance.IsUniquePanelOpened).ToArray();
+    /// <summary>The map screen's speed toggle for the speed (0 pauses the game).</summary>
+    static void SetSpeed(int speed) => BootedGame.Panel<PanelMap>().GetComponentsInChildren<UnityEngine.UI.Toggle>(true)
+        .First(t => t.name == (speed == 0 ? "PauseToggle" : "X" + speed + "Toggle")).isOn = true;
     // an autosave shows its panel (and hides the character list) while its writing task runs
     static bool NoSaveRunning() => Engine.RunUntil(() => !UIManager.Instance.IsUniquePanelOpened(PanelEnum.AutoSave), 3000, 10);
 
@@ -309,6 +312,11 @@ public class ScreenTests
     {
         NewGameSetup.EnsureSchoolConfirmed();
         Assert.True(NoSaveRunning());
+        // the player pauses the game while he looks at a screen, so that no world event (a disciple's courtship,
+        // the robbers) puts its own dialog up meanwhile; his speed is set back after
+        int speed = TimeModel.Instance.PlayerTimeScale;
+        SetSpeed(0);
+        Assert.Equal(0, TimeModel.Instance.PlayerTimeScale);
         bool wasOpen = UIManager.Instance.IsUniquePanelOpened(screen);
         var openBefore = OpenScreens();
         Engine.ClearLog();
@@ -338,6 +346,7 @@ public class ScreenTests
             UIManager.Instance.Close(UIManager.Instance.GetUniquePanel(other));
         Engine.RunFrames(2);
         Assert.True(NoSaveRunning());
+        SetSpeed(speed);
         Assert.Equal(openBefore, OpenScreens());
         var errors = Engine.GetLog().Where(e => e.type == LogType.Error || e.type == LogType.Exception).Select(e => e.message + "\n" + e.stackTrace).ToArray();
         Assert.True(errors.Length == 0, string.Join("\n---\n", errors.Take(2)));

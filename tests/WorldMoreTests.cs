@@ -77,9 +77,9 @@ public class WorldMoreTests
         Assert.True(alliances.GetAllianceData(robbers).CanInvade()); // the new game's start made them hostile
         Engine.ClearLog();
         // the invasion check comes every InvadeIntervalMin..Max quarters (480..960; 2/3 quarter a frame):
-        // first the rumour (a prompt), eight quarters later the robbers are at the gate
-        Assert.True(BuildingTests.RunTime(() => school.mUserData.PrepareInvade, 1500));
-        Assert.True(BuildingTests.RunTime(() => BootedGame.Panel<PanelInvade>() != null, 400));
+        // first the rumour (a prompt), eight quarters later the robbers are at the gate; this test answers them itself
+        Assert.True(BuildingTests.RunTime(() => school.mUserData.PrepareInvade, 1500, answerRobbers: false));
+        Assert.True(BuildingTests.RunTime(() => BootedGame.Panel<PanelInvade>() != null, 400, answerRobbers: false));
         var invade = BootedGame.Panel<PanelInvade>();
         var intruders = (List<int>)typeof(PanelInvade).GetField("IntruderList", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(invade);
         Assert.Equal("bandit", CharacterModel.Instance.GetChrByID(intruders.Single()).InfoID);
