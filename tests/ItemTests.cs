@@ -29,11 +29,8 @@ public class ItemTests
         var prepare = BootedGame.Panel<PanelBackpackPrepare>();
         Assert.True(ItemModel.Instance.TryGetItemInfo(infoID, out var info));
         prepare.VaultTypeList.GetItem(1 + ItemModel.Instance.mGameData.SortedItemTypeList.IndexOf(info.Type)).GetComponent<Toggle>().isOn = true;
-        Engine.RunFrames(2);
-        string name = ItemModel.Instance.GetTempData(infoID, 1).GetName();
-        Assert.True(Engine.Click(prepare.VaultItemList.m_trans_list.First(t => t.gameObject.activeSelf && Text(t, "Name") == name).Find("button").gameObject));
-        if (BootedGame.Panel<PanelEditAmount>() is { } amount) // more than one: the amount asked is one
-            Assert.True(Engine.Click(NewGameSetup.ButtonNamed(amount, "ConfirmBtn").gameObject));
+        Engine.RunFrames(1);
+        ShopTests.Pick(prepare.VaultItemList, infoID, 1);
         Assert.Equal(packed + 1, backpack.GetItemAmount(infoID));
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(prepare, "CloseBtn").gameObject));
         UIManager.Instance.Close(inventory);

@@ -153,15 +153,9 @@ public class JobGapsATests
     public void OnTheRoadAPoisonIsMixedFromTheBackpackAndSlippedToACharacter()
     {
         ShopTests.Buy(("snake_gall", 1), ("toad_skin", 1));
-        // the inventory's backpack button opens the backpack screen, where the vault's rows are put in the backpack
-        var inventory = UIManager.Instance.OpenUnique(PanelEnum.Inventory);
-        Engine.RunFrames(1);
-        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(inventory, "BackpackBtn").gameObject));
-        var prepare = BootedGame.Panel<PanelBackpackPrepare>();
-        ShopTests.Pick(prepare.VaultItemList, "snake_gall", 1);
-        ShopTests.Pick(prepare.VaultItemList, "toad_skin", 1);
-        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(prepare, "CloseBtn").gameObject));
-        UIManager.Instance.Close(inventory);
+        // the inventory's backpack screen puts the vault's rows in the backpack
+        ItemTests.Pack("snake_gall");
+        ItemTests.Pack("toad_skin");
         var map = MapModel.Instance;
         var backpack = ItemModel.Instance.Inventory[InventoryType.Backpack];
         var poisoner = CharacterModel.Instance.GetChrByID(map.mUserData.DispatchedChrIDList[0]);
