@@ -21,7 +21,7 @@ public class SmithyTests
     }
 
     /// <summary>A new piece of equipment of the given quality, put in the vault or backpack (a give: no seller on the island
-    /// has swords or blades, and a forge's quality is a roll).</summary>
+    /// has swords, and a forge's quality is a roll).</summary>
     static ItemData NewIn(InventoryType inventory, string infoID, int quality)
     {
         var list = ItemModel.Instance.Inventory[inventory].GetInventoryList((int)ItemType.Equipment);
@@ -101,11 +101,10 @@ public class SmithyTests
     [Fact]
     public void TheSmithySetsAGemInASwordAndResetsItForRefinedIron()
     {
-        ShopTests.Buy(("jingtie", 1));
+        ShopTests.Buy(("jingtie", 1), ("jade", 1)); // the gem from the island's shopkeeper
         var smithy = OpenSmithy();
         var vault = ItemModel.Instance.Inventory[InventoryType.Vault];
         var sword = NewIn(InventoryType.Vault, "iron_sword", 2); // a quality-2 sword has two holes
-        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "jade", 1); // a give: no seller on the island has gems
         int jade = vault.GetItemAmount("jade"), iron = vault.GetItemAmount("jingtie");
         Engine.ClearLog();
         // the socket button opens the enchase screen; the sword's row is picked
@@ -139,14 +138,14 @@ public class SmithyTests
     public void MixedForgeGivesABladeTheBonusOfAnotherThatIsUsedUp()
     {
         BuildingTests.School();
-        var tech = TechnologyModel.Instance;
-        if (!tech.GetFlag("special_forge")) // the high smithy research completes
-            tech.OnResearchFinish(tech.GetResearchDataById("research_high_smithy"), false);
-        ShopTests.Buy(("jingtie", 1));
-        var smithy = OpenSmithy();
+        TradeAndTripTests.ResearchHighSmithy();
         var vault = ItemModel.Instance.Inventory[InventoryType.Vault];
-        var main = NewIn(InventoryType.Vault, "steel_blade", 1);
-        var donor = NewIn(InventoryType.Vault, "steel_blade", 1);
+        var blades = vault.GetInventoryList((int)ItemType.Equipment).ToList();
+        ShopTests.Buy(("jingtie", 1), ("steel_blade", 1)); // the blades from the island's shopkeeper, one a trip (a row each)
+        ShopTests.Buy(("steel_blade", 1));
+        var smithy = OpenSmithy();
+        var bought = vault.GetInventoryList((int)ItemType.Equipment).Except(blades).Select(ItemModel.Instance.GetItemDataByID).ToArray();
+        var (main, donor) = (bought[0], bought[1]);
         int iron = vault.GetItemAmount("jingtie");
         var bonus = donor.RandomPropertyList[0];
         Engine.ClearLog();
@@ -181,20 +180,28 @@ public class SmithyTests
     public void BadaosSmithReforgesABonusOfABackpackBladeForFavor()
     {
         BuildingTests.School();
-        var smith = MapEntityModel.Instance.GetEntityData("badao_smith");
-        WorldDataTests.GoTo(smith); // Badao's smith, at the island's smithy
-        var blade = NewIn(InventoryType.Backpack, "steel_blade", 1);
-        var old = blade.RandomPropertyList[0];
-        SchoolModel.Instance.ChangeAllianceRelationValue("18", 499, ValueAlterMode.Set, MsgShowType.None);
-        AllianceModel.Instance.ChangeAllianceOwnFavor("18", 30, ValueAlterMode.Increase, MsgShowType.None); // favor earned with Badao
         var alliance = AllianceModel.Instance.GetAllianceData("18");
         int favor = alliance.OwnFavor;
+        // 霸刀 is a family: the vase it wants, given at the main hall, raises its relation and twice that its favor
+        ShopTests.Buy(("vase", 1), ("steel_blade", 1)); // from the island's shopkeeper
+        TradeAndTripTests.CloseHall(TradeAndTripTests.GiveAVase("18"));
+        Assert.True(alliance.OwnFavor >= favor + 30);
+        favor = alliance.OwnFavor;
+        var backpack = ItemModel.Instance.Inventory[InventoryType.Backpack].GetInventoryList((int)ItemType.Equipment);
+        var packed = backpack.ToList();
+        ItemTests.Pack("steel_blade"); // the bought blade goes along in the backpack
+        var blade = ItemModel.Instance.GetItemDataByID(backpack.Except(packed).Single());
+        var old = blade.RandomPropertyList[0];
+        var smith = MapEntityModel.Instance.GetEntityData("badao_smith");
+        WorldDataTests.GoTo(smith); // Badao's smith, at the island's smithy
         Engine.ClearLog();
         // the player asks the smith for the reforge (his detail's entry); below 500 relation (a good friend) he refuses
         WorldDataTests.InteractSpecial(smith, "badao_reforge");
         Assert.Null(BootedGame.Panel<PanelReforge>());
         Assert.Contains(RecordModel.Instance.mUserData.RecordList, r => r.Text.StartsWith(smith.GetName() + "说："));
-        SchoolModel.Instance.ChangeAllianceRelationValue("18", 1, ValueAlterMode.Increase, MsgShowType.None, false);
+        // a give: 500 is some thirty vases, a dozen of 霸刀's wants three to five days apart, beyond this test's play
+        Assert.True(SchoolModel.Instance.TryGetAllianceRelation("18", out var relation));
+        SchoolModel.Instance.ChangeAllianceRelationValue("18", 500 - relation.RelationValue, ValueAlterMode.Increase, MsgShowType.None, false);
         // at 500 the screen lists the blade of the leader's backpack
         WorldDataTests.InteractSpecial(smith, "badao_reforge");
         var reforge = BootedGame.Panel<PanelReforge>();

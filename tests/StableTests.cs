@@ -49,6 +49,7 @@ public class StableTests
         Engine.ClearLog();
         var stable = StableModel.Instance;
         var chr = Disciple();
+        int salve = ItemModel.Instance.Inventory[InventoryType.Vault].GetItemAmount("salve");
         // the stable's screen: its travel button, the disciple picked and the prepared area confirmed
         BuildingTests.OpenBuilding(building.ID);
         var panel = BootedGame.Panel<PanelStable>();
@@ -71,12 +72,13 @@ public class StableTests
         var row = BootedGame.Panel<PanelCharacterList>().GetComponentsInChildren<UIChrItem>().First(r => r.ChrID == chr.ID);
         string area = MapModel.Instance.GetMapInfo(stable.GetAreaInfo("area_stable").MapID).GetName();
         Assert.Equal("前往" + area, row.GetComponentsInChildren<TMPro.TextMeshProUGUI>(true).First(t => t.name == "DispatchText").text);
-        // the way there, one event on the road, and home again with a full (zero-capacity) backpack
+        // the way there, one event on the road, whose result puts a salve in the backpack, and home again with it full
         Assert.True(BuildingTests.RunTime(() => stable.GetWorkData(chr.ID) == null, 600));
         ClosePrompt();
         Dump();
         Assert.NotEqual(DispatchType.StableTravel, SchoolModel.Instance.GetWorkData(chr.ID).Dispatch);
-        Assert.Contains(RecordModel.Instance.mUserData.RecordList, r => r.Text.Contains("行商") && r.Text.Contains(chr.GetName()));
+        Assert.Contains(RecordModel.Instance.mUserData.RecordList, r => r.Text.Contains("行商") && r.Text.Contains(chr.GetName()) && r.Text.Contains("获得药膏×1"));
+        Assert.Equal(salve + 1, ItemModel.Instance.Inventory[InventoryType.Vault].GetItemAmount("salve")); // the backpack's good goes to the vault
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
     }
 
