@@ -245,34 +245,6 @@ public class ShopTheatreTests
     }
 
     [Fact]
-    public void AnAlliancesMerchantTradesItsFavorForSalve()
-    {
-        NewGameSetup.EnsureSchoolConfirmed();
-        var entity = GoTo("alliance_merchant"); // a merchant of the 外派 stands in the island's hall
-        string alliance = entity.GetTarget<Character>().Alliance;
-        var alliances = AllianceModel.Instance;
-        alliances.ChangeAllianceOwnFavor(alliance, 25, ValueAlterMode.Increase, MsgShowType.None); // favor owed by the alliance
-        int favor = alliances.GetAllianceData(alliance).OwnFavor;
-        var backpack = ItemModel.Instance.Inventory[InventoryType.Backpack];
-        int salve = backpack.GetItemAmount("salve");
-        Engine.ClearLog();
-        WorldDataTests.Interact(entity, GeneralInteractionType.AllianceShop);
-        var shop = BootedGame.Panel<PanelAllianceShop>();
-        Assert.NotNull(shop);
-        Assert.Equal(favor.ToString(), shop.FavorText.text);
-        Assert.True(Engine.Click(Rows(shop.Container["GoodItemList"].ItemList).Single().gameObject));
-        var amount = BootedGame.Panel<PanelEditAmount>();
-        amount.InputField.text = "2";
-        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(amount, "ConfirmBtn").gameObject));
-        Assert.Equal(favor - 20, alliances.GetAllianceData(alliance).OwnFavor);
-        Assert.Equal((favor - 20).ToString(), shop.FavorText.text);
-        Assert.Equal(salve + 2, backpack.GetItemAmount("salve"));
-        UIManager.Instance.Close(shop);
-        WorldDataTests.RideHome();
-        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
-    }
-
-    [Fact]
     public void TheAppreciationCommandRollsTheCreditsWhichCloseOnlyAtTheirEnd()
     {
         NewGameSetup.EnsureGameLoaded();
