@@ -1,0 +1,99 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>Game-data fields that the jobs read (issue 43, part B), played as a player plays them.</summary>
+[Collection("Game")]
+public class FieldDataBTests
+{
+    public FieldDataBTests(BootedGame game) { }
+
+    [Fact]
+    public void ADiscipleFedTheCheapestDishNowAndThenGetsFoodPoisoning()
+    {
+        BuildingTests.School();
+        var chr = CharacterModel.Instance.GetChrByID(CharacterModel.Instance.GetPlayerChrIDList()[1]);
+        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "rice_dish", 80); // a give: no seller sells dishes; the kitchen cooks them in its own test (CraftTests)
+        var records = RecordModel.Instance.mUserData.RecordList;
+        int before = records.Count;
+        Engine.ClearLog();
+        // dish after dish from his item menu, until a bad one makes him ill: the school's record tells of it
+        var detail = SchoolLifeTests.Detail(chr.ID, 5);
+        for (int i = 0; i < 80 && !records.Skip(before).Any(r => r.Text.Contains(chr.GetName() + "吃了不洁的饭菜")); i++)
+        {
+            NewGameDataTests.RightClick(NewGameDataTests.Row(detail.GetComponentInChildren<CharacterUIPropPanel>(), "rice_dish").Find("button").gameObject);
+            NewGameDataTests.ClickMenuEntry("1034"); // Use
+        }
+        UIManager.Instance.Close(detail);
+        Assert.Contains(records.Skip(before), r => r.Text == chr.GetName() + "吃了不洁的饭菜，上吐下泻。");
+        var illness = chr.InjuryMap.Values.Single(i => InjuryModel.Instance.GetInjuryInfoByID(i.ID).GetName() == "食物中毒");
+        Assert.InRange(illness.Progress, 10000, 19999);
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+    }
+
+    [Fact]
+    public void AWhetstoneUsedFromTheItemTabOpensTheRepairScreenAndMendsAWornSwordInTheBackpack()
+    {
+        BuildingTests.School();
+        var items = ItemModel.Instance;
+        var backpack = items.Inventory[InventoryType.Backpack];
+        items.Inventory.AddItem(InventoryType.Vault, "iron_sword", 1); // a give: no seller on the island has swords
+        items.Inventory.AddItem(InventoryType.Vault, "modaoshi", 2); // a give: no seller on the island has whetstones
+        ItemTests.Pack("iron_sword");
+        ItemTests.Pack("modaoshi");
+        var sword = backpack.GetInventoryList((int)ItemType.Equipment).Select(items.GetItemDataByID).Last(i => i.InfoID == "iron_sword");
+        sword.SetProperty(ItemProperty.Durability, 40); // worn in use, as fights and work wear it
+        int stones = backpack.GetItemAmount("modaoshi"), need = sword.CalcRepairMaterialCount();
+        Assert.True(need > 0);
+        Engine.ClearLog();
+        // the whetstone's Use in the leader's item tab opens the repair screen, which lists the worn sword;
+        // Repair All asks, and yes mends it for a whetstone from the backpack
+        var detail = SchoolLifeTests.Detail(CharacterModel.Instance.GetLeader().ID, 5);
+        NewGameDataTests.RightClick(NewGameDataTests.Row(detail.GetComponentInChildren<CharacterUIPropPanel>(), "modaoshi").Find("button").gameObject);
+        NewGameDataTests.ClickMenuEntry("1034"); // Use
+        var repair = BootedGame.Panel<PanelRepairEquip>();
+        Assert.NotNull(repair);
+        Engine.RunFrames(1);
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(repair, "RepairAllBtn").gameObject));
+        BuildingTests.AnswerYes();
+        Assert.False(sword.IsDamaged());
+        Assert.Equal(stones - need, backpack.GetItemAmount("modaoshi"));
+        UIManager.Instance.Close(repair);
+        UIManager.Instance.Close(detail);
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+    }
+
+    [Fact]
+    public void WithFourDirectionKeysTheMapWaitsForADiagonalThenWalksOneWay()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        var map = MapModel.Instance;
+        var user = GlobalUserSettingManager.Setting;
+        bool eight = user.EightDirection;
+        var setting = JobGapsATests.OpenSetting();
+        Assert.True(Engine.Click(setting.transform.Find("root/Content/HotkeyRoot/Direction/FourToggle").gameObject));
+        JobGapsATests.CloseSetting(setting);
+        Assert.False(user.EightDirection);
+        try
+        {
+            Engine.ClearLog();
+            // a tap of an east or west key: a few frames pass for a second key that would make a diagonal
+            // (the combinations of each key), and the party walks through the exit that way
+            string from = map.mUserData.RegionID;
+            var exit = map.GetCurRegionInfo().ExitInfoList.First(e => e.Direction == 3 || e.Direction == 4);
+            Engine.TapKey(exit.Direction == 4 ? KeyCode.D : KeyCode.A);
+            Assert.True(BuildingTests.RunTime(() => map.mUserData.RegionID == exit.RegionID && !map.IsMoving, 300));
+            Engine.TapKey(exit.Direction == 4 ? KeyCode.A : KeyCode.D); // and back
+            Assert.True(BuildingTests.RunTime(() => map.mUserData.RegionID == from && !map.IsMoving, 300));
+            Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+        }
+        finally
+        {
+            setting = JobGapsATests.OpenSetting();
+            if (eight)
+                Engine.Click(setting.transform.Find("root/Content/HotkeyRoot/Direction/EightToggle").gameObject);
+            JobGapsATests.CloseSetting(setting);
+        }
+    }
+}
