@@ -77,6 +77,8 @@ public class FieldDataBTests
         Assert.False(user.EightDirection);
         try
         {
+            for (PanelMessage note; (note = BootedGame.Panel<PanelMessage>()) != null;) // a notice left open (a first poison's findings) is read and closed
+                Assert.True(Engine.Click(NewGameSetup.ButtonNamed(note, "CloseBtn").gameObject));
             Engine.ClearLog();
             // a tap of an east or west key: a few frames pass for a second key that would make a diagonal
             // (the combinations of each key), and the party walks through the exit that way
