@@ -109,7 +109,7 @@ public class JoinsTests
     }
 
     /// <summary>The leader spars with a disciple at home (his compete interaction) on auto battle and the result panel is closed; returns the disciple.</summary>
-    static Character Compete()
+    internal static Character Compete()
     {
         var battle = BattleManager.Instance;
         var clock = TimeModel.Instance;

@@ -1,0 +1,218 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>The functions that the world's entities offer (MapEntity.EntityFunctionDataMap), each from the entity's row on the map.</summary>
+[Collection("Game")]
+public class EntityFunctionTests
+{
+    public EntityFunctionTests(BootedGame game) { }
+
+    static ItemData Weapon(Character chr) => ItemModel.Instance.GetItemDataByID(chr.EquipMap[(int)EquipmentPosition.Weapon]);
+
+    /// <summary>A give of what the purse lacks of a price (the jobs before may spend the shared school's purse to the last coin).</summary>
+    static void Afford(int price)
+    {
+        if (ItemModel.Instance.GetMoney() < price)
+            ItemModel.Instance.AddMoney(price - ItemModel.Instance.GetMoney(), MsgShowType.None);
+    }
+
+    [Fact]
+    public void TheIslandsDoctorTreatsAHurtDiscipleForSilver()
+    {
+        var hurt = JoinsTests.Compete(); // a spar at home leaves the disciple cut
+        Assert.True(hurt.NeedTreat());
+        WorldDataTests.TravelTo("xuanyuandao", "轩", id => id == hurt.ID);
+        var doctor = MapEntityModel.Instance.GetEntityData("doctor"); // in the medicine shop
+        WorldDataTests.WalkTo(doctor);
+        Afford(300);
+        int money = ItemModel.Instance.GetMoney();
+        Engine.ClearLog();
+        WorldDataTests.Interact(doctor, GeneralInteractionType.Treat);
+        BuildingTests.AnswerYes(); // the price
+        var select = BootedGame.Panel<PanelSelectCharacter>();
+        select.OnChrSelected(hurt.ID, true);
+        select.OnOKBtnClick();
+        Assert.Equal(money - 300, ItemModel.Instance.GetMoney());
+        Assert.False(hurt.NeedTreat());
+        Assert.Contains(hurt.InjuryMap.Values, i => i.Status == (int)InjuryStatus.Treating && i.TreatEffect > 0);
+        UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+        WorldDataTests.RideHome();
+    }
+
+    [Fact]
+    public void TheInnWaiterGivesTheLeaderANightsRest()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        var waiter = ShopTheatreTests.GoTo("inn_waiter"); // in the island's hall
+        Afford(200);
+        int money = ItemModel.Instance.GetMoney();
+        Engine.ClearLog();
+        WorldDataTests.Interact(waiter, GeneralInteractionType.Lodging);
+        BuildingTests.AnswerYes();
+        UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
+        Assert.True(Engine.RunUntil(() => !MapModel.Instance.IsAnimating(), 300));
+        Assert.Equal(money - 200, ItemModel.Instance.GetMoney());
+        var room = MapModel.Instance.GetCurRegionInfo();
+        Assert.True(room.CheckAttributes(RegionAttributes.RestRoom));
+        Assert.Contains(RecordModel.Instance.mUserData.RecordList, r => r.Text.Contains("领你进了客房"));
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+        WorldDataTests.RideHome();
+    }
+
+    [Fact]
+    public void TheSmithRepairsTheLeadersWornWeaponForSilver()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        var sword = Weapon(CharacterModel.Instance.GetLeader());
+        sword.SetProperty(ItemProperty.Durability, sword.GetDurability().Item2 / 2); // worn: no fight or work of the shipped data wears a weapon (only an attack effect that breaks weapons does)
+        Assert.True(sword.IsDamaged());
+        var smith = ShopTheatreTests.GoTo("badao_smith"); // in the smithy
+        int cost = sword.CalcRepairCost();
+        Afford(cost);
+        int money = ItemModel.Instance.GetMoney();
+        Engine.ClearLog();
+        WorldDataTests.Interact(smith, GeneralInteractionType.Repair);
+        var panel = BootedGame.Panel<PanelRepairEquip>();
+        Assert.NotNull(panel);
+        Engine.RunFrames(1);
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "RepairAllBtn").gameObject));
+        BuildingTests.AnswerYes();
+        Assert.False(sword.IsDamaged());
+        Assert.True(ItemModel.Instance.GetMoney() <= money - cost);
+        UIManager.Instance.Close(panel);
+        UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+        WorldDataTests.RideHome();
+    }
+
+    [Fact]
+    public void TheInformantTellsOfARandomQuestThatIsThenTraced()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        var quests = RandomQuestModel.Instance;
+        RandomQuestData Rumour() => quests.GetAllQuestDataMap().Values.FirstOrDefault(q => q.InfoID == "rq_treasure");
+        Assert.True(BuildingTests.RunTime(() => Rumour() != null, 3000)); // drawn as time passes
+        var informant = ShopTheatreTests.GoTo("informant"); // in the gambling house
+        var quest = Rumour();
+        Engine.ClearLog();
+        WorldDataTests.Interact(informant, GeneralInteractionType.Ask);
+        var panel = BootedGame.Panel<PanelRandomQuest>();
+        Assert.NotNull(panel);
+        Assert.Equal("寺中藏宝", panel.TitleText.text);
+        Assert.Contains("包打听压低声音", panel.DescText.text);
+        panel.TraceToggle.isOn = true;
+        Assert.True(quest.Tracing);
+        UIManager.Instance.Close(panel);
+        UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+        WorldDataTests.RideHome();
+    }
+
+    [Fact]
+    public void TheBoatmanFerriesThePartyFromTheIslandHomeForItsFare()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        var map = MapModel.Instance;
+        var boatman = ShopTheatreTests.GoTo("boatman"); // at the island's training ground
+        Afford(50);
+        int money = ItemModel.Instance.GetMoney();
+        Engine.ClearLog();
+        WorldDataTests.Interact(boatman, GeneralInteractionType.Ship);
+        var detail = BootedGame.Panel<PanelEntityDetail>();
+        Engine.RunFrames(1);
+        var ferry = detail.GetComponentsInChildren<UIInteraction>().Single(u => u.Type == UIInteractionType.Custom);
+        Assert.Equal("[1].门派·山门", ferry.GetComponentsInChildren<TMPro.TextMeshProUGUI>(true).First(t => t.gameObject.name == "Name").text);
+        Assert.True(Engine.Click(ferry.gameObject));
+        Assert.True(Engine.RunUntil(() => map.mUserData.LocationID == "home" && !map.IsAnimating(), 300));
+        WorldDataTests.Arrive();
+        Assert.Equal(money - 50, ItemModel.Instance.GetMoney());
+        Assert.Contains(RecordModel.Instance.mUserData.RecordList, r => r.Text.Contains("船夫船钱"));
+        Assert.Contains(RecordModel.Instance.mUserData.RecordList, r => r.Text.Contains("船靠了岸，到了门派"));
+        Assert.False(MapModel.IsTraveling);
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+    }
+
+    [Fact]
+    public void APoisonIsPutOnASwordAtThePoisonToolAndWashedOffAtTheWell()
+    {
+        ShopTests.Buy(("snake_gall", 1), ("toad_skin", 1));
+        ItemTests.Pack("snake_gall");
+        ItemTests.Pack("toad_skin");
+        var backpack = ItemModel.Instance.Inventory[InventoryType.Backpack];
+        ItemModel.Instance.Inventory.AddItem(InventoryType.Backpack, "iron_sword", 1); // a give: no seller on the island has swords
+        var sword = backpack.GetInventoryList((int)ItemType.Equipment).Select(ItemModel.Instance.GetItemDataByID).Last(i => i.InfoID == "iron_sword");
+        var leader = CharacterModel.Instance.GetLeader();
+        Engine.ClearLog();
+        // the poison tool at home mixes the poison (its make-poison row) and puts it on the sword (its empoison row)
+        var tool = MapEntityModel.Instance.GetEntityData("home_poison_tool");
+        WorldDataTests.WalkTo(tool);
+        WorldDataTests.Interact(tool, GeneralInteractionType.MakePoison);
+        UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
+        var make = BootedGame.Panel<PanelMakePoison>();
+        var select = BootedGame.Panel<PanelSelectCharacter>();
+        select.OnChrSelected(leader.ID, true);
+        select.OnOKBtnClick();
+        for (int i = 0; i < 2; i++)
+            make.ItemList.GetItem(i).GetComponent<Toggle>().isOn = true;
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(make, "MakeBtn").gameObject));
+        UIManager.Instance.Close(make);
+        var poison = backpack.GetInventoryList((int)ItemType.Medicine).Select(ItemModel.Instance.GetItemDataByID).Last(i => i.InfoID == "poison");
+        WorldDataTests.Interact(tool, GeneralInteractionType.Empoison);
+        UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
+        var empoison = BootedGame.Panel<PanelEmpoison>();
+        Assert.NotNull(empoison);
+        Engine.RunFrames(1);
+        Assert.True(Engine.Click(Row(empoison.PoisonList, poison.ID)));
+        var shown = (System.Collections.Generic.List<int>)typeof(PanelEmpoison).GetField("ItemIDList", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(empoison);
+        empoison.ItemList.LookatByIdx(shown.IndexOf(sword.ID)); // the party's own weapons come first
+        Engine.RunFrames(1);
+        Assert.True(Engine.Click(Row(empoison.ItemList, sword.ID)));
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(empoison, "EmpoisonBtn").gameObject));
+        Assert.True(sword.IsPoisoned());
+        UIManager.Instance.Close(empoison);
+        // the well on the island washes it clean
+        var well = ShopTheatreTests.GoTo("well");
+        WorldDataTests.Interact(well, GeneralInteractionType.Wash);
+        UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
+        var pick = BootedGame.Panel<PanelSelectBackpack>();
+        Assert.NotNull(pick);
+        Engine.RunFrames(1);
+        var row = pick.mItemList.m_trans_list.First(t => t.gameObject.activeSelf && t.Find("Name").GetComponent<TMPro.TextMeshProUGUI>().text == sword.GetName());
+        Assert.True(Engine.Click(row.GetComponentInChildren<Button>().gameObject));
+        Assert.False(sword.IsPoisoned());
+        Assert.Contains(RecordModel.Instance.mUserData.RecordList, r => r.Text.Contains("洗干净了"));
+        UIManager.Instance.CloseUnique(PanelEnum.SelectBackpack);
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+        WorldDataTests.RideHome();
+    }
+
+    [Fact]
+    public void TheTemplesHerbsAreGatheredAndThePawnshopsStrongboxIsOpenedAndShut()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        var backpack = ItemModel.Instance.Inventory[InventoryType.Backpack];
+        var bush = ShopTheatreTests.GoTo("herb_bush");
+        int herbs = backpack.GetItemAmount("herb");
+        Engine.ClearLog();
+        WorldDataTests.Interact(bush, GeneralInteractionType.Gather);
+        UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
+        Assert.Equal(herbs + 2, backpack.GetItemAmount("herb"));
+        var box = (EnvironmentEntity)MapEntityModel.Instance.GetEntityData("strongbox");
+        WorldDataTests.WalkTo(box);
+        WorldDataTests.Interact(box, GeneralInteractionType.SwitchOn);
+        UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
+        Assert.True(box.GetTarget<EnvironmentObjData>().IsOn);
+        WorldDataTests.Interact(box, GeneralInteractionType.SwitchOff);
+        UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
+        Assert.False(box.GetTarget<EnvironmentObjData>().IsOn);
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+        WorldDataTests.RideHome();
+    }
+
+    /// <summary>The row of an item list that shows the given item.</summary>
+    static GameObject Row(ItemList list, int itemID) =>
+        Enumerable.Range(0, list.Count).Select(i => list.GetItem(i)).First(t => t.GetComponent<UIItemData>()?.ItemID == itemID).gameObject;
+}
