@@ -190,24 +190,36 @@ public class EntityFunctionTests
     }
 
     [Fact]
-    public void TheTemplesHerbsAreGatheredAndThePawnshopsStrongboxIsOpenedAndShut()
+    public void HerbsAreGatheredAStrongboxIsUnlockedOpenedAndShutAndACellarEntered()
     {
         NewGameSetup.EnsureSchoolConfirmed();
+        var map = MapModel.Instance;
         var backpack = ItemModel.Instance.Inventory[InventoryType.Backpack];
-        var bush = ShopTheatreTests.GoTo("herb_bush");
+        var bush = ShopTheatreTests.GoTo("herb_bush"); // at the temple
         int herbs = backpack.GetItemAmount("herb");
         Engine.ClearLog();
         WorldDataTests.Interact(bush, GeneralInteractionType.Gather);
         UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
         Assert.Equal(herbs + 2, backpack.GetItemAmount("herb"));
+        // the pawnshop's strongbox: its lock is picked, then it is opened (its container row shows) and shut
         var box = (EnvironmentEntity)MapEntityModel.Instance.GetEntityData("strongbox");
-        WorldDataTests.WalkTo(box);
-        WorldDataTests.Interact(box, GeneralInteractionType.SwitchOn);
+        Assert.True(box.NeedUnLock());
+        WorldDataTests.Interact(box, GeneralInteractionType.UnLock);
         UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
+        Assert.False(box.NeedUnLock());
+        WorldDataTests.Interact(box, GeneralInteractionType.SwitchOn);
         Assert.True(box.GetTarget<EnvironmentObjData>().IsOn);
+        Assert.Contains(BootedGame.Panel<PanelEntityDetail>().GetComponentsInChildren<UIInteraction>(), u => u.Type == UIInteractionType.General && u.GeneralInteractionID == (int)GeneralInteractionType.PutInAndTakeOut);
+        UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
         WorldDataTests.Interact(box, GeneralInteractionType.SwitchOff);
         UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
         Assert.False(box.GetTarget<EnvironmentObjData>().IsOn);
+        // the temple's cellar door takes the party down into the cellar
+        var cellar = MapEntityModel.Instance.GetEntityData("cellar");
+        WorldDataTests.Interact(cellar, GeneralInteractionType.Enter);
+        UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
+        WorldDataTests.Arrive();
+        Assert.True(map.IsPlayerPosition("xuanyuandao", "dijiao"));
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
         WorldDataTests.RideHome();
     }
