@@ -91,6 +91,8 @@ public static class PrefabParts
         Part<PanelSelectMartialList>("PanelSelectMartialList").ItemColors = new[] { Color.white, new Color(0.9f, 0.9f, 0.9f) };
         typeof(PanelCharacterMartialList).GetField("m_ItemColors", flags).SetValue(Part<PanelCharacterMartialList>("PanelCharacterMartialList"),
             new[] { Color.white, new Color(0.9f, 0.9f, 0.9f) });
+        // The rumours a well-informed source tells (PanelRandomQuest): rows alternate between two colours.
+        Part<PanelRandomQuest>("PanelRandomQuest").ItemColors = new[] { Color.white, new Color(0.9f, 0.9f, 0.9f) };
         // The character detail's equipment page: one icon per equipment position; its martial page: one per
         // technique category (8).
         Part<CharacterUIEquipPanel>("CharacterUIEquipPanel").EquipIcons = Enumerable.Range(0, (int)EquipmentPosition.Count).Select(i => Resources.Load<Sprite>("EquipIcon" + i)).ToList();

@@ -43,7 +43,7 @@ public class EntityFunctionTests
     }
 
     [Fact]
-    public void TheInnWaiterGivesTheLeaderANightsRest()
+    public void ANightAtTheInnLeavesThePartyWellRested()
     {
         NewGameSetup.EnsureSchoolConfirmed();
         var waiter = ShopTheatreTests.GoTo("inn_waiter"); // in the island's hall
@@ -58,6 +58,9 @@ public class EntityFunctionTests
         var room = MapModel.Instance.GetCurRegionInfo();
         Assert.True(room.CheckAttributes(RegionAttributes.RestRoom));
         Assert.Contains(RecordModel.Instance.mUserData.RecordList, r => r.Text.Contains("领你进了客房"));
+        // the night passes in the room: the party comes out of it well rested
+        Assert.True(BuildingTests.RunTime(() => MapModel.Instance.mUserData.IsWellRested, 600));
+        Assert.Contains(RecordModel.Instance.mUserData.RecordList, r => r.Text.Contains("歇足了精神"));
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
         WorldDataTests.RideHome();
     }
