@@ -11,11 +11,14 @@ public class EntityFunctionTests
 
     static ItemData Weapon(Character chr) => ItemModel.Instance.GetItemDataByID(chr.EquipMap[(int)EquipmentPosition.Weapon]);
 
-    /// <summary>A give of what the purse lacks of a price (the jobs before may spend the shared school's purse to the last coin).</summary>
+    /// <summary>
+    /// A give of the price where the purse holds less (the jobs before may spend the shared school's purse to the last
+    /// coin); paid, the purse is back at what it held, not emptied for the jobs after.
+    /// </summary>
     static void Afford(int price)
     {
         if (ItemModel.Instance.GetMoney() < price)
-            ItemModel.Instance.AddMoney(price - ItemModel.Instance.GetMoney(), MsgShowType.None);
+            ItemModel.Instance.AddMoney(price, MsgShowType.None);
     }
 
     [Fact]
