@@ -140,6 +140,7 @@ public class TreeReachTests
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(inventory, "AllCollectBtn").gameObject));
         UIManager.Instance.Close(inventory);
         Assert.True(KnowledgeModel.Instance.HasCollectKnowledgeBook("book_wenxue"));
+        int held = ItemModel.Instance.GetMoney();
         ItemModel.Instance.AddMoney(200000, MsgShowType.None); // a give: the 50000 given to the monk below is far beyond a new game's purse and what play earns here
         Engine.ClearLog();
         try
@@ -210,6 +211,10 @@ public class TreeReachTests
                 entities.UnsetMate(); // only when the test stopped before the party parted from the companion
             if (MapModel.IsTraveling)
                 WorldDataTests.GoHome();
+            // the robbers and the revenge of the long run take what they will of the give: the purse is not left
+            // below what the new game held, which the jobs after work from
+            if (ItemModel.Instance.GetMoney() < held)
+                ItemModel.Instance.AddMoney(held - ItemModel.Instance.GetMoney(), MsgShowType.None);
         }
     }
 }
