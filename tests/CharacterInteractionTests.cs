@@ -1,0 +1,89 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+using Xunit.Abstractions;
+
+/// <summary>
+/// The interactions that characters met on the way, hostages, dropped items and corpses offer, played from their rows
+/// on the map as a player clicks them, each run to its handler's result.
+/// </summary>
+[Collection("Game")]
+public class CharacterInteractionTests
+{
+    readonly ITestOutputHelper output;
+    public CharacterInteractionTests(BootedGame game, ITestOutputHelper output) { this.output = output; }
+
+    void Dump() { foreach (var e in Engine.GetLog().Where(e => e.type == LogType.Error || e.type == LogType.Exception)) output.WriteLine(e.message + "\n" + e.stackTrace); }
+
+    static string[] Records() => RecordModel.Instance.mUserData.RecordList.Select(r => r.Text).ToArray();
+
+    static UIInteraction[] Rows(UIInteractionType type) =>
+        BootedGame.Panel<PanelEntityDetail>().GetComponentsInChildren<UIInteraction>().Where(u => u.Type == type).ToArray();
+
+    static void Settle() => Assert.True(Engine.RunUntil(() => BootedGame.Panel<PanelInteractionProgress>() == null, 600));
+
+    [Fact]
+    public void TheMonkAnswersAnInquiryAndTeachesTheKnowledgeConsulted()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        var leader = CharacterModel.Instance.GetLeader();
+        int buddhism = leader.GetKnowledgeLevel("buddhism");
+        Engine.ClearLog();
+        try
+        {
+            var monk = ShopTheatreTests.GoTo("heshang");
+            // the inquiry row lists his questions; the question asked is answered in the record
+            WorldDataTests.Interact(monk, GeneralInteractionType.Inquiry);
+            Assert.True(Engine.Click(Rows(UIInteractionType.Inquiry).Single().gameObject));
+            Assert.Contains("阿弥陀佛，小寺清贫，全赖岛上施主布施。", Records().Last());
+            UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
+            // the consult row lists what he can teach (buddhism, at his level 100); the lesson passes and the leader learns
+            WorldDataTests.Interact(monk, GeneralInteractionType.Consult);
+            Assert.True(Engine.Click(Rows(UIInteractionType.Custom).Single().gameObject));
+            Settle();
+            Assert.InRange(leader.GetKnowledgeLevel("buddhism"), buddhism + 1, buddhism + 10);
+            UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
+            Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+        }
+        finally { Dump(); WorldDataTests.GoHome(); }
+    }
+
+    [Fact]
+    public void ASalveDroppedOnTheIslandIsPickedUpFromItsDetail()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        var backpack = ItemModel.Instance.Inventory[InventoryType.Backpack];
+        var keeper = ShopTheatreTests.GoTo("shopkeeper");
+        // a salve bought on the road goes to the backpack
+        WorldDataTests.Interact(keeper, GeneralInteractionType.Trade);
+        var trade = BootedGame.Panel<PanelTrade>();
+        ShopTests.Pick(trade.GoodsList, "salve", 1);
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(trade, "ConfirmTradeBtn").gameObject));
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(trade, "CancelTradeBtn").gameObject));
+        UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
+        int salves = backpack.GetItemAmount("salve");
+        Engine.ClearLog();
+        try
+        {
+            // all the salves are dropped from the backpack screen, and lie in the region
+            Assert.True(Engine.Click(NewGameSetup.ButtonNamed(BootedGame.Panel<PanelMain>(), "BackpackBtn").gameObject));
+            Engine.RunFrames(3);
+            var detail = BootedGame.Panel<PanelCharacterDetailWithList>();
+            NewGameDataTests.RightClick(NewGameDataTests.Row(detail.GetComponentInChildren<CharacterUIPropPanel>(), "salve").Find("button").gameObject);
+            NewGameDataTests.ClickMenuEntry("1036"); // Drop
+            Assert.True(Engine.Click(NewGameSetup.ButtonNamed(BootedGame.Panel<PanelEditAmount>(), "ConfirmBtn").gameObject));
+            Engine.Click(NewGameSetup.ButtonNamed(detail, "CloseBtn").gameObject);
+            Engine.RunFrames(3);
+            Assert.Equal(0, backpack.GetItemAmount("salve"));
+            var lying = MapEntityModel.Instance.GetEntityData(BootedGame.Panel<PanelMap>().GetComponentsInChildren<UIEntityData>()
+                .Single(u => MapEntityModel.Instance.GetEntityData(u.EntityID) is ItemEntity e && e.InfoID == "salve").EntityID);
+            // its row opens its detail, whose Pick row puts them back in the backpack
+            WorldDataTests.Interact(lying, GeneralInteractionType.Pick);
+            Assert.Equal(salves, backpack.GetItemAmount("salve"));
+            UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
+            Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+        }
+        finally { Dump(); WorldDataTests.GoHome(); }
+    }
+}
