@@ -86,4 +86,67 @@ public class CharacterInteractionTests
         }
         finally { Dump(); WorldDataTests.GoHome(); }
     }
+
+
+    /// <summary>The steal screen's row of the item (a click takes it), once the screen has drawn.</summary>
+    static void StealRow(string itemName)
+    {
+        Engine.RunFrames(1);
+        var steal = BootedGame.Panel<PanelSelectStolenItem>();
+        var row = steal.GetComponentsInChildren<TMPro.TextMeshProUGUI>().First(t => t.gameObject.name == "Name" && t.text == itemName).transform.parent;
+        Assert.True(Engine.Click(row.GetComponentInChildren<UnityEngine.UI.Button>().gameObject));
+    }
+
+    [Fact]
+    public void TheKnightBeatenToComatoseIsWokenRobbedKidnappedExtortedAndUntied()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        var backpack = ItemModel.Instance.Inventory[InventoryType.Backpack];
+        Engine.ClearLog();
+        try
+        {
+            var knight = ShopTheatreTests.GoTo("youxia");
+            void Beat()
+            {
+                WorldDataTests.Interact(knight, GeneralInteractionType.Hit);
+                BuildingTests.AnswerYes();
+                Assert.True(QuestTests.FightOut());
+                Assert.Equal(EntityState.Comatose, knight.State);
+            }
+            // beaten, he lies comatose; the WakeUp row brings him round
+            Beat();
+            WorldDataTests.Interact(knight, GeneralInteractionType.WakeUp);
+            Assert.Equal(EntityState.Normal, knight.State);
+            UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
+            // beaten again, his purse is stolen as he lies (a sure theft)
+            Beat();
+            int dishes = backpack.GetItemAmount("rice_dish");
+            WorldDataTests.Interact(knight, GeneralInteractionType.Steal);
+            ItemModel.Instance.TryGetItemInfo("rice_dish", out var dish);
+            StealRow(dish.GetText("Name"));
+            Settle();
+            Assert.Equal(dishes + 1, backpack.GetItemAmount("rice_dish"));
+            UIManager.Instance.CloseUnique(PanelEnum.SelectStolenItem);
+            UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
+            // kidnapped, he is tied up and follows as the hostage; a hostage offers Extort and Untie
+            WorldDataTests.Interact(knight, GeneralInteractionType.Kidnap);
+            Settle();
+            Assert.Equal(EntityState.TiedUp, knight.State);
+            Assert.Equal(knight.ID, MapEntityModel.Instance.mUserData.HostageID);
+            UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
+            WorldDataTests.Interact(knight, GeneralInteractionType.Extort);
+            Assert.True(Engine.Click(NewGameSetup.ButtonNamed(BootedGame.Panel<PanelContainer>(), "PickAllBtn").gameObject));
+            Assert.Empty(knight.GetBackpackList());
+            UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
+            // untied, he is let go
+            WorldDataTests.Interact(knight, GeneralInteractionType.Untie);
+            BuildingTests.AnswerYes();
+            Assert.Equal(EntityState.Normal, knight.State);
+            Assert.Null(MapEntityModel.Instance.mUserData.HostageID);
+            Assert.False(MapEntityModel.Instance.IsFollower(knight.ID));
+            UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
+            Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+        }
+        finally { Dump(); WorldDataTests.GoHome(); }
+    }
 }
