@@ -149,4 +149,74 @@ public class CharacterInteractionTests
         }
         finally { Dump(); WorldDataTests.GoHome(); }
     }
+
+    [Fact]
+    public void TheMonkInvitedIntoTheSchoolAnswersAsHisFavourStands()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        Engine.ClearLog();
+        try
+        {
+            var monk = ShopTheatreTests.GoTo("heshang_2");
+            var chr = monk.GetTarget<Character>();
+            var texts = LocalizationManager.Instance;
+            // a stranger to the leader (he joins only at a favour a new game has not earned) hears the invitation and declines
+            Assert.True(SocialContactModel.Instance.GetSocialData(chr.ID).GetImpression(CharacterModel.Instance.mUserData.LeaderChrID) < 100000);
+            WorldDataTests.Interact(monk, GeneralInteractionType.Invite);
+            var said = Records().TakeLast(2).ToArray();
+            Assert.Equal(texts.GetText(ConstText.IdleMan_Invite).ReplaceParam("ENTITY", chr.Name).ReplaceParam("School", SchoolModel.Instance.mUserData.SchoolName), said[0]);
+            Assert.Equal(texts.GetText(ConstText.IdleMan_LowFavor).ReplaceParam("ENTITY", chr.Name).ReplaceParam("SELF", texts.GetSelfPoliteAppellation(chr)), said[1]);
+            Assert.False(chr.IsJoinedSchool());
+            UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
+            Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+        }
+        finally { Dump(); WorldDataTests.GoHome(); }
+    }
+
+    [Fact]
+    public void WhatIsStolenFromTheKnightIsTakenOrTheThiefSeenIsHated()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        var backpack = ItemModel.Instance.Inventory[InventoryType.Backpack];
+        Engine.ClearLog();
+        try
+        {
+            var knight = ShopTheatreTests.GoTo("youxia_2");
+            var social = SocialContactModel.Instance.GetSocialData(knight.TargetID);
+            int leader = CharacterModel.Instance.mUserData.LeaderChrID;
+            int hatred = social.GetHatred(leader);
+            bool seen = false;
+            // each item his purse holds is tried (the odds are the thief's against its value and weight): a theft
+            // unseen takes it, one seen brings his hatred and ends the tries
+            while (!seen && knight.GetBackpackList().Count > 0)
+            {
+                var item = ItemModel.Instance.GetItemDataByID(knight.GetBackpackList()[0]);
+                bool money = item.InfoID == ItemModel.Instance.mGameData.MoneyID;
+                int held = money ? ItemModel.Instance.GetMoney() : backpack.GetItemAmount(item.InfoID);
+                int amount = item.Amount;
+                WorldDataTests.Interact(knight, GeneralInteractionType.Steal);
+                StealRow(item.GetName());
+                Settle();
+                seen = social.GetHatred(leader) > hatred;
+                if (seen)
+                    Assert.Equal(hatred + MapEntityModel.Instance.mGameData.HatredForStealing, social.GetHatred(leader));
+                else
+                    Assert.Equal(held + amount, money ? ItemModel.Instance.GetMoney() : backpack.GetItemAmount(item.InfoID));
+                UIManager.Instance.CloseUnique(PanelEnum.SelectStolenItem);
+                UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
+            }
+            if (seen)
+            {
+                // an enemy now, he hides what he keeps from enemies and is offered to be reconciled
+                WorldDataTests.Interact(knight, GeneralInteractionType.Steal);
+                UIManager.Instance.CloseUnique(PanelEnum.SelectStolenItem);
+                var offered = Rows(UIInteractionType.General).Select(u => (GeneralInteractionType)u.GeneralInteractionID).ToArray();
+                Assert.Contains(GeneralInteractionType.DissolveHatred, offered);
+                Assert.DoesNotContain(GeneralInteractionType.Talk, offered);
+                UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
+            }
+            Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+        }
+        finally { Dump(); WorldDataTests.GoHome(); }
+    }
 }
