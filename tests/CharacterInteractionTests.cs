@@ -59,6 +59,11 @@ public class CharacterInteractionTests
         WorldDataTests.Interact(keeper, GeneralInteractionType.Trade);
         var trade = BootedGame.Panel<PanelTrade>();
         ShopTests.Pick(trade.GoodsList, "salve", 1);
+        // A give of what the purse lacks of the price the screen shows, as ShopTests.Buy does: the jobs before may
+        // have spent the shared school's purse to the last coin.
+        int lacking = int.Parse(System.Text.RegularExpressions.Regex.Match(trade.ExchangeMoneyText.text, @"(\d+)两").Groups[1].Value) - ItemModel.Instance.GetMoney();
+        if (lacking > 0)
+            ItemModel.Instance.AddMoney(lacking, MsgShowType.None);
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(trade, "ConfirmTradeBtn").gameObject));
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(trade, "CancelTradeBtn").gameObject));
         UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
@@ -118,14 +123,16 @@ public class CharacterInteractionTests
             WorldDataTests.Interact(knight, GeneralInteractionType.WakeUp);
             Assert.Equal(EntityState.Normal, knight.State);
             UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
-            // beaten again, his purse is stolen as he lies (a sure theft)
+            // beaten again, the first thing his purse holds is stolen as he lies (a sure theft)
             Beat();
-            int dishes = backpack.GetItemAmount("rice_dish");
+            var item = ItemModel.Instance.GetItemDataByID(knight.GetBackpackList()[0]);
+            bool money = item.InfoID == ItemModel.Instance.mGameData.MoneyID;
+            int held = money ? ItemModel.Instance.GetMoney() : backpack.GetItemAmount(item.InfoID);
+            int amount = item.Amount;
             WorldDataTests.Interact(knight, GeneralInteractionType.Steal);
-            ItemModel.Instance.TryGetItemInfo("rice_dish", out var dish);
-            StealRow(dish.GetText("Name"));
+            StealRow(item.GetName());
             Settle();
-            Assert.Equal(dishes + 1, backpack.GetItemAmount("rice_dish"));
+            Assert.Equal(held + amount, money ? ItemModel.Instance.GetMoney() : backpack.GetItemAmount(item.InfoID));
             UIManager.Instance.CloseUnique(PanelEnum.SelectStolenItem);
             UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
             // kidnapped, he is tied up and follows as the hostage; a hostage offers Extort and Untie
@@ -134,9 +141,16 @@ public class CharacterInteractionTests
             Assert.Equal(EntityState.TiedUp, knight.State);
             Assert.Equal(knight.ID, MapEntityModel.Instance.mUserData.HostageID);
             UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
+            // extorted, he gives up all he still has (the container opens on it), or has nothing left to give
+            bool left = knight.GetBackpackList().Count + knight.GetTarget<Character>().EquipMap.Count > 0;
             WorldDataTests.Interact(knight, GeneralInteractionType.Extort);
-            Assert.True(Engine.Click(NewGameSetup.ButtonNamed(BootedGame.Panel<PanelContainer>(), "PickAllBtn").gameObject));
-            Assert.Empty(knight.GetBackpackList());
+            if (left)
+            {
+                Assert.True(Engine.Click(NewGameSetup.ButtonNamed(BootedGame.Panel<PanelContainer>(), "PickAllBtn").gameObject));
+                Assert.Empty(knight.GetBackpackList());
+            }
+            else
+                Assert.Equal(LocalizationManager.Instance.FormatTextID("1470", knight.GetName()), Records().Last());
             UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
             // untied, he is let go
             WorldDataTests.Interact(knight, GeneralInteractionType.Untie);
