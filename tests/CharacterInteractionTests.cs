@@ -233,4 +233,52 @@ public class CharacterInteractionTests
         }
         finally { Dump(); WorldDataTests.GoHome(); }
     }
+
+    [Fact]
+    public void TheHeroineCourtedIsLeftThenWedAndDivorced()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        var leader = CharacterModel.Instance.GetLeader();
+        var social = SocialContactModel.Instance.GetSocialData(leader.ID);
+        var texts = LocalizationManager.Instance;
+        Engine.ClearLog();
+        try
+        {
+            var her = ShopTheatreTests.GoTo(leader.GetGender() == 0 ? "nvxia_2" : "youxia_2");
+            void Court()
+            {
+                WorldDataTests.Interact(her, GeneralInteractionType.Chase);
+                Settle();
+                Assert.True(social.IsLover(her.TargetID));
+                UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
+            }
+            // a lover is asked to bed where there is no room to rest (the market): not here
+            Court();
+            WorldDataTests.Interact(her, GeneralInteractionType.SexWithMate);
+            Assert.Equal(texts.GetText("1216"), Records().Last());
+            UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
+            // the Breakup row ends it, once confirmed
+            WorldDataTests.Interact(her, GeneralInteractionType.Breakup);
+            BuildingTests.AnswerYes();
+            Assert.False(social.IsLover(her.TargetID));
+            Assert.Contains(texts.FormatTextID("1143", texts.GetText(ConstText.You), her.GetName()), Records());
+            UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
+            // courted again and wed (a leader the world's own courtships have not wed already), the Divorce row parts them
+            if (!social.HasMate())
+            {
+                Court();
+                WorldDataTests.Interact(her, GeneralInteractionType.Marry);
+                Settle();
+                Assert.True(social.IsMate(her.TargetID));
+                UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
+                WorldDataTests.Interact(her, GeneralInteractionType.Divorce);
+                BuildingTests.AnswerYes();
+                Assert.False(social.HasMate());
+                Assert.Contains(texts.FormatTextID("1149", texts.GetText(ConstText.You), her.GetName()), Records());
+                UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
+            }
+            Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+        }
+        finally { Dump(); WorldDataTests.GoHome(); }
+    }
 }
