@@ -281,4 +281,37 @@ public class CharacterInteractionTests
         }
         finally { Dump(); WorldDataTests.GoHome(); }
     }
+    [Fact]
+    public void TheHeroineKilledLeavesACorpseThatIsSearchedAndBeheaded()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        var backpack = ItemModel.Instance.Inventory[InventoryType.Backpack];
+        int heads = backpack.GetItemAmount("head");
+        Engine.ClearLog();
+        try
+        {
+            // beaten to comatose, then struck again where she lies: she dies, and her corpse lies in the region
+            var her = ShopTheatreTests.GoTo("nvxia");
+            WorldDataTests.Interact(her, GeneralInteractionType.Hit);
+            BuildingTests.AnswerYes();
+            Assert.True(QuestTests.FightOut());
+            UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
+            WorldDataTests.Interact(her, GeneralInteractionType.Hit);
+            UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
+            Assert.Equal(EntityState.Dead, her.State);
+            Engine.RunFrames(5);
+            var corpse = (CorpseEntity)BootedGame.Panel<PanelMap>().GetComponentsInChildren<UIEntityData>()
+                .Select(u => MapEntityModel.Instance.GetEntityData(u.EntityID)).Single(e => e is CorpseEntity);
+            // its detail offers Investigate, which describes it, and Decapitate, which takes the head into the backpack
+            WorldDataTests.Interact(corpse, GeneralInteractionType.Investigate);
+            Assert.Equal(corpse.GetDesc(), Records().Last());
+            UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
+            WorldDataTests.Interact(corpse, GeneralInteractionType.Decapitate);
+            Assert.True(corpse.GetTarget<CorpseData>().Headless);
+            Assert.Equal(heads + 1, backpack.GetItemAmount("head"));
+            UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
+            Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+        }
+        finally { Dump(); WorldDataTests.GoHome(); }
+    }
 }
