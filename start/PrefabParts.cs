@@ -91,6 +91,9 @@ public static class PrefabParts
         Part<PanelSelectMartialList>("PanelSelectMartialList").ItemColors = new[] { Color.white, new Color(0.9f, 0.9f, 0.9f) };
         typeof(PanelCharacterMartialList).GetField("m_ItemColors", flags).SetValue(Part<PanelCharacterMartialList>("PanelCharacterMartialList"),
             new[] { Color.white, new Color(0.9f, 0.9f, 0.9f) });
+        // The character detail's social page: its relation rows alternate between two colours.
+        typeof(PanelSocialDetail).GetField("m_ItemColors", flags).SetValue(Part<CharacterUIContactPanel>("CharacterUIContactPanel").mPanelSocialDetail,
+            new[] { Color.white, new Color(0.9f, 0.9f, 0.9f) });
         // The character detail's equipment page: one icon per equipment position; its martial page: one per
         // technique category (8).
         Part<CharacterUIEquipPanel>("CharacterUIEquipPanel").EquipIcons = Enumerable.Range(0, (int)EquipmentPosition.Count).Select(i => Resources.Load<Sprite>("EquipIcon" + i)).ToList();
@@ -187,7 +190,7 @@ public static class PrefabParts
         var theatre = Part<PanelSchoolTheatre>("PanelSchoolTheatre");
         theatre.InfoTexts = Enumerable.Range(0, 15).Select(i => Slot<TextMeshProUGUI>(theatre, "InfoText" + i)).ToArray();
         // The production rooms' PanelProduce lists (DynamicItemList.SetPageSize reads their scroll view's viewport).
-        foreach (var room in new[] { "PanelKitchen", "PanelTailorRoom", "PanelHandworkRoom", "PanelWorkshop" })
+        foreach (var room in new[] { "PanelKitchen", "PanelTailorRoom", "PanelHandworkRoom", "PanelWorkshop", "PanelDispensary" })
         {
             var produce = Resources.Load<GameObject>(room + GameStart.Consts.Suffix).transform.Find("PanelProduce").GetComponent<PanelProduce>();
             FillsTree(produce, "m_TreeViewData", "m_RecipeTreeView"); // its recipe data fills its recipe tree,
@@ -302,7 +305,7 @@ public static class PrefabParts
         var help = Part<PanelHelp>("PanelHelp");
         Template<Toggle>(Template<ItemList>(help.CatalogList)).group = Slot<ToggleGroup>(help, "EntryGroup");
         // Tabs and two- or three-way switches.
-        foreach (var room in new[] { "PanelSmithy", "PanelWorkshop", "PanelTailorRoom", "PanelHandworkRoom" })
+        foreach (var room in new[] { "PanelSmithy", "PanelWorkshop", "PanelTailorRoom", "PanelHandworkRoom", "PanelDispensary" })
             Rows(Field<ItemList>(Path<PanelBuildingRoot>(Resources.Load<GameObject>(room + GameStart.Consts.Suffix).transform, "PanelBuildingRoot"), "m_TabItemList"));
         var entityDetail = Part<PanelEntityDetail>("PanelEntityDetail");
         Choice(Path<Toggle>(entityDetail, "BasicInfoToggle"), Path<Toggle>(entityDetail, "SocialToggle"));

@@ -744,6 +744,8 @@ public partial class BattleManager : MachineBehaviour
         {
             if (pair.Value != null)
             {
+                // A destroyed view lives to the frame's end: deactivated, it runs no state on its reset entity.
+                pair.Value.gameObject.SetActive(false);
                 Destroy(pair.Value.gameObject);
             }
         }
