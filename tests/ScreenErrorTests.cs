@@ -66,4 +66,77 @@ public class ScreenErrorTests
         UIManager.Instance.Close(detail);
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
     }
+
+    [Fact]
+    public void TheSchoolListShowsEveryRowWithAWarehouseAndAGardenBuiltAndOpensTheWarehouse()
+    {
+        BuildingTests.School();
+        var model = BuildingModel.Instance;
+        BuildingData warehouse = null, garden = null;
+        try
+        {
+            warehouse = BuildingTests.Build((int)BuildingType.Storage, "4");
+            garden = BuildingTests.Build((int)BuildingType.Garden, "25");
+            Engine.ClearLog();
+            // the main screen's 门派 button lists every building of the school, one row each; the warehouse's row opens its store
+            Assert.True(Engine.Click(NewGameSetup.ButtonNamed(BootedGame.Panel<PanelMain>(), "SchoolBtn").gameObject));
+            Engine.RunFrames(1);
+            var city = BootedGame.Panel<PanelMainCity>();
+            var rows = (System.Collections.Generic.Dictionary<int, TransformContainer>)typeof(PanelMainCity).GetField("mUIMap", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(city);
+            Assert.Equal(model.GetAllBuildingData().Keys.OrderBy(id => id), rows.Keys.OrderBy(id => id));
+            Assert.True(Engine.Click(rows[warehouse.ID].transform.gameObject));
+            Engine.RunFrames(1);
+            Assert.True(Engine.Click(NewGameSetup.ButtonNamed(city, "CloseBtn").gameObject));
+            var inventory = BootedGame.Panel<PanelInventory>();
+            Assert.NotNull(inventory);
+            UIManager.Instance.Close(inventory);
+            Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+        }
+        finally
+        {
+            // the garden draws the disciples' visits and the warehouse stands once: both are taken down for the tests after
+            foreach (var built in new[] { warehouse, garden }.Where(b => b != null))
+            {
+                Assert.True(BuildingTests.RunTime(() => !model.mUserData.constructingBuildings.Contains(built.ID), 10));
+                model.RemoveBuilding(built.ID);
+            }
+        }
+    }
+
+    [Fact]
+    public void TheConfirmKeyClosesASparsResultWithNoError()
+    {
+        BuildingTests.School();
+        var battle = BattleManager.Instance;
+        bool auto = battle.mAutoBattle;
+        // the fight runs on engine time, the world clock running as on the map
+        float timeScale = Time.timeScale;
+        Time.timeScale = 1f;
+        var clock = TimeModel.Instance;
+        var (stop, speed) = (clock.TimeStop, clock.PlayerTimeScale);
+        try
+        {
+            (clock.TimeStop, clock.PlayerTimeScale) = (0, 1);
+            BattleTests.Spar();
+            // fought on auto from the prepare panel to its result; Space (the confirm key) closes the result and leaves the field
+            var prepare = BootedGame.Panel<PanelBattlePrepare>();
+            prepare.GetComponentsInChildren<Toggle>(true).First(t => t.gameObject.name == "Toggle").isOn = true;
+            Assert.True(Engine.Click(NewGameSetup.ButtonNamed(prepare, "PrepareDoneBtn").gameObject));
+            Assert.True(Engine.RunUntil(() => BootedGame.Panel<PanelBattleOver>() != null, 20000));
+            Engine.RunFrames(30);
+            Engine.ClearLog();
+            Engine.TapKey(KeyCode.Space);
+            Engine.RunFrames(3);
+            Assert.Null(BootedGame.Panel<PanelBattleOver>());
+            Assert.Equal(BattleState.Exited, battle.BattleState);
+            Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+        }
+        finally
+        {
+            battle.ForceToExit();
+            battle.mAutoBattle = auto;
+            Time.timeScale = timeScale;
+            (clock.TimeStop, clock.PlayerTimeScale) = (stop, speed);
+        }
+    }
 }
