@@ -18,7 +18,7 @@ public class CraftTests
     /// recipe (PanelProduce's add button), the schedule sends a disciple to the room's work, and time runs
     /// until the product reaches the vault. Its material is in the vault: the new game's wood and rice, or bought.
     /// </summary>
-    static void Produce(BuildingType type, string regionID, string recipeID)
+    static void Produce(BuildingType type, string regionID, string recipeID, System.Action<BuildingData> plan = null)
     {
         BuildingTests.School();
         var room = Room(type, regionID);
@@ -29,7 +29,11 @@ public class CraftTests
         Engine.ClearLog();
         var produce = ProduceModel.Instance.GetProduceData(room.ID);
         Assert.NotNull(produce);
-        Assert.True(produce.AddProduct(recipeID));
+        if (plan == null)
+            Assert.True(produce.AddProduct(recipeID));
+        else
+            plan(room);
+        Assert.Contains(produce.ProductList, p => p.RecipeID == recipeID);
         // the schedule sends a disciple to the room's work; the materials are taken when the work starts
         Assert.True(BuildingTests.RunTime(() => vault.GetItemAmount(recipe.Materials[0].InfoID) < material, 600));
         Assert.Equal(material - recipe.Materials[0].Amount, vault.GetItemAmount(recipe.Materials[0].InfoID));
@@ -58,8 +62,27 @@ public class CraftTests
     [Fact]
     public void TheDispensaryMakesASalve()
     {
+        BuildingTests.School();
+        MartialTests.ResearchBasic(); // the research that unlocks the salve's recipe
         ShopTests.Buy(("herb", 1));
-        Produce(BuildingType.Dispensary, "16", "r_salve");
+        // the dispensary's screen, opened from the school list: a click on the salve's row of its recipe tree plans it
+        Produce(BuildingType.Dispensary, "16", "r_salve", room =>
+        {
+            BuildingTests.OpenBuilding(room.ID);
+            var panel = BootedGame.Panel<PanelDispensary>();
+            Assert.NotNull(panel);
+            UIWidgets.TreeViewComponentBase<ITreeViewCustomItem> Row(System.Func<UIWidgets.TreeNode<ITreeViewCustomItem>, bool> match) =>
+                panel.GetComponentsInChildren<UIWidgets.TreeViewComponentBase<ITreeViewCustomItem>>().FirstOrDefault(c => c.Node != null && match(c.Node));
+            bool IsSalve(UIWidgets.TreeNode<ITreeViewCustomItem> n) => n.Item is TreeViewCustomItem item && item.StringID == "r_salve";
+            if (Row(IsSalve) == null)
+            {
+                Assert.True(Engine.Click(Row(n => n.Nodes != null && n.Nodes.Any(IsSalve)).gameObject)); // its category unfolds
+                Engine.RunFrames(1);
+            }
+            Assert.True(Engine.Click(Row(IsSalve).gameObject));
+            UIManager.Instance.Close(panel);
+            Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+        });
     }
 
     [Fact]
