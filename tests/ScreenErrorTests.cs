@@ -35,12 +35,11 @@ public class ScreenErrorTests
         var chr = Disciple();
         var channels = ChannelModel.Instance;
         var root = channels.GetChannelRootData(chr.ID);
-        int acupointID = channels.GetChannelInfo(channels.mGameData.ChannelList[0]).AcupointList[0];
+        int acupointID = channels.GetChannelInfo(channels.mGameData.ChannelList[0]).AcupointList.First(id => channels.GetAcupointData(chr.ID, id)?.IsOn != true);
         var acupoint = channels.GetAcupointInfo(acupointID);
         var property = acupoint.Properties[0].property;
-        // the disciple alone sits in the quiet room (its schedule only zazen, the others' zazen column off) until its
-        // zhenqi fills the channel's first acupoint, and is awake
-        SocialTests.ScheduleOnly(chr.ID, DispatchType.Zazen);
+        // the disciple alone sits in the quiet room (the zazen column off for everyone, then its schedule only zazen)
+        // until its zhenqi fills the channel's next closed acupoint, and is awake
         ScheduleColumn(DispatchType.Zazen, 1);
         SocialTests.ScheduleOnly(chr.ID, DispatchType.Zazen);
         try
@@ -53,7 +52,7 @@ public class ScreenErrorTests
             SocialTests.ScheduleAll(chr.ID);
         }
         Engine.ClearLog();
-        // the 经脉 tab shows the channel and its first acupoint; 冲穴 opens it with the zhenqi
+        // the 经脉 tab shows the channel and its acupoints; 冲穴 opens the next closed one with the zhenqi
         var detail = SchoolLifeTests.Detail(chr.ID, 6);
         var tab = detail.GetComponentInChildren<CharacterUIChannelPanel>();
         float zhenqi = root.Zhenqi;
@@ -72,6 +71,8 @@ public class ScreenErrorTests
     {
         BuildingTests.School();
         var model = BuildingModel.Instance;
+        var vault = ItemModel.Instance.Inventory[InventoryType.Vault];
+        int silver = ItemModel.Instance.GetMoney(), wood = vault.GetItemAmount("wood");
         BuildingData warehouse = null, garden = null;
         try
         {
@@ -100,6 +101,10 @@ public class ScreenErrorTests
                 Assert.True(BuildingTests.RunTime(() => !model.mUserData.constructingBuildings.Contains(built.ID), 10));
                 model.RemoveBuilding(built.ID);
             }
+            // the purse and the vault's wood put back as they were (taking the buildings down refunds nothing)
+            ItemModel.Instance.AddMoney(silver - ItemModel.Instance.GetMoney(), MsgShowType.None);
+            if (wood > vault.GetItemAmount("wood"))
+                ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "wood", wood - vault.GetItemAmount("wood"));
         }
     }
 

@@ -242,7 +242,7 @@ public class ScreenTests
         PanelEnum.Farm, PanelEnum.Smithy, PanelEnum.TrainingRoom, PanelEnum.House, PanelEnum.Kitchen, PanelEnum.Clinic,
         PanelEnum.Stable, PanelEnum.ClassRoom, PanelEnum.TailorRoom, PanelEnum.HandworkRoom, PanelEnum.Workshop, PanelEnum.Quietroom,
         PanelEnum.WineWorkshop, PanelEnum.PenaltyRoom, PanelEnum.Garden, PanelEnum.EscortAgency, PanelEnum.Stope,
-        PanelEnum.BuildingConstruction, PanelEnum.MainHall, PanelEnum.PoisonRoom,
+        PanelEnum.BuildingConstruction, PanelEnum.MainHall, PanelEnum.PoisonRoom, PanelEnum.Dispensary,
     };
 
     static BuildingData Built; // the building a building screen's case placed
