@@ -122,7 +122,7 @@ public class ScreenErrorTests
         try
         {
             (clock.TimeStop, clock.PlayerTimeScale) = (0, 1);
-            BattleTests.Spar();
+            var foe = BattleTests.Spar();
             // fought on auto from the prepare panel to its result; Space (the confirm key) closes the result and leaves the field
             var prepare = BootedGame.Panel<PanelBattlePrepare>();
             prepare.GetComponentsInChildren<Toggle>(true).First(t => t.gameObject.name == "Toggle").isOn = true;
@@ -135,6 +135,9 @@ public class ScreenErrorTests
             Assert.Null(BootedGame.Panel<PanelBattleOver>());
             Assert.Equal(BattleState.Exited, battle.BattleState);
             Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+            // the fighters' cuts heal while game time runs (they lie in bed till then): the tests after find them well
+            var fighters = new[] { CharacterModel.Instance.GetLeader(), foe };
+            Assert.True(BuildingTests.RunTime(() => fighters.All(c => !(c.InjuryMap?.Count > 0) && SchoolModel.Instance.GetWorkData(c.ID).Dispatch != DispatchType.Lying), 1500));
         }
         finally
         {
