@@ -135,9 +135,11 @@ public class ScreenErrorTests
             Assert.Null(BootedGame.Panel<PanelBattleOver>());
             Assert.Equal(BattleState.Exited, battle.BattleState);
             Assert.Empty(BootedGame.Errors(Engine.GetLog()));
-            // the fighters' cuts heal while game time runs (they lie in bed till then): the tests after find them well
+            // the fighters' cuts heal while game time runs (they lie in bed till then), and the notices of those days are
+            // confirmed: the tests after find them well and the main screen uncovered
             var fighters = new[] { CharacterModel.Instance.GetLeader(), foe };
             Assert.True(BuildingTests.RunTime(() => fighters.All(c => !(c.InjuryMap?.Count > 0) && SchoolModel.Instance.GetWorkData(c.ID).Dispatch != DispatchType.Lying), 1500));
+            Assert.True(ArchiveLoadTests.AnswerYesUntil(() => BootedGame.Panel<PanelPrompt>() == null));
         }
         finally
         {
