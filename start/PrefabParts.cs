@@ -91,6 +91,9 @@ public static class PrefabParts
         Part<PanelSelectMartialList>("PanelSelectMartialList").ItemColors = new[] { Color.white, new Color(0.9f, 0.9f, 0.9f) };
         typeof(PanelCharacterMartialList).GetField("m_ItemColors", flags).SetValue(Part<PanelCharacterMartialList>("PanelCharacterMartialList"),
             new[] { Color.white, new Color(0.9f, 0.9f, 0.9f) });
+        // The character detail's social page: its relation rows alternate between two colours.
+        typeof(PanelSocialDetail).GetField("m_ItemColors", flags).SetValue(Part<CharacterUIContactPanel>("CharacterUIContactPanel").mPanelSocialDetail,
+            new[] { Color.white, new Color(0.9f, 0.9f, 0.9f) });
         // The character detail's equipment page: one icon per equipment position; its martial page: one per
         // technique category (8).
         Part<CharacterUIEquipPanel>("CharacterUIEquipPanel").EquipIcons = Enumerable.Range(0, (int)EquipmentPosition.Count).Select(i => Resources.Load<Sprite>("EquipIcon" + i)).ToList();
