@@ -31,4 +31,25 @@ public class FieldDataATests
         Assert.True(errors.Length == 0, string.Join("\n", errors));
         Assert.All(names, n => Assert.False(string.IsNullOrEmpty(n)));
     }
+
+    [Fact]
+    public void APropertysDetailNamesWhereEachPartOfItsValueComesFrom()
+    {
+        BuildingTests.School();
+        int leader = CharacterModel.Instance.GetLeader().ID;
+        Engine.ClearLog();
+        // the leader's detail; the pointer over his mood's row shows its sources (the difficulty's among them)
+        var detail = SchoolLifeTests.Detail(leader, 0);
+        var mood = detail.GetComponentsInChildren<UIPropertyItem>(true).First(r => r.ChrProperty == CharacterPropertyType.Mood);
+        mood.OnPointerEnter(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
+        Engine.RunFrames(2);
+        var shown = BootedGame.Panel<PanelPropertyDetail>();
+        var sources = shown?.GetComponentsInChildren<TextMeshProUGUI>(true).Where(t => t.name == "Name").Select(t => t.text).ToList();
+        mood.OnPointerExit(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
+        UIManager.Instance.Close(detail);
+        Engine.RunFrames(1);
+        var errors = BootedGame.Errors(Engine.GetLog());
+        Assert.True(errors.Length == 0, string.Join("\n", errors));
+        Assert.Contains("难度", sources);
+    }
 }
