@@ -52,4 +52,31 @@ public class FieldDataATests
         Assert.True(errors.Length == 0, string.Join("\n", errors));
         Assert.Contains("难度", sources);
     }
+
+    [Fact]
+    public void TheAllianceEditorListsTheKillersMemberRanksInTheirTitleColour()
+    {
+        var main = ModEditorSetup.OpenEditorMenu(ModEditorSetup.OpenModEditor());
+        Engine.ClearLog();
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(main, "阵营").gameObject));
+        Engine.RunFrames(2);
+        var editor = BootedGame.Panel<PanelEditorAlliance>();
+        // the killers' row, then a double click on its member templates' row opens their ranks
+        var killer = editor.GetComponentsInChildren<Text>(true).First(t => t.name == "ID" && t.text == "killer").transform.parent;
+        Assert.True(Engine.Click(killer.gameObject));
+        var members = editor.GetComponentsInChildren<Text>(true).Single(t => t.name == "Name" && t.text == "随机成员模板信息").transform.parent;
+        UnityEngine.EventSystems.ExecuteEvents.Execute(members.gameObject, new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current)
+            { button = UnityEngine.EventSystems.PointerEventData.InputButton.Left, clickCount = 2 }, UnityEngine.EventSystems.ExecuteEvents.pointerClickHandler);
+        Engine.RunFrames(2);
+        var ranks = BootedGame.Panel<PanelEditorAllianceEntityInfo>();
+        var rows = ranks?.GetComponentsInChildren<Text>(true).Where(t => t.name == "ID").Select(t => t.text).ToList();
+        var errors = BootedGame.Errors(Engine.GetLog());
+        if (ranks != null)
+            Assert.True(Engine.Click(NewGameSetup.ButtonNamed(ranks, "OKBtn").gameObject));
+        UIManager.Instance.Close(editor);
+        ModEditorSetup.ToLogin();
+        Assert.True(errors.Length == 0, string.Join("\n", errors));
+        // nine ranks, one a generation (the editor fills the list up to nine), each in its title colour
+        Assert.Equal(Enumerable.Range(0, 9).Select(i => $"<color=#FFFFFF>地位{i}</color>"), rows);
+    }
 }
