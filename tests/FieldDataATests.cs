@@ -79,4 +79,28 @@ public class FieldDataATests
         // nine ranks, one a generation (the editor fills the list up to nine), each in its title colour
         Assert.Equal(Enumerable.Range(0, 9).Select(i => $"<color=#FFFFFF>地位{i}</color>"), rows);
     }
+
+    [Fact]
+    public void TheCharacterEditorsPrimarySkillButtonGivesANewCharacterTheMainSkills()
+    {
+        var modEditor = ModEditorSetup.OpenTestMod();
+        Engine.ClearLog();
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(modEditor, "角色").gameObject));
+        Engine.RunFrames(2);
+        var editor = BootedGame.Panel<PanelEditorCharacter>();
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(editor, "新建角色").gameObject));
+        JobGapsBTests.EnterString("boxer");
+        var info = CharacterModel.Instance.GetChrInfoByID(Custom.Util.CheckInfoID("boxer", ModEditorSetup.TestModID));
+        var row = editor.CatalogTree.GetComponentsInChildren<UIWidgets.TreeViewComponentBase<ITreeViewCustomItem>>(true)
+            .First(c => c.Node?.Item is TreeViewCustomItem item && item.StringID == info.ID);
+        Assert.True(Engine.Click(row.gameObject));
+        // its martial page's "main skills" button
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(editor, "AddPrimarySkillBtn").gameObject));
+        var errors = BootedGame.Errors(Engine.GetLog());
+        var skills = info.MartialSkillMap?.Keys.ToList();
+        UIManager.Instance.Close(editor);
+        ModEditorSetup.ToLogin();
+        Assert.True(errors.Length == 0, string.Join("\n", errors));
+        Assert.Contains("changquan", skills);
+    }
 }
