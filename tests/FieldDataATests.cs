@@ -98,6 +98,8 @@ public class FieldDataATests
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(editor, "AddPrimarySkillBtn").gameObject));
         var errors = BootedGame.Errors(Engine.GetLog());
         var skills = info.MartialSkillMap?.Keys.ToList();
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(editor, "删除角色").gameObject));
+        ModEditorSetup.AnswerPrompt("YesBtn");
         UIManager.Instance.Close(editor);
         ModEditorSetup.ToLogin();
         Assert.True(errors.Length == 0, string.Join("\n", errors));

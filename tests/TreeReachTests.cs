@@ -158,6 +158,7 @@ public class TreeReachTests
             WorldDataTests.WalkTo(companion);
             WorldDataTests.Interact(companion, GeneralInteractionType.Talk);
             UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
+            GiveMoney(companion, 24000); // befriended first (a coin a point of impression): a companion agrees from ChaseAgreeImpressionMin (20000) up
             WorldDataTests.Interact(companion, GeneralInteractionType.InviteMate);
             UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
             Assert.Equal(companion.ID, entities.mUserData.MateID);
