@@ -140,7 +140,7 @@ public class TreeReachTests
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(inventory, "AllCollectBtn").gameObject));
         UIManager.Instance.Close(inventory);
         Assert.True(KnowledgeModel.Instance.HasCollectKnowledgeBook("book_wenxue"));
-        ItemModel.Instance.AddMoney(200000, MsgShowType.None); // a give: the 50000 given to the monk below is far beyond a new game's purse and what play earns here
+        ItemModel.Instance.AddMoney(224000, MsgShowType.None); // a give: the 50000 given to the monk and the 24000 to the companion below are far beyond a new game's purse and what play earns here
         Engine.ClearLog();
         try
         {
