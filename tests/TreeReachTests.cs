@@ -140,7 +140,7 @@ public class TreeReachTests
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(inventory, "AllCollectBtn").gameObject));
         UIManager.Instance.Close(inventory);
         Assert.True(KnowledgeModel.Instance.HasCollectKnowledgeBook("book_wenxue"));
-        ItemModel.Instance.AddMoney(224000, MsgShowType.None); // a give: the 50000 given to the monk and the 24000 to the companion below are far beyond a new game's purse and what play earns here
+        ItemModel.Instance.AddMoney(200000, MsgShowType.None); // a give: the 50000 given to the monk below is far beyond a new game's purse and what play earns here
         Engine.ClearLog();
         try
         {
@@ -158,7 +158,6 @@ public class TreeReachTests
             WorldDataTests.WalkTo(companion);
             WorldDataTests.Interact(companion, GeneralInteractionType.Talk);
             UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
-            GiveMoney(companion, 24000); // befriended first (a coin a point of impression): a companion agrees from ChaseAgreeImpressionMin (20000) up
             WorldDataTests.Interact(companion, GeneralInteractionType.InviteMate);
             UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
             Assert.Equal(companion.ID, entities.mUserData.MateID);
