@@ -123,16 +123,22 @@ public class CharacterInteractionTests
             WorldDataTests.Interact(knight, GeneralInteractionType.WakeUp);
             Assert.Equal(EntityState.Normal, knight.State);
             UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
-            // beaten again, the first thing his purse holds is stolen as he lies (a sure theft)
+            // beaten again, the first thing his purse holds is stolen as he lies (a sure theft); the world's
+            // thieves, inns and gamblers may have left him nothing, and then the steal screen opens empty
             Beat();
-            var item = ItemModel.Instance.GetItemDataByID(knight.GetBackpackList()[0]);
-            bool money = item.InfoID == ItemModel.Instance.mGameData.MoneyID;
-            int held = money ? ItemModel.Instance.GetMoney() : backpack.GetItemAmount(item.InfoID);
-            int amount = item.Amount;
+            var item = knight.GetBackpackList()?.Count > 0 ? ItemModel.Instance.GetItemDataByID(knight.GetBackpackList()[0]) : null;
             WorldDataTests.Interact(knight, GeneralInteractionType.Steal);
-            StealRow(item.GetName());
-            Settle();
-            Assert.Equal(held + amount, money ? ItemModel.Instance.GetMoney() : backpack.GetItemAmount(item.InfoID));
+            Engine.RunFrames(1);
+            Assert.NotNull(BootedGame.Panel<PanelSelectStolenItem>());
+            if (item != null)
+            {
+                bool money = item.InfoID == ItemModel.Instance.mGameData.MoneyID;
+                int held = money ? ItemModel.Instance.GetMoney() : backpack.GetItemAmount(item.InfoID);
+                int amount = item.Amount;
+                StealRow(item.GetName());
+                Settle();
+                Assert.Equal(held + amount, money ? ItemModel.Instance.GetMoney() : backpack.GetItemAmount(item.InfoID));
+            }
             UIManager.Instance.CloseUnique(PanelEnum.SelectStolenItem);
             UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
             // kidnapped, he is tied up and follows as the hostage; a hostage offers Extort and Untie
