@@ -1,0 +1,65 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+using Xunit.Abstractions;
+
+/// <summary>
+/// A character who hates the leader at revenge level is offered to be reconciled: the click starts the
+/// dissolve-hatred random quest (MapEntityAI.DissolveHatredQuestIDs), which sends a killer after him carrying his token.
+/// </summary>
+[Collection("Game")]
+public class DissolveHatredTests
+{
+    readonly ITestOutputHelper output;
+    public DissolveHatredTests(BootedGame game, ITestOutputHelper output) { this.output = output; }
+
+    /// <summary>The rows that the entity's detail offers, opened from its row on the map.</summary>
+    static GeneralInteractionType[] Offered(MapEntityData entity)
+    {
+        Assert.True(Engine.Click(BootedGame.Panel<PanelMap>().GetComponentsInChildren<UIEntityData>().First(u => u.EntityID == entity.ID).gameObject));
+        return BootedGame.Panel<PanelEntityDetail>().GetComponentsInChildren<UIInteraction>()
+            .Where(u => u.Type == UIInteractionType.General).Select(u => (GeneralInteractionType)u.GeneralInteractionID).ToArray();
+    }
+
+    [Fact]
+    public void TheKnightBeatenHatesTheLeaderAndHisReconcilingStartsTheQuestOfTheKillerSentAfterHim()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        Engine.ClearLog();
+        try
+        {
+            var knight = ShopTheatreTests.GoTo("youxia_2");
+            var social = SocialContactModel.Instance.GetSocialData(knight.TargetID);
+            int leader = CharacterModel.Instance.mUserData.LeaderChrID;
+            // hit, he fights back and is beaten; the blow brings his hatred to revenge level; woken, he is met again
+            WorldDataTests.Interact(knight, GeneralInteractionType.Hit);
+            BuildingTests.AnswerYes();
+            Assert.True(QuestTests.FightOut());
+            WorldDataTests.Interact(knight, GeneralInteractionType.WakeUp);
+            UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
+            Assert.True(social.GetHatred(leader) >= MapEntityModel.Instance.mGameData.RevengeHatred);
+            // reconciling him starts the quest: he tells of the killer, who stands by him with his token
+            WorldDataTests.Interact(knight, GeneralInteractionType.DissolveHatred);
+            UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
+            var quest = RandomQuestModel.Instance.GetQuestDataByEntityID(knight.ID);
+            Assert.Equal("rq_dissolve_hatred", quest.InfoID);
+            var killer = (CharacterEntity)MapEntityModel.Instance.GetEntityData(quest.EntityIDList[1]);
+            Assert.True(MapModel.Instance.IsPlayerPosition(killer.LocationID, killer.RegionID));
+            var token = ItemModel.Instance.GetItemDataByID(quest.QuestItemDataList[0].ItemDataID);
+            Assert.Contains(token.ID, killer.GetBackpackList());
+            Assert.Equal(knight.GetName() + "的信物", token.GetName());
+            Assert.Contains(RecordModel.Instance.mUserData.RecordList, r => r.Text.StartsWith(knight.GetName() + "道：有人雇了杀手"));
+            // while it runs he is not offered to be reconciled again, and the killer, a quest's character, can be talked to
+            Assert.DoesNotContain(GeneralInteractionType.DissolveHatred, Offered(knight));
+            UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
+            WorldDataTests.Interact(killer, GeneralInteractionType.Talk);
+            UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
+            Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+        }
+        finally
+        {
+            foreach (var e in Engine.GetLog().Where(e => e.type == LogType.Error || e.type == LogType.Exception)) output.WriteLine(e.message + "\n" + e.stackTrace);
+            WorldDataTests.GoHome();
+        }
+    }
+}
