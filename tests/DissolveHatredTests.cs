@@ -5,7 +5,7 @@ using Xunit.Abstractions;
 
 /// <summary>
 /// A character who hates the leader at revenge level is offered to be reconciled: the click starts the
-/// dissolve-hatred random quest (MapEntityAI.DissolveHatredQuestIDs), which sends a killer after them carrying their token.
+/// dissolve-hatred random quest (MapEntityAI.DissolveHatredQuestIDs), which sends a killer after him carrying his token.
 /// </summary>
 [Collection("Game")]
 public class DissolveHatredTests
@@ -22,36 +22,37 @@ public class DissolveHatredTests
     }
 
     [Fact]
-    public void AFamilyMemberBeatenHatesTheLeaderAndReconcilingStartsTheQuestOfTheKillerSentAfterThem()
+    public void TheKnightBeatenHatesTheLeaderAndReconcilingStartsTheQuestOfTheKillerSentAfterHim()
     {
         NewGameSetup.EnsureSchoolConfirmed();
         Engine.ClearLog();
         try
         {
-            // one of the family on the island whom no other job needs friendly (the knights' and monks' jobs need them unhated)
-            var member = ShopTheatreTests.GoTo("family_member_2");
-            var social = SocialContactModel.Instance.GetSocialData(member.TargetID);
+            // the gambling-house knight, whom the knights' jobs leave hating the leader anyway (a new hater in the world
+            // would chase the party in the jobs after)
+            var knight = ShopTheatreTests.GoTo("youxia");
+            var social = SocialContactModel.Instance.GetSocialData(knight.TargetID);
             int leader = CharacterModel.Instance.mUserData.LeaderChrID;
-            // hit, the member fights back and is beaten; the blow brings the hatred to revenge level; woken, the member is met again
-            WorldDataTests.Interact(member, GeneralInteractionType.Hit);
+            // hit, he fights back and is beaten; the blow brings the hatred to revenge level; woken, he is met again
+            WorldDataTests.Interact(knight, GeneralInteractionType.Hit);
             BuildingTests.AnswerYes();
             Assert.True(QuestTests.FightOut());
-            WorldDataTests.Interact(member, GeneralInteractionType.WakeUp);
+            WorldDataTests.Interact(knight, GeneralInteractionType.WakeUp);
             UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
             Assert.True(social.GetHatred(leader) >= MapEntityModel.Instance.mGameData.RevengeHatred);
-            // reconciling starts the quest: the member tells of the killer, who stands by with the member's token
-            WorldDataTests.Interact(member, GeneralInteractionType.DissolveHatred);
+            // reconciling starts the quest: he tells of the killer, who stands by him with his token
+            WorldDataTests.Interact(knight, GeneralInteractionType.DissolveHatred);
             UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
-            var quest = RandomQuestModel.Instance.GetQuestDataByEntityID(member.ID);
+            var quest = RandomQuestModel.Instance.GetQuestDataByEntityID(knight.ID);
             Assert.Equal("rq_dissolve_hatred", quest.InfoID);
             var killer = (CharacterEntity)MapEntityModel.Instance.GetEntityData(quest.EntityIDList[1]);
             Assert.True(MapModel.Instance.IsPlayerPosition(killer.LocationID, killer.RegionID));
             var token = ItemModel.Instance.GetItemDataByID(quest.QuestItemDataList[0].ItemDataID);
             Assert.Contains(token.ID, killer.GetBackpackList());
-            Assert.Equal(member.GetName() + "的信物", token.GetName());
-            Assert.Contains(RecordModel.Instance.mUserData.RecordList, r => r.Text.StartsWith(member.GetName() + "道：有人雇了杀手"));
-            // while it runs the member is not offered to be reconciled again, and the killer, a quest's character, can be talked to
-            Assert.DoesNotContain(GeneralInteractionType.DissolveHatred, Offered(member));
+            Assert.Equal(knight.GetName() + "的信物", token.GetName());
+            Assert.Contains(RecordModel.Instance.mUserData.RecordList, r => r.Text.StartsWith(knight.GetName() + "道：有人雇了杀手"));
+            // while it runs he is not offered to be reconciled again, and the killer, a quest's character, can be talked to
+            Assert.DoesNotContain(GeneralInteractionType.DissolveHatred, Offered(knight));
             UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
             WorldDataTests.Interact(killer, GeneralInteractionType.Talk);
             UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
