@@ -5,7 +5,7 @@ using Xunit.Abstractions;
 
 /// <summary>
 /// A character who hates the leader at revenge level is offered to be reconciled: the click starts the
-/// dissolve-hatred random quest (MapEntityAI.DissolveHatredQuestIDs), which sends a killer after him carrying his token.
+/// dissolve-hatred random quest (MapEntityAI.DissolveHatredQuestIDs), which sends a killer after them carrying their token.
 /// </summary>
 [Collection("Game")]
 public class DissolveHatredTests
@@ -22,37 +22,37 @@ public class DissolveHatredTests
     }
 
     [Fact]
-    public void TheKnightBeatenHatesTheLeaderAndReconcilingStartsTheQuestOfTheKillerSentAfterHim()
+    public void TheHeroineBeatenHatesTheLeaderAndReconcilingStartsTheQuestOfTheKillerSentAfterHer()
     {
         NewGameSetup.EnsureSchoolConfirmed();
         Engine.ClearLog();
         try
         {
-            // the gambling-house knight, whom the knights' jobs leave hating the leader anyway (a new hater in the world
-            // would chase the party in the jobs after)
-            var knight = ShopTheatreTests.GoTo("youxia");
-            var social = SocialContactModel.Instance.GetSocialData(knight.TargetID);
+            // the heroine of the herb shop, whom the corpse job kills after (which ends her quest): the knights and the
+            // family are left unhated for their jobs after
+            var heroine = ShopTheatreTests.GoTo("nvxia");
+            var social = SocialContactModel.Instance.GetSocialData(heroine.TargetID);
             int leader = CharacterModel.Instance.mUserData.LeaderChrID;
-            // hit, he fights back and is beaten; the blow brings the hatred to revenge level; woken, he is met again
-            WorldDataTests.Interact(knight, GeneralInteractionType.Hit);
+            // hit, she fights back and is beaten; the blow brings the hatred to revenge level; woken, she is met again
+            WorldDataTests.Interact(heroine, GeneralInteractionType.Hit);
             BuildingTests.AnswerYes();
             Assert.True(QuestTests.FightOut());
-            WorldDataTests.Interact(knight, GeneralInteractionType.WakeUp);
+            WorldDataTests.Interact(heroine, GeneralInteractionType.WakeUp);
             UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
             Assert.True(social.GetHatred(leader) >= MapEntityModel.Instance.mGameData.RevengeHatred);
-            // reconciling starts the quest: he tells of the killer, who stands by him with his token
-            WorldDataTests.Interact(knight, GeneralInteractionType.DissolveHatred);
+            // reconciling starts the quest: she tells of the killer, who stands by her with her token
+            WorldDataTests.Interact(heroine, GeneralInteractionType.DissolveHatred);
             UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
-            var quest = RandomQuestModel.Instance.GetQuestDataByEntityID(knight.ID);
+            var quest = RandomQuestModel.Instance.GetQuestDataByEntityID(heroine.ID);
             Assert.Equal("rq_dissolve_hatred", quest.InfoID);
             var killer = (CharacterEntity)MapEntityModel.Instance.GetEntityData(quest.EntityIDList[1]);
             Assert.True(MapModel.Instance.IsPlayerPosition(killer.LocationID, killer.RegionID));
             var token = ItemModel.Instance.GetItemDataByID(quest.QuestItemDataList[0].ItemDataID);
             Assert.Contains(token.ID, killer.GetBackpackList());
-            Assert.Equal(knight.GetName() + "的信物", token.GetName());
-            Assert.Contains(RecordModel.Instance.mUserData.RecordList, r => r.Text.StartsWith(knight.GetName() + "道：有人雇了杀手"));
-            // while it runs he is not offered to be reconciled again, and the killer, a quest's character, can be talked to
-            Assert.DoesNotContain(GeneralInteractionType.DissolveHatred, Offered(knight));
+            Assert.Equal(heroine.GetName() + "的信物", token.GetName());
+            Assert.Contains(RecordModel.Instance.mUserData.RecordList, r => r.Text.StartsWith(heroine.GetName() + "道：有人雇了杀手"));
+            // while it runs she is not offered to be reconciled again, and the killer, a quest's character, can be talked to
+            Assert.DoesNotContain(GeneralInteractionType.DissolveHatred, Offered(heroine));
             UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
             WorldDataTests.Interact(killer, GeneralInteractionType.Talk);
             UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
