@@ -21,7 +21,14 @@ public class CharacterInteractionTests
     static UIInteraction[] Rows(UIInteractionType type) =>
         BootedGame.Panel<PanelEntityDetail>().GetComponentsInChildren<UIInteraction>().Where(u => u.Type == type).ToArray();
 
-    static void Settle() => Assert.True(Engine.RunUntil(() => BootedGame.Panel<PanelInteractionProgress>() == null, 600));
+    /// <summary>Frames run until the progress bar is done; an autosave holds the world (and the bar) while its thread
+    /// writes (wall-clock time, longer under load): its frames are not counted.</summary>
+    static void Settle()
+    {
+        int frames = 0;
+        Engine.RunUntil(() => BootedGame.Panel<PanelInteractionProgress>() == null || !UIManager.Instance.IsUniquePanelOpened(PanelEnum.AutoSave) && ++frames > 600, 60000);
+        Assert.Null(BootedGame.Panel<PanelInteractionProgress>());
+    }
 
     [Fact]
     public void TheMonkAnswersAnInquiryAndTeachesTheKnowledgeConsulted()

@@ -93,7 +93,8 @@ public class NewGameDataTests
         var vault = ItemModel.Instance.Inventory[InventoryType.Vault];
         ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "salve", 1);
         int salves = vault.GetItemAmount("salve");
-        var disciple = CharacterModel.Instance.GetChrByID(CharacterModel.Instance.GetPlayerChrIDList()[1]);
+        // a disciple with no other injury (a cheap dish may have poisoned one)
+        var disciple = CharacterModel.Instance.GetPlayerChrIDList().Skip(1).Select(CharacterModel.Instance.GetChrByID).First(c => !(c.InjuryMap?.Count > 0));
         disciple.AddInjury("cut", 500); // as the debug menu's add-injury does
         Engine.ClearLog();
         // the disciple's row in the character list opens its detail; its item tab lists the vault

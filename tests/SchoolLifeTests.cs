@@ -118,6 +118,7 @@ public class SchoolLifeTests
         int dishes = vault.GetItemAmount("rice_dish"), stock = 0; // the most dishes the cooks brought the vault to
         var asleep = school.ToDictionary(c => c.ID, c => c.IsSleeping());
         var nights = school.ToDictionary(c => c.ID, c => (fellAsleepAt: -1, wokeAt: -1)); // the stamina it fell asleep and woke at
+        var ill = new System.Collections.Generic.HashSet<int>(); // a cheap dish may poison: the sick lie in bed, not tired
         Assert.True(BuildingTests.RunTime(() =>
         {
             if (vault.GetItemAmount("rice_dish") > dishes) stock = System.Math.Max(stock, vault.GetItemAmount("rice_dish"));
@@ -128,6 +129,7 @@ public class SchoolLifeTests
                 if (now > last[chr.ID]) meals[chr.ID]++;
                 else if (meals[chr.ID] > 0) low[chr.ID] = System.Math.Min(low[chr.ID], now);
                 last[chr.ID] = now;
+                if (chr.InjuryMap?.Count > 0) ill.Add(chr.ID);
                 if (chr.IsSleeping() != asleep[chr.ID])
                 {
                     asleep[chr.ID] = chr.IsSleeping();
@@ -141,7 +143,7 @@ public class SchoolLifeTests
         Assert.All(school, c => Assert.InRange(meals[c.ID], 2, 8)); // a few meals a day
         Assert.All(school, c => Assert.True(low[c.ID] >= hungry)); // none went hungry once fed
         // each disciple fell asleep once its stamina ran below the lack threshold, and slept until it was full
-        var disciples = school.Where(c => c.ID != CharacterModel.Instance.GetLeader().ID).ToList();
+        var disciples = school.Where(c => c.ID != CharacterModel.Instance.GetLeader().ID && !ill.Contains(c.ID)).ToList();
         Assert.All(disciples, c => Assert.InRange(nights[c.ID].fellAsleepAt, 0, lack - 1));
         Assert.All(disciples.Where(c => nights[c.ID].wokeAt >= 0), c => Assert.Equal(c.GetMaxValue(CharacterPropertyType.Stamina), nights[c.ID].wokeAt));
         Assert.Contains(disciples, c => nights[c.ID].wokeAt >= 0);
