@@ -257,7 +257,8 @@ public class CharacterInteractionTests
         Engine.ClearLog();
         try
         {
-            var her = ShopTheatreTests.GoTo(leader.GetGender() == 0 ? "nvxia_2" : "youxia_2");
+            // not the knight youxia_2, whom the theft test may leave hating the leader
+            var her = ShopTheatreTests.GoTo(leader.GetGender() == 0 ? "nvxia_2" : "family_member_3");
             void Court()
             {
                 WorldDataTests.Interact(her, GeneralInteractionType.Chase);

@@ -153,18 +153,7 @@ public class EntityFunctionTests
         var leader = CharacterModel.Instance.GetLeader();
         Engine.ClearLog();
         // the poison tool at home mixes the poison (its make-poison row) and puts it on the sword (its empoison row)
-        var tool = MapEntityModel.Instance.GetEntityData("home_poison_tool");
-        WorldDataTests.WalkTo(tool);
-        WorldDataTests.Interact(tool, GeneralInteractionType.MakePoison);
-        UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
-        var make = BootedGame.Panel<PanelMakePoison>();
-        var select = BootedGame.Panel<PanelSelectCharacter>();
-        select.OnChrSelected(leader.ID, true);
-        select.OnOKBtnClick();
-        for (int i = 0; i < 2; i++)
-            make.ItemList.GetItem(i).GetComponent<Toggle>().isOn = true;
-        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(make, "MakeBtn").gameObject));
-        UIManager.Instance.Close(make);
+        var tool = JobGapsATests.MixPoison(leader.ID);
         var poison = backpack.GetInventoryList((int)ItemType.Medicine).Select(ItemModel.Instance.GetItemDataByID).Last(i => i.InfoID == "poison");
         WorldDataTests.Interact(tool, GeneralInteractionType.Empoison);
         UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);

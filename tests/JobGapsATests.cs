@@ -149,6 +149,25 @@ public class JobGapsATests
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
     }
 
+    /// <summary>The home poison tool's make-poison interaction mixes the backpack's two parts, worked by the party
+    /// member picked; returns the tool.</summary>
+    internal static MapEntityData MixPoison(int chrID)
+    {
+        var tool = MapEntityModel.Instance.GetEntityData("home_poison_tool");
+        WorldDataTests.WalkTo(tool);
+        WorldDataTests.Interact(tool, GeneralInteractionType.MakePoison);
+        UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
+        var make = BootedGame.Panel<PanelMakePoison>();
+        var select = BootedGame.Panel<PanelSelectCharacter>();
+        select.OnChrSelected(chrID, true);
+        select.OnOKBtnClick();
+        for (int i = 0; i < 2; i++)
+            make.ItemList.GetItem(i).GetComponent<Toggle>().isOn = true;
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(make, "MakeBtn").gameObject));
+        UIManager.Instance.Close(make);
+        return tool;
+    }
+
     [Fact]
     public void OnTheRoadAPoisonIsMixedFromTheBackpackAndSlippedToACharacter()
     {
@@ -166,20 +185,8 @@ public class JobGapsATests
         int stamina = poisoner.GetCurrentValue(CharacterPropertyType.Stamina); // as the data starts it, no stamina given
         int moral = poisoner.GetCurrentValue(CharacterPropertyType.Moral);
         Engine.ClearLog();
-        // the poison tool's make-poison interaction mixes from the backpack, worked by the party member picked
-        var tool = MapEntityModel.Instance.GetEntityData("home_poison_tool");
-        WorldDataTests.WalkTo(tool);
-        WorldDataTests.Interact(tool, GeneralInteractionType.MakePoison);
-        UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
-        var make = BootedGame.Panel<PanelMakePoison>();
-        var select = BootedGame.Panel<PanelSelectCharacter>();
-        select.OnChrSelected(poisoner.ID, true);
-        select.OnOKBtnClick();
-        for (int i = 0; i < 2; i++)
-            make.ItemList.GetItem(i).GetComponent<Toggle>().isOn = true;
-        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(make, "MakeBtn").gameObject));
+        MixPoison(poisoner.ID);
         Assert.Equal(stamina - 5000, poisoner.GetCurrentValue(CharacterPropertyType.Stamina)); // a make takes 5000
-        UIManager.Instance.Close(make);
         // the party walks to the character's region (disciples the schedule sends work at their buildings)
         WorldDataTests.WalkTo(entity);
         var poison = backpack.GetInventoryList((int)ItemType.Medicine).Select(id => ItemModel.Instance.GetItemDataByID(id)).Last(i => i.InfoID == "poison");
