@@ -9,12 +9,19 @@ public class ShopTheatreTests
 
     static Transform[] Rows(ItemList list) => Enumerable.Range(0, list.Count).Select(list.GetItem).Where(t => t.gameObject.activeSelf).ToArray();
 
-    /// <summary>The world's own character of the given map entity, reached as a player does: the cart driver's ride to its map and a walk to its region.</summary>
+    /// <summary>The world's own character of the given map entity, reached as a player does: the cart driver's ride to its map and a walk to its region
+    /// (after it by the cart again when it travels on to another city meanwhile).</summary>
     internal static MapEntityData GoTo(string entityID)
     {
         var entity = MapEntityModel.Instance.GetEntityData(entityID);
-        WorldDataTests.TravelTo(entity.LocationID, MapModel.Instance.GetMapInfo(entity.LocationID).GetName().Substring(0, 1));
-        WorldDataTests.WalkTo(entity);
+        var map = MapModel.Instance;
+        for (int i = 0; i < 3 && !map.IsPlayerPosition(entity.LocationID, entity.RegionID); i++)
+        {
+            WorldDataTests.TravelTo(entity.LocationID, map.GetMapInfo(entity.LocationID).GetName().Substring(0, 1));
+            for (int j = 0; j < 10 && map.mUserData.LocationID == entity.LocationID && !map.IsPlayerPosition(entity.LocationID, entity.RegionID); j++)
+                WorldDataTests.Walk(entity.LocationID, entity.RegionID);
+        }
+        Assert.True(map.IsPlayerPosition(entity.LocationID, entity.RegionID), entity.LocationID + "/" + entity.RegionID);
         return entity;
     }
 
