@@ -23,7 +23,7 @@ public class CharacterInteractionTests
 
     /// <summary>Frames run until the progress bar is done; an autosave holds the world (and the bar) while its thread
     /// writes (wall-clock time, longer under load): its frames are not counted.</summary>
-    static void Settle()
+    internal static void Settle()
     {
         int frames = 0;
         Engine.RunUntil(() => BootedGame.Panel<PanelInteractionProgress>() == null || !UIManager.Instance.IsUniquePanelOpened(PanelEnum.AutoSave) && ++frames > 600, 60000);

@@ -178,24 +178,27 @@ public class JobGapsATests
         var map = MapModel.Instance;
         var backpack = ItemModel.Instance.Inventory[InventoryType.Backpack];
         var poisoner = CharacterModel.Instance.GetChrByID(map.mUserData.DispatchedChrIDList[0]);
-        var entity = MapEntityModel.Instance.mUserData.mEntityDataDict.Values.OfType<CharacterEntity>().First(e => e.TargetID != poisoner.ID
-            && CharacterModel.Instance.GetChrByID(e.TargetID) != null && e.LocationID == map.mUserData.LocationID);
-        string from = map.mUserData.RegionID;
+        var entity = MapEntityModel.Instance.GetEntityData("youxia"); // the island's knight, whom the kidnap job ties up too
         var target = entity.GetTarget<Character>();
         int stamina = poisoner.GetCurrentValue(CharacterPropertyType.Stamina); // as the data starts it, no stamina given
         int moral = poisoner.GetCurrentValue(CharacterPropertyType.Moral);
         Engine.ClearLog();
         MixPoison(poisoner.ID);
         Assert.Equal(stamina - 5000, poisoner.GetCurrentValue(CharacterPropertyType.Stamina)); // a make takes 5000
-        // the party walks to the character's region (disciples the schedule sends work at their buildings)
-        WorldDataTests.WalkTo(entity);
+        // the party goes to the knight, beats him to comatose and kidnaps him: bound, he follows as the hostage
+        ShopTheatreTests.GoTo("youxia");
+        WorldDataTests.Interact(entity, GeneralInteractionType.Hit);
+        BuildingTests.AnswerYes();
+        Assert.True(QuestTests.FightOut());
+        WorldDataTests.Interact(entity, GeneralInteractionType.Kidnap);
+        CharacterInteractionTests.Settle();
+        Assert.Equal(EntityState.TiedUp, entity.State);
+        UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
         var poison = backpack.GetInventoryList((int)ItemType.Medicine).Select(id => ItemModel.Instance.GetItemDataByID(id)).Last(i => i.InfoID == "poison");
         Assert.Equal(-1, poison.ContainPoison.EmpoisonChrID);
         int poisons = poison.Amount;
         // the poison interaction: the party member (first row) slips the picked poison to the target,
-        // which, bound as a kidnap leaves it, can't see it coming
-        var state = entity.State;
-        entity.State = EntityState.TiedUp;
+        // which, bound as the kidnap left it, can't see it coming
         try
         {
             // the character's row on the map opens its detail, whose interaction list offers the poison
@@ -216,12 +219,17 @@ public class JobGapsATests
             Assert.Null(BootedGame.Panel<PanelPoisoning>());
             Assert.True(Engine.RunUntil(() => BootedGame.Panel<PanelInteractionProgress>() == null, 600));
         }
-        finally { entity.State = state; UIManager.Instance.CloseUnique(PanelEnum.EntityDetail); }
+        finally { UIManager.Instance.CloseUnique(PanelEnum.EntityDetail); }
         Assert.Contains(target.PoisonList, id => PoisonModel.Instance.GetPoison(id).EffectID == "p_numb");
         Assert.Equal(poisons - 1, ItemModel.Instance.GetItemDataByID(poison.ID)?.Amount ?? 0);
         Assert.Equal(moral - 2, poisoner.GetCurrentValue(CharacterPropertyType.Moral));
         target.ClearPoison(); // cured, so later fights don't inherit it
-        WorldDataTests.WalkTo(map.mUserData.LocationID, from); // and walks back
+        // untied, he is let go, and the party comes home
+        WorldDataTests.Interact(entity, GeneralInteractionType.Untie);
+        BuildingTests.AnswerYes();
+        Assert.Equal(EntityState.Normal, entity.State);
+        UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
+        WorldDataTests.GoHome();
         Dump();
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
     }
