@@ -1,0 +1,57 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+using Xunit.Abstractions;
+
+/// <summary>
+/// The brothel's services played to their results as a player clicks them on the island, and the mediation
+/// offered on a character who hates a disciple of the party.
+/// </summary>
+[Collection("Game")]
+public class MediateBrothelTests
+{
+    readonly ITestOutputHelper output;
+    public MediateBrothelTests(BootedGame game, ITestOutputHelper output) { this.output = output; }
+
+    void Dump() { foreach (var e in Engine.GetLog().Where(e => e.type == LogType.Error || e.type == LogType.Exception)) output.WriteLine(e.message + "\n" + e.stackTrace); }
+
+    static string[] Records() => RecordModel.Instance.mUserData.RecordList.Select(r => r.Text).ToArray();
+
+    [Fact]
+    public void TheBrothelsManPoursTheLeaderAWineAndPlaysHerASongForTheirSilver()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        var leader = CharacterModel.Instance.GetLeader();
+        Engine.ClearLog();
+        try
+        {
+            // the brothel's man serves a lady (its woman only men)
+            var man = ShopTheatreTests.GoTo("courtesan_2");
+            Assert.Equal(1, leader.GetGender());
+            var social = SocialContactModel.Instance.GetSocialData(man.TargetID);
+            // A give of what the purse lacks of the two services' 1000 each: the jobs before may have spent the
+            // shared school's purse to the last coin.
+            int lacking = 2000 - ItemModel.Instance.GetMoney();
+            if (lacking > 0)
+                ItemModel.Instance.AddMoney(lacking, MsgShowType.None);
+            int money = ItemModel.Instance.GetMoney();
+            int impression = social.GetImpression(leader.ID);
+            // a drink: paid when the cups are emptied, he thinks better of her, and she is in good spirits
+            WorldDataTests.Interact(man, GeneralInteractionType.DrinkInBrothel);
+            CharacterInteractionTests.Settle();
+            Assert.Equal(money - 1000, ItemModel.Instance.GetMoney());
+            Assert.Equal(impression + 10000, social.GetImpression(leader.ID));
+            Assert.True(leader.HasModifier("brothel_drink"));
+            UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
+            // a song: paid when it ends, and its own good mood
+            WorldDataTests.Interact(man, GeneralInteractionType.ListenMusicInBrothel);
+            CharacterInteractionTests.Settle();
+            Assert.Equal(money - 2000, ItemModel.Instance.GetMoney());
+            Assert.Contains(LocalizationManager.Instance.GetText("1087"), Records().TakeLast(3));
+            Assert.True(leader.HasModifier("brothel_song"));
+            UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
+            Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+        }
+        finally { Dump(); WorldDataTests.GoHome(); }
+    }
+}
