@@ -4,8 +4,7 @@ using Xunit;
 using Xunit.Abstractions;
 
 /// <summary>
-/// The brothel's services played to their results as a player clicks them on the island, and the mediation
-/// offered on a character who hates a disciple of the party.
+/// The brothel's services played to their results as a player clicks them on the island.
 /// </summary>
 [Collection("Game")]
 public class MediateBrothelTests
