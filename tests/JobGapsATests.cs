@@ -178,15 +178,17 @@ public class JobGapsATests
         var map = MapModel.Instance;
         var backpack = ItemModel.Instance.Inventory[InventoryType.Backpack];
         var poisoner = CharacterModel.Instance.GetChrByID(map.mUserData.DispatchedChrIDList[0]);
-        var entity = MapEntityModel.Instance.GetEntityData("youxia"); // the island's knight, whom the kidnap job ties up too
+        // the island's second heroine: the knight youxia is beaten and woken in the kidnap job, which two faints
+        // within half a day would keep from waking
+        var entity = MapEntityModel.Instance.GetEntityData("nvxia_2");
         var target = entity.GetTarget<Character>();
         int stamina = poisoner.GetCurrentValue(CharacterPropertyType.Stamina); // as the data starts it, no stamina given
         int moral = poisoner.GetCurrentValue(CharacterPropertyType.Moral);
         Engine.ClearLog();
         MixPoison(poisoner.ID);
         Assert.Equal(stamina - 5000, poisoner.GetCurrentValue(CharacterPropertyType.Stamina)); // a make takes 5000
-        // the party goes to the knight, beats him to comatose and kidnaps him: bound, he follows as the hostage
-        ShopTheatreTests.GoTo("youxia");
+        // the party goes to her, beats her to comatose and kidnaps her: bound, she follows as the hostage
+        ShopTheatreTests.GoTo("nvxia_2");
         WorldDataTests.Interact(entity, GeneralInteractionType.Hit);
         BuildingTests.AnswerYes();
         Assert.True(QuestTests.FightOut());
@@ -224,7 +226,7 @@ public class JobGapsATests
         Assert.Equal(poisons - 1, ItemModel.Instance.GetItemDataByID(poison.ID)?.Amount ?? 0);
         Assert.Equal(moral - 2, poisoner.GetCurrentValue(CharacterPropertyType.Moral));
         target.ClearPoison(); // cured, so later fights don't inherit it
-        // untied, he is let go, and the party comes home
+        // untied, she is let go, and the party comes home
         WorldDataTests.Interact(entity, GeneralInteractionType.Untie);
         BuildingTests.AnswerYes();
         Assert.Equal(EntityState.Normal, entity.State);
