@@ -17,17 +17,16 @@ public class MediateBrothelTests
     static string[] Records() => RecordModel.Instance.mUserData.RecordList.Select(r => r.Text).ToArray();
 
     [Fact]
-    public void TheBrothelsManPoursTheLeaderAWineAndPlaysHerASongForTheirSilver()
+    public void TheBrothelsHostOfTheOtherSexPoursTheLeaderAWineAndPlaysASongForTheirSilver()
     {
         NewGameSetup.EnsureSchoolConfirmed();
         var leader = CharacterModel.Instance.GetLeader();
         Engine.ClearLog();
         try
         {
-            // the brothel's man serves a lady (its woman only men)
-            var man = ShopTheatreTests.GoTo("courtesan_2");
-            Assert.Equal(1, leader.GetGender());
-            var social = SocialContactModel.Instance.GetSocialData(man.TargetID);
+            // the brothel's woman serves men, its man ladies (a new game draws its leader of either sex)
+            var host = ShopTheatreTests.GoTo(leader.GetGender() == 0 ? "courtesan" : "courtesan_2");
+            var social = SocialContactModel.Instance.GetSocialData(host.TargetID);
             // A give of what the purse lacks of the two services' 1000 each: the jobs before may have spent the
             // shared school's purse to the last coin.
             int lacking = 2000 - ItemModel.Instance.GetMoney();
@@ -35,15 +34,15 @@ public class MediateBrothelTests
                 ItemModel.Instance.AddMoney(lacking, MsgShowType.None);
             int money = ItemModel.Instance.GetMoney();
             int impression = social.GetImpression(leader.ID);
-            // a drink: paid when the cups are emptied, he thinks better of her, and she is in good spirits
-            WorldDataTests.Interact(man, GeneralInteractionType.DrinkInBrothel);
+            // a drink: paid when the cups are emptied, the host thinks better of the leader, who is in good spirits
+            WorldDataTests.Interact(host, GeneralInteractionType.DrinkInBrothel);
             CharacterInteractionTests.Settle();
             Assert.Equal(money - 1000, ItemModel.Instance.GetMoney());
             Assert.Equal(impression + 10000, social.GetImpression(leader.ID));
             Assert.True(leader.HasModifier("brothel_drink"));
             UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
             // a song: paid when it ends, and its own good mood
-            WorldDataTests.Interact(man, GeneralInteractionType.ListenMusicInBrothel);
+            WorldDataTests.Interact(host, GeneralInteractionType.ListenMusicInBrothel);
             CharacterInteractionTests.Settle();
             Assert.Equal(money - 2000, ItemModel.Instance.GetMoney());
             Assert.Contains(LocalizationManager.Instance.GetText("1087"), Records().TakeLast(3));
