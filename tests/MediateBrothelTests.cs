@@ -27,11 +27,10 @@ public class MediateBrothelTests
             // the brothel's woman serves men, its man ladies (a new game draws its leader of either sex)
             var host = ShopTheatreTests.GoTo(leader.GetGender() == 0 ? "courtesan" : "courtesan_2");
             var social = SocialContactModel.Instance.GetSocialData(host.TargetID);
-            // A give of what the purse lacks of the two services' 1000 each: the jobs before may have spent the
-            // shared school's purse to the last coin.
-            int lacking = 2000 - ItemModel.Instance.GetMoney();
-            if (lacking > 0)
-                ItemModel.Instance.AddMoney(lacking, MsgShowType.None);
+            // A give of the two services' price (1000 each) where the purse holds less (the jobs before may have spent
+            // the shared school's purse to the last coin); paid, the purse is back at what it held, not emptied.
+            if (ItemModel.Instance.GetMoney() < 2000)
+                ItemModel.Instance.AddMoney(2000, MsgShowType.None);
             int money = ItemModel.Instance.GetMoney();
             int impression = social.GetImpression(leader.ID);
             // a drink: paid when the cups are emptied, the host thinks better of the leader, who is in good spirits
