@@ -195,6 +195,8 @@ public class RoomTests
             Assert.True(tries < 10); // at each day's end the disciple stays with a chance of at least seven in ten
             string archive = ArchiveModel.Instance.CurArchiveData.ID;
             GlobalUserSettingManager.Setting.LastLoadTimeMap?.Remove(archive);
+            // the notice of the leaving, which covers the main screen and keeps F6 from it, is confirmed first
+            Assert.True(ArchiveLoadTests.AnswerYesUntil(() => !UIManager.Instance.IsCovered(BootedGame.Panel<PanelMain>(), out _)));
             Engine.TapKey(KeyCode.F6);
             Assert.True(ArchiveLoadTests.AnswerYesUntil(() => GlobalUserSettingManager.Setting.GetLastLoadTime(archive) > 0));
             Engine.RunFrames(5);
