@@ -247,6 +247,34 @@ public class CharacterInteractionTests
         finally { Dump(); WorldDataTests.GoHome(); }
     }
 
+    /// <summary>
+    /// The leader talks with the character until her impression of him reaches the given value (five talks a day earn
+    /// it; game time runs on to the next morning between).
+    /// </summary>
+    internal static void Befriend(MapEntityData her, int impression)
+    {
+        int leaderID = CharacterModel.Instance.mUserData.LeaderChrID;
+        var social = SocialContactModel.Instance.GetSocialData(her.TargetID);
+        for (int i = 0; i < 40 && social.GetImpression(leaderID) < impression; i++)
+        {
+            if (her.TryGetTempValue(EntityTempValue.TalkTimes, out int times) && times >= 5)
+                Assert.True(BuildingTests.RunTime(() => (!her.TryGetTempValue(EntityTempValue.TalkTimes, out int t) || t < 5) && TimeModel.Instance.mUserData.GameDateTime.Hours >= 8, 300));
+            WorldDataTests.Interact(her, GeneralInteractionType.Talk);
+            UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
+        }
+        Assert.True(social.GetImpression(leaderID) >= impression);
+    }
+
+    /// <summary>The character, fond enough of the leader, is courted from her Chase row and becomes his lover.</summary>
+    internal static void Court(MapEntityData her)
+    {
+        Befriend(her, SocialContactModel.Instance.mGameData.ChaseAgreeImpressionMin);
+        WorldDataTests.Interact(her, GeneralInteractionType.Chase);
+        Settle();
+        Assert.True(SocialContactModel.Instance.GetSocialData(CharacterModel.Instance.mUserData.LeaderChrID).IsLover(her.TargetID));
+        UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
+    }
+
     [Fact]
     public void TheHeroineCourtedIsLeftThenWedAndDivorced()
     {
@@ -259,15 +287,16 @@ public class CharacterInteractionTests
         {
             // not the knight youxia_2, whom the theft test may leave hating the leader
             var her = ShopTheatreTests.GoTo(leader.GetGender() == 0 ? "nvxia_2" : "family_member_3");
-            void Court()
+            // a stranger to the leader is not courted: her Chase row comes when talks have made her fond enough of him
+            var fondness = SocialContactModel.Instance.GetSocialData(her.TargetID);
+            if (fondness.GetImpression(leader.ID) == 0)
             {
-                WorldDataTests.Interact(her, GeneralInteractionType.Chase);
-                Settle();
-                Assert.True(social.IsLover(her.TargetID));
+                WorldDataTests.Interact(her, GeneralInteractionType.Talk);
+                Assert.DoesNotContain(Rows(UIInteractionType.General), u => u.GeneralInteractionID == (int)GeneralInteractionType.Chase);
                 UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
             }
             // a lover is asked to bed where there is no room to rest (the market): not here
-            Court();
+            Court(her);
             WorldDataTests.Interact(her, GeneralInteractionType.SexWithMate);
             Assert.Equal(texts.GetText("1216"), Records().Last());
             UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
@@ -280,7 +309,8 @@ public class CharacterInteractionTests
             // courted again and wed (a leader the world's own courtships have not wed already), the Divorce row parts them
             if (!social.HasMate())
             {
-                Court();
+                Court(her);
+                Befriend(her, SocialContactModel.Instance.mGameData.MarryAgreeImpressionMin); // her Marry row wants her fonder still
                 WorldDataTests.Interact(her, GeneralInteractionType.Marry);
                 Settle();
                 Assert.True(social.IsMate(her.TargetID));

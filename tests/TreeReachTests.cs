@@ -159,6 +159,7 @@ public class TreeReachTests
             WorldDataTests.WalkTo(companion);
             WorldDataTests.Interact(companion, GeneralInteractionType.Talk);
             UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
+            CharacterInteractionTests.Befriend(companion, SocialContactModel.Instance.mGameData.ChaseAgreeImpressionMin); // more talks, till she is fond enough to come along
             WorldDataTests.Interact(companion, GeneralInteractionType.InviteMate);
             UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
             Assert.Equal(companion.ID, entities.mUserData.MateID);
