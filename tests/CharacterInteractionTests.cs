@@ -297,6 +297,7 @@ public class CharacterInteractionTests
             }
             // a lover is asked to bed where there is no room to rest (the market): not here
             Court(her);
+            Assert.True(leader.HasModifier("chase_success"));
             WorldDataTests.Interact(her, GeneralInteractionType.SexWithMate);
             Assert.Equal(texts.GetText("1216"), Records().Last());
             UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
@@ -304,6 +305,7 @@ public class CharacterInteractionTests
             WorldDataTests.Interact(her, GeneralInteractionType.Breakup);
             BuildingTests.AnswerYes();
             Assert.False(social.IsLover(her.TargetID));
+            Assert.True(CharacterModel.Instance.GetChrByID(her.TargetID).HasModifier("breakup"));
             Assert.Contains(texts.FormatTextID("1143", texts.GetText(ConstText.You), her.GetName()), Records());
             UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
             // courted again and wed (a leader the world's own courtships have not wed already), the Divorce row parts them
@@ -318,6 +320,7 @@ public class CharacterInteractionTests
                 WorldDataTests.Interact(her, GeneralInteractionType.Divorce);
                 BuildingTests.AnswerYes();
                 Assert.False(social.HasMate());
+                Assert.True(leader.HasModifier("divorce"));
                 Assert.Contains(texts.FormatTextID("1149", texts.GetText(ConstText.You), her.GetName()), Records());
                 UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
             }

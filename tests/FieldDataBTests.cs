@@ -29,6 +29,7 @@ public class FieldDataBTests
         Assert.Contains(records.Skip(before), r => r.Text == chr.GetName() + "吃了不洁的饭菜，上吐下泻。");
         var illness = chr.InjuryMap.Values.Single(i => InjuryModel.Instance.GetInjuryInfoByID(i.ID).GetName() == "食物中毒");
         Assert.InRange(illness.Progress, 10000, 19999);
+        Assert.True(chr.HasModifier("ill"));
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
     }
 

@@ -148,6 +148,7 @@ public class JoinsTests
         var disciple = Compete();
         Assert.True(Cut(leader) > before[leader.ID]);
         Assert.True(Cut(disciple) > before[disciple.ID]);
+        Assert.True(disciple.HasModifier("injured"));
         Assert.Empty(BuildingTests.ErrorsFrom("Battle", "Injur"));
     }
 

@@ -77,5 +77,6 @@ public class NewGameConfirmTests
         Assert.True(NewGameSetup.PlayThroughOverture());
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
         Assert.Equal(MapModel.Instance.mGameData.HomeMapID, MapModel.Instance.mUserData.LocationID);
+        Assert.All(ids, id => Assert.True(CharacterModel.Instance.GetChrByID(id).HasModifier("join_school")));
     }
 }

@@ -64,6 +64,7 @@ public class WeddingTests
                 if (BootedGame.Panel<PanelDialog>() is { } toast && toast.ButtonList.Count > 0) Engine.Click(toast.ButtonList.GetItem(0).gameObject);
                 return Records().Any(r => r.StartsWith(done));
             }, 20000));
+            Assert.True(leader.HasModifier("drunk")); // a guest's toast drunk
             Assert.True(MapModel.Instance.IsPlayerPosition("xuanyuandao", "dating")); // the island's hall, the wedding's hall and its banquet's
             Assert.True(SocialContactModel.Instance.HaveWeddingRecord(her.TargetID));
             var brought = InBackpack(ItemType.Other, "wedding_gift").Where(i => !gifts.Contains(i.ID)).ToArray();
