@@ -1,0 +1,66 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>An item the party places on the road (a tent, RestLevel) and packs up again from its map row.</summary>
+[Collection("Game")]
+public class PlacedItemTests
+{
+    public PlacedItemTests(BootedGame game) { }
+
+    [Fact]
+    public void ATentBoughtOnTheIslandIsPitchedRestedInAndPackedUp()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        var map = MapModel.Instance;
+        var backpack = ItemModel.Instance.Inventory[InventoryType.Backpack];
+        var keeper = ShopTheatreTests.GoTo("shopkeeper");
+        // the tent bought on the road goes to the backpack
+        WorldDataTests.Interact(keeper, GeneralInteractionType.Trade);
+        var trade = BootedGame.Panel<PanelTrade>();
+        ShopTests.Pick(trade.GoodsList, "tent", 1);
+        // A give of what the purse lacks of the price the screen shows, as ShopTests.Buy does: the jobs before may
+        // have spent the shared school's purse to the last coin.
+        int lacking = int.Parse(System.Text.RegularExpressions.Regex.Match(trade.ExchangeMoneyText.text, @"(\d+)两").Groups[1].Value) - ItemModel.Instance.GetMoney();
+        if (lacking > 0)
+            ItemModel.Instance.AddMoney(lacking, MsgShowType.None);
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(trade, "ConfirmTradeBtn").gameObject));
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(trade, "CancelTradeBtn").gameObject));
+        UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
+        int tents = backpack.GetItemAmount("tent");
+        Assert.True(tents > 0);
+        string origin = map.mUserData.RegionID;
+        Engine.ClearLog();
+        try
+        {
+            // the tent's Use in the leader's item tab pitches it: the party is in a rest room of its name, the tent lies there
+            Assert.True(Engine.Click(NewGameSetup.ButtonNamed(BootedGame.Panel<PanelMain>(), "BackpackBtn").gameObject));
+            Engine.RunFrames(3);
+            var detail = BootedGame.Panel<PanelCharacterDetailWithList>();
+            NewGameDataTests.RightClick(NewGameDataTests.Row(detail.GetComponentInChildren<CharacterUIPropPanel>(), "tent").Find("button").gameObject);
+            NewGameDataTests.ClickMenuEntry("1034"); // Use
+            Engine.Click(NewGameSetup.ButtonNamed(detail, "CloseBtn").gameObject);
+            WorldDataTests.Arrive();
+            string room = map.mUserData.RegionID;
+            Assert.NotEqual(origin, room);
+            Assert.True(map.IsDynamicRestroom(map.mUserData.LocationID, room));
+            Assert.Equal("帐篷", map.GetCurRegionInfo().GetName());
+            Assert.Equal(tents - 1, backpack.GetItemAmount("tent"));
+            var tent = BootedGame.Panel<PanelMap>().GetComponentsInChildren<UIEntityData>()
+                .Select(u => MapEntityModel.Instance.GetEntityData(u.EntityID)).Single(e => e is ItemEntity && e.InfoID == "tent");
+            // resting in it leaves the party well rested
+            Assert.True(BuildingTests.RunTime(() => map.mUserData.IsWellRested, 600));
+            Assert.Contains(RecordModel.Instance.mUserData.RecordList, r => r.Text.Contains("歇足了精神"));
+            // its row's PackUp puts it back in the backpack and takes the party back where it was pitched
+            WorldDataTests.Interact(tent, GeneralInteractionType.PackUp);
+            UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
+            WorldDataTests.Arrive();
+            Assert.Equal(tents, backpack.GetItemAmount("tent"));
+            Assert.True(map.IsPlayerPosition("xuanyuandao", origin));
+            Assert.Null(map.GetRegionInfo("xuanyuandao", room));
+            Assert.Contains(RecordModel.Instance.mUserData.RecordList, r => r.Text.Contains("你收起了帐篷"));
+            Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+        }
+        finally { WorldDataTests.RideHome(); }
+    }
+}
