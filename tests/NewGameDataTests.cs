@@ -93,8 +93,9 @@ public class NewGameDataTests
         var vault = ItemModel.Instance.Inventory[InventoryType.Vault];
         ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "salve", 1);
         int salves = vault.GetItemAmount("salve");
-        // a disciple with no other injury (a cheap dish may have poisoned one)
-        var disciple = CharacterModel.Instance.GetPlayerChrIDList().Skip(1).Select(CharacterModel.Instance.GetChrByID).First(c => !(c.InjuryMap?.Count > 0));
+        // a disciple with no other injury (a cheap dish may have poisoned one), awake (a sleeper uses no item)
+        var disciple = CharacterModel.Instance.GetPlayerChrIDList().Skip(1).Select(CharacterModel.Instance.GetChrByID)
+            .First(c => !(c.InjuryMap?.Count > 0) && SchoolModel.Instance.GetWorkData(c.ID).Dispatch != DispatchType.Sleeping);
         disciple.AddInjury("cut", 500); // as the debug menu's add-injury does
         Engine.ClearLog();
         // the disciple's row in the character list opens its detail; its item tab lists the vault

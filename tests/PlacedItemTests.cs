@@ -14,6 +14,7 @@ public class PlacedItemTests
         NewGameSetup.EnsureSchoolConfirmed();
         var map = MapModel.Instance;
         var backpack = ItemModel.Instance.Inventory[InventoryType.Backpack];
+        int purse = ItemModel.Instance.GetMoney();
         var keeper = ShopTheatreTests.GoTo("shopkeeper");
         // the tent bought on the road goes to the backpack
         WorldDataTests.Interact(keeper, GeneralInteractionType.Trade);
@@ -61,6 +62,12 @@ public class PlacedItemTests
             Assert.Contains(RecordModel.Instance.mUserData.RecordList, r => r.Text.Contains("你收起了帐篷"));
             Assert.Empty(BootedGame.Errors(Engine.GetLog()));
         }
-        finally { WorldDataTests.RideHome(); }
+        finally
+        {
+            WorldDataTests.RideHome();
+            // A give of what the tent cost: the shared school's purse is left as it was for the jobs after (the dice table's stake).
+            if (ItemModel.Instance.GetMoney() < purse)
+                ItemModel.Instance.AddMoney(purse - ItemModel.Instance.GetMoney(), MsgShowType.None);
+        }
     }
 }
