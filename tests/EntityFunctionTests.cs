@@ -73,7 +73,7 @@ public class EntityFunctionTests
     {
         NewGameSetup.EnsureSchoolConfirmed();
         var sword = Weapon(CharacterModel.Instance.GetLeader());
-        sword.SetProperty(ItemProperty.Durability, sword.GetDurability().Item2 / 2); // worn by hand: fights wear it now (the attack skill types), but a spar here leaves the leader too hurt to beat the heroine in CharacterInteractionTests later
+        sword.SetProperty(ItemProperty.Durability, sword.GetDurability().Item2 / 2); // worn: no fight or work of the shipped data wears a weapon (only an attack effect that breaks weapons does)
         Assert.True(sword.IsDamaged());
         var smith = ShopTheatreTests.GoTo("badao_smith"); // in the smithy
         int cost = sword.CalcRepairCost();
