@@ -16,7 +16,7 @@ public class CharacterInteractionTests
 
     void Dump() { foreach (var e in Engine.GetLog().Where(e => e.type == LogType.Error || e.type == LogType.Exception)) output.WriteLine(e.message + "\n" + e.stackTrace); }
 
-    static string[] Records() => RecordModel.Instance.mUserData.RecordList.Select(r => r.Text).ToArray();
+    internal static string[] Records() => RecordModel.Instance.mUserData.RecordList.Select(r => r.Text).ToArray();
 
     static UIInteraction[] Rows(UIInteractionType type) =>
         BootedGame.Panel<PanelEntityDetail>().GetComponentsInChildren<UIInteraction>().Where(u => u.Type == type).ToArray();

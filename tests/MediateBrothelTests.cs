@@ -14,8 +14,6 @@ public class MediateBrothelTests
 
     void Dump() { foreach (var e in Engine.GetLog().Where(e => e.type == LogType.Error || e.type == LogType.Exception)) output.WriteLine(e.message + "\n" + e.stackTrace); }
 
-    static string[] Records() => RecordModel.Instance.mUserData.RecordList.Select(r => r.Text).ToArray();
-
     [Fact]
     public void TheBrothelsHostOfTheOtherSexPoursTheLeaderAWineAndPlaysASongForTheirSilver()
     {
@@ -44,7 +42,7 @@ public class MediateBrothelTests
             WorldDataTests.Interact(host, GeneralInteractionType.ListenMusicInBrothel);
             CharacterInteractionTests.Settle();
             Assert.Equal(money - 2000, ItemModel.Instance.GetMoney());
-            Assert.Contains(LocalizationManager.Instance.GetText("1087"), Records().TakeLast(3));
+            Assert.Contains(LocalizationManager.Instance.GetText("1087"), CharacterInteractionTests.Records().TakeLast(3));
             Assert.True(leader.HasModifier("brothel_song"));
             UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
             Assert.Empty(BootedGame.Errors(Engine.GetLog()));

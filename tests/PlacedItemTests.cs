@@ -15,18 +15,8 @@ public class PlacedItemTests
         var map = MapModel.Instance;
         var backpack = ItemModel.Instance.Inventory[InventoryType.Backpack];
         int purse = ItemModel.Instance.GetMoney();
-        var keeper = ShopTheatreTests.GoTo("shopkeeper");
         // the tent bought on the road goes to the backpack
-        WorldDataTests.Interact(keeper, GeneralInteractionType.Trade);
-        var trade = BootedGame.Panel<PanelTrade>();
-        ShopTests.Pick(trade.GoodsList, "tent", 1);
-        // A give of what the purse lacks of the price the screen shows, as ShopTests.Buy does: the jobs before may
-        // have spent the shared school's purse to the last coin.
-        int lacking = int.Parse(System.Text.RegularExpressions.Regex.Match(trade.ExchangeMoneyText.text, @"(\d+)两").Groups[1].Value) - ItemModel.Instance.GetMoney();
-        if (lacking > 0)
-            ItemModel.Instance.AddMoney(lacking, MsgShowType.None);
-        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(trade, "ConfirmTradeBtn").gameObject));
-        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(trade, "CancelTradeBtn").gameObject));
+        ShopTests.BuyOnTheIsland(("tent", 1));
         UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
         int tents = backpack.GetItemAmount("tent");
         Assert.True(tents > 0);

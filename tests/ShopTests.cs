@@ -117,6 +117,14 @@ public class ShopTests
         NewGameSetup.EnsureSchoolConfirmed();
         var vault = ItemModel.Instance.Inventory[InventoryType.Vault];
         var held = goods.Select(g => vault.GetItemAmount(g.infoID)).ToArray();
+        BuyOnTheIsland(goods);
+        WorldDataTests.RideHome();
+        Assert.Equal(goods.Select((g, i) => held[i] + g.amount), goods.Select(g => vault.GetItemAmount(g.infoID)));
+    }
+
+    /// <summary>The goods bought at the island's shopkeeper; the party stays there, the goods in its backpack.</summary>
+    internal static void BuyOnTheIsland(params (string infoID, int amount)[] goods)
+    {
         var keeper = ShopTheatreTests.GoTo("shopkeeper");
         WorldDataTests.Interact(keeper, GeneralInteractionType.Trade);
         var trade = BootedGame.Panel<PanelTrade>();
@@ -132,7 +140,5 @@ public class ShopTests
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(trade, "CancelTradeBtn").gameObject));
         Engine.RunFrames(1);
         Assert.Null(BootedGame.Panel<PanelTrade>());
-        WorldDataTests.RideHome();
-        Assert.Equal(goods.Select((g, i) => held[i] + g.amount), goods.Select(g => vault.GetItemAmount(g.infoID)));
     }
 }

@@ -16,8 +16,6 @@ public class WeddingTests
 
     void Dump() { foreach (var e in Engine.GetLog().Where(e => e.type == LogType.Error || e.type == LogType.Exception)) output.WriteLine(e.message + "\n" + e.stackTrace); }
 
-    static string[] Records() => RecordModel.Instance.mUserData.RecordList.Select(r => r.Text).ToArray();
-
     static ItemData[] InBackpack(ItemType type, string infoID) => ItemModel.Instance.Inventory[InventoryType.Backpack].GetInventoryList((int)type)
         .Select(ItemModel.Instance.GetItemDataByID).Where(i => i.InfoID == infoID).ToArray();
 
@@ -62,7 +60,7 @@ public class WeddingTests
             {
                 if (BootedGame.Panel<PanelQuestMessage>() is { } talk) Engine.Click(talk.gameObject);
                 if (BootedGame.Panel<PanelDialog>() is { } toast && toast.ButtonList.Count > 0) Engine.Click(toast.ButtonList.GetItem(0).gameObject);
-                return Records().Any(r => r.StartsWith(done));
+                return CharacterInteractionTests.Records().Any(r => r.StartsWith(done));
             }, 20000));
             Assert.True(leader.HasModifier("drunk")); // a guest's toast drunk
             Assert.True(MapModel.Instance.IsPlayerPosition("xuanyuandao", "dating")); // the island's hall, the wedding's hall and its banquet's
@@ -70,7 +68,7 @@ public class WeddingTests
             var brought = InBackpack(ItemType.Other, "wedding_gift").Where(i => !gifts.Contains(i.ID)).ToArray();
             Assert.NotEmpty(brought); // the disciples at home came, drank and brought theirs
             Assert.All(brought, g => Assert.EndsWith(texts.FormatTextID("1296", ""), g.GetName()));
-            Assert.Equal(texts.FormatTextID("1289", brought.Length.ToString()), Records().Last(r => r.StartsWith(done)));
+            Assert.Equal(texts.FormatTextID("1289", brought.Length.ToString()), CharacterInteractionTests.Records().Last(r => r.StartsWith(done)));
             Assert.Empty(BootedGame.Errors(Engine.GetLog()));
             // parted again, she goes her way
             WorldDataTests.Interact(her, GeneralInteractionType.Divorce);
