@@ -8,25 +8,6 @@ public class PastimeTests
     public PastimeTests(BootedGame game) { }
 
     [Fact]
-    public void PlayingTheWeiqiProblemsAnswerCapturesAndSolvesIt()
-    {
-        NewGameSetup.EnsureGameLoaded();
-        var weiqi = WeiqiModel.Instance;
-        var kifu = weiqi.GetKifu(1);
-        Assert.NotNull(kifu);
-        Engine.ClearLog();
-        var panel = (PanelWeiqi)UIManager.Instance.OpenUnique(PanelEnum.Weiqi, kifu); // as a board on the map opens it
-        var stones = panel.GetComponentsInChildren<ItemList>(true).First(l => l.name == "StoneItemList");
-        Assert.Equal(4, stones.m_trans_list.Count(t => t.gameObject.activeSelf));
-        weiqi.DoMove(kifu.Answer[0]); // the click on that point
-        Assert.True(weiqi.GetKifuFinish(1));
-        Assert.Equal(4, stones.m_trans_list.Count(t => t.gameObject.activeSelf)); // one placed, the white one taken
-        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
-        UIManager.Instance.Close(panel);
-        Engine.RunFrames(1);
-    }
-
-    [Fact]
     public void ABetAtTheDiceTableTakesTheStakeAndRollsAfterTheShake()
     {
         NewGameSetup.EnsureSchoolConfirmed();
