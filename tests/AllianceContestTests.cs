@@ -342,6 +342,10 @@ public class AllianceContestTests
         Assert.Equal(stones - 1, backpack.GetItemAmount(data.KeyID));
         var start = map.GetRegionInfo(data.MapID, map.GetMapInfo(data.MapID).StartRegionID);
         Assert.NotEmpty(start.ExitInfoList); // the floor's rooms open from the start room
+        Assert.True(map.TryGetMapData(data.MapID, out MapData floor)); // the generated floor: each way between rooms leads back
+        foreach (var room in floor.RegionDataDict.Values)
+            foreach (var exit in room.ExitInfoList)
+                Assert.Contains(floor.RegionDataDict[exit.RegionID].ExitInfoList, e => e.RegionID == room.ID && e.Direction == 7 - exit.Direction);
         Assert.Equal(5, tower.mUserData.CushionMap.Count);
 
         // each of the floor's five rooms: sitting on the cushion calls the room's foes, and the bout clears it
