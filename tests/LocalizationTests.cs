@@ -19,14 +19,6 @@ public class LocalizationTests
     public void FormatTextIdFillsTheTextOfThatId()
     {
         var loc = Singleton<LocalizationManager>.Instance;
-        loc.SetText(990001, "{0} beats {1}");
-        try
-        {
-            Assert.Equal("A beats B", loc.FormatTextID("990001", "A", "B"));
-        }
-        finally
-        {
-            loc.RemoveText(990001);
-        }
+        Assert.Equal("第一场，甲对乙。", loc.FormatTextID("1589", "甲", "乙")); // the shipped "第一场，{0}对{1}。" of a contest's first bout
     }
 }
