@@ -198,7 +198,8 @@ public class SchoolLifeTests
         }
         while (vault.GetItemAmount("snake_gall") < gall);
         Assert.InRange(chr.GetCurrentValue(CharacterPropertyType.Stamina), 0, 4999); // the last make was refused
-        for (PanelMessage note; (note = BootedGame.Panel<PanelMessage>()) != null;) // a first make notes the effect it found
+        Assert.Equal(LocalizationManager.Instance.GetText("962"), BootedGame.Panel<PanelMessage>()?.Title.text); // a first make notes the effects it found
+        for (PanelMessage note; (note = BootedGame.Panel<PanelMessage>()) != null;)
             Assert.True(Engine.Click(NewGameSetup.ButtonNamed(note, "CloseBtn").gameObject));
         UIManager.Instance.Close(make);
         UIManager.Instance.Close(roomPanel);
