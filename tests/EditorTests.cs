@@ -38,10 +38,7 @@ static class ModEditorSetup
             Engine.RunFrames(3);
         }
         if (BootedGame.Panel<PanelLogin>() == null)
-        {
-            GlobalManager.Instance.EndGame();
-            Engine.RunFrames(3);
-        }
+            NewGameSetup.ToTitle();
         var login = BootedGame.Panel<PanelLogin>();
         Assert.NotNull(login);
         return login;

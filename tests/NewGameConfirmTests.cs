@@ -59,8 +59,7 @@ public class NewGameConfirmTests
     {
         NewGameSetup.EnsureSchoolConfirmed();
         // back to the title, then Start again: the create-school screen is shown a second time
-        GlobalManager.Instance.EndGame();
-        Engine.RunFrames(3);
+        NewGameSetup.ToTitle();
         NewGameSetup.StartFromLogin();
         var create = BootedGame.Panel<PanelCreateSchool>();
         Assert.NotNull(create);

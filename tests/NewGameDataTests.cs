@@ -42,8 +42,7 @@ public class NewGameDataTests
         NewGameSetup.EnsureGameLoaded();
         if (BootedGame.Panel<PanelCreateSchool>() == null)
         {
-            GlobalManager.Instance.EndGame(); // back to the title for a new game
-            Engine.RunFrames(3);
+            NewGameSetup.ToTitle(); // back to the title for a new game
             NewGameSetup.StartFromLogin();
         }
         var create = BootedGame.Panel<PanelCreateSchool>();

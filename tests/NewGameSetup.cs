@@ -23,6 +23,25 @@ static class NewGameSetup
         Engine.RunFrames(5);
     }
 
+    /// <summary>
+    /// Back to the title as a player goes: the create-school screen's close button, else the main screen's option
+    /// button and the option screen's RestartBtn, answered Yes.
+    /// </summary>
+    public static PanelLogin ToTitle()
+    {
+        var create = BootedGame.Panel<PanelCreateSchool>();
+        if (create != null)
+            Assert.True(Engine.Click(ButtonNamed(create, "CloseBtn").gameObject));
+        else
+        {
+            Assert.True(Engine.Click(ButtonNamed(BootedGame.Panel<PanelMain>(), "OptionBtn").gameObject));
+            Assert.True(Engine.Click(ButtonNamed(BootedGame.Panel<PanelOption>(), "RestartBtn").gameObject));
+        }
+        Assert.True(ArchiveLoadTests.AnswerYesUntil(() => BootedGame.Panel<PanelLogin>() != null));
+        Engine.RunFrames(3);
+        return BootedGame.Panel<PanelLogin>();
+    }
+
     public static void EnsureGameLoaded()
     {
         if (!GameTempValue.SaveFileLoaded || TimeModel.Instance.mUserData == null)
