@@ -157,24 +157,32 @@ public class BattleTests
     }
 
     [Fact]
-    public void LeavingToTheTitleClearsABattleThatWasOnlyPrepared()
+    public void LeavingToTheTitleFromTheBattleScreensMenuClearsTheBattle()
     {
-        Assert.True(game.DataLoaded);
+        NewGameSetup.EnsureSchoolConfirmed();
         BattleManager battle = BattleManager.Instance;
+        bool auto = battle.mAutoBattle;
         try
         {
             Character foe = Spar();
-            Assert.True(battle.IsBattleEnemy(foe.ID));
-            // As the options' return to the title (PanelOption.EndGame) leaves a battle.
-            battle.ForceToExit();
-            Assert.Null(BootedGame.Panel<PanelBattlePrepare>());
+            var prepare = BootedGame.Panel<PanelBattlePrepare>();
+            prepare.GetComponentsInChildren<Toggle>(true).First(t => t.gameObject.name == "Toggle").isOn = false;
+            Assert.True(Engine.Click(NewGameSetup.ButtonNamed(prepare, "PrepareDoneBtn").gameObject));
+            Assert.True(Engine.RunUntil(() => BootedGame.Panel<PanelBattle>()?.Container["CommandRoot"].Active == true, 3000));
+            // the battle screen's menu opens the options, whose return to the title ends the battle too
+            Assert.True(Engine.Click(BootedGame.Panel<PanelBattle>().transform.Find("root/ResidentActions/MenuBtn").gameObject));
+            Assert.True(Engine.Click(NewGameSetup.ButtonNamed(BootedGame.Panel<PanelOption>(), "RestartBtn").gameObject));
+            Assert.True(ArchiveLoadTests.AnswerYesUntil(() => BootedGame.Panel<PanelLogin>() != null));
+            Engine.RunFrames(3);
+            Assert.Null(BootedGame.Panel<PanelBattle>());
+            Assert.Equal(BattleState.Exited, battle.BattleState);
             Assert.False(battle.IsBattleEnemy(foe.ID));
-            // the spar never began: it is asked again, and prepared again
-            Assert.Equal(foe.ID, Spar().ID);
+            Assert.Equal(1f, Time.timeScale); // the options paused the battle: the title and a new game run again
         }
         finally
         {
             battle.ForceToExit();
+            battle.mAutoBattle = auto;
         }
     }
 

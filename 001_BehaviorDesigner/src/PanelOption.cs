@@ -138,6 +138,8 @@ public class PanelOption : PanelBase
     {
         if (Mode == 0)
         {
+            // Show paused the battle; the title and a new game run at normal speed.
+            Time.timeScale = 1;
             BattleManager.Instance.ForceToExit();
         }
         else if (Mode == 1)
