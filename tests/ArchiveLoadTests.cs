@@ -21,7 +21,7 @@ public class ArchiveLoadTests
         var archive = ArchiveModel.Instance;
         var autoSlots = archive.CurArchiveData.GetAutoSlots();
         var last = autoSlots.LastOrDefault();
-        TimeModel.Instance.AddTime(3);
+        BuildingTests.RunTime(() => false, 3); // some game time passes
         double savedNow = TimeModel.Instance.mUserData.mGameNow;
 
         Engine.ClearLog();
@@ -30,7 +30,7 @@ public class ArchiveLoadTests
         var quick = autoSlots.Last();
         Assert.Equal(TimeModel.Instance.GetShortChineseDate(), quick.GameTime);
 
-        TimeModel.Instance.AddTime(300);
+        Assert.True(BuildingTests.RunTime(() => TimeModel.Instance.mUserData.mGameNow != savedNow, 10));
         string id = archive.CurArchiveData.ID;
         GlobalUserSettingManager.Setting.LastLoadTimeMap?.Remove(id);
         Engine.TapKey(KeyCode.F6);
@@ -88,9 +88,7 @@ public class ArchiveLoadTests
         var (savedNow, _) = SaveSlot0();
 
         // back to the main menu from the option screen, then the archives are read from disk as at start
-        UIManager.Instance.OpenUnique(PanelEnum.Option);
-        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(BootedGame.Panel<PanelOption>(), "RestartBtn").gameObject));
-        Assert.True(AnswerYesUntil(() => BootedGame.Panel<PanelLogin>() != null));
+        NewGameSetup.ToTitle();
         ((IModel)archive).InitModel(new UnityLogService());
         Assert.NotNull(archive.GetArchive(id)?.GetSlotData(false, 0));
 
@@ -101,15 +99,15 @@ public class ArchiveLoadTests
         Assert.Null(BootedGame.Panel<PanelLogin>());
     }
 
-    /// <summary>Saves slot 0 from PanelSaveArchive, moves time on, and loads slot 0 back from PanelArchive's LoadBtn.</summary>
+    /// <summary>Saves slot 0 from PanelSaveArchive, lets time run on, and loads slot 0 back from PanelArchive's LoadBtn.</summary>
     static void SaveAndLoadThroughTheScreens()
     {
         string id = ArchiveModel.Instance.CurArchiveData.ID;
         var (savedNow, savedQuarters) = SaveSlot0();
-        TimeModel.Instance.AddTime(500);
-        Assert.NotEqual(savedNow, TimeModel.Instance.mUserData.mGameNow);
+        Assert.True(BuildingTests.RunTime(() => TimeModel.Instance.mUserData.mGameNow != savedNow, 10));
 
-        UIManager.Instance.OpenUnique(PanelEnum.Archive, ArchiveType.Load);
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(BootedGame.Panel<PanelMain>(), "OptionBtn").gameObject));
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(BootedGame.Panel<PanelOption>(), "LoadBtn").gameObject));
         LoadSlot0FromTheArchiveScreen(id);
         Assert.False(GameTempValue.IsOverture);
         Assert.Equal(savedNow, TimeModel.Instance.mUserData.mGameNow);
@@ -117,20 +115,33 @@ public class ArchiveLoadTests
         Assert.NotNull(CharacterModel.Instance.GetLeader());
     }
 
+    /// <summary>
+    /// After some game time, slot 0 is saved on the save screen that the main screen's options open (a filled
+    /// slot is overwritten after its question): the slot holds the date, its files are on disk. Returns the saved time.
+    /// </summary>
     static (double, int) SaveSlot0()
     {
         var archive = ArchiveModel.Instance;
-        UIManager.Instance.OpenUnique(PanelEnum.SaveArchive);
+        BuildingTests.RunTime(() => false, 5);
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(BootedGame.Panel<PanelMain>(), "OptionBtn").gameObject));
+        var option = BootedGame.Panel<PanelOption>();
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(option, "SaveBtn").gameObject));
         var save = BootedGame.Panel<PanelSaveArchive>();
-        Assert.NotNull(save);
-        if (archive.CurArchiveData.GetSlotData(false, 0) != null)
-            archive.DeleteManualSlot(archive.CurArchiveData.ID, 0);
-        TimeModel.Instance.AddTime(7);
+        var before = archive.CurArchiveData.GetSlotData(false, 0);
         Engine.ClearLog();
-        save.OnSaveBtn(0);
-        Assert.True(Engine.RunUntil(() => archive.CurArchiveData.GetSlotData(false, 0) != null && BootedGame.Panel<PanelAutoSave>() == null, 600, 2));
-        UIManager.Instance.CloseUnique(PanelEnum.SaveArchive);
-        return (TimeModel.Instance.mUserData.mGameNow, TimeModel.Instance.mUserData.TotalQuarters);
+        Assert.True(Engine.Click(save.SlotItemList.GetItem(0).gameObject));
+        Assert.True(AnswerYesUntil(() => archive.CurArchiveData.GetSlotData(false, 0) is var s && s != null && s != before && BootedGame.Panel<PanelAutoSave>() == null));
+        var saved = (TimeModel.Instance.mUserData.mGameNow, TimeModel.Instance.mUserData.TotalQuarters);
+        Assert.Equal(TimeModel.Instance.GetShortChineseDate(), archive.CurArchiveData.GetSlotData(false, 0).GameTime);
+        var files = System.IO.Directory.EnumerateFiles(Engine.DataFolder, "*", System.IO.SearchOption.AllDirectories)
+            .Where(f => f.Contains(archive.CurArchiveData.ID) && f.Contains("Manual")).Select(System.IO.Path.GetFileName).ToList();
+        Assert.Contains("Time.json", files); // the slot's header and each model's data
+        Assert.Contains("ArchiveSlot.json", files);
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(save, "CloseBtn").gameObject));
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(option, "BackBtn").gameObject));
+        Engine.RunFrames(2);
+        return saved;
     }
 
     /// <summary>The open archive screen selects the current (else the last loaded) archive and its slot 0 when it shows.</summary>
