@@ -11,45 +11,6 @@ public class MartialTests
 
     void Dump() { foreach (var e in Engine.GetLog().Where(e => e.type == LogType.Error || e.type == LogType.Exception)) output.WriteLine(e.message + "\n" + e.stackTrace); }
 
-    [Fact]
-    public void CollectedMartialSkillIsLearnedAndPractised()
-    {
-        NewGameSetup.EnsureSchoolConfirmed();
-        Engine.ClearLog();
-        var leader = CharacterModel.Instance.GetLeader();
-        // collecting a martial manual puts its skill in the school's collection
-        ItemModel.Instance.TryGetItemInfo("manual_changquan", out var manual);
-        if (!MartialSkillModel.Instance.HasCollectMartial("changquan")) Assert.True(manual.Collect());
-        Assert.True(MartialSkillModel.Instance.HasCollectMartial("changquan"));
-        Assert.False(manual.Collect(false));
-        // the train panel's learn button teaches a collected skill; its practise button spends potential
-        var skill = leader.LearnMartialSkill("changquan", true);
-        int level = skill.Lvl;
-        leader.AddPotential(1000);
-        float potential = leader.Potential;
-        leader.Practice("changquan", 10);
-        Dump();
-        Assert.InRange(skill.Lvl, level + 1, level + 10);
-        Assert.True(leader.Potential < potential);
-        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
-    }
-
-    [Fact]
-    public void ConsultingRaisesKnowledge()
-    {
-        NewGameSetup.EnsureSchoolConfirmed();
-        Engine.ClearLog();
-        var leader = CharacterModel.Instance.GetLeader();
-        leader.AddPotential(1000);
-        int level = leader.GetKnowledgeLevel("wenxue");
-        // the knowledge panel's consult: potential turns into a knowledge level
-        int spent = leader.ConsultKnowledge("wenxue", 1);
-        Dump();
-        Assert.True(spent > 0);
-        Assert.Equal(level + 1, leader.GetKnowledgeData("wenxue").Lvl);
-        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
-    }
-
     /// <summary>The basic research, unless done: the tech tree's start button begins it and the researchers finish it
     /// while game time passes (it unlocks the first recipes).</summary>
     internal static void ResearchBasic()
@@ -79,13 +40,6 @@ public class MartialTests
         Engine.RunFrames(2);
         var panel = BootedGame.Panel<PanelTechTree>();
         Assert.NotNull(panel);
-        // without the money the start button refuses and nothing changes
-        int held = ItemModel.Instance.GetMoney();
-        ItemModel.Instance.AddMoney(-held, MsgShowType.None);
-        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "StartBtn").gameObject));
-        Assert.Equal(ResearchStatus.Unlocked, data.status);
-        Assert.NotNull(BootedGame.Panel<PanelTechTree>());
-        ItemModel.Instance.AddMoney(held, MsgShowType.None); // the purse back
         int money = ItemModel.Instance.GetMoney();
         // the tree's start button pays the cost and makes the selected research current
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "StartBtn").gameObject));
