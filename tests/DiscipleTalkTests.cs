@@ -25,15 +25,14 @@ public class DiscipleTalkTests
         string region = map.RegionID;
         var ids = chars.GetPlayerChrIDList().ToList();
         var pairs = ids.SelectMany(a => ids.Where(b => b != a).Select(b => (a, b))).ToList();
-        var before = pairs.ToDictionary(p => p, p => socials.GetSocialData(p.a).GetImpression(p.b));
-        foreach (var (a, b) in pairs) // (schoolmates begin at the top of the scale; put back after)
-            socials.GetSocialData(a).SetImpression(b, 50000);
-        var last = pairs.ToDictionary(p => p, p => 50000);
+        var last = pairs.ToDictionary(p => p, p => socials.GetSocialData(p.a).GetImpression(p.b));
         var told = new List<(int chr, SocialRecord record)>();
         int now = 0;
         System.Action<int, SocialRecord> listen = (id, r) =>
         {
-            if (told.Count == 0 && r.Text == "60088" && MapEntityModel.Instance.GetEntityByChrID(id) is MapEntityData e && MapModel.Instance.IsPlayerPosition(e.LocationID, e.RegionID) && !MapModel.Instance.IsAnimating())
+            // (schoolmates begin at the top of the scale: a joke counts between two still below it, e.g. with a newcomer)
+            if (told.Count == 0 && r.Text == "60088" && MapEntityModel.Instance.GetEntityByChrID(id) is MapEntityData e && MapModel.Instance.IsPlayerPosition(e.LocationID, e.RegionID) && !MapModel.Instance.IsAnimating()
+                && ids.FirstOrDefault(t => t != id && chars.GetChrByID(t).GetName() == r.Args.Split('|')[2]) is int t && last.TryGetValue((id, t), out int i) && i < 100000 && last[(t, id)] < 100000)
             {
                 told.Add((id, r));
                 now = TimeModel.Instance.TotalMinutes;
@@ -87,8 +86,6 @@ public class DiscipleTalkTests
         finally
         {
             EventDispatcher.RemoveListener(Events.Character.AddContactRecord, listen);
-            foreach (var ((a, b), value) in before)
-                socials.GetSocialData(a).SetImpression(b, value);
             WorldDataTests.WalkTo(map.LocationID, region);
         }
     }
