@@ -129,21 +129,27 @@ public class BuildingTests
         }
     }
 
-    /// <summary>Builds a building of the given type in a free home region as a player does and returns it finished.</summary>
-    public static BuildingData Build(int infoID, string regionID)
+    /// <summary>The school map button opens the small map; a click on a home region opens the region's menu.</summary>
+    internal static PanelMapPopMenu RegionMenu(string regionID)
+    {
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(BootedGame.Panel<PanelMain>(), "SchoolMapBtn").gameObject));
+        Engine.RunFrames(2);
+        var small = BootedGame.Panel<PanelSmallMap>();
+        Assert.True(Engine.Click(small.GetComponentsInChildren<SmallMapUIItem>().First(i => i.MapID == MapModel.Instance.mGameData.HomeMapID && i.RegionID == regionID).gameObject));
+        Engine.RunFrames(1);
+        return BootedGame.Panel<PanelMapPopMenu>();
+    }
+
+    /// <summary>Places a building site of the given type in a free home region as a player does and returns it.</summary>
+    public static BuildingData Place(int infoID, string regionID)
     {
         School();
         var model = BuildingModel.Instance;
         var info = model.GetBuildingInfoByID(infoID);
         string home = MapModel.Instance.mGameData.HomeMapID;
         Afford(info);
-        // the school map button opens the small map; the region's menu offers Build, which lists the buildings
-        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(BootedGame.Panel<PanelMain>(), "SchoolMapBtn").gameObject));
-        Engine.RunFrames(2);
-        var small = BootedGame.Panel<PanelSmallMap>();
-        Assert.True(Engine.Click(small.GetComponentsInChildren<SmallMapUIItem>().First(i => i.MapID == home && i.RegionID == regionID).gameObject));
-        Engine.RunFrames(1);
-        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(BootedGame.Panel<PanelMapPopMenu>(), "BuildBtn").gameObject));
+        // the region's menu on the small map offers Build, which lists the buildings
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(RegionMenu(regionID), "BuildBtn").gameObject));
         Engine.RunFrames(1);
         // the building's row, named by its text, places the site
         string name = LocalizationManager.Instance.GetText(info.NameID);
@@ -156,6 +162,13 @@ public class BuildingTests
         Assert.NotNull(site);
         Assert.Equal(infoID, site.InfoID);
         Assert.Equal((int)CityBuildStatus.Building, site.BuildStatus);
+        return site;
+    }
+
+    /// <summary>Builds a building of the given type in a free home region as a player does and returns it finished.</summary>
+    public static BuildingData Build(int infoID, string regionID)
+    {
+        var site = Place(infoID, regionID);
         // no one is sent by hand: the schedule sends an idle disciple to build, and time passes until the site is done
         Assert.True(RunTime(() => site.BuildStatus == (int)CityBuildStatus.Finished, 2000));
         return site;
@@ -205,20 +218,23 @@ public class BuildingTests
         School();
         var model = BuildingModel.Instance;
         var info = model.GetBuildingInfoByID((int)BuildingType.Smithy);
-        Afford(info);
+        var site = Place(info.ID, "4");
+        // the region's menu offers no second site there
+        var menu = RegionMenu("4");
+        Assert.False(NewGameSetup.ButtonNamed(menu, "BuildBtn").gameObject.activeSelf);
+        UIManager.Instance.Close(menu);
+        UIManager.Instance.Close(BootedGame.Panel<PanelSmallMap>());
+        // time passes until the site is half built; the construction panel's Cancel button refunds the unbuilt half
+        Assert.True(RunTime(() => site.BuildProgress >= info.TotalProgress / 2, 4000, 0.05f)); // in short frames: a builder's second builds it all
+        Assert.Equal((int)CityBuildStatus.Building, site.BuildStatus);
         int money = ItemModel.Instance.GetMoney();
-        var site = model.AddBuilding(info.ID, MapModel.Instance.mGameData.HomeMapID, "4");
-        Assert.NotNull(site);
-        // a second site in the same region is refused
-        Assert.Null(model.AddBuilding(info.ID, MapModel.Instance.mGameData.HomeMapID, "4"));
-        site.BuildProgress = info.TotalProgress / 2;
-        // the construction panel's Cancel button
+        int refund = Mathf.CeilToInt(info.Cost * (1 - site.BuildProgress / (float)info.TotalProgress));
         var panel = UIManager.Instance.OpenUnique(PanelEnum.BuildingConstruction, site.ID);
         Engine.Click(NewGameSetup.ButtonNamed(panel, "CancelBtn").gameObject);
         Engine.RunFrames(1);
         Assert.Null(model.GetBuildingDataByID(site.ID));
         Assert.DoesNotContain(site.ID, model.mUserData.constructingBuildings);
-        Assert.Equal(money - info.Cost + info.Cost / 2, ItemModel.Instance.GetMoney());
+        Assert.Equal(money + refund, ItemModel.Instance.GetMoney());
         Assert.Null(model.GetBuildingByRegionID(MapModel.Instance.mGameData.HomeMapID, "4"));
     }
 }

@@ -127,7 +127,7 @@ public class JobGapsATests
         Assert.Equal(model.GetAllBuildingData().Count, Rows());
         // a site placed while the city is open gets its (masked) row, and loses it when taken down
         var info = model.GetBuildingInfoByID((int)BuildingType.Smithy);
-        var site = model.AddBuilding(info.ID, MapModel.Instance.mGameData.HomeMapID, "4");
+        var site = BuildingTests.Place(info.ID, "4");
         Assert.Equal(model.GetAllBuildingData().Count, Rows());
         Assert.True(rows(city).ContainsKey(site.ID));
         var construction = UIManager.Instance.OpenUnique(PanelEnum.BuildingConstruction, site.ID); // the site's Cancel button

@@ -103,7 +103,10 @@ public class WorldMoreTests
         var debris = obstacles.GetAllObstacles().Values.First();
         var entity = MapEntityModel.Instance.GetEntityData(debris.EntityID);
         Assert.Equal((home, "1"), (entity.LocationID, entity.RegionID));
-        Assert.Null(BuildingModel.Instance.AddBuilding((int)BuildingType.House, home, "1"));
+        var menu = BuildingTests.RegionMenu("1"); // its menu on the small map offers no Build
+        Assert.False(NewGameSetup.ButtonNamed(menu, "BuildBtn").gameObject.activeSelf);
+        UIManager.Instance.Close(menu);
+        UIManager.Instance.Close(BootedGame.Panel<PanelSmallMap>());
         var vault = ItemModel.Instance.Inventory[InventoryType.Vault];
         int wood = vault.GetItemAmount("wood");
         Engine.ClearLog();
@@ -128,7 +131,7 @@ public class WorldMoreTests
         Assert.Null(BootedGame.Panel<PanelObstacle>()); // its screen closes
         Assert.NotEqual((int)DispatchType.Clear, (int)SchoolModel.Instance.GetWorkData(chrID).Dispatch);
         Assert.Empty(BuildingTests.ErrorsFrom("Obstacle", "ScheduleModel"));
-        obstacles.CreateInitObstacles(); // the world as the new game left it, for the tests after
+        obstacles.CreateInitObstacles(); // the world as the new game left it, for the tests after (only a new game places debris)
     }
 
     [Fact]
