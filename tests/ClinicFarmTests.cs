@@ -13,15 +13,10 @@ public class ClinicFarmTests
     {
         ShopTests.Buy(("salve", 3)); // enough for others a battle wounded
         var clinic = CraftTests.Room(BuildingType.Clinic, "20");
-        // two disciples free for the schedule (the school sleeps at night: game time runs until they are up)
-        System.Collections.Generic.List<int> idle = null;
-        Assert.True(BuildingTests.RunTime(() => (idle = CharacterModel.Instance.GetPlayerChrIDList().Where(id => id != CharacterModel.Instance.GetLeader().ID
-            && SchoolModel.Instance.GetWorkData(id).Dispatch is DispatchType.None or DispatchType.Train).ToList()).Count >= 2, 100));
-        var patient = CharacterModel.Instance.GetChrByID(idle[0]);
         int salves = ItemModel.Instance.Inventory[InventoryType.Vault].GetItemAmount("salve");
         Engine.ClearLog();
-        // hurt (as a battle leaves a disciple): the schedule sends it to the clinic and an idle disciple to treat it
-        patient.AddInjury("cut", 50000); // deep enough not to heal on its own before the doctor comes
+        // hurt in a spar with the leader: the schedule sends the disciple to the clinic and an idle disciple to treat it
+        var patient = JoinsTests.Compete();
         Assert.Equal(0, patient.GetInjuryData("cut").Status);
         Assert.True(BuildingTests.RunTime(() => patient.GetInjuryData("cut")?.Status == 2, 3000));
         Assert.Equal(clinic.ID, ClinicModel.Instance.GetPatientData(patient.ID).BuildingID);
