@@ -225,7 +225,7 @@ public class JobGapsATests
         Assert.Contains(target.PoisonList, id => PoisonModel.Instance.GetPoison(id).EffectID == "p_numb");
         Assert.Equal(poisons - 1, ItemModel.Instance.GetItemDataByID(poison.ID)?.Amount ?? 0);
         Assert.Equal(moral - 2, poisoner.GetCurrentValue(CharacterPropertyType.Moral));
-        target.ClearPoison(); // cured, so later fights don't inherit it
+        target.ClearPoison(); // cured by hand, so later fights don't inherit it: an untreated poison doesn't wear off with time
         // untied, she is let go, and the party comes home
         WorldDataTests.Interact(entity, GeneralInteractionType.Untie);
         BuildingTests.AnswerYes();
