@@ -199,7 +199,8 @@ public class SmithyTests
         WorldDataTests.InteractSpecial(smith, "badao_reforge");
         Assert.Null(BootedGame.Panel<PanelReforge>());
         Assert.Contains(RecordModel.Instance.mUserData.RecordList, r => r.Text.StartsWith(smith.GetName() + "说："));
-        // a give: 500 is some thirty vases, a dozen of 霸刀's wants three to five days apart, beyond this test's play
+        // set by hand, as no short play reaches it: a school starts every relation at 0, and 500 is some thirty vases,
+        // a dozen of 霸刀's wants three to five days apart (no quest of the data raises a relation)
         Assert.True(SchoolModel.Instance.TryGetAllianceRelation("18", out var relation));
         SchoolModel.Instance.ChangeAllianceRelationValue("18", 500 - relation.RelationValue, ValueAlterMode.Increase, MsgShowType.None, false);
         // at 500 the screen lists the blade of the leader's backpack
