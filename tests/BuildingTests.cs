@@ -222,7 +222,7 @@ public class BuildingTests
         // the region's menu offers no second site there
         var menu = RegionMenu("4");
         Assert.False(NewGameSetup.ButtonNamed(menu, "BuildBtn").gameObject.activeSelf);
-        UIManager.Instance.Close(menu);
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(menu, "Button").gameObject)); // the menu's backdrop closes it
         UIManager.Instance.Close(BootedGame.Panel<PanelSmallMap>());
         // time passes until the site is half built; the construction panel's Cancel button refunds the unbuilt half
         Assert.True(RunTime(() => site.BuildProgress >= info.TotalProgress / 2, 4000, 0.05f)); // in short frames: a builder's second builds it all

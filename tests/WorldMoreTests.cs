@@ -105,7 +105,7 @@ public class WorldMoreTests
         Assert.Equal((home, "1"), (entity.LocationID, entity.RegionID));
         var menu = BuildingTests.RegionMenu("1"); // its menu on the small map offers no Build
         Assert.False(NewGameSetup.ButtonNamed(menu, "BuildBtn").gameObject.activeSelf);
-        UIManager.Instance.Close(menu);
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(menu, "Button").gameObject)); // the menu's backdrop closes it
         UIManager.Instance.Close(BootedGame.Panel<PanelSmallMap>());
         var vault = ItemModel.Instance.Inventory[InventoryType.Vault];
         int wood = vault.GetItemAmount("wood");
