@@ -179,7 +179,7 @@ public class BuildingTests
 
         // the house opens with its decoration part; clicking a vault vase places it and adds its comfort
         int vases = ItemModel.Instance.Inventory[InventoryType.Vault].GetItemAmount("vase");
-        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "vase", 1);
+        ShopTests.Buy(("vase", 1)); // from the island's shopkeeper
         var panel = UIManager.Instance.OpenUnique(PanelEnum.House, house.ID);
         Engine.RunFrames(1);
         int comfort = house.GetProperty(BuildingProperty.Comfort);
