@@ -91,12 +91,12 @@ public class NewGameDataTests
     {
         NewGameSetup.EnsureSchoolConfirmed();
         var vault = ItemModel.Instance.Inventory[InventoryType.Vault];
-        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "salve", 1);
+        ShopTests.Buy(("salve", 1)); // from the island's shopkeeper
         int salves = vault.GetItemAmount("salve");
         // a disciple with no other injury (a cheap dish may have poisoned one), awake (a sleeper uses no item)
         var disciple = CharacterModel.Instance.GetPlayerChrIDList().Skip(1).Select(CharacterModel.Instance.GetChrByID)
             .First(c => !(c.InjuryMap?.Count > 0) && SchoolModel.Instance.GetWorkData(c.ID).Dispatch != DispatchType.Sleeping);
-        disciple.AddInjury("cut", 500); // as the debug menu's add-injury does
+        disciple.AddInjury("cut", 500); // as the debug menu's add-injury does: a spar's cut (some 90000) is more than a salve's 1000 treats
         Engine.ClearLog();
         // the disciple's row in the character list opens its detail; its item tab lists the vault
         var detail = SchoolLifeTests.Detail(disciple.ID, 5);
@@ -115,7 +115,7 @@ public class NewGameDataTests
     {
         NewGameSetup.EnsureSchoolConfirmed();
         var backpack = ItemModel.Instance.Inventory[InventoryType.Backpack];
-        ItemModel.Instance.Inventory.AddItem(InventoryType.Backpack, "fan", 1);
+        ItemModel.Instance.Inventory.AddItem(InventoryType.Backpack, "fan", 1); // a give: no seller on the island has fans (the handwork room makes them, into the vault)
         int fans = backpack.GetItemAmount("fan");
         Engine.ClearLog();
         // the main screen's backpack button opens the leader's item tab on the backpack
