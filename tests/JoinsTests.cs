@@ -55,9 +55,9 @@ public class JoinsTests
         BuildingTests.School();
         MartialTests.ResearchBasic(); // the research that unlocks the wine recipe
         var room = CraftTests.Room(BuildingType.WineWorkshop, "18");
-        var vault = ItemModel.Instance.Inventory[InventoryType.Vault];
-        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "rice", 2);
+        var vault = ItemModel.Instance.Inventory[InventoryType.Vault]; // with the new game's rice
         int rice = vault.GetItemAmount("rice"), wine = vault.GetItemAmount("rice_wine");
+        Assert.True(rice > 0);
         Engine.ClearLog();
         // two vats are clicked (a filled one's menu offers to replace its wine) and filled with rice wine; the second is made cyclic from its menu
         var panel = UIManager.Instance.OpenUnique(PanelEnum.WineWorkshop, room.ID) as PanelWineWorkshop;
