@@ -29,22 +29,23 @@ public class WorldSystemTests
     {
         NewGameSetup.EnsureSchoolConfirmed();
         var items = ItemModel.Instance;
-        items.Inventory.AddItem(InventoryType.Vault, "book_wenxue", 1);
+        ShopTests.Buy(("book_wenxue", 1)); // from the island's shopkeeper
         var letter = items.Inventory[InventoryType.Vault].GetInventoryList(6).Select(items.GetItemDataByID).Last(i => i?.InfoID == "book_wenxue");
         Assert.True(letter.TryGetReadableContent(out string text));
         Engine.ClearLog();
-        var near = (RectTransform)BootedGame.Panel<PanelMain>().transform;
-        PanelItemPopMenu.SetArgs(letter, CharacterModel.Instance.GetLeader(), false); // the item's menu in the leader's inventory
-        var menu = (PanelItemPopMenu)UIManager.Instance.OpenUnique(PanelEnum.ItemPopMenu, near, near);
-        var read = menu.mItemList.m_trans_list.First(t => t.gameObject.activeSelf
-            && t.Find("Text").GetComponent<TextMeshProUGUI>().text == LocalizationManager.Instance.GetText("1035"));
-        Assert.True(Engine.Click(read.gameObject));
+        // the leader's row in the character list opens his detail; its item tab lists the vault, the book's row its menu
+        var detail = SchoolLifeTests.Detail(CharacterModel.Instance.GetLeader().ID, 5);
+        var tab = detail.GetComponentInChildren<CharacterUIPropPanel>();
+        NewGameDataTests.RightClick(NewGameDataTests.Row(tab, "book_wenxue").Find("button").gameObject);
+        NewGameDataTests.ClickMenuEntry("1035"); // Read
         var book = BootedGame.Panel<PanelBook>();
         Assert.NotNull(book);
         Assert.Equal(text, book.Content.text);
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(book, "CloseBtn").gameObject));
         Engine.RunFrames(1);
         Assert.Null(BootedGame.Panel<PanelBook>());
+        Engine.Click(NewGameSetup.ButtonNamed(detail, "CloseBtn").gameObject);
+        Engine.RunFrames(3);
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
     }
 }
