@@ -40,7 +40,8 @@ public class SmithyTests
         int ore = vault.GetItemAmount("iron_ore"), coal = vault.GetItemAmount("coal"), hanjing = vault.GetItemAmount("hanjing");
         int chrID = CharacterModel.Instance.GetPlayerChrIDList().First(id => id != CharacterModel.Instance.GetLeader().ID);
         var smith = CharacterModel.Instance.GetChrByID(chrID);
-        smith.ChangeStatRawValue(CharacterPropertyType.Stamina, smith.GetMaxValue(CharacterPropertyType.Stamina) - smith.GetCurrentValue(CharacterPropertyType.Stamina)); // a rested smith
+        // a rested smith: time runs until its stamina is full (it sleeps when spent, and wakes rested)
+        Assert.True(BuildingTests.RunTime(() => smith.GetCurrentValue(CharacterPropertyType.Stamina) == smith.GetMaxValue(CharacterPropertyType.Stamina), 300));
         Engine.ClearLog();
         // the smithy's forge button opens the forge; a smith is picked, then the recipe
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(smithy, "ForgeBtn").gameObject));
@@ -50,10 +51,7 @@ public class SmithyTests
         select.OnChrSelected(chrID, true);
         select.OnOKBtnClick();
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(forge, "ProductBtn").gameObject));
-        var recipes = BootedGame.Panel<PanelSelectRecipe>();
-        var pick = (System.Func<RecipeInfo, bool>)typeof(PanelSelectRecipe).GetField("m_Callback", Private).GetValue(recipes);
-        Assert.True(pick(RecipeModel.Instance.GetRecipeInfoByID("r_iron_sword")));
-        UIManager.Instance.Close(recipes);
+        JoinsTests.PickRecipe("r_iron_sword");
         Assert.True(Engine.Click(forge.HanjingToggle.gameObject)); // the cold crystal is used when the weapon is made
         // one coal in the furnace, light the fire, and hammer each of the three parts until it is done
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(forge, "AddCoal").gameObject));
