@@ -14,11 +14,25 @@ public class CraftTests
         BuildingModel.Instance.GetFinishedBuilding((int)type) ?? BuildingTests.Build((int)type, regionID);
 
     /// <summary>
+    /// The produce room's screen, opened from the school list: a click on the recipe's row of its recipe tree plans it.
+    /// The tree lists the collected recipes: the basic research's, or a bought scroll's.
+    /// </summary>
+    internal static void Plan(BuildingData room, string recipeID)
+    {
+        if (!RecipeModel.Instance.HasCollected(recipeID))
+            MartialTests.ResearchBasic();
+        BuildingTests.OpenBuilding(room.ID);
+        var panel = Object.FindObjectsOfType<PanelProduce>().Select(p => p.GetComponentInParent<PanelBase>()).Single(p => p.isOpen);
+        JoinsTests.ClickRecipe(panel.GetComponentInChildren<PanelProduce>(), recipeID);
+        UIManager.Instance.Close(panel);
+    }
+
+    /// <summary>
     /// A produce room (kitchen, tailor, handwork, workshop, dispensary): the room's plan list gets the
-    /// recipe (PanelProduce's add button), the schedule sends a disciple to the room's work, and time runs
+    /// recipe (Plan), the schedule sends a disciple to the room's work, and time runs
     /// until the product reaches the vault. Its material is in the vault: the new game's wood and rice, or bought.
     /// </summary>
-    static void Produce(BuildingType type, string regionID, string recipeID, System.Action<BuildingData> plan = null)
+    static void Produce(BuildingType type, string regionID, string recipeID)
     {
         BuildingTests.School();
         var room = Room(type, regionID);
@@ -29,10 +43,7 @@ public class CraftTests
         Engine.ClearLog();
         var produce = ProduceModel.Instance.GetProduceData(room.ID);
         Assert.NotNull(produce);
-        if (plan == null)
-            Assert.True(produce.AddProduct(recipeID));
-        else
-            plan(room);
+        Plan(room, recipeID);
         Assert.Contains(produce.ProductList, p => p.RecipeID == recipeID);
         // the schedule sends a disciple to the room's work; the materials are taken when the work starts
         Assert.True(BuildingTests.RunTime(() => vault.GetItemAmount(recipe.Materials[0].InfoID) < material, 600));
@@ -65,24 +76,7 @@ public class CraftTests
         BuildingTests.School();
         MartialTests.ResearchBasic(); // the research that unlocks the salve's recipe
         ShopTests.Buy(("herb", 1));
-        // the dispensary's screen, opened from the school list: a click on the salve's row of its recipe tree plans it
-        Produce(BuildingType.Dispensary, "16", "r_salve", room =>
-        {
-            BuildingTests.OpenBuilding(room.ID);
-            var panel = BootedGame.Panel<PanelDispensary>();
-            Assert.NotNull(panel);
-            UIWidgets.TreeViewComponentBase<ITreeViewCustomItem> Row(System.Func<UIWidgets.TreeNode<ITreeViewCustomItem>, bool> match) =>
-                panel.GetComponentsInChildren<UIWidgets.TreeViewComponentBase<ITreeViewCustomItem>>().FirstOrDefault(c => c.Node != null && match(c.Node));
-            bool IsSalve(UIWidgets.TreeNode<ITreeViewCustomItem> n) => n.Item is TreeViewCustomItem item && item.StringID == "r_salve";
-            if (Row(IsSalve) == null)
-            {
-                Assert.True(Engine.Click(Row(n => n.Nodes != null && n.Nodes.Any(IsSalve)).gameObject)); // its category unfolds
-                Engine.RunFrames(1);
-            }
-            Assert.True(Engine.Click(Row(IsSalve).gameObject));
-            UIManager.Instance.Close(panel);
-            Assert.Empty(BootedGame.Errors(Engine.GetLog()));
-        });
+        Produce(BuildingType.Dispensary, "16", "r_salve");
     }
 
     [Fact]

@@ -31,13 +31,20 @@ public class JoinsTests
         Assert.False(File.Exists(job.ZipFilePath));
     }
 
-    /// <summary>The recipe's row in the picker's tree is clicked (its category row first, which unfolds it); the picker closes on it.</summary>
+    /// <summary>The recipe's row in the picker's tree is clicked; the picker closes on it.</summary>
     internal static void PickRecipe(string id)
     {
         var select = BootedGame.Panel<PanelSelectRecipe>();
         Assert.NotNull(select);
+        ClickRecipe(select, id);
+        Assert.Null(BootedGame.Panel<PanelSelectRecipe>());
+    }
+
+    /// <summary>The recipe's row in the screen's recipe tree is clicked (its category row first, which unfolds it).</summary>
+    internal static void ClickRecipe(Component screen, string id)
+    {
         UIWidgets.TreeViewComponentBase<ITreeViewCustomItem> Row(System.Func<UIWidgets.TreeNode<ITreeViewCustomItem>, bool> match) =>
-            select.GetComponentsInChildren<UIWidgets.TreeViewComponentBase<ITreeViewCustomItem>>().FirstOrDefault(c => c.Node != null && match(c.Node));
+            screen.GetComponentsInChildren<UIWidgets.TreeViewComponentBase<ITreeViewCustomItem>>().FirstOrDefault(c => c.Node != null && match(c.Node));
         bool IsRecipe(UIWidgets.TreeNode<ITreeViewCustomItem> n) => n.Item is TreeViewCustomItem item && item.StringID == id;
         Engine.RunFrames(1);
         if (Row(IsRecipe) == null)
@@ -46,7 +53,6 @@ public class JoinsTests
             Engine.RunFrames(1);
         }
         Assert.True(Engine.Click(Row(IsRecipe).gameObject));
-        Assert.Null(BootedGame.Panel<PanelSelectRecipe>());
     }
 
     [Fact]

@@ -91,7 +91,7 @@ public class SchoolLifeTests
         var kitchen = CraftTests.Room(BuildingType.Kitchen, "5");
         var vault = ItemModel.Instance.Inventory[InventoryType.Vault];
         var produce = ProduceModel.Instance.GetProduceData(kitchen.ID);
-        produce.AddProduct("r_rice_dish"); // PanelProduce's add button
+        CraftTests.Plan(kitchen, "r_rice_dish");
         // the kitchen screen's row of the dish: its plan type 重复 hides the amount, 保持库存 shows it, set to three dishes
         var (panel, row) = DishRow(kitchen.ID);
         var dish = produce.ProductList.Single(p => p.RecipeID == "r_rice_dish");
