@@ -80,7 +80,7 @@ public class SocialTests
     }
 
     [Fact]
-    public void FoundersStartCloseAndAWonPursuitMakesLovers()
+    public void FoundersStartClose()
     {
         NewGameSetup.EnsureSchoolConfirmed();
         var social = SocialContactModel.Instance;
@@ -89,8 +89,6 @@ public class SocialTests
         // (with game time running, schoolmates may have quarrelled with the leader since: the closest one)
         int other = chars.mUserData.PlayerChrIDList.Where(id => id != leader).OrderByDescending(id => social.GetSocialData(id).GetImpression(leader)).First();
         Assert.Equal(100000, social.GetSocialData(other).GetImpression(leader)); // school creation made the founders close
-        bool won = social.PlayerTryToPursue(other);
-        Assert.Equal(won, social.GetSocialData(leader).LoverList?.Contains(other) == true);
-        Assert.Equal(won, social.GetSocialData(other).LoverList?.Contains(leader) == true);
+        // (a won pursuit, from the Chase row, is CharacterInteractionTests.Court's)
     }
 }
