@@ -34,6 +34,8 @@ public class PastimeTests
         var banker = MapEntityModel.Instance.GetEntityData("xuanyuandao-daozhu_0_20200513224554"); // the island's host keeps the dice table
         WorldDataTests.TravelTo(banker.LocationID, map.GetMapInfo(banker.LocationID).GetName().Substring(0, 1)); // he travels between the cities (his AI)
         WorldDataTests.WalkTo(banker);
+        if (ItemModel.Instance.GetMoney() < 100) // a give of the stake: the jobs before may spend the shared school's purse to the last coin
+            ItemModel.Instance.AddMoney(100, MsgShowType.None);
         int money = ItemModel.Instance.GetMoney();
         int records = 0;
         System.Action<RecordData> onRecord = r => records++;
