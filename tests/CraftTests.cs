@@ -127,22 +127,16 @@ public class CraftTests
     public void TheSmithyRepairsAWornSword()
     {
         BuildingTests.School();
-        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "iron_sword", 1); // a give: no seller on the island has swords
-        var vault = ItemModel.Instance.Inventory[InventoryType.Vault];
-        var sword = vault.GetInventoryList((int)ItemType.Equipment).Select(id => ItemModel.Instance.GetItemDataByID(id)).First(i => i.InfoID == "iron_sword");
-        Assert.False(sword.IsDamaged());
-        sword.SetProperty(ItemProperty.Durability, 40); // worn in use, as fights and work wear it
+        var sword = EntityFunctionTests.WornWeapon(); // the leader's, worn in spars at home
         int cost = sword.CalcRepairCost();
         Assert.True(cost > 0);
         int money = ItemModel.Instance.GetMoney(); // the new game's purse
         Engine.ClearLog();
-        // the smithy's repair screen lists it; Repair All asks for the price, and yes repairs
+        // the smithy's repair screen lists it; its row mends it for its price
         var panel = UIManager.Instance.OpenUnique(PanelEnum.RepairEquip, PanelRepairEquip.RepairType.Smithy);
-        Engine.RunFrames(1);
-        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "RepairAllBtn").gameObject));
-        BuildingTests.AnswerYes();
+        EntityFunctionTests.RepairRow(panel, sword);
         Assert.False(sword.IsDamaged());
-        Assert.True(ItemModel.Instance.GetMoney() <= money - cost);
+        Assert.Equal(money - cost, ItemModel.Instance.GetMoney());
         UIManager.Instance.Close(panel);
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
     }

@@ -9,7 +9,23 @@ public class EntityFunctionTests
 {
     public EntityFunctionTests(BootedGame game) { }
 
-    static ItemData Weapon(Character chr) => ItemModel.Instance.GetItemDataByID(chr.EquipMap[(int)EquipmentPosition.Weapon]);
+    /// <summary>The leader's weapon, worn in spars at home (a parried blow wears the blades now and then): spar after spar until it is.</summary>
+    internal static ItemData WornWeapon()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        var weapon = ItemModel.Instance.GetItemDataByID(CharacterModel.Instance.GetLeader().EquipMap[(int)EquipmentPosition.Weapon]);
+        for (int i = 0; i < 5 && !weapon.IsDamaged(); i++)
+            JoinsTests.Compete();
+        Assert.True(weapon.IsDamaged());
+        return weapon;
+    }
+
+    /// <summary>The repair screen's row of the item: a click mends it alone, for its own price.</summary>
+    internal static void RepairRow(Component panel, ItemData item)
+    {
+        Engine.RunFrames(1);
+        Assert.True(Engine.Click(panel.GetComponentsInChildren<UIItemData>().Single(u => u.ItemID == item.ID).gameObject));
+    }
 
     /// <summary>
     /// A give of the price where the purse holds less (the jobs before may spend the shared school's purse to the last
@@ -71,10 +87,7 @@ public class EntityFunctionTests
     [Fact]
     public void TheSmithRepairsTheLeadersWornWeaponForSilver()
     {
-        NewGameSetup.EnsureSchoolConfirmed();
-        var sword = Weapon(CharacterModel.Instance.GetLeader());
-        sword.SetProperty(ItemProperty.Durability, sword.GetDurability().Item2 / 2); // worn: no fight or work of the shipped data wears a weapon (only an attack effect that breaks weapons does)
-        Assert.True(sword.IsDamaged());
+        var sword = WornWeapon();
         var smith = ShopTheatreTests.GoTo("badao_smith"); // in the smithy
         int cost = sword.CalcRepairCost();
         Afford(cost);
@@ -83,11 +96,9 @@ public class EntityFunctionTests
         WorldDataTests.Interact(smith, GeneralInteractionType.Repair);
         var panel = BootedGame.Panel<PanelRepairEquip>();
         Assert.NotNull(panel);
-        Engine.RunFrames(1);
-        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "RepairAllBtn").gameObject));
-        BuildingTests.AnswerYes();
+        RepairRow(panel, sword);
         Assert.False(sword.IsDamaged());
-        Assert.True(ItemModel.Instance.GetMoney() <= money - cost);
+        Assert.Equal(money - cost, ItemModel.Instance.GetMoney());
         UIManager.Instance.Close(panel);
         UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));

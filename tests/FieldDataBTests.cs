@@ -34,30 +34,27 @@ public class FieldDataBTests
     }
 
     [Fact]
-    public void AWhetstoneUsedFromTheItemTabOpensTheRepairScreenAndMendsAWornSwordInTheBackpack()
+    public void AWhetstoneUsedFromTheItemTabOpensTheRepairScreenAndMendsTheLeadersWornSword()
     {
         BuildingTests.School();
         var items = ItemModel.Instance;
         var backpack = items.Inventory[InventoryType.Backpack];
-        items.Inventory.AddItem(InventoryType.Vault, "iron_sword", 1); // a give: no seller on the island has swords
-        items.Inventory.AddItem(InventoryType.Vault, "modaoshi", 2); // a give: no seller on the island has whetstones
-        ItemTests.Pack("iron_sword");
+        var sword = EntityFunctionTests.WornWeapon(); // worn in spars at home
+        ShopTests.Buy(("modaoshi", 1));
         ItemTests.Pack("modaoshi");
-        var sword = backpack.GetInventoryList((int)ItemType.Equipment).Select(items.GetItemDataByID).Last(i => i.InfoID == "iron_sword");
-        sword.SetProperty(ItemProperty.Durability, 40); // worn in use, as fights and work wear it
         int stones = backpack.GetItemAmount("modaoshi"), need = sword.CalcRepairMaterialCount();
         Assert.True(need > 0);
         Engine.ClearLog();
-        // the whetstone's Use in the leader's item tab opens the repair screen, which lists the worn sword;
-        // Repair All asks, and yes mends it for a whetstone from the backpack
-        var detail = SchoolLifeTests.Detail(CharacterModel.Instance.GetLeader().ID, 5);
+        // the whetstone's Use in the leader's item tab on the backpack (the main screen's backpack button) opens the
+        // repair screen, which lists the worn sword; its row mends it for a whetstone from the backpack
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(BootedGame.Panel<PanelMain>(), "BackpackBtn").gameObject));
+        Engine.RunFrames(3);
+        var detail = BootedGame.Panel<PanelCharacterDetailWithList>();
         NewGameDataTests.RightClick(NewGameDataTests.Row(detail.GetComponentInChildren<CharacterUIPropPanel>(), "modaoshi").Find("button").gameObject);
         NewGameDataTests.ClickMenuEntry("1034"); // Use
         var repair = BootedGame.Panel<PanelRepairEquip>();
         Assert.NotNull(repair);
-        Engine.RunFrames(1);
-        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(repair, "RepairAllBtn").gameObject));
-        BuildingTests.AnswerYes();
+        EntityFunctionTests.RepairRow(repair, sword);
         Assert.False(sword.IsDamaged());
         Assert.Equal(stones - need, backpack.GetItemAmount("modaoshi"));
         UIManager.Instance.Close(repair);
