@@ -130,7 +130,8 @@ public class CraftTests
         var sword = EntityFunctionTests.WornWeapon(); // the leader's, worn in spars at home
         int cost = sword.CalcRepairCost();
         Assert.True(cost > 0);
-        int money = ItemModel.Instance.GetMoney(); // the new game's purse
+        EntityFunctionTests.Afford(cost);
+        int money = ItemModel.Instance.GetMoney();
         Engine.ClearLog();
         // the smithy's repair screen lists it; its row mends it for its price
         var panel = UIManager.Instance.OpenUnique(PanelEnum.RepairEquip, PanelRepairEquip.RepairType.Smithy);

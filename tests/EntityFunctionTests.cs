@@ -31,7 +31,7 @@ public class EntityFunctionTests
     /// A give of the price where the purse holds less (the jobs before may spend the shared school's purse to the last
     /// coin); paid, the purse is back at what it held, not emptied for the jobs after.
     /// </summary>
-    static void Afford(int price)
+    internal static void Afford(int price)
     {
         if (ItemModel.Instance.GetMoney() < price)
             ItemModel.Instance.AddMoney(price, MsgShowType.None);

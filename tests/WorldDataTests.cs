@@ -13,12 +13,17 @@ public class WorldDataTests
 
     void Dump() { foreach (var e in Engine.GetLog().Where(e => e.type == LogType.Error || e.type == LogType.Exception)) output.WriteLine(e.message + "\n" + e.stackTrace); }
 
-    /// <summary>The entity's row on the map opens its detail, whose interaction row that matches is clicked.</summary>
+    /// <summary>
+    /// The entity's row on the map opens its detail, whose interaction row that matches is clicked; an autosave
+    /// that came due is waited out first (it holds the world at a stop while it writes, and a fight begun meanwhile
+    /// would take that stop for the game's speed).
+    /// </summary>
     static void Pick(MapEntityData entity, System.Func<UIInteraction, bool> match)
     {
         Engine.RunFrames(2);
         AnswerDialogs();
         WalkTo(entity); // after him, when he has walked on meanwhile
+        Assert.True(Engine.RunUntil(() => !UIManager.Instance.IsUniquePanelOpened(PanelEnum.AutoSave), 3000, 10));
         var mapRow = BootedGame.Panel<PanelMap>().GetComponentsInChildren<UIEntityData>().First(u => u.EntityID == entity.ID);
         Assert.True(Engine.Click(mapRow.gameObject));
         var detail = BootedGame.Panel<PanelEntityDetail>();
