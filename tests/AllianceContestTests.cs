@@ -241,11 +241,8 @@ public class AllianceContestTests
         Assert.NotNull(dialog);
         Assert.Equal(2, dialog.ButtonList.Count);
         Assert.True(Engine.Click(dialog.ButtonList.GetItem(0).gameObject)); // yes
-        var select = BootedGame.Panel<PanelSelectCharacter>();
-        Assert.NotNull(select);
         int chrID = CharacterModel.Instance.GetPlayerChrIDList().First(id => id != CharacterModel.Instance.mUserData.LeaderChrID);
-        select.OnChrSelected(chrID, true);
-        select.OnOKBtnClick();
+        BuildingTests.SelectCharacter(chrID);
         Assert.True(alliances.mUserData.CompeteDataMap.ContainsKey(chrID));
         int prestige = SchoolModel.Instance.GetPrestige(), money = 0;
         // a day's contest; the purse is read until it ends (robbers who come meanwhile take their share of it)

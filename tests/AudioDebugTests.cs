@@ -76,7 +76,8 @@ public class AudioDebugTests
         int speed = TimeModel.Instance.PlayerTimeScale;
         try
         {
-            BootedGame.Panel<PanelMap>().OnPauseToggleValueChanged(true); // the player pauses the game first
+            Engine.Click(BootedGame.Panel<PanelMap>().transform.Find("root/Image/ControlRoot/PauseToggle").gameObject); // the player pauses the game first
+            Assert.Equal(0, TimeModel.Instance.PlayerTimeScale);
             foreach (var popup in new PanelBase[] { BootedGame.Panel<PanelAnnouncement>(), BootedGame.Panel<PanelConsole>() })
                 if (popup != null) Engine.Click(NewGameSetup.ButtonNamed(popup, "CloseBtn").gameObject); // the player dismisses what is on top
             if (BootedGame.Panel<PanelPrompt>() is PanelPrompt left)

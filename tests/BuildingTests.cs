@@ -88,6 +88,24 @@ public class BuildingTests
         Assert.True(Engine.RunUntil(() => !UIManager.Instance.IsUniquePanelOpened(PanelEnum.AutoSave), 3000, 10));
     }
 
+    /// <summary>The open character choice: scrolled row by row until the character's row shows, which is ticked, then OK.</summary>
+    public static void SelectCharacter(int chrID)
+    {
+        var select = BootedGame.Panel<PanelSelectCharacter>();
+        Assert.NotNull(select);
+        var list = select.ChrItemList;
+        Transform Row() => Enumerable.Range(0, list.Count).Select(list.GetItem)
+            .FirstOrDefault(t => t.gameObject.activeSelf && t.GetComponentInChildren<UIChrItem>(true).ChrID == chrID);
+        for (int i = 0; Row() == null && i < 50; i++)
+        {
+            list.LookatByIdx(i);
+            Engine.RunFrames(1);
+        }
+        Assert.NotNull(Row());
+        Assert.True(Engine.Click(Row().gameObject));
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(select, "OKBtn").gameObject));
+    }
+
     /// <summary>Errors logged from the given classes (time running also ticks every other system).</summary>
     public static string[] ErrorsFrom(params string[] classes) =>
         Engine.GetLog().Where(e => (e.type == LogType.Error || e.type == LogType.Exception)

@@ -163,9 +163,7 @@ public class CraftTests
         var roomPanel = UIManager.Instance.OpenUnique(PanelEnum.PoisonRoom, room.ID);
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(roomPanel, "MakePoisonBtn").gameObject));
         var make = BootedGame.Panel<PanelMakePoison>();
-        var select = BootedGame.Panel<PanelSelectCharacter>();
-        select.OnChrSelected(chrID, true);
-        select.OnOKBtnClick();
+        BuildingTests.SelectCharacter(chrID);
         // two materials sharing an effect are ticked in the "All" tab, and Make mixes them
         for (int i = 0; i < 2; i++)
             make.ItemList.GetItem(i).GetComponent<UnityEngine.UI.Toggle>().isOn = true;

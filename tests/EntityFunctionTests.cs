@@ -34,9 +34,7 @@ public class EntityFunctionTests
         Engine.ClearLog();
         WorldDataTests.Interact(doctor, GeneralInteractionType.Treat);
         BuildingTests.AnswerYes(); // the price
-        var select = BootedGame.Panel<PanelSelectCharacter>();
-        select.OnChrSelected(hurt.ID, true);
-        select.OnOKBtnClick();
+        BuildingTests.SelectCharacter(hurt.ID);
         Assert.Equal(money - 300, ItemModel.Instance.GetMoney());
         Assert.False(hurt.NeedTreat());
         Assert.Contains(hurt.InjuryMap.Values, i => i.Status == (int)InjuryStatus.Treating && i.TreatEffect > 0);

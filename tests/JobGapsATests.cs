@@ -38,10 +38,7 @@ public class JobGapsATests
         Engine.ClearLog();
         // the surgeon asks whom of the party, names the fee, and the paid surgery opens on that face
         WorldDataTests.Interact(surgeon, GeneralInteractionType.PlasticSurgery);
-        var select = BootedGame.Panel<PanelSelectCharacter>();
-        Assert.NotNull(select);
-        select.OnChrSelected(chr.ID, true);
-        select.OnOKBtnClick();
+        BuildingTests.SelectCharacter(chr.ID);
         BuildingTests.AnswerYes();
         Assert.Equal(money - 10000, ItemModel.Instance.GetMoney());
         var surgery = BootedGame.Panel<PanelPlasticSurgery>();
@@ -91,10 +88,7 @@ public class JobGapsATests
         EventDispatcher.AddListener("Record.AddRecord", onRecord);
         Engine.ClearLog();
         WorldDataTests.Interact(surgeon, GeneralInteractionType.PlasticSurgery);
-        var select = BootedGame.Panel<PanelSelectCharacter>();
-        Assert.NotNull(select);
-        select.OnChrSelected(chr.ID, true);
-        select.OnOKBtnClick();
+        BuildingTests.SelectCharacter(chr.ID);
         BuildingTests.AnswerYes();
         EventDispatcher.RemoveListener("Record.AddRecord", onRecord);
         Assert.Null(BootedGame.Panel<PanelPlasticSurgery>());
@@ -158,9 +152,7 @@ public class JobGapsATests
         WorldDataTests.Interact(tool, GeneralInteractionType.MakePoison);
         UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
         var make = BootedGame.Panel<PanelMakePoison>();
-        var select = BootedGame.Panel<PanelSelectCharacter>();
-        select.OnChrSelected(chrID, true);
-        select.OnOKBtnClick();
+        BuildingTests.SelectCharacter(chrID);
         for (int i = 0; i < 2; i++)
             make.ItemList.GetItem(i).GetComponent<Toggle>().isOn = true;
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(make, "MakeBtn").gameObject));

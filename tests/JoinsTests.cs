@@ -94,9 +94,7 @@ public class JoinsTests
         Engine.ClearLog();
         var panel = UIManager.Instance.OpenUnique(PanelEnum.PenaltyRoom, room.ID) as PanelPenaltyRoom;
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "DispatchBtn").gameObject));
-        var select = BootedGame.Panel<PanelSelectCharacter>();
-        select.OnChrSelected(chr.ID, true);
-        select.OnOKBtnClick();
+        BuildingTests.SelectCharacter(chr.ID);
         Assert.True(PenaltyRoomModel.Instance.TryGetPenaltyData(chr.ID, out var data));
         var row = panel.ChrItemList.GetItem(panel.ChrItemList.Count - 1);
         Assert.Equal(chr.GetGroupOrName(), row.Find("DetailBtn/Name").GetComponent<TMPro.TextMeshProUGUI>().text);

@@ -164,10 +164,7 @@ public class RoomTests
         Transform Row() => Enumerable.Range(0, panel.ChrItemList.Count).Select(panel.ChrItemList.GetItem)
             .First(t => t.Find("DetailBtn/Name").GetComponent<TMPro.TextMeshProUGUI>().text == chr.GetGroupOrName());
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "DispatchBtn").gameObject));
-        var select = BootedGame.Panel<PanelSelectCharacter>();
-        Assert.NotNull(select);
-        select.OnChrSelected(id, true);
-        select.OnOKBtnClick();
+        BuildingTests.SelectCharacter(id);
         Assert.Equal(DispatchType.Introspection, SchoolModel.Instance.GetWorkData(id).Dispatch);
         Assert.Equal(room.ID, SchoolModel.Instance.GetWorkData(id).DispatchBuildingID);
         Assert.True(penalty.TryGetPenaltyData(id, out var data));

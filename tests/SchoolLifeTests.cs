@@ -185,9 +185,7 @@ public class SchoolLifeTests
         var roomPanel = UIManager.Instance.OpenUnique(PanelEnum.PoisonRoom, room.ID);
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(roomPanel, "MakePoisonBtn").gameObject));
         var make = BootedGame.Panel<PanelMakePoison>();
-        var select = BootedGame.Panel<PanelSelectCharacter>();
-        select.OnChrSelected(chr.ID, true);
-        select.OnOKBtnClick();
+        BuildingTests.SelectCharacter(chr.ID);
         for (int i = 0; i < 2; i++)
             make.ItemList.GetItem(i).GetComponent<Toggle>().isOn = true;
         int gall;

@@ -94,9 +94,7 @@ public class ShopTheatreTests
         {
             int chrID = CharacterModel.Instance.GetPlayerChrIDList().First(id => id != CharacterModel.Instance.GetLeader().ID);
             Assert.True(Engine.Click(panel.DispatchBtn.gameObject));
-            var select = BootedGame.Panel<PanelSelectCharacter>();
-            select.OnChrSelected(chrID, true);
-            select.OnOKBtnClick();
+            BuildingTests.SelectCharacter(chrID);
             Assert.Equal(chrID, data.ChrID);
         }
         // the goods screen takes the vault's dishes (the type's goods) onto the shelf
@@ -135,9 +133,7 @@ public class ShopTheatreTests
         {
             int chrID = CharacterModel.Instance.GetPlayerChrIDList().Last(id => id != CharacterModel.Instance.GetLeader().ID);
             Assert.True(Engine.Click(panel.DispatchProcuressBtn.gameObject));
-            var select = BootedGame.Panel<PanelSelectCharacter>();
-            select.OnChrSelected(chrID, true);
-            select.OnOKBtnClick();
+            BuildingTests.SelectCharacter(chrID);
             Assert.Equal(chrID, data.ProcuressChrID);
         }
         int hands = data.TotalManPower;
@@ -192,23 +188,20 @@ public class ShopTheatreTests
         // the score is collected from its item menu; the qin lies in the vault
         if (!collected)
         {
-            var score = vault.GetInventoryList((int)ItemType.Book).Select(items.GetItemDataByID).Last(i => i?.InfoID == "score_guqin");
-            var near = (RectTransform)BootedGame.Panel<PanelMain>().transform;
-            PanelItemPopMenu.SetArgs(score, CharacterModel.Instance.GetLeader(), false);
-            var menu = (PanelItemPopMenu)UIManager.Instance.OpenUnique(PanelEnum.ItemPopMenu, near, near);
-            var collect = menu.mItemList.m_trans_list.First(t => t.gameObject.activeSelf
-                && t.Find("Text").GetComponent<TMPro.TextMeshProUGUI>().text == LocalizationManager.Instance.GetText("1037"));
-            Assert.True(Engine.Click(collect.gameObject));
+            var detail = SchoolLifeTests.Detail(CharacterModel.Instance.GetLeader().ID, 5);
+            NewGameDataTests.RightClick(NewGameDataTests.Row(detail.GetComponentInChildren<CharacterUIPropPanel>(), "score_guqin").Find("button").gameObject);
+            NewGameDataTests.ClickMenuEntry("1037"); // Collect
+            UIManager.Instance.Close(detail);
             Assert.True(MusicModel.Instance.IsMusicCollected("score_guqin"));
             Assert.Equal(0, vault.GetItemAmount("score_guqin"));
         }
         // the map's Play action asks who plays, then the music screen picks instrument and score
         var leader = CharacterModel.Instance.GetLeader();
         int stamina = leader.GetCurrentValue(CharacterPropertyType.Stamina); // playing takes 5000 stamina
-        MapModel.Instance.GetMapAction((int)MapActionType.Play).DoAction();
-        var select = BootedGame.Panel<PanelSelectCharacter>();
-        select.OnChrSelected(leader.ID, true);
-        select.OnOKBtnClick();
+        var actions = BootedGame.Panel<PanelMap>().ActionList;
+        string playName = LocalizationManager.Instance.GetText(MapModel.Instance.GetMapAction((int)MapActionType.Play).NameID);
+        Assert.True(Engine.Click(Enumerable.Range(0, actions.Count).Select(actions.GetItem).First(t => t.Find("Name").GetComponent<TMPro.TextMeshProUGUI>().text == playName).gameObject));
+        BuildingTests.SelectCharacter(leader.ID);
         var play = BootedGame.Panel<PanelPlayMusic>();
         Assert.NotNull(play);
         Assert.Equal("瑶琴", play.InstrumentName.text);

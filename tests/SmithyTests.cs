@@ -46,9 +46,7 @@ public class SmithyTests
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(smithy, "ForgeBtn").gameObject));
         var forge = BootedGame.Panel<PanelForge>();
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(forge, "DispatchChrBtn").gameObject));
-        var select = BootedGame.Panel<PanelSelectCharacter>();
-        select.OnChrSelected(chrID, true);
-        select.OnOKBtnClick();
+        BuildingTests.SelectCharacter(chrID);
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(forge, "ProductBtn").gameObject));
         var recipes = BootedGame.Panel<PanelSelectRecipe>();
         var pick = (System.Func<RecipeInfo, bool>)typeof(PanelSelectRecipe).GetField("m_Callback", Private).GetValue(recipes);

@@ -60,9 +60,7 @@ public class StableTests
             Assert.True(Engine.Click(NewGameSetup.ButtonNamed(BootedGame.Panel<PanelEditAmount>(), "ConfirmBtn").gameObject));
         }
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "ScheduleBtn").gameObject));
-        var select = BootedGame.Panel<PanelSelectCharacter>();
-        select.OnChrSelected(chr.ID, true);
-        select.OnOKBtnClick();
+        BuildingTests.SelectCharacter(chr.ID);
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(BootedGame.Panel<PanelStablePrepare>(), "ConfirmBtn").gameObject));
         UIManager.Instance.CloseUnique(PanelEnum.Stable);
         Assert.Equal(DispatchType.StableTravel, SchoolModel.Instance.GetWorkData(chr.ID).Dispatch);
@@ -107,10 +105,7 @@ public class StableTests
         Engine.RunFrames(1);
         var row = Enumerable.Range(0, panel.OrderItemList.Count).Select(panel.OrderItemList.GetItem).First(r => r.Find("DispatchBtn").gameObject.activeSelf);
         Assert.True(Engine.Click(row.Find("DispatchBtn").gameObject));
-        var select = BootedGame.Panel<PanelSelectCharacter>();
-        Assert.NotNull(select);
-        select.OnChrSelected(chr.ID, true);
-        select.OnOKBtnClick();
+        BuildingTests.SelectCharacter(chr.ID);
         UIManager.Instance.CloseUnique(PanelEnum.EscortAgency);
         Assert.Equal(DispatchType.Escort, SchoolModel.Instance.GetWorkData(chr.ID).Dispatch);
         Assert.Equal(manPower - order.ManPower, data.FreeManPower);

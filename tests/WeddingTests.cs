@@ -41,9 +41,7 @@ public class WeddingTests
             // the host witnesses the marriage to the lover chosen, and the contract names the pair
             WorldDataTests.GoTo(host);
             WorldDataTests.InteractSpecial(host, "marry_witness");
-            var select = BootedGame.Panel<PanelSelectCharacter>();
-            select.OnChrSelected(her.TargetID, true);
-            select.OnOKBtnClick();
+            BuildingTests.SelectCharacter(her.TargetID);
             Assert.True(BuildingTests.RunTime(() => InBackpack(ItemType.Book, "marriage_contract").Length > 0, 100));
             Assert.True(social.IsMate(her.TargetID));
             Assert.Equal(her.TargetID, social.MateWithWitness);
