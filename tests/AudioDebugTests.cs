@@ -19,7 +19,10 @@ public class AudioDebugTests
         if (login != null)
             Assert.True(Engine.Click(NewGameSetup.ButtonNamed(login, "SettingBtn").gameObject));
         else
-            UIManager.Instance.OpenUnique(PanelEnum.Setting);
+        {
+            Assert.True(Engine.Click(NewGameSetup.ButtonNamed(BootedGame.Panel<PanelMain>(), "OptionBtn").gameObject));
+            Assert.True(Engine.Click(NewGameSetup.ButtonNamed(BootedGame.Panel<PanelOption>(), "SettingBtn").gameObject));
+        }
         Engine.RunFrames(1);
         var setting = BootedGame.Panel<PanelSetting>();
         Assert.NotNull(setting);
@@ -30,6 +33,8 @@ public class AudioDebugTests
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(setting, "CloseBtn").gameObject));
         Engine.RunFrames(1);
         Assert.Null(BootedGame.Panel<PanelSetting>());
+        if (BootedGame.Panel<PanelOption>() is PanelOption option)
+            Assert.True(Engine.Click(NewGameSetup.ButtonNamed(option, "BackBtn").gameObject));
     }
 
     [Fact]

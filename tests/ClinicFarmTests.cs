@@ -43,7 +43,8 @@ public class ClinicFarmTests
         int rice = vault.GetItemAmount("rice");
         Engine.ClearLog();
         // the farm screen's field button opens the crop list; picking a crop plants it
-        var panel = UIManager.Instance.OpenUnique(PanelEnum.Farm, farm.ID) as PanelFarm;
+        BuildingTests.OpenBuilding(farm.ID);
+        var panel = BootedGame.Panel<PanelFarm>();
         var fields = FarmModel.Instance.mUserData.Data.FieldDataList;
         var field = fields.First(f => f.Crop == null);
         Assert.True(Engine.Click(panel.Container["FieldList"].ItemList.GetItem(fields.IndexOf(field)).gameObject));

@@ -95,7 +95,8 @@ public class CraftTests
         int rice = vault.GetItemAmount("rice"), wine = vault.GetItemAmount("rice_wine");
         Engine.ClearLog();
         // a vat's button opens the wine recipes; picking one fills the vat, and the vat is set to brew again and again
-        var panel = UIManager.Instance.OpenUnique(PanelEnum.WineWorkshop, room.ID) as PanelWineWorkshop;
+        BuildingTests.OpenBuilding(room.ID);
+        var panel = BootedGame.Panel<PanelWineWorkshop>();
         var vat = WineWorkshopModel.Instance.mUserData.WorkshopData.FieldDataList[0];
         Assert.True(Engine.Click(panel.mFieldList.GetItem(0).gameObject));
         if (BootedGame.Panel<PanelPopupMenu>() is PanelPopupMenu menu) // a filled vat's menu offers to replace its wine
@@ -137,13 +138,16 @@ public class CraftTests
         int money = ItemModel.Instance.GetMoney(); // the new game's purse
         Engine.ClearLog();
         // the smithy's repair screen lists it; Repair All asks for the price, and yes repairs
-        var panel = UIManager.Instance.OpenUnique(PanelEnum.RepairEquip, PanelRepairEquip.RepairType.Smithy);
+        BuildingTests.OpenBuilding(Room(BuildingType.Smithy, "23").ID);
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(BootedGame.Panel<PanelSmithy>(), "RepairBtn").gameObject));
+        var panel = BootedGame.Panel<PanelRepairEquip>();
         Engine.RunFrames(1);
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "RepairAllBtn").gameObject));
         BuildingTests.AnswerYes();
         Assert.False(sword.IsDamaged());
         Assert.True(ItemModel.Instance.GetMoney() <= money - cost);
         UIManager.Instance.Close(panel);
+        UIManager.Instance.CloseUnique(PanelEnum.Smithy);
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
     }
 
@@ -160,7 +164,8 @@ public class CraftTests
         int stamina = chr.GetCurrentValue(CharacterPropertyType.Stamina); // a make takes 5000 stamina
         Engine.ClearLog();
         // the poison room's make-poison button opens the screen, which asks who works it
-        var roomPanel = UIManager.Instance.OpenUnique(PanelEnum.PoisonRoom, room.ID);
+        BuildingTests.OpenBuilding(room.ID);
+        var roomPanel = BootedGame.Panel<PanelPoisonRoom>();
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(roomPanel, "MakePoisonBtn").gameObject));
         var make = BootedGame.Panel<PanelMakePoison>();
         BuildingTests.SelectCharacter(chrID);

@@ -320,7 +320,7 @@ public class JobGapsATests
 
     internal static PanelSetting OpenSetting()
     {
-        UIManager.Instance.OpenUnique(PanelEnum.Option);
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(BootedGame.Panel<PanelMain>(), "OptionBtn").gameObject));
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(BootedGame.Panel<PanelOption>(), "SettingBtn").gameObject));
         Engine.RunFrames(1);
         var setting = BootedGame.Panel<PanelSetting>();
@@ -444,7 +444,8 @@ public class JobGapsATests
         CollectRobeRecipe();
         Assert.Equal(known ? scrolls + 1 : scrolls, vault.GetItemAmount("recipe_robe")); // a known recipe's scroll stays
         // the tailor room's produce part lists the collected recipe; picking it plans one robe
-        var panel = UIManager.Instance.OpenUnique(PanelEnum.TailorRoom, room.ID);
+        BuildingTests.OpenBuilding(room.ID);
+        var panel = BootedGame.Panel<PanelTailorRoom>();
         Engine.RunFrames(1);
         var produce = panel.GetComponentInChildren<PanelProduce>(true);
         var tree = (TreeViewCustom)typeof(PanelProduce).GetField("m_RecipeTreeView", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(produce);

@@ -60,7 +60,8 @@ public class JoinsTests
         int rice = vault.GetItemAmount("rice"), wine = vault.GetItemAmount("rice_wine");
         Engine.ClearLog();
         // two vats are clicked (a filled one's menu offers to replace its wine) and filled with rice wine; the second is made cyclic from its menu
-        var panel = UIManager.Instance.OpenUnique(PanelEnum.WineWorkshop, room.ID) as PanelWineWorkshop;
+        BuildingTests.OpenBuilding(room.ID);
+        var panel = BootedGame.Panel<PanelWineWorkshop>();
         var vats = WineWorkshopModel.Instance.mUserData.WorkshopData.FieldDataList;
         for (int i = 0; i < 2; i++)
         {
@@ -92,7 +93,8 @@ public class JoinsTests
         var room = CraftTests.Room(BuildingType.PenaltyRoom, "14");
         var chr = CharacterModel.Instance.GetChrByID(CharacterModel.Instance.GetPlayerChrIDList().Last(id => id != CharacterModel.Instance.GetLeader().ID));
         Engine.ClearLog();
-        var panel = UIManager.Instance.OpenUnique(PanelEnum.PenaltyRoom, room.ID) as PanelPenaltyRoom;
+        BuildingTests.OpenBuilding(room.ID);
+        var panel = BootedGame.Panel<PanelPenaltyRoom>();
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "DispatchBtn").gameObject));
         BuildingTests.SelectCharacter(chr.ID);
         Assert.True(PenaltyRoomModel.Instance.TryGetPenaltyData(chr.ID, out var data));

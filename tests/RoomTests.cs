@@ -160,7 +160,8 @@ public class RoomTests
         int id = chr.ID;
         var penalty = PenaltyRoomModel.Instance;
         // the room's screen sends the disciple to reflect on faults (its dispatch button, the disciple picked); the days there are counted
-        var panel = (PanelPenaltyRoom)UIManager.Instance.OpenUnique(PanelEnum.PenaltyRoom, room.ID);
+        BuildingTests.OpenBuilding(room.ID);
+        var panel = BootedGame.Panel<PanelPenaltyRoom>();
         Transform Row() => Enumerable.Range(0, panel.ChrItemList.Count).Select(panel.ChrItemList.GetItem)
             .First(t => t.Find("DetailBtn/Name").GetComponent<TMPro.TextMeshProUGUI>().text == chr.GetGroupOrName());
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "DispatchBtn").gameObject));
@@ -203,7 +204,8 @@ public class RoomTests
         SchoolLifeTests.ShowsModifier(id, "school-yiyu"); // the disciple's detail shows it
         SchoolLifeTests.ShowsModifier(id, "hungry"); // and, kept from food, that it is hungry
         // the room's screen lets the disciple go (its row's cancel button)
-        panel = (PanelPenaltyRoom)UIManager.Instance.OpenUnique(PanelEnum.PenaltyRoom, room.ID);
+        BuildingTests.OpenBuilding(room.ID);
+        panel = BootedGame.Panel<PanelPenaltyRoom>();
         Assert.True(Engine.Click(Row().Find("CancelBtn").gameObject));
         UIManager.Instance.Close(panel);
         Dump();

@@ -65,7 +65,8 @@ public class SchoolLifeTests
     /// <summary>The kitchen screen and its plan's row of the rice dish.</summary>
     static (PanelBase, Transform) DishRow(int kitchenID)
     {
-        var panel = UIManager.Instance.OpenUnique(PanelEnum.Kitchen, kitchenID);
+        BuildingTests.OpenBuilding(kitchenID);
+        var panel = BootedGame.Panel<PanelKitchen>();
         Engine.RunFrames(1);
         var rows = (DynamicItemList)typeof(PanelProduce).GetField("m_ProductList", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(panel.GetComponentInChildren<PanelProduce>(true));
         return (panel, rows.GetItem(ProduceModel.Instance.GetProduceData(kitchenID).ProductList.FindIndex(p => p.RecipeID == "r_rice_dish")));
@@ -182,7 +183,8 @@ public class SchoolLifeTests
         var vault = ItemModel.Instance.Inventory[InventoryType.Vault];
         Engine.ClearLog();
         // the poison room's make-poison screen, worked by the disciple: each make takes 5000 stamina, until it has too little
-        var roomPanel = UIManager.Instance.OpenUnique(PanelEnum.PoisonRoom, room.ID);
+        BuildingTests.OpenBuilding(room.ID);
+        var roomPanel = BootedGame.Panel<PanelPoisonRoom>();
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(roomPanel, "MakePoisonBtn").gameObject));
         var make = BootedGame.Panel<PanelMakePoison>();
         BuildingTests.SelectCharacter(chr.ID);

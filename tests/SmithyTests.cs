@@ -16,8 +16,8 @@ public class SmithyTests
     static PanelBase OpenSmithy()
     {
         BuildingTests.School();
-        CraftTests.Room(BuildingType.Smithy, "23");
-        return UIManager.Instance.OpenUnique(PanelEnum.Smithy);
+        BuildingTests.OpenBuilding(CraftTests.Room(BuildingType.Smithy, "23").ID);
+        return BootedGame.Panel<PanelSmithy>();
     }
 
     /// <summary>A new piece of equipment of the given quality, put in the vault or backpack (a give: no seller on the island

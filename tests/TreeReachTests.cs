@@ -128,7 +128,7 @@ public class TreeReachTests
     {
         // a new game: back to the main menu from the option screen (earlier tests have aged the world)
         NewGameSetup.EnsureSchoolConfirmed();
-        UIManager.Instance.OpenUnique(PanelEnum.Option);
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(BootedGame.Panel<PanelMain>(), "OptionBtn").gameObject));
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(BootedGame.Panel<PanelOption>(), "RestartBtn").gameObject));
         Assert.True(ArchiveLoadTests.AnswerYesUntil(() => BootedGame.Panel<PanelLogin>() != null));
         NewGameSetup.EnsureSchoolConfirmed();
