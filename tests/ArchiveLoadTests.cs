@@ -88,7 +88,7 @@ public class ArchiveLoadTests
         var (savedNow, _) = SaveSlot0();
 
         // back to the main menu from the option screen, then the archives are read from disk as at start
-        UIManager.Instance.OpenUnique(PanelEnum.Option);
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(BootedGame.Panel<PanelMain>(), "OptionBtn").gameObject));
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(BootedGame.Panel<PanelOption>(), "RestartBtn").gameObject));
         Assert.True(AnswerYesUntil(() => BootedGame.Panel<PanelLogin>() != null));
         ((IModel)archive).InitModel(new UnityLogService());
@@ -109,7 +109,8 @@ public class ArchiveLoadTests
         TimeModel.Instance.AddTime(500);
         Assert.NotEqual(savedNow, TimeModel.Instance.mUserData.mGameNow);
 
-        UIManager.Instance.OpenUnique(PanelEnum.Archive, ArchiveType.Load);
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(BootedGame.Panel<PanelMain>(), "OptionBtn").gameObject));
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(BootedGame.Panel<PanelOption>(), "LoadBtn").gameObject));
         LoadSlot0FromTheArchiveScreen(id);
         Assert.False(GameTempValue.IsOverture);
         Assert.Equal(savedNow, TimeModel.Instance.mUserData.mGameNow);
@@ -120,7 +121,9 @@ public class ArchiveLoadTests
     static (double, int) SaveSlot0()
     {
         var archive = ArchiveModel.Instance;
-        UIManager.Instance.OpenUnique(PanelEnum.SaveArchive);
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(BootedGame.Panel<PanelMain>(), "OptionBtn").gameObject));
+        var option = BootedGame.Panel<PanelOption>();
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(option, "SaveBtn").gameObject));
         var save = BootedGame.Panel<PanelSaveArchive>();
         Assert.NotNull(save);
         if (archive.CurArchiveData.GetSlotData(false, 0) != null)
@@ -130,6 +133,7 @@ public class ArchiveLoadTests
         save.OnSaveBtn(0);
         Assert.True(Engine.RunUntil(() => archive.CurArchiveData.GetSlotData(false, 0) != null && BootedGame.Panel<PanelAutoSave>() == null, 600, 2));
         UIManager.Instance.CloseUnique(PanelEnum.SaveArchive);
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(option, "BackBtn").gameObject));
         return (TimeModel.Instance.mUserData.mGameNow, TimeModel.Instance.mUserData.TotalQuarters);
     }
 

@@ -50,6 +50,18 @@ public class MartialTests
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
     }
 
+    /// <summary>The main hall's research button (to select one, or to change the current one) opens the tech tree over
+    /// the hall's screen, which is returned to be closed.</summary>
+    internal static PanelMainHall OpenTechTree()
+    {
+        BuildingTests.OpenBuilding(CraftTests.Room(BuildingType.MainHall, "17").ID);
+        Engine.RunFrames(3);
+        var hall = BootedGame.Panel<PanelMainHall>();
+        var research = new[] { "SelectResearchBtn", "ChangeResearchBtn" }.Select(n => NewGameSetup.ButtonNamed(hall, n)).First(b => b.gameObject.activeInHierarchy);
+        Assert.True(Engine.Click(research.gameObject));
+        return hall;
+    }
+
     /// <summary>The basic research, unless done: the tech tree's start button begins it and the researchers finish it
     /// while game time passes (it unlocks the first recipes).</summary>
     internal static void ResearchBasic()
@@ -58,9 +70,10 @@ public class MartialTests
         var data = TechnologyModel.Instance.GetResearchDataById("research_basic");
         if (data.status == ResearchStatus.Unlocked)
         {
-            UIManager.Instance.OpenUnique(PanelEnum.TechTree);
+            var hall = OpenTechTree();
             Engine.RunFrames(2);
             Assert.True(Engine.Click(NewGameSetup.ButtonNamed(BootedGame.Panel<PanelTechTree>(), "StartBtn").gameObject));
+            TradeAndTripTests.CloseHall(hall);
         }
         Assert.True(BuildingTests.RunTime(() => data.status == ResearchStatus.Completed, 600));
     }
@@ -75,7 +88,7 @@ public class MartialTests
         var data = tech.GetResearchDataById("research_basic");
         if (data.status == ResearchStatus.Completed) return; // done by an earlier run of this world
         Assert.Equal(ResearchStatus.Unlocked, data.status);
-        UIManager.Instance.OpenUnique(PanelEnum.TechTree);
+        var hall = OpenTechTree();
         Engine.RunFrames(2);
         var panel = BootedGame.Panel<PanelTechTree>();
         Assert.NotNull(panel);
@@ -94,6 +107,7 @@ public class MartialTests
         Assert.Equal("research_basic", tech.GetCurResearch());
         Assert.Equal(money - 10, ItemModel.Instance.GetMoney());
         Assert.Null(BootedGame.Panel<PanelTechTree>());
+        TradeAndTripTests.CloseHall(hall);
         // the schedule sends an idle disciple to research in the main hall while game time passes
         Assert.True(BuildingTests.RunTime(() => data.status == ResearchStatus.Completed, 600));
         Assert.True(RecipeModel.Instance.HasCollected("r_rice_dish")); // the research unlocks its recipes

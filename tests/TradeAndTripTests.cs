@@ -18,7 +18,7 @@ public class TradeAndTripTests
         var data = TechnologyModel.Instance.GetResearchDataById("research_high_smithy");
         if (data.status == ResearchStatus.Unlocked)
         {
-            UIManager.Instance.OpenUnique(PanelEnum.TechTree);
+            var hall = MartialTests.OpenTechTree();
             Engine.RunFrames(2);
             var tree = BootedGame.Panel<PanelTechTree>();
             var nodes = (Dictionary<string, TransformContainer>)typeof(PanelTechTree).GetField("mResearchUIMap", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(tree);
@@ -26,6 +26,7 @@ public class TradeAndTripTests
             Assert.Equal("铁匠铺可以融合锻造。", tree.Container["AddDescText"].TextMeshProUGUI.text);
             Afford(TechnologyModel.Instance.GetResearchInfoById("research_high_smithy").Cost);
             Assert.True(Engine.Click(NewGameSetup.ButtonNamed(tree, "StartBtn").gameObject));
+            CloseHall(hall);
         }
         Assert.True(BuildingTests.RunTime(() => data.status == ResearchStatus.Completed, 600));
     }
