@@ -198,7 +198,8 @@ public class BuildingTests
         // the house opens with its decoration part; clicking a vault vase places it and adds its comfort
         int vases = ItemModel.Instance.Inventory[InventoryType.Vault].GetItemAmount("vase");
         ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "vase", 1);
-        var panel = UIManager.Instance.OpenUnique(PanelEnum.House, house.ID);
+        OpenBuilding(house.ID);
+        var panel = BootedGame.Panel<PanelHouse>();
         Engine.RunFrames(1);
         int comfort = house.GetProperty(BuildingProperty.Comfort);
         var decoration = panel.Container["PanelDecoration"].GetComponent<PanelDecoration>();
