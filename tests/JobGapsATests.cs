@@ -121,7 +121,7 @@ public class JobGapsATests
         Assert.Equal(model.GetAllBuildingData().Count, Rows());
         // a site placed while the city is open gets its (masked) row, and loses it when taken down
         var info = model.GetBuildingInfoByID((int)BuildingType.Smithy);
-        var site = model.AddBuilding(info.ID, MapModel.Instance.mGameData.HomeMapID, "4");
+        var site = BuildingTests.Place(info.ID, "4");
         Assert.Equal(model.GetAllBuildingData().Count, Rows());
         Assert.True(rows(city).ContainsKey(site.ID));
         var construction = UIManager.Instance.OpenUnique(PanelEnum.BuildingConstruction, site.ID); // the site's Cancel button
@@ -217,7 +217,7 @@ public class JobGapsATests
         Assert.Contains(target.PoisonList, id => PoisonModel.Instance.GetPoison(id).EffectID == "p_numb");
         Assert.Equal(poisons - 1, ItemModel.Instance.GetItemDataByID(poison.ID)?.Amount ?? 0);
         Assert.Equal(moral - 2, poisoner.GetCurrentValue(CharacterPropertyType.Moral));
-        target.ClearPoison(); // cured, so later fights don't inherit it
+        target.ClearPoison(); // cured by hand, so later fights don't inherit it: an untreated poison doesn't wear off with time
         // untied, she is let go, and the party comes home
         WorldDataTests.Interact(entity, GeneralInteractionType.Untie);
         BuildingTests.AnswerYes();

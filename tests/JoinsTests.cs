@@ -31,13 +31,20 @@ public class JoinsTests
         Assert.False(File.Exists(job.ZipFilePath));
     }
 
-    /// <summary>The recipe's row in the picker's tree is clicked (its category row first, which unfolds it); the picker closes on it.</summary>
+    /// <summary>The recipe's row in the picker's tree is clicked; the picker closes on it.</summary>
     internal static void PickRecipe(string id)
     {
         var select = BootedGame.Panel<PanelSelectRecipe>();
         Assert.NotNull(select);
+        ClickRecipe(select, id);
+        Assert.Null(BootedGame.Panel<PanelSelectRecipe>());
+    }
+
+    /// <summary>The recipe's row in the screen's recipe tree is clicked (its category row first, which unfolds it).</summary>
+    internal static void ClickRecipe(Component screen, string id)
+    {
         UIWidgets.TreeViewComponentBase<ITreeViewCustomItem> Row(System.Func<UIWidgets.TreeNode<ITreeViewCustomItem>, bool> match) =>
-            select.GetComponentsInChildren<UIWidgets.TreeViewComponentBase<ITreeViewCustomItem>>().FirstOrDefault(c => c.Node != null && match(c.Node));
+            screen.GetComponentsInChildren<UIWidgets.TreeViewComponentBase<ITreeViewCustomItem>>().FirstOrDefault(c => c.Node != null && match(c.Node));
         bool IsRecipe(UIWidgets.TreeNode<ITreeViewCustomItem> n) => n.Item is TreeViewCustomItem item && item.StringID == id;
         Engine.RunFrames(1);
         if (Row(IsRecipe) == null)
@@ -46,7 +53,6 @@ public class JoinsTests
             Engine.RunFrames(1);
         }
         Assert.True(Engine.Click(Row(IsRecipe).gameObject));
-        Assert.Null(BootedGame.Panel<PanelSelectRecipe>());
     }
 
     [Fact]
@@ -55,9 +61,9 @@ public class JoinsTests
         BuildingTests.School();
         MartialTests.ResearchBasic(); // the research that unlocks the wine recipe
         var room = CraftTests.Room(BuildingType.WineWorkshop, "18");
-        var vault = ItemModel.Instance.Inventory[InventoryType.Vault];
-        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "rice", 2);
+        var vault = ItemModel.Instance.Inventory[InventoryType.Vault]; // with the new game's rice
         int rice = vault.GetItemAmount("rice"), wine = vault.GetItemAmount("rice_wine");
+        Assert.True(rice > 0);
         Engine.ClearLog();
         // two vats are clicked (a filled one's menu offers to replace its wine) and filled with rice wine; the second is made cyclic from its menu
         BuildingTests.OpenBuilding(room.ID);

@@ -92,7 +92,7 @@ public class SchoolLifeTests
         var kitchen = CraftTests.Room(BuildingType.Kitchen, "5");
         var vault = ItemModel.Instance.Inventory[InventoryType.Vault];
         var produce = ProduceModel.Instance.GetProduceData(kitchen.ID);
-        produce.AddProduct("r_rice_dish"); // PanelProduce's add button
+        CraftTests.Plan(kitchen, "r_rice_dish");
         // the kitchen screen's row of the dish: its plan type 重复 hides the amount, 保持库存 shows it, set to three dishes
         var (panel, row) = DishRow(kitchen.ID);
         var dish = produce.ProductList.Single(p => p.RecipeID == "r_rice_dish");
@@ -198,7 +198,8 @@ public class SchoolLifeTests
         }
         while (vault.GetItemAmount("snake_gall") < gall);
         Assert.InRange(chr.GetCurrentValue(CharacterPropertyType.Stamina), 0, 4999); // the last make was refused
-        for (PanelMessage note; (note = BootedGame.Panel<PanelMessage>()) != null;) // a first make notes the effect it found
+        Assert.Equal(LocalizationManager.Instance.GetText("962"), BootedGame.Panel<PanelMessage>()?.Title.text); // a first make notes the effects it found
+        for (PanelMessage note; (note = BootedGame.Panel<PanelMessage>()) != null;)
             Assert.True(Engine.Click(NewGameSetup.ButtonNamed(note, "CloseBtn").gameObject));
         UIManager.Instance.Close(make);
         UIManager.Instance.Close(roomPanel);

@@ -40,7 +40,8 @@ public class SmithyTests
         int ore = vault.GetItemAmount("iron_ore"), coal = vault.GetItemAmount("coal"), hanjing = vault.GetItemAmount("hanjing");
         int chrID = CharacterModel.Instance.GetPlayerChrIDList().First(id => id != CharacterModel.Instance.GetLeader().ID);
         var smith = CharacterModel.Instance.GetChrByID(chrID);
-        smith.ChangeStatRawValue(CharacterPropertyType.Stamina, smith.GetMaxValue(CharacterPropertyType.Stamina) - smith.GetCurrentValue(CharacterPropertyType.Stamina)); // a rested smith
+        // a rested smith: time runs until its stamina is full (it sleeps when spent, and wakes rested)
+        Assert.True(BuildingTests.RunTime(() => smith.GetCurrentValue(CharacterPropertyType.Stamina) == smith.GetMaxValue(CharacterPropertyType.Stamina), 300));
         Engine.ClearLog();
         // the smithy's forge button opens the forge; a smith is picked, then the recipe
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(smithy, "ForgeBtn").gameObject));
@@ -48,10 +49,7 @@ public class SmithyTests
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(forge, "DispatchChrBtn").gameObject));
         BuildingTests.SelectCharacter(chrID);
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(forge, "ProductBtn").gameObject));
-        var recipes = BootedGame.Panel<PanelSelectRecipe>();
-        var pick = (System.Func<RecipeInfo, bool>)typeof(PanelSelectRecipe).GetField("m_Callback", Private).GetValue(recipes);
-        Assert.True(pick(RecipeModel.Instance.GetRecipeInfoByID("r_iron_sword")));
-        UIManager.Instance.Close(recipes);
+        JoinsTests.PickRecipe("r_iron_sword");
         Assert.True(Engine.Click(forge.HanjingToggle.gameObject)); // the cold crystal is used when the weapon is made
         // one coal in the furnace, light the fire, and hammer each of the three parts until it is done
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(forge, "AddCoal").gameObject));
@@ -197,7 +195,8 @@ public class SmithyTests
         WorldDataTests.InteractSpecial(smith, "badao_reforge");
         Assert.Null(BootedGame.Panel<PanelReforge>());
         Assert.Contains(RecordModel.Instance.mUserData.RecordList, r => r.Text.StartsWith(smith.GetName() + "说："));
-        // a give: 500 is some thirty vases, a dozen of 霸刀's wants three to five days apart, beyond this test's play
+        // set by hand, as no short play reaches it: a school starts every relation at 0, and 500 is some thirty vases,
+        // a dozen of 霸刀's wants three to five days apart (no quest of the data raises a relation)
         Assert.True(SchoolModel.Instance.TryGetAllianceRelation("18", out var relation));
         SchoolModel.Instance.ChangeAllianceRelationValue("18", 500 - relation.RelationValue, ValueAlterMode.Increase, MsgShowType.None, false);
         // at 500 the screen lists the blade of the leader's backpack
