@@ -38,10 +38,7 @@ public class JobGapsATests
         Engine.ClearLog();
         // the surgeon asks whom of the party, names the fee, and the paid surgery opens on that face
         WorldDataTests.Interact(surgeon, GeneralInteractionType.PlasticSurgery);
-        var select = BootedGame.Panel<PanelSelectCharacter>();
-        Assert.NotNull(select);
-        select.OnChrSelected(chr.ID, true);
-        select.OnOKBtnClick();
+        BuildingTests.SelectCharacter(chr.ID);
         BuildingTests.AnswerYes();
         Assert.Equal(money - 10000, ItemModel.Instance.GetMoney());
         var surgery = BootedGame.Panel<PanelPlasticSurgery>();
@@ -91,10 +88,7 @@ public class JobGapsATests
         EventDispatcher.AddListener("Record.AddRecord", onRecord);
         Engine.ClearLog();
         WorldDataTests.Interact(surgeon, GeneralInteractionType.PlasticSurgery);
-        var select = BootedGame.Panel<PanelSelectCharacter>();
-        Assert.NotNull(select);
-        select.OnChrSelected(chr.ID, true);
-        select.OnOKBtnClick();
+        BuildingTests.SelectCharacter(chr.ID);
         BuildingTests.AnswerYes();
         EventDispatcher.RemoveListener("Record.AddRecord", onRecord);
         Assert.Null(BootedGame.Panel<PanelPlasticSurgery>());
@@ -158,9 +152,7 @@ public class JobGapsATests
         WorldDataTests.Interact(tool, GeneralInteractionType.MakePoison);
         UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
         var make = BootedGame.Panel<PanelMakePoison>();
-        var select = BootedGame.Panel<PanelSelectCharacter>();
-        select.OnChrSelected(chrID, true);
-        select.OnOKBtnClick();
+        BuildingTests.SelectCharacter(chrID);
         for (int i = 0; i < 2; i++)
             make.ItemList.GetItem(i).GetComponent<Toggle>().isOn = true;
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(make, "MakeBtn").gameObject));
@@ -328,7 +320,7 @@ public class JobGapsATests
 
     internal static PanelSetting OpenSetting()
     {
-        UIManager.Instance.OpenUnique(PanelEnum.Option);
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(BootedGame.Panel<PanelMain>(), "OptionBtn").gameObject));
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(BootedGame.Panel<PanelOption>(), "SettingBtn").gameObject));
         Engine.RunFrames(1);
         var setting = BootedGame.Panel<PanelSetting>();
@@ -452,7 +444,8 @@ public class JobGapsATests
         CollectRobeRecipe();
         Assert.Equal(known ? scrolls + 1 : scrolls, vault.GetItemAmount("recipe_robe")); // a known recipe's scroll stays
         // the tailor room's produce part lists the collected recipe; picking it plans one robe
-        var panel = UIManager.Instance.OpenUnique(PanelEnum.TailorRoom, room.ID);
+        BuildingTests.OpenBuilding(room.ID);
+        var panel = BootedGame.Panel<PanelTailorRoom>();
         Engine.RunFrames(1);
         var produce = panel.GetComponentInChildren<PanelProduce>(true);
         var tree = (TreeViewCustom)typeof(PanelProduce).GetField("m_RecipeTreeView", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(produce);

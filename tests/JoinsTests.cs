@@ -66,7 +66,8 @@ public class JoinsTests
         Assert.True(rice > 0);
         Engine.ClearLog();
         // two vats are clicked (a filled one's menu offers to replace its wine) and filled with rice wine; the second is made cyclic from its menu
-        var panel = UIManager.Instance.OpenUnique(PanelEnum.WineWorkshop, room.ID) as PanelWineWorkshop;
+        BuildingTests.OpenBuilding(room.ID);
+        var panel = BootedGame.Panel<PanelWineWorkshop>();
         var vats = WineWorkshopModel.Instance.mUserData.WorkshopData.FieldDataList;
         for (int i = 0; i < 2; i++)
         {
@@ -98,11 +99,10 @@ public class JoinsTests
         var room = CraftTests.Room(BuildingType.PenaltyRoom, "14");
         var chr = CharacterModel.Instance.GetChrByID(CharacterModel.Instance.GetPlayerChrIDList().Last(id => id != CharacterModel.Instance.GetLeader().ID));
         Engine.ClearLog();
-        var panel = UIManager.Instance.OpenUnique(PanelEnum.PenaltyRoom, room.ID) as PanelPenaltyRoom;
+        BuildingTests.OpenBuilding(room.ID);
+        var panel = BootedGame.Panel<PanelPenaltyRoom>();
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "DispatchBtn").gameObject));
-        var select = BootedGame.Panel<PanelSelectCharacter>();
-        select.OnChrSelected(chr.ID, true);
-        select.OnOKBtnClick();
+        BuildingTests.SelectCharacter(chr.ID);
         Assert.True(PenaltyRoomModel.Instance.TryGetPenaltyData(chr.ID, out var data));
         var row = panel.ChrItemList.GetItem(panel.ChrItemList.Count - 1);
         Assert.Equal(chr.GetGroupOrName(), row.Find("DetailBtn/Name").GetComponent<TMPro.TextMeshProUGUI>().text);

@@ -16,8 +16,8 @@ public class SmithyTests
     static PanelBase OpenSmithy()
     {
         BuildingTests.School();
-        CraftTests.Room(BuildingType.Smithy, "23");
-        return UIManager.Instance.OpenUnique(PanelEnum.Smithy);
+        BuildingTests.OpenBuilding(CraftTests.Room(BuildingType.Smithy, "23").ID);
+        return BootedGame.Panel<PanelSmithy>();
     }
 
     /// <summary>A new piece of equipment of the given quality, put in the vault or backpack (a give: no seller on the island
@@ -47,9 +47,7 @@ public class SmithyTests
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(smithy, "ForgeBtn").gameObject));
         var forge = BootedGame.Panel<PanelForge>();
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(forge, "DispatchChrBtn").gameObject));
-        var select = BootedGame.Panel<PanelSelectCharacter>();
-        select.OnChrSelected(chrID, true);
-        select.OnOKBtnClick();
+        BuildingTests.SelectCharacter(chrID);
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(forge, "ProductBtn").gameObject));
         JoinsTests.PickRecipe("r_iron_sword");
         Assert.True(Engine.Click(forge.HanjingToggle.gameObject)); // the cold crystal is used when the weapon is made
