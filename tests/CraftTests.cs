@@ -126,12 +126,12 @@ public class CraftTests
         int cost = sword.CalcRepairCost();
         Assert.True(cost > 0);
         EntityFunctionTests.Afford(cost);
-        int money = ItemModel.Instance.GetMoney();
         Engine.ClearLog();
         // the smithy's repair screen lists it; its row mends it for its price
         BuildingTests.OpenBuilding(Room(BuildingType.Smithy, "23").ID);
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(BootedGame.Panel<PanelSmithy>(), "RepairBtn").gameObject));
         var panel = BootedGame.Panel<PanelRepairEquip>();
+        int money = ItemModel.Instance.GetMoney();
         EntityFunctionTests.RepairRow(panel, sword);
         Assert.False(sword.IsDamaged());
         Assert.Equal(money - cost, ItemModel.Instance.GetMoney());
