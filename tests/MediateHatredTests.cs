@@ -53,10 +53,7 @@ public class MediateHatredTests
             Assert.Contains(texts.FormatTextID("1141", npc.GetName(), member.GetName()), CharacterInteractionTests.Records());
             // the leader offers to mediate and names the disciple
             WorldDataTests.Interact(npc, GeneralInteractionType.MediateHatred);
-            var select = BootedGame.Panel<PanelSelectCharacter>();
-            Assert.NotNull(select);
-            select.OnChrSelected(member.ID, true);
-            select.OnOKBtnClick();
+            BuildingTests.SelectCharacter(member.ID);
             var dialog = BootedGame.Panel<PanelDialog>();
             Assert.NotNull(dialog);
             var buttons = Enumerable.Range(0, dialog.ButtonList.Count).Select(dialog.ButtonList.GetItem)
