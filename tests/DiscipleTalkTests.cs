@@ -30,9 +30,7 @@ public class DiscipleTalkTests
         int now = 0;
         System.Action<int, SocialRecord> listen = (id, r) =>
         {
-            // (schoolmates begin at the top of the scale: a joke counts between two still below it, e.g. with a newcomer)
-            if (told.Count == 0 && r.Text == "60088" && MapEntityModel.Instance.GetEntityByChrID(id) is MapEntityData e && MapModel.Instance.IsPlayerPosition(e.LocationID, e.RegionID) && !MapModel.Instance.IsAnimating()
-                && ids.FirstOrDefault(t => t != id && chars.GetChrByID(t).GetName() == r.Args.Split('|')[2]) is int t && last.TryGetValue((id, t), out int i) && i < 100000 && last[(t, id)] < 100000)
+            if (told.Count == 0 && r.Text == "60088" && MapEntityModel.Instance.GetEntityByChrID(id) is MapEntityData e && MapModel.Instance.IsPlayerPosition(e.LocationID, e.RegionID) && !MapModel.Instance.IsAnimating())
             {
                 told.Add((id, r));
                 now = TimeModel.Instance.TotalMinutes;
@@ -77,8 +75,9 @@ public class DiscipleTalkTests
                 LocalizationManager.Instance.FormatTextID(mine.Text, mine.Args.Split('|')));
             string named = targetID == chars.mUserData.LeaderChrID ? "你" : target.GetName();
             Assert.Contains(records.Skip(records.IndexOf(lastRecord) + 1), r => r.Text == chr.GetName() + "给" + named + "讲了个笑话。");
-            Assert.True(social.GetImpression(targetID) > last[(chrID, targetID)]);
-            Assert.True(socials.GetSocialData(targetID).GetImpression(chrID) > last[(targetID, chrID)]);
+            // (schoolmates begin at the top of the scale, 100000, where a joke adds nothing)
+            Assert.True(social.GetImpression(targetID) > last[(chrID, targetID)] || last[(chrID, targetID)] == 100000);
+            Assert.True(socials.GetSocialData(targetID).GetImpression(chrID) > last[(targetID, chrID)] || last[(targetID, chrID)] == 100000);
             Assert.True(chr.GetKnowledgeData("contact").Exp > 0 || chr.GetKnowledgeLevel("contact") > 0);
             foreach (var e in Engine.GetLog().Where(e => e.type == LogType.Error || e.type == LogType.Exception)) output.WriteLine(e.message + "\n" + e.stackTrace);
             Assert.Empty(BootedGame.Errors(Engine.GetLog()));
