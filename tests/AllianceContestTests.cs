@@ -271,29 +271,53 @@ public class AllianceContestTests
         NewGameSetup.EnsureSchoolConfirmed();
         var family = AllianceModel.Instance.GetAllianceData("family");
         var vault = ItemModel.Instance.Inventory[InventoryType.Vault];
-        var (item, amount, stock) = (family.DemandItemInfoID, family.DemandItemAmount, vault.GetItemAmount(family.DemandItemInfoID));
+        string item = family.DemandItemInfoID;
+        var text = Singleton<LocalizationManager>.Instance;
         var notes = new List<string>();
         System.Action<string> onNote = notes.Add;
         EventDispatcher.AddListener("Record.AddFloatText", onNote);
         var panel = OpenMainHall();
         try
         {
-            family.DemandItemAmount = 1;
-            if (stock > 0) ItemModel.Instance.Inventory.ConsumeItemByInfoID(InventoryType.Vault, item, stock); // the vault holds none of it
+            // what the vault holds of the wanted item is given first; with none of it left, the gift button says so
+            if (vault.GetItemAmount(item) > 0) GiveAll(panel);
+            Assert.True(family.DemandItemAmount > 0);
+            notes.Clear();
             Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "AllianceGiftBtn").gameObject));
-            family.DemandItemAmount = 0; // the family wants nothing now
+            Assert.Equal(new[] { text.GetText("834") }, notes);
+            // the rest is bought at the island's shopkeeper and given (again if the family asked anew meanwhile)
+            for (int i = 0; i < 3 && family.DemandItemAmount > 0; i++)
+            {
+                Close(panel);
+                ShopTests.BuyOnTheIsland(Enumerable.Repeat((item, 1), family.DemandItemAmount).ToArray()); // one row a vase
+                WorldDataTests.RideHome();
+                panel = OpenMainHall();
+                GiveAll(panel);
+            }
+            // the family wants nothing now, and the gift button says that
+            Assert.Equal(0, family.DemandItemAmount);
+            notes.Clear();
             Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "AllianceGiftBtn").gameObject));
             Assert.Null(BootedGame.Panel<PanelAllianceGiftGiving>());
-            var text = Singleton<LocalizationManager>.Instance;
-            Assert.Equal(new[] { text.GetText("834"), text.GetText(ConstText.FamilyNoDemandItem) }, notes);
+            Assert.Equal(new[] { text.GetText(ConstText.FamilyNoDemandItem) }, notes);
         }
         finally
         {
             EventDispatcher.RemoveListener("Record.AddFloatText", onNote);
-            family.DemandItemAmount = amount;
-            if (stock > 0) ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, item, stock); // the vault's own, taken out above, put back
             Close(panel);
         }
+    }
+
+    /// <summary>On the main hall's gift screen, all of the wanted item that the vault holds (up to what is wanted) is given.</summary>
+    static void GiveAll(PanelMainHall panel)
+    {
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "AllianceGiftBtn").gameObject));
+        var gift = BootedGame.Panel<PanelAllianceGiftGiving>();
+        Assert.NotNull(gift);
+        gift.mSlider.value = gift.mSlider.maxValue;
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(gift, "ConfirmBtn").gameObject));
+        BuildingTests.AnswerYes();
+        Assert.Null(BootedGame.Panel<PanelAllianceGiftGiving>());
     }
 
     [Fact]
