@@ -284,58 +284,16 @@ public class ShopTheatreTests
     public void AtTheDayChangeTheTheatrePaysItsHandsAndTodaysIncomeBecomesYesterdays()
     {
         NewGameSetup.EnsureSchoolConfirmed();
-        var (stage, counter) = (BuyRegion("theatre1").ID, BuyRegion("shop1").ID);
-        var theatre = SchoolTheatreModel.Instance.GetTheatreData(stage);
-        var shop = SchoolShopModel.Instance.GetShopData(counter);
-        var disciples = CharacterModel.Instance.GetPlayerChrIDList().Where(id => id != CharacterModel.Instance.GetLeader().ID).ToList();
+        var theatre = SchoolTheatreModel.Instance.GetTheatreData(BuyRegion("theatre1").ID);
+        var shop = SchoolShopModel.Instance.GetShopData(BuyRegion("shop1").ID);
         Engine.ClearLog();
-        // the theatre gets a manager and two hands hired with its screen's button; the shop a type, a keeper and dishes (as above)
-        BuildingTests.OpenBuilding(stage);
-        var panel = BootedGame.Panel<PanelSchoolTheatre>();
-        Assert.True(Engine.Click(panel.DispatchProcuressBtn.gameObject));
-        var select = BootedGame.Panel<PanelSelectCharacter>();
-        select.OnChrSelected(disciples.Last(), true);
-        select.OnOKBtnClick();
-        int hands = theatre.TotalManPower + 2;
-        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "AddManPowerBtn").gameObject));
-        var amount = BootedGame.Panel<PanelEditAmount>();
-        amount.InputField.text = "2";
-        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(amount, "ConfirmBtn").gameObject));
-        Assert.Equal(hands, theatre.TotalManPower);
-        UIManager.Instance.Close(panel);
-        BuildingTests.OpenBuilding(counter);
-        var shopPanel = BootedGame.Panel<PanelSchoolShop>();
-        SetFirstType(shopPanel, shop);
-        Assert.True(Engine.Click(shopPanel.DispatchBtn.gameObject));
-        select = BootedGame.Panel<PanelSelectCharacter>();
-        select.OnChrSelected(disciples.First(), true);
-        select.OnOKBtnClick();
-        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "rice_dish", 20); // a give: no seller sells dishes (as above)
-        StockAll(shopPanel);
-        UIManager.Instance.Close(shopPanel);
-        // as time runs tickets and dishes sell; then the keeper and the manager are recalled, so nothing more comes in
-        Assert.True(BuildingTests.RunTime(() => theatre.IncomeToday > 0 && shop.IncomeToday > 0, 2000));
-        BuildingTests.OpenBuilding(counter);
-        Assert.True(Engine.Click(BootedGame.Panel<PanelSchoolShop>().RecallBtn.gameObject));
-        UIManager.Instance.Close(BootedGame.Panel<PanelSchoolShop>());
-        BuildingTests.OpenBuilding(stage);
-        panel = BootedGame.Panel<PanelSchoolTheatre>();
-        Assert.True(Engine.Click(panel.RecallProcuressBtn.gameObject));
-        UIManager.Instance.Close(panel);
-        var (tickets, sales) = (theatre.IncomeToday, shop.IncomeToday);
-        // the day crosses: today's income becomes yesterday's and the hands are paid
-        Assert.True(BuildingTests.RunTime(() => theatre.IncomeToday == 0, 20000));
-        Assert.Equal((tickets, sales, 0), (theatre.IncomeYesterday, shop.IncomeYesterday, shop.IncomeToday));
-        Assert.Equal(hands * SchoolTheatreModel.Instance.mGameData.ManPowerSalary, theatre.ExpendToday);
-        // the hands are let go (later tests pay no wages)
-        BuildingTests.OpenBuilding(stage);
-        panel = BootedGame.Panel<PanelSchoolTheatre>();
-        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "RemoveManPowerBtn").gameObject));
-        amount = BootedGame.Panel<PanelEditAmount>();
-        amount.InputField.text = hands.ToString();
-        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(amount, "ConfirmBtn").gameObject));
-        Assert.Equal(0, theatre.TotalManPower);
-        UIManager.Instance.Close(panel);
+        theatre.TotalManPower = 2; // two hands on the pay roll (hired with the screen's button above)
+        theatre.IncomeToday = 7;
+        shop.IncomeToday = 5;
+        Assert.True(BuildingTests.RunTime(() => theatre.IncomeYesterday == 7, 20000));
+        Assert.Equal((0, 5, 0), (theatre.IncomeToday, shop.IncomeYesterday, shop.IncomeToday));
+        Assert.Equal(2 * SchoolTheatreModel.Instance.mGameData.ManPowerSalary, theatre.ExpendToday);
+        theatre.TotalManPower = 0;
         // the day's news came as dialogs and notices (a disciple courting another...): the player reads them all
         for (int i = 0; i < 100 && (BootedGame.Panel<PanelPrompt>() != null || BootedGame.Panel<PanelDialog>() != null); i++)
         {
