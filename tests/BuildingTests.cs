@@ -89,7 +89,7 @@ public class BuildingTests
     }
 
     /// <summary>The open character choice: scrolled row by row until the character's row shows, which is ticked, then OK.</summary>
-    public static void SelectCharacter(int chrID)
+    internal static void SelectCharacter(int chrID)
     {
         var select = BootedGame.Panel<PanelSelectCharacter>();
         Assert.NotNull(select);
