@@ -91,18 +91,8 @@ public class QuestTests
         Assert.Equal(("initialmap0", "7"), (target.LocationID, target.RegionID));
         Assert.StartsWith("缉拿山贼", data.GetDesc());
         Assert.DoesNotContain("{0}", data.GetDesc());
-        // the party goes out and strikes the target down, then finishes him off where he lies
-        WorldDataTests.TravelTo("initialmap0", "青");
-        WorldDataTests.WalkTo(target);
+        StrikeDown(target);
         int money = ItemModel.Instance.GetMoney();
-        WorldDataTests.Interact(target, GeneralInteractionType.Hit);
-        BuildingTests.AnswerYes();
-        Assert.True(FightOut(), BattleManager.Instance.BattleState + " " + BattleManager.Instance.currentState?.GetType().Name + " | open: "
-            + string.Join(",", UnityEngine.Object.FindObjectsOfType<PanelBase>().Where(p => p.isOpen).Select(p => p.name)));
-        Assert.True(target.CheckState(EntityState.Comatose));
-        UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
-        WorldDataTests.Interact(target, GeneralInteractionType.Hit);
-        UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
         Assert.Empty(bounty.mUserData.BountyDataMap);
         Assert.Equal(50, bounty.mUserData.UnClaimedMoney);
         // the reward waits to be claimed from the officer on the island
@@ -118,6 +108,21 @@ public class QuestTests
         Assert.Equal(0, bounty.mUserData.UnClaimedMoney);
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
         WorldDataTests.GoHome(); // by the island's cart driver
+    }
+
+    /// <summary>A bounty's target: the party goes out and strikes him down, then finishes him off where he lies (the party stays there).</summary>
+    internal static void StrikeDown(MapEntityData target)
+    {
+        WorldDataTests.TravelTo("initialmap0", "青");
+        WorldDataTests.WalkTo(target);
+        WorldDataTests.Interact(target, GeneralInteractionType.Hit);
+        BuildingTests.AnswerYes();
+        Assert.True(FightOut(), BattleManager.Instance.BattleState + " " + BattleManager.Instance.currentState?.GetType().Name + " | open: "
+            + string.Join(",", UnityEngine.Object.FindObjectsOfType<PanelBase>().Where(p => p.isOpen).Select(p => p.name)));
+        Assert.True(target.CheckState(EntityState.Comatose));
+        UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
+        WorldDataTests.Interact(target, GeneralInteractionType.Hit);
+        UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
     }
 
     /// <summary>The fight the blow starts, as the battle prepare screen offers it: fought out in auto battle.</summary>

@@ -220,10 +220,16 @@ public class ShopTheatreTests
     {
         NewGameSetup.EnsureSchoolConfirmed();
         var store = PointStoreModel.Instance;
-        var officer = GoTo("bounty_officer");
-        store.SetAccumulatePoint("merit", 25, ValueAlterMode.Increase, false); // merit earned on bounties
+        var bounty = BountyModel.Instance;
         int points = store.GetAccumulatePoint("merit");
-        Assert.True(points >= 25);
+        // merit is earned on a bounty: the posted target struck down, the reward claimed from the officer
+        Assert.True(BuildingTests.RunTime(() => bounty.mUserData.BountyDataMap.Count > 0, 200));
+        QuestTests.StrikeDown(MapEntityModel.Instance.GetEntityData(bounty.mUserData.BountyDataMap.Values.First().TargetEntityID));
+        WorldDataTests.GoHome();
+        var officer = GoTo("bounty_officer");
+        WorldDataTests.Interact(officer, GeneralInteractionType.Talk);
+        UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
+        Assert.Equal(points += 10, store.GetAccumulatePoint("merit"));
         var backpack = ItemModel.Instance.Inventory[InventoryType.Backpack];
         int swords = backpack.GetItemAmount("tiejian");
         Engine.ClearLog();
