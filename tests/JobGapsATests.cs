@@ -164,9 +164,6 @@ public class JobGapsATests
     public void OnTheRoadAPoisonIsMixedFromTheBackpackAndSlippedToACharacter()
     {
         ShopTests.Buy(("snake_gall", 1), ("toad_skin", 1));
-        // the inventory's backpack screen puts the vault's rows in the backpack
-        ItemTests.Pack("snake_gall");
-        ItemTests.Pack("toad_skin");
         var map = MapModel.Instance;
         var backpack = ItemModel.Instance.Inventory[InventoryType.Backpack];
         var poisoner = CharacterModel.Instance.GetChrByID(map.mUserData.DispatchedChrIDList[0]);
@@ -174,12 +171,9 @@ public class JobGapsATests
         // within half a day would keep from waking
         var entity = MapEntityModel.Instance.GetEntityData("nvxia_2");
         var target = entity.GetTarget<Character>();
-        int stamina = poisoner.GetCurrentValue(CharacterPropertyType.Stamina); // as the data starts it, no stamina given
-        int moral = poisoner.GetCurrentValue(CharacterPropertyType.Moral);
         Engine.ClearLog();
-        MixPoison(poisoner.ID);
-        Assert.Equal(stamina - 5000, poisoner.GetCurrentValue(CharacterPropertyType.Stamina)); // a make takes 5000
-        // the party goes to her, beats her to comatose and kidnaps her: bound, she follows as the hostage
+        // the party goes to her wherever she travels, beats her to comatose and kidnaps her: bound, she follows as
+        // the hostage, home too, where the poison is mixed (a ride home puts the backpack's goods in the vault)
         ShopTheatreTests.GoTo("nvxia_2");
         WorldDataTests.Interact(entity, GeneralInteractionType.Hit);
         BuildingTests.AnswerYes();
@@ -188,6 +182,15 @@ public class JobGapsATests
         CharacterInteractionTests.Settle();
         Assert.Equal(EntityState.TiedUp, entity.State);
         UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
+        WorldDataTests.GoHome();
+        // the inventory's backpack screen puts the vault's rows in the backpack
+        ItemTests.Pack("snake_gall");
+        ItemTests.Pack("toad_skin");
+        int stamina = poisoner.GetCurrentValue(CharacterPropertyType.Stamina); // as the data starts it, no stamina given
+        int moral = poisoner.GetCurrentValue(CharacterPropertyType.Moral);
+        MixPoison(poisoner.ID);
+        Assert.Equal(stamina - 5000, poisoner.GetCurrentValue(CharacterPropertyType.Stamina)); // a make takes 5000
+        WorldDataTests.WalkTo(entity);
         var poison = backpack.GetInventoryList((int)ItemType.Medicine).Select(id => ItemModel.Instance.GetItemDataByID(id)).Last(i => i.InfoID == "poison");
         Assert.Equal(-1, poison.ContainPoison.EmpoisonChrID);
         int poisons = poison.Amount;
