@@ -161,7 +161,7 @@ public class JobGapsATests
     }
 
     [Fact]
-    public void OnTheRoadAPoisonIsMixedFromTheBackpackAndSlippedToACharacter()
+    public void APoisonIsMixedFromTheBackpackAndSlippedToAHostageBroughtHome()
     {
         ShopTests.Buy(("snake_gall", 1), ("toad_skin", 1));
         var map = MapModel.Instance;
