@@ -85,7 +85,7 @@ public class BuildingTests
         }
         Assert.DoesNotContain(own, queue);
         Engine.RunFrames(1);
-        Assert.True(Engine.RunUntil(() => !UIManager.Instance.IsUniquePanelOpened(PanelEnum.AutoSave), 3000, 10));
+        Assert.True(ScreenTests.NoSaveRunning());
     }
 
     /// <summary>The open character choice: scrolled row by row until the character's row shows, which is ticked, then OK.</summary>

@@ -304,7 +304,7 @@ public class ScreenTests
     static void SetSpeed(int speed) => BootedGame.Panel<PanelMap>().GetComponentsInChildren<UnityEngine.UI.Toggle>(true)
         .First(t => t.name == (speed == 0 ? "PauseToggle" : "X" + speed + "Toggle")).isOn = true;
     // an autosave shows its panel (and hides the character list) while its writing task runs
-    static bool NoSaveRunning() => Engine.RunUntil(() => !UIManager.Instance.IsUniquePanelOpened(PanelEnum.AutoSave), 3000, 10);
+    internal static bool NoSaveRunning() => Engine.RunUntil(() => !UIManager.Instance.IsUniquePanelOpened(PanelEnum.AutoSave), 3000, 10);
 
     [Theory]
     [MemberData(nameof(Screens))]

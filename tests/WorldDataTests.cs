@@ -23,7 +23,7 @@ public class WorldDataTests
         Engine.RunFrames(2);
         AnswerDialogs();
         WalkTo(entity); // after him, when he has walked on meanwhile
-        Assert.True(Engine.RunUntil(() => !UIManager.Instance.IsUniquePanelOpened(PanelEnum.AutoSave), 3000, 10));
+        Assert.True(ScreenTests.NoSaveRunning());
         var mapRow = BootedGame.Panel<PanelMap>().GetComponentsInChildren<UIEntityData>().First(u => u.EntityID == entity.ID);
         Assert.True(Engine.Click(mapRow.gameObject));
         var detail = BootedGame.Panel<PanelEntityDetail>();
