@@ -152,6 +152,7 @@ public class CharacterInteractionTests
             WorldDataTests.Interact(knight, GeneralInteractionType.Kidnap);
             Settle();
             Assert.Equal(EntityState.TiedUp, knight.State);
+            Assert.Contains($"你一拥而上，将{knight.GetName()}捆了个结实。", Records());
             Assert.Equal(knight.ID, MapEntityModel.Instance.mUserData.HostageID);
             UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
             // extorted, he gives up all he still has (the container opens on it), or has nothing left to give
