@@ -52,6 +52,10 @@ public class NewGameConfirmTests
         // once the map screen has ended the arrival, the overview shows the home map's regions
         WorldDataTests.Arrive();
         MapTests.OverviewShowsTheMapThePartyIsOn();
+        // the forest lodge the school starts with stands at the gate: its row on the map reads its building's name
+        var forest = BuildingModel.Instance.GetFinishedBuilding((int)BuildingType.Forest);
+        var row = BootedGame.Panel<PanelMap>().GetComponentsInChildren<UIEntityData>().Single(u => u.EntityID == forest.EntityID);
+        Assert.Equal("森林", row.GetComponentsInChildren<TMPro.TextMeshProUGUI>().First(t => t.name == "Name").text);
     }
 
     [Fact]
