@@ -224,6 +224,7 @@ public class EntityFunctionTests
         UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
         WorldDataTests.Arrive();
         Assert.True(map.IsPlayerPosition("xuanyuandao", "dijiao"));
+        MapTests.OverviewShowsTheMapThePartyIsOn(); // the cellar drawn, the party's cell among the island's
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
         WorldDataTests.RideHome();
     }
