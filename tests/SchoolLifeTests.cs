@@ -213,16 +213,23 @@ public class SchoolLifeTests
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
     }
 
-    [Fact]
-    public void ADiscipleTrainsABasicSkillInTheTrainingRoom()
+    /// <summary>With the school's training room built, the disciple whom the schedule sends there to train.</summary>
+    static Character Trainee()
     {
         BuildingTests.School();
         CraftTests.Room(BuildingType.TrainingRoom, "11");
         Engine.ClearLog();
-        // the schedule picks a basic skill a disciple with nothing else to do can train and sends it to the training room
         Character chr = null;
         Assert.True(BuildingTests.RunTime(() => (chr = CharacterModel.Instance.GetPlayerChrIDList().Select(CharacterModel.Instance.GetChrByID)
             .FirstOrDefault(c => SchoolModel.Instance.GetWorkData(c.ID).Dispatch == DispatchType.Train)) != null, 600));
+        return chr;
+    }
+
+    [Fact]
+    public void ADiscipleTrainsABasicSkillInTheTrainingRoom()
+    {
+        // the schedule picks a basic skill a disciple with nothing else to do can train and sends it to the training room
+        var chr = Trainee();
         var skill = chr.GetMartialSkillDataByID(chr.GetTrainingMartialID());
         Assert.StartsWith("basic", skill.ID);
         int level = skill.Lvl;
@@ -240,6 +247,74 @@ public class SchoolLifeTests
         Assert.True(basic.Lvl > level);
         Assert.True(chr.Potential < potential);
         UIManager.Instance.Close(detail);
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+    }
+
+    /// <summary>The detail's basic tab names the character's work.</summary>
+    static string WorkShown(int chrID)
+    {
+        var detail = Detail(chrID, 0);
+        string work = detail.GetComponentInChildren<CharacterUIBasicPanel>().transform.Find("BasicInfoRoot/Dispatch/Value").GetComponent<TextMeshProUGUI>().text;
+        UIManager.Instance.Close(detail);
+        return work;
+    }
+
+    [Fact]
+    public void OnTheHardestDifficultyUnhappyDisciplesStrikeThenQuitAndTheOnesLeftPanic()
+    {
+        NewGameSetup.EnsureGameLoaded();
+        if (BootedGame.Panel<PanelCreateSchool>() == null)
+        {
+            NewGameSetup.ToTitle();
+            NewGameSetup.StartFromLogin();
+        }
+        try
+        {
+            // a new school on 宗师, the hardest difficulty; one disciple goes along to the island with the leader
+            Assert.True(Engine.Click(BootedGame.Panel<PanelCreateSchool>().LevelList.GetItem(3).gameObject));
+            NewGameSetup.EnsureSchoolConfirmed();
+            Assert.Equal(GameDifficulty.Master, SchoolModel.Instance.mUserData.Difficulty);
+            var model = CharacterModel.Instance;
+            var disciples = model.GetPlayerChrIDList().Where(id => id != model.GetLeader().ID).ToList();
+            int companion = disciples[0];
+            WorldDataTests.TravelTo("xuanyuandao", "轩", id => id == companion);
+            Engine.ClearLog();
+            // the ones at home, hungry and homeless, fall into a bad mood and strike (their detail says so)
+            var home = disciples.Skip(1).Select(model.GetChrByID).ToList();
+            Character striker = null;
+            Assert.True(BuildingTests.RunTime(() => (striker = home.FirstOrDefault(c => SchoolModel.Instance.GetWorkData(c.ID).Dispatch == DispatchType.Strike)) != null, 3 * 144));
+            Assert.True(striker.GetCurrentValue(CharacterPropertyType.Mood) <= model.GetConstantValue(PlayerConstantProperty.MoodBadThreshold));
+            Assert.Equal(LocalizationManager.Instance.GetText("97262"), WorkShown(striker.ID));
+            // after the hardest difficulty's strike days they betray the school, told by a prompt and a record,
+            // and the disciple left panics (恐慌), as the school's record says
+            Assert.True(BuildingTests.RunTime(() => !model.GetPlayerChrIDList().Contains(striker.ID), 3 * 144));
+            string betrayal = LocalizationManager.Instance.FormatTextID(ConstText.BetrayMessage, striker.GetName());
+            var prompts = (System.Collections.Generic.Queue<PromptData>)typeof(PanelPrompt).GetField("mDataQueue", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+            Assert.NotNull(BootedGame.Panel<PanelPrompt>());
+            Assert.Contains(prompts, p => p.Content == betrayal);
+            Assert.Contains(betrayal, CharacterInteractionTests.Records());
+            Assert.Contains(LocalizationManager.Instance.GetText("309"), CharacterInteractionTests.Records());
+            ShowsModifier(companion, "panicky");
+            Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+        }
+        finally { NewGameSetup.ToTitle(); } // later tests found a new school of their own
+    }
+
+    [Fact]
+    public void ATraineesStressRisesAtWorkHeTakesPersonalTimeAndTrainsAgainOnceRested()
+    {
+        // the schedule sends a disciple to train; there his stress rises until it is full, and he goes off work
+        var chr = Trainee();
+        var work = SchoolModel.Instance.GetWorkData(chr.ID);
+        Assert.True(BuildingTests.RunTime(() => work.OffWork, 200));
+        Assert.Equal(chr.GetMaxValue(CharacterPropertyType.Stress), chr.GetCurrentValue(CharacterPropertyType.Stress));
+        // the schedule lets him go: his detail shows his personal time
+        Assert.True(BuildingTests.RunTime(() => work.Dispatch == DispatchType.None, 5));
+        Assert.Equal(LocalizationManager.Instance.GetText(ConstText.PersonalTime), WorkShown(chr.ID));
+        // off work (asleep too) his stress falls; at 0 he is rested, and the schedule sends him back to train
+        Assert.True(BuildingTests.RunTime(() => !work.OffWork, 200));
+        Assert.Equal(0, chr.GetCurrentValue(CharacterPropertyType.Stress));
+        Assert.True(BuildingTests.RunTime(() => work.Dispatch == DispatchType.Train, 200));
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
     }
 }

@@ -41,8 +41,9 @@ public class CharacterModel : ModelBase<CharacterModel>, IModel
     public List<CharacterPropertyType> SortedPropertyList;
     ILogService mLogService;
 
-    // 弟子背离值的上限
-    float quitSchoolRebel;
+    // 弟子背离值的上限: Easy uses entry 0, Normal entry 1, and Hard and Master share entry 2. It is read
+    // when used, since a new game's difficulty is picked on the create-school screen after its load.
+    float quitSchoolRebel => mGameData.QuitSchoolRebels[Mathf.Min((int)SingletonMonoBehaviour<SchoolModel>.Instance.mUserData.Difficulty, 2)];
 
     // 弟子读书信息的间隔值
     int ReadingMsgInterval;
@@ -485,20 +486,6 @@ public class CharacterModel : ModelBase<CharacterModel>, IModel
                     SingletonMonoBehaviour<ScheduleModel>.Instance.AddChr(chrID);
                 }
             }
-        }
-        switch (SingletonMonoBehaviour<SchoolModel>.Instance.mUserData.Difficulty)
-        {
-            case GameDifficulty.Easy:
-                // Easy uses entry 0, Normal entry 1, and Hard and Master share entry 2.
-                quitSchoolRebel = mGameData.QuitSchoolRebels[0];
-                break;
-            case GameDifficulty.Normal:
-                quitSchoolRebel = mGameData.QuitSchoolRebels[1];
-                break;
-            case GameDifficulty.Hard:
-            case GameDifficulty.Master:
-                quitSchoolRebel = mGameData.QuitSchoolRebels[2];
-                break;
         }
         if (mUserData.UnlockedMartialSpecialList == null)
         {
