@@ -57,11 +57,22 @@ public class CraftTests
     public void TheKitchenCooksADish() => Produce(BuildingType.Kitchen, "5", "r_rice_dish");
 
     [Fact]
-    public void TheTailorRoomSewsARobe()
+    public void TheTailorRoomSewsARobeThatTheIslandsShopkeeperBuys()
     {
         if (!RecipeModel.Instance.HasCollected("r_robe"))
             JobGapsATests.CollectRobeRecipe();
         Produce(BuildingType.TailorRoom, "6", "r_robe");
+        // the robe goes along in the backpack, and the island's shopkeeper buys it at his price for clothes: half its value
+        ItemTests.Pack("robe");
+        var keeper = ShopTheatreTests.GoTo("shopkeeper");
+        WorldDataTests.Interact(keeper, GeneralInteractionType.Trade);
+        var trade = BootedGame.Panel<PanelTrade>();
+        int money = ItemModel.Instance.GetMoney();
+        ShopTests.Pick(trade.BackpackList, "robe", 1);
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(trade, "ConfirmTradeBtn").gameObject));
+        Assert.InRange(ItemModel.Instance.GetMoney() - money, 5, 10); // the robe's value is 10
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(trade, "CancelTradeBtn").gameObject));
+        WorldDataTests.RideHome();
     }
 
     [Fact]

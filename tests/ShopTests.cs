@@ -43,7 +43,10 @@ public class ShopTests
         Assert.Equal(rice + 5, ItemModel.Instance.GetResourceCount(3));
         Assert.Equal(money - 5, ItemModel.Instance.GetMoney()); // value 1 at 1.4 less the contact factor
         Assert.Empty(shop.mUserData.TravelShopData.GoodsList);
-        // and sells him the salve from the vault, at his price for medicine
+        // and sells him the salve from the vault, at his price for medicine: the medicine tab, then all of it (the
+        // school's wood and rice, also salable, stay)
+        var tab = trade.mSelfTogglesList.GetItem(1 + ItemModel.Instance.mGameData.SortedItemTypeList.IndexOf((int)ItemType.Medicine));
+        tab.GetComponent<UnityEngine.UI.Toggle>().isOn = true;
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(trade, "AllSellBtn").gameObject));
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(trade, "ConfirmTradeBtn").gameObject));
         Assert.Equal(0, ItemModel.Instance.Inventory[InventoryType.Vault].GetItemAmount("salve"));
@@ -131,8 +134,8 @@ public class ShopTests
         foreach (var (infoID, amount) in goods)
             Pick(trade.GoodsList, infoID, amount);
         // A give of what the purse lacks of the sum the screen shows: the shared school's purse may be spent by the
-        // jobs before (their buildings take it to the last coin), and the new game's goods are none he buys (only goods
-        // marked salable are offered him; its wood and rice are not).
+        // jobs before (their buildings take it to the last coin), and on the road the backpack holds none of the school's
+        // goods that he buys (its wood and rice stay in the vault).
         int lacking = int.Parse(Regex.Match(trade.ExchangeMoneyText.text, @"(\d+)两").Groups[1].Value) - ItemModel.Instance.GetMoney();
         if (lacking > 0)
             ItemModel.Instance.AddMoney(lacking, MsgShowType.None);
