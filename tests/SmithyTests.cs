@@ -191,10 +191,11 @@ public class SmithyTests
         var smith = MapEntityModel.Instance.GetEntityData("badao_smith");
         WorldDataTests.GoTo(smith); // Badao's smith, at the island's smithy
         Engine.ClearLog();
-        // the player asks the smith for the reforge (his detail's entry); below 500 relation (a good friend) he refuses
+        // the player asks the smith for the reforge (his detail's entry); below 500 relation (a good friend) he refuses,
+        // naming his alliance
         WorldDataTests.InteractSpecial(smith, "badao_reforge");
         Assert.Null(BootedGame.Panel<PanelReforge>());
-        Assert.Contains(RecordModel.Instance.mUserData.RecordList, r => r.Text.StartsWith(smith.GetName() + "说："));
+        Assert.Equal(smith.GetName() + "说：贵派与" + AllianceModel.Instance.GetAllianceInfo("18").GetName() + "交情尚浅，此事恕难从命。", CharacterInteractionTests.Records().Last());
         // set by hand, as no short play reaches it: a school starts every relation at 0, and 500 is some thirty vases,
         // a dozen of 霸刀's wants three to five days apart (no quest of the data raises a relation)
         Assert.True(SchoolModel.Instance.TryGetAllianceRelation("18", out var relation));
