@@ -32,6 +32,7 @@ public class FamilyInvasionTests
             WorldDataTests.Interact(head, GeneralInteractionType.Hit);
             BuildingTests.AnswerYes();
             Assert.True(QuestTests.FightOut());
+            Assert.Contains("本门与寒江世家的关系变为水火不容。", CharacterInteractionTests.Records());
             WorldDataTests.Interact(head, GeneralInteractionType.WakeUp);
             UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
             WorldDataTests.RideHome();

@@ -59,6 +59,8 @@ public class TradeAndTripTests
         var hall = OpenFamily(allianceID);
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(hall, "AllianceGiftBtn").gameObject));
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(BootedGame.Panel<PanelAllianceGiftGiving>(), "ConfirmBtn").gameObject));
+        // the prompt names the relation's level before the gift and after
+        Assert.Matches(@"关系将由[^（]+（-?\d+）变为[^（]+（-?\d+）", BootedGame.Panel<PanelPrompt>().Container["Content"].TextMeshProUGUI.text);
         BuildingTests.AnswerYes();
         return hall;
     }

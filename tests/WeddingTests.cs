@@ -48,6 +48,9 @@ public class WeddingTests
             Assert.Equal(texts.FormatTextID("1313", leader.GetName(), her.GetName()), InBackpack(ItemType.Book, "marriage_contract").Single().GetName());
             // the wedding: its fee paid, the talks heard, the toasts drunk, in the island's hall; the guests' gifts in the backpack
             var gifts = InBackpack(ItemType.Other, "wedding_gift").Select(i => i.ID).ToHashSet();
+            WorldDataTests.InteractSpecial(host, "perform_marriage"); // short of the fee, the host names it in silver's unit
+            BuildingTests.AnswerYes();
+            Assert.Contains("操办婚事需要100000两银两", CharacterInteractionTests.Records().Last());
             ItemModel.Instance.AddMoney(100000, MsgShowType.None); // a give: the wedding's fee is far beyond what play earns here
             int money = ItemModel.Instance.GetMoney();
             WorldDataTests.InteractSpecial(host, "perform_marriage");
