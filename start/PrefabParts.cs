@@ -139,6 +139,9 @@ public static class PrefabParts
         // toggle group holds the nodes' content toggles (TreeView.SelectNode leaves switching the others off to it).
         NodeTemplate(Part<PanelEditorKnowledge>("PanelEditorKnowledge").CatalogTree);
         NodeTemplate(Part<PanelEditorPoisonEffect>("PanelEditorPoisonEffect").CatalogTree);
+        // The trigger editor's event, condition and action trees (found by name) hold their functions' nodes alike.
+        foreach (var tree in new[] { "EventTree", "ConditionTree", "ActionTree" })
+            NodeTemplate(Part<PanelTriggerEditor>("PanelTriggerEditor").transform.Find(tree).GetComponent<TreeView>());
         // PanelCreateSchool: the character rows are one toggle group, held by their list (SwitchCharacterSelection).
         var chrRows = Part<PanelCreateSchool>("PanelCreateSchool").CharacterList;
         chrRows.m_template.GetComponent<Toggle>().group = chrRows.gameObject.AddComponent<ToggleGroup>();
