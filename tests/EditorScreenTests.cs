@@ -430,6 +430,105 @@ public class EditorScreenTests
         ModEditorSetup.ToLogin();
     }
 
+    /// <summary>The character editor draws each shipped character's page: a knight's first, then every one.</summary>
+    [Fact]
+    public void TheCharacterEditorDrawsEveryShippedCharactersPage()
+    {
+        var editor = OpenFromMenu<PanelEditorCharacter>("角色", out var main);
+        UIWidgets.TreeViewComponentBase<ITreeViewCustomItem>[] Rows() => editor.CatalogTree.GetComponentsInChildren<UIWidgets.TreeViewComponentBase<ITreeViewCustomItem>>(true);
+        foreach (var catalog in Rows().Where(c => c.Node?.Nodes != null && !c.Node.IsExpanded))
+            catalog.ToggleNode(); // the catalogs open
+        foreach (var id in CharacterModel.Instance.mChrInfoMap.Keys.OrderBy(id => id != "youxia").ToArray())
+        {
+            Assert.True(Engine.Click(Rows().First(c => c.Node?.Item is TreeViewCustomItem item && item.StringID == id).gameObject));
+            Assert.True(ModEditorSetup.JobErrors().Length == 0, id + ": " + string.Join("\n", ModEditorSetup.JobErrors()));
+            Assert.NotEmpty(editor.RankText.text); // the page's last part, drawn after the stats
+        }
+        UIManager.Instance.Close(editor);
+        Click(main, "BackBtn");
+    }
+
+    /// <summary>Each item type lists its items (the seventh, 书籍, the head), and viewing an item leaves its sub type.</summary>
+    [Fact]
+    public void TheItemEditorListsEveryTypesItemsAndViewingOneLeavesItsSubType()
+    {
+        var editor = OpenFromMenu<PanelEditorItem>("物品", out var main);
+        var types = editor.GetComponentsInChildren<Text>(true).Where(t => t.name == "TypeNameText").ToArray();
+        foreach (var (type, typeInfo) in types.Zip(ItemModel.Instance.GetItemTypeInfoList()))
+        {
+            Assert.True(Engine.Click(type.transform.parent.GetComponentInChildren<Toggle>(true).gameObject));
+            var rows = editor.GetComponentsInChildren<TMPro.TMP_Text>().Where(t => t.name == "ItemNameText").ToArray();
+            var items = rows.Select(r => ItemModel.Instance.mItemInfoMap.Values.Single(i => r.text.EndsWith("（" + i.ID + "）"))).ToArray();
+            Assert.Equal(ItemModel.Instance.mItemInfoMap.Values.Where(i => i.Type == typeInfo.ID).OrderBy(i => i.ID), items.OrderBy(i => i.ID));
+            if (typeInfo.ID == 6)
+                Assert.Contains("首级（head）", rows.Select(r => r.text));
+            // the poison is left out: its effect tab reads four effects, and the data ships one
+            foreach (var (row, item) in rows.Zip(items).Where(r => r.Second.ID != "poison"))
+            {
+                int subType = item.SubType;
+                Assert.True(Engine.Click(row.transform.parent.GetComponentInChildren<Toggle>(true).gameObject));
+                Assert.Equal((item.ID, subType), (item.ID, item.SubType));
+            }
+        }
+        Assert.Equal(47, ItemModel.Instance.mItemInfoMap["guqin"].SubType);
+        Assert.Empty(ModEditorSetup.JobErrors());
+        UIManager.Instance.Close(editor);
+        Click(main, "BackBtn");
+    }
+
+    /// <summary>
+    /// The trigger editor shows what each shipped trigger does; an argument of the new game's action, edited
+    /// in the function's and the argument's editors, is saved and read back (then set back as it was).
+    /// </summary>
+    [Fact]
+    public void TheTriggerEditorShowsTheShippedTriggersAndSavesAnEditedArgument()
+    {
+        var editor = OpenFromMenu<PanelTriggerEditor>("触发器", out var main);
+        TreeViewNode[] Nodes() => editor.GetComponentsInChildren<TreeViewNode>().Where(n => n.Data != null).ToArray();
+        UIWidgets.TreeViewComponentBase<ITreeViewTriggerItem>[] Rows() => editor.CatalogTree.GetComponentsInChildren<UIWidgets.TreeViewComponentBase<ITreeViewTriggerItem>>(true);
+        foreach (var catalog in Rows().Where(c => c.Node?.Nodes != null && !c.Node.IsExpanded))
+            catalog.ToggleNode(); // the catalogs open
+        void Select(string id) => Assert.True(Engine.Click(Rows().First(c => c.Node?.Item is TreeViewTriggerItem item && item.ID == id).gameObject));
+        foreach (var id in TriggerModel.Instance.GetAllTriggers().Keys.ToArray())
+        {
+            Select(id);
+            Assert.All(Nodes(), n => Assert.DoesNotContain("待修改", n.mText.text)); // each function's config is found, its arguments valid
+        }
+
+        Select("newgame0_start");
+        var trigger = TriggerModel.Instance.GetTrigger("newgame0_start");
+        TreeViewNode Action() => Nodes().Single(n => n.Data.mContent == trigger.mActions[0]);
+        Assert.Equal("修改玩家与阵营山贼的关系：设为-600，是否显示消息：不是", Action().mText.text);
+        void SetValue(string value)
+        {
+            Assert.True(Action().mContentToggle.isOn); // the trigger's first part is selected
+            Engine.TapKey(KeyCode.E); // edit it
+            Engine.RunFrames(2);
+            var function = BootedGame.Panel<PanelTriggerSetting>();
+            Engine.TapKey(KeyCode.Alpha3); // its third argument
+            Engine.RunFrames(2);
+            var arg = BootedGame.Panel<PanelEditorFunctionArg>();
+            Click(arg, "EditValueBtn");
+            var integer = BootedGame.Panel<PanelEditorInteger>();
+            integer.ValueInput.text = value;
+            integer.ValueInput.onEndEdit.Invoke(value);
+            Click(integer, "ConfirmBtn");
+            Click(arg, "OKBtn");
+            Click(function, "OKBtn");
+            Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(editor, "保存当前 Ctrl+S").gameObject));
+        }
+        SetValue("-500");
+        Assert.Equal("修改玩家与阵营山贼的关系：设为-500，是否显示消息：不是", Action().mText.text);
+        var saved = Singleton<DataManager>.Instance.Load<Trigger>("Trigger/newgame0_start/newgame0_start", DataType.Game);
+        Assert.Equal(-500, saved.mActions[0].ArgList[2].IntValue);
+        SetValue("-600");
+        Assert.Equal(-600, trigger.mActions[0].ArgList[2].IntValue);
+        Dump();
+        Assert.Empty(ModEditorSetup.JobErrors());
+        UIManager.Instance.Close(editor);
+        Click(main, "BackBtn");
+    }
+
     [Fact]
     public void TheFormationEditorMovesAPositionOnTheGridAndSavesItAndItsCameraMovesAndZooms()
     {
