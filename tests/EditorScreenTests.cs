@@ -448,11 +448,18 @@ public class EditorScreenTests
         Click(main, "BackBtn");
     }
 
-    /// <summary>Each item type lists its items (the seventh, 书籍, the head), and viewing an item leaves its sub type.</summary>
+    /// <summary>Each item type lists its items (the seventh, 书籍, the head), and viewing an item leaves it as it was.</summary>
     [Fact]
-    public void TheItemEditorListsEveryTypesItemsAndViewingOneLeavesItsSubType()
+    public void TheItemEditorListsEveryTypesItemsAndViewingOneLeavesIt()
     {
         var editor = OpenFromMenu<PanelEditorItem>("物品", out var main);
+        // what a save would write of an item, less the unit that the unit dropdown writes back (0, read where none is)
+        static string Saved(ItemInfo info)
+        {
+            var text = new System.IO.StringWriter();
+            ItemInfo.Export(info, new LitJson.JsonStreamWriter(text));
+            return text.ToString().Replace(",\"ItemUnit\":0", "");
+        }
         var types = editor.GetComponentsInChildren<Text>(true).Where(t => t.name == "TypeNameText").ToArray();
         foreach (var (type, typeInfo) in types.Zip(ItemModel.Instance.GetItemTypeInfoList()))
         {
@@ -462,16 +469,18 @@ public class EditorScreenTests
             Assert.Equal(ItemModel.Instance.mItemInfoMap.Values.Where(i => i.Type == typeInfo.ID).OrderBy(i => i.ID), items.OrderBy(i => i.ID));
             if (typeInfo.ID == 6)
                 Assert.Contains("首级（head）", rows.Select(r => r.text));
-            // the poison is left out: its effect tab reads four effects, and the data ships one
-            foreach (var (row, item) in rows.Zip(items).Where(r => r.Second.ID != "poison"))
+            // poisons and their materials are left out: the editor keeps poison effects on 毒药 (46) alone, and
+            // there reads four, where the data ships one
+            foreach (var (row, item) in rows.Zip(items).Where(r => r.Second.PoisonEffects == null && r.Second.SubType != (int)ItemSubType.Poison))
             {
-                int subType = item.SubType;
+                string saved = Saved(item);
                 Assert.True(Engine.Click(row.transform.parent.GetComponentInChildren<Toggle>(true).gameObject));
-                Assert.Equal((item.ID, subType), (item.ID, item.SubType));
+                Assert.Equal(saved, Saved(item));
             }
         }
         Assert.Equal(47, ItemModel.Instance.mItemInfoMap["guqin"].SubType);
         Assert.Empty(ModEditorSetup.JobErrors());
+        Assert.True(Engine.Click(types[0].transform.parent.GetComponentInChildren<Toggle>(true).gameObject)); // the editor opens on the type last shown
         UIManager.Instance.Close(editor);
         Click(main, "BackBtn");
     }
