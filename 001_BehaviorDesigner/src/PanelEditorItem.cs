@@ -1549,7 +1549,7 @@ public class PanelEditorItem : PanelBase
     public void OnItemSubTypeDropdownValueChanged(int optionIndex)
     {
         // Changing the sub type wipes data that only another sub type uses: projectile, cloth and
-        // disguise sprites, poison effects, contained martial, knowledge and recipe, paper
+        // disguise sprites, poison effects (a 毒物 keeps its own), contained martial, knowledge and recipe, paper
         // properties and use data. Switching away and back does not restore it.
         mCurrentItemInfo.SubType = SubTypeList[optionIndex];
         #region 投掷物
@@ -1612,7 +1612,10 @@ public class PanelEditorItem : PanelBase
                 mContainer["BasicTabToggle"].Toggle.isOn = true;
                 mContainer["PoisonEffectTabToggle"].Toggle.isOn = false;
             }
-            mCurrentItemInfo.PoisonEffects = null;
+            if (mCurrentItemInfo.SubType != (int)ItemSubType.PoisonMaterial) // make-poison reads a 毒物's effects
+            {
+                mCurrentItemInfo.PoisonEffects = null;
+            }
         }
         #endregion
         mContainer["ContainMartialRoot"].Active = mCurrentItemInfo.SubType == (int)ItemSubType.MartialBook;
