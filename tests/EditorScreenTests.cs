@@ -448,7 +448,8 @@ public class EditorScreenTests
         Click(main, "BackBtn");
     }
 
-    /// <summary>Each item type lists its items (the seventh, 书籍, the head), and viewing an item leaves it as it was.</summary>
+    /// <summary>Each item type lists its items (the seventh, 书籍, the head), and viewing an item (a poison and its
+    /// materials too) leaves it as it was.</summary>
     [Fact]
     public void TheItemEditorListsEveryTypesItemsAndViewingOneLeavesIt()
     {
@@ -469,13 +470,13 @@ public class EditorScreenTests
             Assert.Equal(ItemModel.Instance.mItemInfoMap.Values.Where(i => i.Type == typeInfo.ID).OrderBy(i => i.ID), items.OrderBy(i => i.ID));
             if (typeInfo.ID == 6)
                 Assert.Contains("首级（head）", rows.Select(r => r.text));
-            // poisons and their materials are left out: the editor keeps poison effects on 毒药 (46) alone, and
-            // there reads four, where the data ships one
-            foreach (var (row, item) in rows.Zip(items).Where(r => r.Second.PoisonEffects == null && r.Second.SubType != (int)ItemSubType.Poison))
+            foreach (var (row, item) in rows.Zip(items))
             {
                 string saved = Saved(item);
                 Assert.True(Engine.Click(row.transform.parent.GetComponentInChildren<Toggle>(true).gameObject));
                 Assert.Equal(saved, Saved(item));
+                if (item.PoisonEffects != null) // a poison's or poison material's four effects show by name
+                    Assert.All(Enumerable.Range(0, 4), i => Assert.NotEmpty(editor.PoisonEffectList.GetItem(i).Find("Button/Text").GetComponent<Text>().text));
             }
         }
         Assert.Equal(47, ItemModel.Instance.mItemInfoMap["guqin"].SubType);
