@@ -473,8 +473,10 @@ public class EditorScreenTests
             foreach (var (row, item) in rows.Zip(items))
             {
                 string saved = Saved(item);
+                bool filled = item.SubType == (int)ItemSubType.Poison && item.PoisonEffects == null; // a poison with none gets four
                 Assert.True(Engine.Click(row.transform.parent.GetComponentInChildren<Toggle>(true).gameObject));
-                Assert.Equal(saved, Saved(item));
+                if (!filled)
+                    Assert.Equal(saved, Saved(item));
                 if (item.PoisonEffects != null) // a poison's or poison material's four effects show by name
                     Assert.All(Enumerable.Range(0, 4), i => Assert.NotEmpty(editor.PoisonEffectList.GetItem(i).Find("Button/Text").GetComponent<Text>().text));
             }
