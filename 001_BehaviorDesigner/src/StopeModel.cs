@@ -484,6 +484,7 @@ public class StopeModel : ModelBase<StopeModel>, IBuildingModel, IModel
 
 	public void AddBuilding(int buildingID)
 	{
+		this.mUserData.Data.ID = buildingID;
 	}
 
 	/// <summary>
