@@ -53,9 +53,11 @@ public class BattleScreenTests
             tooltip.OnPointerExit(new PointerEventData(EventSystem.current));
             Assert.Null(BootedGame.Panel<PanelMovesInfo>());
 
-            // The change-weapon action (after rest; a compete has no halt, escape or surrender)
-            // opens the picker, which holds the battle while open.
-            Assert.True(Engine.Click(panel.CommonActionList.GetItem(1).gameObject));
+            // The change-weapon action (after rest; a compete has no halt, escape or surrender),
+            // by the hot key its button shows, opens the picker, which holds the battle while open.
+            Assert.Equal("W", panel.Container[panel.CommonActionList.GetItem(1)]["Key"].TextMeshProUGUI.text);
+            Engine.TapKey(KeyCode.W);
+            Engine.RunFrames(1);
             var weapons = BootedGame.Panel<PanelSelectWeaponInBattle>();
             Assert.NotNull(weapons);
             Assert.Equal(0f, Time.timeScale);

@@ -105,6 +105,7 @@ public class BattleTests
             // The disciple's compete interaction: his character against the leader.
             (clock.TimeStop, clock.PlayerTimeScale) = (0, 1);
             Character foe = Spar();
+            int experience = hero.GetCurrentValue(CharacterPropertyType.Experience), attack = hero.GetCurrentValue(CharacterPropertyType.Atk);
             EventDispatcher.AddListener(Events.EventType.Battle_AddFloatingValue, onValue);
             Assert.True(battle.IsBattleEnemy(foe.ID));
             // A second battle is refused while this one is set.
@@ -145,6 +146,9 @@ public class BattleTests
             Assert.Equal(BattleState.Exited, battle.BattleState);
             Assert.False(battle.IsBattleEnemy(foe.ID));
             Assert.Empty(battle.GetEntityMap());
+            // the fight's 阅历 (a fifth of it) goes into the leader's attack at once
+            Assert.True(hero.GetCurrentValue(CharacterPropertyType.Experience) >= experience + 5);
+            Assert.True(hero.GetCurrentValue(CharacterPropertyType.Atk) > attack);
         }
         finally
         {
@@ -251,6 +255,8 @@ public class BattleTests
                 Assert.True(Engine.RunUntil(() => battle.IsCurrentState<BattleStateOver>()
                     || battle.IsCurrentState<BattleStateCommandMove>() && battle.CurrentEntityID == heroEntity.ID && CommandShown(), 600));
             }
+            // the numbers float up over the fighters in their value's colour, white as its code
+            Assert.Contains(panel.GetComponentsInChildren<TMPro.TextMeshProUGUI>(true), t => t.name == "Numeric" && t.text.StartsWith("-") && t.color == Color.white);
             Assert.Empty(BootedGame.Errors(Engine.GetLog()));
         }
         finally

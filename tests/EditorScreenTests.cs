@@ -325,6 +325,9 @@ public class EditorScreenTests
             Assert.True(Engine.Click(RowOf(characteristics, "沉稳").gameObject));
             Click(characteristics, "OKBtn");
         }
+        // the work list offers the school's jobs a setting may ban: mining's toggle bans it
+        Assert.True(Engine.Click(RowOf(editor, "采矿").Find("Toggle").gameObject));
+        Assert.Equal(new[] { (int)DispatchType.Mine }, setting.BanJobs);
         Assert.Single(setting.MartialSkillMap);
         Assert.Equal(1, setting.KnowledgeMap.Values.Single());
         Assert.Single(setting.ExclusiveCharacteristics);

@@ -103,15 +103,27 @@ public class ForestStopeTests
         // a disciple whose schedule has only mining prospects: reserve turns into stock that can be mined
         int chrID = Disciple();
         SocialTests.ScheduleOnly(chrID, DispatchType.Mine);
+        // mining wants a pickaxe: a miner without one works slower (缺少工具, work efficiency -50)
+        var miners = CharacterModel.Instance.GetPlayerChrIDList().Select(CharacterModel.Instance.GetChrByID);
+        bool Holds(Character c) => c.TryGetEquipItem((int)EquipmentPosition.Tool, out var tool) && tool.InfoID == "pickaxe";
+        var miner = CharacterModel.Instance.GetChrByID(chrID);
+        if (!Holds(miner))
+            Assert.True(BuildingTests.RunTime(() => miner.HasModifier("lack_tool"), 300, 0.1f));
         Assert.True(BuildingTests.RunTime(() => ore.Stock > 0 && area.WorkerMap.TryGetValue(chrID, out var job) && job == StopeModel.ProspectID, 600, 0.1f));
         Assert.True(ore.Reserve < reserve);
+        // the finds are written in the stope's own record
+        var pithead = BuildingModel.Instance.GetBuildingDataByID(BuildingModel.Instance.GetFinishedBuildingID((int)BuildingType.Stope));
+        Assert.Contains(pithead.RecordList, r => r.Contains(ItemModel.Instance.GetTempData("iron_ore", 1).GetName()));
         // with the ore's mining let on, the schedule sets the miners to dig the found ore, which is carried into the vault
-        // (the few found are dug out at once)
+        // (the few found are dug out at once); a pickaxe bought for the vault is taken up by a miner at his digging
         var vault = ItemModel.Instance.Inventory[InventoryType.Vault];
+        if (!miners.Any(Holds) && vault.GetItemAmount("pickaxe") == 0)
+            ShopTests.Buy(("pickaxe", 1)); // from the island's shopkeeper
         int iron = vault.GetItemAmount("iron_ore"), stock = ore.Stock;
         MineOre(true);
         Assert.True(BuildingTests.RunTime(() => ore.Stock == 0, 600, 0.1f));
         Assert.Equal(iron + stock, vault.GetItemAmount("iron_ore"));
+        Assert.Contains(miners, c => Holds(c) && !c.HasModifier("lack_tool"));
         // when the found ore is all dug out the miners go back to prospecting
         Assert.Equal(StopeModel.ProspectID, area.WorkerMap[chrID]);
         // the stope screen stops sending miners; the disciple's schedule has all its jobs again

@@ -246,6 +246,25 @@ public class ShopTheatreTests
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(shop, "CloseBtn").gameObject));
         Engine.RunFrames(1);
         Assert.Null(BootedGame.Panel<PanelPointShop>());
+        // the sword is given to the island's host, who takes it up if his hand is free; then from the shopkeeper a pickaxe,
+        // which he takes up at once (his tool slot is free), as the record tells, and a dearer sword, which he keeps in
+        // his bag and takes up when he next sorts his gear (swords are his sword art's weapon)
+        ItemData Item(string infoID) => ItemModel.Instance.GetItemDataByID(backpack.GetInventoryList((int)ItemType.Equipment).Last(id => ItemModel.Instance.GetItemDataByID(id).InfoID == infoID));
+        var host = MapEntityModel.Instance.mUserData.mEntityDataDict.Values.Single(e => e.InfoID == "xuanyuan_host");
+        var chr = CharacterModel.Instance.GetChrByID(host.TargetID);
+        WorldDataTests.WalkTo(host);
+        WorldDataTests.Give(host, Item("tiejian"));
+        ShopTests.BuyOnTheIsland(("pickaxe", 1), ("steel_blade", 1));
+        var pickaxe = Item("pickaxe");
+        var sword = Item("steel_blade");
+        WorldDataTests.WalkTo(host);
+        WorldDataTests.Give(host, pickaxe);
+        Assert.True(chr.TryGetEquipItem((int)EquipmentPosition.Tool, out var held) && held.ID == pickaxe.ID);
+        Assert.Contains(CharacterInteractionTests.Records(), r => r == chr.GetName() + "装备上了" + pickaxe.GetFullName() + "。");
+        Assert.True(chr.TryGetEquipItem((int)EquipmentPosition.Weapon, out var old));
+        WorldDataTests.Give(host, sword);
+        Assert.Equal(old.ID, chr.EquipMap[(int)EquipmentPosition.Weapon]);
+        Assert.True(BuildingTests.RunTime(() => chr.TryGetEquipItem((int)EquipmentPosition.Weapon, out held) && held.ID == sword.ID, 600));
         WorldDataTests.RideHome();
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
     }

@@ -34,6 +34,17 @@ public class WorldDataTests
     internal static void Interact(MapEntityData entity, GeneralInteractionType type) =>
         Pick(entity, u => u.Type == UIInteractionType.General && u.GeneralInteractionID == (int)type);
 
+    /// <summary>The backpack's item given to the character: its Give row opens the backpack list, where the item's row is picked.</summary>
+    internal static void Give(MapEntityData entity, ItemData item)
+    {
+        Interact(entity, GeneralInteractionType.Give);
+        var give = BootedGame.Panel<PanelSelectBackpack>();
+        Engine.RunFrames(2); // the backpack list lays out its rows
+        var row = give.mItemList.GetComponentsInChildren<TMPro.TextMeshProUGUI>().First(t => t.name == "Name" && t.text == item.GetName()).transform.parent;
+        Assert.True(Engine.Click(row.Find("button").gameObject));
+        UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
+    }
+
     internal static void InteractSpecial(MapEntityData entity, string id)
     {
         Pick(entity, u => u.Type == UIInteractionType.Special && u.SpecialInteractionID == id);
@@ -245,9 +256,10 @@ public class WorldDataTests
 
     /// <summary>
     /// From home through the cart driver at the gate, the location map he offers and the travel
-    /// preparation to the map's start; the rows of the disciples picked there join the party.
+    /// preparation to the map's start; the rows of the disciples picked there join the party, and
+    /// prepared is handed the preparation screen before its OK.
     /// </summary>
-    internal static void TravelTo(string mapID, string initial, System.Func<int, bool> party = null)
+    internal static void TravelTo(string mapID, string initial, System.Func<int, bool> party = null, System.Action<PanelTravelPrepare> prepared = null)
     {
         var map = MapModel.Instance;
         if (map.mUserData.LocationID == mapID)
@@ -270,6 +282,7 @@ public class WorldDataTests
         if (party != null)
             foreach (var row in prepare.GetComponentsInChildren<UIChrItem>().Where(row => party(row.ChrID)))
                 row.GetComponent<Toggle>().isOn = true;
+        prepared?.Invoke(prepare);
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(prepare, "OKBtn").gameObject));
         Assert.True(Engine.RunUntil(() => map.mUserData.LocationID == mapID && !map.IsMoving, 300));
         Arrive();
