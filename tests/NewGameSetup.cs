@@ -20,7 +20,9 @@ static class NewGameSetup
         Assert.NotNull(modList);
         Assert.True(Engine.Click(ButtonNamed(modList, "ConfirmBtn").gameObject));
         Assert.True(Engine.RunUntil(() => GameTempValue.SaveFileLoaded && GlobalManager.CurProgress >= GlobalManager.MaxProgress, 3000, 2));
-        Engine.RunFrames(5);
+        // the load's frames are as many as its threads take; the idle men's alliance makes one on every even frame
+        // (AllianceModel.GameUpdate), so the new game starts on the same frame parity and takes the same draws on every run
+        Engine.RunFrames(5 + Time.frameCount % 2);
     }
 
     /// <summary>

@@ -288,6 +288,8 @@ public class SchoolLifeTests
             // after the hardest difficulty's strike days they betray the school, told by a prompt and a record,
             // and the disciple left panics (恐慌), as the school's record says
             Assert.True(BuildingTests.RunTime(() => !model.GetPlayerChrIDList().Contains(striker.ID), 3 * 144));
+            // he stays in the world as one of its idle men (their alliance lists him)
+            Assert.Contains(MapEntityModel.Instance.GetEntityByChrID(striker.ID).ID, AllianceModel.Instance.GetIdleManAllianceData()?.RandomEntityIDList ?? new());
             string betrayal = LocalizationManager.Instance.FormatTextID(ConstText.BetrayMessage, striker.GetName());
             var prompts = (System.Collections.Generic.Queue<PromptData>)typeof(PanelPrompt).GetField("mDataQueue", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
             Assert.NotNull(BootedGame.Panel<PanelPrompt>());

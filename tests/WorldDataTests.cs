@@ -121,6 +121,7 @@ public class WorldDataTests
                     StepTowards(location, region);
                     continue;
                 }
+                ScreenTests.NoSaveRunning(); // an autosave (as many frames as its task takes) is waited out before the click, as a player does
                 RightClick(location, region);
                 int still = 0;
                 Engine.RunUntil(() => map.IsPlayerPosition(location, region) && !map.IsAnimating() || (map.IsAnimating() ? still = 0 : ++still) > 30, 3000);
