@@ -51,9 +51,7 @@ public class AllianceContestTests
         {
             if (CharacterModel.Instance.GetPlayerChrAmount() < model.GetBuildingCount((int)BuildingType.House, CityBuildStatus.Finished))
                 break;
-            var info = MapModel.Instance.GetRegionInfo(home, region);
-            if (info.CheckAttributes(RegionAttributes.BuildingRegion) && info.EntityIDList.All(id => MapEntityModel.Instance.GetEntityData(id) is not { } e
-                || !e.HasProperty(EntityProperty.SchoolBuilding) && !e.HasProperty(EntityProperty.Obstacle)))
+            if (BuildingTests.Free(region))
                 placed.Add(BuildingTests.Build((int)BuildingType.House, region));
         }
         return placed;

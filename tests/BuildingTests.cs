@@ -1,6 +1,7 @@
 using System.Linq;
 using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -158,6 +159,45 @@ public class BuildingTests
         return BootedGame.Panel<PanelMapPopMenu>();
     }
 
+    /// <summary>A home region the small map's menu offers Build in: a building region holding no school building or debris.</summary>
+    internal static bool Free(string regionID)
+    {
+        var info = MapModel.Instance.GetRegionInfo(MapModel.Instance.mGameData.HomeMapID, regionID);
+        return info.CheckAttributes(RegionAttributes.BuildingRegion) && info.EntityIDList.All(id => MapEntityModel.Instance.GetEntityData(id) is not { } e
+            || !e.HasProperty(EntityProperty.SchoolBuilding) && !e.HasProperty(EntityProperty.Obstacle));
+    }
+
+    /// <summary>
+    /// Hovers the building's row in the build list (a free home region's menu → Build), whose tooltip shows the
+    /// building's detail, and returns the detail; LeaveBuildRow puts it all away.
+    /// </summary>
+    internal static PanelBuildingDetail HoverBuildRow(int infoID)
+    {
+        string region = MapModel.Instance.GetMapInfo(MapModel.Instance.mGameData.HomeMapID).RegionDataDict.Keys.First(Free);
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(RegionMenu(region), "BuildBtn").gameObject));
+        Engine.RunFrames(1);
+        string name = LocalizationManager.Instance.GetText(BuildingModel.Instance.GetBuildingInfoByID(infoID).NameID);
+        var row = BootedGame.Panel<PanelSelectBuilding>().GetComponentsInChildren<ToolTip>().First(t => t.GetComponentsInChildren<TextMeshProUGUI>().Any(x => x.text == name));
+        row.OnPointerEnter(new PointerEventData(EventSystem.current)); // shown even where the row can't be clicked (its needs unmet)
+        Engine.RunFrames(1);
+        return BootedGame.Panel<PanelBuildingDetail>();
+    }
+
+    /// <summary>The pointer leaves the hovered row, which closes the detail; the build list's backdrop closes the list
+    /// and a right click the small map.</summary>
+    internal static void LeaveBuildRow()
+    {
+        var list = BootedGame.Panel<PanelSelectBuilding>();
+        list.GetComponentsInChildren<ToolTip>().First(t => t.IsShowing).OnPointerExit(new PointerEventData(EventSystem.current));
+        Assert.Null(BootedGame.Panel<PanelBuildingDetail>());
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(list, "Button").gameObject));
+        var small = BootedGame.Panel<PanelSmallMap>();
+        Assert.True(Engine.RunUntil(() => small.Interactable, 60)); // a screen takes keys once it has faded in
+        Engine.TapMouseButton(1);
+        Engine.RunFrames(2);
+        Assert.Null(BootedGame.Panel<PanelSmallMap>());
+    }
+
     /// <summary>Places a building site of the given type in a free home region as a player does and returns it.</summary>
     public static BuildingData Place(int infoID, string regionID)
     {
@@ -203,10 +243,8 @@ public class BuildingTests
         Assert.Equal(house, BuildingModel.Instance.GetBuildingByRegionID(MapModel.Instance.mGameData.HomeMapID, "3"));
 
         // the building list's tooltip shows the count against the limit
-        var detail = UIManager.Instance.OpenUnique(PanelEnum.BuildingDetail, (int)BuildingType.House) as PanelBuildingDetail;
-        Engine.RunFrames(1);
-        Assert.Equal("1/10", detail.MaxCountText.text);
-        UIManager.Instance.Close(detail);
+        Assert.Equal("1/10", HoverBuildRow((int)BuildingType.House).MaxCountText.text);
+        LeaveBuildRow();
 
         // the house opens with its decoration part; clicking a vault vase places it and adds its comfort
         int vases = ItemModel.Instance.Inventory[InventoryType.Vault].GetItemAmount("vase");

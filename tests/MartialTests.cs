@@ -48,21 +48,15 @@ public class MartialTests
         var tech = TechnologyModel.Instance;
         var data = tech.GetResearchDataById("research_basic");
         // the build list's tooltip for the wine workshop names what it waits for: the main hall (built), the research
-        PanelBuildingDetail WineDetail()
-        {
-            UIManager.Instance.CloseUnique(PanelEnum.BuildingDetail);
-            var detail = UIManager.Instance.OpenUnique(PanelEnum.BuildingDetail, (int)BuildingType.WineWorkshop) as PanelBuildingDetail;
-            Engine.RunFrames(1);
-            return detail;
-        }
+        PanelBuildingDetail WineDetail() => BuildingTests.HoverBuildRow((int)BuildingType.WineWorkshop);
         Assert.Equal("大殿", WineDetail().BuildingList.GetItem(0).GetComponent<TMPro.TextMeshProUGUI>().text);
-        UIManager.Instance.CloseUnique(PanelEnum.BuildingDetail);
+        BuildingTests.LeaveBuildRow();
         if (data.status == ResearchStatus.Completed) return; // done by an earlier run of this world
         Assert.Equal(ResearchStatus.Unlocked, data.status);
         var wine = WineDetail();
         Assert.True(wine.Container["TechRoot"].Active);
         Assert.Equal("需研究" + tech.GetResearchInfoById("research_basic").GetName(), wine.TechText.text);
-        UIManager.Instance.CloseUnique(PanelEnum.BuildingDetail);
+        BuildingTests.LeaveBuildRow();
         var hall = OpenTechTree();
         Engine.RunFrames(2);
         var panel = BootedGame.Panel<PanelTechTree>();
@@ -80,7 +74,7 @@ public class MartialTests
         Assert.True(BuildingTests.RunTime(() => data.status == ResearchStatus.Completed, 600));
         Assert.True(RecipeModel.Instance.HasCollected("r_rice_dish")); // the research unlocks its recipes
         Assert.False(WineDetail().Container["TechRoot"].Active); // and the wine workshop
-        UIManager.Instance.CloseUnique(PanelEnum.BuildingDetail);
+        BuildingTests.LeaveBuildRow();
         Dump();
         Assert.Null(tech.GetCurResearch());
         Assert.Empty(tech.GetResearchChrList());
