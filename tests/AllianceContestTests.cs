@@ -482,13 +482,7 @@ public class AllianceContestTests
         var regard = SocialContactModel.Instance.GetSocialData(applicant);
         int before = regard.GetImpression(CharacterModel.Instance.mUserData.LeaderChrID);
         Engine.ClearLog();
-        WorldDataTests.Interact(MapEntityModel.Instance.GetEntityByChrID(applicant), GeneralInteractionType.Give);
-        var give = BootedGame.Panel<PanelSelectBackpack>();
-        Assert.NotNull(give);
-        Engine.RunFrames(2); // the backpack list lays out its rows
-        string vase = ItemModel.Instance.GetTempData("vase", 1).GetName();
-        var row = give.mItemList.GetComponentsInChildren<TMPro.TextMeshProUGUI>(true).First(t => t.name == "Name" && t.text == vase).transform.parent;
-        Assert.True(Engine.Click(row.Find("button").gameObject));
+        WorldDataTests.Give(MapEntityModel.Instance.GetEntityByChrID(applicant), ItemModel.Instance.GetTempData("vase", 1));
         Assert.Null(BootedGame.Panel<PanelSelectBackpack>());
         Assert.Equal(vases - 1, backpack.GetItemAmount("vase")); // he took it
         Assert.True(regard.GetImpression(CharacterModel.Instance.mUserData.LeaderChrID) > before);

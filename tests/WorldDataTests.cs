@@ -39,6 +39,7 @@ public class WorldDataTests
     {
         Interact(entity, GeneralInteractionType.Give);
         var give = BootedGame.Panel<PanelSelectBackpack>();
+        Assert.NotNull(give);
         Engine.RunFrames(2); // the backpack list lays out its rows
         var row = give.mItemList.GetComponentsInChildren<TMPro.TextMeshProUGUI>().First(t => t.name == "Name" && t.text == item.GetName()).transform.parent;
         Assert.True(Engine.Click(row.Find("button").gameObject));
