@@ -39,14 +39,7 @@ public class NewGameDataTests
     [Fact]
     public void ANewSchoolSpendsTalentPointsAndItsFoundersStartWithKnowledgeNamesAndPotential()
     {
-        NewGameSetup.EnsureGameLoaded();
-        if (BootedGame.Panel<PanelCreateSchool>() == null)
-        {
-            NewGameSetup.ToTitle(); // back to the title for a new game
-            NewGameSetup.StartFromLogin();
-        }
-        var create = BootedGame.Panel<PanelCreateSchool>();
-        Assert.NotNull(create);
+        var create = NewGameSetup.ToCreateSchool();
         create.mSchoolNameInputField.text = "白鹤";
         create.mSchoolNameInputField.onEndEdit.Invoke("白鹤");
         // the leader's first talent takes a point from the pool

@@ -44,6 +44,20 @@ static class NewGameSetup
         return BootedGame.Panel<PanelLogin>();
     }
 
+    /// <summary>The create-school screen of a new game: the one open, else a new game begun from the title.</summary>
+    public static PanelCreateSchool ToCreateSchool()
+    {
+        EnsureGameLoaded();
+        if (BootedGame.Panel<PanelCreateSchool>() == null)
+        {
+            ToTitle(); // back to the title for a new game
+            StartFromLogin();
+        }
+        var create = BootedGame.Panel<PanelCreateSchool>();
+        Assert.NotNull(create);
+        return create;
+    }
+
     public static void EnsureGameLoaded()
     {
         if (!GameTempValue.SaveFileLoaded || TimeModel.Instance.mUserData == null)

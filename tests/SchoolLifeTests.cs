@@ -262,16 +262,11 @@ public class SchoolLifeTests
     [Fact]
     public void OnTheHardestDifficultyUnhappyDisciplesStrikeThenQuitAndTheOnesLeftPanic()
     {
-        NewGameSetup.EnsureGameLoaded();
-        if (BootedGame.Panel<PanelCreateSchool>() == null)
-        {
-            NewGameSetup.ToTitle();
-            NewGameSetup.StartFromLogin();
-        }
+        var create = NewGameSetup.ToCreateSchool();
         try
         {
             // a new school on 宗师, the hardest difficulty; one disciple goes along to the island with the leader
-            Assert.True(Engine.Click(BootedGame.Panel<PanelCreateSchool>().LevelList.GetItem(3).gameObject));
+            Assert.True(Engine.Click(create.LevelList.GetItem(3).gameObject));
             NewGameSetup.EnsureSchoolConfirmed();
             Assert.Equal(GameDifficulty.Master, SchoolModel.Instance.mUserData.Difficulty);
             var model = CharacterModel.Instance;
