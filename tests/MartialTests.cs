@@ -49,14 +49,17 @@ public class MartialTests
         var data = tech.GetResearchDataById("research_basic");
         // the build list's tooltip for the wine workshop names what it waits for: the main hall (built), the research
         PanelBuildingDetail WineDetail() => BuildingTests.HoverBuildRow((int)BuildingType.WineWorkshop);
-        Assert.Equal("大殿", WineDetail().BuildingList.GetItem(0).GetComponent<TMPro.TextMeshProUGUI>().text);
-        BuildingTests.LeaveBuildRow();
-        if (data.status == ResearchStatus.Completed) return; // done by an earlier run of this world
-        Assert.Equal(ResearchStatus.Unlocked, data.status);
         var wine = WineDetail();
-        Assert.True(wine.Container["TechRoot"].Active);
-        Assert.Equal("需研究" + tech.GetResearchInfoById("research_basic").GetName(), wine.TechText.text);
+        Assert.Equal("大殿", wine.BuildingList.GetItem(0).GetComponent<TMPro.TextMeshProUGUI>().text);
+        bool researched = data.status == ResearchStatus.Completed; // done by an earlier run of this world
+        if (!researched)
+        {
+            Assert.Equal(ResearchStatus.Unlocked, data.status);
+            Assert.True(wine.Container["TechRoot"].Active);
+            Assert.Equal("需研究" + tech.GetResearchInfoById("research_basic").GetName(), wine.TechText.text);
+        }
         BuildingTests.LeaveBuildRow();
+        if (researched) return;
         var hall = OpenTechTree();
         Engine.RunFrames(2);
         var panel = BootedGame.Panel<PanelTechTree>();
