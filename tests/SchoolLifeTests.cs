@@ -259,27 +259,39 @@ public class SchoolLifeTests
         return work;
     }
 
+    /// <summary>A new school on 宗师, the hardest difficulty, from the create-school screen; its disciples.</summary>
+    static System.Collections.Generic.List<int> HardestSchool()
+    {
+        Assert.True(Engine.Click(NewGameSetup.ToCreateSchool().LevelList.GetItem(3).gameObject));
+        NewGameSetup.EnsureSchoolConfirmed();
+        Assert.Equal(GameDifficulty.Master, SchoolModel.Instance.mUserData.Difficulty);
+        var model = CharacterModel.Instance;
+        return model.GetPlayerChrIDList().Where(id => id != model.GetLeader().ID).ToList();
+    }
+
+    /// <summary>Time runs until one of the disciples at home, hungry and homeless, falls into a bad mood and strikes (his detail says so).</summary>
+    static Character FirstToStrike(System.Collections.Generic.IEnumerable<int> home)
+    {
+        Character striker = null;
+        var chrs = home.Select(CharacterModel.Instance.GetChrByID).ToList();
+        Assert.True(BuildingTests.RunTime(() => (striker = chrs.FirstOrDefault(c => SchoolModel.Instance.GetWorkData(c.ID).Dispatch == DispatchType.Strike)) != null, 3 * 144));
+        Assert.True(striker.GetCurrentValue(CharacterPropertyType.Mood) <= CharacterModel.Instance.GetConstantValue(PlayerConstantProperty.MoodBadThreshold));
+        Assert.Equal(LocalizationManager.Instance.GetText("97262"), WorkShown(striker.ID));
+        return striker;
+    }
+
     [Fact]
     public void OnTheHardestDifficultyUnhappyDisciplesStrikeThenQuitAndTheOnesLeftPanic()
     {
-        var create = NewGameSetup.ToCreateSchool();
         try
         {
-            // a new school on 宗师, the hardest difficulty; one disciple goes along to the island with the leader
-            Assert.True(Engine.Click(create.LevelList.GetItem(3).gameObject));
-            NewGameSetup.EnsureSchoolConfirmed();
-            Assert.Equal(GameDifficulty.Master, SchoolModel.Instance.mUserData.Difficulty);
+            // one disciple goes along to the island with the leader; one of the ones at home strikes
+            var disciples = HardestSchool();
             var model = CharacterModel.Instance;
-            var disciples = model.GetPlayerChrIDList().Where(id => id != model.GetLeader().ID).ToList();
             int companion = disciples[0];
             WorldDataTests.TravelTo("xuanyuandao", "轩", id => id == companion);
             Engine.ClearLog();
-            // the ones at home, hungry and homeless, fall into a bad mood and strike (their detail says so)
-            var home = disciples.Skip(1).Select(model.GetChrByID).ToList();
-            Character striker = null;
-            Assert.True(BuildingTests.RunTime(() => (striker = home.FirstOrDefault(c => SchoolModel.Instance.GetWorkData(c.ID).Dispatch == DispatchType.Strike)) != null, 3 * 144));
-            Assert.True(striker.GetCurrentValue(CharacterPropertyType.Mood) <= model.GetConstantValue(PlayerConstantProperty.MoodBadThreshold));
-            Assert.Equal(LocalizationManager.Instance.GetText("97262"), WorkShown(striker.ID));
+            var striker = FirstToStrike(disciples.Skip(1));
             // after the hardest difficulty's strike days they betray the school, told by a prompt and a record,
             // and the disciple left panics (恐慌), as the school's record says
             Assert.True(BuildingTests.RunTime(() => !model.GetPlayerChrIDList().Contains(striker.ID), 3 * 144));
@@ -295,6 +307,33 @@ public class SchoolLifeTests
             Assert.Empty(BootedGame.Errors(Engine.GetLog()));
         }
         finally { NewGameSetup.ToTitle(); } // later tests found a new school of their own
+    }
+
+    [Fact]
+    public void OnTheHardestDifficultyAStrikerGivenAHouseEndsHisStrike()
+    {
+        try
+        {
+            // a house is built (with the new school's own silver and wood), no one its owner yet; a disciple strikes
+            var disciples = HardestSchool();
+            Engine.ClearLog();
+            var house = BuildingTests.Build((int)BuildingType.House, "3");
+            var striker = FirstToStrike(disciples);
+            // he is made the house's owner on its screen: no longer homeless, his mood rises above the line
+            BuildingTests.OpenBuilding(house.ID);
+            Assert.True(Engine.Click(NewGameSetup.ButtonNamed(BootedGame.Panel<PanelHouse>(), "SetOwnerBtn").gameObject));
+            BuildingTests.SelectCharacter(striker.ID);
+            UIManager.Instance.Close(BootedGame.Panel<PanelHouse>());
+            float rebel = striker.playerData.RebelValue;
+            Assert.True(rebel > 0);
+            // the schedule ends his strike, and his will to leave falls
+            Assert.True(BuildingTests.RunTime(() => SchoolModel.Instance.GetWorkData(striker.ID) is { Dispatch: not DispatchType.Strike, Schedule: not DispatchType.Strike }, 144));
+            Assert.True(striker.GetCurrentValue(CharacterPropertyType.Mood) > CharacterModel.Instance.GetConstantValue(PlayerConstantProperty.MoodBadThreshold));
+            Assert.True(BuildingTests.RunTime(() => striker.playerData.RebelValue < rebel, 6));
+            Assert.NotEqual(LocalizationManager.Instance.GetText("97262"), WorkShown(striker.ID));
+            Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+        }
+        finally { NewGameSetup.ToTitle(); }
     }
 
     [Fact]
