@@ -76,7 +76,7 @@ public class EditorSaveTests
     /// <summary>
     /// What the editor menu's Save wrote into the data folder stays there: a second start of the program on the
     /// folder (a copy of it, so the shared world keeps its own) stops at the sign-in check, and behind it loads
-    /// the saved data without an error and opens Login.
+    /// the saved data without an error and opens Login, and its trigger editor lists the shipped triggers.
     /// </summary>
     [Fact]
     public void ASecondStartOnTheDataFolderLoadsWhatTheEditorMenuSavedAndOpensLogin()
@@ -98,6 +98,7 @@ public class EditorSaveTests
         Assert.Empty(errors);
         Assert.True(login);
         Assert.Equal(654, seen.hanjingPrice);
+        Assert.Equal(TriggerModel.Instance.GetAllTriggers().Where(t => t.Value.ModID == 0).Select(t => t.Key).OrderBy(id => id), seen.triggersListed?.OrderBy(id => id));
     }
 
     /// <summary>
@@ -253,7 +254,7 @@ public class EditorSaveTests
         }
 
         /// <summary>Starts on a copy of the data folder (the shared world keeps its own) and tells what the game loaded.</summary>
-        public static (bool quit, string[] errors, bool login, (int hanjingPrice, int mpMax, string[] regionIDs, int riceDishWork) seen) On(string dataFolder)
+        public static (bool quit, string[] errors, bool login, (int hanjingPrice, int mpMax, string[] regionIDs, int riceDishWork, string[] triggersListed) seen) On(string dataFolder)
         {
             string copy = dataFolder + "-second";
             if (Directory.Exists(copy)) Directory.Delete(copy, true);
@@ -269,7 +270,7 @@ public class EditorSaveTests
             {
                 var tests = start.LoadFromAssemblyPath(typeof(EditorSaveTests).Assembly.Location);
                 var run = tests.GetType(typeof(SecondStart).FullName).GetMethod(nameof(Run), BindingFlags.Static | BindingFlags.NonPublic);
-                return ((bool, string[], bool, (int, int, string[], int)))run.Invoke(null, new object[] { copy });
+                return ((bool, string[], bool, (int, int, string[], int, string[])))run.Invoke(null, new object[] { copy });
             }
             finally
             {
@@ -280,7 +281,7 @@ public class EditorSaveTests
         }
 
         /// <summary>Runs in the fresh load context: the start program, then the start behind its sign-in check.</summary>
-        static (bool, string[], bool, (int, int, string[], int)) Run(string dataFolder)
+        static (bool, string[], bool, (int, int, string[], int, string[])) Run(string dataFolder)
         {
             Program.Boot(dataFolder, Path.Combine(AppContext.BaseDirectory, "data"));
             bool quit = Engine.RunUntilQuit(60);
@@ -290,7 +291,11 @@ public class EditorSaveTests
             var mp = CharacterModel.Instance.mGameData.ChrPropertyInfoMap.Values.First(p => p.property == CharacterPropertyType.MP);
             var regionIDs = CommonRegionModel.Instance.GetAllCommonRegionInfoMap().Keys.ToArray();
             int riceDishWork = RecipeModel.Instance.GetRecipeInfoByID("r_rice_dish").WorkToMake;
-            return (quit && loaded, errors, BootedGame.Panel<PanelLogin>() != null, (hanjing?.GetProperty(ItemProperty.Value) ?? -1, mp.maxValue, regionIDs, riceDishWork));
+            bool login = BootedGame.Panel<PanelLogin>() != null;
+            var main = ModEditorSetup.OpenEditorMenu(ModEditorSetup.OpenModEditor()); // its trigger editor lists the triggers under their catalogs
+            Engine.Click(ModEditorSetup.ButtonWithText(main, "触发器").gameObject);
+            var listed = BootedGame.Panel<PanelTriggerEditor>()?.CatalogTree.Nodes?.SelectMany(c => c.Nodes).Select(n => ((TreeViewTriggerItem)n.Item).ID).ToArray();
+            return (quit && loaded, errors, login, (hanjing?.GetProperty(ItemProperty.Value) ?? -1, mp.maxValue, regionIDs, riceDishWork, listed));
         }
     }
 }

@@ -186,7 +186,7 @@ public class Trigger
             writer.WritePropertyName(nameof(TriggerName));
             writer.Write(trigger.TriggerName);
         }
-        if (!string.IsNullOrEmpty(trigger.Catalog))
+        if (trigger.Catalog != null)
         {
             writer.WritePropertyName(nameof(Catalog));
             writer.Write(trigger.Catalog);
