@@ -48,6 +48,16 @@ public class CharacterTests
         // a click on the weapon's slot of the disciple's equipment tab takes the sword off into the vault
         var detail = SchoolLifeTests.Detail(chrID, 4);
         var equip = detail.GetComponentInChildren<CharacterUIEquipPanel>();
+        // hovered, the worn sword's detail tips a click to take it off, the vault's sword's to put it on
+        string Tip<T>(Transform hovered) where T : PanelBase
+        {
+            hovered.GetComponent<ToolTip>().OnPointerEnter(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
+            Engine.RunFrames(2);
+            string tip = BootedGame.Panel<T>().GetComponentsInChildren<ItemDetailUI>().First(ui => ui.TipsList.Count > 0).TipsList.GetItem(0).GetComponent<TMPro.TMP_Text>().text;
+            hovered.GetComponent<ToolTip>().OnPointerExit(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
+            return tip;
+        }
+        Assert.Equal("点击可卸下此物", Tip<PanelItemDetail>(equip.EquipmentItemList.GetItem((int)EquipmentPosition.Weapon).Find("bg2")));
         Assert.True(Engine.Click(equip.EquipmentItemList.GetItem((int)EquipmentPosition.Weapon).Find("bg2").gameObject));
         Assert.False(chr.TryGetEquipItem((int)EquipmentPosition.Weapon, out _));
         // the tab's weapon toggle lists the vault's weapons; a click on the sword's row puts it back on
@@ -57,6 +67,7 @@ public class CharacterTests
         Engine.RunFrames(2); // the list lays out its rows
         var list = equip.OptionalEquipmentItemList;
         var row = Enumerable.Range(0, list.DataCount).Select(list.GetItem).First(t => t != null && list.TryGetData(t, out ItemData d) && d.ID == sword.ID);
+        Assert.Equal("点击可换上此物", Tip<PanelItemCompare>(row));
         Assert.True(Engine.Click(row.Find("button").gameObject));
         Assert.True(chr.TryGetEquipItem((int)EquipmentPosition.Weapon, out var worn));
         Assert.Equal(sword.ID, worn.ID);

@@ -37,6 +37,7 @@ public class PlacedItemTests
             Assert.True(map.IsDynamicRestroom(map.mUserData.LocationID, room));
             Assert.Equal("帐篷", map.GetCurRegionInfo().GetName());
             Assert.Equal(tents - 1, backpack.GetItemAmount("tent"));
+            Assert.Contains(BootedGame.Panel<PanelRecord>().mRecordItemList.m_trans_list, t => t.Find("Text").GetComponent<TMPro.TextMeshProUGUI>().text == "你安顿下来，可以安心歇息。"); // the record of entering a rest room
             var tent = BootedGame.Panel<PanelMap>().GetComponentsInChildren<UIEntityData>()
                 .Select(u => MapEntityModel.Instance.GetEntityData(u.EntityID)).Single(e => e is ItemEntity && e.InfoID == "tent");
             // resting in it leaves the party well rested

@@ -280,6 +280,9 @@ public class SchoolLifeTests
             Assert.True(BuildingTests.RunTime(() => (striker = home.FirstOrDefault(c => SchoolModel.Instance.GetWorkData(c.ID).Dispatch == DispatchType.Strike)) != null, 3 * 144));
             Assert.True(striker.GetCurrentValue(CharacterPropertyType.Mood) <= model.GetConstantValue(PlayerConstantProperty.MoodBadThreshold));
             Assert.Equal(LocalizationManager.Instance.GetText("97262"), WorkShown(striker.ID));
+            // the tips panel counts them in low mood (心情)
+            var lowMood = BootedGame.Panel<PanelTips>().GetComponentsInChildren<UITipItem>().First(t => t.TipType == (int)TipType.ChrLowLoyalty);
+            Assert.Matches("^\\d+名弟子心情低落$", lowMood.GetComponentsInChildren<TextMeshProUGUI>().First(t => t.name == "Content").text);
             // after the hardest difficulty's strike days they betray the school, told by a prompt and a record,
             // and the disciple left panics (恐慌), as the school's record says
             Assert.True(BuildingTests.RunTime(() => !model.GetPlayerChrIDList().Contains(striker.ID), 3 * 144));
