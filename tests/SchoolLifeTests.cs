@@ -292,6 +292,9 @@ public class SchoolLifeTests
             WorldDataTests.TravelTo("xuanyuandao", "轩", id => id == companion);
             Engine.ClearLog();
             var striker = FirstToStrike(disciples.Skip(1));
+            // the tips panel counts them in low mood (心情)
+            var lowMood = BootedGame.Panel<PanelTips>().GetComponentsInChildren<UITipItem>().First(t => t.TipType == (int)TipType.ChrLowLoyalty);
+            Assert.Matches("^\\d+名弟子心情低落$", lowMood.GetComponentsInChildren<TextMeshProUGUI>().First(t => t.name == "Content").text);
             // after the hardest difficulty's strike days they betray the school, told by a prompt and a record,
             // and the disciple left panics (恐慌), as the school's record says
             Assert.True(BuildingTests.RunTime(() => !model.GetPlayerChrIDList().Contains(striker.ID), 3 * 144));
