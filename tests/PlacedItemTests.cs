@@ -51,6 +51,7 @@ public class PlacedItemTests
             Assert.True(map.IsPlayerPosition("xuanyuandao", origin));
             Assert.Null(map.GetRegionInfo("xuanyuandao", room));
             Assert.Contains(RecordModel.Instance.mUserData.RecordList, r => r.Text.Contains("你收起了帐篷"));
+            Assert.Contains(RecordModel.Instance.mUserData.RecordList, r => r.Text == "你起身离开了歇息之处。"); // the record of leaving a rest room
             Assert.Empty(BootedGame.Errors(Engine.GetLog()));
         }
         finally
