@@ -161,7 +161,7 @@ public class BattleEntityStatePostAct : State
                 int nextMove = -1;
                 // 死亡后不再继续攻击
                 if (Entity.IsAlive &&
-                    (action.ActionType == BattleActionType.CommonAction || action.ActionType == BattleActionType.Martial) &&
+                    (action.ActionType == BattleActionType.Attack || action.ActionType == BattleActionType.Martial) &&
                     action.Targets.Count > 0)
                 {
                     MartialSkillData martialData = action.AtkMartialData;
