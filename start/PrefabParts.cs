@@ -321,6 +321,7 @@ public static class PrefabParts
         Choice(Path<Toggle>(stope, "AutoOnToggle"), Path<Toggle>(stope, "AutoOffToggle"));
         var createSchool = Part<PanelCreateSchool>("PanelCreateSchool");
         Rows(createSchool.NatureList);
+        Rows(createSchool.LevelList);
         Choice(createSchool.MaleToggle, createSchool.FemaleToggle);
         // The editors: their lists of entries, catalogs, types and tabs.
         var mapEntity = Part<PanelEditMapEntity>("PanelEditMapEntity");
