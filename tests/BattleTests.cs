@@ -100,6 +100,8 @@ public class BattleTests
         var states = new List<string>();
         var damage = new List<(BattleValueType type, int entity, int value)>();
         System.Action<BattleValueType, int, int> onValue = (t, id, v) => damage.Add((t, id, v));
+        int chases = 0;
+        System.Action<int, string> onBeside = (id, text) => chases += text.Contains("追击") ? 1 : 0;
         try
         {
             // The disciple's compete interaction: his character against the leader.
@@ -115,6 +117,8 @@ public class BattleTests
             // Auto battle by the prepare panel's toggle, then its start button: the fade, EnterBattle,
             // the battle panel opens and starts the battle, whose states hand out the turns.
             prepare.GetComponentsInChildren<Toggle>(true).First(t => t.gameObject.name == "Toggle").isOn = true;
+            EventDispatcher.AddListener("Battle.ShowBesideFloatingText", onBeside);
+            UnityEngine.Random.InitState(1); // the same draws whichever tests ran before
             Assert.True(Engine.Click(NewGameSetup.ButtonNamed(prepare, "PrepareDoneBtn").gameObject));
             Assert.True(Engine.RunUntil(() =>
             {
@@ -136,6 +140,7 @@ public class BattleTests
             Assert.Equal(0, loser.GetCurrentValue(CharacterPropertyType.HP)); // the clock stands while a battle is set
             Assert.Contains(damage, d => d.type == BattleValueType.WaigongDmg && d.entity == loserEntity.ID && d.value > 0);
             Assert.True(battle.GetEntityByChrID(winner.ID).IsAlive);
+            Assert.True(chases > 0); // a plain blow now and then chases with another (追击)
             var overPanel = BootedGame.Panel<PanelBattleOver>();
             Assert.NotNull(overPanel);
 
@@ -153,6 +158,7 @@ public class BattleTests
         finally
         {
             EventDispatcher.RemoveListener(Events.EventType.Battle_AddFloatingValue, onValue);
+            EventDispatcher.RemoveListener("Battle.ShowBesideFloatingText", onBeside);
             battle.ForceToExit();
             battle.mAutoBattle = auto;
             Time.timeScale = timeScale;

@@ -265,8 +265,15 @@ public class SchoolLifeTests
         var create = NewGameSetup.ToCreateSchool();
         try
         {
+            // the difficulties are one choice: the one clicked alone is ticked and picked, and clicking it again keeps it;
             // a new school on 宗师, the hardest difficulty; one disciple goes along to the island with the leader
-            Assert.True(Engine.Click(create.LevelList.GetItem(3).gameObject));
+            var ticks = Enumerable.Range(0, 4).Select(i => create.LevelList.GetItem(i).GetComponent<Toggle>()).ToList();
+            foreach (int level in new[] { 1, 2, 0, 0, 3 })
+            {
+                Assert.True(Engine.Click(ticks[level].gameObject));
+                Assert.Equal(new[] { level }, Enumerable.Range(0, 4).Where(i => ticks[i].isOn));
+                Assert.Equal((GameDifficulty)level, SchoolModel.Instance.mUserData.Difficulty);
+            }
             NewGameSetup.EnsureSchoolConfirmed();
             Assert.Equal(GameDifficulty.Master, SchoolModel.Instance.mUserData.Difficulty);
             var model = CharacterModel.Instance;
