@@ -259,10 +259,18 @@ public class SchoolLifeTests
         return work;
     }
 
-    /// <summary>A new school on 宗师, the hardest difficulty, from the create-school screen; its disciples.</summary>
+    /// <summary>A new school on 宗师, the hardest difficulty, from the create-school screen; its disciples.
+    /// The difficulties are one choice: the one clicked alone is ticked and picked, and clicking it again keeps it.</summary>
     static System.Collections.Generic.List<int> HardestSchool()
     {
-        Assert.True(Engine.Click(NewGameSetup.ToCreateSchool().LevelList.GetItem(3).gameObject));
+        var create = NewGameSetup.ToCreateSchool();
+        var ticks = Enumerable.Range(0, 4).Select(i => create.LevelList.GetItem(i).GetComponent<Toggle>()).ToList();
+        foreach (int level in new[] { 1, 2, 0, 0, 3 })
+        {
+            Assert.True(Engine.Click(ticks[level].gameObject));
+            Assert.Equal(new[] { level }, Enumerable.Range(0, 4).Where(i => ticks[i].isOn));
+            Assert.Equal((GameDifficulty)level, SchoolModel.Instance.mUserData.Difficulty);
+        }
         NewGameSetup.EnsureSchoolConfirmed();
         Assert.Equal(GameDifficulty.Master, SchoolModel.Instance.mUserData.Difficulty);
         var model = CharacterModel.Instance;
