@@ -213,6 +213,10 @@ public static class PrefabParts
             var planRow = (Transform)typeof(DynamicItemList).GetField("m_template", flags).GetValue(typeof(PanelProduce).GetField("m_ProductList", flags).GetValue(produce));
             planRow.Find("PlanTypeDropdown").GetComponent<TMP_Dropdown>().AddOptions(new System.Collections.Generic.List<string> { "定量", "保持库存", "重复" });
         }
+        // PanelMainHall: the applicant's details (EnrollInfoRoot, which the hall finds by name and hides while none
+        // applies) stand in its enrolment tab and hold his portrait in their scroll view (whose content bears that name too).
+        var enrollDetail = Part<PanelMainHall>("PanelMainHall").transform.Find("PanelBuildingRoot/bg/ContentRoot/EnrollRoot/EnrollDetailRoot");
+        enrollDetail.Find("EnrrolScrollView").SetParent(Slot<RectTransform>(enrollDetail, "EnrollInfoRoot").transform, false);
         Choices();
         // The screens that take the cancel and confirm keys (their OnCancel or OnConfirm, which UIManager.ProcessKeyDown
         // gives the top popup) are popups.

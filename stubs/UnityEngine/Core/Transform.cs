@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine: Transform (hierarchy, sibling order, Find by path, local/world TRS maths).
-// On a placeholder prefab's objects (missing art), Find and GetChild grow the blank children they ask for.
+// On a placeholder prefab's objects (missing art), Find and GetChild grow the blank children they ask for; a name
+// that a real part below carries (one the start program builds) finds that part, as a search of the prefab would.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -78,11 +79,23 @@ namespace UnityEngine
                 Transform next = null;
                 if (part == "..") next = cur.m_Parent;
                 else foreach (var c in cur.m_Children) if (c.m_GameObject.name == part) { next = c; break; }
-                if ((object)next == null && part != ".." && cur.m_GameObject.m_Placeholder) next = Placeholders.GrowChild(cur, part);
+                if ((object)next == null && part != ".." && cur.m_GameObject.m_Placeholder) next = RealPart(cur, part) ?? Placeholders.GrowChild(cur, part);
                 if ((object)next == null) return null;
                 cur = next;
             }
             return cur;
+        }
+        /// <summary>The shallowest real part of that name below (one the start program builds into a placeholder prefab).</summary>
+        static Transform RealPart(Transform t, string n)
+        {
+            var queue = new Queue<Transform>(t.m_Children);
+            while (queue.Count > 0)
+            {
+                var c = queue.Dequeue();
+                if (!c.m_GameObject.m_Placeholder && c.m_GameObject.name == n) return c;
+                foreach (var g in c.m_Children) queue.Enqueue(g);
+            }
+            return null;
         }
         public Transform FindChild(string n) => Find(n);
         public IEnumerator GetEnumerator() => new List<Transform>(m_Children).GetEnumerator();
