@@ -33,6 +33,9 @@ public class AllianceContestTests
         Close(panel);
     }
 
+    static GameObject Portrait(PanelMainHall panel) =>
+        panel.transform.Find("PanelBuildingRoot/bg/ContentRoot/EnrollRoot/EnrollDetailRoot/EnrollInfoRoot/EnrrolScrollView/Viewport/EnrollInfoRoot/ImageItem").GetComponentInChildren<Button>(true).gameObject;
+
     static void Close(PanelMainHall panel)
     {
         Engine.Click(panel.GetComponentInChildren<PanelBuildingRoot>(true).CloseBtn.gameObject);
@@ -153,6 +156,12 @@ public class AllianceContestTests
         NewGameSetup.EnsureSchoolConfirmed();
         var school = SchoolModel.Instance;
         var chars = CharacterModel.Instance;
+        Engine.ClearLog();
+        var panel = OpenMainHall();
+        while (school.GetEnrollList().Count > 0) // earlier applicants are turned away
+            Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "RejectBtn").gameObject));
+        Assert.False(Engine.Click(Portrait(panel))); // with no applicant his portrait is hidden
+        Close(panel);
         TakeApplicants(); // with a finished main hall that takes applicants, they come each new day
         Assert.True(BuildingTests.RunTime(() => school.GetEnrollList().Count > 0, 400));
         var houses = FreeHouse();
@@ -160,10 +169,13 @@ public class AllianceContestTests
         var entity = MapEntityModel.Instance.GetEntityByChrID(applicant);
         Assert.Equal((MapModel.Instance.mGameData.HomeMapID, "0"), (entity.LocationID, entity.RegionID)); // waiting at the gate
 
-        Engine.ClearLog();
-        var panel = OpenMainHall();
+        panel = OpenMainHall();
         Assert.NotEmpty(chars.GetChrByID(applicant).GetName());
         Assert.Contains(chars.GetChrByID(applicant).GetName(), panel.mEnrollTitleText.text); // the first applicant is shown
+        Assert.True(Engine.Click(Portrait(panel))); // his portrait opens his detail
+        var detail = BootedGame.Panel<PanelCharacterDetailWithList>();
+        Assert.All(detail.GetComponentsInChildren<UIPropertyItem>(true), r => Assert.Equal(applicant, r.ChrID));
+        Engine.Click(NewGameSetup.ButtonNamed(detail, "CloseBtn").gameObject);
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "EnrollBtn").gameObject));
         Assert.Contains(applicant, chars.GetPlayerChrIDList());
         Assert.DoesNotContain(applicant, school.GetEnrollList());
