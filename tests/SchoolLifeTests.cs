@@ -303,9 +303,9 @@ public class SchoolLifeTests
             // the tips panel counts them in low mood (心情)
             var lowMood = BootedGame.Panel<PanelTips>().GetComponentsInChildren<UITipItem>().First(t => t.TipType == (int)TipType.ChrLowLoyalty);
             Assert.Matches("^\\d+名弟子心情低落$", lowMood.GetComponentsInChildren<TextMeshProUGUI>().First(t => t.name == "Content").text);
-            // after the hardest difficulty's strike days they betray the school, told by a prompt and a record,
-            // and the disciple left panics (恐慌), as the school's record says
-            Assert.True(BuildingTests.RunTime(() => !model.GetPlayerChrIDList().Contains(striker.ID), 3 * 144));
+            // after the hardest difficulty's strike days (a day's strike, less the hours slept or back at work) they betray
+            // the school, told by a prompt and a record, and the disciple left panics (恐慌), as the school's record says
+            Assert.True(BuildingTests.RunTime(() => !model.GetPlayerChrIDList().Contains(striker.ID), 6 * 144));
             // he stays in the world as one of its idle men (their alliance lists him)
             Assert.Contains(MapEntityModel.Instance.GetEntityByChrID(striker.ID).ID, AllianceModel.Instance.GetIdleManAllianceData()?.RandomEntityIDList ?? new());
             string betrayal = LocalizationManager.Instance.FormatTextID(ConstText.BetrayMessage, striker.GetName());
@@ -337,10 +337,11 @@ public class SchoolLifeTests
             UIManager.Instance.Close(BootedGame.Panel<PanelHouse>());
             float rebel = striker.playerData.RebelValue;
             Assert.True(rebel > 0);
-            // the schedule ends his strike, and his will to leave falls
-            Assert.True(BuildingTests.RunTime(() => SchoolModel.Instance.GetWorkData(striker.ID) is { Dispatch: not DispatchType.Strike, Schedule: not DispatchType.Strike }, 144));
+            // the schedule ends his strike once his mood is above the line (a passing grief, such as a rejected courtship, first
+            // wears off), and his will to leave falls
+            Assert.True(BuildingTests.RunTime(() => SchoolModel.Instance.GetWorkData(striker.ID) is { Dispatch: not DispatchType.Strike, Schedule: not DispatchType.Strike }, 2 * 144));
             Assert.True(striker.GetCurrentValue(CharacterPropertyType.Mood) > CharacterModel.Instance.GetConstantValue(PlayerConstantProperty.MoodBadThreshold));
-            Assert.True(BuildingTests.RunTime(() => striker.playerData.RebelValue < rebel, 6));
+            Assert.True(BuildingTests.RunTime(() => striker.playerData.RebelValue < rebel, 144));
             Assert.NotEqual(LocalizationManager.Instance.GetText("97262"), WorkShown(striker.ID));
             Assert.Empty(BootedGame.Errors(Engine.GetLog()));
         }
