@@ -159,6 +159,7 @@ public class AllianceContestTests
         int applicant = school.GetEnrollList()[0];
         var entity = MapEntityModel.Instance.GetEntityByChrID(applicant);
         Assert.Equal((MapModel.Instance.mGameData.HomeMapID, "0"), (entity.LocationID, entity.RegionID)); // waiting at the gate
+        Assert.Equal((AllianceModel.Instance.mGameData.IdleManAllianceID, true), (chars.GetChrByID(applicant).Alliance, chars.GetChrByID(applicant).GetRealAge() >= 14)); // a grown man of the idle men
 
         Engine.ClearLog();
         var panel = OpenMainHall();
@@ -166,6 +167,7 @@ public class AllianceContestTests
         Assert.Contains(chars.GetChrByID(applicant).GetName(), panel.mEnrollTitleText.text); // the first applicant is shown
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "EnrollBtn").gameObject));
         Assert.Contains(applicant, chars.GetPlayerChrIDList());
+        Assert.Equal("player", chars.GetChrByID(applicant).Alliance); // now of the school
         Assert.DoesNotContain(applicant, school.GetEnrollList());
         Close(panel);
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));

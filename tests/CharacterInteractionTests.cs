@@ -179,6 +179,37 @@ public class CharacterInteractionTests
     }
 
     [Fact]
+    public void AnIdleManIsAGrownManOfTheIdleMenWhoCarriesSilverWalksOnAndCanBeHit()
+    {
+        NewGameSetup.ToCreateSchool(); // a new game's (the ones of an aged world may have spent their silver)
+        NewGameSetup.EnsureSchoolConfirmed();
+        var idle = AllianceModel.Instance.GetIdleManAllianceData().RandomEntityIDList;
+        Assert.True(BuildingTests.RunTime(() => idle.Count > 0, 600)); // the world spawns them as game time runs
+        Engine.ClearLog();
+        try
+        {
+            var man = (CharacterEntity)MapEntityModel.Instance.GetEntityData(idle.First(id => MapEntityModel.Instance.GetEntityData(id).State == EntityState.Normal));
+            var chr = man.GetTarget<Character>();
+            Assert.Equal(AllianceModel.Instance.mGameData.IdleManAllianceID, chr.Alliance);
+            Assert.True(man.GetMoney() > 0);
+            // he walks on to another region as game time runs
+            var at = (man.LocationID, man.RegionID);
+            Assert.True(BuildingTests.RunTime(() => (man.LocationID, man.RegionID) != at, 600));
+            // gone to, his detail tells a grown man's age, and its Hit row asks to confirm (a child's is refused)
+            ShopTheatreTests.GoTo(man.ID);
+            WorldDataTests.Interact(man, GeneralInteractionType.Hit);
+            var age = BootedGame.Panel<PanelEntityDetail>().GetComponentsInChildren<TMPro.TextMeshProUGUI>(true).First(t => t.name == "Age").text;
+            Assert.EndsWith(LocalizationManager.Instance.GetAgeDesc(chr.GetRealAge()), age);
+            Assert.True(chr.GetRealAge() >= 14, age);
+            Assert.NotNull(BootedGame.Panel<PanelPrompt>());
+            ModEditorSetup.AnswerPrompt("NoBtn");
+            UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
+            Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+        }
+        finally { Dump(); WorldDataTests.GoHome(); }
+    }
+
+    [Fact]
     public void TheMonkInvitedIntoTheSchoolAnswersAsHisFavourStands()
     {
         NewGameSetup.EnsureSchoolConfirmed();

@@ -85,9 +85,11 @@ public class NewGameDataTests
         var vault = ItemModel.Instance.Inventory[InventoryType.Vault];
         ShopTests.Buy(("salve", 1)); // from the island's shopkeeper
         int salves = vault.GetItemAmount("salve");
-        // a disciple with no other injury (a cheap dish may have poisoned one), awake (a sleeper uses no item)
-        var disciple = CharacterModel.Instance.GetPlayerChrIDList().Skip(1).Select(CharacterModel.Instance.GetChrByID)
-            .First(c => !(c.InjuryMap?.Count > 0) && SchoolModel.Instance.GetWorkData(c.ID).Dispatch != DispatchType.Sleeping);
+        // a disciple with no other injury (a cheap dish may have poisoned one), awake (a sleeper uses no item): game
+        // time runs till there is one
+        Character disciple = null;
+        Assert.True(BuildingTests.RunTime(() => (disciple = CharacterModel.Instance.GetPlayerChrIDList().Skip(1).Select(CharacterModel.Instance.GetChrByID)
+            .FirstOrDefault(c => !(c.InjuryMap?.Count > 0) && SchoolModel.Instance.GetWorkData(c.ID).Dispatch != DispatchType.Sleeping)) != null, 3 * 144));
         disciple.AddInjury("cut", 500); // as the debug menu's add-injury does: a spar's cut (some 90000) is more than a salve's 1000 treats
         Engine.ClearLog();
         // the disciple's row in the character list opens its detail; its item tab lists the vault

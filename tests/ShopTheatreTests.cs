@@ -252,12 +252,12 @@ public class ShopTheatreTests
         ItemData Item(string infoID) => ItemModel.Instance.GetItemDataByID(backpack.GetInventoryList((int)ItemType.Equipment).Last(id => ItemModel.Instance.GetItemDataByID(id).InfoID == infoID));
         var host = MapEntityModel.Instance.mUserData.mEntityDataDict.Values.Single(e => e.InfoID == "xuanyuan_host");
         var chr = CharacterModel.Instance.GetChrByID(host.TargetID);
-        WorldDataTests.WalkTo(host);
+        GoTo(host.ID); // he travels between the cities
         WorldDataTests.Give(host, Item("tiejian"));
         ShopTests.BuyOnTheIsland(("pickaxe", 1), ("steel_blade", 1));
         var pickaxe = Item("pickaxe");
         var sword = Item("steel_blade");
-        WorldDataTests.WalkTo(host);
+        GoTo(host.ID);
         WorldDataTests.Give(host, pickaxe);
         Assert.True(chr.TryGetEquipItem((int)EquipmentPosition.Tool, out var held) && held.ID == pickaxe.ID);
         Assert.Contains(CharacterInteractionTests.Records(), r => r == chr.GetName() + "装备上了" + pickaxe.GetFullName() + "。");

@@ -126,9 +126,14 @@ public class TreeReachTests
     [Fact]
     public void GameTimeOnTheShippedWorldRunsEveryNpcTask()
     {
-        // a new game: back to the main menu from the option screen (earlier tests have aged the world)
-        NewGameSetup.EnsureSchoolConfirmed();
-        NewGameSetup.ToTitle();
+        // a new game: back to the main menu from the option screen (earlier tests have aged the world), where two of
+        // the founding disciples are made women on the create-school screen (the draws may make none)
+        var create = NewGameSetup.ToCreateSchool();
+        foreach (int row in new[] { 1, 2 })
+        {
+            Assert.True(Engine.Click(create.CharacterList.GetItem(row).gameObject));
+            Assert.True(Engine.Click(create.FemaleToggle.gameObject));
+        }
         NewGameSetup.EnsureSchoolConfirmed();
         var map = MapModel.Instance;
         var entities = MapEntityModel.Instance;
