@@ -217,6 +217,9 @@ public static class PrefabParts
         // applies) stand in its enrolment tab and hold his portrait in their scroll view (whose content bears that name too).
         var enrollDetail = Part<PanelMainHall>("PanelMainHall").transform.Find("PanelBuildingRoot/bg/ContentRoot/EnrollRoot/EnrollDetailRoot");
         enrollDetail.Find("EnrrolScrollView").SetParent(Slot<RectTransform>(enrollDetail, "EnrollInfoRoot").transform, false);
+        // PanelEntityDetail: the portrait's frame (CharacterInfo, which the screen finds by name and hides for things) is
+        // a part of its info.
+        Slot<RectTransform>(Part<PanelEntityDetail>("PanelEntityDetail").transform.Find("InfoRoot"), "CharacterInfo");
         Choices();
         // The screens that take the cancel and confirm keys (their OnCancel or OnConfirm, which UIManager.ProcessKeyDown
         // gives the top popup) are popups.

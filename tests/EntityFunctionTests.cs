@@ -214,6 +214,7 @@ public class EntityFunctionTests
         WorldDataTests.Interact(box, GeneralInteractionType.SwitchOn);
         Assert.True(box.GetTarget<EnvironmentObjData>().IsOn);
         Assert.Contains(BootedGame.Panel<PanelEntityDetail>().GetComponentsInChildren<UIInteraction>(), u => u.Type == UIInteractionType.General && u.GeneralInteractionID == (int)GeneralInteractionType.PutInAndTakeOut);
+        Assert.False(BootedGame.Panel<PanelEntityDetail>().transform.Find("InfoRoot/CharacterInfo").gameObject.activeInHierarchy); // a thing shows no one's portrait
         UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
         WorldDataTests.Interact(box, GeneralInteractionType.SwitchOff);
         UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
