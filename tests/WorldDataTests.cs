@@ -315,7 +315,8 @@ public class WorldDataTests
         int money = ItemModel.Instance.GetMoney();
         Assert.True(Engine.Click(school.gameObject));
         BuildingTests.AnswerYes();
-        Assert.True(Engine.RunUntil(() => map.mUserData.LocationID == home && !map.IsAnimating(), 300));
+        Assert.True(Engine.RunUntil(() => map.mUserData.LocationID == home && !map.IsMoving, 300));
+        Arrive();
         Assert.Null(BootedGame.Panel<PanelLocation>());
         Assert.Equal(map.mGameData.stableInfoMap[home].Region, map.mUserData.RegionID);
         Assert.Equal(money, ItemModel.Instance.GetMoney()); // the ride home is free
