@@ -76,7 +76,7 @@ public class EditorSaveTests
     /// <summary>
     /// What the editor menu's Save wrote into the data folder stays there: a second start of the program on the
     /// folder (a copy of it, so the shared world keeps its own) stops at the sign-in check, and behind it loads
-    /// the saved data without an error and opens Login, and its trigger editor lists the shipped triggers.
+    /// the saved data without an error and opens Login, and its trigger editor lists the shipped triggers under its default folder row.
     /// </summary>
     [Fact]
     public void ASecondStartOnTheDataFolderLoadsWhatTheEditorMenuSavedAndOpensLogin()
@@ -98,7 +98,7 @@ public class EditorSaveTests
         Assert.Empty(errors);
         Assert.True(login);
         Assert.Equal(654, seen.hanjingPrice);
-        Assert.Equal(TriggerModel.Instance.GetAllTriggers().Where(t => t.Value.ModID == 0).Select(t => t.Key).OrderBy(id => id), seen.triggersListed?.OrderBy(id => id));
+        Assert.Equal(TriggerModel.Instance.GetAllTriggers().Where(t => t.Value.ModID == 0).Select(t => "default/" + t.Key).OrderBy(id => id), seen.triggersListed?.OrderBy(id => id));
     }
 
     /// <summary>
@@ -294,7 +294,8 @@ public class EditorSaveTests
             bool login = BootedGame.Panel<PanelLogin>() != null;
             var main = ModEditorSetup.OpenEditorMenu(ModEditorSetup.OpenModEditor()); // its trigger editor lists the triggers under their catalogs
             Engine.Click(ModEditorSetup.ButtonWithText(main, "触发器").gameObject);
-            var listed = BootedGame.Panel<PanelTriggerEditor>()?.CatalogTree.Nodes?.SelectMany(c => c.Nodes).Select(n => ((TreeViewTriggerItem)n.Item).ID).ToArray();
+            var listed = BootedGame.Panel<PanelTriggerEditor>()?.CatalogTree.GetComponentsInChildren<TreeViewComponentBase<ITreeViewTriggerItem>>(true).Where(c => c.Node?.Item is TreeViewTriggerCatalog)
+                .SelectMany(c => c.Node.Nodes.Select(n => c.TextAdapter.text + "/" + ((TreeViewTriggerItem)n.Item).ID)).ToArray(); // each under its folder row's name
             return (quit && loaded, errors, login, (hanjing?.GetProperty(ItemProperty.Value) ?? -1, mp.maxValue, regionIDs, riceDishWork, listed));
         }
     }

@@ -503,6 +503,7 @@ public class EditorScreenTests
         UIWidgets.TreeViewComponentBase<ITreeViewTriggerItem>[] Rows() => editor.CatalogTree.GetComponentsInChildren<UIWidgets.TreeViewComponentBase<ITreeViewTriggerItem>>(true);
         foreach (var catalog in Rows().Where(c => c.Node?.Nodes != null && !c.Node.IsExpanded))
             catalog.ToggleNode(); // the catalogs open
+        Assert.Equal(new[] { "default" }, Rows().Where(c => c.Node?.Item is TreeViewTriggerCatalog).Select(c => c.TextAdapter.text)); // the shipped triggers sit in default, no nameless folder
         void Select(string id) => Assert.True(Engine.Click(Rows().First(c => c.Node?.Item is TreeViewTriggerItem item && item.ID == id).gameObject));
         foreach (var id in TriggerModel.Instance.GetAllTriggers().Keys.ToArray())
         {
@@ -536,6 +537,7 @@ public class EditorScreenTests
         Assert.Equal("修改玩家与阵营山贼的关系：设为-500，是否显示消息：不是", Action().mText.text);
         var saved = Singleton<DataManager>.Instance.Load<Trigger>("Trigger/newgame0_start/newgame0_start", DataType.Game);
         Assert.Equal(-500, saved.mActions[0].ArgList[2].IntValue);
+        Assert.Equal("default", saved.Catalog); // saved back in its folder
         SetValue("-600");
         Assert.Equal(-600, trigger.mActions[0].ArgList[2].IntValue);
         Dump();
