@@ -294,6 +294,7 @@ public class PanelEditorMain : PanelBase
     public void OnBackBtnClick()
     {
         UIManager.Instance.Close(this);
+        UIManager.Instance.CloseUnique(PanelEnum.ModEditor); // still open, hidden, when the anim or formation editor led here from it
         UIManager.Instance.OpenUnique(PanelEnum.Login);
         AudioManager.Instance.SetBackgroundMusicType(BackgroundMusicType.Login);
     }
