@@ -170,6 +170,12 @@ public class EditorTests
         Assert.Null(BootedGame.Panel<PanelEditorMain>());
         Assert.NotNull(BootedGame.Panel<PanelLogin>());
         Assert.Empty(ModEditorSetup.JobErrors());
+
+        // A new game from there: no editor is left open (hidden) at the create-school screen, no title screen over the map.
+        NewGameSetup.StartFromLogin();
+        Assert.DoesNotContain(Object.FindObjectsOfType<PanelBase>(true), p => p.isOpen && p.GetType().Name.Contains("Editor"));
+        NewGameSetup.EnsureSchoolConfirmed();
+        Assert.Null(BootedGame.Panel<PanelLogin>());
         ModEditorSetup.ToLogin();
     }
 }
