@@ -49,15 +49,19 @@ public class CharacterTests
         var detail = SchoolLifeTests.Detail(chrID, 4);
         var equip = detail.GetComponentInChildren<CharacterUIEquipPanel>();
         // hovered, the worn sword's detail tips a click to take it off, the vault's sword's to put it on
+        string shown = null; // the tip's value and material lines
         string Tip<T>(Transform hovered) where T : PanelBase
         {
             hovered.GetComponent<ToolTip>().OnPointerEnter(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
             Engine.RunFrames(2);
-            string tip = BootedGame.Panel<T>().GetComponentsInChildren<ItemDetailUI>().First(ui => ui.TipsList.Count > 0).TipsList.GetItem(0).GetComponent<TMPro.TMP_Text>().text;
+            var ui = BootedGame.Panel<T>().GetComponentsInChildren<ItemDetailUI>().First(d => d.TipsList.Count > 0);
+            shown = ui.BaseInfoText.text + "\n" + ui.MaterialText.text;
+            string tip = ui.TipsList.GetItem(0).GetComponent<TMPro.TMP_Text>().text;
             hovered.GetComponent<ToolTip>().OnPointerExit(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
             return tip;
         }
         Assert.Equal("点击可卸下此物", Tip<PanelItemDetail>(equip.EquipmentItemList.GetItem((int)EquipmentPosition.Weapon).Find("bg2")));
+        Assert.EndsWith("\n价值：0\n·当前耐久：130/130\n·重量：0\n·硬度：10\n·韧性：50\n", shown); // the sword's value, durability and materials named
         Assert.True(Engine.Click(equip.EquipmentItemList.GetItem((int)EquipmentPosition.Weapon).Find("bg2").gameObject));
         Assert.False(chr.TryGetEquipItem((int)EquipmentPosition.Weapon, out _));
         // the tab's weapon toggle lists the vault's weapons; a click on the sword's row puts it back on

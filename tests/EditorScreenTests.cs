@@ -457,6 +457,8 @@ public class EditorScreenTests
     public void TheItemEditorListsEveryTypesItemsAndViewingOneLeavesIt()
     {
         var editor = OpenFromMenu<PanelEditorItem>("物品", out var main);
+        Assert.Equal(new[] { "重量", "硬度", "韧性", "每人限用次数", "休息效果", "可用次数" }, // the optional property rows are named
+            Find(editor, "PropertyList").GetComponentsInChildren<Text>(true).Where(t => t.name == "LabelText").Select(t => t.text));
         // what a save would write of an item, less the unit that the unit dropdown writes back (0, read where none is)
         static string Saved(ItemInfo info)
         {
