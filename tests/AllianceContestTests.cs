@@ -433,38 +433,14 @@ public class AllianceContestTests
     {
         NewGameSetup.EnsureSchoolConfirmed();
         var wulin = WulinCompetitionModel.Instance;
-        var data = wulin.mGameData;
         var festival = FestivalModel.Instance;
-        Assert.True(festival.TryGetFestivalInfo(7, out var info));
         Engine.ClearLog();
-        WaitFor(data.NoticeTime);
-        Assert.True(CompetitionTests.RunGameTimeUntil(() => wulin.mUserData.Announced, 50)); // the gathering is announced
-        BuildingTests.AnswerYes(); // its notice
-        WaitFor(info.StartTime);
-        Assert.True(CompetitionTests.RunGameTimeUntil(() => festival.IsFestivalStarted(7), 50));
-        if (BootedGame.Panel<PanelPrompt>() != null)
-            BuildingTests.AnswerYes(); // the festival's notice
-        Assert.Equal(WulinCompetitionModel.CompetitionState.Ready, wulin.mUserData.State);
-
-        var map = MapModel.Instance;
-        var host = MapEntityModel.Instance.GetEntityData(data.HostEntityID); // he travels between the cities (his AI): the party goes to him
-        WorldDataTests.TravelTo(host.LocationID, map.GetMapInfo(host.LocationID).GetName().Substring(0, 1));
-        WorldDataTests.WalkTo(host);
-        WorldDataTests.InteractSpecial(host, "wulin_start"); // the player asks the host to begin
+        AskTheHostToBegin();
         Assert.Equal(8, wulin.mUserData.TeamDataMap.Count);
         Assert.All(wulin.mUserData.TeamDataMap.Values, team => Assert.Equal(5, team.Competitors.Count)); // a family's head and four of its fighters
         // with the world running, the rounds are told and watched (a school below the prestige to enter looks on)
         // until one family is left
-        Assert.True(CompetitionTests.RunGameTimeUntil(() =>
-        {
-            if (BootedGame.Panel<PanelQuestMessage>() is { } talk)
-                Engine.Click(talk.gameObject);
-            else if (BootedGame.Panel<PanelDialog>() is { } dialog && dialog.ButtonList.Count > 0)
-                Engine.Click(dialog.ButtonList.GetItem(((DialogData)ShownDialog.GetValue(dialog)).DialogID.StartsWith("Competition_") ? 0 : dialog.ButtonList.Count - 1).gameObject); // watch on; others declined
-            else if (BootedGame.Panel<PanelPrompt>() is { } prompt)
-                Engine.Click(NewGameSetup.ButtonNamed(prompt, "YesBtn").gameObject);
-            return wulin.mUserData.State == WulinCompetitionModel.CompetitionState.CompetitionEnd && BootedGame.Panel<PanelQuestMessage>() == null;
-        }, 5000));
+        Assert.True(CompetitionTests.RunGameTimeUntil(GatheringGoesOn, 5000));
         string winner = wulin.mUserData.RankingList[0];
         Assert.True(AllianceModel.Instance.GetAllianceInfo(winner).IsFamily);
         Assert.Equal(3, wulin.mUserData.ScoreMap[winner]); // three bouts won: eight, four, two
@@ -475,6 +451,80 @@ public class AllianceContestTests
         Assert.Empty(wulin.mUserData.TeamDataMap);
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
         WorldDataTests.GoHome(); // by the cart driver of the map the host was on
+    }
+
+    /// <summary>The gathering is announced (its notice answered) and its festival begins; the party goes to the host (he
+    /// travels between the cities, his AI) and asks him to begin.</summary>
+    static void AskTheHostToBegin()
+    {
+        var wulin = WulinCompetitionModel.Instance;
+        var festival = FestivalModel.Instance;
+        Assert.True(festival.TryGetFestivalInfo(7, out var info));
+        WaitFor(wulin.mGameData.NoticeTime);
+        Assert.True(CompetitionTests.RunGameTimeUntil(() => wulin.mUserData.Announced, 50)); // the gathering is announced
+        BuildingTests.AnswerYes(); // its notice
+        WaitFor(info.StartTime);
+        Assert.True(CompetitionTests.RunGameTimeUntil(() => festival.IsFestivalStarted(7), 50));
+        if (BootedGame.Panel<PanelPrompt>() != null)
+            BuildingTests.AnswerYes(); // the festival's notice
+        Assert.Equal(WulinCompetitionModel.CompetitionState.Ready, wulin.mUserData.State);
+        var map = MapModel.Instance;
+        var host = MapEntityModel.Instance.GetEntityData(wulin.mGameData.HostEntityID);
+        WorldDataTests.TravelTo(host.LocationID, map.GetMapInfo(host.LocationID).GetName().Substring(0, 1));
+        WorldDataTests.WalkTo(host);
+        WorldDataTests.InteractSpecial(host, "wulin_start");
+    }
+
+    /// <summary>The gathering's screens as they come: a talk clicked on, the host's questions answered (watch on, the
+    /// first stratagem; others declined), a prompt confirmed. True once it has ended.</summary>
+    static bool GatheringGoesOn()
+    {
+        if (BootedGame.Panel<PanelQuestMessage>() is { } talk)
+            Engine.Click(talk.gameObject);
+        else if (BootedGame.Panel<PanelDialog>() is { } dialog && dialog.ButtonList.Count > 0)
+            Engine.Click(dialog.ButtonList.GetItem(((DialogData)ShownDialog.GetValue(dialog)).DialogID.StartsWith("Competition_") ? 0 : dialog.ButtonList.Count - 1).gameObject);
+        else if (BootedGame.Panel<PanelPrompt>() is { } prompt)
+            Engine.Click(NewGameSetup.ButtonNamed(prompt, "YesBtn").gameObject);
+        return WulinCompetitionModel.Instance.mUserData.State == WulinCompetitionModel.CompetitionState.CompetitionEnd && BootedGame.Panel<PanelQuestMessage>() == null;
+    }
+
+    /// <summary>The school enters the gathering (it has the prestige), fights its bout on the battle screen, whose
+    /// surrender action (Q) is named, and surrenders; the gathering goes on to its end. Played in a new world of its
+    /// own, so the shared one keeps its gathering and its draws.</summary>
+    [Fact]
+    public void ASchoolOfPrestigeEntersTheWulinGatheringAndSurrendersItsBoutWithQ() =>
+        EditorSaveTests.SecondStart.Play(typeof(AllianceContestTests), nameof(SurrenderAtTheGathering));
+
+    static void SurrenderAtTheGathering()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        // a new school can't earn the 1500 prestige to enter in a test's span: the player adds it by the debug menu
+        AudioDebugTests.Run("增加声望");
+        AudioDebugTests.EnterAmount(1500);
+        Engine.ClearLog();
+        AskTheHostToBegin();
+        PanelBattlePrepare prepare = null; // the rounds go on until the school's bout
+        Assert.True(CompetitionTests.RunGameTimeUntil(() => (prepare = BootedGame.Panel<PanelBattlePrepare>()) != null || GatheringGoesOn(), 5000));
+        Assert.NotNull(prepare);
+        Time.timeScale = 1f; // bouts run on engine time; the player fights this one himself
+        prepare.GetComponentsInChildren<Toggle>(true).First(t => t.gameObject.name == "Toggle").isOn = false;
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(prepare, "PrepareDoneBtn").gameObject));
+        var battle = BattleManager.Instance;
+        Assert.True(Engine.RunUntil(() => BootedGame.Panel<PanelBattle>()?.Container["CommandRoot"].Active == true, 3000));
+        var panel = BootedGame.Panel<PanelBattle>();
+        var surrender = panel.Container[panel.CommonActionList.GetItem(panel.CommonActionList.Count - 1)]; // after S, W and H
+        Assert.Equal(("Q", "投降"), (surrender["Key"].TextMeshProUGUI.text, surrender["NameText"].TextMeshProUGUI.text));
+        Engine.TapKey(KeyCode.Q); // the leader surrenders: the battle record tells it, the result screen is titled so
+        Assert.True(Engine.RunUntil(() => BootedGame.Panel<PanelBattleOver>() != null && battle.IsCurrentState<BattleStateOver>(), 600));
+        Assert.Equal(CharacterModel.Instance.GetLeader().GetName() + "拱手认输。", panel.RecordItemList.GetItem(panel.RecordItemList.Count - 1).GetComponent<TMPro.TextMeshProUGUI>().text);
+        Assert.Equal("投降", BootedGame.Panel<PanelBattleOver>().TitleText.text);
+        Assert.True(Engine.RunUntil(() => // its close button, once it takes clicks, ends the battle
+        {
+            if (BootedGame.Panel<PanelBattleOver>() is { } shown) Engine.Click(NewGameSetup.ButtonNamed(shown, "CloseBtn").gameObject);
+            return battle.BattleState == BattleState.Exited;
+        }, 600));
+        Assert.True(CompetitionTests.RunGameTimeUntil(GatheringGoesOn, 5000)); // the family goes on, and the gathering to its end
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
     }
 
     [Fact]

@@ -88,33 +88,6 @@ public class AudioDebugTests
             if (BootedGame.Panel<PanelPrompt>() is PanelPrompt left)
                 UIManager.Instance.Close(left); // a question another screen left open
             Engine.RunFrames(1);
-            // the debug key on the main screen asks once before it opens the menu; the entry runs its command
-            void Run(string entryName)
-            {
-                Engine.TapKey(KeyCode.F9);
-                Engine.RunFrames(30); // a prompt takes clicks after 0.2 s
-                if (BootedGame.Panel<PanelPrompt>() is PanelPrompt prompt)
-                {
-                    Assert.True(Engine.Click(NewGameSetup.ButtonNamed(prompt, "YesBtn").gameObject));
-                    Engine.RunFrames(1);
-                }
-                var panel = BootedGame.Panel<PanelDebug>();
-                Assert.NotNull(panel);
-                var entry = panel.GetComponentsInChildren<Button>(true)
-                    .First(b => b.transform.Find("Text")?.GetComponent<TMPro.TextMeshProUGUI>().text == entryName);
-                Assert.True(Engine.Click(entry.gameObject));
-                Engine.RunFrames(1);
-                Assert.Null(BootedGame.Panel<PanelDebug>());
-            }
-            void EnterAmount(int amount)
-            {
-                var amountPanel = BootedGame.Panel<PanelEditorInteger>();
-                amountPanel.ValueInput.text = amount.ToString();
-                amountPanel.ValueInput.onEndEdit.Invoke(amountPanel.ValueInput.text);
-                Assert.True(Engine.Click(NewGameSetup.ButtonNamed(amountPanel, "ConfirmBtn").gameObject));
-                Engine.RunFrames(1);
-                Assert.Null(BootedGame.Panel<PanelEditorInteger>());
-            }
 
             Run("添加物品"); // the item list opens: a row picked, OK, then its amount
             var items = BootedGame.Panel<PanelSelectItemList>();
@@ -134,5 +107,34 @@ public class AudioDebugTests
             Assert.Equal(prestige + 10, SchoolModel.Instance.GetPrestige());
         }
         finally { TimeModel.Instance.PlayerTimeScale = speed; }
+    }
+
+    /// <summary>The debug key on the main screen asks once before it opens the menu; the entry runs its command.</summary>
+    internal static void Run(string entryName)
+    {
+        Engine.TapKey(KeyCode.F9);
+        Engine.RunFrames(30); // a prompt takes clicks after 0.2 s
+        if (BootedGame.Panel<PanelPrompt>() is PanelPrompt prompt)
+        {
+            Assert.True(Engine.Click(NewGameSetup.ButtonNamed(prompt, "YesBtn").gameObject));
+            Engine.RunFrames(1);
+        }
+        var panel = BootedGame.Panel<PanelDebug>();
+        Assert.NotNull(panel);
+        var entry = panel.GetComponentsInChildren<Button>(true)
+            .First(b => b.transform.Find("Text")?.GetComponent<TMPro.TextMeshProUGUI>().text == entryName);
+        Assert.True(Engine.Click(entry.gameObject));
+        Engine.RunFrames(1);
+        Assert.Null(BootedGame.Panel<PanelDebug>());
+    }
+
+    internal static void EnterAmount(int amount)
+    {
+        var amountPanel = BootedGame.Panel<PanelEditorInteger>();
+        amountPanel.ValueInput.text = amount.ToString();
+        amountPanel.ValueInput.onEndEdit.Invoke(amountPanel.ValueInput.text);
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(amountPanel, "ConfirmBtn").gameObject));
+        Engine.RunFrames(1);
+        Assert.Null(BootedGame.Panel<PanelEditorInteger>());
     }
 }

@@ -77,6 +77,14 @@ public class BattleScreenTests
             Assert.NotNull(BootedGame.Panel<PanelTerrainEffectTooltip>());
             BattleTests.Mouse(cell, "OnMouseExit");
             Assert.Null(BootedGame.Panel<PanelTerrainEffectTooltip>());
+
+            // Picked in the picker, the weapon put away before the fight is taken up: the battle's record tells it.
+            int lines = panel.RecordItemList.Count;
+            Engine.TapKey(KeyCode.W);
+            Engine.RunFrames(2);
+            Assert.True(Engine.Click(BootedGame.Panel<PanelSelectWeaponInBattle>().OptionalEquipmentItemList.GetItem(0).Find("button").gameObject));
+            Assert.True(Engine.RunUntil(() => panel.RecordItemList.Count > lines, 600));
+            Assert.Equal(hero.GetName() + "改用" + weapon.GetName() + "。", panel.RecordItemList.GetItem(panel.RecordItemList.Count - 1).GetComponent<TMPro.TextMeshProUGUI>().text);
             Assert.Empty(BootedGame.Errors(Engine.GetLog()));
         }
         finally

@@ -19,9 +19,10 @@ public class BootedGame
     public Engine.LogEntry[] BootLog { get; }
     public bool LoginOpenAfterBoot { get; }
 
-    public BootedGame()
+    public BootedGame() : this(Path.Combine(Path.GetTempPath(), "game-tests-" + Environment.ProcessId)) { }
+
+    internal BootedGame(string dataFolder)
     {
-        string dataFolder = Path.Combine(Path.GetTempPath(), "game-tests-" + Environment.ProcessId);
         string shippedData = Path.Combine(AppContext.BaseDirectory, "data");
 
         Program.Boot(dataFolder, shippedData);

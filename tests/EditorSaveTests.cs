@@ -242,9 +242,37 @@ public class EditorSaveTests
     /// A second start as a new process makes it: the program, the game and the engine stand-in loaded afresh
     /// (their static state new) in a load context of their own, the test framework shared.
     /// </summary>
-    sealed class SecondStart : AssemblyLoadContext
+    internal sealed class SecondStart : AssemblyLoadContext
     {
         SecondStart() : base("second start", true) { }
+
+        /// <summary>Plays a static method of the tests in a world of its own: a new data folder that the shipped game
+        /// data is installed into, booted as the shared world was; the shared world keeps its state and its draws.</summary>
+        public static void Play(Type type, string method)
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "game-tests-" + Environment.ProcessId + "-" + method);
+            var context = SynchronizationContext.Current;
+            var start = new SecondStart();
+            try
+            {
+                var tests = start.LoadFromAssemblyPath(typeof(EditorSaveTests).Assembly.Location);
+                tests.GetType(typeof(SecondStart).FullName).GetMethod(nameof(Fresh), BindingFlags.Static | BindingFlags.NonPublic)
+                    .Invoke(null, BindingFlags.DoNotWrapExceptions, null, new object[] { folder, type.FullName, method }, null);
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(context);
+                start.Unload();
+                if (Directory.Exists(folder)) Directory.Delete(folder, true);
+            }
+        }
+
+        static void Fresh(string folder, string type, string method)
+        {
+            Assert.True(new BootedGame(folder).DataLoaded);
+            typeof(SecondStart).Assembly.GetType(type).GetMethod(method, BindingFlags.Static | BindingFlags.NonPublic)
+                .Invoke(null, BindingFlags.DoNotWrapExceptions, null, null, null);
+        }
 
         protected override Assembly Load(AssemblyName name)
         {
