@@ -79,6 +79,7 @@ public class DiscipleTalkTests
             Assert.True(social.GetImpression(targetID) > last[(chrID, targetID)] || last[(chrID, targetID)] == 100000);
             Assert.True(socials.GetSocialData(targetID).GetImpression(chrID) > last[(targetID, chrID)] || last[(targetID, chrID)] == 100000);
             Assert.True(chr.GetKnowledgeData("contact").Exp > 0 || chr.GetKnowledgeLevel("contact") > 0);
+            SchoolLifeTests.ShowsModifier(targetID, "school-contact-douxiao"); // the one joked with was made to laugh
             foreach (var e in Engine.GetLog().Where(e => e.type == LogType.Error || e.type == LogType.Exception)) output.WriteLine(e.message + "\n" + e.stackTrace);
             Assert.Empty(BootedGame.Errors(Engine.GetLog()));
         }

@@ -35,6 +35,7 @@ public class GardenTests
             Assert.Contains(chrID, CharacterModel.Instance.GetPlayerChrIDList());
             Assert.Equal(MapModel.Instance.GetMapInfo(home).GetName() + "|" + MapModel.Instance.GetRegionInfo(home, "25").GetName(), record.Args);
             Assert.InRange(social.GetTime(SocialTimeEnum.NextEntertainment) - TimeModel.Instance.TotalMinutes, 200, 240);
+            SchoolLifeTests.ShowsModifier(chrID, "school-entertainment"); // the visitor's detail shows the fun had
             Assert.Empty(BootedGame.Errors(Engine.GetLog()));
         }
         finally
