@@ -74,6 +74,7 @@ public class EntityFunctionTests
         Assert.Equal(money - 200, ItemModel.Instance.GetMoney());
         var room = MapModel.Instance.GetCurRegionInfo();
         Assert.True(room.CheckAttributes(RegionAttributes.RestRoom));
+        Assert.Equal("轩辕岛·客房", BootedGame.Panel<PanelMap>().Container["Title"].TextMeshProUGUI.text); // the map screen names the room
         Assert.Contains(RecordModel.Instance.mUserData.RecordList, r => r.Text.Contains("领你进了客房"));
         // the night passes in the room: the party comes out of it well rested
         Assert.True(BuildingTests.RunTime(() => MapModel.Instance.mUserData.IsWellRested, 600));
