@@ -489,7 +489,8 @@ public class AllianceContestTests
     }
 
     /// <summary>The school enters the gathering (it has the prestige), fights its bout on the battle screen, whose
-    /// surrender action (Q) is named, and surrenders; the gathering goes on to its end. Played in a new world of its
+    /// surrender action (Q) is named, and surrenders; the gathering goes on to its end, the player strolling about at its
+    /// pauses, where a wanderer (entity 58 or 59) challenges the school. Played in a new world of its
     /// own, so the shared one keeps its gathering and its draws.</summary>
     [Fact]
     public void ASchoolOfPrestigeEntersTheWulinGatheringAndSurrendersItsBoutWithQ() =>
@@ -523,7 +524,19 @@ public class AllianceContestTests
             if (BootedGame.Panel<PanelBattleOver>() is { } shown) Engine.Click(NewGameSetup.ButtonNamed(shown, "CloseBtn").gameObject);
             return battle.BattleState == BattleState.Exited;
         }, 600));
-        Assert.True(CompetitionTests.RunGameTimeUntil(GatheringGoesOn, 5000)); // the family goes on, and the gathering to its end
+        string challenger = null; // the family goes on, and the gathering to its end; at each pause the player strolls about
+        Assert.True(CompetitionTests.RunGameTimeUntil(() => // (四处走走) until one who came to the gathering challenges the school
+        {
+            if (challenger == null && BootedGame.Panel<PanelDialog>() is { ButtonList.Count: > 0 } dialog
+                && ((DialogData)ShownDialog.GetValue(dialog)).DialogID is ("Competition_WatchBattle" or "Competition_FreeRound" or "Competition_Challenge") and var id)
+            {
+                if (id == "Competition_Challenge") challenger = dialog.LeftNameText.text;
+                Engine.Click(dialog.ButtonList.GetItem(dialog.ButtonList.Count - 1).gameObject); // the challenge is ignored (不予理会)
+                return false;
+            }
+            return GatheringGoesOn();
+        }, 5000));
+        Assert.Contains(challenger, new[] { "游侠", "女侠" });
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
     }
 
