@@ -66,6 +66,9 @@ public class ForestStopeTests
             int trees = forest.GetAreaData("area_forest").ObjMapList[0]["tree"];
             // he heads out, searches, cuts a tree, and the full backpack brings the wood home
             Assert.True(BuildingTests.RunTime(() => forest.GetWorkData(chrID)?.AreaID == "area_forest", 300));
+            // the character list tells the work: 伐木 松树 (its woodcutting name and the tree) while he cuts
+            var job = BootedGame.Panel<PanelCharacterList>().GetComponentsInChildren<UIChrItem>().First(r => r.ChrID == chrID).GetComponentsInChildren<TMPro.TextMeshProUGUI>(true).First(t => t.name == "DispatchText");
+            Assert.True(BuildingTests.RunTime(() => job.text == "伐木 松树", 300));
             Assert.True(BuildingTests.RunTime(() => vault.GetItemAmount("wood") > wood, 600));
             Assert.Equal(trees - (vault.GetItemAmount("wood") - wood), forest.GetAreaData("area_forest").ObjMapList[0]["tree"]);
         }

@@ -124,6 +124,8 @@ public class RoomTests
         row.Find("Toggle").GetComponent<UnityEngine.UI.Toggle>().isOn = true;
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(pick, "OKBtn").gameObject));
         Assert.Equal("wenxue", chr.playerData.KnowledgeID);
+        // the button shows its rank as the martial skills' first: 初窥门径 - N级
+        Assert.StartsWith("初窥门径 - ", detail.GetComponentInChildren<CharacterUITrainPanel>().GetComponentsInChildren<TMPro.TextMeshProUGUI>(true).First(t => t.name == "Level" && t.transform.parent.name == "KnowledgeBtn").text);
         UIManager.Instance.Close(detail);
         // the schedule sends the disciple reading in the class room, where the knowledge rises; then out of it
         int before = chr.GetKnowledgeData("wenxue")?.Exp ?? 0;
