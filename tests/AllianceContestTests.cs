@@ -19,6 +19,7 @@ public class AllianceContestTests
         Engine.RunFrames(3);
         var panel = BootedGame.Panel<PanelMainHall>();
         Assert.NotNull(panel);
+        Assert.Equal("门派议事之所，可研究技艺。", panel.GetComponentInChildren<PanelBuildingRoot>(true).SummaryText.text); // its summary line
         return panel;
     }
 
