@@ -136,6 +136,42 @@ public class RoomTests
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
     }
 
+    /// <summary>Played in a world of its own: a founder's changquan at 500 would change the shared world's training and draws.</summary>
+    [Fact]
+    public void ClassRoomWriterWritesThePlannedSummary() => EditorSaveTests.SecondStart.Play(typeof(RoomTests), nameof(WriteSummary));
+
+    static void WriteSummary()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        var room = CraftTests.Room(BuildingType.ClassRoom, "12");
+        var chr = Disciple();
+        // the manual, bought with the school's silver, is collected from the item tab's menu; the training tab learns it
+        var detail = LeftoverTests.CollectChangquan(chr.ID);
+        detail.CharacterDetailUI.TabToggleItemList.GetItem(3).GetComponent<UnityEngine.UI.Toggle>().isOn = true;
+        Engine.RunFrames(2);
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(detail, "LearnMartialBtn").gameObject));
+        LeftoverTests.Pick(BootedGame.Panel<PanelSelectMartialList>(), "changquan");
+        UIManager.Instance.Close(detail);
+        // a new school can't train it to 500 in a test's span (~12 game years): the player sets it by the debug menu
+        AudioDebugTests.Run("设置武学等级");
+        BuildingTests.SelectCharacter(chr.ID);
+        var skills = BootedGame.Panel<PanelSelectMartialSkill>(); // on the tab of the skill's type
+        skills.TypeItemList.GetItem(MartialSkillModel.Instance.GetSkillInfoByID("changquan").TypeList[0]).GetComponent<UnityEngine.UI.Toggle>().isOn = true;
+        Engine.RunFrames(2); // the skill list fills
+        LeftoverTests.Pick(skills, "changquan");
+        AudioDebugTests.EnterAmount(500);
+        // the class room's screen plans its summary; the schedule sends the founder writing it
+        BuildingTests.OpenBuilding(room.ID);
+        var panel = BootedGame.Panel<PanelClassRoom>();
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "AddSummaryBtn").gameObject));
+        LeftoverTests.Pick(BootedGame.Panel<PanelSelectMartialList>(), "changquan");
+        UIManager.Instance.Close(panel);
+        Engine.ClearLog();
+        WorkInRoom(chr.ID, DispatchType.Writing, () => TrainingRoomModel.Instance.ContainsSummary("changquan"));
+        Assert.Subset(CharacterInteractionTests.Records().ToHashSet(), new[] { "<color=#FFFFFF>长拳</color>的心得写成了。", "收藏了<color=#FFFFFF>长拳</color>心得。" }.ToHashSet());
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+    }
+
     [Fact]
     public void QuietRoomSitterGathersZhenqi()
     {
