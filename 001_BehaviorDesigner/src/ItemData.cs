@@ -1730,8 +1730,7 @@ public class ItemData
             {
                 continue;
             }
-            stringBuilder.Append("·<indent=1em>")
-                .Append(effect.GetEffectValueDetail(skillLevel, 0, data.Factor))
+            stringBuilder.Append(effect.GetEffectValueDetail(skillLevel, 0, data.Factor))
                 .Append("</indent>\n");
         }
         string result = stringBuilder.ToString();
