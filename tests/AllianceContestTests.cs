@@ -387,6 +387,7 @@ public class AllianceContestTests
         {
             var cushion = MapEntityModel.Instance.GetEntityData(cushionID);
             WorldDataTests.WalkTo(cushion);
+            Assert.Equal("悟道塔第一层·演武间", BootedGame.Panel<PanelMap>().Container["Title"].TextMeshProUGUI.text); // the room is named
             WorldDataTests.InteractSpecial(cushion, "wudao_jingzuo");
             Assert.True(FightBout());
             Assert.True(tower.IsStageOn());

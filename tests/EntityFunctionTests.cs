@@ -171,6 +171,7 @@ public class EntityFunctionTests
         Assert.NotNull(empoison);
         Engine.RunFrames(1);
         Assert.True(Engine.Click(Row(empoison.PoisonList, poison.ID)));
+        Assert.StartsWith("·<indent=1em>每回合开始时", empoison.PoisonEffectText.text); // one bullet to the poison's effect
         var shown = (System.Collections.Generic.List<int>)typeof(PanelEmpoison).GetField("ItemIDList", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(empoison);
         empoison.ItemList.LookatByIdx(shown.IndexOf(sword.ID)); // the party's own weapons come first
         Engine.RunFrames(1);

@@ -63,6 +63,7 @@ public class ItemTests
         var detail = UIManager.Instance.OpenUnique(PanelEnum.ItemDetail, args);
         Engine.RunFrames(1);
         Assert.Equal("花瓶", Text(detail, "ItemName"));
+        Assert.DoesNotContain("性别要求", Text(detail, "BaseInfoText")); // anyone may use it: no gender line
         UIManager.Instance.Close(detail);
 
         // batch drop: Drop, tick a vase, confirm, answer yes

@@ -94,6 +94,11 @@ public class NewGameDataTests
         Engine.ClearLog();
         // the disciple's row in the character list opens its detail; its item tab lists the vault
         var detail = SchoolLifeTests.Detail(disciple.ID, 5);
+        var cut = detail.GetComponentsInChildren<ToolTip>().First(t => t.transform.parent.name == "InjuryItemList");
+        cut.OnPointerEnter(new PointerEventData(EventSystem.current)); // hovered, the cut's row tells how bad it is
+        Engine.RunFrames(2);
+        Assert.Equal("1%(轻微)", BootedGame.Panel<PanelInjuryDetail>().ProgressText.text);
+        cut.OnPointerExit(new PointerEventData(EventSystem.current));
         var items = detail.GetComponentInChildren<CharacterUIPropPanel>();
         RightClick(Row(items, "salve").Find("button").gameObject);
         ClickMenuEntry("1034"); // Use

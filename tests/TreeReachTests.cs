@@ -202,8 +202,14 @@ public class TreeReachTests
             WorldDataTests.Interact(companion, GeneralInteractionType.RemoveMate);
             BuildingTests.AnswerYes();
             Assert.Null(entities.mUserData.MateID);
+            var gifts = new List<string>(); // the gifts' records: "X送给Y1件花瓶。"
+            System.Action<RecordData> onGift = r => { if (r.Text.Contains("送给")) gifts.Add(r.Text); };
+            EventDispatcher.AddListener("Record.AddRecord", onGift);
             Assert.True(BuildingTests.RunTime(() => Reached(eai, succeed), 200000, 0.5f),
                 "not run: " + string.Join(" ", eai.Except(ran)) + "; not succeeded: " + string.Join(" ", succeed.Except(succeeded)));
+            EventDispatcher.RemoveListener("Record.AddRecord", onGift);
+            Assert.NotEmpty(gifts);
+            Assert.All(gifts, g => Assert.DoesNotContain("一份", g));
             Assert.Empty(BootedGame.Errors(Engine.GetLog()));
         }
         finally
