@@ -207,6 +207,8 @@ public class SmithyTests
         var rows = (Dictionary<int, int>)typeof(PanelReforge).GetField("UIItemIDMap", Private).GetValue(reforge);
         var row = Enumerable.Range(0, reforge.EquipItemList.Count).Select(i => reforge.EquipItemList.GetItem(i)).First(t => rows[t.GetInstanceID()] == blade.ID);
         reforge.Container[row].Toggle.isOn = true;
+        Assert.All(Enumerable.Range(0, reforge.PropertyItemList.Count), i => Assert.NotEqual("·<indent=1em></indent>", // each bonus is told, a special one too
+            reforge.Container[reforge.PropertyItemList.GetItem(i)]["InfoText"].TextMeshProUGUI.text));
         // the first bonus's button pays the favor (the table's first entry, 10) and rolls it anew
         Assert.True(Engine.Click(reforge.Container[reforge.PropertyItemList.GetItem(0)]["Button"].transform.gameObject));
         Assert.NotSame(old, blade.RandomPropertyList[0]);
