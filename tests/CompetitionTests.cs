@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
@@ -45,24 +46,31 @@ public class CompetitionTests
         var festival = FestivalModel.Instance;
         Assert.True(festival.TryGetFestivalInfo(1, out var info));
         Engine.ClearLog();
-        Assert.True(RunGameTimeUntil(() => festival.IsFestivalStarted(1), 50));
+        Assert.True(RunGameTimeUntil(() => festival.IsFestivalStarted(1), 200)); // dawn comes (a day is 144 frames)
+        Assert.InRange(int.Parse(Regex.Match(festival.GetCurrentFestivalText(), @"（尚余(\d+)刻）").Groups[1].Value), 1, 95); // a daily window
         Assert.Contains(info.GetName(), festival.GetCurrentFestivalText());
-        Assert.Contains(BootedGame.Panel<PanelTraceLog>().GetComponentsInChildren<UITrackingEntry>(true),
-            e => e.Type == TrackingType.Festival && e.IntID == 1); // the trace log lists it
+        bool Traced() => BootedGame.Panel<PanelTraceLog>().GetComponentsInChildren<UITrackingEntry>(true)
+            .Any(e => e.gameObject.activeSelf && e.Type == TrackingType.Festival && e.IntID == 1);
+        Assert.True(Traced()); // the trace log lists it
 
         var map = MapModel.Instance;
         // the party rides out and walks to where the festival is held
         WorldDataTests.TravelTo(info.MapID, map.GetMapInfo(info.MapID).GetName().Substring(0, 1));
         WorldDataTests.WalkTo(info.MapID, info.RegionID);
-        Assert.True(Engine.RunUntil(() => festival.mUserData.FestivalDataMap[1].Triggered, 300));
-        int rolls = festival.mUserData.SunriseRandomValues.Count;
-        Assert.True(Engine.RunUntil(() => // the party watches the scene to its end
+        for (int day = 0; day < 2; day++) // the scene plays on arrival in the window, else (and the next day) at dawn there
         {
-            var scene = BootedGame.Panel<PanelQuestMessage>();
-            if (scene != null) Engine.Click(scene.gameObject);
-            return scene == null;
-        }, 300));
-        Assert.Equal(rolls - 1, festival.mUserData.SunriseRandomValues.Count); // its reward was rolled
+            Assert.True(RunGameTimeUntil(() => festival.IsFestivalStarted(1) && festival.mUserData.FestivalDataMap[1].Triggered, 200));
+            int rolls = festival.mUserData.SunriseRandomValues.Count;
+            Assert.True(Engine.RunUntil(() => // the party watches the scene to its end
+            {
+                var scene = BootedGame.Panel<PanelQuestMessage>();
+                if (scene != null) Engine.Click(scene.gameObject);
+                return scene == null;
+            }, 300));
+            Assert.Equal(rolls - 1, festival.mUserData.SunriseRandomValues.Count); // its reward was rolled
+            Assert.True(RunGameTimeUntil(() => !festival.IsFestivalStarted(1), 200)); // the window closes
+            Assert.False(Traced());
+        }
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
         WorldDataTests.GoHome();
     }
