@@ -29,6 +29,7 @@ public class TimeRunningTests
             time.TimeStop = 0;
             Assert.True(time.Running());
             Assert.True(Engine.RunUntil(() => dayChanges > 0, 400));
+            Assert.EndsWith("季" + ((time.TotalDays - 1) % 30 + 1) + "日", BootedGame.Panel<PanelMap>().DateText.text); // the map shows the new day
             Assert.Empty(BootedGame.Errors(Engine.GetLog()));
             Assert.True(gameUpdates > 0);
             Assert.True(time.mUserData.TotalQuarters > startQuarters);

@@ -593,12 +593,11 @@ public class TimeModel : ModelBase<TimeModel>, IModel
         int quarters = gameTotalTime.Hours % 2 == 1 ? gameTotalTime.Minutes / 15 : gameTotalTime.Minutes / 15 + 4;
 
         mUserData.GameDateTime.Hours = gameTotalTime.Hours;
-        // Ceiling on fractional days maps elapsed time onto 1-based fields: a 30-day month, a
-        // 4-month (season) year and a 120-day year. An exact day boundary such as 30.0 days makes
-        // Days equal 0.
-        mUserData.GameDateTime.Days = (int)Math.Ceiling(gameTotalTime.TotalDays % 30);
-        mUserData.GameDateTime.Months = (int)Math.Ceiling(gameTotalTime.TotalDays / 30 % 4);
-        mUserData.GameDateTime.Years = (int)Math.Ceiling(gameTotalTime.TotalDays / 120);
+        // Whole elapsed days plus one give the 1-based fields: a 30-day month, a 4-month (season)
+        // year and a 120-day year. An exact day boundary such as 30.0 days is day 1 of month 2.
+        mUserData.GameDateTime.Days = (int)(gameTotalTime.TotalDays % 30) + 1;
+        mUserData.GameDateTime.Months = (int)(gameTotalTime.TotalDays / 30 % 4) + 1;
+        mUserData.GameDateTime.Years = (int)(gameTotalTime.TotalDays / 120) + 1;
         mUserData.GameDateTime.Quarters = quarters;
 
         // AddTime sets the season directly and adds no season record or weather reroll. Day and
@@ -660,9 +659,9 @@ public class TimeModel : ModelBase<TimeModel>, IModel
 
         mUserData.TotalQuarters = newQuarters;
         mUserData.GameDateTime.Hours = gameTotalTime.Hours;
-        mUserData.GameDateTime.Days = (int)Math.Ceiling(gameTotalTime.TotalDays % 30);
-        mUserData.GameDateTime.Months = (int)Math.Ceiling(gameTotalTime.TotalDays / 30 % 4);
-        mUserData.GameDateTime.Years = (int)Math.Ceiling(gameTotalTime.TotalDays / 120);
+        mUserData.GameDateTime.Days = (int)(gameTotalTime.TotalDays % 30) + 1;
+        mUserData.GameDateTime.Months = (int)(gameTotalTime.TotalDays / 30 % 4) + 1;
+        mUserData.GameDateTime.Years = (int)(gameTotalTime.TotalDays / 120) + 1;
         mUserData.GameDateTime.Quarters = quarters;
 
         bool dayChanged = false;
