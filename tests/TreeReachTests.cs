@@ -210,6 +210,8 @@ public class TreeReachTests
             EventDispatcher.RemoveListener("Record.AddRecord", onGift);
             Assert.NotEmpty(gifts);
             Assert.All(gifts, g => Assert.DoesNotContain("一份", g));
+            var carried = entities.mUserData.mEntityDataDict.Values.SelectMany(e => e.GetBackpackList(true) ?? new List<int>()).ToHashSet();
+            Assert.All(ItemModel.Instance.mItemListUserData.ItemDataMap.Values.Where(i => i.InfoID == "rice_dish"), i => Assert.Contains(i.ID, carried)); // the dishes eaten up are gone
             Assert.Empty(BootedGame.Errors(Engine.GetLog()));
         }
         finally

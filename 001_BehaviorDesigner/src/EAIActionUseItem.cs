@@ -62,11 +62,12 @@ public class EAIActionUseItem : BehaviorDesigner.Runtime.Tasks.Action
                             }
                             strBuilder.Clear();
                         }
-                        // A stack of one is removed from the backpack list; larger stacks are
-                        // decremented by one.
+                        // A stack of one is removed from the backpack list and deleted; larger stacks
+                        // are decremented by one.
                         if (itemData.Amount <= 1)
                         {
                             backpackItemIDList.RemoveAt(i);
+                            SingletonMonoBehaviour<ItemModel>.Instance.DeleteItem(itemData, ItemStorageType.PersonalBackpack);
                         }
                         else
                         {
