@@ -178,6 +178,14 @@ public class CharacterInteractionTests
         finally { Dump(); WorldDataTests.GoHome(); }
     }
 
+    /// <summary>The open entity detail tells the character's age, a grown one's (14 or more).</summary>
+    internal static void TellsAGrownAge(Character chr)
+    {
+        var age = BootedGame.Panel<PanelEntityDetail>().GetComponentsInChildren<TMPro.TextMeshProUGUI>(true).First(t => t.name == "Age").text;
+        Assert.EndsWith(LocalizationManager.Instance.GetAgeDesc(chr.GetRealAge()), age);
+        Assert.True(chr.GetRealAge() >= 14, age);
+    }
+
     [Fact]
     public void AnIdleManIsAGrownManOfTheIdleMenWhoCarriesSilverWalksOnAndCanBeHit()
     {
@@ -198,9 +206,7 @@ public class CharacterInteractionTests
             // gone to, his detail tells a grown man's age, and its Hit row asks to confirm (a child's is refused)
             ShopTheatreTests.GoTo(man.ID);
             WorldDataTests.Interact(man, GeneralInteractionType.Hit);
-            var age = BootedGame.Panel<PanelEntityDetail>().GetComponentsInChildren<TMPro.TextMeshProUGUI>(true).First(t => t.name == "Age").text;
-            Assert.EndsWith(LocalizationManager.Instance.GetAgeDesc(chr.GetRealAge()), age);
-            Assert.True(chr.GetRealAge() >= 14, age);
+            TellsAGrownAge(chr);
             Assert.NotNull(BootedGame.Panel<PanelPrompt>());
             ModEditorSetup.AnswerPrompt("NoBtn");
             UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);

@@ -30,10 +30,8 @@ public class CompetitionTests
         WorldDataTests.TravelTo(challenger.LocationID, MapModel.Instance.GetMapInfo(challenger.LocationID).GetName().Substring(0, 1));
         WorldDataTests.WalkTo(challenger);
         QuestTests.ClickThroughTalks(); // the news of the road
-        Assert.True(Engine.Click(BootedGame.Panel<PanelMap>().GetComponentsInChildren<UIEntityData>().First(u => u.EntityID == challenger.ID).gameObject));
-        int age = challenger.GetTarget<Character>().GetRealAge(); // his detail tells a grown man's age
-        Assert.EndsWith(LocalizationManager.Instance.GetAgeDesc(age), BootedGame.Panel<PanelEntityDetail>().GetComponentsInChildren<TMPro.TextMeshProUGUI>(true).First(t => t.name == "Age").text);
-        Assert.True(age >= 14, age.ToString());
+        WorldDataTests.OpenDetail(challenger);
+        CharacterInteractionTests.TellsAGrownAge(challenger.GetTarget<Character>()); // his detail tells a grown man's age
         UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
         WorldDataTests.Interact(challenger, GeneralInteractionType.Compete);
         UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);

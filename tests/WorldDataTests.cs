@@ -18,7 +18,11 @@ public class WorldDataTests
     /// that came due is waited out first (it holds the world at a stop while it writes, and a fight begun meanwhile
     /// would take that stop for the game's speed).
     /// </summary>
-    static void Pick(MapEntityData entity, System.Func<UIInteraction, bool> match)
+    static void Pick(MapEntityData entity, System.Func<UIInteraction, bool> match) =>
+        Assert.True(Engine.Click(OpenDetail(entity).GetComponentsInChildren<UIInteraction>().Single(match).gameObject));
+
+    /// <summary>The entity's detail, opened by a click on its row of the map screen (walked to first).</summary>
+    internal static PanelEntityDetail OpenDetail(MapEntityData entity)
     {
         Engine.RunFrames(2);
         AnswerDialogs();
@@ -28,7 +32,7 @@ public class WorldDataTests
         Assert.True(Engine.Click(mapRow.gameObject));
         var detail = BootedGame.Panel<PanelEntityDetail>();
         Assert.NotNull(detail);
-        Assert.True(Engine.Click(detail.GetComponentsInChildren<UIInteraction>().Single(match).gameObject));
+        return detail;
     }
 
     internal static void Interact(MapEntityData entity, GeneralInteractionType type) =>
