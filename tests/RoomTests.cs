@@ -136,7 +136,7 @@ public class RoomTests
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
     }
 
-    /// <summary>Played in a world of its own: a founder's changquan at 500 would change the shared world's training and draws.</summary>
+    /// <summary>Played in a world of its own: a founder's changquan at 500 would change the shared world's training and draws. On the way, at 50, the training room names its rank.</summary>
     [Fact]
     public void ClassRoomWriterWritesThePlannedSummary() => EditorSaveTests.SecondStart.Play(typeof(RoomTests), nameof(WriteSummary));
 
@@ -152,14 +152,31 @@ public class RoomTests
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(detail, "LearnMartialBtn").gameObject));
         LeftoverTests.Pick(BootedGame.Panel<PanelSelectMartialList>(), "changquan");
         UIManager.Instance.Close(detail);
-        // a new school can't train it to 500 in a test's span (~12 game years): the player sets it by the debug menu
-        AudioDebugTests.Run("设置武学等级");
-        BuildingTests.SelectCharacter(chr.ID);
-        var skills = BootedGame.Panel<PanelSelectMartialSkill>(); // on the tab of the skill's type
-        skills.TypeItemList.GetItem(MartialSkillModel.Instance.GetSkillInfoByID("changquan").TypeList[0]).GetComponent<UnityEngine.UI.Toggle>().isOn = true;
-        Engine.RunFrames(2); // the skill list fills
-        LeftoverTests.Pick(skills, "changquan");
-        AudioDebugTests.EnterAmount(500);
+        // a new school can't train it to 50, let alone 500 (~12 game years), in a test's span: the player sets it by the debug menu
+        void SetLevel(int level)
+        {
+            AudioDebugTests.Run("设置武学等级");
+            BuildingTests.SelectCharacter(chr.ID);
+            var skills = BootedGame.Panel<PanelSelectMartialSkill>(); // on the tab of the skill's type
+            skills.TypeItemList.GetItem(MartialSkillModel.Instance.GetSkillInfoByID("changquan").TypeList[0]).GetComponent<UnityEngine.UI.Toggle>().isOn = true;
+            Engine.RunFrames(2); // the skill list fills
+            LeftoverTests.Pick(skills, "changquan");
+            AudioDebugTests.EnterAmount(level);
+        }
+        SetLevel(50);
+        // the schedule sends the disciple to the training room; there, on the room's screen, his skill's row names its rank, the third
+        var training = CraftTests.Room(BuildingType.TrainingRoom, "11");
+        SocialTests.ScheduleOnly(chr.ID, DispatchType.Train);
+        BuildingTests.OpenBuilding(training.ID);
+        var trainingPanel = BootedGame.Panel<PanelTrainingRoom>();
+        var skillRows = trainingPanel.GetComponentsInChildren<ItemList>(true).First(l => l.name == "SkillList");
+        Transform Changquan() => Enumerable.Range(0, skillRows.Count).Select(skillRows.GetItemInList)
+            .FirstOrDefault(t => t.gameObject.activeInHierarchy && t.Find("Name").GetComponent<TMPro.TextMeshProUGUI>().text.Contains("长拳"));
+        Assert.True(BuildingTests.RunTime(() => Changquan() != null, 600));
+        Assert.Equal("登堂入室", Changquan().Find("Rank").GetComponent<TMPro.TextMeshProUGUI>().text);
+        UIManager.Instance.Close(trainingPanel);
+        SocialTests.ScheduleAll(chr.ID);
+        SetLevel(500);
         // the class room's screen plans its summary; the schedule sends the founder writing it
         BuildingTests.OpenBuilding(room.ID);
         var panel = BootedGame.Panel<PanelClassRoom>();
