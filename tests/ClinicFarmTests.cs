@@ -1,5 +1,6 @@
 using System.Linq;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 [Collection("Game")]
@@ -18,7 +19,21 @@ public class ClinicFarmTests
         // hurt in a spar with the leader: the schedule sends the disciple to the clinic and an idle disciple to treat it
         var patient = JoinsTests.Compete();
         Assert.NotEqual(2, patient.GetInjuryData("cut").Status); // untreated, or being treated where an earlier spar cut it
+        // the doctor who takes the cut has it for his work in the character list
+        ClinicDoctorData doctor = null;
+        Assert.True(BuildingTests.RunTime(() => (doctor = ClinicModel.Instance.mUserData.DoctorDataMap.Values.FirstOrDefault(d => d.PatientID == patient.ID && d.InjuryID == "cut")) != null, 3000));
+        Assert.Equal("医治" + patient.GetName(), BootedGame.Panel<PanelCharacterList>().GetComponentsInChildren<UIChrItem>().First(r => r.ChrID == doctor.ChrID)
+            .GetComponentsInChildren<TMPro.TextMeshProUGUI>().First(t => t.name == "DispatchText").text);
         Assert.True(BuildingTests.RunTime(() => patient.GetInjuryData("cut")?.Status == 2, 3000));
+        // hovered in the patient's detail, the cut tells it is treated
+        var detail = SchoolLifeTests.Detail(patient.ID, 0);
+        var cut = detail.GetComponentsInChildren<ToolTip>().First(t => t.transform.parent.name == "InjuryItemList"
+            && t.transform.Find("name").GetComponent<TMPro.TextMeshProUGUI>().text == InjuryModel.Instance.GetInjuryInfoByID("cut").GetShortName());
+        cut.OnPointerEnter(new PointerEventData(EventSystem.current));
+        Engine.RunFrames(2);
+        Assert.Equal("已医治", BootedGame.Panel<PanelInjuryDetail>().StatusText.text);
+        cut.OnPointerExit(new PointerEventData(EventSystem.current));
+        UIManager.Instance.Close(detail);
         Assert.Equal(clinic.ID, ClinicModel.Instance.GetPatientData(patient.ID).BuildingID);
         Assert.True(patient.GetInjuryData("cut").TreatEffect > 0);
         Assert.True(ItemModel.Instance.Inventory[InventoryType.Vault].GetItemAmount("salve") < salves);

@@ -98,6 +98,7 @@ public class NewGameDataTests
         cut.OnPointerEnter(new PointerEventData(EventSystem.current)); // hovered, the cut's row tells how bad it is
         Engine.RunFrames(2);
         Assert.Equal("1%(轻微)", BootedGame.Panel<PanelInjuryDetail>().ProgressText.text);
+        Assert.Equal("等候医治", BootedGame.Panel<PanelInjuryDetail>().StatusText.text);
         cut.OnPointerExit(new PointerEventData(EventSystem.current));
         var items = detail.GetComponentInChildren<CharacterUIPropPanel>();
         RightClick(Row(items, "salve").Find("button").gameObject);

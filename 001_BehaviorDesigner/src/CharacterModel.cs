@@ -3032,8 +3032,7 @@ public class CharacterModel : ModelBase<CharacterModel>, IModel
                 str = patientName;
             }
         }
-
-        if (workData.Dispatch == DispatchType.Clear)
+        else if (workData.Dispatch == DispatchType.Clear)
         {
             var entityID = SingletonMonoBehaviour<ObstacleModel>.Instance.GetObstacleByChr(chrID);
             MapEntityData data = SingletonMonoBehaviour<MapEntityModel>.Instance.GetEntityData(entityID);
