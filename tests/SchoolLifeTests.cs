@@ -11,7 +11,7 @@ public class SchoolLifeTests
     public SchoolLifeTests(BootedGame game) { }
 
     /// <summary>A disciple at home, idle or at the school's work.</summary>
-    static int Disciple() => CharacterModel.Instance.GetPlayerChrIDList().Last(id => id != CharacterModel.Instance.GetLeader().ID
+    internal static int Disciple() => CharacterModel.Instance.GetPlayerChrIDList().Last(id => id != CharacterModel.Instance.GetLeader().ID
         && CharacterModel.Instance.GetChrByID(id).IsInSchool());
 
     /// <summary>The character list's row opens the disciple's detail on the given tab.</summary>

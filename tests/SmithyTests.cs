@@ -94,15 +94,43 @@ public class SmithyTests
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
     }
 
+    /// <summary>In the disciple's equipment tab, a click on the weapon's slot takes his weapon off into the vault, and the
+    /// weapon toggle's row of the vault's given weapon puts that on.</summary>
+    static void Wield(int chrID, ItemData weapon)
+    {
+        var detail = SchoolLifeTests.Detail(chrID, 4);
+        var equip = detail.GetComponentInChildren<CharacterUIEquipPanel>();
+        Assert.True(Engine.Click(equip.EquipmentItemList.GetItem((int)EquipmentPosition.Weapon).Find("bg2").gameObject));
+        var types = ItemModel.Instance.mGameData.equipmentTypeInfos.OrderBy(t => t.SortID).Select(t => t.ID).ToList();
+        ItemModel.Instance.TryGetItemInfo(weapon.InfoID, out var info);
+        Assert.True(Engine.Click(equip.EquipTypeToggleList.GetItem(1 + types.IndexOf(info.GetEquipType())).gameObject));
+        Engine.RunFrames(2); // the list lays out its rows
+        var list = equip.OptionalEquipmentItemList;
+        list.LookatByIdx(Enumerable.Range(0, list.DataCount).First(i => list.TryGetData(i, out ItemData d) && d.ID == weapon.ID)); // scrolled to its row
+        Engine.RunFrames(1);
+        var row = Enumerable.Range(0, list.DataCount).Select(list.GetItem).First(t => t != null && list.TryGetData(t, out ItemData d) && d.ID == weapon.ID);
+        Assert.True(Engine.Click(row.Find("button").gameObject));
+        Assert.True(Engine.Click(equip.EquipTypeToggleList.GetItem(0).gameObject)); // all gear listed again
+        UIManager.Instance.Close(detail);
+    }
+
     [Fact]
     public void TheSmithySetsAGemInASwordAndResetsItForRefinedIron()
     {
         ShopTests.Buy(("jingtie", 1), ("jade", 1)); // the gem from the island's shopkeeper
-        var smithy = OpenSmithy();
+        BuildingTests.School();
         var vault = ItemModel.Instance.Inventory[InventoryType.Vault];
         var sword = NewIn(InventoryType.Vault, "iron_sword", 2); // a quality-2 sword has two holes
         int jade = vault.GetItemAmount("jade"), iron = vault.GetItemAmount("jingtie");
+        // a disciple in school takes his sword off and puts this one on
+        int chrID = SchoolLifeTests.Disciple();
+        var chr = CharacterModel.Instance.GetChrByID(chrID);
+        Assert.True(chr.TryGetEquipItem((int)EquipmentPosition.Weapon, out var worn));
         Engine.ClearLog();
+        Wield(chrID, sword);
+        Assert.True(chr.TryGetEquipItem((int)EquipmentPosition.Weapon, out var wielded) && wielded.ID == sword.ID);
+        int genGu = chr.GetCurrentValue(CharacterPropertyType.GenGu);
+        var smithy = OpenSmithy();
         // the socket button opens the enchase screen; the sword's row is picked
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(smithy, "SocketBtn").gameObject));
         var enchase = BootedGame.Panel<PanelEnchase>();
@@ -120,13 +148,25 @@ public class SmithyTests
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(enchase, "EnchaseBtn").gameObject));
         Assert.Equal(new[] { "jade" }, sword.EnchaseList);
         Assert.Equal(jade - 1, vault.GetItemAmount("jade"));
-        // Reset costs refined iron (one gem on a grade-0 sword: one); yes clears the holes
+        // the jade raises the wearer's root bone, and the sword's tip names the gem and its bonus
+        Assert.Equal(genGu + 3, chr.GetCurrentValue(CharacterPropertyType.GenGu));
+        var tooltip = row.GetComponent<ToolTip>();
+        tooltip.OnPointerEnter(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
+        Engine.RunFrames(2);
+        var tip = BootedGame.Panel<PanelItemDetail>().GetComponentInChildren<ItemDetailUI>();
+        Assert.Equal(new[] { "<color=#FFFF00>★</color>玉石", "<indent=1em><color=#A8E283>根骨 +3</color></indent>\n" },
+            tip.OreRoot.GetComponentsInChildren<TMPro.TMP_Text>().Select(t => t.text));
+        tooltip.OnPointerExit(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
+        // Reset costs refined iron (one gem on a grade-0 sword: one); yes clears the holes, and the wearer loses the bonus
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(enchase, "ResetBtn").gameObject));
         BuildingTests.AnswerYes();
         Assert.Empty(sword.EnchaseList);
         Assert.Equal(iron - 1, vault.GetItemAmount("jingtie"));
+        Assert.Equal(genGu, chr.GetCurrentValue(CharacterPropertyType.GenGu));
         UIManager.Instance.Close(enchase);
         UIManager.Instance.Close(smithy);
+        Wield(chrID, worn); // and puts his own sword back on
+        Assert.True(chr.TryGetEquipItem((int)EquipmentPosition.Weapon, out wielded) && wielded.ID == worn.ID);
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
     }
 

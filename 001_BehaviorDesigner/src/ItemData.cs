@@ -2002,14 +2002,14 @@ public class ItemData
         {
             return;
         }
-        // The list is emptied before EnchaseApply runs, and EnchaseApply walks that same list.
-        EnchaseList.Clear();
+        // The wearer loses the gems' bonuses before the list that EnchaseApply walks is emptied.
         int chrID = GetProperty(ItemProperty.WearerID);
         Character owner = SingletonMonoBehaviour<CharacterModel>.Instance.GetChrByID(chrID);
         if (owner != null)
         {
             EnchaseApply(owner, CharacterStatUtility.StatAction.UnUse, true);
         }
+        EnchaseList.Clear();
     }
     /// <summary>
     /// An index out of range is ignored. When the item is worn, the removed gem's bonuses are taken
