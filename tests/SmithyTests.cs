@@ -100,7 +100,6 @@ public class SmithyTests
     {
         var detail = SchoolLifeTests.Detail(chrID, 4);
         var equip = detail.GetComponentInChildren<CharacterUIEquipPanel>();
-        Assert.True(Engine.Click(equip.EquipmentItemList.GetItem((int)EquipmentPosition.Weapon).Find("bg2").gameObject));
         var types = ItemModel.Instance.mGameData.equipmentTypeInfos.OrderBy(t => t.SortID).Select(t => t.ID).ToList();
         ItemModel.Instance.TryGetItemInfo(weapon.InfoID, out var info);
         Assert.True(Engine.Click(equip.EquipTypeToggleList.GetItem(1 + types.IndexOf(info.GetEquipType())).gameObject));
@@ -122,13 +121,14 @@ public class SmithyTests
         var vault = ItemModel.Instance.Inventory[InventoryType.Vault];
         var sword = NewIn(InventoryType.Vault, "iron_sword", 2); // a quality-2 sword has two holes
         int jade = vault.GetItemAmount("jade"), iron = vault.GetItemAmount("jingtie");
-        // a disciple in school takes his sword off and puts this one on
+        // a disciple in school puts this one on in place of his own sword, which goes to the vault
         int chrID = SchoolLifeTests.Disciple();
         var chr = CharacterModel.Instance.GetChrByID(chrID);
         Assert.True(chr.TryGetEquipItem((int)EquipmentPosition.Weapon, out var worn));
         Engine.ClearLog();
         Wield(chrID, sword);
         Assert.True(chr.TryGetEquipItem((int)EquipmentPosition.Weapon, out var wielded) && wielded.ID == sword.ID);
+        Assert.Contains(worn.ID, vault.GetInventoryList((int)ItemType.Equipment));
         int genGu = chr.GetCurrentValue(CharacterPropertyType.GenGu);
         var smithy = OpenSmithy();
         // the socket button opens the enchase screen; the sword's row is picked

@@ -449,8 +449,8 @@ public class CharacterUIEquipPanel : CharacterUISubPanel
 		}
 
 		// The source storage is the vault when the item came from the vault list, otherwise the
-		// backpack; a return above -1 is the ID of the item swapped out.
-		int unEquipItemID = Chr.EquipItem(itemData, InventoryItemSet.Contains(itemData.ID) ? ItemStorageType.Vault : ItemStorageType.Backpack);
+		// backpack; the item swapped out is kept, and a return above -1 is its ID.
+		int unEquipItemID = Chr.EquipItem(itemData, InventoryItemSet.Contains(itemData.ID) ? ItemStorageType.Vault : ItemStorageType.Backpack, true);
 
 		{
 			var context = ContextModel.Instance.GetContext();
