@@ -33,7 +33,6 @@ public class SchoolLifeTests
         var chr = CharacterModel.Instance.GetChrByID(chrID);
         var vault = ItemModel.Instance.Inventory[InventoryType.Vault];
         ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "robe", 1); // a give: no seller on the island has robes (the tailor room sews them)
-        int robes = vault.GetItemAmount("robe");
         Engine.ClearLog();
         // the equipment tab lists the vault's gear for a disciple in school; a click on the robe's row puts it on
         var detail = Detail(chrID, 4);
@@ -43,11 +42,12 @@ public class SchoolLifeTests
         Assert.True(Engine.Click(row.Find("button").gameObject));
         Assert.True(chr.TryGetEquipItem((int)EquipmentPosition.Body, out var worn));
         Assert.Equal("robe", worn.InfoID);
-        Assert.Equal(robes - 1, vault.GetItemAmount("robe"));
+        var gear = vault.GetInventoryList((int)ItemType.Equipment);
+        Assert.DoesNotContain(worn.ID, gear);
         // a click on the worn robe's slot takes it off, back into the vault
         Assert.True(Engine.Click(equip.EquipmentItemList.GetItem((int)EquipmentPosition.Body).Find("bg2").gameObject));
         Assert.False(chr.TryGetEquipItem((int)EquipmentPosition.Body, out _));
-        Assert.Equal(robes, vault.GetItemAmount("robe"));
+        Assert.Contains(worn.ID, gear);
         UIManager.Instance.Close(detail);
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
     }
