@@ -94,6 +94,9 @@ public class RoomTests
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
     }
 
+    /// <summary>A knowledge's rank names by level / 50: the martial skills' from 略有小成 (levels 1 to 49) on.</summary>
+    static readonly string[] KnowledgeRanks = { "略有小成", "登堂入室", "渐入佳境", "驾轻就熟", "融会贯通", "炉火纯青", "出类拔萃", "出神入化", "登峰造极", "返璞归真", "已臻化境" };
+
     [Fact]
     public void ClassRoomReadersStudyTheirKnowledge()
     {
@@ -124,8 +127,9 @@ public class RoomTests
         row.Find("Toggle").GetComponent<UnityEngine.UI.Toggle>().isOn = true;
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(pick, "OKBtn").gameObject));
         Assert.Equal("wenxue", chr.playerData.KnowledgeID);
-        // the button shows its rank as the martial skills' first: 初窥门径 - N级
-        Assert.StartsWith("初窥门径 - ", detail.GetComponentInChildren<CharacterUITrainPanel>().GetComponentsInChildren<TMPro.TextMeshProUGUI>(true).First(t => t.name == "Level" && t.transform.parent.name == "KnowledgeBtn").text);
+        // the button shows its rank and level: the rank as a martial skill's at that level
+        int literate = chr.GetKnowledgeLevel("wenxue");
+        Assert.Equal($"{KnowledgeRanks[literate / 50]} - {literate}级", detail.GetComponentInChildren<CharacterUITrainPanel>().GetComponentsInChildren<TMPro.TextMeshProUGUI>(true).First(t => t.name == "Level" && t.transform.parent.name == "KnowledgeBtn").text);
         UIManager.Instance.Close(detail);
         // the schedule sends the disciple reading in the class room, where the knowledge rises; then out of it
         int before = chr.GetKnowledgeData("wenxue")?.Exp ?? 0;
@@ -147,6 +151,15 @@ public class RoomTests
         var chr = Disciple();
         // the manual, bought with the school's silver, is collected from the item tab's menu; the training tab learns it
         var detail = LeftoverTests.CollectChangquan(chr.ID);
+        // the founder writes below, so the new game made it literate (wenxue 50 or more): the knowledge tab's row names its rank
+        int literate = chr.GetKnowledgeLevel("wenxue");
+        Assert.InRange(literate, 50, 500);
+        detail.CharacterDetailUI.TabToggleItemList.GetItem(2).GetComponent<UnityEngine.UI.Toggle>().isOn = true;
+        Engine.RunFrames(2);
+        var knowledge = detail.GetComponentInChildren<CharacterUIKnowledgePanel>().KnowledgeList;
+        var wenxue = Enumerable.Range(0, knowledge.Count).Select(knowledge.GetItemInList)
+            .First(t => t.gameObject.activeInHierarchy && t.Find("Name").GetComponent<TMPro.TextMeshProUGUI>().text == KnowledgeModel.Instance.GetKnowledgeInfoByID("wenxue").GetName());
+        Assert.Equal("- " + KnowledgeRanks[literate / 50], wenxue.Find("Rank").GetComponent<TMPro.TextMeshProUGUI>().text);
         detail.CharacterDetailUI.TabToggleItemList.GetItem(3).GetComponent<UnityEngine.UI.Toggle>().isOn = true;
         Engine.RunFrames(2);
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(detail, "LearnMartialBtn").gameObject));

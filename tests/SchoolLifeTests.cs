@@ -246,6 +246,8 @@ public class SchoolLifeTests
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(detail, "PracticeBtn").gameObject));
         Assert.True(basic.Lvl > level);
         Assert.True(chr.Potential < potential);
+        // the record counts the levels gained, not the potential spent
+        Assert.Equal($"{chr.GetName()}的<color=#FFFFFF>基本内功</color>提升了{basic.Lvl - level}级，现为{basic.Lvl}级。", CharacterInteractionTests.Records().Last());
         UIManager.Instance.Close(detail);
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
     }

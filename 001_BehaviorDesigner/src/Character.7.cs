@@ -503,17 +503,18 @@ public partial class Character
         MartialSkillInfo martialSkillInfo =
             SingletonMonoBehaviour<MartialSkillModel>.Instance.GetSkillInfoByID(martialID);
         // Experience for one potential point. GainExp spends up to `potential` points and reports
-        // the levels gained.
+        // the points spent.
         int addExp = Mathf.CeilToInt(1 * GetMartialImprovePerPotential(martialSkillInfo, false));
+        int prevLvl = martialSkillData.Lvl;
         bool lvlUp = martialSkillData.GainExp(addExp, potential, maxIncreaseLvl, out int lvlIncrease);
-        // Potential is charged per level gained, not per experience point. A call that gains no
-        // level costs nothing here.
+        // Potential is charged per point spent, including points that only add experience toward
+        // the next level. The record names the levels gained.
         Potential -= lvlIncrease;
         if (lvlUp)
         {
             OnSingleMartialSkillLevelChanged(martialID, martialSkillData.Lvl == 500);
             string str = Singleton<LocalizationManager>.Instance.FormatTextID(ConstText.PracticeMartial
-                , GetName(), lvlIncrease.ToString(), martialSkillInfo.GetColorName()
+                , GetName(), (martialSkillData.Lvl - prevLvl).ToString(), martialSkillInfo.GetColorName()
                 , martialSkillData.Lvl.ToString());
             SingletonMonoBehaviour<RecordModel>.Instance.AddRecord(CustomColor.Normal, str);
         }
