@@ -95,7 +95,7 @@ public class RoomTests
     }
 
     /// <summary>A knowledge's rank names by level / 50: the martial skills' from 略有小成 (levels 1 to 49) on.</summary>
-    static readonly string[] KnowledgeRanks = { "略有小成", "登堂入室", "渐入佳境", "驾轻就熟", "融会贯通", "炉火纯青", "出类拔萃", "出神入化", "登峰造极", "返璞归真", "已臻化境" };
+    static readonly string[] KnowledgeRanks = { "初窥门径", "登堂入室", "渐入佳境", "驾轻就熟", "融会贯通", "炉火纯青", "出类拔萃", "出神入化", "登峰造极", "返璞归真", "已臻化境" };
 
     [Fact]
     public void ClassRoomReadersStudyTheirKnowledge()
