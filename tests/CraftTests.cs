@@ -115,6 +115,18 @@ public class CraftTests
         SocialTests.ScheduleOnly(chrID, DispatchType.MakeWine);
         Assert.True(BuildingTests.RunTime(() => vault.GetItemAmount("rice_wine") > wine, 3000));
         Assert.True(vault.GetItemAmount("rice") < rice); // each brew takes its rice
+        // the wine's row in the inventory's food list, hovered, tells that it stills no hunger (it has no hunger effect, and diets leave it out)
+        var inventory = UIManager.Instance.OpenUnique(PanelEnum.Inventory) as PanelInventory;
+        Engine.RunFrames(1);
+        inventory.mTogglesList.GetItem(1 + ItemModel.Instance.mGameData.SortedItemTypeList.IndexOf((int)ItemType.CookedFood)).GetComponent<UnityEngine.UI.Toggle>().isOn = true;
+        Engine.RunFrames(1);
+        var wineRow = inventory.InventoryItemList.m_trans_list.First(t => t.gameObject.activeSelf && t.GetComponentsInChildren<TMPro.TextMeshProUGUI>(true).Any(n => n.name == "Name" && n.text == "米酒"));
+        wineRow.GetComponent<ToolTip>().OnPointerEnter(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
+        Engine.RunFrames(2);
+        var notes = BootedGame.Panel<PanelItemDetail>().GetComponentsInChildren<TMPro.TextMeshProUGUI>().Where(t => t.gameObject.activeInHierarchy).Select(t => t.text).ToArray();
+        Assert.Contains("食用后不能充饥", notes);
+        wineRow.GetComponent<ToolTip>().OnPointerExit(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
+        UIManager.Instance.Close(inventory);
         CyclicEntry(panel); // brewed once again, as before
         Assert.False(vat.Cyclic);
         UIManager.Instance.Close(panel);
