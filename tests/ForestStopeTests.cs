@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 using Xunit.Abstractions;
 
@@ -64,6 +65,19 @@ public class ForestStopeTests
             BuyRegion("forest1");
             Assert.True(forest.GetAreaData("area_forest").Unlock);
             int trees = forest.GetAreaData("area_forest").ObjMapList[0]["tree"];
+            // the forest screen's area rows, hovered, describe the woodland
+            BuildingTests.OpenBuilding(BuildingModel.Instance.GetFinishedBuildingID((int)BuildingType.Forest));
+            var screen = BootedGame.Panel<PanelForest>();
+            foreach (var (areaID, desc) in new[] { ("area_home", "门派自家的一片林地。"), ("area_forest", "轩辕岛后山的松林，可伐木取材。") })
+            {
+                var tip = screen.GetComponentsInChildren<ToolTip>().First(t => t.name == "Tooltip" && t.transform.parent.GetComponentsInChildren<TMPro.TextMeshProUGUI>()
+                    .Any(x => x.name == "Name" && x.text.StartsWith(forest.GetForestAreaInfo(areaID).GetName())));
+                tip.OnPointerEnter(new PointerEventData(EventSystem.current));
+                Engine.RunFrames(2);
+                Assert.Equal(desc, BootedGame.Panel<PanelForestAreaDetail>().Container["DescText"].TextMeshProUGUI.text);
+                tip.OnPointerExit(new PointerEventData(EventSystem.current));
+            }
+            UIManager.Instance.Close(screen);
             // he heads out, searches, cuts a tree, and the full backpack brings the wood home
             Assert.True(BuildingTests.RunTime(() => forest.GetWorkData(chrID)?.AreaID == "area_forest", 300));
             // the character list tells the work: 伐木 松树 (its woodcutting name and the tree) while he cuts
