@@ -25,6 +25,10 @@ public class PastimeTests
         WorldDataTests.Interact(banker, GeneralInteractionType.Bet);
         var gamble = BootedGame.Panel<PanelGamble>();
         Assert.NotNull(gamble);
+        // each prize reads what the roll pays: the host's first-prize pair, an even pair, a sum of seven, a sum of 3, 5, 9 or 11
+        var prizes = gamble.Container["PrizeList"].ItemList;
+        Assert.Equal(new[] { "头彩：两骰开出头彩点数", "双对：两骰同为双数点", "七星：两骰点数相加为七", "三星：两骰点数相加为三、五、九或十一" },
+            Enumerable.Range(0, 4).Select(i => gamble.Container[prizes.GetItem(i)]["Desc"].TextMeshProUGUI.text));
         gamble.AmountSlider.value = 2; // a stake of 100 on the first prize
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(gamble, "BetBtn").gameObject));
         Assert.Equal(money - 100, ItemModel.Instance.GetMoney());

@@ -40,12 +40,14 @@ public class ShopTheatreTests
             WorldDataTests.InteractSpecial(officer, "region_shop");
             var shop = BootedGame.Panel<PanelRegionShop>();
             Assert.NotNull(shop);
+            Assert.Equal(money + "两", shop.Container["MoneyText"].TextMeshProUGUI.text); // the purse reads as it does after a purchase
             var list = shop.Container["GoodItemList"].ItemList;
             int row = regions.GetShopRegionList(officer.LocationID).Where(id => regions.GetRegionData(id) == null).ToList().IndexOf(regionID);
             int rows = Rows(list).Length;
             Assert.True(Engine.Click(Rows(list)[row].gameObject));
             BuildingTests.AnswerYes();
             Assert.Equal(money - info.Price, ItemModel.Instance.GetMoney());
+            Assert.Equal(money - info.Price + "两", shop.Container["MoneyText"].TextMeshProUGUI.text);
             Assert.Equal(rows - 1, Rows(list).Length); // the bought region leaves the list
             UIManager.Instance.Close(shop);
             WorldDataTests.RideHome();

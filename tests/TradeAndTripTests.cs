@@ -105,6 +105,7 @@ public class TradeAndTripTests
         // the gift raises the family's relation, and its favour twice as much
         ShopTests.Buy(("vase", 1)); // from the island's shopkeeper
         var hall = GiveAVase(family);
+        Assert.Equal("城外的武林世家。", hall.mFamilyDescText.text); // the family's row tells of it
         Assert.True(alliance.OwnFavor >= favor + 30);
         favor = alliance.OwnFavor;
         int salve = vault.GetItemAmount("salve");

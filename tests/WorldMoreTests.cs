@@ -115,6 +115,7 @@ public class WorldMoreTests
         WorldDataTests.Interact(entity, GeneralInteractionType.Investigate);
         var panel = BootedGame.Panel<PanelObstacle>();
         Assert.NotNull(panel);
+        Assert.Equal("坍塌屋舍留下的碎砖烂瓦，清理之后方可建造。", panel.Container["DescText"].TextMeshProUGUI.text);
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "ClearBtn").gameObject));
         Assert.True(debris.NeedClear);
         // a disciple whose schedule has only clearing on goes to it, and time runs until it is gone

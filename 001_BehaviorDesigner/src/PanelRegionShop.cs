@@ -29,7 +29,7 @@ public class PanelRegionShop : PanelBase
         UpdateGoodList();
 
         int money = ItemModel.Instance.GetMoney();
-        mContainer["MoneyText"].TextMeshProUGUI.SetText("{0}", money);
+        mContainer["MoneyText"].TextMeshProUGUI.SetText(ItemModel.Instance.GetMoneyText(money));
     }
 
     public override void Refresh(params object[] args)
