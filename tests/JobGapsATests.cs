@@ -418,6 +418,8 @@ public class JobGapsATests
             Assert.Contains("时间：" + TimeModel.Instance.GetFestivalDate(f.StartTime, f.Duration), text);
             Assert.Contains(MapModel.Instance.GetRegionInfo(f.MapID, f.RegionID).GetName(), text);
         }
+        // the sunrise: every day at dawn
+        Assert.Contains("时间：每日05:00~07:00", calendar.ItemList.GetItem(festivals.FindIndex(f => f.ID == 1)).GetComponent<TextMeshProUGUI>().text);
         // the island contest: the second season's first day
         Assert.StartsWith("夏季1日", TimeModel.Instance.GetFestivalDate(FestivalModel.Instance.mGameData.FestivalInfoMap[8].StartTime, 960));
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(calendar, "CloseBtn").gameObject));

@@ -793,9 +793,10 @@ public class TimeModel : ModelBase<TimeModel>, IModel
     /// <param name="duration">节日时长，单位为刻</param>
     public string GetFestivalDate(GameDateTime dateTime, int duration)
     {
-        // A zero month or day stands for "每" (every), meaning the festival recurs.
+        // A zero month or day stands for "每" (every), meaning the festival recurs; a daily one (both
+        // zero) takes it once, 每日.
         var season = dateTime.Months == 0 ? "每" : Singleton<LocalizationManager>.Instance.GetText(mGameData.SeasonInfos[dateTime.Months - 1].NameID);
-        var day = dateTime.Days == 0 ? "每" : dateTime.Days.ToString();
+        var day = dateTime.Days == 0 ? (dateTime.Months == 0 ? "" : "每") : dateTime.Days.ToString();
 
         // This uses the same even/odd hour quarter encoding as CalcTotalQuarters. The end time is
         // the start plus duration quarters, and the TimeSpan Hours wraps past 24.
