@@ -383,6 +383,7 @@ public class AllianceContestTests
         Assert.Equal(5, tower.mUserData.CushionMap.Count);
 
         // each of the floor's five rooms: sitting on the cushion calls the room's foes, and the bout clears it
+        UnityEngine.Random.InitState(1); // the same draws whichever tests ran before (the leader fights alone)
         foreach (var cushionID in tower.mUserData.CushionMap.Values.ToList())
         {
             var cushion = MapEntityModel.Instance.GetEntityData(cushionID);

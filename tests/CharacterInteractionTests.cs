@@ -200,9 +200,10 @@ public class CharacterInteractionTests
             var chr = man.GetTarget<Character>();
             Assert.Equal(AllianceModel.Instance.mGameData.IdleManAllianceID, chr.Alliance);
             Assert.True(man.GetMoney() > 0);
-            // he walks on to another region as game time runs
+            // he walks on to another region as game time runs (on a map of one region, the arena's, only when he
+            // travels: every two to four days, when no need or whim holds him that pass)
             var at = (man.LocationID, man.RegionID);
-            Assert.True(BuildingTests.RunTime(() => (man.LocationID, man.RegionID) != at, 600));
+            Assert.True(BuildingTests.RunTime(() => (man.LocationID, man.RegionID) != at, 1500));
             // gone to, his detail tells a grown man's age, and its Hit row asks to confirm (a child's is refused)
             ShopTheatreTests.GoTo(man.ID);
             WorldDataTests.Interact(man, GeneralInteractionType.Hit);

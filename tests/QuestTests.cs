@@ -91,10 +91,20 @@ public class QuestTests
         Assert.Equal(("initialmap0", "7"), (target.LocationID, target.RegionID));
         Assert.StartsWith("缉拿山贼", data.GetDesc());
         Assert.DoesNotContain("{0}", data.GetDesc());
+        // the party waits by the bandit until the board is due for its next bounty, and strikes him down in the
+        // day's last quarter (the game paused, the fight stops the clock): the board posts the next at midnight
+        var time = TimeModel.Instance;
+        WorldDataTests.TravelTo("initialmap0", "青");
+        WorldDataTests.WalkTo(target);
+        Assert.True(BuildingTests.RunTime(() => time.TotalQuarters + 1 >= bounty.mUserData.NextBountyTime && time.TotalQuarters % 96 == 95
+            && MapModel.Instance.IsPlayerPosition(target.LocationID, target.RegionID), 3000));
         StrikeDown(target);
         int money = ItemModel.Instance.GetMoney();
         Assert.Empty(bounty.mUserData.BountyDataMap);
         Assert.Equal(50, bounty.mUserData.UnClaimedMoney);
+        Assert.True(BuildingTests.RunTime(() => bounty.mUserData.BountyDataMap.Count > 0, 10));
+        Assert.Equal(0, time.TotalQuarters % 96); // the day's first quarter
+        string postedOn = BootedGame.Panel<PanelMap>().DateText.text; // the new day, as the map tells it
         // the reward waits to be claimed from the officer on the island
         var map = MapModel.Instance;
         WorldDataTests.GoHome();
@@ -106,6 +116,14 @@ public class QuestTests
         Dump();
         Assert.Equal(money + 50, ItemModel.Instance.GetMoney());
         Assert.Equal(0, bounty.mUserData.UnClaimedMoney);
+        // the board in the officer's hall dates the new bounty on the day the map told
+        WorldDataTests.Interact(MapEntityModel.Instance.GetEntityData("bounty_board"), GeneralInteractionType.Investigate);
+        var board = BootedGame.Panel<PanelBountyBoard>();
+        Assert.NotNull(board);
+        Assert.Equal(postedOn, board.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Single(t => t.name == "DateText").text);
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(board, "CloseBtn").gameObject));
+        Assert.Null(BootedGame.Panel<PanelBountyBoard>());
+        UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
         WorldDataTests.GoHome(); // by the island's cart driver
     }

@@ -12,8 +12,8 @@ public class GameDateTime
 	public int Quarters;
 
 	/// <summary>
-	/// Converts game seconds into a date of 30-day months and 4-month years; the numbers are
-	/// clamped so each field starts at 1.
+	/// Converts game seconds into a date of 30-day months and 4-month years; whole elapsed days
+	/// plus one give each 1-based field, as TimeModel does.
 	/// </summary>
 	public void UpdateTime(double seconds)
 	{
@@ -23,15 +23,12 @@ public class GameDateTime
 		// eight quarters.
 		Quarters = t.Hours % 2 == 1 ? t.Minutes / 15 : t.Minutes / 15 + 4;
 		Hours = t.Hours;
-		Days = Mathf.Clamp((int)Math.Ceiling(t.TotalDays % 30), 1, 30); ;
-		// 45 days give ceil(1.5 % 4) = 2, which is month 2.
-		Months = Mathf.Clamp((int)Math.Ceiling((t.TotalDays / 30) % 4), 1, 4);
-		// 120 days make one year, and at time zero the value is clamped up to year 1.
-		Years = (int)Math.Ceiling(t.TotalDays / (30 * 4));
-		if (Years < 1)
-		{
-			Years = 1;
-		}
+		// An exact day boundary such as 30.0 days is day 1 of month 2.
+		Days = (int)(t.TotalDays % 30) + 1;
+		// 45 days give (int)(1.5 % 4) + 1 = 2, which is month 2.
+		Months = (int)(t.TotalDays / 30 % 4) + 1;
+		// 120 days make one year, so day 120 begins year 2.
+		Years = (int)(t.TotalDays / 120) + 1;
 	}
 }
 
