@@ -116,6 +116,7 @@ public class QuestTests
         Dump();
         Assert.Equal(money + 50, ItemModel.Instance.GetMoney());
         Assert.Equal(0, bounty.mUserData.UnClaimedMoney);
+        Assert.Contains("获得潜能20点。", CharacterInteractionTests.Records()); // the party's share of the reward
         // the board in the officer's hall dates the new bounty on the day the map told
         WorldDataTests.Interact(MapEntityModel.Instance.GetEntityData("bounty_board"), GeneralInteractionType.Investigate);
         var board = BootedGame.Panel<PanelBountyBoard>();
