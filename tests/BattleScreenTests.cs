@@ -50,6 +50,9 @@ public class BattleScreenTests
             Engine.RunFrames(2);
             Assert.NotNull(BootedGame.Panel<PanelMovesInfo>());
             Assert.Equal("冲拳", BootedGame.Panel<PanelMovesInfo>().MoveNameText.text);
+            // whom and what it strikes: a foe, one cell (the battle data's team filter and area words were empty)
+            var move = BootedGame.Panel<PanelMovesInfo>();
+            Assert.Equal(("敌方", "单体", "1"), (move.TargetText.text, move.AreaText.text, move.DistanceText.text));
             tooltip.OnPointerExit(new PointerEventData(EventSystem.current));
             Assert.Null(BootedGame.Panel<PanelMovesInfo>());
 

@@ -143,6 +143,10 @@ public class BattleTests
             Assert.True(chases > 0); // a plain blow now and then chases with another (追击)
             var overPanel = BootedGame.Panel<PanelBattleOver>();
             Assert.NotNull(overPanel);
+            // a dodged blow's line in the battle's record names who dodged: the one struck at (对方), as a parry's line does
+            var record = BootedGame.Panel<PanelBattle>().RecordItemList;
+            var lines = Enumerable.Range(0, record.Count).Select(i => record.GetItem(i).GetComponent<TMPro.TextMeshProUGUI>().text).ToList();
+            Assert.All(lines.Where(l => l.Contains("避开了这一招")), l => Assert.EndsWith("\n对方一闪身，避开了这一招。", l));
 
             // Leaving from the result panel (it closes after a quarter second) clears the field.
             Engine.RunFrames(30);
