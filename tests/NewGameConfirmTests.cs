@@ -36,6 +36,18 @@ public class NewGameConfirmTests
             Assert.NotNull(BootedGame.Panel<PanelMain>());
             Assert.NotNull(BootedGame.Panel<PanelMap>());
             Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+            // once the opening quest's first line is read, the four disciples' rows on the map are titled by the
+            // school just named (they read 云门弟子, the name field's default)
+            string[] Followers() => BootedGame.Panel<PanelMap>().GetComponentsInChildren<UIEntityData>()
+                .Where(u => MapEntityModel.Instance.GetEntityData(u.EntityID) is CharacterEntity e && e.TargetID != CharacterModel.Instance.mUserData.LeaderChrID)
+                .Select(u => u.GetComponentsInChildren<TMPro.TextMeshProUGUI>().First(t => t.name == "Name").text).ToArray();
+            Assert.True(Engine.RunUntil(() =>
+            {
+                var q = BootedGame.Panel<PanelQuestMessage>();
+                if (q != null) Engine.Click(q.gameObject);
+                return Followers().Length == 4;
+            }, 300));
+            Assert.All(Followers(), n => Assert.StartsWith("青山弟子 ", n));
         }
         // else an earlier test confirmed the school through NewGameSetup: the rest is the same
         // the opening quest's talk ends the overture: a second prologue, then the school's home map

@@ -617,7 +617,7 @@ public class PanelCreateSchool : PanelBase
             }
             else
             {
-                chrData.CustomTitle = LocalizationManager.Instance.FormatTextID("1045", "云门");
+                chrData.CustomTitle = LocalizationManager.Instance.FormatTextID("1045", schoolName);
                 using (ListPool<MapEntityData>.Block(out var dataList))
                 {
                     if (chrData.Gender == 0)
