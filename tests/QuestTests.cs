@@ -124,6 +124,8 @@ public class QuestTests
         Assert.Equal(postedOn, board.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Single(t => t.name == "DateText").text);
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(board, "CloseBtn").gameObject));
         Assert.Null(BootedGame.Panel<PanelBountyBoard>());
+        Assert.Equal("官府张贴悬赏告示的木榜，缉拿的要犯与赏银都写在上面。", // the board's detail tells what it is (it was blank)
+            BootedGame.Panel<PanelEntityDetail>().GetComponentsInChildren<TMPro.TextMeshProUGUI>().Single(t => t.name == "Introduction").text);
         UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
         WorldDataTests.GoHome(); // by the island's cart driver
