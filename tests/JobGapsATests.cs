@@ -422,8 +422,6 @@ public class JobGapsATests
         Assert.Contains("时间：每日05:00~07:00", calendar.ItemList.GetItem(festivals.FindIndex(f => f.ID == 1)).GetComponent<TextMeshProUGUI>().text);
         // the island contest: the second season's first day
         Assert.StartsWith("夏季1日", TimeModel.Instance.GetFestivalDate(FestivalModel.Instance.mGameData.FestivalInfoMap[8].StartTime, 960));
-        // its ten days' window names the day it ends (it read 夏季1日07:00~07:00)
-        Assert.Contains("时间：夏季1日07:00~11日07:00", calendar.ItemList.GetItem(festivals.FindIndex(f => f.ID == 8)).GetComponent<TextMeshProUGUI>().text);
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(calendar, "CloseBtn").gameObject));
         Assert.Null(BootedGame.Panel<PanelCalendar>());
         Dump();

@@ -814,8 +814,6 @@ public class TimeModel : ModelBase<TimeModel>, IModel
 
         timeQuarters += duration;
         var gameTotalTime2 = new TimeSpan(Convert.ToInt64(timeQuarters * 15 * 60 * 1e7));
-        if (gameTotalTime2.Days > 0 && dateTime.Days > 0) // a window over days names the day it ends
-            return Singleton<LocalizationManager>.Instance.FormatTextID("99980", season, day, gameTotalTime.Hours, gameTotalTime.Minutes, gameTotalTime2.Hours, gameTotalTime2.Minutes, dateTime.Days + gameTotalTime2.Days);
         return Singleton<LocalizationManager>.Instance.FormatTextID("1382", season, day, gameTotalTime.Hours, gameTotalTime.Minutes, gameTotalTime2.Hours, gameTotalTime2.Minutes);
     }
 
