@@ -587,18 +587,7 @@ public class TimeModel : ModelBase<TimeModel>, IModel
         var deltaTime = addQuarters * 15 * 60d; // 刻钟转化为秒
         mUserData.mGameNow += deltaTime;
         var gameTotalTime = new TimeSpan(Convert.ToInt64(mUserData.mGameNow * 1e7));
-
-        // This inverts the quarter encoding: at 14:30 the hour is even, so the quarter is 30/15 +
-        // 4 = 6.
-        int quarters = gameTotalTime.Hours % 2 == 1 ? gameTotalTime.Minutes / 15 : gameTotalTime.Minutes / 15 + 4;
-
-        mUserData.GameDateTime.Hours = gameTotalTime.Hours;
-        // Whole elapsed days plus one give the 1-based fields: a 30-day month, a 4-month (season)
-        // year and a 120-day year. An exact day boundary such as 30.0 days is day 1 of month 2.
-        mUserData.GameDateTime.Days = (int)(gameTotalTime.TotalDays % 30) + 1;
-        mUserData.GameDateTime.Months = (int)(gameTotalTime.TotalDays / 30 % 4) + 1;
-        mUserData.GameDateTime.Years = (int)(gameTotalTime.TotalDays / 120) + 1;
-        mUserData.GameDateTime.Quarters = quarters;
+        mUserData.GameDateTime.UpdateTime(mUserData.mGameNow);
 
         // AddTime sets the season directly and adds no season record or weather reroll. Day and
         // season handlers run only from UpdateTime.
@@ -655,14 +644,9 @@ public class TimeModel : ModelBase<TimeModel>, IModel
 
         QuarterChanged = true;
 
-        int quarters = gameTotalTime.Hours % 2 == 1 ? gameTotalTime.Minutes / 15 : gameTotalTime.Minutes / 15 + 4;
-
         mUserData.TotalQuarters = newQuarters;
-        mUserData.GameDateTime.Hours = gameTotalTime.Hours;
-        mUserData.GameDateTime.Days = (int)(gameTotalTime.TotalDays % 30) + 1;
-        mUserData.GameDateTime.Months = (int)(gameTotalTime.TotalDays / 30 % 4) + 1;
-        mUserData.GameDateTime.Years = (int)(gameTotalTime.TotalDays / 120) + 1;
-        mUserData.GameDateTime.Quarters = quarters;
+        mUserData.GameDateTime.UpdateTime(mUserData.mGameNow);
+        int quarters = mUserData.GameDateTime.Quarters;
 
         bool dayChanged = false;
         bool seasonChanged = false;

@@ -13,7 +13,7 @@ public class GameDateTime
 
 	/// <summary>
 	/// Converts game seconds into a date of 30-day months and 4-month years; whole elapsed days
-	/// plus one give each 1-based field, as TimeModel does.
+	/// plus one give each 1-based field. TimeModel sets its date through this.
 	/// </summary>
 	public void UpdateTime(double seconds)
 	{
