@@ -65,12 +65,7 @@ public class CharacterTests
         Assert.True(Engine.Click(equip.EquipmentItemList.GetItem((int)EquipmentPosition.Weapon).Find("bg2").gameObject));
         Assert.False(chr.TryGetEquipItem((int)EquipmentPosition.Weapon, out _));
         // the tab's weapon toggle lists the vault's weapons; a click on the sword's row puts it back on
-        var types = ItemModel.Instance.mGameData.equipmentTypeInfos.OrderBy(t => t.SortID).Select(t => t.ID).ToList();
-        ItemModel.Instance.TryGetItemInfo(sword.InfoID, out var info);
-        Assert.True(Engine.Click(equip.EquipTypeToggleList.GetItem(1 + types.IndexOf(info.GetEquipType())).gameObject));
-        Engine.RunFrames(2); // the list lays out its rows
-        var list = equip.OptionalEquipmentItemList;
-        var row = Enumerable.Range(0, list.DataCount).Select(list.GetItem).First(t => t != null && list.TryGetData(t, out ItemData d) && d.ID == sword.ID);
+        var row = SmithyTests.GearRow(equip, sword);
         Assert.Equal("点击可换上此物", Tip<PanelItemCompare>(row));
         Assert.True(Engine.Click(row.Find("button").gameObject));
         Assert.True(chr.TryGetEquipItem((int)EquipmentPosition.Weapon, out var worn));

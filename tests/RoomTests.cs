@@ -94,7 +94,7 @@ public class RoomTests
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
     }
 
-    /// <summary>A knowledge's rank names by level / 50: the martial skills' from 略有小成 (levels 1 to 49) on.</summary>
+    /// <summary>A knowledge's rank names by level / 50: 初窥门径 below 50, then a martial skill's at the same level.</summary>
     static readonly string[] KnowledgeRanks = { "初窥门径", "登堂入室", "渐入佳境", "驾轻就熟", "融会贯通", "炉火纯青", "出类拔萃", "出神入化", "登峰造极", "返璞归真", "已臻化境" };
 
     [Fact]

@@ -96,19 +96,24 @@ public class SmithyTests
 
     /// <summary>In the disciple's equipment tab, a click on the weapon's slot takes his weapon off into the vault, and the
     /// weapon toggle's row of the vault's given weapon puts that on.</summary>
+    /// <summary>The equipment tab's toggle of the item's gear type lists it; the list is scrolled to its row.</summary>
+    internal static Transform GearRow(CharacterUIEquipPanel equip, ItemData item)
+    {
+        var types = ItemModel.Instance.mGameData.equipmentTypeInfos.OrderBy(t => t.SortID).Select(t => t.ID).ToList();
+        ItemModel.Instance.TryGetItemInfo(item.InfoID, out var info);
+        Assert.True(Engine.Click(equip.EquipTypeToggleList.GetItem(1 + types.IndexOf(info.GetEquipType())).gameObject));
+        Engine.RunFrames(2); // the list lays out its rows
+        var list = equip.OptionalEquipmentItemList;
+        list.LookatByIdx(Enumerable.Range(0, list.DataCount).First(i => list.TryGetData(i, out ItemData d) && d.ID == item.ID)); // scrolled to its row
+        Engine.RunFrames(1);
+        return Enumerable.Range(0, list.DataCount).Select(list.GetItem).First(t => t != null && list.TryGetData(t, out ItemData d) && d.ID == item.ID);
+    }
+
     static void Wield(int chrID, ItemData weapon)
     {
         var detail = SchoolLifeTests.Detail(chrID, 4);
         var equip = detail.GetComponentInChildren<CharacterUIEquipPanel>();
-        var types = ItemModel.Instance.mGameData.equipmentTypeInfos.OrderBy(t => t.SortID).Select(t => t.ID).ToList();
-        ItemModel.Instance.TryGetItemInfo(weapon.InfoID, out var info);
-        Assert.True(Engine.Click(equip.EquipTypeToggleList.GetItem(1 + types.IndexOf(info.GetEquipType())).gameObject));
-        Engine.RunFrames(2); // the list lays out its rows
-        var list = equip.OptionalEquipmentItemList;
-        list.LookatByIdx(Enumerable.Range(0, list.DataCount).First(i => list.TryGetData(i, out ItemData d) && d.ID == weapon.ID)); // scrolled to its row
-        Engine.RunFrames(1);
-        var row = Enumerable.Range(0, list.DataCount).Select(list.GetItem).First(t => t != null && list.TryGetData(t, out ItemData d) && d.ID == weapon.ID);
-        Assert.True(Engine.Click(row.Find("button").gameObject));
+        Assert.True(Engine.Click(GearRow(equip, weapon).Find("button").gameObject));
         Assert.True(Engine.Click(equip.EquipTypeToggleList.GetItem(0).gameObject)); // all gear listed again
         UIManager.Instance.Close(detail);
     }
