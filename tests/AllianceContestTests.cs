@@ -502,9 +502,10 @@ public class AllianceContestTests
     static void SurrenderAtTheGathering()
     {
         NewGameSetup.EnsureSchoolConfirmed();
-        // a new school can't earn the 1500 prestige to enter in a test's span: the player adds it by the debug menu
+        // a new school can't earn the 1500 prestige to enter in a test's span: the player adds it by the debug menu, 1600,
+        // so that after the 5% that the ignored challenger takes it still has the 1500 for the alliance's gift at the end
         AudioDebugTests.Run("增加声望");
-        AudioDebugTests.EnterAmount(1500);
+        AudioDebugTests.EnterAmount(1600);
         Engine.ClearLog();
         AskTheHostToBegin();
         PanelBattlePrepare prepare = null; // the rounds go on until the school's bout
@@ -540,6 +541,14 @@ public class AllianceContestTests
             return GatheringGoesOn();
         }, 5000));
         Assert.Contains(challenger, new[] { "游侠", "女侠" });
+        // at its end the school's prestige (1500 or more) brings the alliance's gift (1724), taken (收下): with its tokens,
+        // a 悟道丸 and a 玄灵丹 for each of the party
+        var gift = Question("WulinCompetition_Gift");
+        Assert.EndsWith("声望远播，武林盟特地送来一份贺礼。", ((DialogData)ShownDialog.GetValue(gift)).Content);
+        Assert.True(Engine.Click(gift.ButtonList.GetItem(0).gameObject));
+        var backpack = ItemModel.Instance.Inventory[InventoryType.Backpack];
+        int party = MapModel.Instance.mUserData.DispatchedChrIDList.Count;
+        Assert.Equal((party, party), (backpack.GetItemAmount("wudaowan"), backpack.GetItemAmount("xuanlingdan")));
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
     }
 

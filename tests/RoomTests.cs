@@ -166,16 +166,7 @@ public class RoomTests
         LeftoverTests.Pick(BootedGame.Panel<PanelSelectMartialList>(), "changquan");
         UIManager.Instance.Close(detail);
         // a new school can't train it to 50, let alone 500 (~12 game years), in a test's span: the player sets it by the debug menu
-        void SetLevel(int level)
-        {
-            AudioDebugTests.Run("设置武学等级");
-            BuildingTests.SelectCharacter(chr.ID);
-            var skills = BootedGame.Panel<PanelSelectMartialSkill>(); // on the tab of the skill's type
-            skills.TypeItemList.GetItem(MartialSkillModel.Instance.GetSkillInfoByID("changquan").TypeList[0]).GetComponent<UnityEngine.UI.Toggle>().isOn = true;
-            Engine.RunFrames(2); // the skill list fills
-            LeftoverTests.Pick(skills, "changquan");
-            AudioDebugTests.EnterAmount(level);
-        }
+        void SetLevel(int level) => SetChangquanLevel(chr.ID, level);
         SetLevel(50);
         // the schedule sends the disciple to the training room; there, on the room's screen, his skill's row names its rank, the third
         var training = CraftTests.Room(BuildingType.TrainingRoom, "11");
@@ -199,6 +190,64 @@ public class RoomTests
         Engine.ClearLog();
         WorkInRoom(chr.ID, DispatchType.Writing, () => TrainingRoomModel.Instance.ContainsSummary("changquan"));
         Assert.Subset(CharacterInteractionTests.Records().ToHashSet(), new[] { "<color=#FFFFFF>长拳</color>的心得写成了。", "收藏了<color=#FFFFFF>长拳</color>心得。" }.ToHashSet());
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+    }
+
+    /// <summary>The debug menu's 设置武学等级 sets the character's changquan (learnt, where he hasn't it) to the level.</summary>
+    static void SetChangquanLevel(int chrID, int level)
+    {
+        AudioDebugTests.Run("设置武学等级");
+        BuildingTests.SelectCharacter(chrID);
+        var skills = BootedGame.Panel<PanelSelectMartialSkill>(); // on the tab of the skill's type
+        skills.TypeItemList.GetItem(MartialSkillModel.Instance.GetSkillInfoByID("changquan").TypeList[0]).GetComponent<UnityEngine.UI.Toggle>().isOn = true;
+        Engine.RunFrames(2); // the skill list fills
+        LeftoverTests.Pick(skills, "changquan");
+        AudioDebugTests.EnterAmount(level);
+    }
+
+    /// <summary>Played in a world of its own, as the summary's: a founder's changquan at 500. A record planned of a skill
+    /// the school hasn't collected, whose manual is collected while the founder writes it, ends as a book in the vault;
+    /// the book's collect entry tells that the skill is collected already.</summary>
+    [Fact]
+    public void ClassRoomWriterOfARecordCollectedMeanwhileLeavesABook() => EditorSaveTests.SecondStart.Play(typeof(RoomTests), nameof(WriteRecord));
+
+    static void WriteRecord()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        var room = CraftTests.Room(BuildingType.ClassRoom, "12");
+        var chr = Disciple();
+        ShopTests.Buy(("manual_changquan", 1)); // the manual, bought, waits in the vault
+        // a new school can't train changquan to 500 in a test's span: the player sets it by the debug menu (which teaches it)
+        SetChangquanLevel(chr.ID, 500);
+        // the class room's screen plans its record; the schedule sends the founder writing it
+        BuildingTests.OpenBuilding(room.ID);
+        var panel = BootedGame.Panel<PanelClassRoom>();
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "AddRecordBtn").gameObject));
+        LeftoverTests.Pick(BootedGame.Panel<PanelSelectMartialList>(), "changquan");
+        UIManager.Instance.Close(panel);
+        Engine.ClearLog();
+        var writing = ClassRoomModel.Instance.GetClassRoomData(room.ID);
+        SocialTests.ScheduleOnly(chr.ID, DispatchType.Writing);
+        Assert.True(BuildingTests.RunTime(() => writing.TryGetWritingSchedule(chr.ID, out var record) && record.Progress > 0, 600));
+        // while he writes, the manual is collected from the item tab's menu
+        var detail = SchoolLifeTests.Detail(chr.ID, 5);
+        NewGameDataTests.RightClick(NewGameDataTests.Row(detail.GetComponentInChildren<CharacterUIPropPanel>(), "manual_changquan").Find("button").gameObject);
+        NewGameDataTests.ClickMenuEntry("1037"); // Collect
+        Assert.True(MartialSkillModel.Instance.HasCollectMartial("changquan"));
+        UIManager.Instance.Close(detail);
+        // the record, written, goes to the vault as a book named for the skill
+        var vault = ItemModel.Instance.Inventory[InventoryType.Vault];
+        Assert.True(BuildingTests.RunTime(() => vault.GetItemAmount("book-record") == 1, 600));
+        SocialTests.ScheduleAll(chr.ID);
+        detail = SchoolLifeTests.Detail(chr.ID, 5);
+        var book = NewGameDataTests.Row(detail.GetComponentInChildren<CharacterUIPropPanel>(), "book-record");
+        Assert.Equal("<color=#FFFFFF>长拳</color>抄本", book.GetComponentsInChildren<TMPro.TextMeshProUGUI>(true).First(t => t.name == "Name").text);
+        // its collect entry says the skill is collected already, and the book stays
+        NewGameDataTests.RightClick(book.Find("button").gameObject);
+        NewGameDataTests.ClickMenuEntry("1037");
+        Assert.Equal("此书已经收藏过了。", CharacterInteractionTests.Records().Last());
+        Assert.Equal(1, vault.GetItemAmount("book-record"));
+        UIManager.Instance.Close(detail);
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
     }
 
