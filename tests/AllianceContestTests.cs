@@ -174,6 +174,10 @@ public class AllianceContestTests
         panel = OpenMainHall();
         Assert.NotEmpty(chars.GetChrByID(applicant).GetName());
         Assert.Contains(chars.GetChrByID(applicant).GetName(), panel.mEnrollTitleText.text); // the first applicant is shown
+        // his knowledge rows name every school knowledge with its level, 音律, 杂学 and 偷窃 among them
+        var knowledge = Enumerable.Range(0, panel.mSkillList.Count).Select(panel.mSkillList.GetItem).Where(t => t.gameObject.activeSelf)
+            .Select(t => t.GetComponentInChildren<TMPro.TextMeshProUGUI>(true).text).ToList();
+        Assert.All(new[] { "音律", "杂学", "偷窃" }, name => Assert.Contains(knowledge, row => row.StartsWith(name + " ")));
         Assert.True(Engine.Click(Portrait(panel))); // his portrait opens his detail
         var detail = BootedGame.Panel<PanelCharacterDetailWithList>();
         Assert.All(detail.GetComponentsInChildren<UIPropertyItem>(true), r => Assert.Equal(applicant, r.ChrID));

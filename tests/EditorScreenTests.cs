@@ -295,7 +295,7 @@ public class EditorScreenTests
         ModEditorSetup.ToLogin();
     }
 
-    static Transform RowOf(Component panel, string name) =>
+    internal static Transform RowOf(Component panel, string name) =>
         panel.GetComponentsInChildren<TMPro.TMP_Text>().Select(t => t as Component).Concat(panel.GetComponentsInChildren<Text>())
             .First(t => t.name == "Name" && (t is TMPro.TMP_Text m ? m.text : ((Text)t).text).Contains(name)).transform.parent;
 

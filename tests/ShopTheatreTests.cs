@@ -197,8 +197,32 @@ public class ShopTheatreTests
             Assert.True(MusicModel.Instance.IsMusicCollected("score_guqin"));
             Assert.Equal(0, vault.GetItemAmount("score_guqin"));
         }
-        // the map's Play action asks who plays, then the music screen picks instrument and score
+        // the leader's 音律 is set to 100 by the debug menu: play can't reach it in a test's span (a founder's share of a
+        // school knowledge is at most 3 × 25 = 75, and no music book or teacher ships)
         var leader = CharacterModel.Instance.GetLeader();
+        if (leader.GetKnowledgeLevel("music") < 100)
+        {
+            AudioDebugTests.Run("设置知识等级");
+            BuildingTests.SelectCharacter(leader.ID);
+            var knowledge = BootedGame.Panel<PanelSelectKnowledge>();
+            Engine.RunFrames(2);
+            Assert.True(Engine.Click(EditorScreenTests.RowOf(knowledge, "音律").Find("Toggle").gameObject));
+            Assert.True(Engine.Click(NewGameSetup.ButtonNamed(knowledge, "OKBtn").gameObject));
+            AudioDebugTests.EnterAmount(100);
+        }
+        // a member of the school in the party's region listens: his mood as his detail shows it
+        var listener = MapModel.Instance.GetCurRegionInfo().EntityIDList.Select(MapEntityModel.Instance.GetEntityData)
+            .Where(e => e?.GetEntityType() == MapEntityType.Character).Select(e => e.GetTarget<Character>()).First(c => c.IsJoinedSchool() && c.ID != leader.ID);
+        int ShownMood()
+        {
+            var detail = SchoolLifeTests.Detail(listener.ID, 0);
+            string shown = detail.GetComponentsInChildren<UIPropertyItem>(true).First(r => r.ChrProperty == CharacterPropertyType.Mood).Text.text;
+            UIManager.Instance.Close(detail);
+            Engine.RunFrames(1);
+            return int.Parse(shown);
+        }
+        int mood = ShownMood();
+        // the map's Play action asks who plays, then the music screen picks instrument and score
         int stamina = leader.GetCurrentValue(CharacterPropertyType.Stamina); // playing takes 5000 stamina
         var actions = BootedGame.Panel<PanelMap>().ActionList;
         string playName = LocalizationManager.Instance.GetText(MapModel.Instance.GetMapAction((int)MapActionType.Play).NameID);
@@ -210,11 +234,15 @@ public class ShopTheatreTests
         // the player's row shows the stamina in thousands
         var row = Enumerable.Range(0, play.ChrList.Count).Select(play.ChrList.GetItem).First(t => t.Find("Name").GetComponent<TMPro.TextMeshProUGUI>().text == leader.GetName());
         Assert.Equal((stamina / 1000).ToString(), row.Find("Stamina").GetComponent<TMPro.TextMeshProUGUI>().text);
+        // 音律 100 plays at level 1 (100 / 100, the qin adds none): the score's first figure
+        Assert.Equal("听者心情提升1。", play.ScoreEffect.text);
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(play, "ConfirmBtn").gameObject));
         Assert.Null(BootedGame.Panel<PanelPlayMusic>());
         Assert.Equal(stamina - 5000, leader.GetCurrentValue(CharacterPropertyType.Stamina));
         Assert.True(Engine.RunUntil(() => BootedGame.Panel<PanelInteractionProgress>() == null, 600));
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+        // the good tune lifts the listener's mood by the figure
+        Assert.Equal(mood + 1, ShownMood());
     }
 
     [Fact]
