@@ -265,6 +265,10 @@ public class BattleTests
                 Assert.True(Engine.RunUntil(() => battle.IsCurrentState<BattleStateOver>()
                     || battle.IsCurrentState<BattleStateCommandMove>() && battle.CurrentEntityID == heroEntity.ID && CommandShown(), 600));
             }
+            // the battle's record opens a 冲拳's lines with its attack line, which names the attacker
+            var record = panel.RecordItemList;
+            var lines = Enumerable.Range(0, record.Count).Select(i => record.GetItem(i).GetComponent<TMPro.TextMeshProUGUI>().text).ToList();
+            Assert.Contains(lines, l => l.StartsWith($"{hero.GetName()}一拳打向{foe.GetName()}的"));
             // the numbers float up over the fighters in their value's colour, white as its code
             Assert.Contains(panel.GetComponentsInChildren<TMPro.TextMeshProUGUI>(true), t => t.name == "Numeric" && t.text.StartsWith("-") && t.color == Color.white);
             Assert.Empty(BootedGame.Errors(Engine.GetLog()));

@@ -225,30 +225,48 @@ public class SchoolLifeTests
         return chr;
     }
 
+    /// <summary>The value the character's detail shows in the property's row (the rows refresh once a second).</summary>
+    static int Shown(int chrID, CharacterPropertyType property)
+    {
+        var detail = Detail(chrID, 0);
+        Engine.RunFrames(70);
+        int shown = int.Parse(detail.GetComponentsInChildren<UIPropertyItem>(true).First(r => r.ChrProperty == property).Text.text);
+        UIManager.Instance.Close(detail);
+        return shown;
+    }
+
     [Fact]
     public void ADiscipleTrainsABasicSkillInTheTrainingRoom()
     {
-        // the schedule picks a basic skill a disciple with nothing else to do can train and sends it to the training room
+        // the schedule picks a basic skill a disciple with nothing else to do can train and sends it to the training room:
+        // the first one, the inner art
         var chr = Trainee();
         var skill = chr.GetMartialSkillDataByID(chr.GetTrainingMartialID());
-        Assert.StartsWith("basic", skill.ID);
+        Assert.Equal("basic0", skill.ID);
         int level = skill.Lvl;
+        int hp = Shown(chr.ID, CharacterPropertyType.HP);
         Assert.True(BuildingTests.RunTime(() => skill.Lvl > level, 3000)); // where the skill rises
-        // and practised in the detail's training tab: the practice list opens on the first basic skill, and Practice
-        // spends potential on it
-        var basic = chr.GetMartialSkillDataByID("basic0");
-        (level, float potential) = (basic.Lvl, chr.Potential);
+        int raised = Shown(chr.ID, CharacterPropertyType.HP); // and his 气血 with it
+        Assert.True(raised > hp, $"气血 {hp} at level {level}, {raised} at {skill.Lvl}");
+        // and practised in the detail's training tab: the practice list, on the tab of his attack skill (the basic art of
+        // the sword he holds), picks it, and Practice spends potential on it; his 攻击 rises with its level
+        var basic = chr.GetBasicMartialSkillByType(chr.GetAtkMartialSkillType());
+        (level, float potential, int attack) = (basic.Lvl, chr.Potential, Shown(chr.ID, CharacterPropertyType.Atk));
         var detail = Detail(chr.ID, 3);
         Assert.True(Engine.Click(detail.GetComponentsInChildren<Button>(true).First(b => b.name == "MartialBtn" && b.transform.parent.name == "PracticeRoot").gameObject));
         var pick = BootedGame.Panel<PanelCharacterMartialList>();
-        Assert.True(Engine.Click(pick.GetComponentsInChildren<TextMeshProUGUI>().First(t => t.name == "Name" && t.text.Contains(MartialSkillModel.Instance.GetSkillInfoByID("basic0").GetName())).gameObject));
+        pick.GetComponentsInChildren<ItemList>().First(l => l.name == "TypeToggles").GetItem(MartialSkillModel.Instance.GetSkillInfoByID(basic.ID).TypeList[0]).GetComponent<Toggle>().isOn = true;
+        Engine.RunFrames(2);
+        Assert.True(Engine.Click(pick.GetComponentsInChildren<TextMeshProUGUI>().First(t => t.name == "Name" && t.text.Contains(MartialSkillModel.Instance.GetSkillInfoByID(basic.ID).GetName())).gameObject));
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(pick, "OKBtn").gameObject));
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(detail, "PracticeBtn").gameObject));
         Assert.True(basic.Lvl > level);
         Assert.True(chr.Potential < potential);
         // the record counts the levels gained, not the potential spent
-        Assert.Equal($"{chr.GetName()}的<color=#FFFFFF>基本内功</color>提升了{basic.Lvl - level}级，现为{basic.Lvl}级。", CharacterInteractionTests.Records().Last());
+        Assert.Equal($"{chr.GetName()}的<color=#FFFFFF>基本剑法</color>提升了{basic.Lvl - level}级，现为{basic.Lvl}级。", CharacterInteractionTests.Records().Last());
         UIManager.Instance.Close(detail);
+        raised = Shown(chr.ID, CharacterPropertyType.Atk);
+        Assert.True(raised > attack, $"攻击 {attack} at level {level}, {raised} at {basic.Lvl}");
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
     }
 
