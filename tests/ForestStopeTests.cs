@@ -47,47 +47,54 @@ public class ForestStopeTests
         UIManager.Instance.Close(panel);
     }
 
+    /// <summary>Played in a new world of its own: the shared world's idle disciples, whose schedules end with woodcutting,
+    /// have long cut the school's woodland bare (the year's turn grows back a tenth to a fifth of it).</summary>
     [Fact]
-    public void ForestWorkerCutsWoodIntoTheVault()
+    public void ForestWorkerCutsWoodIntoTheVault() => EditorSaveTests.SecondStart.Play(typeof(ForestStopeTests), nameof(CutWood));
+
+    static void CutWood()
     {
         NewGameSetup.EnsureSchoolConfirmed();
         Engine.ClearLog();
         var forest = ForestModel.Instance;
         // the new game's forest lodge lets the schedule send woodcutters (its screen's toggle), and a disciple's schedule
-        // has only woodcutting on; the school's own woodland is bare, so he waits for the forest region the player buys
+        // has only woodcutting on: he goes to the school's own woodland (宗门林地), which has its trees from the new game
         int chrID = Disciple();
         AutoSchedule<PanelForest>(BuildingType.Forest, true);
         SocialTests.ScheduleOnly(chrID, DispatchType.Cutdown);
         var vault = ItemModel.Instance.Inventory[InventoryType.Vault];
         int wood = vault.GetItemAmount("wood");
-        try
+        // he heads out, searches, cuts a tree, and the full backpack brings the wood home
+        Assert.True(BuildingTests.RunTime(() => forest.GetWorkData(chrID)?.AreaID == "area_home", 300));
+        int trees = forest.GetAreaData("area_home").ObjMapList[0]["tree"];
+        // the character list tells the work: 伐木 松树 (its woodcutting name and the tree) while he cuts
+        var job = BootedGame.Panel<PanelCharacterList>().GetComponentsInChildren<UIChrItem>().First(r => r.ChrID == chrID).GetComponentsInChildren<TMPro.TextMeshProUGUI>(true).First(t => t.name == "DispatchText");
+        Assert.True(BuildingTests.RunTime(() => job.text == "伐木 松树", 300));
+        Assert.True(BuildingTests.RunTime(() => vault.GetItemAmount("wood") > wood, 600));
+        // every tree cut (his, and the other idle disciples') is a wood in the vault
+        Assert.Equal(trees - (vault.GetItemAmount("wood") - wood), forest.GetAreaData("area_home").ObjMapList[0]["tree"]);
+        // the forest region the player buys is one more woodland
+        BuyRegion("forest1");
+        Assert.True(forest.GetAreaData("area_forest").Unlock);
+        trees = forest.GetAreaData("area_forest").ObjMapList[0]["tree"];
+        // the forest screen's area rows, hovered, describe the woodland
+        BuildingTests.OpenBuilding(BuildingModel.Instance.GetFinishedBuildingID((int)BuildingType.Forest));
+        var screen = BootedGame.Panel<PanelForest>();
+        foreach (var (areaID, desc) in new[] { ("area_home", "门派自家的一片林地。"), ("area_forest", "轩辕岛后山的松林，可伐木取材。") })
         {
-            BuyRegion("forest1");
-            Assert.True(forest.GetAreaData("area_forest").Unlock);
-            int trees = forest.GetAreaData("area_forest").ObjMapList[0]["tree"];
-            // the forest screen's area rows, hovered, describe the woodland
-            BuildingTests.OpenBuilding(BuildingModel.Instance.GetFinishedBuildingID((int)BuildingType.Forest));
-            var screen = BootedGame.Panel<PanelForest>();
-            foreach (var (areaID, desc) in new[] { ("area_home", "门派自家的一片林地。"), ("area_forest", "轩辕岛后山的松林，可伐木取材。") })
-            {
-                var tip = screen.GetComponentsInChildren<ToolTip>().First(t => t.name == "Tooltip" && t.transform.parent.GetComponentsInChildren<TMPro.TextMeshProUGUI>()
-                    .Any(x => x.name == "Name" && x.text.StartsWith(forest.GetForestAreaInfo(areaID).GetName())));
-                tip.OnPointerEnter(new PointerEventData(EventSystem.current));
-                Engine.RunFrames(2);
-                Assert.Equal(desc, BootedGame.Panel<PanelForestAreaDetail>().Container["DescText"].TextMeshProUGUI.text);
-                tip.OnPointerExit(new PointerEventData(EventSystem.current));
-            }
-            UIManager.Instance.Close(screen);
-            // he heads out, searches, cuts a tree, and the full backpack brings the wood home
-            Assert.True(BuildingTests.RunTime(() => forest.GetWorkData(chrID)?.AreaID == "area_forest", 300));
-            // the character list tells the work: 伐木 松树 (its woodcutting name and the tree) while he cuts
-            var job = BootedGame.Panel<PanelCharacterList>().GetComponentsInChildren<UIChrItem>().First(r => r.ChrID == chrID).GetComponentsInChildren<TMPro.TextMeshProUGUI>(true).First(t => t.name == "DispatchText");
-            Assert.True(BuildingTests.RunTime(() => job.text == "伐木 松树", 300));
-            Assert.True(BuildingTests.RunTime(() => vault.GetItemAmount("wood") > wood, 600));
-            Assert.Equal(trees - (vault.GetItemAmount("wood") - wood), forest.GetAreaData("area_forest").ObjMapList[0]["tree"]);
+            var tip = screen.GetComponentsInChildren<ToolTip>().First(t => t.name == "Tooltip" && t.transform.parent.GetComponentsInChildren<TMPro.TextMeshProUGUI>()
+                .Any(x => x.name == "Name" && x.text.StartsWith(forest.GetForestAreaInfo(areaID).GetName())));
+            tip.OnPointerEnter(new PointerEventData(EventSystem.current));
+            Engine.RunFrames(2);
+            Assert.Equal(desc, BootedGame.Panel<PanelForestAreaDetail>().Container["DescText"].TextMeshProUGUI.text);
+            tip.OnPointerExit(new PointerEventData(EventSystem.current));
         }
-        finally { SocialTests.ScheduleAll(chrID); }
-        Dump();
+        UIManager.Instance.Close(screen);
+        // when the school's woodland has no tree left for him, he goes on to the bought one, whose trees become wood too
+        Assert.True(BuildingTests.RunTime(() => forest.GetWorkData(chrID)?.AreaID == "area_forest", 600));
+        wood = vault.GetItemAmount("wood");
+        Assert.True(BuildingTests.RunTime(() => vault.GetItemAmount("wood") > wood, 600));
+        Assert.True(forest.GetAreaData("area_forest").ObjMapList[0]["tree"] < trees);
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
     }
 

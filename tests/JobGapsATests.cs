@@ -220,8 +220,13 @@ public class JobGapsATests
         Assert.Contains(target.PoisonList, id => PoisonModel.Instance.GetPoison(id).EffectID == "p_numb");
         Assert.Equal(poisons - 1, ItemModel.Instance.GetItemDataByID(poison.ID)?.Amount ?? 0);
         Assert.Equal(moral - 2, poisoner.GetCurrentValue(CharacterPropertyType.Moral));
-        // the poisoner's nature takes the deed ill or gladly (心中颇为不快/舒畅): the detail lists that mood
-        SchoolLifeTests.ShowsModifier(poisoner.ID, (ChrNature)poisoner.Nature is ChrNature.Sinister or ChrNature.Cruel ? "142" : "141");
+        // a frank or honest poisoner takes the deed ill (心中颇为不快), a sinister or cruel one gladly (舒畅): the detail lists
+        // that mood; the other natures take it neither way
+        var nature = (ChrNature)poisoner.Nature;
+        if (nature is ChrNature.Frank or ChrNature.Honest or ChrNature.Sinister or ChrNature.Cruel)
+            SchoolLifeTests.ShowsModifier(poisoner.ID, nature is ChrNature.Sinister or ChrNature.Cruel ? "142" : "141");
+        else
+            Assert.False(poisoner.HasModifier("141") || poisoner.HasModifier("142"));
         target.ClearPoison(); // cured by hand, so later fights don't inherit it: an untreated poison doesn't wear off with time
         // untied, she is let go, and the party comes home
         WorldDataTests.Interact(entity, GeneralInteractionType.Untie);

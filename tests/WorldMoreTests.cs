@@ -109,6 +109,8 @@ public class WorldMoreTests
         UIManager.Instance.Close(BootedGame.Panel<PanelSmallMap>());
         var vault = ItemModel.Instance.Inventory[InventoryType.Vault];
         int wood = vault.GetItemAmount("wood");
+        int Trees() => ForestModel.Instance.GetAreaData("area_home").ObjMapList[0]["tree"];
+        int trees = Trees();
         Engine.ClearLog();
         // investigating it opens its screen; Clear orders it cleared
         WorldDataTests.WalkTo(entity);
@@ -128,7 +130,8 @@ public class WorldMoreTests
         }
         finally { SocialTests.ScheduleAll(chrID); }
         Assert.Null(MapEntityModel.Instance.GetEntityData(debris.EntityID));
-        Assert.Equal(wood + 2, vault.GetItemAmount("wood")); // what lay in it goes to the vault
+        // what lay in it goes to the vault, beside a wood for each tree the school's idle woodcutters cut in its woodland meanwhile
+        Assert.Equal(wood + 2 + trees - Trees(), vault.GetItemAmount("wood"));
         Assert.Null(BootedGame.Panel<PanelObstacle>()); // its screen closes
         Assert.NotEqual((int)DispatchType.Clear, (int)SchoolModel.Instance.GetWorkData(chrID).Dispatch);
         Assert.Empty(BuildingTests.ErrorsFrom("Obstacle", "ScheduleModel"));
