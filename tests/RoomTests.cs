@@ -129,7 +129,14 @@ public class RoomTests
         Assert.Equal("wenxue", chr.playerData.KnowledgeID);
         // the button shows its rank and level: the rank as a martial skill's at that level
         int literate = chr.GetKnowledgeLevel("wenxue");
-        Assert.Equal($"{KnowledgeRanks[literate / 50]} - {literate}级", detail.GetComponentInChildren<CharacterUITrainPanel>().GetComponentsInChildren<TMPro.TextMeshProUGUI>(true).First(t => t.name == "Level" && t.transform.parent.name == "KnowledgeBtn").text);
+        var shown = detail.GetComponentInChildren<CharacterUITrainPanel>().transform.Find("KnowledgeTrainRoot/KnowledgeBtn");
+        Assert.Equal($"{KnowledgeRanks[literate / 50]} - {literate}级", shown.GetComponentsInChildren<TMPro.TextMeshProUGUI>().First(t => t.name == "Level").text);
+        // another disciple, who has picked none, chosen in the detail's list: his button shows no knowledge, not the last one's
+        var other = CharacterModel.Instance.GetChrByID(CharacterModel.Instance.GetPlayerChrIDList().First(id => string.IsNullOrEmpty(CharacterModel.Instance.GetChrByID(id).playerData?.KnowledgeID)));
+        var rows = detail.CharacterList;
+        Assert.True(Engine.Click(Enumerable.Range(0, rows.Count).Select(rows.GetItemInList).First(t => t.gameObject.activeSelf && t.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Any(x => x.name == "Name" && x.text == other.GetGroupOrName())).gameObject));
+        Engine.RunFrames(2);
+        Assert.All(shown.GetComponentsInChildren<TMPro.TextMeshProUGUI>(), t => Assert.Equal("", t.text));
         UIManager.Instance.Close(detail);
         // the schedule sends the disciple reading in the class room, where the knowledge rises; then out of it
         int before = chr.GetKnowledgeData("wenxue")?.Exp ?? 0;
