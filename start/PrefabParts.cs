@@ -100,11 +100,11 @@ public static class PrefabParts
         // technique category (8).
         Part<CharacterUIEquipPanel>("CharacterUIEquipPanel").EquipIcons = Enumerable.Range(0, (int)EquipmentPosition.Count).Select(i => Resources.Load<Sprite>("EquipIcon" + i)).ToList();
         Part<CharacterUIMartialPanel>("CharacterUIMartialPanel").MartialIcons = Enumerable.Range(0, 8).Select(i => Resources.Load<Sprite>("MartialIcon" + i)).ToList();
-        // Its training page: the knowledge button's name, level and experience are parts of its normal face, which
-        // UpdateKnowledgeTrainingUI hides while no knowledge is picked (the button finds them by name below).
-        var knowledgeFace = Part<CharacterUITrainPanel>("CharacterUITrainPanel").transform.Find("KnowledgeTrainRoot/KnowledgeBtn/normal");
-        foreach (var text in new[] { "Name", "Level", "Exp" })
-            Slot<TextMeshProUGUI>(knowledgeFace, text);
+        // Its training page: the knowledge and martial buttons' name, level and experience are parts of their normal
+        // face, which the page hides while nothing is picked (each button finds them by name below).
+        foreach (var button in new[] { "KnowledgeTrainRoot/KnowledgeBtn", "AutoTrainningRoot/MartialBtn", "PracticeRoot/MartialBtn" })
+            foreach (var text in new[] { "Name", "Level", "Exp" })
+                Slot<TextMeshProUGUI>(Part<CharacterUITrainPanel>("CharacterUITrainPanel").transform.Find(button + "/normal"), text);
         // PanelSetting: the volume sliders run 0..100 (Show and OnSoundChanged/OnMusicChanged), the auto-save
         // interval in whole minutes; the four and eight direction toggles are one group.
         var settingPanel = Part<PanelSetting>("PanelSetting");

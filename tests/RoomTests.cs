@@ -94,6 +94,14 @@ public class RoomTests
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
     }
 
+    /// <summary>Another character chosen in the character detail's side list.</summary>
+    internal static void Choose(PanelCharacterDetailWithList detail, Character chr)
+    {
+        var rows = detail.CharacterList;
+        Assert.True(Engine.Click(Enumerable.Range(0, rows.Count).Select(rows.GetItemInList).First(t => t.gameObject.activeSelf && t.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Any(x => x.name == "Name" && x.text == chr.GetGroupOrName())).gameObject));
+        Engine.RunFrames(2);
+    }
+
     /// <summary>A knowledge's rank names by level / 50: 初窥门径 below 50, then a martial skill's at the same level.</summary>
     static readonly string[] KnowledgeRanks = { "初窥门径", "登堂入室", "渐入佳境", "驾轻就熟", "融会贯通", "炉火纯青", "出类拔萃", "出神入化", "登峰造极", "返璞归真", "已臻化境" };
 
@@ -133,9 +141,7 @@ public class RoomTests
         Assert.Equal($"{KnowledgeRanks[literate / 50]} - {literate}级", shown.GetComponentsInChildren<TMPro.TextMeshProUGUI>().First(t => t.name == "Level").text);
         // another disciple, who has picked none, chosen in the detail's list: his button shows no knowledge, not the last one's
         var other = CharacterModel.Instance.GetChrByID(CharacterModel.Instance.GetPlayerChrIDList().First(id => string.IsNullOrEmpty(CharacterModel.Instance.GetChrByID(id).playerData?.KnowledgeID)));
-        var rows = detail.CharacterList;
-        Assert.True(Engine.Click(Enumerable.Range(0, rows.Count).Select(rows.GetItemInList).First(t => t.gameObject.activeSelf && t.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Any(x => x.name == "Name" && x.text == other.GetGroupOrName())).gameObject));
-        Engine.RunFrames(2);
+        Choose(detail, other);
         Assert.All(shown.GetComponentsInChildren<TMPro.TextMeshProUGUI>(), t => Assert.Equal("", t.text));
         UIManager.Instance.Close(detail);
         // the schedule sends the disciple reading in the class room, where the knowledge rises; then out of it

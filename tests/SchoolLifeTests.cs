@@ -264,6 +264,9 @@ public class SchoolLifeTests
         Assert.True(chr.Potential < potential);
         // the record counts the levels gained, not the potential spent
         Assert.Equal($"{chr.GetName()}的<color=#FFFFFF>基本剑法</color>提升了{basic.Lvl - level}级，现为{basic.Lvl}级。", CharacterInteractionTests.Records().Last());
+        // another disciple chosen in the detail's list has picked nothing to practise: the button shows nothing, not the last one's
+        RoomTests.Choose(detail, CharacterModel.Instance.GetChrByID(CharacterModel.Instance.GetPlayerChrIDList().First(id => id != chr.ID)));
+        Assert.All(detail.GetComponentInChildren<CharacterUITrainPanel>().transform.Find("PracticeRoot/MartialBtn").GetComponentsInChildren<TextMeshProUGUI>(), t => Assert.Equal("", t.text));
         UIManager.Instance.Close(detail);
         raised = Shown(chr.ID, CharacterPropertyType.Atk);
         Assert.True(raised > attack, $"攻击 {attack} at level {level}, {raised} at {basic.Lvl}");
