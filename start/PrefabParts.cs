@@ -142,6 +142,9 @@ public static class PrefabParts
         // The trigger editor's event, condition and action trees (found by name) hold their functions' nodes alike.
         foreach (var tree in new[] { "EventTree", "ConditionTree", "ActionTree" })
             NodeTemplate(Part<PanelTriggerEditor>("PanelTriggerEditor").transform.Find(tree).GetComponent<TreeView>());
+        // The martial skill editor's move trees alike (turning a skill type on or off adds or removes its roots).
+        foreach (var tree in new[] { "NormalMovesTree", "ActiveMovesTree", "PassiveMovesTree" })
+            NodeTemplate(Part<PanelEditorMartialSkill>("PanelEditorMartialSkill").transform.Find(tree).GetComponent<TreeView>());
         // PanelCreateSchool: the character rows are one toggle group, held by their list (SwitchCharacterSelection).
         var chrRows = Part<PanelCreateSchool>("PanelCreateSchool").CharacterList;
         chrRows.m_template.GetComponent<Toggle>().group = chrRows.gameObject.AddComponent<ToggleGroup>();

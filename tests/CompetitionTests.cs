@@ -35,9 +35,10 @@ public class CompetitionTests
         UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
         WorldDataTests.Interact(challenger, GeneralInteractionType.Compete);
         UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
-        int before = RecordModel.Instance.mUserData.RecordList.Count;
+        var records = RecordModel.Instance.mUserData.RecordList;
+        var last = records.LastOrDefault(); // the list holds its newest 120, so a count taken now may not grow
         Assert.True(QuestTests.FightOut());
-        Assert.Contains("获得潜能20点。", CharacterInteractionTests.Records().Skip(before)); // the party's share of the win (it read 获得潜能0点。)
+        Assert.Contains("获得潜能20点。", records.Skip(records.IndexOf(last) + 1).Select(r => r.Text)); // the party's share of the win (it read 获得潜能0点。)
         Assert.Equal(-1, challenge.mUserData.EndTime);
         Assert.Empty(challenge.mUserData.EntityID);
         Assert.DoesNotContain(Engine.GetLog(), e => e.type == LogType.Exception && e.stackTrace.Contains("ChallengeModel"));

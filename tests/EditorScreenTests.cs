@@ -388,6 +388,36 @@ public class EditorScreenTests
     }
 
     [Fact]
+    public void TheMartialSkillEditorListsAnArtsFactorsAndKeepsThemWhenAnotherTypeIsTurnedOff()
+    {
+        var editor = OpenFromMenu<PanelEditorMartialSkill>("武功", out var main);
+        UIWidgets.TreeViewComponentBase<ITreeViewCustomItem> Row(System.Func<UIWidgets.TreeNode<ITreeViewCustomItem>, bool> match) =>
+            editor.CatalogTree.GetComponentsInChildren<UIWidgets.TreeViewComponentBase<ITreeViewCustomItem>>(true).First(c => c.Node != null && match(c.Node));
+        bool IsChangquan(UIWidgets.TreeNode<ITreeViewCustomItem> n) => n.Item is TreeViewCustomItem item && item.StringID == "changquan";
+        var catalog = Row(n => n.Nodes != null && n.Nodes.Any(IsChangquan));
+        if (!catalog.Node.IsExpanded) catalog.ToggleNode(); // its catalog opens
+        Assert.True(Engine.Click(Row(IsChangquan).gameObject));
+        Engine.RunFrames(1);
+        string[] Factors() => Find(editor, "MartialPropertiesItemList").GetComponentsInChildren<InputField>().Where(f => f.name == "ValueInputField")
+            .Select(f => f.transform.parent.GetComponentsInChildren<Text>().First(t => t.name == "LabelText").text + " " + f.text).ToArray();
+        var fist = new[] { "攻击 150", "内功攻击 100", "命中 100", "破招 100", "内力穿透 100" }; // 长拳's shipped factors
+        Assert.Equal(fist, Factors());
+        // 内功 turned on adds its factors at 0; turned off again, the fist factors stay.
+        var inner = Find(editor, "TypeItemList").GetComponentsInChildren<Text>().First(t => t.name == "TypeNameText" && t.text == "内功").GetComponentInParent<Toggle>();
+        Assert.True(Engine.Click(inner.gameObject));
+        Engine.RunFrames(1); // the old rows go at the frame's end
+        Assert.Equal(new[] { "外防 0", "内防 0", "气血 0", "内力 0" }.Concat(fist).Append("内力抵抗 0"), Factors());
+        Assert.True(Engine.Click(inner.gameObject));
+        Engine.RunFrames(1);
+        Assert.Equal(fist, Factors());
+        Assert.Equal(150, MartialSkillModel.Instance.GetSkillInfoByID("changquan").Properties["AtkFactor"]);
+        Dump();
+        Assert.Empty(ModEditorSetup.JobErrors());
+        UIManager.Instance.Close(editor);
+        Click(main, "BackBtn");
+    }
+
+    [Fact]
     public void ThePoisonEditorsIDFieldRenamesAModEffect()
     {
         var editor = OpenInMod<PanelEditorPoisonEffect>("毒性");
