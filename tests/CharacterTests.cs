@@ -30,11 +30,27 @@ public class CharacterTests
         Assert.All(rowsShown, r => Assert.Equal(disciple.ID, r.ChrID));
         var genGu = rowsShown.First(r => r.ChrProperty == CharacterPropertyType.GenGu);
         Assert.Contains(disciple.GetCurrentValue(CharacterPropertyType.GenGu).ToString(), genGu.Text.text);
+        // the basic tab tells the founders' backgrounds: the family drawn, then the disciple's founding
+        var lines = Backgrounds(detail);
+        Assert.Equal(2, lines.Length);
+        Assert.Equal($"{disciple.GetName()}随师父下山，与师父一同开山立派。", lines[1]);
         Engine.Click(NewGameSetup.ButtonNamed(detail, "CloseBtn").gameObject);
         Engine.RunFrames(3);
         Assert.Null(BootedGame.Panel<PanelCharacterDetailWithList>());
+        var leader = CharacterModel.Instance.GetLeader(); // and the leader's, as the school's first head
+        detail = SchoolLifeTests.Detail(leader.ID, 0);
+        Assert.Equal($"{leader.GetName()}出师下山，开宗立派，做了一派掌门。", Backgrounds(detail).Last());
+        Engine.Click(NewGameSetup.ButtonNamed(detail, "CloseBtn").gameObject);
+        Engine.RunFrames(3);
         Assert.Equal(1f, Time.timeScale); // outside battle the detail never stopped game time
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+    }
+
+    /// <summary>The background lines of the detail's basic tab.</summary>
+    static string[] Backgrounds(PanelCharacterDetailWithList detail)
+    {
+        var list = detail.GetComponentInChildren<CharacterUIBasicPanel>().ChrSettingList;
+        return Enumerable.Range(0, list.Count).Select(i => list.GetItem(i).GetComponentsInChildren<TMPro.TextMeshProUGUI>(true).First(t => t.name == "Desc").text).ToArray();
     }
 
     [Fact]

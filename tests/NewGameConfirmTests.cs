@@ -93,5 +93,7 @@ public class NewGameConfirmTests
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
         Assert.Equal(MapModel.Instance.mGameData.HomeMapID, MapModel.Instance.mUserData.LocationID);
         Assert.All(ids, id => Assert.True(CharacterModel.Instance.GetChrByID(id).HasModifier("join_school")));
+        // home again, the school's first task was told and is in the record: build a workshop
+        Assert.Contains("山门初立，百废待兴。先建一座工坊，弟子们才好各展所长。", CharacterInteractionTests.Records());
     }
 }

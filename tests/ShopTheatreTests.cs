@@ -210,9 +210,14 @@ public class ShopTheatreTests
             Assert.True(Engine.Click(NewGameSetup.ButtonNamed(knowledge, "OKBtn").gameObject));
             AudioDebugTests.EnterAmount(100);
         }
-        // a member of the school in the party's region listens: his mood as his detail shows it
-        var listener = MapModel.Instance.GetCurRegionInfo().EntityIDList.Select(MapEntityModel.Instance.GetEntityData)
-            .Where(e => e?.GetEntityType() == MapEntityType.Character).Select(e => e.GetTarget<Character>()).First(c => c.IsJoinedSchool() && c.ID != leader.ID);
+        // a member of the school in the party's region listens (the party walks to one at home when none is by): his
+        // mood as his detail shows it
+        Character Listener() => MapModel.Instance.GetCurRegionInfo().EntityIDList.Select(MapEntityModel.Instance.GetEntityData)
+            .Where(e => e?.GetEntityType() == MapEntityType.Character).Select(e => e.GetTarget<Character>()).FirstOrDefault(c => c.IsJoinedSchool() && c.ID != leader.ID);
+        if (Listener() == null)
+            WorldDataTests.WalkTo(CharacterModel.Instance.GetPlayerChrIDList().Where(id => id != leader.ID).Select(MapEntityModel.Instance.GetEntityByChrID)
+                .First(e => e.LocationID == MapModel.Instance.mGameData.HomeMapID));
+        var listener = Listener();
         int ShownMood()
         {
             var detail = SchoolLifeTests.Detail(listener.ID, 0);
