@@ -12,6 +12,21 @@ public class CompetitionTests
     /// <summary>Lets game time run (as the player's play speed does) until the condition holds.</summary>
     public static bool RunGameTimeUntil(Func<bool> condition, int maxFrames = 400) => BuildingTests.RunTime(condition, maxFrames);
 
+    /// <summary>The 气血 and 攻击 a foe's character detail shows, opened by his portrait in his entity detail (the rows
+    /// refresh once a second).</summary>
+    internal static (int hp, int attack) Shown(MapEntityData foe)
+    {
+        var entity = WorldDataTests.OpenDetail(foe);
+        Assert.True(Engine.Click(entity.transform.Find("InfoRoot/CharacterInfo").GetComponentInChildren<UnityEngine.UI.Button>(true).gameObject));
+        var detail = BootedGame.Panel<PanelCharacterDetailWithList>();
+        Engine.RunFrames(70);
+        int Row(CharacterPropertyType property) => int.Parse(detail.GetComponentsInChildren<UIPropertyItem>(true).First(r => r.ChrProperty == property).Text.text);
+        var shown = (Row(CharacterPropertyType.HP), Row(CharacterPropertyType.Atk));
+        Engine.Click(NewGameSetup.ButtonNamed(detail, "CloseBtn").gameObject);
+        UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
+        return shown;
+    }
+
     [Fact]
     public void AChallengerComesWhenDueAndLeavesBeaten()
     {
@@ -33,6 +48,11 @@ public class CompetitionTests
         WorldDataTests.OpenDetail(challenger);
         CharacterInteractionTests.TellsAGrownAge(challenger.GetTarget<Character>()); // his detail tells a grown man's age
         UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
+        // his 气血 and 攻击 carry his basic skills, levels 1 to 3 as a new disciple's: 100 for a man of no 根骨 and 1 a
+        // level of 基本内功; 3 of his 长拳 and 2 a level of 基本拳法 (they read 100 and 3)
+        var (hp, attack) = Shown(challenger);
+        Assert.InRange(hp, 101, 103);
+        Assert.InRange(attack, 5, 9);
         WorldDataTests.Interact(challenger, GeneralInteractionType.Compete);
         UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
         int before = RecordModel.Instance.mUserData.RecordList.Count;

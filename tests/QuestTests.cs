@@ -95,6 +95,10 @@ public class QuestTests
         // day's last quarter (the game paused, the fight stops the clock): the board posts the next at midnight
         var time = TimeModel.Instance;
         WorldDataTests.TravelTo("initialmap0", "青");
+        // his 气血 and 攻击 carry his basic skills as the challenger's do: 1 a level of 基本内功, 2 of 基本拳法 (they read 100 and 0)
+        var (hp, attack) = CompetitionTests.Shown(target);
+        Assert.InRange(hp, 101, 103);
+        Assert.InRange(attack, 2, 6);
         WorldDataTests.WalkTo(target);
         Assert.True(BuildingTests.RunTime(() => time.TotalQuarters + 1 >= bounty.mUserData.NextBountyTime && time.TotalQuarters % 96 == 95
             && MapModel.Instance.IsPlayerPosition(target.LocationID, target.RegionID), 3000));
