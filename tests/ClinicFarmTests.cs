@@ -32,6 +32,13 @@ public class ClinicFarmTests
         cut.OnPointerEnter(new PointerEventData(EventSystem.current));
         Engine.RunFrames(2);
         Assert.Equal("已医治", BootedGame.Panel<PanelInjuryDetail>().StatusText.text);
+        // and what the wound takes from him: a share of his 气血 (the list was empty; the wound took nothing)
+        var effects = BootedGame.Panel<PanelInjuryDetail>().InfoList;
+        var row = Assert.Single(Enumerable.Range(0, effects.Count).Select(effects.GetItem));
+        Assert.Equal("气血：", row.Find("Name").GetComponent<TMPro.TextMeshProUGUI>().text);
+        var hp = (ComplexCharacterStat)patient.GetStat(CharacterPropertyType.HP);
+        Assert.True(hp.GetInjuryFactor() < 0);
+        Assert.Equal(hp.GetInjuryFactor() + "%", row.Find("Value").GetComponent<TMPro.TextMeshProUGUI>().text);
         cut.OnPointerExit(new PointerEventData(EventSystem.current));
         UIManager.Instance.Close(detail);
         Assert.Equal(clinic.ID, ClinicModel.Instance.GetPatientData(patient.ID).BuildingID);
@@ -39,6 +46,7 @@ public class ClinicFarmTests
         Assert.True(ItemModel.Instance.Inventory[InventoryType.Vault].GetItemAmount("salve") < salves);
         // the treated wound heals as time passes, and the healed disciple leaves the clinic
         Assert.True(BuildingTests.RunTime(() => patient.GetInjuryData("cut") == null, 3000));
+        Assert.Equal(0, ((ComplexCharacterStat)patient.GetStat(CharacterPropertyType.HP)).GetInjuryFactor()); // healed, his 气血 is whole again
         Assert.True(BuildingTests.RunTime(() => ClinicModel.Instance.GetPatientData(patient.ID) == null, 300));
         Assert.Empty(BuildingTests.ErrorsFrom("Clinic", "Injur"));
     }

@@ -111,10 +111,13 @@ public class QuestTests
         WorldDataTests.TravelTo("xuanyuandao", "轩");
         var officer = MapEntityModel.Instance.GetEntityData("bounty_officer");
         WorldDataTests.WalkTo(officer);
+        int prestige = SchoolModel.Instance.GetPrestige();
         WorldDataTests.Interact(officer, GeneralInteractionType.Talk);
         UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
         Dump();
         Assert.Equal(money + 50, ItemModel.Instance.GetMoney());
+        Assert.Equal(prestige + 10, SchoolModel.Instance.GetPrestige()); // the bounty's prestige (it paid none)
+        Assert.Contains("门派声望增加10。", CharacterInteractionTests.Records());
         Assert.Equal(0, bounty.mUserData.UnClaimedMoney);
         Assert.Contains("获得潜能20点。", CharacterInteractionTests.Records()); // the party's share of the reward
         // the board in the officer's hall dates the new bounty on the day the map told

@@ -59,9 +59,17 @@ public class StableTests
             Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "AddManPowerBtn").gameObject));
             Assert.True(Engine.Click(NewGameSetup.ButtonNamed(BootedGame.Panel<PanelEditAmount>(), "ConfirmBtn").gameObject));
         }
+        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "rice_dish", 20); // a give: no seller sells dishes; the kitchen cooks them in its own test (CraftTests)
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "ScheduleBtn").gameObject));
         BuildingTests.SelectCharacter(chr.ID);
-        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(BootedGame.Panel<PanelStablePrepare>(), "ConfirmBtn").gameObject));
+        // the prepare screen packs the vault's dishes for the road, five, the stable's food capacity (it packed 米饭×0)
+        var prepare = BootedGame.Panel<PanelStablePrepare>();
+        var packed = Enumerable.Range(0, prepare.FoodItemList.Count).Select(i => prepare.FoodItemList.GetItem(i).GetComponent<TMPro.TextMeshProUGUI>().text).ToArray();
+        Assert.All(packed, t => Assert.StartsWith("米饭×", t));
+        Assert.Equal(5, packed.Sum(t => int.Parse(t.Substring(3))));
+        int dishes = ItemModel.Instance.Inventory[InventoryType.Vault].GetItemAmount("rice_dish");
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(prepare, "ConfirmBtn").gameObject));
+        Assert.Equal(dishes - 5, ItemModel.Instance.Inventory[InventoryType.Vault].GetItemAmount("rice_dish")); // taken along
         UIManager.Instance.CloseUnique(PanelEnum.Stable);
         Assert.Equal(DispatchType.StableTravel, SchoolModel.Instance.GetWorkData(chr.ID).Dispatch);
         Assert.Equal("area_stable", stable.GetWorkData(chr.ID).AreaID);
@@ -100,6 +108,7 @@ public class StableTests
         BuildingTests.OpenBuilding(agency.ID); // its row in the school overview
         var panel = BootedGame.Panel<PanelEscortAgency>();
         Assert.NotNull(panel);
+        Assert.Equal(data.TotalManPower + "两", panel.MaintenanceCostText.text); // a day's upkeep, a silver a man (it read 0两)
         var tab = panel.GetComponentsInChildren<UnityEngine.UI.Toggle>(true).First(t => t.GetComponentsInChildren<TMPro.TextMeshProUGUI>(true).Any(x => x.text == "走镖"));
         Assert.True(Engine.Click(tab.gameObject));
         Engine.RunFrames(1);
@@ -114,8 +123,9 @@ public class StableTests
         Assert.True(BuildingTests.RunTime(() => data.StartedOrderMap.Count == 0 || (before = ItemModel.Instance.GetMoney()) < 0, 600));
         ClosePrompt();
         Dump();
-        // delivered: the cargo's reward share and the order's prestige; men and disciple come back
-        Assert.Equal(before + (int)(order.Value * 0.1f), ItemModel.Instance.GetMoney());
+        // delivered: the cargo's reward share and a silver a cell of the way (it paid nothing for the way), and the order's prestige;
+        // men and disciple come back
+        Assert.Equal(before + (int)(order.Value * 0.1f) + order.ObjectDistance, ItemModel.Instance.GetMoney());
         Assert.Equal(prestige + 5, SchoolModel.Instance.GetPrestige());
         Assert.Equal(manPower, data.FreeManPower);
         Assert.NotEqual(DispatchType.Escort, SchoolModel.Instance.GetWorkData(chr.ID).Dispatch);
