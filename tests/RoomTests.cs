@@ -180,7 +180,10 @@ public class RoomTests
         UIManager.Instance.Close(detail);
         // a new school can't train it to 50, let alone 500 (~12 game years), in a test's span: the player sets it by the debug menu
         void SetLevel(int level) => SetChangquanLevel(chr.ID, level);
+        // his detail's 拳掌造诣 (fist attainment) grows with changquan's rank: learnt at 1 (略有小成) it gives 10, at 50 (登堂入室) 20
+        int fist = SchoolLifeTests.Shown(chr.ID, CharacterPropertyType.FistAttainment);
         SetLevel(50);
+        Assert.Equal(fist + 10, SchoolLifeTests.Shown(chr.ID, CharacterPropertyType.FistAttainment));
         // the schedule sends the disciple to the training room; there, on the room's screen, his skill's row names its rank, the third
         var training = CraftTests.Room(BuildingType.TrainingRoom, "11");
         SocialTests.ScheduleOnly(chr.ID, DispatchType.Train);
@@ -194,6 +197,7 @@ public class RoomTests
         UIManager.Instance.Close(trainingPanel);
         SocialTests.ScheduleAll(chr.ID);
         SetLevel(500);
+        Assert.Equal(fist + 100, SchoolLifeTests.Shown(chr.ID, CharacterPropertyType.FistAttainment)); // 已臻化境 gives 110
         // the class room's screen plans its summary; the schedule sends the founder writing it
         BuildingTests.OpenBuilding(room.ID);
         var panel = BootedGame.Panel<PanelClassRoom>();

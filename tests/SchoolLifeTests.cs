@@ -226,7 +226,7 @@ public class SchoolLifeTests
     }
 
     /// <summary>The value the character's detail shows in the property's row (the rows refresh once a second).</summary>
-    static int Shown(int chrID, CharacterPropertyType property)
+    internal static int Shown(int chrID, CharacterPropertyType property)
     {
         var detail = Detail(chrID, 0);
         Engine.RunFrames(70);
