@@ -95,10 +95,11 @@ public class QuestTests
         // day's last quarter (the game paused, the fight stops the clock): the board posts the next at midnight
         var time = TimeModel.Instance;
         WorldDataTests.TravelTo("initialmap0", "青");
-        // his 气血 and 攻击 carry his basic skills as the challenger's do: 1 a level of 基本内功, 2 of 基本拳法 (they read 100 and 0)
+        // his 气血 and 攻击 carry his basic skills and talents as the challenger's do: 100 + his 30 years × half his 根骨, 1 a
+        // level of 基本内功; 1.5 a point of 臂力, 2 a level of 基本拳法 (with no talents they read 101 and 6)
         var (hp, attack) = CompetitionTests.Shown(target);
-        Assert.InRange(hp, 101, 103);
-        Assert.InRange(attack, 2, 6);
+        Assert.InRange(hp, 176, 254);
+        Assert.InRange(attack, 10, 24);
         WorldDataTests.WalkTo(target);
         Assert.True(BuildingTests.RunTime(() => time.TotalQuarters + 1 >= bounty.mUserData.NextBountyTime && time.TotalQuarters % 96 == 95
             && MapModel.Instance.IsPlayerPosition(target.LocationID, target.RegionID), 3000));
