@@ -77,7 +77,8 @@ public class CharacterTests
             return tip;
         }
         Assert.Equal("点击可卸下此物", Tip<PanelItemDetail>(equip.EquipmentItemList.GetItem((int)EquipmentPosition.Weapon).Find("bg2")));
-        Assert.Matches(@"\n价值：\d+\n·当前耐久：\d+/130\n·重量：0\n·硬度：10\n·韧性：50\n$", shown); // the sword's value, durability (worn in earlier fights) and materials named
+        Assert.Matches(@"\n价值：\d+\n·当前耐久：\d+/130\n·重量：30\n·硬度：10\n·韧性：50\n$", shown); // the sword's value, durability (worn in earlier fights) and materials named
+        Assert.Equal("35", equip.EquipWeightText.text); // what he wears weighs: the sword 30 and the robe 5 (all gear weighed 0)
         Assert.True(Engine.Click(equip.EquipmentItemList.GetItem((int)EquipmentPosition.Weapon).Find("bg2").gameObject));
         Assert.False(chr.TryGetEquipItem((int)EquipmentPosition.Weapon, out _));
         // the tab's weapon toggle lists the vault's weapons; a click on the sword's row puts it back on

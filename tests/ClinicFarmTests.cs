@@ -16,6 +16,12 @@ public class ClinicFarmTests
         var clinic = CraftTests.Room(BuildingType.Clinic, "20");
         int salves = ItemModel.Instance.Inventory[InventoryType.Vault].GetItemAmount("salve");
         Engine.ClearLog();
+        // the clinic's 用药 tab lists the cut with its pill, the salve, ticked for the treated to take from the vault (the tab was empty)
+        var pill = Pill(clinic);
+        Assert.Equal("刀伤", pill.parent.parent.Find("Name").GetComponent<TMPro.TextMeshProUGUI>().text);
+        Assert.True(Engine.Click(pill.gameObject));
+        Assert.True(pill.GetComponent<UnityEngine.UI.Toggle>().isOn);
+        UIManager.Instance.Close(BootedGame.Panel<PanelClinic>());
         // hurt in a spar with the leader: the schedule sends the disciple to the clinic and an idle disciple to treat it
         var patient = JoinsTests.Compete();
         Assert.NotEqual(2, patient.GetInjuryData("cut").Status); // untreated, or being treated where an earlier spar cut it
@@ -32,6 +38,7 @@ public class ClinicFarmTests
         cut.OnPointerEnter(new PointerEventData(EventSystem.current));
         Engine.RunFrames(2);
         Assert.Equal("已医治", BootedGame.Panel<PanelInjuryDetail>().StatusText.text);
+        Assert.Equal("刀剑所伤，皮开肉绽，失血伤身。", BootedGame.Panel<PanelInjuryDetail>().DescText.text); // its description (was blank)
         // and what the wound takes from him: a share of his 气血 (the list was empty; the wound took nothing)
         var effects = BootedGame.Panel<PanelInjuryDetail>().InfoList;
         var row = Assert.Single(Enumerable.Range(0, effects.Count).Select(effects.GetItem));
@@ -48,7 +55,21 @@ public class ClinicFarmTests
         Assert.True(BuildingTests.RunTime(() => patient.GetInjuryData("cut") == null, 3000));
         Assert.Equal(0, ((ComplexCharacterStat)patient.GetStat(CharacterPropertyType.HP)).GetInjuryFactor()); // healed, his 气血 is whole again
         Assert.True(BuildingTests.RunTime(() => ClinicModel.Instance.GetPatientData(patient.ID) == null, 300));
+        // the pill is still ticked on the tab, and is unticked there
+        pill = Pill(clinic);
+        Assert.True(pill.GetComponent<UnityEngine.UI.Toggle>().isOn);
+        Assert.True(Engine.Click(pill.gameObject));
+        UIManager.Instance.Close(BootedGame.Panel<PanelClinic>());
         Assert.Empty(BuildingTests.ErrorsFrom("Clinic", "Injur"));
+    }
+
+    /// <summary>The clinic's screen on its 用药 tab, and the row of the salve among the pills it lists.</summary>
+    static Transform Pill(BuildingData clinic)
+    {
+        BuildingTests.OpenBuilding(clinic.ID);
+        var screen = BootedGame.Panel<PanelClinic>();
+        Assert.True(Engine.Click(screen.GetComponentsInChildren<UnityEngine.UI.Toggle>().First(t => t.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Any(x => x.text == "用药")).gameObject));
+        return screen.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Single(t => t.name == "Name" && t.text == "药膏" && t.transform.parent.parent.name == "MedicineList").transform.parent;
     }
 
     [Fact]
