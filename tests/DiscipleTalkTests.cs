@@ -40,27 +40,17 @@ public class DiscipleTalkTests
         };
         var records = RecordModel.Instance.mUserData.RecordList;
         var lastRecord = records.LastOrDefault();
-        (string location, string region) heading = default;
         Engine.ClearLog();
         EventDispatcher.AddListener(Events.Character.AddContactRecord, listen);
         try
         {
             // Each frame ticks one group of trees; the impressions before the joke's frame are kept.
-            Assert.True(BuildingTests.RunTime(() =>
+            Assert.True(AmongTheDisciples(() =>
             {
                 if (told.Count == 2) return true;
                 foreach (var p in pairs) last[p] = socials.GetSocialData(p.a).GetImpression(p.b);
-                // the disciples walk about the school; the player goes where they are when none is with him
-                var mates = ids.Where(id => id != chars.mUserData.LeaderChrID).Select(id => MapEntityModel.Instance.GetEntityByChrID(id))
-                    .Where(e => e?.LocationID == map.LocationID).ToList();
-                if (told.Count == 0 && !MapModel.Instance.IsAnimating() && mates.Count > 0 && mates.All(e => e.RegionID != map.RegionID)
-                    && heading != (mates[0].LocationID, mates[0].RegionID))
-                {
-                    heading = (mates[0].LocationID, mates[0].RegionID);
-                    WorldDataTests.RightClick(heading.location, heading.region); // on the overview
-                }
                 return false;
-            }, 3000));
+            }, () => told.Count == 0));
             var (chrID, mine) = told[0];
             var (targetID, theirs) = told[1];
             var chr = chars.GetChrByID(chrID);
@@ -88,5 +78,58 @@ public class DiscipleTalkTests
             EventDispatcher.RemoveListener(Events.Character.AddContactRecord, listen);
             WorldDataTests.WalkTo(map.LocationID, region);
         }
+    }
+
+    /// <summary>
+    /// Game time runs until done holds; the disciples walk about the school, and while follow holds the player goes
+    /// where they are when none is with him (a right click on the overview).
+    /// </summary>
+    static bool AmongTheDisciples(System.Func<bool> done, System.Func<bool> follow)
+    {
+        var chars = CharacterModel.Instance;
+        var map = MapModel.Instance.mUserData;
+        (string location, string region) heading = default;
+        return BuildingTests.RunTime(() =>
+        {
+            if (done()) return true;
+            var mates = chars.GetPlayerChrIDList().Where(id => id != chars.mUserData.LeaderChrID).Select(id => MapEntityModel.Instance.GetEntityByChrID(id))
+                .Where(e => e?.LocationID == map.LocationID).ToList();
+            if (follow() && !MapModel.Instance.IsAnimating() && mates.Count > 0 && mates.All(e => e.RegionID != map.RegionID)
+                && heading != (mates[0].LocationID, mates[0].RegionID))
+            {
+                heading = (mates[0].LocationID, mates[0].RegionID);
+                WorldDataTests.RightClick(heading.location, heading.region);
+            }
+            return false;
+        }, 3000);
+    }
+
+    // Job 33: a disciple of a mean nature (or at odds with a schoolmate's morals) whose interaction is due insults a
+    // schoolmate in the player's region (DAIActionInsult): the record tells who scoffed and who mocked whom.
+    [Fact]
+    public void ADisciplesInsultIsToldWithTheInsulterMockingTheOneInsulted()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        var chars = CharacterModel.Instance;
+        var records = RecordModel.Instance.mUserData.RecordList;
+        var lastRecord = records.LastOrDefault();
+        (string insulter, string insulted) insult = default;
+        System.Action<int, SocialRecord> listen = (id, r) =>
+        {
+            if (insult.insulter == null && r.Text == "60092" && MapEntityModel.Instance.GetEntityByChrID(id) is MapEntityData e && MapModel.Instance.IsPlayerPosition(e.LocationID, e.RegionID))
+            {
+                string target = r.Args.Split('|')[2];
+                insult = (chars.GetChrByID(id).GetName(), target == chars.GetLeader().GetName() ? "你" : target);
+            }
+        };
+        EventDispatcher.AddListener(Events.Character.AddContactRecord, listen);
+        try { Assert.True(AmongTheDisciples(() => insult.insulter != null, () => insult.insulter == null)); }
+        finally { EventDispatcher.RemoveListener(Events.Character.AddContactRecord, listen); }
+        var told = records.Skip(records.IndexOf(lastRecord) + 1).Select(r => r.Text).ToList();
+        // it read <insulter>上下打量着你，嗤笑他不过如此。 (the pronoun of the one insulted, 他 for the leader too)
+        Assert.Contains(insult.insulter + "上下打量着" + insult.insulted + "，嗤笑道：“不过如此。”", told);
+        // it read <insulted>嘲讽地对<insulter>说道：“就凭你？”
+        Assert.Contains(insult.insulter + "嘲讽地对" + insult.insulted + "说道：“就凭你？”", told);
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
     }
 }

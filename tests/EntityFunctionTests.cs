@@ -122,6 +122,9 @@ public class EntityFunctionTests
         panel.TraceToggle.isOn = true;
         Assert.True(quest.Tracing);
         UIManager.Instance.Close(panel);
+        // the trace log lists it, its new entry open: it tells what is traced (it was blank)
+        var entry = BootedGame.Panel<PanelTraceLog>().GetComponentsInChildren<UITrackingEntry>().Single(e => e.Type == TrackingType.RandomQuest && e.IntID == quest.ID);
+        Assert.Equal("听说轩辕岛寺庙的地窖里藏着宝物。", entry.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Single(t => t.name == "Desc").text);
         UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
         WorldDataTests.RideHome();

@@ -371,11 +371,13 @@ public class ShopTheatreTests
         StockAll(panel);
         int dishes = vault.GetItemAmount("rice_dish") + data.GoodsList.Sum(id => ItemModel.Instance.GetItemDataByID(id).Amount);
         Assert.NotEmpty(data.GoodsList);
-        foreach (int type in new[] { 1, 0 })
+        // each type sells its own kind of goods, as the shop's info tells (杂货铺, 药铺 and 布庄 read 材料)
+        foreach (var (type, goods) in new[] { (1, "杂项"), (2, "药品"), (3, "装备"), (0, "食物") })
         {
             Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "ChangeTypeBtn").gameObject));
             Assert.True(Engine.Click(BootedGame.Panel<PanelChangeShopType>().mItemList.GetItem(type).gameObject));
             Assert.Equal(type, data.Type);
+            Assert.Equal(goods, panel.InfoTexts[7].text);
             Assert.Empty(data.GoodsList);
             Assert.Equal(dishes, vault.GetItemAmount("rice_dish"));
         }

@@ -113,8 +113,10 @@ public class StableTests
         Assert.True(Engine.Click(tab.gameObject));
         Engine.RunFrames(1);
         var row = Enumerable.Range(0, panel.OrderItemList.Count).Select(panel.OrderItemList.GetItem).First(r => r.Find("DispatchBtn").gameObject.activeSelf);
+        Assert.Contains("路程1日", row.Find("Desc").GetComponent<TMPro.TextMeshProUGUI>().text); // a day's road (it read 路程0日)
         Assert.True(Engine.Click(row.Find("DispatchBtn").gameObject));
         BuildingTests.SelectCharacter(chr.ID);
+        int setOut = TimeModel.Instance.TotalMinutes;
         UIManager.Instance.CloseUnique(PanelEnum.EscortAgency);
         Assert.Equal(DispatchType.Escort, SchoolModel.Instance.GetWorkData(chr.ID).Dispatch);
         Assert.Equal(manPower - order.ManPower, data.FreeManPower);
@@ -126,6 +128,7 @@ public class StableTests
         // delivered: the cargo's reward share and a silver a cell of the way (it paid nothing for the way), and the order's prestige;
         // men and disciple come back
         Assert.Equal(before + (int)(order.Value * 0.1f) + order.ObjectDistance, ItemModel.Instance.GetMoney());
+        Assert.InRange(TimeModel.Instance.TotalMinutes - setOut, 1440, 1460); // the cargo was a day on the road (it arrived 10 minutes after setting out)
         Assert.Equal(prestige + 5, SchoolModel.Instance.GetPrestige());
         Assert.Equal(manPower, data.FreeManPower);
         Assert.NotEqual(DispatchType.Escort, SchoolModel.Instance.GetWorkData(chr.ID).Dispatch);
