@@ -66,6 +66,11 @@ public static class PrefabParts
         row.Find("ScheduleItemList").GetComponent<ItemList>().InstantiateItemList(19);
         ((ScrollRect)typeof(DynamicItemList).GetField("m_ScrollRect", flags).GetValue(schedule)).viewport.sizeDelta = new Vector2(800, 600);
         typeof(DynamicItemList).GetField("mPadding", flags).SetValue(schedule, new RectOffset());
+        // Its training, meditation and reading dropdowns: the index is the daily quota in 时辰 (ScheduleModel.CheckSchedule
+        // gives it index × 120 game minutes), none up to the day's twelve.
+        foreach (var quota in new[] { "TrainTimeDropdown", "ZazenTimeDropdown", "ReadTimeDropdown" })
+            row.Find(quota).GetComponent<TMP_Dropdown>().AddOptions(new System.Collections.Generic.List<string> { "无", "一时辰", "二时辰", "三时辰",
+                "四时辰", "五时辰", "六时辰", "七时辰", "八时辰", "九时辰", "十时辰", "十一时辰", "十二时辰" });
         // PanelSelectBuilding: its building list (DynamicItemList.SetPageSize) shows the rows its page holds, so the page
         // (tall enough for the shipped buildings) and the row have a size.
         var buildings = (DynamicItemList)typeof(PanelSelectBuilding).GetField("m_BuildingList", flags).GetValue(Part<PanelSelectBuilding>("PanelSelectBuilding"));

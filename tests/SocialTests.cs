@@ -42,6 +42,10 @@ public class SocialTests
         Assert.Equal(ScheduleModel.Instance.GetScheduleTypeList().Where(t => job < 0 || t == job), ScheduleModel.Instance.GetScheduleData(chrID).GetSortedScheduleList().OrderBy(t => ScheduleModel.Instance.GetScheduleTypeList().IndexOf(t)));
     }
 
+    /// <summary>The first row's training, meditation and reading quota dropdowns.</summary>
+    static TMPro.TMP_Dropdown[] Quotas(PanelSchedule panel) => new[] { "TrainTimeDropdown", "ZazenTimeDropdown", "ReadTimeDropdown" }
+        .Select(n => panel.mChrItemList.GetItem(0).GetComponentsInChildren<TMPro.TMP_Dropdown>(true).First(d => d.name == n)).ToArray();
+
     [Fact]
     public void AClickOnAScheduleCellTurnsThatJobOffForTheDisciple()
     {
@@ -63,6 +67,15 @@ public class SocialTests
         var panel = BootedGame.Panel<PanelSchedule>();
         Assert.NotNull(panel);
         var cell = Cell(panel);
+        // the row's daily quotas (training, meditation, reading) show none, and the training one opened offers none to
+        // the day's twelve 时辰; two picked, the disciple's quota is two 时辰 and the caption says so
+        var quotas = Quotas(panel);
+        Assert.Equal(new[] { "无", "无", "无" }, quotas.Select(d => d.captionText.text));
+        Assert.True(Engine.Click(quotas[0].gameObject));
+        var options = quotas[0].GetComponentsInChildren<UnityEngine.UI.Toggle>().Select(t => t.GetComponentInChildren<TMPro.TextMeshProUGUI>().text).ToList();
+        Assert.Equal((13, "无", "二时辰", "十二时辰"), (options.Count, options[0], options[2], options[12]));
+        Assert.True(Engine.Click(quotas[0].GetComponentsInChildren<UnityEngine.UI.Toggle>()[2].gameObject));
+        Assert.Equal((2, "二时辰"), (schedule.TrainTime, quotas[0].captionText.text));
         if (!schedule.IsOn(type))
             Assert.True(Engine.Click(cell.gameObject)); // on first, where an earlier click left it off
         Assert.True(schedule.IsOn(type));
@@ -71,9 +84,14 @@ public class SocialTests
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "CloseBtn").gameObject));
         Engine.RunFrames(1);
         Assert.DoesNotContain(type, schedule.GetSortedScheduleList());
-        // and on again, as it was
+        // and on again, as it was; the reopened screen shows the training quota kept, set back to none
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(main, "ScheduleBtn").gameObject));
         Assert.True(Engine.Click(Cell(BootedGame.Panel<PanelSchedule>()).gameObject));
+        quotas = Quotas(BootedGame.Panel<PanelSchedule>());
+        Assert.Equal("二时辰", quotas[0].captionText.text);
+        Assert.True(Engine.Click(quotas[0].gameObject));
+        Assert.True(Engine.Click(quotas[0].GetComponentsInChildren<UnityEngine.UI.Toggle>()[0].gameObject));
+        Assert.Equal((0, "无"), (schedule.TrainTime, quotas[0].captionText.text));
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(BootedGame.Panel<PanelSchedule>(), "CloseBtn").gameObject));
         Engine.RunFrames(1);
         Assert.Contains(type, schedule.GetSortedScheduleList());
