@@ -151,8 +151,15 @@ public class ArchiveLoadTests
         var panel = BootedGame.Panel<PanelArchive>();
         Assert.NotNull(panel);
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "LoadBtn").gameObject));
-        Assert.True(Engine.RunUntil(() => GlobalUserSettingManager.Setting.GetLastLoadTime(id) > 0, 3000, 2));
+        string tip = null; // the loading screen's tip line while it shows
+        Assert.True(Engine.RunUntil(() =>
+        {
+            tip = BootedGame.Panel<PanelLoading>()?.Tips.text ?? tip;
+            return GlobalUserSettingManager.Setting.GetLastLoadTime(id) > 0;
+        }, 3000, 2));
         Engine.RunFrames(5);
+        Assert.NotEqual("", tip);
+        Assert.Contains(tip, BootTests.ShippedTips());
 
         Assert.True(GameTempValue.SaveFileLoaded);
         Assert.Same(ArchiveModel.Instance.GetArchive(id), ArchiveModel.Instance.CurArchiveData);

@@ -19,5 +19,11 @@ public class BootTests
         Assert.True(game.DataLoaded);
         Assert.Empty(BootedGame.Errors(game.BootLog));
         Assert.True(game.LoginOpenAfterBoot);
+        // the title's tip line shows one of the shipped tips (data/game_data/Tips.json, a list of texts)
+        Assert.NotEqual("", game.LoginTipAfterBoot);
+        Assert.Contains(game.LoginTipAfterBoot, ShippedTips());
     }
+
+    internal static string[] ShippedTips() => System.Text.Json.JsonSerializer.Deserialize<string[]>(
+        System.IO.File.ReadAllText(System.IO.Path.Combine(System.AppContext.BaseDirectory, "data/game_data/Tips.json")));
 }

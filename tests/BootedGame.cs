@@ -18,6 +18,7 @@ public class BootedGame
     public bool DataLoaded { get; }
     public Engine.LogEntry[] BootLog { get; }
     public bool LoginOpenAfterBoot { get; }
+    public string LoginTipAfterBoot { get; }
 
     public BootedGame() : this(Path.Combine(Path.GetTempPath(), "game-tests-" + Environment.ProcessId)) { }
 
@@ -32,6 +33,7 @@ public class BootedGame
         DataLoaded = StartBehindTheCheck(dataFolder, () => Program.InstallGameData(shippedData));
         BootLog = Engine.GetLog();
         LoginOpenAfterBoot = Panel<PanelLogin>() != null;
+        LoginTipAfterBoot = Panel<PanelLogin>()?.Tips.text;
     }
 
     /// <summary>

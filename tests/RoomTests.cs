@@ -19,6 +19,14 @@ public class RoomTests
         return CharacterModel.Instance.GetChrByID(CharacterModel.Instance.GetPlayerChrIDList().Last(id => id != leader.ID));
     }
 
+    /// <summary>A founder other than the leader whom the new game made literate (wenxue 50 or more, as the new game's draws
+    /// fall), to write in the class room.</summary>
+    static Character LiterateDisciple()
+    {
+        var leader = CharacterModel.Instance.GetLeader();
+        return CharacterModel.Instance.GetChrByID(CharacterModel.Instance.GetPlayerChrIDList().Last(id => id != leader.ID && CharacterModel.Instance.GetChrByID(id).GetKnowledgeLevel("wenxue") >= 50));
+    }
+
     /// <summary>A click on the disciple's cell of the job turns it on or off.</summary>
     static void ClickScheduleCell(int chrID, DispatchType job) => SocialTests.OnScheduleScreen(panel =>
     {
@@ -161,10 +169,10 @@ public class RoomTests
     {
         NewGameSetup.EnsureSchoolConfirmed();
         var room = CraftTests.Room(BuildingType.ClassRoom, "12");
-        var chr = Disciple();
+        var chr = LiterateDisciple();
         // the manual, bought with the school's silver, is collected from the item tab's menu; the training tab learns it
         var detail = LeftoverTests.CollectChangquan(chr.ID);
-        // the founder writes below, so the new game made it literate (wenxue 50 or more): the knowledge tab's row names its rank
+        // the founder writes below, so he is one the new game made literate (wenxue 50 or more): the knowledge tab's row names its rank
         int literate = chr.GetKnowledgeLevel("wenxue");
         Assert.InRange(literate, 50, 500);
         detail.CharacterDetailUI.TabToggleItemList.GetItem(2).GetComponent<UnityEngine.UI.Toggle>().isOn = true;
@@ -192,7 +200,12 @@ public class RoomTests
         var skillRows = trainingPanel.GetComponentsInChildren<ItemList>(true).First(l => l.name == "SkillList");
         Transform Changquan() => Enumerable.Range(0, skillRows.Count).Select(skillRows.GetItemInList)
             .FirstOrDefault(t => t.gameObject.activeInHierarchy && t.Find("Name").GetComponent<TMPro.TextMeshProUGUI>().text.Contains("长拳"));
-        Assert.True(BuildingTests.RunTime(() => Changquan() != null, 600));
+        var chrRows = trainingPanel.GetComponentsInChildren<ItemList>(true).First(l => l.name == "ChrList"); // his row among the room's trainees shows his skills
+        Transform Row() => Enumerable.Range(0, chrRows.Count).Select(chrRows.GetItemInList)
+            .FirstOrDefault(t => t.gameObject.activeInHierarchy && t.Find("Name/Text").GetComponent<TMPro.TextMeshProUGUI>().text == chr.GetName());
+        Assert.True(BuildingTests.RunTime(() => Row() != null, 600));
+        Assert.True(Engine.Click(Row().gameObject));
+        Assert.NotNull(Changquan());
         Assert.Equal("登堂入室", Changquan().Find("Rank").GetComponent<TMPro.TextMeshProUGUI>().text);
         UIManager.Instance.Close(trainingPanel);
         SocialTests.ScheduleAll(chr.ID);
@@ -232,7 +245,7 @@ public class RoomTests
     {
         NewGameSetup.EnsureSchoolConfirmed();
         var room = CraftTests.Room(BuildingType.ClassRoom, "12");
-        var chr = Disciple();
+        var chr = LiterateDisciple();
         ShopTests.Buy(("manual_changquan", 1)); // the manual, bought, waits in the vault
         // a new school can't train changquan to 500 in a test's span: the player sets it by the debug menu (which teaches it)
         SetChangquanLevel(chr.ID, 500);

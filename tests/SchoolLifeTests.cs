@@ -110,6 +110,7 @@ public class SchoolLifeTests
         int hungry = CharacterModel.Instance.GetConstantValue(PlayerConstantProperty.HungerUseUpThreshold);
         int lack = CharacterModel.Instance.GetConstantValue(PlayerConstantProperty.StaminaLackThreshold);
         Engine.ClearLog();
+        UnityEngine.Random.InitState(1); // the same draws whichever tests ran before (a cheap dish poisons one meal in ten)
         // two game days: the schedule sends a cook to the kitchen, and each one at home eats a dish from the store when hungry;
         // the waking day wears each one's stamina down until it goes to sleep, and it wakes rested
         int end = TimeModel.Instance.TotalMinutes + 2 * 24 * 60;
@@ -119,7 +120,7 @@ public class SchoolLifeTests
         int dishes = vault.GetItemAmount("rice_dish"), stock = 0; // the most dishes the cooks brought the vault to
         var asleep = school.ToDictionary(c => c.ID, c => c.IsSleeping());
         var nights = school.ToDictionary(c => c.ID, c => (fellAsleepAt: -1, wokeAt: -1)); // the stamina it fell asleep and woke at
-        var ill = new System.Collections.Generic.HashSet<int>(); // a cheap dish may poison: the sick lie in bed, not tired
+        var ill = new System.Collections.Generic.HashSet<int>(); // ill before a first night: a cheap dish may poison (one meal in ten), the sick lie in bed, not tired
         Assert.True(BuildingTests.RunTime(() =>
         {
             if (vault.GetItemAmount("rice_dish") > dishes) stock = System.Math.Max(stock, vault.GetItemAmount("rice_dish"));
@@ -130,11 +131,12 @@ public class SchoolLifeTests
                 if (now > last[chr.ID]) meals[chr.ID]++;
                 else if (meals[chr.ID] > 0) low[chr.ID] = System.Math.Min(low[chr.ID], now);
                 last[chr.ID] = now;
-                if (chr.InjuryMap?.Count > 0) ill.Add(chr.ID);
+                if (chr.InjuryMap?.Count > 0 && nights[chr.ID].fellAsleepAt < 0) ill.Add(chr.ID);
                 if (chr.IsSleeping() != asleep[chr.ID])
                 {
                     asleep[chr.ID] = chr.IsSleeping();
                     int stamina = chr.GetCurrentValue(CharacterPropertyType.Stamina);
+                    if (ill.Contains(chr.ID) || nights[chr.ID].wokeAt >= 0) continue; // its first night taken healthy is kept
                     if (asleep[chr.ID]) nights[chr.ID] = (stamina, -1);
                     else if (nights[chr.ID].fellAsleepAt >= 0) nights[chr.ID] = (nights[chr.ID].fellAsleepAt, stamina);
                 }
