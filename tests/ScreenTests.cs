@@ -256,7 +256,9 @@ public class ScreenTests
         ItemModel.Instance.AddMoney(info.Cost, MsgShowType.None);
         foreach (var m in info.MaterialMap)
             ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, m.Key, m.Value);
-        Built = model.AddBuilding(info.ID, MapModel.Instance.mGameData.HomeMapID, "25");
+        // region 25, or the first free one where debris (an obstacle) has landed there
+        string home = MapModel.Instance.mGameData.HomeMapID;
+        Built = model.AddBuilding(info.ID, home, new[] { "25" }.Concat(MapModel.Instance.GetMapInfo(home).RegionDataDict.Keys).First(BuildingTests.Free));
         if (!site)
             model.FinishBuilding(Built);
         return Built.ID;
