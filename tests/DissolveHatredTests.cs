@@ -49,6 +49,9 @@ public class DissolveHatredTests
             Assert.True(MapModel.Instance.IsPlayerPosition(killer.LocationID, killer.RegionID));
             var token = ItemModel.Instance.GetItemDataByID(quest.QuestItemDataList[0].ItemDataID);
             Assert.Contains(token.ID, killer.GetBackpackList());
+            // the killer is made to match her: each of her talents (臂力, 身法, 根骨, 悟性), less 0 to 2
+            Character her = heroine.GetTarget<Character>(), hired = killer.GetTarget<Character>();
+            Assert.All(CharacterModel.Instance.mGameData.TalentPropertyList, p => Assert.InRange(hired.GetCurrentValue(p), her.GetCurrentValue(p) - 2, her.GetCurrentValue(p)));
             Assert.Equal(heroine.GetName() + "的信物", token.GetName());
             Assert.Contains(RecordModel.Instance.mUserData.RecordList, r => r.Text.StartsWith(heroine.GetName() + "道：有人雇了杀手"));
             // while it runs she is not offered to be reconciled again, and the killer, a quest's character, can be talked to

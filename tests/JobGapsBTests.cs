@@ -51,6 +51,10 @@ public class JobGapsBTests
             .First(c => c.Node?.Item is TreeViewCustomItem item && item.StringID == id);
         Assert.True(Engine.Click(row.gameObject));
         Assert.Same(info, CharacterModel.Instance.GetChrInfoByID(((TreeViewCustomItem)editor.CatalogTree.SelectedNode.Item).StringID));
+        // its page's property rows read the new template's rolled talents: 臂力, 身法, 根骨 and 悟性, 13 to 30 each, 80 in all
+        int[] talents = new[] { "臂力", "身法", "根骨", "悟性" }.Select(name => int.Parse(editor.GetComponentsInChildren<TMPro.TextMeshProUGUI>(true)
+            .First(t => t.name == "LabelText" && t.text == name).transform.parent.GetComponentsInChildren<UnityEngine.UI.InputField>(true).First(f => f.name == "ValueInputField").text)).ToArray();
+        Assert.True(talents.Sum() == 80 && talents.All(v => v >= 13 && v <= 30), string.Join(",", talents));
         Assert.True(Engine.Click(FindDeep(editor.transform, "NameRoot").Find("EditBtn").gameObject));
         EnterString("青松隐士");
         Assert.Equal("青松隐士", info.GetName());

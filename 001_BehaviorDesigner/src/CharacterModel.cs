@@ -2471,7 +2471,7 @@ public class CharacterModel : ModelBase<CharacterModel>, IModel
             killer.SecondEquipMartials = new Dictionary<int, string>();
         }
 
-        for (var i = CharacterPropertyType.LvLi; i <= CharacterPropertyType.LvZhi; i++)
+        foreach (var i in mGameData.TalentPropertyList)
         {
             // Each attribute of the killer is copied from the target with 0 to 2 points
             // subtracted; Range(-2, 1) yields -2, -1 or 0.
@@ -3267,17 +3267,15 @@ public class CharacterModel : ModelBase<CharacterModel>, IModel
             Class = CharacterClass.Default,
             AllianceID = SingletonMonoBehaviour<AllianceModel>.Instance.mGameData.CivilianID
         };
-        // New templates get fixed defaults for properties 14 and 76. Properties 0 to 3 get four
-        // random values totalling 80, each between 13 and 30.
+        // New templates get fixed defaults for properties 14 and 76. The four talents
+        // (TalentPropertyList) get random values totalling 80, each between 13 and 30.
         info.Properties[14] = 150;
         info.Properties[76] = 100;
         using (ListPool<int>.Block(out var values))
         {
             Custom.Util.GetRandomNumbers(80, 13, 30, 4, values);
-            info.Properties[0] = values[0];
-            info.Properties[2] = values[1];
-            info.Properties[1] = values[2];
-            info.Properties[3] = values[3];
+            for (int i = 0; i < values.Count; i++)
+                info.Properties[(int)mGameData.TalentPropertyList[i]] = values[i];
         }
         info.EquipMap = new Dictionary<int, EditorEquipData>();
         info.MartialSkillMap = new Dictionary<string, ChrInfoMartial>();
