@@ -49,10 +49,12 @@ public class CompetitionTests
         CharacterInteractionTests.TellsAGrownAge(challenger.GetTarget<Character>()); // his detail tells a grown man's age
         UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
         // his 气血 and 攻击 carry his basic skills, levels 1 to 3 as a new disciple's, and his talents, drawn as the world's
-        // men and the gate's applicants get theirs (28 points, 5 to 10 each): 100 + his 25 years × half his 根骨, and 1 a
-        // level of 基本内功; 1.5 a point of 臂力, 3 of his 长拳 and 2 a level of 基本拳法 (with no talents they read 101 and 7)
+        // men and the gate's applicants get theirs (28 points, 5 to 10 each): 100 + his years (25 when he set out) × half his
+        // 根骨, and 1 a level of 基本内功; 1.5 a point of 臂力, 3 of his 长拳 and 2 a level of 基本拳法 (with no talents they
+        // read 101 and 7)
         var (hp, attack) = Shown(challenger);
-        Assert.InRange(hp, 163, 229);
+        int age = challenger.GetTarget<Character>().GetRealAge();
+        Assert.InRange(hp, 100 + age * 5 / 2 + 1, 100 + age * 10 / 2 + 3);
         Assert.InRange(attack, 13, 27);
         WorldDataTests.Interact(challenger, GeneralInteractionType.Compete);
         UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);

@@ -28,12 +28,14 @@ public class DiscipleTalkTests
         var last = pairs.ToDictionary(p => p, p => socials.GetSocialData(p.a).GetImpression(p.b));
         var told = new List<(int chr, SocialRecord record)>();
         int now = 0;
+        string place = null; // the map's and region's names at the joke (a region is named after debris while it lies there)
         System.Action<int, SocialRecord> listen = (id, r) =>
         {
             if (told.Count == 0 && r.Text == "60088" && MapEntityModel.Instance.GetEntityByChrID(id) is MapEntityData e && MapModel.Instance.IsPlayerPosition(e.LocationID, e.RegionID) && !MapModel.Instance.IsAnimating())
             {
                 told.Add((id, r));
                 now = TimeModel.Instance.TotalMinutes;
+                place = MapModel.Instance.GetMapInfo(map.LocationID).GetName() + "|" + MapModel.Instance.GetRegionInfo(map.LocationID, map.RegionID).GetName();
             }
             else if (told.Count == 1 && r.Text == "60089")
                 told.Add((id, r));
@@ -58,7 +60,6 @@ public class DiscipleTalkTests
             var social = socials.GetSocialData(chrID);
             Assert.NotEqual(chars.mUserData.LeaderChrID, chrID);
             Assert.Equal(now + MapEntityAIModel.Instance.mGameData.InteractionCDTime, social.GetTime(SocialTimeEnum.NextInteraction));
-            string place = MapModel.Instance.GetMapInfo(map.LocationID).GetName() + "|" + MapModel.Instance.GetRegionInfo(map.LocationID, map.RegionID).GetName();
             Assert.Equal(place + "|" + target.GetName(), mine.Args);
             Assert.Equal(place + "|" + chr.GetName(), theirs.Args);
             Assert.Equal("在" + place.Replace("|", "") + "与" + target.GetName() + "说笑。",

@@ -95,10 +95,11 @@ public class QuestTests
         // day's last quarter (the game paused, the fight stops the clock): the board posts the next at midnight
         var time = TimeModel.Instance;
         WorldDataTests.TravelTo("initialmap0", "青");
-        // his 气血 and 攻击 carry his basic skills and talents as the challenger's do: 100 + his 30 years × half his 根骨, 1 a
-        // level of 基本内功; 1.5 a point of 臂力, 2 a level of 基本拳法 (with no talents they read 101 and 6)
+        // his 气血 and 攻击 carry his basic skills and talents as the challenger's do: 100 + his years (30 when posted) × half
+        // his 根骨, 1 a level of 基本内功; 1.5 a point of 臂力, 2 a level of 基本拳法 (with no talents they read 101 and 6)
         var (hp, attack) = CompetitionTests.Shown(target);
-        Assert.InRange(hp, 176, 254);
+        int age = target.GetTarget<Character>().GetRealAge();
+        Assert.InRange(hp, 100 + age * 5 / 2 + 1, 100 + age * 10 / 2 + 3);
         Assert.InRange(attack, 10, 24);
         WorldDataTests.WalkTo(target);
         Assert.True(BuildingTests.RunTime(() => time.TotalQuarters + 1 >= bounty.mUserData.NextBountyTime && time.TotalQuarters % 96 == 95
