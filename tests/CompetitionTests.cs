@@ -53,8 +53,9 @@ public class CompetitionTests
         // 根骨, and 1 a level of 基本内功; 1.5 a point of 臂力, 3 of his 长拳 and 2 a level of 基本拳法 (with no talents they
         // read 101 and 7)
         var (hp, attack) = Shown(challenger);
-        int age = challenger.GetTarget<Character>().GetRealAge();
-        Assert.InRange(hp, 100 + age * 5 / 2 + 1, 100 + age * 10 / 2 + 3);
+        var man = challenger.GetTarget<Character>();
+        var (age, inner) = (man.GetRealAge(), man.GetMartialSkillDataByID("basic0").Lvl); // a later challenger's levels are higher
+        Assert.True(hp >= 100 + age * 5 / 2 + inner, $"气血 {hp}"); // 根骨 5 or more (his modifiers may add to it)
         Assert.InRange(attack, 13, 27);
         WorldDataTests.Interact(challenger, GeneralInteractionType.Compete);
         UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
