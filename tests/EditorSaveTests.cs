@@ -36,11 +36,7 @@ public class EditorSaveTests
 
         Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(main, "任务").gameObject));
         var questEditor = BootedGame.Panel<PanelEditorQuest>();
-        TreeViewComponentBase<ITreeViewCustomItem> Row(System.Func<TreeNode<ITreeViewCustomItem>, bool> match) =>
-            questEditor.CatalogTree.GetComponentsInChildren<TreeViewComponentBase<ITreeViewCustomItem>>(true).First(c => c.Node != null && match(c.Node));
-        bool IsVisit(TreeNode<ITreeViewCustomItem> n) => n.Item is TreeViewCustomItem item && item.StringID == "q_visit";
-        Row(n => n.Nodes != null && n.Nodes.Any(IsVisit)).ToggleNode(); // its catalog opens
-        Assert.True(Engine.Click(Row(IsVisit).gameObject));
+        EditorScreenTests.PickInCatalog(questEditor.CatalogTree, "q_visit");
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(questEditor.GetComponentsInChildren<Transform>(true).First(t => t.name == "NameRoot"), "EditNameBtn").gameObject));
         var name = BootedGame.Panel<PanelEditorString>();
         name.mInputField.text = "拜山门";
@@ -138,11 +134,7 @@ public class EditorSaveTests
 
         Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(main, "配方").gameObject));
         var recipes = BootedGame.Panel<PanelEditorRecipe>();
-        TreeViewComponentBase<ITreeViewCustomItem> Recipe(System.Func<TreeNode<ITreeViewCustomItem>, bool> match) =>
-            recipes.CatalogTree.GetComponentsInChildren<TreeViewComponentBase<ITreeViewCustomItem>>(true).First(c => c.Node != null && match(c.Node));
-        bool IsRiceDish(TreeNode<ITreeViewCustomItem> n) => n.Item is TreeViewCustomItem item && item.StringID == "r_rice_dish";
-        Recipe(n => n.Nodes != null && n.Nodes.Any(IsRiceDish)).ToggleNode(); // its catalog opens
-        Assert.True(Engine.Click(Recipe(IsRiceDish).gameObject));
+        EditorScreenTests.PickInCatalog(recipes.CatalogTree, "r_rice_dish");
         var work = recipes.GetComponentsInChildren<InputField>().First(f => f.name == "WorkAmountInputField");
         string oldWork = work.text;
         void SetWork(string value)

@@ -365,15 +365,22 @@ public class EditorScreenTests
         ModEditorSetup.ToLogin();
     }
 
+    /// <summary>An editor's catalog tree: the catalog holding the entry opens, and the entry's row is clicked.</summary>
+    internal static void PickInCatalog(Component tree, string id)
+    {
+        UIWidgets.TreeViewComponentBase<ITreeViewCustomItem> Row(System.Func<UIWidgets.TreeNode<ITreeViewCustomItem>, bool> match) =>
+            tree.GetComponentsInChildren<UIWidgets.TreeViewComponentBase<ITreeViewCustomItem>>(true).First(c => c.Node != null && match(c.Node));
+        bool IsEntry(UIWidgets.TreeNode<ITreeViewCustomItem> n) => n.Item is TreeViewCustomItem item && item.StringID == id;
+        var catalog = Row(n => n.Nodes != null && n.Nodes.Any(IsEntry));
+        if (!catalog.Node.IsExpanded) catalog.ToggleNode(); // its catalog opens
+        Assert.True(Engine.Click(Row(IsEntry).gameObject));
+    }
+
     [Fact]
     public void TheQuestEditorExportsTheTalkOfTheQuestPicked()
     {
         var editor = OpenFromMenu<PanelEditorQuest>("任务", out var main);
-        UIWidgets.TreeViewComponentBase<ITreeViewCustomItem> Row(System.Func<UIWidgets.TreeNode<ITreeViewCustomItem>, bool> match) =>
-            editor.CatalogTree.GetComponentsInChildren<UIWidgets.TreeViewComponentBase<ITreeViewCustomItem>>(true).First(c => c.Node != null && match(c.Node));
-        bool IsVisit(UIWidgets.TreeNode<ITreeViewCustomItem> n) => n.Item is TreeViewCustomItem item && item.StringID == "q_visit";
-        Row(n => n.Nodes != null && n.Nodes.Any(IsVisit)).ToggleNode(); // its catalog opens
-        Assert.True(Engine.Click(Row(IsVisit).gameObject));
+        PickInCatalog(editor.CatalogTree, "q_visit");
         string file = System.IO.Path.Combine(Application.dataPath, "..", "quest.txt");
         if (System.IO.File.Exists(file)) System.IO.File.Delete(file);
         Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(editor, "导出任务").gameObject));
@@ -391,12 +398,7 @@ public class EditorScreenTests
     public void TheMartialSkillEditorListsAnArtsFactorsAndKeepsThemWhenAnotherTypeIsTurnedOff()
     {
         var editor = OpenFromMenu<PanelEditorMartialSkill>("武功", out var main);
-        UIWidgets.TreeViewComponentBase<ITreeViewCustomItem> Row(System.Func<UIWidgets.TreeNode<ITreeViewCustomItem>, bool> match) =>
-            editor.CatalogTree.GetComponentsInChildren<UIWidgets.TreeViewComponentBase<ITreeViewCustomItem>>(true).First(c => c.Node != null && match(c.Node));
-        bool IsChangquan(UIWidgets.TreeNode<ITreeViewCustomItem> n) => n.Item is TreeViewCustomItem item && item.StringID == "changquan";
-        var catalog = Row(n => n.Nodes != null && n.Nodes.Any(IsChangquan));
-        if (!catalog.Node.IsExpanded) catalog.ToggleNode(); // its catalog opens
-        Assert.True(Engine.Click(Row(IsChangquan).gameObject));
+        PickInCatalog(editor.CatalogTree, "changquan");
         Engine.RunFrames(1);
         string[] Factors() => Find(editor, "MartialPropertiesItemList").GetComponentsInChildren<InputField>().Where(f => f.name == "ValueInputField")
             .Select(f => f.transform.parent.GetComponentsInChildren<Text>().First(t => t.name == "LabelText").text + " " + f.text).ToArray();
