@@ -208,6 +208,7 @@ public class EntityFunctionTests
         int herbs = backpack.GetItemAmount("herb");
         Engine.ClearLog();
         WorldDataTests.Interact(bush, GeneralInteractionType.Gather);
+        Assert.Equal("采过的草药丛", WorldDataTests.OpenDetail(bush).TitleText.text); // gathered, it is named by its open state (was blank)
         UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
         Assert.Equal(herbs + 2, backpack.GetItemAmount("herb"));
         // the pawnshop's strongbox: its lock is picked, then it is opened (its container row shows) and shut
@@ -218,6 +219,7 @@ public class EntityFunctionTests
         Assert.False(box.NeedUnLock());
         WorldDataTests.Interact(box, GeneralInteractionType.SwitchOn);
         Assert.True(box.GetTarget<EnvironmentObjData>().IsOn);
+        Assert.Equal("打开的铁柜", BootedGame.Panel<PanelEntityDetail>().TitleText.text); // (was blank)
         Assert.Contains(BootedGame.Panel<PanelEntityDetail>().GetComponentsInChildren<UIInteraction>(), u => u.Type == UIInteractionType.General && u.GeneralInteractionID == (int)GeneralInteractionType.PutInAndTakeOut);
         Assert.False(BootedGame.Panel<PanelEntityDetail>().transform.Find("InfoRoot/CharacterInfo").gameObject.activeInHierarchy); // a thing shows no one's portrait
         UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
