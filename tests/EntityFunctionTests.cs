@@ -208,7 +208,9 @@ public class EntityFunctionTests
         int herbs = backpack.GetItemAmount("herb");
         Engine.ClearLog();
         WorldDataTests.Interact(bush, GeneralInteractionType.Gather);
-        Assert.Equal("采过的草药丛", WorldDataTests.OpenDetail(bush).TitleText.text); // gathered, it is named by its open state (was blank)
+        var gathered = WorldDataTests.OpenDetail(bush);
+        Assert.Equal("采过的草药丛", gathered.TitleText.text); // gathered, it is named by its open state (was blank)
+        Assert.Equal("草药已被采过，只剩些枝叶。", gathered.Container["Introduction"].TextMeshProUGUI.text); // and described by it (was blank)
         UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
         Assert.Equal(herbs + 2, backpack.GetItemAmount("herb"));
         // the pawnshop's strongbox: its lock is picked, then it is opened (its container row shows) and shut

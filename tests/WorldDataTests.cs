@@ -350,8 +350,11 @@ public class WorldDataTests
         Engine.ClearLog();
         try
         {
-            Interact(chest, GeneralInteractionType.Investigate); // its contents are told in the record
-            Assert.Contains(RecordModel.Instance.mUserData.RecordList, r => r.Text.Contains("药膏(2)"));
+            var records = RecordModel.Instance.mUserData.RecordList;
+            var last = records.Last();
+            Interact(chest, GeneralInteractionType.Investigate); // its description and its contents are told in the record
+            Assert.Equal("一口寻常的木箱，可存放杂物。", records[records.IndexOf(last) + 1].Text); // (was a blank line)
+            Assert.Contains(records, r => r.Text.Contains("药膏(2)"));
             UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
             Interact(chest, GeneralInteractionType.PutInAndTakeOut);
             var box = BootedGame.Panel<PanelPutInItem>();
