@@ -224,6 +224,7 @@ public class BattleTests
             Character foe = Spar();
             var prepare = BootedGame.Panel<PanelBattlePrepare>();
             prepare.GetComponentsInChildren<Toggle>(true).First(t => t.gameObject.name == "Toggle").isOn = false;
+            UnityEngine.Random.InitState(1); // the same draws whichever tests ran before
             Assert.True(Engine.Click(NewGameSetup.ButtonNamed(prepare, "PrepareDoneBtn").gameObject));
             BattleEntity heroEntity = null;
             bool CommandShown() => BootedGame.Panel<PanelBattle>()?.Container["CommandRoot"].Active == true;
@@ -236,17 +237,23 @@ public class BattleTests
             // on the hero's next one he strikes again, as a player would, till one lands (the disciple
             // stands some forty of them).
             bool Landed() => damage.Any(d => d.type == BattleValueType.WaigongDmg && d.entity == foeEntity.ID && d.value > 0);
-            for (int turn = 1; !Landed(); turn++)
+            // He strikes from the foe's side or back where he can reach it (back-stab: 6% crit chance a level), till
+            // one of his blows lands as a crit and one plainly.
+            var record = panel.RecordItemList;
+            List<string> Lines() => Enumerable.Range(0, record.Count).Select(i => record.GetItem(i).GetComponent<TMPro.TextMeshProUGUI>().text).ToList();
+            List<string> Blows(bool crit) => Lines().Where(l => l.StartsWith($"{hero.GetName()}一拳打向") && l.Contains("受外功伤害") && l.Contains("暴击！") == crit).ToList();
+            int Stab(BattleGridCell c) => battle.GetBackStabLevel(c.AxialPos, foeEntity);
+            for (int turn = 1; !Landed() || Blows(true).Count == 0 || Blows(false).Count == 0; turn++)
             {
-                Assert.True(turn <= 5, "five strikes did not land");
+                Assert.True(turn <= 30, "thirty strikes gave no crit");
                 Assert.False(battle.IsCurrentState<BattleStateOver>());
                 Assert.True(battle.mGrid.TryGetCell(foeEntity.GridPos, out BattleGridCell foeCell));
                 Assert.True(battle.mGrid.TryGetCell(heroEntity.GridPos, out BattleGridCell heroCell));
-                if (turn == 1 || !foeCell.Neighbors.Contains(heroCell.ID))
+                // The grid marks the cells the hero can reach; a click on one beside the foe (his back or side first) walks there.
+                var beside = foeCell.Neighbors.Select(id => battle.mGrid.TryGetCell(id, out var c) ? c : null)
+                    .Where(c => c != null && c.mState == BattleGridCellState.Reachable).OrderByDescending(Stab).FirstOrDefault();
+                if (turn == 1 || !foeCell.Neighbors.Contains(heroCell.ID) || beside != null && Stab(beside) > Stab(heroCell))
                 {
-                    // The grid marks the cells the hero can reach; a click on one beside the foe walks there.
-                    var beside = foeCell.Neighbors.Select(id => battle.mGrid.TryGetCell(id, out var c) ? c : null)
-                        .FirstOrDefault(c => c != null && c.mState == BattleGridCellState.Reachable);
                     Assert.NotNull(beside);
                     Mouse(beside, "OnMouseDown");
                     Assert.Equal(beside.AxialPos, heroEntity.CurrentAction.ActionPoint);
@@ -266,8 +273,12 @@ public class BattleTests
                     || battle.IsCurrentState<BattleStateCommandMove>() && battle.CurrentEntityID == heroEntity.ID && CommandShown(), 600));
             }
             // the battle's record opens a 冲拳's lines with its attack line, which names the attacker
-            var record = panel.RecordItemList;
-            var lines = Enumerable.Range(0, record.Count).Select(i => record.GetItem(i).GetComponent<TMPro.TextMeshProUGUI>().text).ToList();
+            var lines = Lines();
+            // a crit's line tells its 暴击伤害 (150%, a cruel fighter's 170%), and the blow harms more than a plain one
+            int Harm(string l) => int.Parse(System.Text.RegularExpressions.Regex.Match(l, @"受外功伤害<color=#\w+>(\d+)<").Groups[1].Value);
+            string crit = Blows(true)[0];
+            Assert.Contains($"\n暴击！伤害提升至{((ChrNature)hero.Nature == ChrNature.Cruel ? 170 : 150)}%。", crit);
+            Assert.True(Harm(crit) > Blows(false).Max(Harm), crit);
             Assert.Contains(lines, l => l.StartsWith($"{hero.GetName()}一拳打向{foe.GetName()}的"));
             // the numbers float up over the fighters in their value's colour, white as its code
             Assert.Contains(panel.GetComponentsInChildren<TMPro.TextMeshProUGUI>(true), t => t.name == "Numeric" && t.text.StartsWith("-") && t.color == Color.white);
