@@ -85,7 +85,7 @@ public class AllianceContestTests
     }, 400) ? BootedGame.Panel<PanelDialog>() : null;
 
     /// <summary>The leader's bout, as the battle prepare screen offers it: fought out in auto battle.</summary>
-    static bool FightBout()
+    static bool FightBout(List<Character> foes = null)
     {
         float timeScale = Time.timeScale;
         Time.timeScale = 1f; // bouts run on engine time
@@ -96,6 +96,7 @@ public class AllianceContestTests
             {
                 if (BootedGame.Panel<PanelBattlePrepare>() is { } prepare && (prepared = true))
                 {
+                    foes?.AddRange(BattleManager.Instance.GetBattleEnemies().Select(CharacterModel.Instance.GetChrByID).Except(foes).ToList());
                     prepare.GetComponentsInChildren<Toggle>(true).First(t => t.gameObject.name == "Toggle").isOn = true;
                     Engine.Click(NewGameSetup.ButtonNamed(prepare, "PrepareDoneBtn").gameObject);
                 }
@@ -394,7 +395,10 @@ public class AllianceContestTests
             WorldDataTests.WalkTo(cushion);
             Assert.Equal("悟道塔第一层·演武间", BootedGame.Panel<PanelMap>().Container["Title"].TextMeshProUGUI.text); // the room is named
             WorldDataTests.InteractSpecial(cushion, "wudao_jingzuo");
-            Assert.True(FightBout());
+            var foes = new List<Character>();
+            Assert.True(FightBout(foes));
+            // the room's fighter has talents to fight with (臂力, 根骨), not a blank man's 0s
+            Assert.All(foes, f => Assert.True(f.GetCurrentValue(CharacterPropertyType.LvLi) > 0 && f.GetCurrentValue(CharacterPropertyType.GenGu) > 0));
             Assert.True(tower.IsStageOn());
         }
         Assert.Equal(5, tower.mUserData.FinishedCountInCurrentStage);
