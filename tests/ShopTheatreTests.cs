@@ -112,6 +112,21 @@ public class ShopTheatreTests
         Assert.True(BuildingTests.RunTime(() => data.IncomeToday > 0, 2000));
         Assert.True(onShelf() < dishes);
         Assert.True(ItemModel.Instance.GetMoney() > money);
+        // as a 药铺 it serves the region's passers-by too, several a quarter: five salves go in fewer than five sales
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "ChangeTypeBtn").gameObject));
+        Assert.True(Engine.Click(BootedGame.Panel<PanelChangeShopType>().mItemList.GetItem(2).gameObject)); // the dishes go back to the vault
+        int salves = vault.GetItemAmount("salve");
+        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "salve", 5); // a give, as the debug menu's 添加物品 would: the shopkeeper's shelf is shared by later tests
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "SetGoodsBtn").gameObject));
+        var goods = BootedGame.Panel<PanelGoodsSetting>();
+        ShopTests.Pick(goods.InventoryItemList, "salve", 5);
+        UIManager.Instance.Close(goods);
+        Assert.Equal((5, salves), (onShelf(), vault.GetItemAmount("salve")));
+        var records = panel.Container["RecordItemList"].ItemList;
+        int shown = records.Count;
+        UnityEngine.Random.InitState(1);
+        Assert.True(BuildingTests.RunTime(() => onShelf() == 0, 2000));
+        Assert.InRange(Enumerable.Range(shown, records.Count - shown).Count(i => records.GetItem(i).GetComponent<TMPro.TextMeshProUGUI>().text.Contains("药膏")), 1, 4);
         // the keeper is recalled: the shop stops selling (later tests see no income from it)
         Assert.True(Engine.Click(panel.RecallBtn.gameObject));
         Assert.Equal(-1, data.ChrID);
