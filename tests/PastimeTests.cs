@@ -39,6 +39,19 @@ public class PastimeTests
         EventDispatcher.RemoveListener("Record.AddRecord", onRecord);
         Assert.True(records >= 2); // the roll and its outcome are told
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+        // the island's gambling house, watched a while: the room tells a gambler's small win (300-499, his own record's) as a win
+        WorldDataTests.TravelTo("xuanyuandao", "轩");
+        WorldDataTests.WalkTo("xuanyuandao", "dufang");
+        string told = null, smallWin = null;
+        onRecord = r => told = r.Text;
+        System.Action<int, SocialRecord> onGamble = (id, r) => { if (r.Text == "60049" && int.Parse(r.Args.Split('|')[2]) < 800) smallWin = told; };
+        EventDispatcher.AddListener("Record.AddRecord", onRecord);
+        EventDispatcher.AddListener("Character.AddContactRecord", onGamble);
+        UnityEngine.Random.InitState(1);
+        Assert.True(BuildingTests.RunTime(() => smallWin != null, 3000, 0.5f));
+        EventDispatcher.RemoveListener("Record.AddRecord", onRecord);
+        EventDispatcher.RemoveListener("Character.AddContactRecord", onGamble);
+        Assert.EndsWith("手气不错，小赢了一把。", smallWin);
         WorldDataTests.WalkTo(MapModel.Instance.mGameData.HomeMapID, MapModel.Instance.GetMapInfo(MapModel.Instance.mGameData.HomeMapID).StartRegionID);
     }
 }
