@@ -176,6 +176,15 @@ public class ShopTheatreTests
         Assert.True(BuildingTests.RunTime(() => onShelf() < wine, 2000));
         Assert.True(data.VisitorToday > 0 || data.VisitorYesterday > 0);
         Assert.True(ItemModel.Instance.GetMoney() > money);
+        // the record of a visit tells its visitors and takings, which the screen's income of the day adds
+        var records = panel.Container["RecordItemList"].ItemList;
+        string Last() => records.GetItem(records.Count - 1).GetComponent<TMPro.TextMeshProUGUI>().text;
+        string date = TimeModel.Instance.GetShortChineseDate();
+        int income = int.Parse(panel.InfoTexts[11].text), count = records.Count;
+        Assert.True(BuildingTests.RunTime(() => records.Count > count && Last().Contains("看客"), 200));
+        var visit = System.Text.RegularExpressions.Regex.Match(Last(), @"^(.+?)，来了\d+位看客，(?:售出.+)?得银(\d+)两。$");
+        Assert.True(visit.Success, Last());
+        Assert.Equal((visit.Groups[1].Value == date ? income : 0) + int.Parse(visit.Groups[2].Value), int.Parse(panel.InfoTexts[11].text));
         // the manager is recalled and the hands let go: no more visits or wages (later tests see no money from it)
         Assert.True(Engine.Click(panel.RecallProcuressBtn.gameObject));
         Assert.Equal(-1, data.ProcuressChrID);
