@@ -39,19 +39,22 @@ public class PastimeTests
         EventDispatcher.RemoveListener("Record.AddRecord", onRecord);
         Assert.True(records >= 2); // the roll and its outcome are told
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
-        // the island's gambling house, watched a while: the room tells a gambler's small win (300-499, his own record's) as a win
+        // the island's gambling house, watched a while: the room tells a gambler's small win (300-499, his own record's) as a
+        // win, and a loss that left him money as no loss of all he had
         WorldDataTests.TravelTo("xuanyuandao", "轩");
         WorldDataTests.WalkTo("xuanyuandao", "dufang");
-        string told = null, smallWin = null;
+        string told = null, smallWin = null, lossLeft = null;
         onRecord = r => told = r.Text;
-        System.Action<int, SocialRecord> onGamble = (id, r) => { if (r.Text == "60049" && int.Parse(r.Args.Split('|')[2]) < 800) smallWin = told; };
+        System.Action<int, SocialRecord> onGamble = (id, r) => { if (r.Text == "60049" && int.Parse(r.Args.Split('|')[2]) < 800) smallWin = told;
+            else if (r.Text == "60050" && ((CharacterEntity)MapEntityModel.Instance.GetEntityByChrID(id)).GetMoney() > 0) lossLeft = told; };
         EventDispatcher.AddListener("Record.AddRecord", onRecord);
         EventDispatcher.AddListener("Character.AddContactRecord", onGamble);
         UnityEngine.Random.InitState(1);
-        Assert.True(BuildingTests.RunTime(() => smallWin != null, 3000, 0.5f));
+        Assert.True(BuildingTests.RunTime(() => smallWin != null && lossLeft != null, 6000, 0.5f));
         EventDispatcher.RemoveListener("Record.AddRecord", onRecord);
         EventDispatcher.RemoveListener("Character.AddContactRecord", onGamble);
         Assert.EndsWith("手气不错，小赢了一把。", smallWin);
+        Assert.EndsWith("手气不佳，输了一把。", lossLeft);
         WorldDataTests.WalkTo(MapModel.Instance.mGameData.HomeMapID, MapModel.Instance.GetMapInfo(MapModel.Instance.mGameData.HomeMapID).StartRegionID);
     }
 }
