@@ -212,14 +212,14 @@ public class TreeReachTests
             Assert.All(gifts, g => Assert.DoesNotContain("一份", g));
             var carried = entities.mUserData.mEntityDataDict.Values.SelectMany(e => e.GetBackpackList(true) ?? new List<int>()).ToHashSet();
             Assert.All(ItemModel.Instance.mItemListUserData.ItemDataMap.Values.Where(i => i.InfoID == "rice_dish"), i => Assert.Contains(i.ID, carried)); // the dishes eaten up are gone
-            // a gambler of the island: his detail's experiences tell his winnings and losses in the game's money, 两
+            // a gambler of the island: his detail's experiences tell his winnings, losses and wages in the game's money, 两
             var gambler = entities.mUserData.mEntityDataDict.Values.First(e => e.LocationID == "xuanyuandao" && e.GetEntityType() == MapEntityType.Character
                 && SocialContactModel.Instance.GetSocialData(e.TargetID)?.Records.Any(r => r.Text is "60049" or "60050") == true);
             var detail = WorldDataTests.OpenDetail(gambler);
             detail.Container["SocialToggle"].Toggle.isOn = true;
-            var bets = Enumerable.Range(0, detail.mExperiencetemList.Count).Select(i => detail.mExperiencetemList.GetItem(i).GetComponent<TMPro.TextMeshProUGUI>().text).Where(t => t.Contains("赌钱")).ToList();
+            var bets = Enumerable.Range(0, detail.mExperiencetemList.Count).Select(i => detail.mExperiencetemList.GetItem(i).GetComponent<TMPro.TextMeshProUGUI>().text).Where(t => t.Contains("赌钱") || t.Contains("做工")).ToList();
             Assert.NotEmpty(bets);
-            Assert.All(bets, t => Assert.Matches(@"赌钱，(赢|输)了\d+两。$", t));
+            Assert.All(bets, t => Assert.Matches(@"(赌钱，(赢|输)了|做工，挣了)\d+两[。，]", t));
             UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
             Assert.Empty(BootedGame.Errors(Engine.GetLog()));
         }
