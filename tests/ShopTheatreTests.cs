@@ -112,6 +112,21 @@ public class ShopTheatreTests
         Assert.True(BuildingTests.RunTime(() => data.IncomeToday > 0, 2000));
         Assert.True(onShelf() < dishes);
         Assert.True(ItemModel.Instance.GetMoney() > money);
+        // as a 药铺 it serves the region's passers-by too, several a quarter: five salves go in fewer than five sales
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "ChangeTypeBtn").gameObject));
+        Assert.True(Engine.Click(BootedGame.Panel<PanelChangeShopType>().mItemList.GetItem(2).gameObject)); // the dishes go back to the vault
+        int salves = vault.GetItemAmount("salve");
+        ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "salve", 5); // a give, as the debug menu's 添加物品 would: the shopkeeper's shelf is shared by later tests
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "SetGoodsBtn").gameObject));
+        var goods = BootedGame.Panel<PanelGoodsSetting>();
+        ShopTests.Pick(goods.InventoryItemList, "salve", 5);
+        UIManager.Instance.Close(goods);
+        Assert.Equal((5, salves), (onShelf(), vault.GetItemAmount("salve")));
+        var records = panel.Container["RecordItemList"].ItemList;
+        int shown = records.Count;
+        UnityEngine.Random.InitState(1);
+        Assert.True(BuildingTests.RunTime(() => onShelf() == 0, 2000));
+        Assert.InRange(Enumerable.Range(shown, records.Count - shown).Count(i => records.GetItem(i).GetComponent<TMPro.TextMeshProUGUI>().text.Contains("药膏")), 1, 4);
         // the keeper is recalled: the shop stops selling (later tests see no income from it)
         Assert.True(Engine.Click(panel.RecallBtn.gameObject));
         Assert.Equal(-1, data.ChrID);
@@ -161,6 +176,15 @@ public class ShopTheatreTests
         Assert.True(BuildingTests.RunTime(() => onShelf() < wine, 2000));
         Assert.True(data.VisitorToday > 0 || data.VisitorYesterday > 0);
         Assert.True(ItemModel.Instance.GetMoney() > money);
+        // the record of a visit tells its visitors and takings, which the screen's income of the day adds
+        var records = panel.Container["RecordItemList"].ItemList;
+        string Last() => records.GetItem(records.Count - 1).GetComponent<TMPro.TextMeshProUGUI>().text;
+        string date = TimeModel.Instance.GetShortChineseDate();
+        int income = int.Parse(panel.InfoTexts[11].text), count = records.Count;
+        Assert.True(BuildingTests.RunTime(() => records.Count > count && Last().Contains("看客"), 200));
+        var visit = System.Text.RegularExpressions.Regex.Match(Last(), @"^(.+?)，来了\d+位看客，(?:售出.+)?得银(\d+)两。$");
+        Assert.True(visit.Success, Last());
+        Assert.Equal((visit.Groups[1].Value == date ? income : 0) + int.Parse(visit.Groups[2].Value), int.Parse(panel.InfoTexts[11].text));
         // the manager is recalled and the hands let go: no more visits or wages (later tests see no money from it)
         Assert.True(Engine.Click(panel.RecallProcuressBtn.gameObject));
         Assert.Equal(-1, data.ProcuressChrID);
