@@ -40,6 +40,18 @@ public class MartialTests
     }
 
     [Fact]
+    public void TheMainScreensMartialListTellsTheSelectedArt()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(BootedGame.Panel<PanelMain>(), "MartialInventoryBtn").gameObject));
+        var list = BootedGame.Panel<PanelMartialList>();
+        var detail = list.GetComponentInChildren<MartialDetailUI>();
+        Assert.Equal("<color=#FFFFFF>基本内功</color>", detail.MartialNameText.text); // the first art listed is selected
+        Assert.Equal("吐纳调息、积蓄内力的入门功夫。", detail.MartialDescText.text); // was blank
+        UIManager.Instance.Close(list);
+    }
+
+    [Fact]
     public void TechTreeStartsResearchThatResearchersFinish()
     {
         NewGameSetup.EnsureSchoolConfirmed();
@@ -64,6 +76,7 @@ public class MartialTests
         Engine.RunFrames(2);
         var panel = BootedGame.Panel<PanelTechTree>();
         Assert.NotNull(panel);
+        Assert.Equal("门派经营的基本学问，是钻研其他技艺的前提。", panel.Container["CurResearchDescText"].TextMeshProUGUI.text); // was blank
         int money = ItemModel.Instance.GetMoney();
         // the tree's start button pays the cost and makes the selected research current
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "StartBtn").gameObject));

@@ -140,6 +140,8 @@ public class RoomTests
         string name = KnowledgeModel.Instance.GetKnowledgeInfoByID("wenxue").GetName();
         var list = pick.GetComponentsInChildren<ItemList>().First(l => l.name == "MartialSkillList");
         var row = Enumerable.Range(0, list.Count).Select(list.GetItem).First(t => t.gameObject.activeSelf && t.Find("Name").GetComponent<TMPro.TextMeshProUGUI>().text == name);
+        Assert.True(Engine.Click(row.Find("Button").gameObject)); // the row's detail tells the knowledge (was blank)
+        Assert.Equal("读书识字、吟诗作文的学问。", pick.KnowledgeDetailUI.DescText.text);
         row.Find("Toggle").GetComponent<UnityEngine.UI.Toggle>().isOn = true;
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(pick, "OKBtn").gameObject));
         Assert.Equal("wenxue", chr.playerData.KnowledgeID);

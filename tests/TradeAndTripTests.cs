@@ -24,6 +24,7 @@ public class TradeAndTripTests
             var nodes = (Dictionary<string, TransformContainer>)typeof(PanelTechTree).GetField("mResearchUIMap", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(tree);
             Assert.True(Engine.Click(nodes["research_high_smithy"].transform.gameObject));
             Assert.Equal("铁匠铺可以融合锻造。", tree.Container["AddDescText"].TextMeshProUGUI.text);
+            Assert.Equal("钻研更精深的锻造之法。", tree.Container["CurResearchDescText"].TextMeshProUGUI.text); // was blank
             Afford(TechnologyModel.Instance.GetResearchInfoById("research_high_smithy").Cost);
             Assert.True(Engine.Click(NewGameSetup.ButtonNamed(tree, "StartBtn").gameObject));
             CloseHall(hall);
