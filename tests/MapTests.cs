@@ -14,6 +14,9 @@ public class MapTests
         var map = MapModel.Instance;
         Assert.Equal(map.mGameData.HomeMapID, map.mUserData.LocationID);
         Engine.ClearLog();
+        var detail = WorldDataTests.OpenDetail(MapEntityModel.Instance.GetEntityData("home_cart_driver"));
+        Assert.False(detail.Container["NoClothMask"].Active); // he wears his robe (the world's people all read 他未着衣衫)
+        UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
         // leaving home: the cart driver at the gate offers the location map, whose pick opens the travel preparation
         // screen that picks the party; OK sets off
         WorldDataTests.TravelTo(map.mGameData.StartLocationID, map.GetMapInfo(map.mGameData.StartLocationID).GetName().Substring(0, 1));
