@@ -169,6 +169,8 @@ public class AllianceContestTests
         int applicant = school.GetEnrollList()[0];
         var entity = MapEntityModel.Instance.GetEntityByChrID(applicant);
         Assert.Equal((MapModel.Instance.mGameData.HomeMapID, "0"), (entity.LocationID, entity.RegionID)); // waiting at the gate
+        Assert.False(WorldDataTests.OpenDetail(entity).Container["NoClothMask"].Active); // in his robe (was 他未着衣衫)
+        UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
         Assert.Equal((AllianceModel.Instance.mGameData.IdleManAllianceID, true), (chars.GetChrByID(applicant).Alliance, chars.GetChrByID(applicant).GetRealAge() >= 14)); // a grown man of the idle men
 
         panel = OpenMainHall();
