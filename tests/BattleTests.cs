@@ -143,6 +143,8 @@ public class BattleTests
             Assert.True(chases > 0); // a plain blow now and then chases with another (追击)
             var overPanel = BootedGame.Panel<PanelBattleOver>();
             Assert.NotNull(overPanel);
+            // the leader's row tells the 潜力 the fight gave him
+            Assert.NotEqual("0", overPanel.MsgList.GetItem(0).GetComponentsInChildren<TMPro.TextMeshProUGUI>(true).First(t => t.name == "PotentialValue").text);
             // a dodged blow's line in the battle's record names who dodged: the one struck at (对方), as a parry's line does
             var record = BootedGame.Panel<PanelBattle>().RecordItemList;
             var lines = Enumerable.Range(0, record.Count).Select(i => record.GetItem(i).GetComponent<TMPro.TextMeshProUGUI>().text).ToList();

@@ -482,12 +482,11 @@ public partial class BattleManager
     }
 
     /// <summary>
-    /// Potential grows with the experience and the gainer's potential factor (in percent).
+    /// Potential is a tenth of the experience; the result screen adds the gainer's potential factor as a bonus.
     /// </summary>
     public int CalcGainPotential(Character gainer, Character opponent)
     {
-        int factor = gainer.GetCurrentValue(CharacterPropertyType.PotentialFactor);
-        return Mathf.Max(0, CalcGainExperience(gainer, opponent) * factor / 100 / 10);
+        return Mathf.Max(0, CalcGainExperience(gainer, opponent) / 10);
     }
 
     private float GetExperienceScore(Character chr)
