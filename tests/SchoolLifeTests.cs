@@ -322,6 +322,8 @@ public class SchoolLifeTests
             var disciples = HardestSchool();
             var model = CharacterModel.Instance;
             int companion = disciples[0];
+            AudioDebugTests.Run("增加声望"); // a new school has none to lose: the player adds 100 by the debug menu
+            AudioDebugTests.EnterAmount(100);
             WorldDataTests.TravelTo("xuanyuandao", "轩", id => id == companion);
             Engine.ClearLog();
             var striker = FirstToStrike(disciples.Skip(1));
@@ -338,6 +340,7 @@ public class SchoolLifeTests
             Assert.NotNull(BootedGame.Panel<PanelPrompt>());
             Assert.Contains(prompts, p => p.Content == betrayal);
             Assert.Contains(betrayal, CharacterInteractionTests.Records());
+            Assert.Contains("门派声望减少30。", CharacterInteractionTests.Records()); // 3% of the prestige, 30 at least (it read 3)
             Assert.Contains(LocalizationManager.Instance.GetText("309"), CharacterInteractionTests.Records());
             ShowsModifier(companion, "panicky");
             Assert.Empty(BootedGame.Errors(Engine.GetLog()));
