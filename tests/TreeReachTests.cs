@@ -179,8 +179,11 @@ public class TreeReachTests
                 "Cure", "BecomeGoodFriend" }.Select(t => "EAIAction" + t).ToList();
             var ran = new HashSet<string>();
             var succeeded = new HashSet<string>();
+            var asked = new List<string>(); // the world's dialogs, as put up
             bool Reached(IEnumerable<string> run, IEnumerable<string> success)
             {
+                if (BootedGame.Panel<PanelDialog>() is { } shown)
+                    asked.Add(shown.TitleText.text);
                 AnswerTheWorld();
                 foreach (var data in trees.Values)
                 {
@@ -203,13 +206,18 @@ public class TreeReachTests
             BuildingTests.AnswerYes();
             Assert.Null(entities.mUserData.MateID);
             var gifts = new List<string>(); // the gifts' records: "X送给Y1件花瓶。"
-            System.Action<RecordData> onGift = r => { if (r.Text.Contains("送给")) gifts.Add(r.Text); };
+            var paid = new List<string>(); // the money paid to killers sent after the party: "你赔了4000两银子，替X了结了这段恩怨。"
+            System.Action<RecordData> onGift = r => { if (r.Text.Contains("送给")) gifts.Add(r.Text); if (r.Text.Contains("了结了这段恩怨")) paid.Add(r.Text); };
             EventDispatcher.AddListener("Record.AddRecord", onGift);
             Assert.True(BuildingTests.RunTime(() => Reached(eai, succeed), 200000, 0.5f),
                 "not run: " + string.Join(" ", eai.Except(ran)) + "; not succeeded: " + string.Join(" ", succeed.Except(succeeded)));
             EventDispatcher.RemoveListener("Record.AddRecord", onGift);
             Assert.NotEmpty(gifts);
             Assert.All(gifts, g => Assert.DoesNotContain("一份", g));
+            // killers sent after the party are counted as people (仇家二人, it read 二个仇家) and paid off in 两, as the
+            // dialog's button offers (the record read 文钱)
+            Assert.All(asked.Where(t => t.Contains("找上门来")), t => Assert.Matches("^仇家[一二三四五六七八九十]+人找上门来", t));
+            Assert.All(paid, p => Assert.Matches("^你赔了\\d+两银子，替.+了结了这段恩怨。$", p));
             var carried = entities.mUserData.mEntityDataDict.Values.SelectMany(e => e.GetBackpackList(true) ?? new List<int>()).ToHashSet();
             Assert.All(ItemModel.Instance.mItemListUserData.ItemDataMap.Values.Where(i => i.InfoID == "rice_dish"), i => Assert.Contains(i.ID, carried)); // the dishes eaten up are gone
             Assert.Empty(BootedGame.Errors(Engine.GetLog()));
