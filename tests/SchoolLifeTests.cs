@@ -322,8 +322,7 @@ public class SchoolLifeTests
             var disciples = HardestSchool();
             var model = CharacterModel.Instance;
             int companion = disciples[0];
-            AudioDebugTests.Run("增加声望"); // a new school has none to lose: the player adds 100 by the debug menu
-            AudioDebugTests.EnterAmount(100);
+            SchoolModel.Instance.ChangePrestige(100, MsgShowType.None); // a new school has none to lose: 100, as the debug menu's 增加声望 adds it
             WorldDataTests.TravelTo("xuanyuandao", "轩", id => id == companion);
             Engine.ClearLog();
             var striker = FirstToStrike(disciples.Skip(1));
