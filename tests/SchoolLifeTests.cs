@@ -322,6 +322,7 @@ public class SchoolLifeTests
             var disciples = HardestSchool();
             var model = CharacterModel.Instance;
             int companion = disciples[0];
+            SchoolModel.Instance.ChangePrestige(100, MsgShowType.None); // a new school has none to lose: 100, as the debug menu's 增加声望 adds it
             WorldDataTests.TravelTo("xuanyuandao", "轩", id => id == companion);
             Engine.ClearLog();
             var striker = FirstToStrike(disciples.Skip(1));
@@ -338,6 +339,7 @@ public class SchoolLifeTests
             Assert.NotNull(BootedGame.Panel<PanelPrompt>());
             Assert.Contains(prompts, p => p.Content == betrayal);
             Assert.Contains(betrayal, CharacterInteractionTests.Records());
+            Assert.Contains("门派声望减少30。", CharacterInteractionTests.Records()); // 3% of the prestige, 30 at least (it read 3)
             Assert.Contains(LocalizationManager.Instance.GetText("309"), CharacterInteractionTests.Records());
             ShowsModifier(companion, "panicky");
             Assert.Empty(BootedGame.Errors(Engine.GetLog()));
