@@ -126,6 +126,11 @@ public static class PrefabParts
         var animEditor = Part<PanelEditableAnimEditor>("PanelEditableAnimEditor");
         Object.DestroyImmediate(animEditor.AnimPlayer.gameObject);
         animEditor.AnimPlayer = null;
+        // Its tool panel's part and tool dropdowns list these (InitToolPanel): the parts in attachment order (0 the
+        // picture, 1-3 the upper, middle and lower hurt slots, 4 the hit effect's, 5 the ground effect's), the handles
+        // move, rotate, scale.
+        animEditor.AnimParts = new() { "图片", "上受击点", "中受击点", "下受击点", "命中特效点", "环境特效点" };
+        animEditor.Tools = new() { "移动", "旋转", "缩放" };
         // PanelSmallMap.AddMapMark: one mark sprite per SmallMapMarkType.
         typeof(PanelSmallMap).GetField("m_MarkSprites", flags).SetValue(Part<PanelSmallMap>("PanelSmallMap"),
             Enumerable.Range(0, System.Enum.GetValues(typeof(SmallMapMarkType)).Length).Select(i => Resources.Load<Sprite>("MapMark" + i)).ToArray());

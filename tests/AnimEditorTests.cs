@@ -32,6 +32,16 @@ public class AnimEditorTests
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(idEditor, "OKBtn").gameObject));
         Assert.True(Engine.Click(Child(animEditor, "EditFrameBtn")));
         Engine.RunFrames(1);
+        // The tool panel offers the parts a frame moves (the picture and its five slots) and the three handles:
+        // 旋转 picked shows the rotate handle in place of the move handle.
+        var parts = animEditor.PartDrop;
+        Assert.Equal(6, parts.options.Count);
+        var tools = animEditor.ToolDrop;
+        Assert.True(Child(animEditor, "TransHandle").activeSelf);
+        tools.value = tools.options.FindIndex(o => o.text == "旋转");
+        Assert.True(Child(animEditor, "RotHandle").activeSelf);
+        Assert.False(Child(animEditor, "TransHandle").activeSelf);
+        tools.value = 0;
 
         // The frame's picture: the image picker's Import opens the Windows file dialog, which this
         // machine lacks (Comdlg32.dll: DllNotFoundException). The test begins where the dialog
