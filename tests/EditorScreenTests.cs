@@ -413,6 +413,11 @@ public class EditorScreenTests
         Engine.RunFrames(1);
         Assert.Equal(fist, Factors());
         Assert.Equal(150, MartialSkillModel.Instance.GetSkillInfoByID("changquan").Properties["AtkFactor"]);
+        // Its move (长拳 has one active move) picked in the moves tree offers the battle events its own trigger can take.
+        var move = Find(editor, "ActiveMovesTree").GetComponentsInChildren<TreeViewNode>(true).First(n => n.Data?.mContent is EditorMoveData);
+        Assert.True(Engine.Click(move.mContentToggle.gameObject));
+        Assert.Equal(new[] { "战斗实体准备施展招式", "战斗实体发布招式指令", "战斗实体招式造成伤害", "任意战斗实体当前招式击倒敌人", "战斗实体施展招式结束" },
+            Find(editor, "AddTriggerBtn").GetComponent<Dropdown>().options.Select(o => o.text));
         Dump();
         Assert.Empty(ModEditorSetup.JobErrors());
         UIManager.Instance.Close(editor);
