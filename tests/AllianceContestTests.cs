@@ -98,6 +98,7 @@ public class AllianceContestTests
                 {
                     foes?.AddRange(BattleManager.Instance.GetBattleEnemies().Select(CharacterModel.Instance.GetChrByID).Except(foes).ToList());
                     prepare.GetComponentsInChildren<Toggle>(true).First(t => t.gameObject.name == "Toggle").isOn = true;
+                    UnityEngine.Random.InitState(1); // the bout's draws the same whichever tests ran before (world time ran between bouts)
                     Engine.Click(NewGameSetup.ButtonNamed(prepare, "PrepareDoneBtn").gameObject);
                 }
                 if (BootedGame.Panel<PanelBattleOver>() is { } over && BattleManager.Instance.IsCurrentState<BattleStateOver>())
@@ -390,7 +391,6 @@ public class AllianceContestTests
         Assert.Equal(5, tower.mUserData.CushionMap.Count);
 
         // each of the floor's five rooms: sitting on the cushion calls the room's foes, and the bout clears it
-        UnityEngine.Random.InitState(1); // the same draws whichever tests ran before (the leader fights alone)
         foreach (var cushionID in tower.mUserData.CushionMap.Values.ToList())
         {
             var cushion = MapEntityModel.Instance.GetEntityData(cushionID);

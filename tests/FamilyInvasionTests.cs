@@ -39,6 +39,8 @@ public class FamilyInvasionTests
             Assert.True(alliance.CanInvade());
             // the invasion check picks one of the hostile (the robbers, when they come first, are answered as they
             // come): the family's rumour, and eight quarters later its disciples, as many as its revenge tier sends
+            // (seeded: which of the hostile comes is drawn at each check; the tests before drew the robbers six times running)
+            UnityEngine.Random.InitState(1);
             Assert.True(BuildingTests.RunTime(() => school.mUserData.PrepareInvade && school.mUserData.InvadeAllianceID == family, 8000));
             Assert.True(school.mUserData.InvadeForRevenging);
             Assert.True(BuildingTests.RunTime(() => BootedGame.Panel<PanelInvade>() != null, 400, answerRobbers: false));

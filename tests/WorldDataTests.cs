@@ -160,7 +160,9 @@ public class WorldDataTests
         Engine.RunFrames(2);
         var exit = BootedGame.Panel<PanelMap>().GetComponentsInChildren<UIRegionItem>().First(i => i.Direction == came[step].direction);
         Assert.True(Engine.Click(exit.gameObject));
-        Assert.True(Engine.RunUntil(() => map.IsPlayerPosition(location, step) && !map.IsAnimating(), 300));
+        int frames = 0; // an autosave's frames (its thread writes in wall-clock time) are not counted
+        Engine.RunUntil(() => map.IsPlayerPosition(location, step) && !map.IsAnimating() || !UIManager.Instance.IsUniquePanelOpened(PanelEnum.AutoSave) && ++frames > 300, 30000);
+        Assert.True(map.IsPlayerPosition(location, step) && !map.IsAnimating());
     }
 
     /// <summary>
