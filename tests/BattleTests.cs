@@ -82,6 +82,10 @@ public class BattleTests
         return weapon;
     }
 
+    /// <summary>The lines of the battle's record, as the battle screen shows them.</summary>
+    static List<string> RecordLines(PanelBattle panel) =>
+        Enumerable.Range(0, panel.RecordItemList.Count).Select(i => panel.RecordItemList.GetItem(i).GetComponent<TMPro.TextMeshProUGUI>().text).ToList();
+
     [Fact]
     public void ACompeteWithAnNpcIsFoughtFromThePreparePanelToTheResult()
     {
@@ -146,8 +150,7 @@ public class BattleTests
             // the leader's row tells the 潜力 the fight gave him
             Assert.NotEqual("0", overPanel.MsgList.GetItem(0).GetComponentsInChildren<TMPro.TextMeshProUGUI>(true).First(t => t.name == "PotentialValue").text);
             // a dodged blow's line in the battle's record names who dodged: the one struck at (对方), as a parry's line does
-            var record = BootedGame.Panel<PanelBattle>().RecordItemList;
-            var lines = Enumerable.Range(0, record.Count).Select(i => record.GetItem(i).GetComponent<TMPro.TextMeshProUGUI>().text).ToList();
+            var lines = RecordLines(BootedGame.Panel<PanelBattle>());
             Assert.All(lines.Where(l => l.Contains("避开了这一招")), l => Assert.EndsWith("\n对方一闪身，避开了这一招。", l));
 
             // Leaving from the result panel (it closes after a quarter second) clears the field.
@@ -241,8 +244,7 @@ public class BattleTests
             bool Landed() => damage.Any(d => d.type == BattleValueType.WaigongDmg && d.entity == foeEntity.ID && d.value > 0);
             // He strikes from the foe's side or back where he can reach it (back-stab: 6% crit chance a level), till
             // one of his blows lands as a crit and one plainly.
-            var record = panel.RecordItemList;
-            List<string> Lines() => Enumerable.Range(0, record.Count).Select(i => record.GetItem(i).GetComponent<TMPro.TextMeshProUGUI>().text).ToList();
+            List<string> Lines() => RecordLines(panel);
             List<string> Blows(bool crit) => Lines().Where(l => l.StartsWith($"{hero.GetName()}一拳打向") && l.Contains("受外功伤害") && l.Contains("暴击！") == crit).ToList();
             int Stab(BattleGridCell c) => battle.GetBackStabLevel(c.AxialPos, foeEntity);
             for (int turn = 1; !Landed() || Blows(true).Count == 0 || Blows(false).Count == 0; turn++)

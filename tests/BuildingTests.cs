@@ -12,6 +12,16 @@ public class BuildingTests
 
     public static void School() => NewGameSetup.EnsureSchoolConfirmed();
 
+    /// <summary>Runs frames until the condition holds or maxFrames have passed. An autosave holds the world while its
+    /// thread writes (wall-clock time, longer under load): its frames are not counted.</summary>
+    public static bool RunUntilNotSaving(System.Func<bool> until, int maxFrames)
+    {
+        bool met = false;
+        int frames = 0;
+        Engine.RunUntil(() => (met = until()) || !UIManager.Instance.IsUniquePanelOpened(PanelEnum.AutoSave) && ++frames > maxFrames, maxFrames * 100);
+        return met;
+    }
+
     /// <summary>
     /// Lets game time run (the speed buttons' state) until the condition holds; a frame is a second
     /// (ten game minutes), or the given part of one. The robbers are answered as they come, unless the
@@ -27,19 +37,12 @@ public class BuildingTests
             Engine.FrameDeltaTime = frameSeconds;
             time.PlayerTimeScale = 1;
             time.TimeStop = 0;
-            // An autosave holds the world while its thread writes (wall-clock time, longer under load):
-            // its frames are not counted.
-            bool met = false;
-            int frames = 0;
-            Engine.RunUntil(() =>
+            return RunUntilNotSaving(() =>
             {
                 if (answerRobbers)
                     AnswerTheRobbers();
-                if (met = until())
-                    return true;
-                return !UIManager.Instance.IsUniquePanelOpened(PanelEnum.AutoSave) && ++frames > maxFrames;
-            }, maxFrames * 100);
-            return met;
+                return until();
+            }, maxFrames);
         }
         finally
         {

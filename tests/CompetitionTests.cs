@@ -27,6 +27,14 @@ public class CompetitionTests
         return shown;
     }
 
+    /// <summary>A foe's shown 气血 is at least 100 + his years × half of 根骨 5 and 1 a level of 基本内功 (his modifiers
+    /// may add to 根骨; a later foe's levels are higher).</summary>
+    internal static void HasHisYearsHp(MapEntityData foe, int hp)
+    {
+        var man = foe.GetTarget<Character>();
+        Assert.True(hp >= 100 + man.GetRealAge() * 5 / 2 + man.GetMartialSkillDataByID("basic0").Lvl, $"气血 {hp}");
+    }
+
     [Fact]
     public void AChallengerComesWhenDueAndLeavesBeaten()
     {
@@ -53,9 +61,7 @@ public class CompetitionTests
         // 根骨, and 1 a level of 基本内功; 1.5 a point of 臂力, 3 of his 长拳 and 2 a level of 基本拳法 (with no talents they
         // read 101 and 7)
         var (hp, attack) = Shown(challenger);
-        var man = challenger.GetTarget<Character>();
-        var (age, inner) = (man.GetRealAge(), man.GetMartialSkillDataByID("basic0").Lvl); // a later challenger's levels are higher
-        Assert.True(hp >= 100 + age * 5 / 2 + inner, $"气血 {hp}"); // 根骨 5 or more (his modifiers may add to it)
+        HasHisYearsHp(challenger, hp);
         Assert.InRange(attack, 13, 27);
         WorldDataTests.Interact(challenger, GeneralInteractionType.Compete);
         UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);

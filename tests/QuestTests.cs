@@ -98,9 +98,7 @@ public class QuestTests
         // his 气血 and 攻击 carry his basic skills and talents as the challenger's do: 100 + his years (30 when posted) × half
         // his 根骨, 1 a level of 基本内功; 1.5 a point of 臂力, 2 a level of 基本拳法 (with no talents they read 101 and 6)
         var (hp, attack) = CompetitionTests.Shown(target);
-        var man = target.GetTarget<Character>();
-        var (age, inner) = (man.GetRealAge(), man.GetMartialSkillDataByID("basic0").Lvl); // a later challenger's levels are higher
-        Assert.True(hp >= 100 + age * 5 / 2 + inner, $"气血 {hp}"); // 根骨 5 or more (his modifiers may add to it)
+        CompetitionTests.HasHisYearsHp(target, hp);
         Assert.InRange(attack, 10, 24);
         WorldDataTests.WalkTo(target);
         Assert.True(BuildingTests.RunTime(() => time.TotalQuarters + 1 >= bounty.mUserData.NextBountyTime && time.TotalQuarters % 96 == 95

@@ -160,9 +160,7 @@ public class WorldDataTests
         Engine.RunFrames(2);
         var exit = BootedGame.Panel<PanelMap>().GetComponentsInChildren<UIRegionItem>().First(i => i.Direction == came[step].direction);
         Assert.True(Engine.Click(exit.gameObject));
-        int frames = 0; // an autosave's frames (its thread writes in wall-clock time) are not counted
-        Engine.RunUntil(() => map.IsPlayerPosition(location, step) && !map.IsAnimating() || !UIManager.Instance.IsUniquePanelOpened(PanelEnum.AutoSave) && ++frames > 300, 30000);
-        Assert.True(map.IsPlayerPosition(location, step) && !map.IsAnimating());
+        Assert.True(BuildingTests.RunUntilNotSaving(() => map.IsPlayerPosition(location, step) && !map.IsAnimating(), 300));
     }
 
     /// <summary>
