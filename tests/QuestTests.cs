@@ -104,6 +104,8 @@ public class QuestTests
         Assert.True(BuildingTests.RunTime(() => time.TotalQuarters + 1 >= bounty.mUserData.NextBountyTime && time.TotalQuarters % 96 == 95
             && MapModel.Instance.IsPlayerPosition(target.LocationID, target.RegionID), 3000));
         StrikeDown(target);
+        // the bandit is worth under 10 经验, yet the fight gives each of the party some 潜力
+        Assert.DoesNotContain("0", Gains.Where((_, i) => i % 2 == 1)); // each row: 经验, 潜力
         int money = ItemModel.Instance.GetMoney();
         Assert.Empty(bounty.mUserData.BountyDataMap);
         Assert.Equal(50, bounty.mUserData.UnClaimedMoney);
@@ -154,6 +156,9 @@ public class QuestTests
         UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
     }
 
+    /// <summary>The 经验 and 潜力 of each row of the last fight's result screen, as FightOut saw it.</summary>
+    internal static string[] Gains;
+
     /// <summary>The fight the blow starts, as the battle prepare screen offers it: fought out in auto battle.</summary>
     internal static bool FightOut()
     {
@@ -170,7 +175,10 @@ public class QuestTests
                     Engine.Click(NewGameSetup.ButtonNamed(prepare, "PrepareDoneBtn").gameObject);
                 }
                 if (BootedGame.Panel<PanelBattleOver>() is { } over && BattleManager.Instance.IsCurrentState<BattleStateOver>())
+                {
+                    Gains = over.MsgList.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Where(t => t.name is "ExpValue" or "PotentialValue").Select(t => t.text).ToArray();
                     Engine.Click(NewGameSetup.ButtonNamed(over, "CloseBtn").gameObject);
+                }
                 return prepared && BattleManager.Instance.BattleState == BattleState.Exited && BootedGame.Panel<PanelBattlePrepare>() == null;
             }, 20000);
         }

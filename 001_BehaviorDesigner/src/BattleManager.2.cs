@@ -482,11 +482,11 @@ public partial class BattleManager
     }
 
     /// <summary>
-    /// Potential is a tenth of the experience; the result screen adds the gainer's potential factor as a bonus.
+    /// Potential is a tenth of the experience rounded up; the result screen adds the gainer's potential factor as a bonus.
     /// </summary>
     public int CalcGainPotential(Character gainer, Character opponent)
     {
-        return Mathf.Max(0, CalcGainExperience(gainer, opponent) / 10);
+        return Mathf.CeilToInt(CalcGainExperience(gainer, opponent) / 10f);
     }
 
     private float GetExperienceScore(Character chr)
