@@ -48,6 +48,10 @@ public class MartialTests
         var detail = list.GetComponentInChildren<MartialDetailUI>();
         Assert.Equal("<color=#FFFFFF>基本内功</color>", detail.MartialNameText.text); // the first art listed is selected
         Assert.Equal("吐纳调息、积蓄内力的入门功夫。", detail.MartialDescText.text); // was blank
+        // the sword tab selects 基本剑法, whose normal move strikes and counters the cell beside (its counter range read 0)
+        Assert.True(Engine.Click(list.Container["TypeToggles"].ItemList.GetItem((int)MartialSkillType.Sword).gameObject));
+        Assert.Equal(("剑法攻击距离", "1"), (detail.mCounterDistanceList.GetItem(0).Find("Label").GetComponent<TMPro.TMP_Text>().text,
+            detail.mCounterDistanceList.GetItem(0).Find("Distance").GetComponent<TMPro.TMP_Text>().text));
         UIManager.Instance.Close(list);
     }
 
