@@ -238,6 +238,17 @@ public static class PrefabParts
         // PanelEntityDetail: the portrait's frame (CharacterInfo, which the screen finds by name and hides for things) is
         // a part of its info.
         Slot<RectTransform>(Part<PanelEntityDetail>("PanelEntityDetail").transform.Find("InfoRoot"), "CharacterInfo");
+        // PanelResourceDetail: the upper limit (which the screen hides by its row for every resource but money) stands in a
+        // row of its own.
+        var resourceDetail = Part<PanelResourceDetail>("PanelResourceDetail");
+        resourceDetail.UpperLimitText.transform.SetParent(Slot<RectTransform>(resourceDetail, "UpperLimitRow"), false);
+        // The knowledge detail of the knowledge picker and of PanelKnowledgeInfo: its prerequisite and book (which it hides
+        // by their rows while they are empty) stand in rows of their own.
+        foreach (var knowledgeDetail in new[] { Part<PanelSelectKnowledge>("PanelSelectKnowledge").KnowledgeDetailUI, Part<PanelKnowledgeInfo>("PanelKnowledgeInfo").KnowledgeDetailUI })
+        {
+            knowledgeDetail.PrerequisiteText.transform.SetParent(Slot<RectTransform>(knowledgeDetail, "PrerequisiteRow"), false);
+            knowledgeDetail.BookText.transform.SetParent(Slot<RectTransform>(knowledgeDetail, "BookRow"), false);
+        }
         Choices();
         // The screens that take the cancel and confirm keys (their OnCancel or OnConfirm, which UIManager.ProcessKeyDown
         // gives the top popup) are popups.

@@ -315,6 +315,8 @@ public class EditorScreenTests
         Click(editor, "AddKnowledgeBtn");
         var knowledge = BootedGame.Panel<PanelSelectKnowledge>();
         Engine.RunFrames(2);
+        Assert.True(Engine.Click(RowOf(knowledge, "音律").Find("Button").gameObject)); // a knowledge without a book: its detail shows (was hidden with its book row)
+        Assert.Equal((true, "乐器与曲律之学。"), (knowledge.KnowledgeDetailUI.gameObject.activeInHierarchy, knowledge.KnowledgeDetailUI.DescText.text));
         Assert.True(Engine.Click(RowOf(knowledge, "文学").Find("Toggle").gameObject));
         Click(knowledge, "OKBtn");
         foreach (var button in new[] { "AddExcludeCharacteristicBtn", "AddInclusiveCharacteristicBtn" })
