@@ -37,6 +37,12 @@ public class RecordTests
         Assert.All(detail.GetComponentsInChildren<UIPropertyItem>(true), r => Assert.Equal(named, r.ChrID));
         Engine.Click(NewGameSetup.ButtonNamed(detail, "CloseBtn").gameObject);
         Engine.RunFrames(3);
+
+        // the main screen's help button opens the help on its first entry
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(BootedGame.Panel<PanelMain>(), "HelpBtn").gameObject));
+        var help = BootedGame.Panel<PanelHelp>();
+        Assert.Equal("空格键暂停或继续时间，F1、F2、F3切换时间流速。", help.Desc.text);
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(help, "CloseBtn").gameObject));
     }
 
     /// <summary>
