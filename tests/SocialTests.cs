@@ -67,6 +67,10 @@ public class SocialTests
         var panel = BootedGame.Panel<PanelSchedule>();
         Assert.NotNull(panel);
         var cell = Cell(panel);
+        // the 烹饪 column reads the disciple's 烹饪 level, the knowledge the kitchen's recipes ask of the cook
+        Assert.True(panel.mChrItemList.TryGetData(panel.mChrItemList.GetItem(0), out int chrID));
+        var cook = cell.GetComponentInParent<ItemList>().GetItem(types.IndexOf(13)).GetComponentsInChildren<TMPro.TextMeshProUGUI>(true).First(t => t.name == "Level");
+        Assert.Equal(CharacterModel.Instance.GetChrByID(chrID).GetKnowledgeLevel("pengren").ToString(), cook.text);
         // the row's daily quotas (training, meditation, reading) show none, and the training one opened offers none to
         // the day's twelve 时辰; two picked, the disciple's quota is two 时辰 and the caption says so
         var quotas = Quotas(panel);
