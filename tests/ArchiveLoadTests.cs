@@ -93,6 +93,11 @@ public class ArchiveLoadTests
         Assert.NotNull(archive.GetArchive(id)?.GetSlotData(false, 0));
 
         var login = BootedGame.Panel<PanelLogin>();
+        // the title's update log names the game's version
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(login, "UpdateLogBtn").gameObject));
+        var log = BootedGame.Panel<PanelAnnouncement>();
+        Assert.Equal("V" + GlobalConfigManager.VersionConfig, log.VersionList.GetItem(0).GetComponent<TMPro.TextMeshProUGUI>().text);
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(log, "CloseBtn").gameObject));
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(login, "LoadBtn").gameObject));
         LoadSlot0FromTheArchiveScreen(id);
         Assert.Equal(savedNow, TimeModel.Instance.mUserData.mGameNow);
