@@ -25,9 +25,11 @@ public class ForestStopeTests
         var shop = BootedGame.Panel<PanelRegionShop>();
         Engine.RunFrames(1);
         int row = regions.GetShopRegionList(officer.LocationID).Where(id => regions.GetRegionData(id) == null).ToList().IndexOf(regionID);
+        int money = ItemModel.Instance.GetMoney();
         Assert.True(Engine.Click(shop.Container["GoodItemList"].ItemList.GetItem(row).gameObject));
         BuildingTests.AnswerYes();
         Assert.NotNull(regions.GetRegionData(regionID));
+        Assert.True(ItemModel.Instance.GetMoney() < money); // the plot is paid for
         UIManager.Instance.Close(shop);
         WorldDataTests.RideHome();
     }
