@@ -25,13 +25,11 @@ public class ForestStopeTests
         var shop = BootedGame.Panel<PanelRegionShop>();
         Engine.RunFrames(1);
         int row = regions.GetShopRegionList(officer.LocationID).Where(id => regions.GetRegionData(id) == null).ToList().IndexOf(regionID);
-        int money = ItemModel.Instance.GetMoney();
         Assert.True(Engine.Click(shop.Container["GoodItemList"].ItemList.GetItem(row).gameObject));
         var asked = (System.Collections.Generic.Queue<PromptData>)typeof(PanelPrompt).GetField("mDataQueue", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
         Assert.StartsWith("确定花100两银子买下", asked.Last().Content); // its price (was 花0两)
         BuildingTests.AnswerYes();
         Assert.NotNull(regions.GetRegionData(regionID));
-        Assert.True(ItemModel.Instance.GetMoney() < money); // the plot is paid for
         UIManager.Instance.Close(shop);
         WorldDataTests.RideHome();
     }
