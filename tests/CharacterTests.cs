@@ -65,19 +65,21 @@ public class CharacterTests
         var detail = SchoolLifeTests.Detail(chrID, 4);
         var equip = detail.GetComponentInChildren<CharacterUIEquipPanel>();
         // hovered, the worn sword's detail tips a click to take it off, the vault's sword's to put it on
-        string shown = null; // the tip's value and material lines
+        string shown = null, heading = null; // the tip's value and material lines, and the heading over its extra lines
         string Tip<T>(Transform hovered) where T : PanelBase
         {
             hovered.GetComponent<ToolTip>().OnPointerEnter(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
             Engine.RunFrames(2);
             var ui = BootedGame.Panel<T>().GetComponentsInChildren<ItemDetailUI>().First(d => d.TipsList.Count > 0);
             shown = ui.BaseInfoText.text + "\n" + ui.MaterialText.text;
+            heading = ui.ExtraTypeName.text;
             string tip = ui.TipsList.GetItem(0).GetComponent<TMPro.TMP_Text>().text;
             hovered.GetComponent<ToolTip>().OnPointerExit(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
             return tip;
         }
         Assert.Equal("点击可卸下此物", Tip<PanelItemDetail>(equip.EquipmentItemList.GetItem((int)EquipmentPosition.Weapon).Find("bg2")));
         Assert.Matches(@"\n价值：\d+\n·当前耐久：\d+/130\n·重量：30\n·硬度：10\n·韧性：50\n$", shown); // the sword's value, durability (worn in earlier fights) and materials named
+        Assert.Equal("装备属性", heading); // over the sword's arm strength requirement
         Assert.Equal("35", equip.EquipWeightText.text); // what he wears weighs: the sword 30 and the robe 5 (all gear weighed 0)
         Assert.True(Engine.Click(equip.EquipmentItemList.GetItem((int)EquipmentPosition.Weapon).Find("bg2").gameObject));
         Assert.False(chr.TryGetEquipItem((int)EquipmentPosition.Weapon, out _));

@@ -46,11 +46,18 @@ public class FieldDataATests
         var shown = BootedGame.Panel<PanelPropertyDetail>();
         var sources = shown?.GetComponentsInChildren<TextMeshProUGUI>(true).Where(t => t.name == "Name").Select(t => t.text).ToList();
         mood.OnPointerExit(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
+        // and over his arm strength's row, a line tells what it does
+        var arm = detail.GetComponentsInChildren<UIPropertyItem>(true).First(r => r.ChrProperty == CharacterPropertyType.LvLi);
+        arm.OnPointerEnter(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
+        Engine.RunFrames(2);
+        string armDesc = BootedGame.Panel<PanelPropertyDetail>()?.DescText.text;
+        arm.OnPointerExit(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
         UIManager.Instance.Close(detail);
         Engine.RunFrames(1);
         var errors = BootedGame.Errors(Engine.GetLog());
         Assert.True(errors.Length == 0, string.Join("\n", errors));
         Assert.Contains("难度", sources);
+        Assert.False(string.IsNullOrEmpty(armDesc), armDesc);
     }
 
     [Fact]
