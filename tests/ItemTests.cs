@@ -69,6 +69,7 @@ public class ItemTests
         var detail = UIManager.Instance.OpenUnique(PanelEnum.ItemDetail, args);
         Engine.RunFrames(1);
         Assert.Equal("花瓶", Text(detail, "ItemName"));
+        Assert.Equal("陈设的花瓶，摆在屋里可添舒适。", Text(detail, "Desc")); // was blank
         Assert.DoesNotContain("性别要求", Text(detail, "BaseInfoText")); // anyone may use it: no gender line
         UIManager.Instance.Close(detail);
 
