@@ -185,6 +185,11 @@ public static class PrefabParts
         // PanelEditorForest.UpdateCurObjectInfo: the work type dropdown holds one option per ForestWorkType (indexed by the type).
         Part<PanelEditorForest>("PanelEditorForest").transform.Find("WorkTypeDropdown").GetComponent<Dropdown>()
             .AddOptions(new System.Collections.Generic.List<string> { "伐木", "狩猎", "采集" });
+        // Its work name dropdown holds one option per GameData's forest WorkNameIDs (indexed as that list).
+        Part<PanelEditorForest>("PanelEditorForest").transform.Find("WorkNameDropdown").GetComponent<Dropdown>()
+            .AddOptions(new System.Collections.Generic.List<string> { "伐木", "采药", "狩猎" });
+        // PanelEditorQuest.UpdateStageInfo: the stage's trigger dropdown holds one option per QuestTriggerType (indexed by the type).
+        Part<PanelEditorQuest>("PanelEditorQuest").TriggerDropdown.AddOptions(new System.Collections.Generic.List<string> { "实体", "位置", "地图", "战斗", "时间" });
         // PanelStablePrepare: one moral toggle per moral type the stay takes (0 inherit, 1, 2; PanelStable.InitWorkerItem).
         var stablePrepare = Part<PanelStablePrepare>("PanelStablePrepare");
         var morals = (System.Collections.Generic.List<Toggle>)typeof(PanelStablePrepare).GetField("m_MoralToggles", flags).GetValue(stablePrepare);

@@ -90,6 +90,9 @@ public class EditorScreenTests
     public void TheForestEditorMakesAnAreaAndAnObjectThatDropsWoodInItAndSavesBoth()
     {
         var editor = OpenFromMenu<PanelEditorForest>("森林", out var main);
+        // The shipped tree shows its work name.
+        Assert.True(Engine.Click(Row(editor, "IDText", "tree").Find("Toggle").gameObject));
+        Assert.Equal("伐木", Field<Dropdown>(editor, "WorkNameDropdown").captionText.text);
         Click(editor, "AddForestAreaBtn");
         Click(editor, "AddForestObjectBtn");
         string areaID = "ForestArea2", objectID = "ForestObject1"; // numbered after the shipped areas and object
@@ -383,6 +386,7 @@ public class EditorScreenTests
     {
         var editor = OpenFromMenu<PanelEditorQuest>("任务", out var main);
         PickInCatalog(editor.CatalogTree, "q_visit");
+        Assert.Equal("位置", editor.TriggerDropdown.captionText.text); // its first stage's trigger type (Region)
         string file = System.IO.Path.Combine(Application.dataPath, "..", "quest.txt");
         if (System.IO.File.Exists(file)) System.IO.File.Delete(file);
         Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(editor, "导出任务").gameObject));
