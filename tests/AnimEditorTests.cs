@@ -24,6 +24,8 @@ public class AnimEditorTests
         var animEditor = BootedGame.Panel<PanelEditableAnimEditor>();
         Assert.NotNull(animEditor);
         Engine.RunFrames(2);
+        // Its time line is marked in seconds every 10 frames: the seventh mark stands at frame 60.
+        Assert.Equal("1.00", animEditor.GetComponentsInChildren<TMPro.TMP_Text>().Where(t => t.transform.parent.name == "LineTextList").ElementAt(6).text);
 
         // A new anim with one frame.
         Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(animEditor, "创建动画").gameObject));

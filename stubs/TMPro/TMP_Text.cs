@@ -71,7 +71,7 @@ namespace TMPro
         public void SetText(string sourceText, float arg0, float arg1, float arg2) => text = Format(sourceText, arg0, arg1, arg2);
 
         /// <summary>TextMesh Pro's own format: {n} or {n:d} puts argument n with d decimals (0 when
-        /// no d is given).</summary>
+        /// no d is given); {n.00} puts it with as many decimals as zeros follow the point.</summary>
         static string Format(string format, float arg0, float arg1, float arg2)
         {
             if (format == null)
@@ -85,10 +85,11 @@ namespace TMPro
                 {
                     string spec = format.Substring(i + 1, close - i - 1);
                     int colon = spec.IndexOf(':');
-                    string indexText = colon < 0 ? spec : spec.Substring(0, colon);
+                    int dot = colon < 0 ? spec.IndexOf('.') : -1;
+                    string indexText = colon >= 0 ? spec.Substring(0, colon) : dot >= 0 ? spec.Substring(0, dot) : spec;
                     if (int.TryParse(indexText, NumberStyles.Integer, CultureInfo.InvariantCulture, out int index) && index >= 0 && index <= 2)
                     {
-                        int decimals = 0;
+                        int decimals = dot >= 0 ? spec.Length - dot - 1 : 0;
                         if (colon >= 0)
                             int.TryParse(spec.Substring(colon + 1), NumberStyles.Integer, CultureInfo.InvariantCulture, out decimals);
                         float value = index == 0 ? arg0 : index == 1 ? arg1 : arg2;
