@@ -383,6 +383,7 @@ public class EditorScreenTests
     {
         var editor = OpenFromMenu<PanelEditorQuest>("任务", out var main);
         PickInCatalog(editor.CatalogTree, "q_visit");
+        Assert.Equal("有人来拜山，往青峰山的空地6见一见来人。", Find(editor, "StageDesc").GetComponent<TMPro.TextMeshProUGUI>().text); // its first stage's description (was blank)
         string file = System.IO.Path.Combine(Application.dataPath, "..", "quest.txt");
         if (System.IO.File.Exists(file)) System.IO.File.Delete(file);
         Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(editor, "导出任务").gameObject));

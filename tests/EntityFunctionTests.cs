@@ -54,6 +54,7 @@ public class EntityFunctionTests
         Assert.Equal(money - 300, ItemModel.Instance.GetMoney());
         Assert.False(hurt.NeedTreat());
         Assert.Contains(hurt.InjuryMap.Values, i => i.Status == (int)InjuryStatus.Treating && i.TreatEffect > 0);
+        Assert.Contains(hurt.InjuryMap.Values, i => i.Status == (int)InjuryStatus.Treating && i.TreatEffect == 30); // his 医理 100 adds four steps of 5 to the salve's 10 (was 10: 坐诊 named no knowledge)
         UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
         WorldDataTests.RideHome();
