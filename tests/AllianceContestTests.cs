@@ -191,6 +191,15 @@ public class AllianceContestTests
         Assert.Equal("player", chars.GetChrByID(applicant).Alliance); // now of the school
         Assert.DoesNotContain(applicant, school.GetEnrollList());
         Close(panel);
+        // his robe, taken off in his equipment tab and clicked in the vault's list, goes back on (was 破损的布袍, 此物已损坏，无法装备。)
+        var equip = SchoolLifeTests.Detail(applicant, 4).GetComponentInChildren<CharacterUIEquipPanel>();
+        chars.GetChrByID(applicant).TryGetEquipItem((int)EquipmentPosition.Body, out var robe);
+        Assert.True(Engine.Click(equip.EquipmentItemList.GetItem((int)EquipmentPosition.Body).Find("bg2").gameObject));
+        Engine.RunFrames(2); // the vault's change is told once a frame
+        var list = equip.OptionalEquipmentItemList;
+        Assert.True(Engine.Click(Enumerable.Range(0, list.DataCount).Select(list.GetItem).First(t => t != null && list.TryGetData(t, out ItemData d) && d.ID == robe.ID).Find("button").gameObject));
+        Assert.Equal(("布袍", robe.ID), (robe.GetName(), chars.GetChrByID(applicant).TryGetEquipItem((int)EquipmentPosition.Body, out var worn) ? worn.ID : -1));
+        UIManager.Instance.Close(BootedGame.Panel<PanelCharacterDetailWithList>());
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
         TakeDown(houses);
     }
