@@ -379,8 +379,9 @@ public class AllianceContestTests
         ShopTests.Buy((data.KeyID, 1));
         ItemTests.Pack(data.KeyID);
         int stones = backpack.GetItemAmount(data.KeyID);
-        // the party travels to the island, where the tower's stone stand is
-        WorldDataTests.TravelTo(data.EntranceMapID, "轩");
+        // the party travels to the island, where the tower's stone stand is: the leader takes along those of the school
+        // at full 气血, as many as go (the tower's bouts are fought one after another, the wounds carried)
+        WorldDataTests.TravelTo(data.EntranceMapID, "轩", id => CharacterModel.Instance.GetChrByID(id) is var c && c.GetCurrentValue(CharacterPropertyType.HP) == c.GetMaxValue(CharacterPropertyType.HP));
         WorldDataTests.WalkTo(data.EntranceMapID, data.EntranceRegionID);
         int points = PointStoreModel.Instance.mUserData.PointMap.GetValueOrDefault(data.PointID);
         Engine.ClearLog();

@@ -44,8 +44,8 @@ public class SettingsTests
             Engine.TapKey(key);
             Engine.RunFrames(30); // a dialog takes keys once it has faded in
         }
-        Tap(KeyCode.F1);
-        Tap(KeyCode.Space); // paused: no world event's dialog comes on top
+        if (TimeModel.Instance.PlayerTimeScale > 0)
+            Tap(KeyCode.Space); // the player pauses first: no world event's dialog comes on top
         Tap(KeyCode.Escape);
         var option = BootedGame.Panel<PanelOption>();
         Assert.NotNull(option);
