@@ -190,6 +190,11 @@ public static class PrefabParts
             .AddOptions(new System.Collections.Generic.List<string> { "伐木", "采药", "狩猎" });
         // PanelEditorQuest.UpdateStageInfo: the stage's trigger dropdown holds one option per QuestTriggerType (indexed by the type).
         Part<PanelEditorQuest>("PanelEditorQuest").TriggerDropdown.AddOptions(new System.Collections.Generic.List<string> { "实体", "位置", "地图", "战斗", "时间" });
+        // PanelTerrainEffectEditor.OnFxTypeDropdownValueChanged: the effect type dropdown holds the native FX (0) and the FX data (1).
+        Part<PanelTerrainEffectEditor>("PanelTerrainEffectEditor").FxTypeDropdown.AddOptions(new System.Collections.Generic.List<string> { "原生特效", "特效数据" });
+        // PanelEditorRandomQuest: the entity's gender dropdown holds one option per GenderFlag (0 male, 1 female, 2 either; indexed by the flag).
+        ((TMP_Dropdown)typeof(PanelEditorRandomQuest).GetField("m_EntityGenderDropdown", flags).GetValue(Part<PanelEditorRandomQuest>("PanelEditorRandomQuest")))
+            .AddOptions(new System.Collections.Generic.List<string> { "男", "女", "任意" });
         // PanelStablePrepare: one moral toggle per moral type the stay takes (0 inherit, 1, 2; PanelStable.InitWorkerItem).
         var stablePrepare = Part<PanelStablePrepare>("PanelStablePrepare");
         var morals = (System.Collections.Generic.List<Toggle>)typeof(PanelStablePrepare).GetField("m_MoralToggles", flags).GetValue(stablePrepare);

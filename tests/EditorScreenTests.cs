@@ -468,6 +468,10 @@ public class EditorScreenTests
         string id = Custom.Util.CheckInfoID("chore", ModEditorSetup.TestModID);
         Assert.Equal(id, quest.ID);
         Assert.Equal(id, idInput.text);
+        Assert.True(Engine.Click(Find(editor, "AddEntityBtn").gameObject)); // a new entity (a random idle man) takes either gender picked
+        var gender = Field<TMPro.TMP_Dropdown>(editor, "m_EntityGenderDropdown");
+        gender.value = gender.options.FindIndex(o => o.text == "任意");
+        Assert.Equal(GenderFlag.Either, quest.EntityInfoList.Single().GenderFlag);
         Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(editor, "删除").gameObject));
         ModEditorSetup.AnswerPrompt("YesBtn");
         Assert.Null(RandomQuestModel.Instance.GetQuestInfo(id));

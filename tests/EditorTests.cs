@@ -171,6 +171,16 @@ public class EditorTests
         var itemEditor = BootedGame.Panel<PanelEditorItem>();
         Assert.NotNull(itemEditor);
         UIManager.Instance.Close(itemEditor);
+        // 地面效果: a new effect (effect data) is switched to a native one in its effect type dropdown; reloading drops it.
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(main, "地面效果").gameObject));
+        var effectEditor = BootedGame.Panel<PanelTerrainEffectEditor>();
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(effectEditor, "添加").gameObject));
+        var fxType = effectEditor.FxTypeDropdown;
+        fxType.value = fxType.options.FindIndex(o => o.text == "原生特效");
+        Assert.True(BattleModel.Instance.TerrainEffectTemplateDataMap[0].TemplateMap.Values.Single().IsNativeFX);
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(effectEditor, "重新读取").gameObject));
+        ModEditorSetup.AnswerPrompt("YesBtn");
+        UIManager.Instance.Close(effectEditor);
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(main, "BackBtn").gameObject));
         Assert.Null(BootedGame.Panel<PanelEditorMain>());
         Assert.NotNull(BootedGame.Panel<PanelLogin>());
