@@ -250,6 +250,7 @@ public class SchoolLifeTests
         Assert.True(BuildingTests.RunTime(() => skill.Lvl > level, 3000)); // where the skill rises
         int raised = Shown(chr.ID, CharacterPropertyType.HP); // and his 气血 with it
         Assert.True(raised > hp, $"气血 {hp} at level {level}, {raised} at {skill.Lvl}");
+        Assert.Equal(CharacterStatUtility.Instance.CalcManaCost(chr), chr.GetCurrentValue(CharacterPropertyType.BaseManaCost)); // and the mana cost his moves spend (was stale)
         // and practised in the detail's training tab: the practice list, on the tab of his attack skill (the basic art of
         // the sword he holds), picks it, and Practice spends potential on it; his 攻击 rises with its level
         var basic = chr.GetBasicMartialSkillByType(chr.GetAtkMartialSkillType());

@@ -764,7 +764,7 @@ public class CharacterStatUtility : SingletonMonoBehaviour<CharacterStatUtility>
         return stat.MaxValue != oldValue;
     }
 
-    bool UpdateRawManaCost(Character character)
+    bool UpdateRawBaseManaCost(Character character)
     {
         var stat = character.GetStat(CharacterPropertyType.BaseManaCost);
         int oldValue = stat.CurrentValue;
@@ -1081,7 +1081,7 @@ public class CharacterStatUtility : SingletonMonoBehaviour<CharacterStatUtility>
         character.GetSpecialMartialSkillList(0, m_SpecialForceList);
         UpdateRawMP(character);
         UpdateRawHP(character);
-        UpdateRawManaCost(character);
+        UpdateRawBaseManaCost(character);
         ListPool<MartialSkillData>.Recycle(m_SpecialForceList);
         m_SpecialForceList = null;
         // Attack and force attack read the MP maximum, so they must follow UpdateRawMP.
