@@ -269,7 +269,30 @@ public class BuildingTests
         Assert.True(Engine.Click(panel.Container[slots.GetItem(0)]["RemoveBtn"].transform.gameObject));
         Assert.Equal(vases + 1, ItemModel.Instance.Inventory[InventoryType.Vault].GetItemAmount("vase"));
         UIManager.Instance.Close(panel);
-        Assert.Empty(ErrorsFrom("Building", "HouseModel", "PanelHouse", "Decoration"));
+
+        // on the small map R starts a move: a click on the house, one on a free region, and the prompt asks 50 silver
+        string home = MapModel.Instance.mGameData.HomeMapID, target = MapModel.Instance.GetMapInfo(home).RegionDataDict.Keys.First(Free);
+        foreach (var (from, to) in new[] { ("3", target), (target, "3") }) // and back, leaving the school as found
+        {
+            int money = ItemModel.Instance.GetMoney();
+            Assert.True(Engine.Click(NewGameSetup.ButtonNamed(BootedGame.Panel<PanelMain>(), "SchoolMapBtn").gameObject));
+            var small = BootedGame.Panel<PanelSmallMap>();
+            Assert.True(Engine.RunUntil(() => small.Interactable, 60));
+            Engine.TapKey(KeyCode.R);
+            Engine.RunFrames(1);
+            SmallMapUIItem Item(string r) => small.GetComponentsInChildren<SmallMapUIItem>().First(i => i.MapID == home && i.RegionID == r);
+            Assert.True(Engine.Click(Item(from).gameObject));
+            Assert.True(Engine.Click(Item(to).gameObject));
+            Engine.RunFrames(1);
+            Assert.Equal($"移动{BuildingModel.Instance.GetBuildingInfoByID(house.InfoID).GetName()}需要花费50两，确定吗？", BootedGame.Panel<PanelPrompt>().Container["Content"].TextMeshProUGUI.text);
+            AnswerYes();
+            Assert.Equal(house, BuildingModel.Instance.GetBuildingByRegionID(home, to));
+            Assert.Equal(money - 50, ItemModel.Instance.GetMoney());
+            Assert.Equal(house.EntityID, Item(to).SelectedBuildingEntityID); // the map redrawn: the house is selectable where it stands
+            UIManager.Instance.Close(small);
+            Engine.RunFrames(2);
+        }
+        Assert.Empty(ErrorsFrom("Building", "HouseModel", "PanelHouse", "Decoration", "SmallMap"));
     }
 
     [Fact]
