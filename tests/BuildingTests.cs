@@ -272,15 +272,15 @@ public class BuildingTests
 
         // on the small map R starts a move: a click on the house, one on a free region, and the prompt asks 50 silver
         string home = MapModel.Instance.mGameData.HomeMapID, target = MapModel.Instance.GetMapInfo(home).RegionDataDict.Keys.First(Free);
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(BootedGame.Panel<PanelMain>(), "SchoolMapBtn").gameObject));
+        var small = BootedGame.Panel<PanelSmallMap>();
+        Assert.True(Engine.RunUntil(() => small.Interactable, 60));
+        Engine.TapKey(KeyCode.R);
+        Engine.RunFrames(1);
+        SmallMapUIItem Item(string r) => small.GetComponentsInChildren<SmallMapUIItem>().First(i => i.MapID == home && i.RegionID == r);
         foreach (var (from, to) in new[] { ("3", target), (target, "3") }) // and back, leaving the school as found
         {
             int money = ItemModel.Instance.GetMoney();
-            Assert.True(Engine.Click(NewGameSetup.ButtonNamed(BootedGame.Panel<PanelMain>(), "SchoolMapBtn").gameObject));
-            var small = BootedGame.Panel<PanelSmallMap>();
-            Assert.True(Engine.RunUntil(() => small.Interactable, 60));
-            Engine.TapKey(KeyCode.R);
-            Engine.RunFrames(1);
-            SmallMapUIItem Item(string r) => small.GetComponentsInChildren<SmallMapUIItem>().First(i => i.MapID == home && i.RegionID == r);
             Assert.True(Engine.Click(Item(from).gameObject));
             Assert.True(Engine.Click(Item(to).gameObject));
             Engine.RunFrames(1);
@@ -289,9 +289,8 @@ public class BuildingTests
             Assert.Equal(house, BuildingModel.Instance.GetBuildingByRegionID(home, to));
             Assert.Equal(money - 50, ItemModel.Instance.GetMoney());
             Assert.Equal(house.EntityID, Item(to).SelectedBuildingEntityID); // the map redrawn: the house is selectable where it stands
-            UIManager.Instance.Close(small);
-            Engine.RunFrames(2);
         }
+        UIManager.Instance.Close(small);
         Assert.Empty(ErrorsFrom("Building", "HouseModel", "PanelHouse", "Decoration", "SmallMap"));
     }
 
