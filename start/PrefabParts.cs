@@ -259,6 +259,12 @@ public static class PrefabParts
             knowledgeDetail.PrerequisiteText.transform.SetParent(Slot<RectTransform>(knowledgeDetail, "PrerequisiteRow"), false);
             knowledgeDetail.BookText.transform.SetParent(Slot<RectTransform>(knowledgeDetail, "BookRow"), false);
         }
+        // PanelBattleOver: its title and rows (which its switch button and the auto-hide setting hide by ResultRoot) stand in
+        // the result's part.
+        var battleOver = Part<PanelBattleOver>("PanelBattleOver");
+        var result = Slot<RectTransform>(battleOver, "ResultRoot");
+        battleOver.TitleText.transform.SetParent(result, false);
+        battleOver.MsgList.transform.SetParent(result, false);
         Choices();
         // The screens that take the cancel and confirm keys (their OnCancel or OnConfirm, which UIManager.ProcessKeyDown
         // gives the top popup) are popups.

@@ -153,6 +153,9 @@ public class BattleTests
             var lines = RecordLines(BootedGame.Panel<PanelBattle>());
             Assert.All(lines.Where(l => l.Contains("避开了这一招")), l => Assert.EndsWith("\n对方一闪身，避开了这一招。", l));
 
+            // its switch button (隐藏结算) hides the result's rows
+            Assert.True(Engine.Click(NewGameSetup.ButtonNamed(overPanel, "SwitchBtn").gameObject));
+            Assert.False(overPanel.MsgList.gameObject.activeInHierarchy);
             // Leaving from the result panel (it closes after a quarter second) clears the field.
             Engine.RunFrames(30);
             Assert.True(Engine.Click(NewGameSetup.ButtonNamed(overPanel, "CloseBtn").gameObject));
