@@ -196,8 +196,7 @@ public class AllianceContestTests
         chars.GetChrByID(applicant).TryGetEquipItem((int)EquipmentPosition.Body, out var robe);
         Assert.True(Engine.Click(equip.EquipmentItemList.GetItem((int)EquipmentPosition.Body).Find("bg2").gameObject));
         Engine.RunFrames(2); // the vault's change is told once a frame
-        var list = equip.OptionalEquipmentItemList;
-        Assert.True(Engine.Click(Enumerable.Range(0, list.DataCount).Select(list.GetItem).First(t => t != null && list.TryGetData(t, out ItemData d) && d.ID == robe.ID).Find("button").gameObject));
+        Assert.True(Engine.Click(SmithyTests.GearRow(equip, robe).Find("button").gameObject));
         Assert.Equal(("布袍", robe.ID), (robe.GetName(), chars.GetChrByID(applicant).TryGetEquipItem((int)EquipmentPosition.Body, out var worn) ? worn.ID : -1));
         UIManager.Instance.Close(BootedGame.Panel<PanelCharacterDetailWithList>());
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));

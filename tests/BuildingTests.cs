@@ -80,7 +80,7 @@ public class BuildingTests
     {
         var prompt = BootedGame.Panel<PanelPrompt>();
         Assert.NotNull(prompt);
-        var queue = (System.Collections.Generic.Queue<PromptData>)typeof(PanelPrompt).GetField("mDataQueue", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+        var queue = Prompts;
         var own = queue.Last();
         for (int i = 0; i < 20 && queue.Contains(own); i++)
         {
@@ -91,6 +91,10 @@ public class BuildingTests
         Engine.RunFrames(1);
         Assert.True(ScreenTests.NoSaveRunning());
     }
+
+    /// <summary>The prompts asked and not yet answered (PanelPrompt's queue), the latest last.</summary>
+    internal static System.Collections.Generic.Queue<PromptData> Prompts =>
+        (System.Collections.Generic.Queue<PromptData>)typeof(PanelPrompt).GetField("mDataQueue", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
 
     /// <summary>The open character choice: scrolled row by row until the character's row shows, which is ticked, then OK.</summary>
     internal static void SelectCharacter(int chrID)

@@ -26,8 +26,7 @@ public class ForestStopeTests
         Engine.RunFrames(1);
         int row = regions.GetShopRegionList(officer.LocationID).Where(id => regions.GetRegionData(id) == null).ToList().IndexOf(regionID);
         Assert.True(Engine.Click(shop.Container["GoodItemList"].ItemList.GetItem(row).gameObject));
-        var asked = (System.Collections.Generic.Queue<PromptData>)typeof(PanelPrompt).GetField("mDataQueue", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
-        Assert.StartsWith("确定花100两银子买下", asked.Last().Content); // its price (was 花0两)
+        Assert.StartsWith("确定花100两银子买下", BuildingTests.Prompts.Last().Content); // its price (was 花0两)
         BuildingTests.AnswerYes();
         Assert.NotNull(regions.GetRegionData(regionID));
         UIManager.Instance.Close(shop);

@@ -336,7 +336,7 @@ public class SchoolLifeTests
             // he stays in the world as one of its idle men (their alliance lists him)
             Assert.Contains(MapEntityModel.Instance.GetEntityByChrID(striker.ID).ID, AllianceModel.Instance.GetIdleManAllianceData()?.RandomEntityIDList ?? new());
             string betrayal = LocalizationManager.Instance.FormatTextID(ConstText.BetrayMessage, striker.GetName());
-            var prompts = (System.Collections.Generic.Queue<PromptData>)typeof(PanelPrompt).GetField("mDataQueue", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+            var prompts = BuildingTests.Prompts;
             Assert.NotNull(BootedGame.Panel<PanelPrompt>());
             Assert.Contains(prompts, p => p.Content == betrayal);
             Assert.Contains(betrayal, CharacterInteractionTests.Records());
