@@ -107,6 +107,10 @@ public class EditorScreenTests
         var workType = Field<Dropdown>(editor, "WorkTypeDropdown").gameObject;
         Assert.True(Engine.Click(workType));
         Assert.True(Engine.Click(workType.GetComponentsInChildren<Toggle>().Single(t => t.GetComponentInChildren<Text>().text == "采集").gameObject));
+        // Its work name, picked in its dropdown: hunting.
+        var workName = Field<Dropdown>(editor, "WorkNameDropdown").gameObject;
+        Assert.True(Engine.Click(workName));
+        Assert.True(Engine.Click(workName.GetComponentsInChildren<Toggle>().Single(t => t.GetComponentInChildren<Text>().text == "狩猎").gameObject));
 
         // It drops wood (picked in the item list) and stands in the area, among its work type's objects.
         Click(editor, "AddProductBtn");
@@ -121,7 +125,7 @@ public class EditorScreenTests
         var area = Singleton<DataManager>.Instance.Load<ForestAreaInfo>("Forest/ForestAreaInfo/" + areaID + "/" + areaID, DataType.Game);
         Assert.Equal(0, area.ObjectMap[(int)ForestWorkType.Gather][objectID]);
         var obj = Singleton<DataManager>.Instance.Load<ForestObjectInfo>("Forest/ForestObjectInfo/" + objectID + "/" + objectID, DataType.Game);
-        Assert.Equal(("wood", (int)ForestWorkType.Gather), (obj.ProductList.Single().ItemInfoID, obj.WorkType));
+        Assert.Equal(("wood", (int)ForestWorkType.Gather, "狩猎"), (obj.ProductList.Single().ItemInfoID, obj.WorkType, LocalizationManager.Instance.GetText(obj.WorkNameID)));
         Assert.Equal("竹子", LocalizationManager.Instance.LoadLanguageData((int)LocalizationType.ForestObject, objectID, DataType.Game).GetText("Name"));
         Click(editor, "SaveAllBtn");
         Click(editor, "FixBtn");

@@ -79,6 +79,7 @@ public class PanelEditorForest : PanelBase
 		mProductItemList = mContainer[UIs.ProductItemList].ItemList;
 		mWorkTypeDropdown = mContainer[UIs.WorkTypeDropdown].Dropdown;
 		WorkNameDropdown = mContainer[UIs.WorkNameDropdown].Dropdown;
+		WorkNameDropdown.onValueChanged.AddListener(OnWorkNameDropdownValueChanged);
 		mContainer[UIs.AddProductBtn].SetButtonOnClick(OnAddProductBtnClick);
 		mContainer[UIs.AddToCurAreaBtn].SetButtonOnClick(OnAddToCurAreaBtnClick);
 		mContainer[UIs.AddForestAreaBtn].SetButtonOnClick(OnAddForestAreaBtnClick);
@@ -479,6 +480,14 @@ public class PanelEditorForest : PanelBase
 					});
 				}
 			}
+		}
+	}
+
+	private void OnWorkNameDropdownValueChanged(int value)
+	{
+		if (mCurObjectInfo != null && value >= 0)
+		{
+			mCurObjectInfo.WorkNameID = Instance.mGameData.WorkNameIDs[value];
 		}
 	}
 
