@@ -259,6 +259,11 @@ public static class PrefabParts
             knowledgeDetail.PrerequisiteText.transform.SetParent(Slot<RectTransform>(knowledgeDetail, "PrerequisiteRow"), false);
             knowledgeDetail.BookText.transform.SetParent(Slot<RectTransform>(knowledgeDetail, "BookRow"), false);
         }
+        // The item details of PanelItemDetail and PanelItemCompare: the heading over the extra lines (which they hide by
+        // ExtraRoot while there are none) stands in ExtraRoot.
+        var compare = Part<PanelItemCompare>("PanelItemCompare");
+        foreach (var itemDetail in new[] { Field<ItemDetailUI>(Part<PanelItemDetail>("PanelItemDetail"), "m_DetailUI"), Field<ItemDetailUI>(compare, "m_CurrentUI"), Field<ItemDetailUI>(compare, "m_CompareUI") })
+            itemDetail.ExtraTypeName.transform.SetParent(itemDetail.ExtraRoot, false);
         // PanelBattleOver: its title and rows (which its switch button and the auto-hide setting hide by ResultRoot) stand in
         // the result's part.
         var battleOver = Part<PanelBattleOver>("PanelBattleOver");

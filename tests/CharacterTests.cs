@@ -72,7 +72,7 @@ public class CharacterTests
             Engine.RunFrames(2);
             var ui = BootedGame.Panel<T>().GetComponentsInChildren<ItemDetailUI>().First(d => d.TipsList.Count > 0);
             shown = ui.BaseInfoText.text + "\n" + ui.MaterialText.text;
-            heading = ui.ExtraTypeName.text;
+            heading = ui.ExtraTypeName.gameObject.activeInHierarchy ? ui.ExtraTypeName.text : null;
             string tip = ui.TipsList.GetItem(0).GetComponent<TMPro.TMP_Text>().text;
             hovered.GetComponent<ToolTip>().OnPointerExit(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
             return tip;
@@ -80,6 +80,8 @@ public class CharacterTests
         Assert.Equal("点击可卸下此物", Tip<PanelItemDetail>(equip.EquipmentItemList.GetItem((int)EquipmentPosition.Weapon).Find("bg2")));
         Assert.Matches(@"\n价值：\d+\n·当前耐久：\d+/130\n·重量：30\n·硬度：10\n·韧性：50\n$", shown); // the sword's value, durability (worn in earlier fights) and materials named
         Assert.Equal("装备属性", heading); // over the sword's arm strength requirement
+        Assert.Equal("点击可卸下此物", Tip<PanelItemDetail>(equip.EquipmentItemList.GetItem((int)EquipmentPosition.Body).Find("bg2")));
+        Assert.Null(heading); // the robe, hovered next, has no extra lines: no heading (the sword's stood with none under it)
         Assert.Equal("35", equip.EquipWeightText.text); // what he wears weighs: the sword 30 and the robe 5 (all gear weighed 0)
         Assert.True(Engine.Click(equip.EquipmentItemList.GetItem((int)EquipmentPosition.Weapon).Find("bg2").gameObject));
         Assert.False(chr.TryGetEquipItem((int)EquipmentPosition.Weapon, out _));
