@@ -250,10 +250,24 @@ public class BattleTests
             List<string> Lines() => RecordLines(panel);
             List<string> Blows(bool crit) => Lines().Where(l => l.StartsWith($"{hero.GetName()}一拳打向") && l.Contains("受外功伤害") && l.Contains("暴击！") == crit).ToList();
             int Stab(BattleGridCell c) => battle.GetBackStabLevel(c.AxialPos, foeEntity);
+            // his 内力 as the battle screen shows it on his turn ("156/156"), and 冲拳's cost as its move slot's tooltip reads it
+            int Inner() => int.Parse(panel.Container["CurrentEntityRoot"]["MPText"].TextMeshProUGUI.text.Split('/')[0]);
+            var tip = panel.MoveItemList.GetItem(0).GetComponent<ToolTip>();
+            tip.OnPointerEnter(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
+            Engine.RunFrames(2);
+            Assert.Matches(@"^\d+$", BootedGame.Panel<PanelMovesInfo>().MPText.text); // was 无: 冲拳 cost nothing
+            int cost = int.Parse(BootedGame.Panel<PanelMovesInfo>().MPText.text);
+            tip.OnPointerExit(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
             for (int turn = 1; !Landed() || Blows(true).Count == 0 || Blows(false).Count == 0; turn++)
             {
                 Assert.True(turn <= 30, "thirty strikes gave no crit");
                 Assert.False(battle.IsCurrentState<BattleStateOver>());
+                if (Inner() < cost) // short of 内力 for 冲拳, he rests (S) this turn
+                {
+                    Engine.TapKey(KeyCode.S);
+                    Assert.True(Engine.RunUntil(() => battle.IsCurrentState<BattleStateCommandMove>() && battle.CurrentEntityID == heroEntity.ID && CommandShown() && Inner() >= cost, 600));
+                    continue;
+                }
                 Assert.True(battle.mGrid.TryGetCell(foeEntity.GridPos, out BattleGridCell foeCell));
                 Assert.True(battle.mGrid.TryGetCell(heroEntity.GridPos, out BattleGridCell heroCell));
                 // The grid marks the cells the hero can reach; a click on one beside the foe (his back or side first) walks there.
@@ -274,8 +288,11 @@ public class BattleTests
                 Assert.Equal(BattleGrid.SelectedCellId == foeCell.ID ? BattleGridCellState.InCastArea : BattleGridCellState.InCastScope, foeCell.mState);
                 Mouse(foeCell, "OnMouseEnter");
                 Assert.Equal(BattleGridCellState.InCastArea, foeCell.mState);
+                int inner = Inner();
                 Mouse(foeCell, "OnMouseDown");
                 Assert.Equal("changquan", heroEntity.CurrentAction.AtkMartialInfo.ID);
+                Assert.True(Engine.RunUntil(() => battle.GetEntityViewByID(heroEntity.ID).IsCurrentState<BattleEntityStateAction>(), 600));
+                Assert.Equal(inner - cost, Inner()); // the cast spends 冲拳's cost of his 内力
                 Assert.True(Engine.RunUntil(() => battle.IsCurrentState<BattleStateOver>()
                     || battle.IsCurrentState<BattleStateCommandMove>() && battle.CurrentEntityID == heroEntity.ID && CommandShown(), 600));
             }

@@ -60,6 +60,13 @@ public class LeftoverTests
         Assert.True(Engine.Click(martial.mMartialSkillItemList.GetItem(type).Find("MainMartial").gameObject));
         Pick(BootedGame.Panel<PanelCharacterMartialList>(), "changquan");
         Assert.Equal("changquan", chr.GetEquipedMartialSkillByType(type)?.ID);
+        // hovered, the slot shows 长拳's detail, where its move 冲拳 reads its 内力 cost (was 无)
+        var tip = martial.mMartialSkillItemList.GetItem(type).Find("MainMartial").GetComponentInChildren<ToolTip>();
+        tip.OnPointerEnter(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
+        Engine.RunFrames(2);
+        var move = BootedGame.Panel<PanelMartialDetail>().GetComponentsInChildren<TextMeshProUGUI>().First(t => t.name == "Name" && t.text == "冲拳").transform.parent;
+        Assert.Matches(@"^\d+$", move.GetComponentsInChildren<TextMeshProUGUI>(true).First(t => t.name == "MP").text);
+        tip.OnPointerExit(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
         UIManager.Instance.Close(detail);
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
     }
