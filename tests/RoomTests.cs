@@ -28,7 +28,7 @@ public class RoomTests
     }
 
     /// <summary>A click on the disciple's cell of the job turns it on or off.</summary>
-    static void ClickScheduleCell(int chrID, DispatchType job) => SocialTests.OnScheduleScreen(panel =>
+    internal static void ClickScheduleCell(int chrID, DispatchType job) => SocialTests.OnScheduleScreen(panel =>
     {
         var row = Enumerable.Range(0, panel.mChrItemList.Count).Select(panel.mChrItemList.GetItem).First(r => panel.mChrItemList.TryGetData(r, out int id) && id == chrID);
         var cells = row.GetComponentsInChildren<ItemList>(true).First(l => l.name == "ScheduleItemList");

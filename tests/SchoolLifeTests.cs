@@ -167,6 +167,12 @@ public class SchoolLifeTests
             dishes = vault.GetItemAmount("rice_dish");
             return cooked && dishes > 3;
         }, 600));
+        // a cook whose 烹饪 cell is clicked off on the schedule screen leaves the kitchen at the schedule's next check; on again after
+        Assert.True(BuildingTests.RunTime(() => school.Any(c => SchoolModel.Instance.GetWorkData(c.ID).Schedule == DispatchType.Cooking), 600));
+        var cook = school.First(c => SchoolModel.Instance.GetWorkData(c.ID).Schedule == DispatchType.Cooking);
+        RoomTests.ClickScheduleCell(cook.ID, DispatchType.Cooking);
+        Assert.True(BuildingTests.RunTime(() => SchoolModel.Instance.GetWorkData(cook.ID).Schedule != DispatchType.Cooking, 60));
+        RoomTests.ClickScheduleCell(cook.ID, DispatchType.Cooking);
         (panel, row) = DishRow(kitchen.ID); // the plan's row is cancelled: later tests count their rice
         Assert.True(Engine.Click(row.Find("CancelBtn").gameObject));
         UIManager.Instance.Close(panel);
