@@ -387,6 +387,7 @@ public class AllianceContestTests
         WorldDataTests.InteractSpecial(MapEntityModel.Instance.GetEntityData("wudao_entrance"), "wudao_enter"); // the stone goes into the stand
         var floors = Question("wudao_start");
         Assert.Equal(2, floors.ButtonList.Count); // the first floor, or let it be
+        UnityEngine.Random.InitState(1); // the floor's rooms, traps and what they spring the same whichever tests ran before
         Assert.True(Engine.Click(floors.ButtonList.GetItem(0).gameObject));
         Assert.True(Engine.RunUntil(() => map.mUserData.LocationID == data.MapID, 100), map.mUserData.LocationID); // the party enters the first floor
         Assert.Equal(0, tower.mUserData.CurrentStage);
