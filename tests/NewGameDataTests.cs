@@ -59,6 +59,9 @@ public class NewGameDataTests
         Assert.Equal(before + 1, leader.GetStat(CharacterModel.Instance.mGameData.TalentPropertyList[0]).RawValue);
         Assert.NotEmpty(leader.KnowledgeSkills);
         Assert.All(leader.KnowledgeSkills.Keys, id => Assert.Contains(id, KnowledgeModel.Instance.mGameData.SchoolKnowledgeIDList));
+        // the founders' knowledge points fall on the knowledges the schedule's jobs ask too (烹饪, 医术, 手工...), not only on the others
+        var jobKnowledges = ScheduleModel.Instance.GetScheduleTypeList().Select(t => CharacterModel.Instance.GetDispatchInfo(t).RequiredKnowledge).Where(k => k != null).ToList();
+        Assert.Contains(founders, c => jobKnowledges.Any(k => c.GetKnowledgeLevel(k) > 0));
         Assert.True(founders.Select(c => c.GetName()).Distinct().Count() > 1);
         Assert.All(founders, c => Assert.True(c.GetCurrentValue(CharacterPropertyType.GenGu) > 0));
         // the starting silver is in the purse, none of it lies in the vault as silver items
