@@ -16,6 +16,13 @@ public class MapTests
         Engine.ClearLog();
         var detail = WorldDataTests.OpenDetail(MapEntityModel.Instance.GetEntityData("home_cart_driver"));
         Assert.False(detail.Container["NoClothMask"].Active); // he wears his robe (the world's people all read 他未着衣衫)
+        // his rows are numbered for the number keys (NPC交互1-10 of the settings): the ride's key ([8].乘车) offers the location map as its click does
+        var ride = detail.GetComponentsInChildren<UIInteraction>().Single(u => u.Type == UIInteractionType.General && u.GeneralInteractionID == (int)GeneralInteractionType.Ride);
+        string label = ride.GetComponentsInChildren<TMPro.TMP_Text>().First(t => t.name == "Name").text;
+        Engine.TapKey(KeyCode.Alpha0 + int.Parse(label.Substring(1, label.IndexOf(']') - 1)) % 10);
+        Engine.RunFrames(2);
+        Assert.NotNull(BootedGame.Panel<PanelLocation>());
+        UIManager.Instance.CloseUnique(PanelEnum.Location);
         UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
         // leaving home: the cart driver at the gate offers the location map, whose pick opens the travel preparation
         // screen that picks the party; OK sets off

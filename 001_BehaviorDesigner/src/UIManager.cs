@@ -923,9 +923,9 @@ public class UIManager : SingletonMonoBehaviour<UIManager>
             if (character != null && character.isOpen && !IsCovered(character, out var characterCover))
             {
                 int index = 1;
-                // This walk relies on Interaction0 to Interaction4 having consecutive enum values.
-                // index sends 1 to 5 for those keys.
-                for (HotkeyType i = HotkeyType.Interaction0; i <= HotkeyType.Interaction4;)
+                // This walk relies on Interaction0 to Interaction9 having consecutive enum values.
+                // index sends 1 to 10 for those keys.
+                for (HotkeyType i = HotkeyType.Interaction0; i <= HotkeyType.Interaction9;)
                 {
                     if (GetKeyDown(GlobalUserSettingManager.GetHotKeyCode(i)))
                     {
