@@ -34,7 +34,11 @@ public class MapTests
         Assert.Contains(CharacterModel.Instance.mUserData.LeaderChrID, map.mUserData.DispatchedChrIDList);
         // walking the mountain path and back to its gate through the map's exits
         string gate = map.mUserData.RegionID;
+        var leaderDetail = SchoolLifeTests.Detail(CharacterModel.Instance.mUserData.LeaderChrID, 0); // the leader's 位置 follows the walk while it shows
         Walk(map.mUserData.LocationID, map.GetCurRegionInfo().ExitInfoList[0].RegionID);
+        Assert.Equal(map.GetMapInfo(map.mUserData.LocationID).GetName() + map.GetCurRegionInfo().GetName(),
+            leaderDetail.GetComponentInChildren<CharacterUIBasicPanel>().transform.Find("BasicInfoRoot/Position/Value").GetComponent<TMPro.TMP_Text>().text);
+        UIManager.Instance.Close(leaderDetail);
         Walk(map.mUserData.LocationID, gate);
         // and through the gate's exit into the school, where the travel ends
         Walk(map.mGameData.HomeMapID, map.mGameData.HomeExitRegionID);

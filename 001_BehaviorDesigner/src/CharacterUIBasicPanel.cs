@@ -49,9 +49,10 @@ public class CharacterUIBasicPanel : CharacterUISubPanel
     public override void Show(UIAccess type)
     {
         base.Show(type);
-        // The listeners live only between Show and Hide. Hide removes the same three, so the
+        // The listeners live only between Show and Hide. Hide removes the same four, so the
         // handlers can assume Chr is set.
         EventDispatcher.AddListener<int>("Character.UpdateName", OnUpdateInfo);
+        EventDispatcher.AddListener<int>("Character.UpdateLocation", OnUpdateInfo);
         EventDispatcher.AddListener<int>("Character.UpdateBasicInfo", OnUpdateInfo);
         EventDispatcher.AddListener<int>("Character.UpdateChrSetting", OnUpdateChrSetting);
     }
@@ -59,6 +60,7 @@ public class CharacterUIBasicPanel : CharacterUISubPanel
     {
         base.Hide();
         EventDispatcher.RemoveListener<int>("Character.UpdateName", OnUpdateInfo);
+        EventDispatcher.RemoveListener<int>("Character.UpdateLocation", OnUpdateInfo);
         EventDispatcher.RemoveListener<int>("Character.UpdateBasicInfo", OnUpdateInfo);
         EventDispatcher.RemoveListener<int>("Character.UpdateChrSetting", OnUpdateChrSetting);
         // Clear the pending layout so that a hidden panel does not re-flow on its next Show before
