@@ -81,6 +81,7 @@ public class MartialTests
         var panel = BootedGame.Panel<PanelTechTree>();
         Assert.NotNull(panel);
         Assert.Equal("门派经营的基本学问，是钻研其他技艺的前提。", panel.Container["CurResearchDescText"].TextMeshProUGUI.text); // was blank
+        Assert.Equal("庖屋：米饭\n药房：药膏\n百巧堂：折扇\n工坊：木板\n天工堂：铁剑\n酒坊：米酒", panel.Container["AddDescText"].TextMeshProUGUI.text); // the recipes it unlocks, by room (was blank)
         int money = ItemModel.Instance.GetMoney();
         // the tree's start button pays the cost and makes the selected research current
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "StartBtn").gameObject));
