@@ -195,6 +195,19 @@ public static class PrefabParts
         // PanelEditorRandomQuest: the entity's gender dropdown holds one option per GenderFlag (0 male, 1 female, 2 either; indexed by the flag).
         ((TMP_Dropdown)typeof(PanelEditorRandomQuest).GetField("m_EntityGenderDropdown", flags).GetValue(Part<PanelEditorRandomQuest>("PanelEditorRandomQuest")))
             .AddOptions(new System.Collections.Generic.List<string> { "男", "女", "任意" });
+        // The effect editors: the value, stack and duration dropdowns hold one option per VariableValueType, the condition dropdowns
+        // probability (0) or trigger (1), the cooldown dropdowns one per EffectCooldownType (each indexed by its value).
+        foreach (var effectEditor in new Component[] { attackEffect, defenceEffect, Part<PanelEditorPerformEffect>("PanelEditorPerformEffect"), Part<PanelEditorPerformModifier>("PanelEditorPerformModifier") })
+            foreach (var (name, options) in new[] { ("ValueDropdown", "数值 公式"), ("StackDropdown", "数值 公式"), ("DurationDropdown", "数值 公式"), ("ConditionDropdown", "概率 触发器"), ("CooldownDropdown", "无冷却 按回合冷却 按行动冷却") })
+                (effectEditor.GetType().GetField(name)?.GetValue(effectEditor) as TMP_Dropdown)?.AddOptions(options.Split(' ').ToList());
+        // The property rows of the item, modifier and character setting editors: the effect dropdown holds one option per
+        // PropertyEffectType, the value dropdown one per VariableValueType (CharacterPropertyEdit.InitPropertyItem; indexed by the type).
+        foreach (var edit in new[] { Part<PanelEditorItem>("PanelEditorItem").PropertyEditComponent, Part<PanelEditorModifier>("PanelEditorModifier").PropertyEditComponent,
+            Part<PanelEditorCharacterSetting>("PanelEditorCharacterSetting").PropertyEditComponent })
+        {
+            Template<Dropdown>(edit.PropertyItemList, "EffectDropdown").AddOptions(new System.Collections.Generic.List<string> { "附加", "恢复" });
+            Template<Dropdown>(edit.PropertyItemList, "TypeDropdown").AddOptions(new System.Collections.Generic.List<string> { "数值", "公式" });
+        }
         // PanelStablePrepare: one moral toggle per moral type the stay takes (0 inherit, 1, 2; PanelStable.InitWorkerItem).
         var stablePrepare = Part<PanelStablePrepare>("PanelStablePrepare");
         var morals = (System.Collections.Generic.List<Toggle>)typeof(PanelStablePrepare).GetField("m_MoralToggles", flags).GetValue(stablePrepare);

@@ -425,6 +425,16 @@ public class EditorScreenTests
         Assert.True(Engine.Click(move.mContentToggle.gameObject));
         Assert.Equal(new[] { "战斗实体准备施展招式", "战斗实体发布招式指令", "战斗实体招式造成伤害", "任意战斗实体当前招式击倒敌人", "战斗实体施展招式结束" },
             Find(editor, "AddTriggerBtn").GetComponent<Dropdown>().options.Select(o => o.text));
+        // A hit effect added and opened takes a cooldown by rounds, kept by OK; then it is removed.
+        Click(editor, "AddHitEffectBtn");
+        var hit = Find(editor, "HitEffectList").GetComponent<ItemList>().GetItem(0);
+        Assert.True(Engine.Click(hit.Find("Button").gameObject));
+        var effect = BootedGame.Panel<PanelEditorAttackEffect>();
+        effect.CooldownDropdown.value = effect.CooldownDropdown.options.FindIndex(o => o.text == "按回合冷却");
+        Click(effect, "OKBtn");
+        Assert.Equal(EffectCooldownType.Round, MartialSkillModel.Instance.GetSkillInfoByID("changquan").AttackEffectList.Single().CooldownType);
+        Assert.True(Engine.Click(hit.Find("RemoveBtn").gameObject));
+        Assert.Null(MartialSkillModel.Instance.GetSkillInfoByID("changquan").AttackEffectList); // none left, as the editor keeps it
         Dump();
         Assert.Empty(ModEditorSetup.JobErrors());
         UIManager.Instance.Close(editor);
@@ -530,6 +540,8 @@ public class EditorScreenTests
                 Assert.True(Engine.Click(row.transform.parent.GetComponentInChildren<Toggle>(true).gameObject));
                 if (!filled)
                     Assert.Equal(saved, Saved(item));
+                if (item.AddProperties?.FirstOrDefault() is AdditionalProperty added) // an added property shows its effect (a dish's 恢复)
+                    Assert.Equal(added.effectType.ToChinese(), editor.PropertyEditComponent.PropertyItemList.GetItem(0).Find("EffectDropdown").GetComponent<Dropdown>().captionText.text);
                 if (item.PoisonEffects != null) // a poison's or poison material's four effects show by name
                     Assert.All(Enumerable.Range(0, 4), i => Assert.NotEmpty(editor.PoisonEffectList.GetItem(i).Find("Button/Text").GetComponent<Text>().text));
             }
