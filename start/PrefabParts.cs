@@ -392,6 +392,9 @@ public static class PrefabParts
         var mapEntity = Part<PanelEditMapEntity>("PanelEditMapEntity");
         Rows(Path<ItemList>(mapEntity, "ContentToggleGroup"));
         Rows(Path<ItemList>(mapEntity, "CatalogToggleGroup"));
+        // Its item pools and the crop editor's product groups: the pool type dropdown holds 道具池 (0, each item rolled) and 掉落道具池 (1, one item drops).
+        foreach (var pools in new[] { Path<ItemList>(mapEntity, "BackpackList"), Part<PanelEditorCrop>("PanelEditorCrop").ProductList })
+            Template<Dropdown>(pools, "Dropdown").AddOptions(new System.Collections.Generic.List<string> { "道具池", "掉落道具池" });
         var mapInteraction = Part<PanelEditMapInteraction>("PanelEditMapInteraction");
         Choice(Enumerable.Range(1, 3).Select(i => Path<Toggle>(mapInteraction, "InfoRoot/SelectCharacterRoot/SelectToggle" + i)).ToArray());
         var alliance = Part<PanelEditorAlliance>("PanelEditorAlliance");

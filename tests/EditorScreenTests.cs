@@ -375,7 +375,7 @@ public class EditorScreenTests
     {
         UIWidgets.TreeViewComponentBase<ITreeViewCustomItem> Row(System.Func<UIWidgets.TreeNode<ITreeViewCustomItem>, bool> match) =>
             tree.GetComponentsInChildren<UIWidgets.TreeViewComponentBase<ITreeViewCustomItem>>(true).First(c => c.Node != null && match(c.Node));
-        bool IsEntry(UIWidgets.TreeNode<ITreeViewCustomItem> n) => n.Item is TreeViewCustomItem item && item.StringID == id;
+        bool IsEntry(UIWidgets.TreeNode<ITreeViewCustomItem> n) => n.Item is TreeViewCustomItem item && (item.StringID ?? item.IntID.ToString()) == id;
         var catalog = Row(n => n.Nodes != null && n.Nodes.Any(IsEntry));
         if (!catalog.Node.IsExpanded) catalog.ToggleNode(); // its catalog opens
         Assert.True(Engine.Click(Row(IsEntry).gameObject));

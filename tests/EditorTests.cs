@@ -181,6 +181,13 @@ public class EditorTests
         Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(effectEditor, "重新读取").gameObject));
         ModEditorSetup.AnswerPrompt("YesBtn");
         UIManager.Instance.Close(effectEditor);
+        // 作物: the shipped crop's product group shows its pool type (0, each item rolled).
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(main, "作物").gameObject));
+        var cropEditor = BootedGame.Panel<PanelEditorCrop>();
+        var crop = FarmModel.Instance.mGameData.CropInfoMap.Values.First();
+        EditorScreenTests.PickInCatalog(cropEditor.CatalogTree, crop.ID.ToString());
+        Assert.Equal(new[] { "道具池", "掉落道具池" }[crop.Products[0].PoolType], cropEditor.ProductList.GetItem(0).Find("Dropdown").GetComponent<Dropdown>().captionText.text);
+        UIManager.Instance.Close(cropEditor);
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(main, "BackBtn").gameObject));
         Assert.Null(BootedGame.Panel<PanelEditorMain>());
         Assert.NotNull(BootedGame.Panel<PanelLogin>());
