@@ -91,8 +91,13 @@ public class MartialTests
         Assert.Equal(money - 10, ItemModel.Instance.GetMoney());
         Assert.Null(BootedGame.Panel<PanelTechTree>());
         TradeAndTripTests.CloseHall(hall);
+        hall = OpenTechTree(); // the tree stays open while the researchers finish
         // the schedule sends an idle disciple to research in the main hall while game time passes
         Assert.True(BuildingTests.RunTime(() => data.status == ResearchStatus.Completed, 600));
+        panel = BootedGame.Panel<PanelTechTree>();
+        Assert.False(panel.Container["StartBtn"].Active); // the open tree shows it done: no start button (was still shown)
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "CloseBtn").gameObject));
+        TradeAndTripTests.CloseHall(hall);
         Assert.True(RecipeModel.Instance.HasCollected("r_rice_dish")); // the research unlocks its recipes
         Assert.False(WineDetail().Container["TechRoot"].Active); // and the wine workshop
         BuildingTests.LeaveBuildRow();

@@ -68,12 +68,14 @@ public class PanelTechTree : PanelBase
 
         UpdateResearchList();
         UpdateCurResearchInfo();
+        EventDispatcher.AddListener("Tech.UpdateAllResearch", UpdateResearchList);
     }
     public override void Refresh(params object[] args)
     {
     }
     public override void Hide()
     {
+        EventDispatcher.RemoveListener("Tech.UpdateAllResearch", UpdateResearchList);
     }
     public override void UnInit()
     {
