@@ -283,6 +283,9 @@ public static class PrefabParts
         var result = Slot<RectTransform>(battleOver, "ResultRoot");
         battleOver.TitleText.transform.SetParent(result, false);
         battleOver.MsgList.transform.SetParent(result, false);
+        // PanelQuestMessage: the speaker's name stands in its name bar, which a narrated line hides.
+        var questMessage = Part<PanelQuestMessage>("PanelQuestMessage");
+        questMessage.EntityName.transform.SetParent(questMessage.EntityNameGO.transform, false);
         Choices();
         // The screens that take the cancel and confirm keys (their OnCancel or OnConfirm, which UIManager.ProcessKeyDown
         // gives the top popup) are popups.

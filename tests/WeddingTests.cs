@@ -57,12 +57,18 @@ public class WeddingTests
             BuildingTests.AnswerYes();
             Assert.Equal(money - 100000, ItemModel.Instance.GetMoney());
             string done = texts.GetText("1289").Split('{')[0];
+            string bow = null; // the narrated bow shows no speaker's name (the host's stayed over it)
             Assert.True(Engine.RunUntil(() =>
             {
-                if (BootedGame.Panel<PanelQuestMessage>() is { } talk) Engine.Click(talk.gameObject);
+                if (BootedGame.Panel<PanelQuestMessage>() is { } talk)
+                {
+                    if (talk.Content.text == texts.FormatTextID("1279", her.GetName())) bow = talk.EntityName.gameObject.activeInHierarchy ? talk.EntityName.text : "";
+                    Engine.Click(talk.gameObject);
+                }
                 if (BootedGame.Panel<PanelDialog>() is { } toast && toast.ButtonList.Count > 0) Engine.Click(toast.ButtonList.GetItem(0).gameObject);
                 return CharacterInteractionTests.Records().Any(r => r.StartsWith(done));
             }, 20000));
+            Assert.Equal("", bow);
             Assert.True(leader.HasModifier("drunk")); // a guest's toast drunk
             Assert.True(MapModel.Instance.IsPlayerPosition("xuanyuandao", "dating")); // the island's hall, the wedding's hall and its banquet's
             Assert.True(SocialContactModel.Instance.HaveWeddingRecord(her.TargetID));
