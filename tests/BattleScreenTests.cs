@@ -63,6 +63,8 @@ public class BattleScreenTests
             Engine.RunFrames(1);
             var weapons = BootedGame.Panel<PanelSelectWeaponInBattle>();
             Assert.NotNull(weapons);
+            // its filter holds the weapon types only (the unworn type 0 stood there named 服饰)
+            Assert.Equal("全部 手套 剑 刀 长兵", string.Join(" ", Enumerable.Range(0, weapons.EquipTypeToggleList.Count).Select(i => weapons.Container[weapons.EquipTypeToggleList.GetItem(i)]["Name"].TextMeshProUGUI.text)));
             Assert.Equal(0f, Time.timeScale);
             Engine.RunFrames(2);
             Assert.True(Engine.Click(NewGameSetup.ButtonNamed(weapons, "CloseBtn").gameObject));
