@@ -233,6 +233,8 @@ public static class PrefabParts
         // PanelSchoolShop.UpdateShopInfo and PanelSchoolTheatre.UpdateInfo: their info texts (8 and 15).
         var schoolShop = Part<PanelSchoolShop>("PanelSchoolShop");
         schoolShop.InfoTexts = Enumerable.Range(0, 8).Select(i => Slot<TextMeshProUGUI>(schoolShop, "InfoText" + i)).ToArray();
+        // Its runner's name stands in the runner's block, which it hides while none runs the shop.
+        schoolShop.InfoTexts[0].transform.SetParent(schoolShop.transform.Find("PanelBuildingRoot/bg/ContentRoot/MainRoot/ShopInfoRoot/Item/content"), false);
         var theatre = Part<PanelSchoolTheatre>("PanelSchoolTheatre");
         theatre.InfoTexts = Enumerable.Range(0, 15).Select(i => Slot<TextMeshProUGUI>(theatre, "InfoText" + i)).ToArray();
         // The production rooms' PanelProduce lists (DynamicItemList.SetPageSize reads their scroll view's viewport).
@@ -261,6 +263,10 @@ public static class PrefabParts
         // PanelEntityDetail: the portrait's frame (CharacterInfo, which the screen finds by name and hides for things) is
         // a part of its info.
         Slot<RectTransform>(Part<PanelEntityDetail>("PanelEntityDetail").transform.Find("InfoRoot"), "CharacterInfo");
+        // Its favor and hatred (which it hides by FavorAndHatredRoot for all but characters) stand in that root.
+        var favorDetail = Part<PanelEntityDetail>("PanelEntityDetail");
+        favorDetail.FavorDegreeText.transform.SetParent(Slot<RectTransform>(favorDetail, "FavorAndHatredRoot"), false);
+        favorDetail.HatredText.transform.SetParent(favorDetail.FavorDegreeText.transform.parent, false);
         // PanelResourceDetail: the upper limit (which the screen hides by its row for every resource but money) stands in a
         // row of its own.
         var resourceDetail = Part<PanelResourceDetail>("PanelResourceDetail");

@@ -225,6 +225,7 @@ public class EntityFunctionTests
         Assert.Equal("打开的铁柜", BootedGame.Panel<PanelEntityDetail>().TitleText.text); // (was blank)
         Assert.Contains(BootedGame.Panel<PanelEntityDetail>().GetComponentsInChildren<UIInteraction>(), u => u.Type == UIInteractionType.General && u.GeneralInteractionID == (int)GeneralInteractionType.PutInAndTakeOut);
         Assert.False(BootedGame.Panel<PanelEntityDetail>().transform.Find("InfoRoot/CharacterInfo").gameObject.activeInHierarchy); // a thing shows no one's portrait
+        Assert.DoesNotContain(new[] { BootedGame.Panel<PanelEntityDetail>().FavorDegreeText, BootedGame.Panel<PanelEntityDetail>().HatredText }, t => t.gameObject.activeInHierarchy); // nor anyone's favor or hatred
         UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
         WorldDataTests.Interact(box, GeneralInteractionType.SwitchOff);
         UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);

@@ -130,6 +130,7 @@ public class ShopTheatreTests
         // the keeper is recalled: the shop stops selling (later tests see no income from it)
         Assert.True(Engine.Click(panel.RecallBtn.gameObject));
         Assert.Equal(-1, data.ChrID);
+        Assert.False(panel.InfoTexts[0].gameObject.activeInHierarchy); // nor his name (was left showing)
         UIManager.Instance.Close(panel);
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
     }
