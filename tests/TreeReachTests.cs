@@ -180,6 +180,7 @@ public class TreeReachTests
             var ran = new HashSet<string>();
             var succeeded = new HashSet<string>();
             var asked = new List<string>(); // the world's dialogs, as put up
+            string repenting = null; // the name the map's list gives one repenting at the temple
             bool Reached(IEnumerable<string> run, IEnumerable<string> success)
             {
                 if (BootedGame.Panel<PanelDialog>() is { } shown)
@@ -189,6 +190,8 @@ public class TreeReachTests
                 {
                     if (data.EntityAI.AIType != EntityAIType.Entity)
                         continue;
+                    if (data.EntityAI.Status == AIStatus.Confession)
+                        repenting ??= entities.GetEntityData(data.EntityAI.EntityID).GetFullName();
                     foreach (var task in data.AITree.FindTasks<Task>())
                     {
                         if (task.NodeData.ExecutionStatus == TaskStatus.Inactive || task is ParentTask)
@@ -212,6 +215,7 @@ public class TreeReachTests
             Assert.True(BuildingTests.RunTime(() => Reached(eai, succeed), 200000, 0.5f),
                 "not run: " + string.Join(" ", eai.Except(ran)) + "; not succeeded: " + string.Join(" ", succeed.Except(succeeded)));
             EventDispatcher.RemoveListener("Record.AddRecord", onGift);
+            Assert.StartsWith("（忏悔中）", repenting);
             Assert.NotEmpty(gifts);
             Assert.All(gifts, g => Assert.DoesNotContain("一份", g));
             // killers sent after the party are counted as people (仇家二人, it read 二个仇家) and paid off in 两, as the
