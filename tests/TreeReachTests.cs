@@ -212,9 +212,13 @@ public class TreeReachTests
             var paid = new List<string>(); // the money paid to killers sent after the party: "你赔了4000两银子，替X了结了这段恩怨。"
             System.Action<RecordData> onGift = r => { if (r.Text.Contains("送给")) gifts.Add(r.Text); if (r.Text.Contains("了结了这段恩怨")) paid.Add(r.Text); };
             EventDispatcher.AddListener("Record.AddRecord", onGift);
+            var feuds = new List<(int id, SocialRecord record)>(); // a revenge fight's two records, the avenger's first
+            System.Action<int, SocialRecord> onFeud = (id, r) => { if (r.Text is "60008" or "60009") feuds.Add((id, r)); };
+            EventDispatcher.AddListener("Character.AddContactRecord", onFeud);
             Assert.True(BuildingTests.RunTime(() => Reached(eai, succeed), 200000, 0.5f),
                 "not run: " + string.Join(" ", eai.Except(ran)) + "; not succeeded: " + string.Join(" ", succeed.Except(succeeded)));
             EventDispatcher.RemoveListener("Record.AddRecord", onGift);
+            EventDispatcher.RemoveListener("Character.AddContactRecord", onFeud);
             Assert.StartsWith("（忏悔中）", repenting);
             Assert.NotEmpty(gifts);
             Assert.All(gifts, g => Assert.DoesNotContain("一份", g));
@@ -232,6 +236,15 @@ public class TreeReachTests
             var bets = Enumerable.Range(0, detail.mExperiencetemList.Count).Select(i => detail.mExperiencetemList.GetItem(i).GetComponent<TMPro.TextMeshProUGUI>().text).Where(t => t.Contains("赌钱") || t.Contains("做工")).ToList();
             Assert.NotEmpty(bets);
             Assert.All(bets, t => Assert.Matches(@"(赌钱，(赢|输)了|做工，挣了)\d+两[。，]", t));
+            UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
+            // one of the island who sought revenge and was beaten: his experiences tell a fight lost, not that he was the one sought (it read 在…被…寻仇)
+            var avenger = feuds.Where((f, i) => i % 2 == 0 && f.record.Text == "60009").Select(f => (entity: entities.GetEntityByChrID(f.id), f.record))
+                .First(f => f.entity?.LocationID == "xuanyuandao" && SocialContactModel.Instance.GetSocialData(f.entity.TargetID).Records.Contains(f.record)).entity;
+            detail = WorldDataTests.OpenDetail(avenger);
+            detail.Container["SocialToggle"].Toggle.isOn = true;
+            var fights = Enumerable.Range(0, detail.mExperiencetemList.Count).Select(i => detail.mExperiencetemList.GetItem(i).GetComponent<TMPro.TextMeshProUGUI>().text).ToList();
+            Assert.Contains(fights, t => t.Contains("落了下风"));
+            Assert.DoesNotContain(fights, t => System.Text.RegularExpressions.Regex.IsMatch(t, "被.+寻仇"));
             UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
             Assert.Empty(BootedGame.Errors(Engine.GetLog()));
         }
