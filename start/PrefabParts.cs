@@ -292,6 +292,12 @@ public static class PrefabParts
         // PanelQuestMessage: the speaker's name stands in its name bar, which a narrated line hides.
         var questMessage = Part<PanelQuestMessage>("PanelQuestMessage");
         questMessage.EntityName.transform.SetParent(questMessage.EntityNameGO.transform, false);
+        // PanelTrainingRoom: the picked skill's name, level, tips and experience stand in its detail (CurMaritalInfo), which a new pick of trainee hides.
+        var skillInfo = Slot<RectTransform>(Part<PanelTrainingRoom>("PanelTrainingRoom"), "CurMaritalInfo");
+        Slot<TextMeshProUGUI>(skillInfo, "CurMartialNameText");
+        Slot<TextMeshProUGUI>(skillInfo, "CurMartialLevelText");
+        Slot<TextMeshProUGUI>(Slot<RectTransform>(skillInfo, "TipsRoot"), "Tips");
+        Slot<TextMeshProUGUI>(Slot<RectTransform>(skillInfo, "Exp"), "CurMartialExpText");
         Choices();
         // The screens that take the cancel and confirm keys (their OnCancel or OnConfirm, which UIManager.ProcessKeyDown
         // gives the top popup) are popups.

@@ -209,6 +209,13 @@ public class RoomTests
         Assert.True(Engine.Click(Row().gameObject));
         Assert.NotNull(Changquan());
         Assert.Equal("登堂入室", Changquan().Find("Rank").GetComponent<TMPro.TextMeshProUGUI>().text);
+        // his skill, picked, shows its detail; the screen opened again has none picked and shows no detail (the last pick's name stayed)
+        Assert.True(Engine.Click(Changquan().gameObject));
+        var picked = trainingPanel.GetComponentsInChildren<TMPro.TextMeshProUGUI>(true).Single(t => t.name == "CurMartialNameText");
+        Assert.Contains("长拳", picked.text);
+        UIManager.Instance.Close(trainingPanel);
+        BuildingTests.OpenBuilding(training.ID);
+        Assert.False(picked.gameObject.activeInHierarchy);
         UIManager.Instance.Close(trainingPanel);
         SocialTests.ScheduleAll(chr.ID);
         SetLevel(500);
