@@ -235,6 +235,17 @@ public static class PrefabParts
         schoolShop.InfoTexts = Enumerable.Range(0, 8).Select(i => Slot<TextMeshProUGUI>(schoolShop, "InfoText" + i)).ToArray();
         // Its runner's name stands in the runner's block, which it hides while none runs the shop.
         schoolShop.InfoTexts[0].transform.SetParent(schoolShop.transform.Find("PanelBuildingRoot/bg/ContentRoot/MainRoot/ShopInfoRoot/Item/content"), false);
+        // PanelSmithy: its forge, enchase, repair and mixed-forge buttons and the mixed forge's warning stand in its 锻造 tab.
+        var smithy = Part<PanelSmithy>("PanelSmithy").transform;
+        var forgeTab = smithy.Find("PanelBuildingRoot/SmithyRoot");
+        foreach (var button in new[] { "SocketBtn", "ForgeBtn", "RepairBtn", "MixedForgeBtn" })
+            Slot<Button>(forgeTab, button);
+        Slot<TextMeshProUGUI>(forgeTab, "specialforge_warning");
+        // PanelHouse: its owner and the buttons that set or clear him stand in its 信息 tab.
+        var houseInfo = Part<PanelHouse>("PanelHouse").transform.Find("PanelBuildingRoot/MainRoot");
+        Slot<TextMeshProUGUI>(houseInfo, "OwnerNameText");
+        Slot<Button>(houseInfo, "SetOwnerBtn");
+        Slot<Button>(houseInfo, "CancelOwnerBtn");
         var theatre = Part<PanelSchoolTheatre>("PanelSchoolTheatre");
         theatre.InfoTexts = Enumerable.Range(0, 15).Select(i => Slot<TextMeshProUGUI>(theatre, "InfoText" + i)).ToArray();
         // The production rooms' PanelProduce lists (DynamicItemList.SetPageSize reads their scroll view's viewport).

@@ -259,6 +259,8 @@ public class BuildingTests
         OpenBuilding(house.ID);
         var panel = BootedGame.Panel<PanelHouse>();
         Engine.RunFrames(1);
+        SmithyTests.Tab(panel, "介绍"); // the owner stands in the 信息 tab, not over the house's 介绍
+        Assert.False(panel.Container["OwnerNameText"].transform.gameObject.activeInHierarchy);
         int comfort = house.GetProperty(BuildingProperty.Comfort);
         var decoration = panel.Container["PanelDecoration"].GetComponent<PanelDecoration>();
         var vaultRows = (ItemList)typeof(PanelDecoration).GetField("m_VaultItemList", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(decoration);

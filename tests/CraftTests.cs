@@ -152,6 +152,7 @@ public class CraftTests
         Engine.ClearLog();
         // the smithy's repair screen lists it; its row mends it for its price
         BuildingTests.OpenBuilding(Room(BuildingType.Smithy, "23").ID);
+        SmithyTests.Tab(BootedGame.Panel<PanelSmithy>(), "锻造");
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(BootedGame.Panel<PanelSmithy>(), "RepairBtn").gameObject));
         var panel = BootedGame.Panel<PanelRepairEquip>();
         int money = ItemModel.Instance.GetMoney();

@@ -366,6 +366,7 @@ public class SchoolLifeTests
             var striker = FirstToStrike(disciples);
             // he is made the house's owner on its screen: no longer homeless, his mood rises above the line
             BuildingTests.OpenBuilding(house.ID);
+            SmithyTests.Tab(BootedGame.Panel<PanelHouse>(), "信息");
             Assert.True(Engine.Click(NewGameSetup.ButtonNamed(BootedGame.Panel<PanelHouse>(), "SetOwnerBtn").gameObject));
             BuildingTests.SelectCharacter(striker.ID);
             UIManager.Instance.Close(BootedGame.Panel<PanelHouse>());

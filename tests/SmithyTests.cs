@@ -17,7 +17,16 @@ public class SmithyTests
     {
         BuildingTests.School();
         BuildingTests.OpenBuilding(CraftTests.Room(BuildingType.Smithy, "23").ID);
-        return BootedGame.Panel<PanelSmithy>();
+        var smithy = BootedGame.Panel<PanelSmithy>();
+        Tab(smithy, "锻造");
+        return smithy;
+    }
+
+    /// <summary>The building screen's tab of the given name is picked.</summary>
+    internal static void Tab(PanelBase room, string name)
+    {
+        room.GetComponentsInChildren<UnityEngine.UI.Toggle>().First(t => t.GetComponentInChildren<TMPro.TextMeshProUGUI>()?.text == name).isOn = true;
+        Engine.RunFrames(1);
     }
 
     /// <summary>A new piece of equipment of the given quality, put in the vault or backpack (a give: no seller on the island
@@ -43,6 +52,9 @@ public class SmithyTests
         // a rested smith: time runs until its stamina is full (it sleeps when spent, and wakes rested)
         Assert.True(BuildingTests.RunTime(() => smith.GetCurrentValue(CharacterPropertyType.Stamina) == smith.GetMaxValue(CharacterPropertyType.Stamina), 300));
         Engine.ClearLog();
+        Tab(smithy, "信息"); // the forge's buttons stand in the 锻造 tab, not over the smithy's 信息
+        Assert.False(NewGameSetup.ButtonNamed(smithy, "ForgeBtn").gameObject.activeInHierarchy);
+        Tab(smithy, "锻造");
         // the smithy's forge button opens the forge; a smith is picked, then the recipe
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(smithy, "ForgeBtn").gameObject));
         var forge = BootedGame.Panel<PanelForge>();

@@ -83,6 +83,7 @@ public class TradeAndTripTests
         Assert.True(TechnologyModel.Instance.GetFlag("special_forge"));
         BuildingTests.OpenBuilding(smithy.ID);
         var panel = BootedGame.Panel<PanelSmithy>();
+        SmithyTests.Tab(panel, "锻造");
         Assert.True(NewGameSetup.ButtonNamed(panel, "MixedForgeBtn").interactable);
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "MixedForgeBtn").gameObject));
         Assert.NotNull(BootedGame.Panel<PanelMixedForge>());
