@@ -90,6 +90,10 @@ public class ForestStopeTests
             Assert.Equal(desc, BootedGame.Panel<PanelForestAreaDetail>().Container["DescText"].TextMeshProUGUI.text);
             tip.OnPointerExit(new PointerEventData(EventSystem.current));
         }
+        // its food -/+ set how much food a sent worker takes along, up to the forest's food capacity (was 0/0, unmoved)
+        Assert.True(Engine.Click(screen.Container["AutoFoodDownBtn"].transform.gameObject));
+        Assert.Equal("4/5", screen.Container["AutoFoodText"].TextMeshProUGUI.text);
+        Assert.True(Engine.Click(screen.Container["AutoFoodUPBtn"].transform.gameObject));
         UIManager.Instance.Close(screen);
         // when the school's woodland has no tree left for him, he goes on to the bought one, whose trees become wood too
         Assert.True(BuildingTests.RunTime(() => forest.GetWorkData(chrID)?.AreaID == "area_forest", 600));
