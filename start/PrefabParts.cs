@@ -267,6 +267,18 @@ public static class PrefabParts
             var planRow = (Transform)typeof(DynamicItemList).GetField("m_template", flags).GetValue(typeof(PanelProduce).GetField("m_ProductList", flags).GetValue(produce));
             planRow.Find("PlanTypeDropdown").GetComponent<TMP_Dropdown>().AddOptions(new System.Collections.Generic.List<string> { "定量", "保持库存", "重复" });
         }
+        // The kitchen's, tailor's, handwork, workshop and dispensary rooms: their recipe lists and worker count stand in their 烹饪/制作 tab, their
+        // decoration lists and records are their 设施 and 记录 tabs (PanelBuildingRoot finds a tab by name below it, the room its parts
+        // by name below the room, where a part is real or one of the room's own).
+        foreach (var (room, make) in new[] { ("PanelKitchen", "ChefRoot"), ("PanelTailorRoom", "MainRoot"), ("PanelHandworkRoom", "MainRoot"), ("PanelWorkshop", "MainRoot"), ("PanelDispensary", "MainRoot") })
+        {
+            var root = Resources.Load<GameObject>(room + GameStart.Consts.Suffix).transform;
+            foreach (var (tab, part, type) in new[] { (make, "PanelProduce", typeof(PanelProduce)), ("", "PanelDecoration", typeof(PanelDecoration)), ("", "PanelBuildingRecord", typeof(PanelBuildingRecord)),
+                ("PanelDecoration", "BuildingPropertyItemList", typeof(ItemList)), ("PanelBuildingRecord", "RecordScrollView", typeof(ScrollRect)), ("PanelBuildingRecord", "RecordItemList", typeof(ItemList)) })
+                Real(root.Find(part), type, root.Find("PanelBuildingRoot/" + tab));
+            Slot<TextMeshProUGUI>(root.Find("PanelBuildingRoot/" + make), "WorkerAmountText");
+            Slot<TextMeshProUGUI>(root.Find("PanelBuildingRoot/PanelDecoration"), "NoneText");
+        }
         // PanelMainHall: the applicant's details (EnrollInfoRoot, which the hall finds by name and hides while none
         // applies) stand in its enrolment tab and hold his portrait in their scroll view (whose content bears that name too).
         var enrollDetail = Part<PanelMainHall>("PanelMainHall").transform.Find("PanelBuildingRoot/bg/ContentRoot/EnrollRoot/EnrollDetailRoot");
@@ -572,6 +584,19 @@ public static class PrefabParts
 
     static T Part<T>(string prefab) where T : Component =>
         Resources.Load<GameObject>(prefab + GameStart.Consts.Suffix).GetComponent<T>();
+
+    /// <summary>The placeholder part made real under the parent: a real object of its name with its component (and the component's
+    /// fields) and its children.</summary>
+    static void Real(Transform part, System.Type type, Transform parent)
+    {
+        var real = Slot<RectTransform>(parent, part.name).gameObject.AddComponent(type);
+        for (var t = type; t != typeof(MonoBehaviour); t = t.BaseType)
+            foreach (var field in t.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly))
+                field.SetValue(real, field.GetValue(part.GetComponent(type)));
+        foreach (Transform child in part)
+            child.SetParent(real.transform, false);
+        Object.DestroyImmediate(part.gameObject);
+    }
 
     static T Slot<T>(Component owner, string name) where T : Component
     {

@@ -232,7 +232,7 @@ public class BattleTests
             Character foe = Spar();
             var prepare = BootedGame.Panel<PanelBattlePrepare>();
             prepare.GetComponentsInChildren<Toggle>(true).First(t => t.gameObject.name == "Toggle").isOn = false;
-            UnityEngine.Random.InitState(2); // the same draws whichever tests ran before
+            UnityEngine.Random.InitState(3); // the same draws whichever tests ran before
             Assert.True(Engine.Click(NewGameSetup.ButtonNamed(prepare, "PrepareDoneBtn").gameObject));
             BattleEntity heroEntity = null;
             bool CommandShown() => BootedGame.Panel<PanelBattle>()?.Container["CommandRoot"].Active == true;

@@ -22,7 +22,8 @@ public class CraftTests
         if (!RecipeModel.Instance.HasCollected(recipeID))
             MartialTests.ResearchBasic();
         BuildingTests.OpenBuilding(room.ID);
-        var panel = Object.FindObjectsOfType<PanelProduce>().Select(p => p.GetComponentInParent<PanelBase>()).Single(p => p.isOpen);
+        var panel = Object.FindObjectsOfType<PanelProduce>(true).Select(p => p.GetComponentInParent<PanelBase>(true)).Single(p => p.isOpen);
+        SmithyTests.Tab(panel, panel is PanelKitchen ? "烹饪" : "制作"); // the recipe tree stands in its cooking (making) tab
         JoinsTests.ClickRecipe(panel.GetComponentInChildren<PanelProduce>(), recipeID);
         UIManager.Instance.Close(panel);
     }

@@ -458,6 +458,7 @@ public class JobGapsATests
         BuildingTests.OpenBuilding(room.ID);
         var panel = BootedGame.Panel<PanelTailorRoom>();
         Engine.RunFrames(1);
+        SmithyTests.Tab(panel, "制作");
         var produce = panel.GetComponentInChildren<PanelProduce>(true);
         var tree = (TreeViewCustom)typeof(PanelProduce).GetField("m_RecipeTreeView", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(produce);
         IEnumerable<UIWidgets.TreeNode<ITreeViewCustomItem>> All(IEnumerable<UIWidgets.TreeNode<ITreeViewCustomItem>> nodes) =>

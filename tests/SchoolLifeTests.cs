@@ -68,6 +68,7 @@ public class SchoolLifeTests
         BuildingTests.OpenBuilding(kitchenID);
         var panel = BootedGame.Panel<PanelKitchen>();
         Engine.RunFrames(1);
+        SmithyTests.Tab(panel, "烹饪");
         var rows = (DynamicItemList)typeof(PanelProduce).GetField("m_ProductList", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(panel.GetComponentInChildren<PanelProduce>(true));
         return (panel, rows.GetItem(ProduceModel.Instance.GetProduceData(kitchenID).ProductList.FindIndex(p => p.RecipeID == "r_rice_dish")));
     }
@@ -95,6 +96,9 @@ public class SchoolLifeTests
         CraftTests.Plan(kitchen, "r_rice_dish");
         // the kitchen screen's row of the dish: its plan type 重复 hides the amount, 保持库存 shows it, set to three dishes
         var (panel, row) = DishRow(kitchen.ID);
+        SmithyTests.Tab(panel, "介绍"); // the summary tab shows no worker count
+        Assert.False(panel.Container["WorkerAmountText"].transform.gameObject.activeInHierarchy);
+        SmithyTests.Tab(panel, "烹饪");
         var dish = produce.ProductList.Single(p => p.RecipeID == "r_rice_dish");
         PickPlan(row, "重复");
         Assert.Equal(ProducePlanType.Repeat, dish.PlanType);
