@@ -285,11 +285,11 @@ public static class PrefabParts
         enrollDetail.Find("EnrrolScrollView").SetParent(Slot<RectTransform>(enrollDetail, "EnrollInfoRoot").transform, false);
         // PanelEntityDetail: the portrait's frame (CharacterInfo, which the screen finds by name and hides for things) is
         // a part of its info.
-        Slot<RectTransform>(Part<PanelEntityDetail>("PanelEntityDetail").transform.Find("InfoRoot"), "CharacterInfo");
+        var entityDetail = Part<PanelEntityDetail>("PanelEntityDetail");
+        Slot<RectTransform>(entityDetail.transform.Find("InfoRoot"), "CharacterInfo");
         // Its favor and hatred (which it hides by FavorAndHatredRoot for all but characters) stand in that root.
-        var favorDetail = Part<PanelEntityDetail>("PanelEntityDetail");
-        favorDetail.FavorDegreeText.transform.SetParent(Slot<RectTransform>(favorDetail, "FavorAndHatredRoot"), false);
-        favorDetail.HatredText.transform.SetParent(favorDetail.FavorDegreeText.transform.parent, false);
+        entityDetail.FavorDegreeText.transform.SetParent(Slot<RectTransform>(entityDetail, "FavorAndHatredRoot"), false);
+        entityDetail.HatredText.transform.SetParent(entityDetail.FavorDegreeText.transform.parent, false);
         // PanelResourceDetail: the upper limit (which the screen hides by its row for every resource but money) stands in a
         // row of its own.
         var resourceDetail = Part<PanelResourceDetail>("PanelResourceDetail");
@@ -589,10 +589,11 @@ public static class PrefabParts
     /// fields) and its children.</summary>
     static void Real(Transform part, System.Type type, Transform parent)
     {
+        var placeholder = part.GetComponent(type);
         var real = Slot<RectTransform>(parent, part.name).gameObject.AddComponent(type);
         for (var t = type; t != typeof(MonoBehaviour); t = t.BaseType)
             foreach (var field in t.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly))
-                field.SetValue(real, field.GetValue(part.GetComponent(type)));
+                field.SetValue(real, field.GetValue(placeholder));
         foreach (Transform child in part)
             child.SetParent(real.transform, false);
         Object.DestroyImmediate(part.gameObject);
