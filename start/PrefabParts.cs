@@ -322,6 +322,17 @@ public static class PrefabParts
         Slot<TextMeshProUGUI>(Slot<RectTransform>(skillInfo, "TipsRoot"), "Tips");
         Slot<TextMeshProUGUI>(Slot<RectTransform>(skillInfo, "Exp"), "CurMartialExpText");
         Choices();
+        // Each dynamic list's scroll view scrolls its rows: its content is the list's row holder, pinned to the viewport's
+        // top left (DynamicItemList.GetStartIndexByPos reads the scrolled distance from the holder's anchored position).
+        foreach (var type in typeof(PanelBase).Assembly.GetTypes().Where(t => (t.IsSubclassOf(typeof(PanelBase)) || t.IsSubclassOf(typeof(CharacterUISubPanel))) && !t.IsAbstract))
+            foreach (var list in Resources.Load<GameObject>(type.Name + GameStart.Consts.Suffix).GetComponentsInChildren<DynamicItemList>(true))
+            {
+                var scroll = Field<ScrollRect>(list, "m_ScrollRect");
+                var rows = (RectTransform)Field<Transform>(list, "m_content_root");
+                rows.SetParent(scroll.viewport ? scroll.viewport : (RectTransform)scroll.transform, false);
+                rows.anchorMin = rows.anchorMax = rows.pivot = new Vector2(0, 1);
+                scroll.content = rows;
+            }
         // The screens that take the cancel and confirm keys (their OnCancel or OnConfirm, which UIManager.ProcessKeyDown
         // gives the top popup) are popups.
         foreach (var type in typeof(PanelBase).Assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(PanelBase)) && !t.IsAbstract

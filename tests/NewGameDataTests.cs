@@ -50,6 +50,11 @@ public class NewGameDataTests
         Assert.True(add.interactable);
         Assert.True(Engine.Click(add.gameObject));
         Assert.Equal(before + 1, int.Parse(value.text));
+        // the wheel scrolls the knowledge list (three rows in view) down to its last knowledge, 酿酒, under its own name
+        var knowledges = create.GetComponentInChildren<DynamicItemList>();
+        for (int i = 0; i < 12; i++, Engine.RunFrames(1))
+            knowledges.GetComponentInChildren<ScrollRect>().OnScroll(new PointerEventData(EventSystem.current) { scrollDelta = new Vector2(0, -120) });
+        Assert.Contains("酿酒", Enumerable.Range(0, knowledges.Count).Select(i => Text(knowledges.GetItemInList(i), "Name").text));
         Engine.ClearLog();
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(create, "ConfirmBtn").gameObject));
         BuildingTests.AnswerYes(); // the points still left

@@ -223,7 +223,6 @@ public class PanelCreateSchool : PanelBase
         });
 
         m_skillList.Init(DynamicItemList.UIDataType.String, OnSkillItemUpdate);
-        m_skillList.onDynamicItemInstantiate += OnSkillItemInstantiate;
         m_skillList.SetDataList(KnowledgeModel.Instance.mGameData.SchoolKnowledgeIDList);
 
         PropertyList.Init();
@@ -892,19 +891,6 @@ public class PanelCreateSchool : PanelBase
         m_skillList.UpdateList();
     }
 
-    private void OnSkillItemInstantiate(Transform transform)
-    {
-        m_skillList.TryGetData(transform, out string id);
-        SchoolKnowledgeInfo schoolKnowledgeInfo = KnowledgeModel.Instance.GetSchoolKnowledgeInfo(id);
-        KnowledgeSkillInfo skillInfo = KnowledgeModel.Instance.GetKnowledgeInfoByID(id);
-        var container = mContainer[transform];
-        // Only the first two characters of the name are shown, so every skill name must be at
-        // least two characters long.
-        container["Name"].TextMeshProUGUI.text = skillInfo.GetName().Substring(0, 2);
-        container["icon"].Image.sprite = Util.GetSprite(schoolKnowledgeInfo.Icon);
-        container.ToolTip.InitFixedPositionPanel(PanelEnum.KnowledgeInfo, skillInfo);
-    }
-
     private void OnSkillItemUpdate(Transform transform, int index)
     {
         Character chrData = ChrDatas[ChrIndex];
@@ -913,7 +899,14 @@ public class PanelCreateSchool : PanelBase
         m_knowledgeValueMap.TryGetValue(id, out int offset);
         // The level shown is the base plus the background bonus, clamped to 0 through 500.
         int finalLevel = Mathf.Clamp(originLevel + offset, 0, 500);
+        SchoolKnowledgeInfo schoolKnowledgeInfo = KnowledgeModel.Instance.GetSchoolKnowledgeInfo(id);
+        KnowledgeSkillInfo skillInfo = KnowledgeModel.Instance.GetKnowledgeInfoByID(id);
         var container = mContainer[transform];
+        // Only the first two characters of the name are shown, so every skill name must be at
+        // least two characters long.
+        container["Name"].TextMeshProUGUI.text = skillInfo.GetName().Substring(0, 2);
+        container["icon"].Image.sprite = Util.GetSprite(schoolKnowledgeInfo.Icon);
+        container.ToolTip.InitFixedPositionPanel(PanelEnum.KnowledgeInfo, skillInfo);
         container["Value"].TextMeshProUGUI.SetText("{0}", finalLevel);
     }
 
