@@ -12,7 +12,9 @@ public class ClinicFarmTests
     [Fact]
     public void AClinicDoctorTreatsAnInjuredDisciple()
     {
-        ShopTests.Buy(("salve", 3)); // enough for others a battle wounded
+        BuildingTests.School();
+        if (ItemModel.Instance.Inventory[InventoryType.Vault].GetItemAmount("salve") == 0) // else the one the dispensary made
+            ShopTests.Buy(("salve", 1)); // the vault's one salve
         var clinic = CraftTests.Room(BuildingType.Clinic, "20");
         int salves = ItemModel.Instance.Inventory[InventoryType.Vault].GetItemAmount("salve");
         Engine.ClearLog();
@@ -28,6 +30,7 @@ public class ClinicFarmTests
         // the doctor who takes the cut has it for his work in the character list
         ClinicDoctorData doctor = null;
         Assert.True(BuildingTests.RunTime(() => (doctor = ClinicModel.Instance.mUserData.DoctorDataMap.Values.FirstOrDefault(d => d.PatientID == patient.ID && d.InjuryID == "cut")) != null, 3000));
+        Assert.Equal(0, ItemModel.Instance.Inventory[InventoryType.Vault].GetItemAmount("salve")); // he took the last salve, and he keeps on to treat the cut (he was dropped the same quarter, the salve spent)
         Assert.Equal("医治" + patient.GetName(), BootedGame.Panel<PanelCharacterList>().GetComponentsInChildren<UIChrItem>().First(r => r.ChrID == doctor.ChrID)
             .GetComponentsInChildren<TMPro.TextMeshProUGUI>().First(t => t.name == "DispatchText").text);
         Assert.True(BuildingTests.RunTime(() => patient.GetInjuryData("cut")?.Status == 2, 3000));

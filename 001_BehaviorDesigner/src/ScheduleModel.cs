@@ -365,6 +365,12 @@ public class ScheduleModel : ModelBase<ScheduleModel>, IModel
             return false;
         }
 
+        // A doctor treating keeps on, though his medicine was the vault's last.
+        if (workData.Schedule == DispatchType.MedicalCare && ClinicModel.Instance.GetDoctorData(chr.ID)?.Status == 1)
+        {
+            return true;
+        }
+
         if (ClinicModel.Instance.mUserData.PatientDataMap != null)
         {
             foreach(var chrPair in ClinicModel.Instance.mUserData.PatientDataMap)
