@@ -279,6 +279,54 @@ public static class PrefabParts
             Slot<TextMeshProUGUI>(root.Find("PanelBuildingRoot/" + make), "WorkerAmountText");
             Slot<TextMeshProUGUI>(root.Find("PanelBuildingRoot/PanelDecoration"), "NoneText");
         }
+        // The shop's frame (which it holds in a field) is the PanelBuildingRoot its paths name.
+        Object.DestroyImmediate(schoolShop.BuildingRoot.gameObject);
+        schoolShop.BuildingRoot = schoolShop.transform.Find("PanelBuildingRoot").GetComponent<PanelBuildingRoot>();
+        // The other rooms' parts stand in the tab that shows them: a part the room holds in a field (named after it) moves there; one it finds
+        // by name is made real there (where a path names it, at that path) with the component its name tells (…Btn, …Toggle, …Text, …List);
+        // one that only its paths name grows there. A work tab the paths put at bg/ContentRoot (wine workshop, farm, penalty room, shop,
+        // theatre) is made real there.
+        foreach (var (room, tab, parts) in new[] { ("PanelWineWorkshop", "bg/ContentRoot/MainRoot", "buttonroot mFieldList mChrList"),
+            ("PanelFarm", "bg/ContentRoot/MainRoot", "buttonroot FieldList ChrList"), ("PanelPenaltyRoom", "bg/ContentRoot/MainRoot", "DispatchBtn ChrItemList"),
+            ("PanelSchoolShop", "bg/ContentRoot/MainRoot", "ShopInfoRoot mGoodsItemList DispatchBtn RecallBtn"),
+            ("PanelSchoolTheatre", "bg/ContentRoot/MainRoot", "ShopInfoRoot mGoodsItemList DispatchProcuressBtn DispatchCourtesanBtn RecallProcuressBtn RecallCourtesanBtn ShopInfoRoot/BottomRoot/AddManPowerBtn ShopInfoRoot/BottomRoot/RemoveManPowerBtn"),
+            ("PanelClassRoom", "MainRoot", "m_ChrList m_ScheduleList m_ScrollingMark WriteToggle ReadToggle AddSummaryBtn AddRecordBtn"),
+            ("PanelQuietroom", "MainRoot", "ZhenqiText OwnerNameText"), ("PanelPoisonRoom", "PoisonRoot", "MakePoisonBtn EmpoisonBtn"),
+            ("PanelEscortAgency", "SelectableOrderRoot", "OrderItemList CharacterItemList MaintenanceCostText TotalManPowerText FreeManPowerText TotalMoneyText PurchaseBtn FireBtn AddEscortChrBtn OnToggle OffToggle NoneText"),
+            ("PanelTrainingRoom", "TrainingRoot", "ChrList SkillList TrainBtn PracticeBtn LearnBtn"), ("PanelClinic", "PatientRoot", "mPatientItemList mInjuryItemList") })
+        {
+            var root = Resources.Load<GameObject>(room + GameStart.Consts.Suffix).transform;
+            var building = root.Find("PanelBuildingRoot");
+            var panel = root.GetComponent<PanelBase>();
+            System.Type Named(string name) => name.EndsWith("Btn") ? typeof(Button) : name.EndsWith("Toggle") ? typeof(Toggle) : name.EndsWith("Text") ? typeof(TextMeshProUGUI) : name.EndsWith("List") ? typeof(ItemList) : null;
+            bool held(string name) => panel.GetType().GetField(name, flags | System.Reflection.BindingFlags.Public) is { } f && (f.IsPublic || f.IsDefined(typeof(SerializeField), false));
+            foreach (var part in parts.Split(' ').Where(p => Named(p) == null && !held(p)))
+                building.Find(tab + "/" + part);
+            if (tab.Contains('/'))
+                Real(building.Find(tab), null, building.Find(tab).parent);
+            foreach (var part in parts.Split(' '))
+                if (held(part))
+                    root.Find(part).SetParent(building.Find(tab), false);
+                else if (Named(part) != null)
+                    Real(root.Find(part.Split('/').Last()), Named(part), building.Find(tab + "/" + part.Substring(0, part.LastIndexOf('/') + 1)));
+        }
+        // The other rooms' 设施 and 记录 tabs are their decoration lists and records, as the production rooms' above (the stable, shop and
+        // theatre hold their records in a field).
+        foreach (var room in new[] { "PanelWineWorkshop", "PanelFarm", "PanelClinic", "PanelClassRoom", "PanelTrainingRoom", "PanelStope", "PanelForest", "PanelPenaltyRoom", "PanelStable", "PanelSchoolShop", "PanelSchoolTheatre" })
+        {
+            var root = Resources.Load<GameObject>(room + GameStart.Consts.Suffix).transform;
+            var building = root.Find("PanelBuildingRoot");
+            var tabs = Field<string[]>(root.GetComponent<PanelBase>(), "ContentRootTransNames");
+            var held = root.GetComponent<PanelBase>().GetType().GetField("mBuildingRecord")?.GetValue(root.GetComponent<PanelBase>()) as Component;
+            foreach (var (tab, part, type) in new[] { ("", "PanelDecoration", typeof(PanelDecoration)), ("", "PanelBuildingRecord", typeof(PanelBuildingRecord)),
+                ("PanelDecoration", "BuildingPropertyItemList", typeof(ItemList)), ("PanelBuildingRecord", "RecordScrollView", typeof(ScrollRect)), ("PanelBuildingRecord", "RecordItemList", typeof(ItemList)) })
+                if (tabs.Contains(tab == "" ? part : tab) && !(held && part == "PanelBuildingRecord"))
+                    Real(root.Find(part), type, building.Find(tab));
+            if (held)
+                held.transform.SetParent(building.Find("PanelBuildingRecord"), false);
+            if (tabs.Contains("PanelDecoration"))
+                Slot<TextMeshProUGUI>(building.Find("PanelDecoration"), "NoneText");
+        }
         // PanelMainHall: the applicant's details (EnrollInfoRoot, which the hall finds by name and hides while none
         // applies) stand in its enrolment tab and hold his portrait in their scroll view (whose content bears that name too).
         var enrollDetail = Part<PanelMainHall>("PanelMainHall").transform.Find("PanelBuildingRoot/bg/ContentRoot/EnrollRoot/EnrollDetailRoot");
@@ -316,7 +364,7 @@ public static class PrefabParts
         var questMessage = Part<PanelQuestMessage>("PanelQuestMessage");
         questMessage.EntityName.transform.SetParent(questMessage.EntityNameGO.transform, false);
         // PanelTrainingRoom: the picked skill's name, level, tips and experience stand in its detail (CurMaritalInfo), which a new pick of trainee hides.
-        var skillInfo = Slot<RectTransform>(Part<PanelTrainingRoom>("PanelTrainingRoom"), "CurMaritalInfo");
+        var skillInfo = Slot<RectTransform>(Part<PanelTrainingRoom>("PanelTrainingRoom").transform.Find("PanelBuildingRoot/TrainingRoot"), "CurMaritalInfo");
         Slot<TextMeshProUGUI>(skillInfo, "CurMartialNameText");
         Slot<TextMeshProUGUI>(skillInfo, "CurMartialLevelText");
         Slot<TextMeshProUGUI>(Slot<RectTransform>(skillInfo, "TipsRoot"), "Tips");
@@ -585,13 +633,13 @@ public static class PrefabParts
     static T Part<T>(string prefab) where T : Component =>
         Resources.Load<GameObject>(prefab + GameStart.Consts.Suffix).GetComponent<T>();
 
-    /// <summary>The placeholder part made real under the parent: a real object of its name with its component (and the component's
-    /// fields) and its children.</summary>
+    /// <summary>The placeholder part made real under the parent: a real object of its name with its component, if one is given (and the
+    /// component's fields), and its children.</summary>
     static void Real(Transform part, System.Type type, Transform parent)
     {
-        var placeholder = part.GetComponent(type);
-        var real = Slot<RectTransform>(parent, part.name).gameObject.AddComponent(type);
-        for (var t = type; t != typeof(MonoBehaviour); t = t.BaseType)
+        var placeholder = type == null ? null : part.GetComponent(type);
+        var real = type == null ? Slot<RectTransform>(parent, part.name) : Slot<RectTransform>(parent, part.name).gameObject.AddComponent(type);
+        for (var t = type; t != null && t != typeof(MonoBehaviour); t = t.BaseType)
             foreach (var field in t.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly))
                 field.SetValue(real, field.GetValue(placeholder));
         foreach (Transform child in part)

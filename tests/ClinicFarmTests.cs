@@ -69,6 +69,7 @@ public class ClinicFarmTests
         BuildingTests.OpenBuilding(clinic.ID);
         var screen = BootedGame.Panel<PanelClinic>();
         Assert.True(Engine.Click(screen.GetComponentsInChildren<UnityEngine.UI.Toggle>().First(t => t.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Any(x => x.text == "用药")).gameObject));
+        Assert.False(screen.mPatientItemList.gameObject.activeInHierarchy); // the patients stand in the 病人 tab
         return screen.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Single(t => t.name == "Name" && t.text == "药膏" && t.transform.parent.parent.name == "MedicineList").transform.parent;
     }
 
@@ -84,6 +85,9 @@ public class ClinicFarmTests
         // the farm screen's field button opens the crop list; picking a crop plants it
         BuildingTests.OpenBuilding(farm.ID);
         var panel = BootedGame.Panel<PanelFarm>();
+        SmithyTests.Tab(panel, "介绍"); // the summary tab shows no field list; it stands in the 种植 tab
+        Assert.False(panel.Container["FieldList"].transform.gameObject.activeInHierarchy);
+        SmithyTests.Tab(panel, "种植");
         var fields = FarmModel.Instance.mUserData.Data.FieldDataList;
         var field = fields.First(f => f.Crop == null);
         Assert.True(Engine.Click(panel.Container["FieldList"].ItemList.GetItem(fields.IndexOf(field)).gameObject));

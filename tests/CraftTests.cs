@@ -103,6 +103,9 @@ public class CraftTests
         // a vat's button opens the wine recipes; picking one fills the vat, and the vat is set to brew again and again
         BuildingTests.OpenBuilding(room.ID);
         var panel = BootedGame.Panel<PanelWineWorkshop>();
+        SmithyTests.Tab(panel, "介绍"); // the summary tab shows no vat list; the vats stand in the 酿酒 tab
+        Assert.False(panel.mFieldList.gameObject.activeInHierarchy);
+        SmithyTests.Tab(panel, "酿酒");
         var vat = WineWorkshopModel.Instance.mUserData.WorkshopData.FieldDataList[0];
         Assert.True(Engine.Click(panel.mFieldList.GetItem(0).gameObject));
         if (BootedGame.Panel<PanelPopupMenu>() is PanelPopupMenu menu) // a filled vat's menu offers to replace its wine
@@ -180,6 +183,9 @@ public class CraftTests
         // the poison room's make-poison button opens the screen, which asks who works it
         BuildingTests.OpenBuilding(room.ID);
         var roomPanel = BootedGame.Panel<PanelPoisonRoom>();
+        SmithyTests.Tab(roomPanel, "介绍"); // the summary tab shows no make-poison button; it stands in the 炼毒 tab
+        Assert.False(NewGameSetup.ButtonNamed(roomPanel, "MakePoisonBtn").gameObject.activeInHierarchy);
+        SmithyTests.Tab(roomPanel, "炼毒");
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(roomPanel, "MakePoisonBtn").gameObject));
         var make = BootedGame.Panel<PanelMakePoison>();
         BuildingTests.SelectCharacter(chrID);

@@ -68,6 +68,7 @@ public class JoinsTests
         // two vats are clicked (a filled one's menu offers to replace its wine) and filled with rice wine; the second is made cyclic from its menu
         BuildingTests.OpenBuilding(room.ID);
         var panel = BootedGame.Panel<PanelWineWorkshop>();
+        SmithyTests.Tab(panel, "酿酒");
         var vats = WineWorkshopModel.Instance.mUserData.WorkshopData.FieldDataList;
         for (int i = 0; i < 2; i++)
         {
@@ -101,6 +102,7 @@ public class JoinsTests
         Engine.ClearLog();
         BuildingTests.OpenBuilding(room.ID);
         var panel = BootedGame.Panel<PanelPenaltyRoom>();
+        SmithyTests.Tab(panel, "受罚弟子");
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "DispatchBtn").gameObject));
         BuildingTests.SelectCharacter(chr.ID);
         Assert.True(PenaltyRoomModel.Instance.TryGetPenaltyData(chr.ID, out var data));

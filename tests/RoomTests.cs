@@ -199,6 +199,9 @@ public class RoomTests
         SocialTests.ScheduleOnly(chr.ID, DispatchType.Train);
         BuildingTests.OpenBuilding(training.ID);
         var trainingPanel = BootedGame.Panel<PanelTrainingRoom>();
+        SmithyTests.Tab(trainingPanel, "介绍"); // the summary tab shows no skill list; it stands in the 演武 tab
+        Assert.False(trainingPanel.GetComponentsInChildren<ItemList>(true).First(l => l.name == "SkillList").gameObject.activeInHierarchy);
+        SmithyTests.Tab(trainingPanel, "演武");
         var skillRows = trainingPanel.GetComponentsInChildren<ItemList>(true).First(l => l.name == "SkillList");
         Transform Changquan() => Enumerable.Range(0, skillRows.Count).Select(skillRows.GetItemInList)
             .FirstOrDefault(t => t.gameObject.activeInHierarchy && t.Find("Name").GetComponent<TMPro.TextMeshProUGUI>().text.Contains("长拳"));
@@ -223,6 +226,9 @@ public class RoomTests
         // the class room's screen plans its summary; the schedule sends the founder writing it
         BuildingTests.OpenBuilding(room.ID);
         var panel = BootedGame.Panel<PanelClassRoom>();
+        SmithyTests.Tab(panel, "介绍"); // the summary tab shows no plan buttons; they stand in the 信息 tab
+        Assert.False(NewGameSetup.ButtonNamed(panel, "AddSummaryBtn").gameObject.activeInHierarchy);
+        SmithyTests.Tab(panel, "信息");
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "AddSummaryBtn").gameObject));
         LeftoverTests.Pick(BootedGame.Panel<PanelSelectMartialList>(), "changquan");
         UIManager.Instance.Close(panel);
@@ -261,6 +267,7 @@ public class RoomTests
         // the class room's screen plans its record; the schedule sends the founder writing it
         BuildingTests.OpenBuilding(room.ID);
         var panel = BootedGame.Panel<PanelClassRoom>();
+        SmithyTests.Tab(panel, "信息");
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "AddRecordBtn").gameObject));
         LeftoverTests.Pick(BootedGame.Panel<PanelSelectMartialList>(), "changquan");
         UIManager.Instance.Close(panel);
@@ -318,6 +325,9 @@ public class RoomTests
         // the room's screen sends the disciple to reflect on faults (its dispatch button, the disciple picked); the days there are counted
         BuildingTests.OpenBuilding(room.ID);
         var panel = BootedGame.Panel<PanelPenaltyRoom>();
+        SmithyTests.Tab(panel, "介绍"); // the summary tab shows no dispatch button; it stands in the 受罚弟子 tab
+        Assert.False(NewGameSetup.ButtonNamed(panel, "DispatchBtn").gameObject.activeInHierarchy);
+        SmithyTests.Tab(panel, "受罚弟子");
         Transform Row() => Enumerable.Range(0, panel.ChrItemList.Count).Select(panel.ChrItemList.GetItem)
             .First(t => t.Find("DetailBtn/Name").GetComponent<TMPro.TextMeshProUGUI>().text == chr.GetGroupOrName());
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "DispatchBtn").gameObject));

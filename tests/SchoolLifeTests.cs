@@ -197,6 +197,7 @@ public class SchoolLifeTests
         // the poison room's make-poison screen, worked by the disciple: each make takes 5000 stamina, until it has too little
         BuildingTests.OpenBuilding(room.ID);
         var roomPanel = BootedGame.Panel<PanelPoisonRoom>();
+        SmithyTests.Tab(roomPanel, "炼毒");
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(roomPanel, "MakePoisonBtn").gameObject));
         var make = BootedGame.Panel<PanelMakePoison>();
         BuildingTests.SelectCharacter(chr.ID);

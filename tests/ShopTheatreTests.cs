@@ -91,6 +91,9 @@ public class ShopTheatreTests
         BuildingTests.OpenBuilding(building.ID);
         var panel = BootedGame.Panel<PanelSchoolShop>();
         Assert.NotNull(panel);
+        SmithyTests.Tab(panel, "介绍"); // the summary tab shows no keeper's button; it stands in the 店铺 tab
+        Assert.False(panel.DispatchBtn.gameObject.activeInHierarchy);
+        SmithyTests.Tab(panel, "店铺");
         SetFirstType(panel, data);
         if (data.ChrID < 0)
         {
@@ -146,6 +149,9 @@ public class ShopTheatreTests
         BuildingTests.OpenBuilding(building.ID);
         var panel = BootedGame.Panel<PanelSchoolTheatre>();
         Assert.NotNull(panel);
+        SmithyTests.Tab(panel, "介绍"); // the summary tab shows no manager's button; it stands in the 店铺 tab
+        Assert.False(panel.DispatchProcuressBtn.gameObject.activeInHierarchy);
+        SmithyTests.Tab(panel, "店铺");
         // a manager is sent and a hand hired
         if (CharacterModel.Instance.GetChrByID(data.ProcuressChrID) == null)
         {
@@ -389,6 +395,7 @@ public class ShopTheatreTests
         Engine.ClearLog();
         BuildingTests.OpenBuilding(building.ID);
         var panel = BootedGame.Panel<PanelSchoolShop>();
+        SmithyTests.Tab(panel, "店铺");
         // a type is set and the vault's dishes stocked on the shop's screens (as above)
         SetFirstType(panel, data);
         ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "rice_dish", 3); // a give: no seller sells dishes (as above)

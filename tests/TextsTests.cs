@@ -61,6 +61,7 @@ public class TextsTests
         WorldDataTests.RideHome();
         BuildingTests.OpenBuilding(building.ID);
         var shop = BootedGame.Panel<PanelSchoolShop>();
+        SmithyTests.Tab(shop, "店铺");
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(shop, SchoolShopModel.Instance.GetShopData(building.ID).Type < 0 ? "SetTypeBtn" : "ChangeTypeBtn").gameObject));
         var types = BootedGame.Panel<PanelChangeShopType>();
         Assert.Equal(new[] { "饭馆", "杂货铺", "药铺", "布庄" }, Enumerable.Range(0, 4).Select(i => types.mItemList.GetItem(i).GetComponentInChildren<TextMeshProUGUI>().text));

@@ -145,6 +145,9 @@ public class TradeAndTripTests
         // the agency's hire button asks how many; one is hired for its price
         BuildingTests.OpenBuilding(agency.ID);
         var panel = BootedGame.Panel<PanelEscortAgency>();
+        SmithyTests.Tab(panel, "介绍"); // the summary tab shows no hire button; it stands in the 走镖 tab
+        Assert.False(NewGameSetup.ButtonNamed(panel, "PurchaseBtn").gameObject.activeInHierarchy);
+        SmithyTests.Tab(panel, "走镖");
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "PurchaseBtn").gameObject));
         var amount = BootedGame.Panel<PanelEditAmount>();
         amount.InputField.text = "1";
