@@ -283,9 +283,9 @@ public static class PrefabParts
         Object.DestroyImmediate(schoolShop.BuildingRoot.gameObject);
         schoolShop.BuildingRoot = schoolShop.transform.Find("PanelBuildingRoot").GetComponent<PanelBuildingRoot>();
         // The other rooms' parts stand in the tab that shows them: a part the room holds in a field (named after it) moves there; one it finds
-        // by name is made real there (where a path names it, at that path) with the component its name tells (…Btn, …Toggle, …Text, …List);
-        // one that only its paths name grows there. A work tab the paths put at bg/ContentRoot (wine workshop, farm, penalty room, shop,
-        // theatre) is made real there.
+        // by name is made real there (where a path names it, at that path) with the component its name tells (…Btn, …Toggle, …Text, …List),
+        // or none, with the parts it finds below it (after a colon each); one that only its paths name grows there. A work tab the paths put
+        // at bg/ContentRoot (wine workshop, farm, penalty room, shop, theatre, the main hall's enrolment) is made real there.
         foreach (var (room, tab, parts) in new[] { ("PanelWineWorkshop", "bg/ContentRoot/MainRoot", "buttonroot mFieldList mChrList"),
             ("PanelFarm", "bg/ContentRoot/MainRoot", "buttonroot FieldList ChrList"), ("PanelPenaltyRoom", "bg/ContentRoot/MainRoot", "DispatchBtn ChrItemList"),
             ("PanelSchoolShop", "bg/ContentRoot/MainRoot", "ShopInfoRoot mGoodsItemList DispatchBtn RecallBtn"),
@@ -293,39 +293,66 @@ public static class PrefabParts
             ("PanelClassRoom", "MainRoot", "m_ChrList m_ScheduleList m_ScrollingMark WriteToggle ReadToggle AddSummaryBtn AddRecordBtn"),
             ("PanelQuietroom", "MainRoot", "ZhenqiText OwnerNameText"), ("PanelPoisonRoom", "PoisonRoot", "MakePoisonBtn EmpoisonBtn"),
             ("PanelEscortAgency", "SelectableOrderRoot", "OrderItemList CharacterItemList MaintenanceCostText TotalManPowerText FreeManPowerText TotalMoneyText PurchaseBtn FireBtn AddEscortChrBtn OnToggle OffToggle NoneText"),
-            ("PanelTrainingRoom", "TrainingRoot", "ChrList SkillList TrainBtn PracticeBtn LearnBtn"), ("PanelClinic", "PatientRoot", "mPatientItemList mInjuryItemList") })
+            ("PanelTrainingRoom", "TrainingRoot", "ChrList SkillList TrainBtn PracticeBtn LearnBtn"), ("PanelClinic", "PatientRoot", "mPatientItemList mInjuryItemList"),
+            ("PanelClinic", "MedicineRoot", "MedicineSettingRoot: InjuryPool MedicinePool"), ("PanelStope", "AreaRoot", "m_AllAreaList"), ("PanelForest", "AreaRoot", "m_AreaItemList"),
+            ("PanelStope", "MainRoot", "WorkerInfoList AreaItemList OreList Reserve:Text ProspectSpeed:Text ProspectorCount:Text MinerCount:Text ChangeAllAreaBtn AutoOnToggle AutoOffToggle AutoOreOperationList"),
+            ("PanelForest", "MainRoot", "WorkerInfoList WorkDataRoot:WorkType:Status:Progress FoodList BackpackList ChangeAllAreaBtn AutoOnToggle AutoOffToggle AutoFoodText AutoFoodDownBtn AutoFoodUPBtn"),
+            ("PanelStable", "MainRoot", "mStableItemList StableAmountText"),
+            ("PanelStable", "TravelRoot", "mWorkerInfoList WorkDataRoot:Chr:Status:AreaText:Wallet:Progress mFoodItemList mBackpackItemList ScheduleBtn AddManPowerBtn ManPowerText MoneyBtn MoneyText LowToggle HighToggle"),
+            ("PanelMainHall", "bg/ContentRoot/EnrollRoot", "EnrollDetailRoot EnrollList SkillList mEnrollList mSkillList mChrSettingList mPropertyList mCharacteristicList mEnrollTitleText mBasicDescText EnrollBtn RejectBtn OnToggle OffToggle"),
+            ("PanelMainHall", "FamilyRoot", "FamilyList mFamilyList mRelationList mFamilyDescText mSelfRelationText mReduceRelationText mDemandText LeaderText MoralText OwnFavorText LeaderPosButtonTrans AllianceShopBtn AllianceGiftBtn"),
+            ("PanelMainHall", "ResearchRoot", "mResearchChrItemList ResearchProgressImage SelectResearchBtn ChangeResearchBtn ResearchNameText ResearchDescText") })
         {
             var root = Resources.Load<GameObject>(room + GameStart.Consts.Suffix).transform;
             var building = root.Find("PanelBuildingRoot");
             var panel = root.GetComponent<PanelBase>();
             System.Type Named(string name) => name.EndsWith("Btn") ? typeof(Button) : name.EndsWith("Toggle") ? typeof(Toggle) : name.EndsWith("Text") ? typeof(TextMeshProUGUI) : name.EndsWith("List") ? typeof(ItemList) : null;
             bool held(string name) => panel.GetType().GetField(name, flags | System.Reflection.BindingFlags.Public) is { } f && (f.IsPublic || f.IsDefined(typeof(SerializeField), false));
-            foreach (var part in parts.Split(' ').Where(p => Named(p) == null && !held(p)))
+            foreach (var part in parts.Split(' ').Where(p => Named(p) == null && !held(p) && !p.Contains(':')))
                 building.Find(tab + "/" + part);
             if (tab.Contains('/'))
                 Real(building.Find(tab), null, building.Find(tab).parent);
             foreach (var part in parts.Split(' '))
                 if (held(part))
                     root.Find(part).SetParent(building.Find(tab), false);
+                else if (part.Split(':') is { Length: > 1 } below)
+                {
+                    foreach (var child in below.Skip(1))
+                        root.Find(below[0] + "/" + child);
+                    Real(root.Find(below[0]), Named(below[0]), building.Find(tab));
+                }
                 else if (Named(part) != null)
                     Real(root.Find(part.Split('/').Last()), Named(part), building.Find(tab + "/" + part.Substring(0, part.LastIndexOf('/') + 1)));
         }
+        // The shop's and theatre's info texts (but those in a runner's block) stand in their 店铺 tab.
+        foreach (var shopLike in new PanelBase[] { schoolShop, theatre })
+            foreach (var text in Field<TextMeshProUGUI[]>(shopLike, "InfoTexts").Where(t => t.transform.parent == shopLike.transform))
+                text.transform.SetParent(shopLike.transform.Find("PanelBuildingRoot/bg/ContentRoot/MainRoot"), false);
+        // Their parts found by names that tell no component.
+        foreach (var (room, tab, parts, type) in new[] { ("PanelForest", "MainRoot", "MaxBackpack", typeof(TextMeshProUGUI)),
+            ("PanelStable", "MainRoot", "ExpendToday ExpendYesterday IncomeToday IncomeYesterday ProfitToday ProfitYesterday", typeof(TextMeshProUGUI)),
+            ("PanelMainHall", "bg/ContentRoot/EnrollRoot", "ChrSettings", typeof(ItemList)), ("PanelMainHall", "FamilyRoot", "RelationRoot", typeof(ItemList)),
+            ("PanelMainHall", "FamilyRoot", "mark", typeof(ToolTip)), ("PanelMainHall", "ResearchRoot", "ResearchInfoRoot", typeof(TabGroup)) })
+            foreach (var part in parts.Split(' '))
+                Real(Part<PanelBase>(room).transform.Find(part), type, Part<PanelBase>(room).transform.Find("PanelBuildingRoot/" + tab));
         // The other rooms' 设施 and 记录 tabs are their decoration lists and records, as the production rooms' above (the stable, shop and
-        // theatre hold their records in a field).
-        foreach (var room in new[] { "PanelWineWorkshop", "PanelFarm", "PanelClinic", "PanelClassRoom", "PanelTrainingRoom", "PanelStope", "PanelForest", "PanelPenaltyRoom", "PanelStable", "PanelSchoolShop", "PanelSchoolTheatre" })
+        // theatre hold their records in a field; the quiet room, with no 设施 tab, has its decorations in its 信息 tab).
+        foreach (var room in new[] { "PanelWineWorkshop", "PanelFarm", "PanelClinic", "PanelClassRoom", "PanelTrainingRoom", "PanelStope", "PanelForest", "PanelPenaltyRoom", "PanelStable", "PanelSchoolShop", "PanelSchoolTheatre", "PanelQuietroom" })
         {
             var root = Resources.Load<GameObject>(room + GameStart.Consts.Suffix).transform;
             var building = root.Find("PanelBuildingRoot");
-            var tabs = Field<string[]>(root.GetComponent<PanelBase>(), "ContentRootTransNames");
+            var tabs = Field<string[]>(root.GetComponent<PanelBase>(), "ContentRootTransNames").Append(room == "PanelQuietroom" ? "PanelDecoration" : "");
+            var decorations = room == "PanelQuietroom" ? "MainRoot/" : "";
             var held = root.GetComponent<PanelBase>().GetType().GetField("mBuildingRecord")?.GetValue(root.GetComponent<PanelBase>()) as Component;
-            foreach (var (tab, part, type) in new[] { ("", "PanelDecoration", typeof(PanelDecoration)), ("", "PanelBuildingRecord", typeof(PanelBuildingRecord)),
-                ("PanelDecoration", "BuildingPropertyItemList", typeof(ItemList)), ("PanelBuildingRecord", "RecordScrollView", typeof(ScrollRect)), ("PanelBuildingRecord", "RecordItemList", typeof(ItemList)) })
-                if (tabs.Contains(tab == "" ? part : tab) && !(held && part == "PanelBuildingRecord"))
+            foreach (var (owner, tab, part, type) in new[] { ("PanelDecoration", decorations, "PanelDecoration", typeof(PanelDecoration)), ("PanelBuildingRecord", "", "PanelBuildingRecord", typeof(PanelBuildingRecord)),
+                ("PanelDecoration", decorations + "PanelDecoration", "BuildingPropertyItemList", typeof(ItemList)), ("PanelBuildingRecord", "PanelBuildingRecord", "RecordScrollView", typeof(ScrollRect)),
+                ("PanelBuildingRecord", "PanelBuildingRecord", "RecordItemList", typeof(ItemList)) })
+                if (tabs.Contains(owner) && !(held && part == "PanelBuildingRecord"))
                     Real(root.Find(part), type, building.Find(tab));
             if (held)
                 held.transform.SetParent(building.Find("PanelBuildingRecord"), false);
             if (tabs.Contains("PanelDecoration"))
-                Slot<TextMeshProUGUI>(building.Find("PanelDecoration"), "NoneText");
+                Slot<TextMeshProUGUI>(building.Find(decorations + "PanelDecoration"), "NoneText");
         }
         // PanelMainHall: the applicant's details (EnrollInfoRoot, which the hall finds by name and hides while none
         // applies) stand in its enrolment tab and hold his portrait in their scroll view (whose content bears that name too).

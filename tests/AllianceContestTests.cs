@@ -12,7 +12,7 @@ public class AllianceContestTests
     /// <summary>The school's main hall (its screen lists the applicants at the gate and the families).</summary>
     static BuildingData MainHall() => CraftTests.Room(BuildingType.MainHall, "17");
 
-    static PanelMainHall OpenMainHall()
+    static PanelMainHall OpenMainHall(string tab)
     {
         var hall = MainHall();
         BuildingTests.OpenBuilding(hall.ID); // its row in the school overview
@@ -20,13 +20,14 @@ public class AllianceContestTests
         var panel = BootedGame.Panel<PanelMainHall>();
         Assert.NotNull(panel);
         Assert.Equal("门派议事之所，可研究技艺。", panel.GetComponentInChildren<PanelBuildingRoot>(true).SummaryText.text); // its summary line
+        SmithyTests.Tab(panel, tab);
         return panel;
     }
 
     /// <summary>The player turns the main hall's enrolment toggle on (if it is off), as its screen offers.</summary>
     static void TakeApplicants()
     {
-        var panel = OpenMainHall();
+        var panel = OpenMainHall("拜师弟子");
         var on = panel.GetComponentsInChildren<Toggle>(true).First(t => t.name == "OnToggle");
         if (!on.isOn)
             Assert.True(Engine.Click(on.gameObject));
@@ -134,7 +135,7 @@ public class AllianceContestTests
         int vases = vault.GetItemAmount("vase");
 
         Engine.ClearLog();
-        var panel = OpenMainHall();
+        var panel = OpenMainHall("江湖势力");
         Assert.Equal(alliances.GetAllianceInfo("family").GetDesc(), panel.mFamilyDescText.text); // the first family is shown
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "AllianceGiftBtn").gameObject));
         var gift = BootedGame.Panel<PanelAllianceGiftGiving>();
@@ -160,7 +161,7 @@ public class AllianceContestTests
         var school = SchoolModel.Instance;
         var chars = CharacterModel.Instance;
         Engine.ClearLog();
-        var panel = OpenMainHall();
+        var panel = OpenMainHall("拜师弟子");
         while (school.GetEnrollList().Count > 0) // earlier applicants are turned away
             Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "RejectBtn").gameObject));
         Assert.False(Engine.Click(Portrait(panel))); // with no applicant his portrait is hidden
@@ -175,7 +176,7 @@ public class AllianceContestTests
         UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
         Assert.Equal((AllianceModel.Instance.mGameData.IdleManAllianceID, true), (chars.GetChrByID(applicant).Alliance, chars.GetChrByID(applicant).GetRealAge() >= 14)); // a grown man of the idle men
 
-        panel = OpenMainHall();
+        panel = OpenMainHall("拜师弟子");
         Assert.NotEmpty(chars.GetChrByID(applicant).GetName());
         Assert.Contains(chars.GetChrByID(applicant).GetName(), panel.mEnrollTitleText.text); // the first applicant is shown
         // his knowledge rows name every school knowledge with its level, 音律, 杂学 and 偷窃 among them
@@ -302,7 +303,7 @@ public class AllianceContestTests
         var notes = new List<string>();
         System.Action<string> onNote = notes.Add;
         EventDispatcher.AddListener("Record.AddFloatText", onNote);
-        var panel = OpenMainHall();
+        var panel = OpenMainHall("江湖势力");
         try
         {
             // what the vault holds of the wanted item is given first; with none of it left, the gift button says so
@@ -317,7 +318,7 @@ public class AllianceContestTests
                 Close(panel);
                 ShopTests.BuyOnTheIsland(Enumerable.Repeat((item, 1), family.DemandItemAmount).ToArray()); // one row a vase
                 WorldDataTests.RideHome();
-                panel = OpenMainHall();
+                panel = OpenMainHall("江湖势力");
                 GiveAll(panel);
             }
             // the family wants nothing now, and the gift button says that
@@ -356,7 +357,7 @@ public class AllianceContestTests
         Assert.True(CharacterModel.Instance.GetPlayerChrAmount() >= BuildingModel.Instance.GetBuildingCount((int)BuildingType.House, CityBuildStatus.Finished));
         int applicant = school.GetEnrollList()[0];
         var entity = MapEntityModel.Instance.GetEntityByChrID(applicant);
-        var panel = OpenMainHall();
+        var panel = OpenMainHall("拜师弟子");
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "EnrollBtn").gameObject));
         Assert.DoesNotContain(applicant, CharacterModel.Instance.GetPlayerChrIDList()); // no room for him
         Assert.Contains(applicant, school.GetEnrollList());

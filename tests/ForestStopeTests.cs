@@ -42,6 +42,7 @@ public class ForestStopeTests
         BuildingTests.OpenBuilding(BuildingModel.Instance.GetFinishedBuildingID((int)type));
         var panel = BootedGame.Panel<T>();
         Assert.NotNull(panel);
+        SmithyTests.Tab(panel, panel is PanelStope ? "采矿" : "采集");
         var toggle = panel.GetComponentsInChildren<UnityEngine.UI.Toggle>(true).First(t => t.name == (on ? "AutoOnToggle" : "AutoOffToggle"));
         if (!toggle.isOn)
             Assert.True(Engine.Click(toggle.gameObject));
@@ -81,6 +82,9 @@ public class ForestStopeTests
         // the forest screen's area rows, hovered, describe the woodland
         BuildingTests.OpenBuilding(BuildingModel.Instance.GetFinishedBuildingID((int)BuildingType.Forest));
         var screen = BootedGame.Panel<PanelForest>();
+        SmithyTests.Tab(screen, "介绍"); // the summary tab shows no area list; it stands in the 区域 tab
+        Assert.DoesNotContain(screen.GetComponentsInChildren<ToolTip>(), t => t.name == "Tooltip");
+        SmithyTests.Tab(screen, "区域");
         foreach (var (areaID, desc) in new[] { ("area_home", "门派自家的一片林地。"), ("area_forest", "轩辕岛后山的松林，可伐木取材。") })
         {
             var tip = screen.GetComponentsInChildren<ToolTip>().First(t => t.name == "Tooltip" && t.transform.parent.GetComponentsInChildren<TMPro.TextMeshProUGUI>()
@@ -90,6 +94,7 @@ public class ForestStopeTests
             Assert.Equal(desc, BootedGame.Panel<PanelForestAreaDetail>().Container["DescText"].TextMeshProUGUI.text);
             tip.OnPointerExit(new PointerEventData(EventSystem.current));
         }
+        SmithyTests.Tab(screen, "采集");
         // its food -/+ set how much food a sent worker takes along, up to the forest's food capacity (was 0/0, unmoved)
         Assert.True(Engine.Click(screen.Container["AutoFoodDownBtn"].transform.gameObject));
         Assert.Equal("4/5", screen.Container["AutoFoodText"].TextMeshProUGUI.text);
@@ -108,6 +113,9 @@ public class ForestStopeTests
     {
         BuildingTests.OpenBuilding(BuildingModel.Instance.GetFinishedBuildingID((int)BuildingType.Stope));
         var panel = BootedGame.Panel<PanelStope>();
+        SmithyTests.Tab(panel, "介绍"); // the summary tab shows no mining settings; they stand in the 采矿 tab
+        Assert.False(panel.GetComponentsInChildren<ItemList>(true).First(l => l.name == "AutoOreOperationList").gameObject.activeInHierarchy);
+        SmithyTests.Tab(panel, "采矿");
         var ops = panel.GetComponentsInChildren<ItemList>(true).First(l => l.name == "AutoOreOperationList");
         var toggle = ops.GetItem(Array.IndexOf(StopeModel.Instance.mGameData.OperationList, "iron_ore")).GetComponent<UnityEngine.UI.Toggle>();
         if (toggle.isOn != on)

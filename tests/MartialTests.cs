@@ -18,6 +18,9 @@ public class MartialTests
         BuildingTests.OpenBuilding(CraftTests.Room(BuildingType.MainHall, "17").ID);
         Engine.RunFrames(3);
         var hall = BootedGame.Panel<PanelMainHall>();
+        SmithyTests.Tab(hall, "介绍"); // the summary tab shows no research buttons; they stand in the 研究 tab
+        Assert.False(NewGameSetup.ButtonNamed(hall, "SelectResearchBtn").gameObject.activeInHierarchy);
+        SmithyTests.Tab(hall, "研究");
         var research = new[] { "SelectResearchBtn", "ChangeResearchBtn" }.Select(n => NewGameSetup.ButtonNamed(hall, n)).First(b => b.gameObject.activeInHierarchy);
         Assert.True(Engine.Click(research.gameObject));
         return hall;

@@ -310,6 +310,12 @@ public class RoomTests
         WorkInRoom(chr.ID, DispatchType.Zazen, () => quiet.GetRoomByChrID(chr.ID)?.ID == room.ID && ChannelModel.Instance.GetChannelRootData(chr.ID).Zhenqi > zhenqi, alone: true);
         Dump();
         Assert.Equal(room.ID, quiet.GetEmptyRoom().ID);
+        // its screen's summary tab shows no zhenqi; it stands in the 信息 tab
+        BuildingTests.OpenBuilding(room.ID);
+        var panel = BootedGame.Panel<PanelQuietroom>();
+        SmithyTests.Tab(panel, "介绍");
+        Assert.False(panel.Container["ZhenqiText"].transform.gameObject.activeInHierarchy);
+        UIManager.Instance.Close(panel);
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
     }
 

@@ -53,6 +53,9 @@ public class StableTests
         // the stable's screen: its travel button, the disciple picked and the prepared area confirmed
         BuildingTests.OpenBuilding(building.ID);
         var panel = BootedGame.Panel<PanelStable>();
+        SmithyTests.Tab(panel, "介绍"); // the summary tab shows no travel button; it stands in the 历练 tab
+        Assert.False(NewGameSetup.ButtonNamed(panel, "ScheduleBtn").gameObject.activeInHierarchy);
+        SmithyTests.Tab(panel, "历练");
         if (stable.GetChrCount() >= stable.mUserData.ManPower)
         {
             // a hand is hired first

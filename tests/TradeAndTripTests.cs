@@ -46,6 +46,7 @@ public class TradeAndTripTests
         BuildingTests.OpenBuilding(CraftTests.Room(BuildingType.MainHall, "17").ID);
         Engine.RunFrames(3);
         var hall = BootedGame.Panel<PanelMainHall>();
+        SmithyTests.Tab(hall, "江湖势力");
         string name = AllianceModel.Instance.GetAllianceInfo(allianceID).GetName();
         var row = Enumerable.Range(0, hall.mFamilyList.Count).Select(hall.mFamilyList.GetItem).Single(t => hall.Container[t]["Name"].TextMeshProUGUI.text == name);
         Assert.True(Engine.Click(row.gameObject));
