@@ -46,6 +46,7 @@ public class TradeAndTripTests
         BuildingTests.OpenBuilding(CraftTests.Room(BuildingType.MainHall, "17").ID);
         Engine.RunFrames(3);
         var hall = BootedGame.Panel<PanelMainHall>();
+        SmithyTests.Tab(hall, "江湖势力");
         string name = AllianceModel.Instance.GetAllianceInfo(allianceID).GetName();
         var row = Enumerable.Range(0, hall.mFamilyList.Count).Select(hall.mFamilyList.GetItem).Single(t => hall.Container[t]["Name"].TextMeshProUGUI.text == name);
         Assert.True(Engine.Click(row.gameObject));
@@ -145,6 +146,9 @@ public class TradeAndTripTests
         // the agency's hire button asks how many; one is hired for its price
         BuildingTests.OpenBuilding(agency.ID);
         var panel = BootedGame.Panel<PanelEscortAgency>();
+        SmithyTests.Tab(panel, "介绍"); // the summary tab shows no hire button; it stands in the 走镖 tab
+        Assert.False(NewGameSetup.ButtonNamed(panel, "PurchaseBtn").gameObject.activeInHierarchy);
+        SmithyTests.Tab(panel, "走镖");
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "PurchaseBtn").gameObject));
         var amount = BootedGame.Panel<PanelEditAmount>();
         amount.InputField.text = "1";
