@@ -208,6 +208,11 @@ public static class PrefabParts
             Template<Dropdown>(edit.PropertyItemList, "EffectDropdown").AddOptions(new System.Collections.Generic.List<string> { "附加", "恢复" });
             Template<Dropdown>(edit.PropertyItemList, "TypeDropdown").AddOptions(new System.Collections.Generic.List<string> { "数值", "公式" });
         }
+        // SearchableDropdown.Show opens its list object (Dropdown) only while that is hidden, and Hide hides it: in every
+        // screen's prefab each searchable dropdown's list object starts hidden.
+        foreach (var type in typeof(PanelBase).Assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(PanelBase)) && !t.IsAbstract))
+            foreach (var dropdown in Resources.Load<GameObject>(type.Name + GameStart.Consts.Suffix).GetComponentsInChildren<SearchableDropdown>(true))
+                dropdown.Dropdown.SetActive(false);
         // PanelStablePrepare: one moral toggle per moral type the stay takes (0 inherit, 1, 2; PanelStable.InitWorkerItem).
         var stablePrepare = Part<PanelStablePrepare>("PanelStablePrepare");
         var morals = (System.Collections.Generic.List<Toggle>)typeof(PanelStablePrepare).GetField("m_MoralToggles", flags).GetValue(stablePrepare);

@@ -133,6 +133,10 @@ public class EditorTests
         Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(itemEditor, "保存当前").gameObject));
         var saved = Singleton<DataManager>.Instance.Load<ItemInfo>("ItemInfo/" + id + "/" + id, DataType.ModProject, null, ModEditorSetup.TestModID);
         Assert.Equal(120, saved.GetProperty(ItemProperty.Value));
+        // Its add-property picker lists the properties on its first click.
+        var picker = itemEditor.PropertyEditComponent.PropertyDropdown;
+        Assert.True(Engine.Click(picker.gameObject));
+        Assert.Equal(picker.options[0].Text, picker.ItemList.GetItem(0)?.Find("Item Label").GetComponent<TMPro.TextMeshProUGUI>().text);
         // Its add-trigger list offers the events battle fires on worn gear; 回合结束 picked gives the item that trigger.
         var events = itemEditor.GetComponentsInChildren<Dropdown>(true).Single(d => d.name == "AddTriggerBtn");
         Assert.Equal(new[] { "当前装备物品战斗开始", "当前装备物品战斗结束", "当前装备物品回合开始", "当前装备物品回合结束" }, events.options.Select(o => o.text));
