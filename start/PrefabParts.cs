@@ -213,6 +213,9 @@ public static class PrefabParts
         foreach (var type in typeof(PanelBase).Assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(PanelBase)) && !t.IsAbstract))
             foreach (var dropdown in Resources.Load<GameObject>(type.Name + GameStart.Consts.Suffix).GetComponentsInChildren<SearchableDropdown>(true))
                 dropdown.Dropdown.SetActive(false);
+        // PanelMapEditor.UpdateExit: one exit list per direction (0-7, as its EditBtn0-7).
+        var mapEditor = Part<PanelMapEditor>("PanelMapEditor");
+        mapEditor.RegionItemLists = Enumerable.Range(0, 8).Select(i => Path<ItemList>(mapEditor, "RegionItemList" + i)).ToArray();
         // PanelStablePrepare: one moral toggle per moral type the stay takes (0 inherit, 1, 2; PanelStable.InitWorkerItem).
         var stablePrepare = Part<PanelStablePrepare>("PanelStablePrepare");
         var morals = (System.Collections.Generic.List<Toggle>)typeof(PanelStablePrepare).GetField("m_MoralToggles", flags).GetValue(stablePrepare);

@@ -142,7 +142,7 @@ public class EditorScreenTests
     }
 
     /// <summary>The map picker (one pick): the map's row confirms it.</summary>
-    static void PickMap(string mapID)
+    internal static void PickMap(string mapID)
     {
         var maps = BootedGame.Panel<PanelSelectMap>();
         Engine.RunFrames(2); // its list fills

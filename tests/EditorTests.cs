@@ -192,6 +192,13 @@ public class EditorTests
         EditorScreenTests.PickInCatalog(cropEditor.CatalogTree, crop.ID.ToString());
         Assert.Equal(new[] { "道具池", "掉落道具池" }[crop.Products[0].PoolType], cropEditor.ProductList.GetItem(0).Find("Dropdown").GetComponent<Dropdown>().captionText.text);
         UIManager.Instance.Close(cropEditor);
+        // 地图: the map picked in its picker opens on its start region (山门), its exits listed by direction (山道 to its right).
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(main, "地图").gameObject));
+        var mapEditor = BootedGame.Panel<PanelMapEditor>();
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(mapEditor, "打开地图").gameObject));
+        EditorScreenTests.PickMap("initialmap0");
+        Assert.Equal("山道", mapEditor.RegionItemLists[4].GetItem(0).Find("Name").GetComponent<TMPro.TextMeshProUGUI>().text);
+        UIManager.Instance.Close(mapEditor);
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(main, "BackBtn").gameObject));
         Assert.Null(BootedGame.Panel<PanelEditorMain>());
         Assert.NotNull(BootedGame.Panel<PanelLogin>());
