@@ -170,9 +170,9 @@ public static class PrefabParts
         attackEffect.ChokeTexts = Enumerable.Range(0, 2).Select(i => Slot<TextMeshProUGUI>(attackEffect, "ChokeText" + i)).ToArray();
         var defenceEffect = Part<PanelEditorDefenceEffect>("PanelEditorDefenceEffect");
         defenceEffect.ChokeTexts = Enumerable.Range(0, 2).Select(i => Slot<TextMeshProUGUI>(defenceEffect, "ChokeText" + i)).ToArray();
-        // PanelEditorCharacter.Init: the weapon, armor and jewelry quality dropdowns.
+        // PanelEditorCharacter.Init: the weapon, armor and jewelry quality dropdowns (each with its caption).
         var editorCharacter = Part<PanelEditorCharacter>("PanelEditorCharacter");
-        editorCharacter.EquipQualityDropdowns = Enumerable.Range(0, 3).Select(i => Slot<Dropdown>(editorCharacter, "EquipQuality" + i)).ToArray();
+        editorCharacter.EquipQualityDropdowns = Enumerable.Range(0, 3).Select(i => Path<Dropdown>(editorCharacter, "EquipQuality" + i)).ToArray();
         // PanelMapPopMenu.Show: its background, and the mirrored one when the menu opens on the other side.
         typeof(PanelMapPopMenu).GetField("m_Backgrounds", flags).SetValue(Part<PanelMapPopMenu>("PanelMapPopMenu"),
             new[] { Resources.Load<Sprite>("MapPopMenuBg0"), Resources.Load<Sprite>("MapPopMenuBg1") });

@@ -508,6 +508,8 @@ public class EditorScreenTests
             Assert.True(Engine.Click(Rows().First(c => c.Node?.Item is TreeViewCustomItem item && item.StringID == id).gameObject));
             Assert.True(ModEditorSetup.JobErrors().Length == 0, id + ": " + string.Join("\n", ModEditorSetup.JobErrors()));
             Assert.NotEmpty(editor.RankText.text); // the page's last part, drawn after the stats
+            if (CharacterModel.Instance.mChrInfoMap[id].Preset != null) // its preset's weapon quality shows (none set: 随机)
+                Assert.Equal("随机", editor.EquipQualityDropdowns[0].captionText?.text);
         }
         UIManager.Instance.Close(editor);
         Click(main, "BackBtn");
