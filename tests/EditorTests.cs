@@ -199,6 +199,14 @@ public class EditorTests
         EditorScreenTests.PickMap("initialmap0");
         Assert.Equal("山道", mapEditor.RegionItemLists[4].GetItem(0).Find("Name").GetComponent<TMPro.TextMeshProUGUI>().text);
         UIManager.Instance.Close(mapEditor);
+        // 装备随机属性: its 一般属性 catalog opens to rp_ji, which shows a range for each of the five qualities (the fifth 1-5).
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(main, "装备随机属性").gameObject));
+        var randomProperty = BootedGame.Panel<PanelEditorRandomProperty>();
+        TreeViewNode Node(string text) => randomProperty.CatalogTree.GetComponentsInChildren<TreeViewNode>().First(n => n.mText.text == text);
+        Assert.True(Engine.Click(Node("一般属性").mCollapseToggle.gameObject));
+        Assert.True(Engine.Click(Node("rp_ji").mContentToggle.gameObject));
+        Assert.Equal("5", randomProperty.PropertyList.GetItem(4).Find("MaxInputField").GetComponent<InputField>().text);
+        UIManager.Instance.Close(randomProperty);
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(main, "BackBtn").gameObject));
         Assert.Null(BootedGame.Panel<PanelEditorMain>());
         Assert.NotNull(BootedGame.Panel<PanelLogin>());
