@@ -150,11 +150,11 @@ public static class PrefabParts
             typeof(PanelSelectMapInteraction), typeof(PanelSelectModifier), typeof(PanelSelectQuest), typeof(PanelEditorFormularList), typeof(PanelEditMapEntity) })
             FillsTree(Resources.Load<GameObject>(editor.Name + GameStart.Consts.Suffix).GetComponent(editor), "TreeViewData", "CatalogTree");
         FillsTree(Part<PanelSelectMapEntity>("PanelSelectMapEntity"), "TreeViewEntityData", "CatalogTree");
-        // The knowledge, poison and equipment random property editors' catalog trees: the node their pool copies, under the nodes root whose
-        // toggle group holds the nodes' content toggles (TreeView.SelectNode leaves switching the others off to it).
-        NodeTemplate(Part<PanelEditorKnowledge>("PanelEditorKnowledge").CatalogTree);
-        NodeTemplate(Part<PanelEditorPoisonEffect>("PanelEditorPoisonEffect").CatalogTree);
-        NodeTemplate(Part<PanelEditorRandomProperty>("PanelEditorRandomProperty").CatalogTree);
+        // The screens' trees (TreeView; the knowledge, poison, random property and help editors' catalogs): the node their pool copies,
+        // under the nodes root whose toggle group holds the nodes' content toggles (TreeView.SelectNode leaves switching the others off to it).
+        foreach (var type in typeof(PanelBase).Assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(PanelBase)) && !t.IsAbstract))
+            foreach (var tree in Resources.Load<GameObject>(type.Name + GameStart.Consts.Suffix).GetComponentsInChildren<TreeView>(true))
+                NodeTemplate(tree);
         // The trigger editor's event, condition and action trees (found by name) hold their functions' nodes alike.
         foreach (var tree in new[] { "EventTree", "ConditionTree", "ActionTree" })
             NodeTemplate(Part<PanelTriggerEditor>("PanelTriggerEditor").transform.Find(tree).GetComponent<TreeView>());

@@ -202,11 +202,17 @@ public class EditorTests
         // 装备随机属性: its 一般属性 catalog opens to rp_ji, which shows a range for each of the five qualities (the fifth 1-5).
         Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(main, "装备随机属性").gameObject));
         var randomProperty = BootedGame.Panel<PanelEditorRandomProperty>();
-        TreeViewNode Node(string text) => randomProperty.CatalogTree.GetComponentsInChildren<TreeViewNode>().First(n => n.mText.text == text);
-        Assert.True(Engine.Click(Node("一般属性").mCollapseToggle.gameObject));
-        Assert.True(Engine.Click(Node("rp_ji").mContentToggle.gameObject));
+        static TreeViewNode Node(TreeView tree, string text) => tree.GetComponentsInChildren<TreeViewNode>().First(n => n.mText.text == text);
+        Assert.True(Engine.Click(Node(randomProperty.CatalogTree, "一般属性").mCollapseToggle.gameObject));
+        Assert.True(Engine.Click(Node(randomProperty.CatalogTree, "rp_ji").mContentToggle.gameObject));
         Assert.Equal("5", randomProperty.PropertyList.GetItem(4).Find("MaxInputField").GetComponent<InputField>().text);
         UIManager.Instance.Close(randomProperty);
+        // 帮助: its 基础 catalog opens to its entries (时间).
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(main, "帮助").gameObject));
+        var help = BootedGame.Panel<PanelEditorHelp>();
+        Assert.True(Engine.Click(Node(help.CatalogTree, "基础").mCollapseToggle.gameObject));
+        Assert.Contains("时间", help.CatalogTree.GetComponentsInChildren<TreeViewNode>().Select(n => n.mText.text));
+        UIManager.Instance.Close(help);
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(main, "BackBtn").gameObject));
         Assert.Null(BootedGame.Panel<PanelEditorMain>());
         Assert.NotNull(BootedGame.Panel<PanelLogin>());
