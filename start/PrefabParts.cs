@@ -150,10 +150,11 @@ public static class PrefabParts
             typeof(PanelSelectMapInteraction), typeof(PanelSelectModifier), typeof(PanelSelectQuest), typeof(PanelEditorFormularList), typeof(PanelEditMapEntity) })
             FillsTree(Resources.Load<GameObject>(editor.Name + GameStart.Consts.Suffix).GetComponent(editor), "TreeViewData", "CatalogTree");
         FillsTree(Part<PanelSelectMapEntity>("PanelSelectMapEntity"), "TreeViewEntityData", "CatalogTree");
-        // The knowledge and poison editors' catalog trees: the node their pool copies, under the nodes root whose
-        // toggle group holds the nodes' content toggles (TreeView.SelectNode leaves switching the others off to it).
-        NodeTemplate(Part<PanelEditorKnowledge>("PanelEditorKnowledge").CatalogTree);
-        NodeTemplate(Part<PanelEditorPoisonEffect>("PanelEditorPoisonEffect").CatalogTree);
+        // The screens' trees (TreeView; the knowledge, poison, random property and help editors' catalogs): the node their pool copies,
+        // under the nodes root whose toggle group holds the nodes' content toggles (TreeView.SelectNode leaves switching the others off to it).
+        foreach (var type in typeof(PanelBase).Assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(PanelBase)) && !t.IsAbstract))
+            foreach (var tree in Resources.Load<GameObject>(type.Name + GameStart.Consts.Suffix).GetComponentsInChildren<TreeView>(true))
+                NodeTemplate(tree);
         // The trigger editor's event, condition and action trees (found by name) hold their functions' nodes alike.
         foreach (var tree in new[] { "EventTree", "ConditionTree", "ActionTree" })
             NodeTemplate(Part<PanelTriggerEditor>("PanelTriggerEditor").transform.Find(tree).GetComponent<TreeView>());
@@ -170,9 +171,9 @@ public static class PrefabParts
         attackEffect.ChokeTexts = Enumerable.Range(0, 2).Select(i => Slot<TextMeshProUGUI>(attackEffect, "ChokeText" + i)).ToArray();
         var defenceEffect = Part<PanelEditorDefenceEffect>("PanelEditorDefenceEffect");
         defenceEffect.ChokeTexts = Enumerable.Range(0, 2).Select(i => Slot<TextMeshProUGUI>(defenceEffect, "ChokeText" + i)).ToArray();
-        // PanelEditorCharacter.Init: the weapon, armor and jewelry quality dropdowns.
+        // PanelEditorCharacter.Init: the weapon, armor and jewelry quality dropdowns (each with its caption).
         var editorCharacter = Part<PanelEditorCharacter>("PanelEditorCharacter");
-        editorCharacter.EquipQualityDropdowns = Enumerable.Range(0, 3).Select(i => Slot<Dropdown>(editorCharacter, "EquipQuality" + i)).ToArray();
+        editorCharacter.EquipQualityDropdowns = Enumerable.Range(0, 3).Select(i => Path<Dropdown>(editorCharacter, "EquipQuality" + i)).ToArray();
         // PanelMapPopMenu.Show: its background, and the mirrored one when the menu opens on the other side.
         typeof(PanelMapPopMenu).GetField("m_Backgrounds", flags).SetValue(Part<PanelMapPopMenu>("PanelMapPopMenu"),
             new[] { Resources.Load<Sprite>("MapPopMenuBg0"), Resources.Load<Sprite>("MapPopMenuBg1") });
@@ -208,6 +209,14 @@ public static class PrefabParts
             Template<Dropdown>(edit.PropertyItemList, "EffectDropdown").AddOptions(new System.Collections.Generic.List<string> { "附加", "恢复" });
             Template<Dropdown>(edit.PropertyItemList, "TypeDropdown").AddOptions(new System.Collections.Generic.List<string> { "数值", "公式" });
         }
+        // SearchableDropdown.Show opens its list object (Dropdown) only while that is hidden, and Hide hides it: in every
+        // screen's prefab each searchable dropdown's list object starts hidden.
+        foreach (var type in typeof(PanelBase).Assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(PanelBase)) && !t.IsAbstract))
+            foreach (var dropdown in Resources.Load<GameObject>(type.Name + GameStart.Consts.Suffix).GetComponentsInChildren<SearchableDropdown>(true))
+                dropdown.Dropdown.SetActive(false);
+        // PanelMapEditor.UpdateExit: one exit list per direction (0-7, as its EditBtn0-7).
+        var mapEditor = Part<PanelMapEditor>("PanelMapEditor");
+        mapEditor.RegionItemLists = Enumerable.Range(0, 8).Select(i => Path<ItemList>(mapEditor, "RegionItemList" + i)).ToArray();
         // PanelStablePrepare: one moral toggle per moral type the stay takes (0 inherit, 1, 2; PanelStable.InitWorkerItem).
         var stablePrepare = Part<PanelStablePrepare>("PanelStablePrepare");
         var morals = (System.Collections.Generic.List<Toggle>)typeof(PanelStablePrepare).GetField("m_MoralToggles", flags).GetValue(stablePrepare);

@@ -133,6 +133,10 @@ public class EditorTests
         Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(itemEditor, "保存当前").gameObject));
         var saved = Singleton<DataManager>.Instance.Load<ItemInfo>("ItemInfo/" + id + "/" + id, DataType.ModProject, null, ModEditorSetup.TestModID);
         Assert.Equal(120, saved.GetProperty(ItemProperty.Value));
+        // Its add-property picker lists the properties on its first click.
+        var picker = itemEditor.PropertyEditComponent.PropertyDropdown;
+        Assert.True(Engine.Click(picker.gameObject));
+        Assert.Equal(picker.options[0].Text, picker.ItemList.GetItem(0)?.Find("Item Label").GetComponent<TMPro.TextMeshProUGUI>().text);
         // Its add-trigger list offers the events battle fires on worn gear; 回合结束 picked gives the item that trigger.
         var events = itemEditor.GetComponentsInChildren<Dropdown>(true).Single(d => d.name == "AddTriggerBtn");
         Assert.Equal(new[] { "当前装备物品战斗开始", "当前装备物品战斗结束", "当前装备物品回合开始", "当前装备物品回合结束" }, events.options.Select(o => o.text));
@@ -188,6 +192,27 @@ public class EditorTests
         EditorScreenTests.PickInCatalog(cropEditor.CatalogTree, crop.ID.ToString());
         Assert.Equal(new[] { "道具池", "掉落道具池" }[crop.Products[0].PoolType], cropEditor.ProductList.GetItem(0).Find("Dropdown").GetComponent<Dropdown>().captionText.text);
         UIManager.Instance.Close(cropEditor);
+        // 地图: the map picked in its picker opens on its start region (山门), its exits listed by direction (山道 to its right).
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(main, "地图").gameObject));
+        var mapEditor = BootedGame.Panel<PanelMapEditor>();
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(mapEditor, "打开地图").gameObject));
+        EditorScreenTests.PickMap("initialmap0");
+        Assert.Equal("山道", mapEditor.RegionItemLists[4].GetItem(0).Find("Name").GetComponent<TMPro.TextMeshProUGUI>().text);
+        UIManager.Instance.Close(mapEditor);
+        // 装备随机属性: its 一般属性 catalog opens to rp_ji, which shows a range for each of the five qualities (the fifth 1-5).
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(main, "装备随机属性").gameObject));
+        var randomProperty = BootedGame.Panel<PanelEditorRandomProperty>();
+        static TreeViewNode Node(TreeView tree, string text) => tree.GetComponentsInChildren<TreeViewNode>().First(n => n.mText.text == text);
+        Assert.True(Engine.Click(Node(randomProperty.CatalogTree, "一般属性").mCollapseToggle.gameObject));
+        Assert.True(Engine.Click(Node(randomProperty.CatalogTree, "rp_ji").mContentToggle.gameObject));
+        Assert.Equal("5", randomProperty.PropertyList.GetItem(4).Find("MaxInputField").GetComponent<InputField>().text);
+        UIManager.Instance.Close(randomProperty);
+        // 帮助: its 基础 catalog opens to its entries (时间).
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(main, "帮助").gameObject));
+        var help = BootedGame.Panel<PanelEditorHelp>();
+        Assert.True(Engine.Click(Node(help.CatalogTree, "基础").mCollapseToggle.gameObject));
+        Assert.Contains("时间", help.CatalogTree.GetComponentsInChildren<TreeViewNode>().Select(n => n.mText.text));
+        UIManager.Instance.Close(help);
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(main, "BackBtn").gameObject));
         Assert.Null(BootedGame.Panel<PanelEditorMain>());
         Assert.NotNull(BootedGame.Panel<PanelLogin>());
