@@ -152,9 +152,8 @@ public static class PrefabParts
         FillsTree(Part<PanelSelectMapEntity>("PanelSelectMapEntity"), "TreeViewEntityData", "CatalogTree");
         // The screens' trees (TreeView; the knowledge, poison, random property and help editors' catalogs): the node their pool copies,
         // under the nodes root whose toggle group holds the nodes' content toggles (TreeView.SelectNode leaves switching the others off to it).
-        foreach (var type in typeof(PanelBase).Assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(PanelBase)) && !t.IsAbstract))
-            foreach (var tree in Resources.Load<GameObject>(type.Name + GameStart.Consts.Suffix).GetComponentsInChildren<TreeView>(true))
-                NodeTemplate(tree);
+        foreach (var tree in InScreens<TreeView>())
+            NodeTemplate(tree);
         // The trigger editor's event, condition and action trees (found by name) hold their functions' nodes alike.
         foreach (var tree in new[] { "EventTree", "ConditionTree", "ActionTree" })
             NodeTemplate(Part<PanelTriggerEditor>("PanelTriggerEditor").transform.Find(tree).GetComponent<TreeView>());
@@ -211,9 +210,8 @@ public static class PrefabParts
         }
         // SearchableDropdown.Show opens its list object (Dropdown) only while that is hidden, and Hide hides it: in every
         // screen's prefab each searchable dropdown's list object starts hidden.
-        foreach (var type in typeof(PanelBase).Assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(PanelBase)) && !t.IsAbstract))
-            foreach (var dropdown in Resources.Load<GameObject>(type.Name + GameStart.Consts.Suffix).GetComponentsInChildren<SearchableDropdown>(true))
-                dropdown.Dropdown.SetActive(false);
+        foreach (var dropdown in InScreens<SearchableDropdown>())
+            dropdown.Dropdown.SetActive(false);
         // PanelMapEditor.UpdateExit: one exit list per direction (0-7, as its EditBtn0-7).
         var mapEditor = Part<PanelMapEditor>("PanelMapEditor");
         mapEditor.RegionItemLists = Enumerable.Range(0, 8).Select(i => Path<ItemList>(mapEditor, "RegionItemList" + i)).ToArray();
@@ -408,15 +406,14 @@ public static class PrefabParts
         Choices();
         // Each dynamic list's scroll view scrolls its rows: its content is the list's row holder, pinned to the viewport's
         // top left (DynamicItemList.GetStartIndexByPos reads the scrolled distance from the holder's anchored position).
-        foreach (var type in typeof(PanelBase).Assembly.GetTypes().Where(t => (t.IsSubclassOf(typeof(PanelBase)) || t.IsSubclassOf(typeof(CharacterUISubPanel))) && !t.IsAbstract))
-            foreach (var list in Resources.Load<GameObject>(type.Name + GameStart.Consts.Suffix).GetComponentsInChildren<DynamicItemList>(true))
-            {
-                var scroll = Field<ScrollRect>(list, "m_ScrollRect");
-                var rows = (RectTransform)Field<Transform>(list, "m_content_root");
-                rows.SetParent(scroll.viewport ? scroll.viewport : (RectTransform)scroll.transform, false);
-                rows.anchorMin = rows.anchorMax = rows.pivot = new Vector2(0, 1);
-                scroll.content = rows;
-            }
+        foreach (var list in InScreens<DynamicItemList>())
+        {
+            var scroll = Field<ScrollRect>(list, "m_ScrollRect");
+            var rows = (RectTransform)Field<Transform>(list, "m_content_root");
+            rows.SetParent(scroll.viewport ? scroll.viewport : (RectTransform)scroll.transform, false);
+            rows.anchorMin = rows.anchorMax = rows.pivot = new Vector2(0, 1);
+            scroll.content = rows;
+        }
         // The screens that take the cancel and confirm keys (their OnCancel or OnConfirm, which UIManager.ProcessKeyDown
         // gives the top popup) are popups.
         foreach (var type in typeof(PanelBase).Assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(PanelBase)) && !t.IsAbstract
@@ -676,6 +673,11 @@ public static class PrefabParts
         node.mText = Slot<TextMeshProUGUI>(content, "Text");
         node.gameObject.SetActive(false);
     }
+
+    /// <summary>The parts of a type in every screen's and character detail page's prefab.</summary>
+    static System.Collections.Generic.IEnumerable<T> InScreens<T>() where T : Component =>
+        typeof(PanelBase).Assembly.GetTypes().Where(t => (t.IsSubclassOf(typeof(PanelBase)) || t.IsSubclassOf(typeof(CharacterUISubPanel))) && !t.IsAbstract)
+            .SelectMany(t => Resources.Load<GameObject>(t.Name + GameStart.Consts.Suffix).GetComponentsInChildren<T>(true));
 
     static T Part<T>(string prefab) where T : Component =>
         Resources.Load<GameObject>(prefab + GameStart.Consts.Suffix).GetComponent<T>();
