@@ -321,6 +321,9 @@ public static class PrefabParts
         Slot<TextMeshProUGUI>(skillInfo, "CurMartialLevelText");
         Slot<TextMeshProUGUI>(Slot<RectTransform>(skillInfo, "TipsRoot"), "Tips");
         Slot<TextMeshProUGUI>(Slot<RectTransform>(skillInfo, "Exp"), "CurMartialExpText");
+        // PanelTechTree: the research's cost rows stand in CostRoot, which it hides for a research under way or done.
+        var techTree = Part<PanelTechTree>("PanelTechTree");
+        techTree.mCostItemList.transform.SetParent(Slot<RectTransform>(techTree, "CostRoot"), false);
         Choices();
         // The screens that take the cancel and confirm keys (their OnCancel or OnConfirm, which UIManager.ProcessKeyDown
         // gives the top popup) are popups.

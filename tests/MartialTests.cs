@@ -96,6 +96,7 @@ public class MartialTests
         Assert.True(BuildingTests.RunTime(() => data.status == ResearchStatus.Completed, 600));
         panel = BootedGame.Panel<PanelTechTree>();
         Assert.False(panel.Container["StartBtn"].Active); // the open tree shows it done: no start button (was still shown)
+        Assert.False(panel.mCostItemList.gameObject.activeInHierarchy); // nor its cost (the paid 10两 stayed shown)
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "CloseBtn").gameObject));
         TradeAndTripTests.CloseHall(hall);
         Assert.True(RecipeModel.Instance.HasCollected("r_rice_dish")); // the research unlocks its recipes
