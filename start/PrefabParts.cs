@@ -324,6 +324,10 @@ public static class PrefabParts
         // PanelTechTree: the research's cost rows stand in CostRoot, which it hides for a research under way or done.
         var techTree = Part<PanelTechTree>("PanelTechTree");
         techTree.mCostItemList.transform.SetParent(Slot<RectTransform>(techTree, "CostRoot"), false);
+        // PanelTrade: the backpack's load and its limit stand in LoadRoot, which a trade from the vault hides.
+        var trade = Part<PanelTrade>("PanelTrade");
+        trade.mLoadText.transform.SetParent(Slot<RectTransform>(trade, "LoadRoot"), false);
+        Slot<TextMeshProUGUI>(trade.mLoadText.transform.parent, "MaxLoad");
         Choices();
         // The screens that take the cancel and confirm keys (their OnCancel or OnConfirm, which UIManager.ProcessKeyDown
         // gives the top popup) are popups.

@@ -35,6 +35,7 @@ public class ShopTests
         Assert.True(Engine.Click(tip.gameObject));
         var trade = BootedGame.Panel<PanelTrade>();
         Assert.NotNull(trade);
+        Assert.False(trade.mLoadText.gameObject.activeInHierarchy); // the vault's trade tells no backpack load (it read 0)
 
         int money = ItemModel.Instance.GetMoney(); // the new game's purse
         int rice = ItemModel.Instance.GetResourceCount(3);
