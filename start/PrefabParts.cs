@@ -328,6 +328,12 @@ public static class PrefabParts
         var trade = Part<PanelTrade>("PanelTrade");
         trade.mLoadText.transform.SetParent(Slot<RectTransform>(trade, "LoadRoot"), false);
         Slot<TextMeshProUGUI>(trade.mLoadText.transform.parent, "MaxLoad");
+        // PanelBattle: its command bar (root/BottomUI/CommandRoot, which it shows on a player's turn) holds the common actions
+        // and among them the attack button, which the attack's hot key (A) reaches by that path.
+        var battlePanel = Part<PanelBattle>("PanelBattle");
+        var command = Slot<RectTransform>(Slot<RectTransform>(battlePanel.transform.Find("root"), "BottomUI"), "CommandRoot");
+        battlePanel.CommonActionList.transform.SetParent(command, false);
+        Slot<Button>(battlePanel.CommonActionList, "AttackAction");
         Choices();
         // The screens that take the cancel and confirm keys (their OnCancel or OnConfirm, which UIManager.ProcessKeyDown
         // gives the top popup) are popups.

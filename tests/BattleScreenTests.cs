@@ -55,6 +55,11 @@ public class BattleScreenTests
             Assert.Equal(("敌方", "单体", "1"), (move.TargetText.text, move.AreaText.text, move.DistanceText.text));
             tooltip.OnPointerExit(new PointerEventData(EventSystem.current));
             Assert.Null(BootedGame.Panel<PanelMovesInfo>());
+            // The attack by the hot key its button shows (A) asks for a target (the key did nothing); a right click steps back.
+            Engine.TapKey(KeyCode.A);
+            Assert.True(Engine.RunUntil(() => battle.IsCurrentState<BattleStateCommandScope>(), 10));
+            Engine.TapMouseButton(1);
+            Assert.True(Engine.RunUntil(() => battle.IsCurrentState<BattleStateCommandMove>() && !battle.IsChangingState(), 10));
 
             // The change-weapon action (after rest; a compete has no halt, escape or surrender),
             // by the hot key its button shows, opens the picker, which holds the battle while open.
