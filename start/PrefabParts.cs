@@ -312,6 +312,8 @@ public static class PrefabParts
         var result = Slot<RectTransform>(battleOver, "ResultRoot");
         battleOver.TitleText.transform.SetParent(result, false);
         battleOver.MsgList.transform.SetParent(result, false);
+        // Its switch button, wired by name, is the one whose label it sets by path (root/Buttons/SwitchBtn/Text).
+        Slot<TextMeshProUGUI>(Slot<Button>(battleOver.transform.Find("root/Buttons"), "SwitchBtn"), "Text");
         // PanelQuestMessage: the speaker's name stands in its name bar, which a narrated line hides.
         var questMessage = Part<PanelQuestMessage>("PanelQuestMessage");
         questMessage.EntityName.transform.SetParent(questMessage.EntityNameGO.transform, false);

@@ -154,8 +154,10 @@ public class BattleTests
             Assert.All(lines.Where(l => l.Contains("避开了这一招")), l => Assert.EndsWith("\n对方一闪身，避开了这一招。", l));
 
             // its switch button (隐藏结算) hides the result's rows
-            Assert.True(Engine.Click(NewGameSetup.ButtonNamed(overPanel, "SwitchBtn").gameObject));
+            var switchBtn = NewGameSetup.ButtonNamed(overPanel, "SwitchBtn");
+            Assert.True(Engine.Click(switchBtn.gameObject));
             Assert.False(overPanel.MsgList.gameObject.activeInHierarchy);
+            Assert.Equal("显示结算", switchBtn.GetComponentInChildren<TMPro.TextMeshProUGUI>(true)?.text); // and its label turns (the label stood on another object)
             // Leaving from the result panel (it closes after a quarter second) clears the field.
             Engine.RunFrames(30);
             Assert.True(Engine.Click(NewGameSetup.ButtonNamed(overPanel, "CloseBtn").gameObject));
