@@ -330,6 +330,8 @@ public static class PrefabParts
         var trade = Part<PanelTrade>("PanelTrade");
         trade.mLoadText.transform.SetParent(Slot<RectTransform>(trade, "LoadRoot"), false);
         Slot<TextMeshProUGUI>(trade.mLoadText.transform.parent, "MaxLoad");
+        // Its cancel button, wired by name, is the one whose label (退出交易/重置交易) it sets by path.
+        Slot<TextMeshProUGUI>(Slot<Button>(trade.transform.Find("root/bg/ItemRoot/ExchangeRoot/buttons"), "CancelTradeBtn"), "Text");
         // PanelBattle: its command bar (root/BottomUI/CommandRoot, which it shows on a player's turn) holds the common actions
         // and among them the attack button, which the attack's hot key (A) reaches by that path.
         var battlePanel = Part<PanelBattle>("PanelBattle");

@@ -40,6 +40,7 @@ public class ShopTests
         int money = ItemModel.Instance.GetMoney(); // the new game's purse
         int rice = ItemModel.Instance.GetResourceCount(3);
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(trade, "AllBuyBtn").gameObject));
+        Assert.Equal("重置交易", NewGameSetup.ButtonNamed(trade, "CancelTradeBtn").GetComponentInChildren<TMPro.TextMeshProUGUI>(true)?.text); // goods picked: the cancel button resets (its label stood on another object)
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(trade, "ConfirmTradeBtn").gameObject));
         Assert.Equal(rice + 5, ItemModel.Instance.GetResourceCount(3));
         Assert.Equal(money - 5, ItemModel.Instance.GetMoney()); // value 1 at 1.4 less the contact factor
