@@ -283,6 +283,12 @@ public static class PrefabParts
         // applies) stand in its enrolment tab and hold his portrait in their scroll view (whose content bears that name too).
         var enrollDetail = Part<PanelMainHall>("PanelMainHall").transform.Find("PanelBuildingRoot/bg/ContentRoot/EnrollRoot/EnrollDetailRoot");
         enrollDetail.Find("EnrrolScrollView").SetParent(Slot<RectTransform>(enrollDetail, "EnrollInfoRoot").transform, false);
+        // His name, description, rank, rows and the answer buttons stand in those details too.
+        var hall = Part<PanelMainHall>("PanelMainHall");
+        foreach (var part in new Component[] { hall.mEnrollTitleText, hall.mBasicDescText, hall.mPropertyList, hall.mCharacteristicList })
+            part.transform.SetParent(enrollDetail.Find("EnrollInfoRoot"), false);
+        foreach (var (part, type) in new[] { ("SkillList", typeof(ItemList)), ("ChrSettings", typeof(ItemList)), ("Rank", typeof(TextMeshProUGUI)), ("EnrollBtn", typeof(Button)), ("RejectBtn", typeof(Button)) })
+            Real(hall.transform.Find(part), type, enrollDetail.Find("EnrollInfoRoot"));
         // PanelEntityDetail: the portrait's frame (CharacterInfo, which the screen finds by name and hides for things) is
         // a part of its info.
         var entityDetail = Part<PanelEntityDetail>("PanelEntityDetail");

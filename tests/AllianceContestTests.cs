@@ -164,6 +164,7 @@ public class AllianceContestTests
         while (school.GetEnrollList().Count > 0) // earlier applicants are turned away
             Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "RejectBtn").gameObject));
         Assert.False(Engine.Click(Portrait(panel))); // with no applicant his portrait is hidden
+        Assert.False(panel.mEnrollTitleText.gameObject.activeInHierarchy || Engine.Click(NewGameSetup.ButtonNamed(panel, "EnrollBtn").gameObject)); // and the last one's name and 收徒 (they stayed)
         Close(panel);
         TakeApplicants(); // with a finished main hall that takes applicants, they come each new day
         Assert.True(BuildingTests.RunTime(() => school.GetEnrollList().Count > 0, 400));
