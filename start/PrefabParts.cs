@@ -339,10 +339,11 @@ public static class PrefabParts
         // Its cancel button, wired by name, is the one whose label (退出交易/重置交易) it sets by path.
         Slot<TextMeshProUGUI>(Slot<Button>(trade.transform.Find("root/bg/ItemRoot/ExchangeRoot/buttons"), "CancelTradeBtn"), "Text");
         // PanelBattle: its command bar (root/BottomUI/CommandRoot, which it shows on a player's turn) holds the common actions
-        // and among them the attack button, which the attack's hot key (A) reaches by that path.
+        // and among them the attack button, which the attack's hot key (A) reaches by that path, and the moves with their pages.
         var battlePanel = Part<PanelBattle>("PanelBattle");
         var command = Slot<RectTransform>(Slot<RectTransform>(battlePanel.transform.Find("root"), "BottomUI"), "CommandRoot");
-        battlePanel.CommonActionList.transform.SetParent(command, false);
+        foreach (var part in new Component[] { battlePanel.CommonActionList, battlePanel.MoveItemList, battlePanel.PageText, Slot<Button>(command, "PreBtn"), Slot<Button>(command, "NextBtn") })
+            part.transform.SetParent(command, false);
         Slot<Button>(battlePanel.CommonActionList, "AttackAction");
         Choices();
         // The screens that take the cancel and confirm keys (their OnCancel or OnConfirm, which UIManager.ProcessKeyDown

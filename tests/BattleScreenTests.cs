@@ -60,6 +60,11 @@ public class BattleScreenTests
             Assert.True(Engine.RunUntil(() => battle.IsCurrentState<BattleStateCommandScope>(), 10));
             Engine.TapMouseButton(1);
             Assert.True(Engine.RunUntil(() => battle.IsCurrentState<BattleStateCommandMove>() && !battle.IsChangingState(), 10));
+            // He rests (S): on the foe's turn his command bar is put away, his moves with it (they stayed to be clicked).
+            Engine.TapKey(KeyCode.S);
+            Assert.True(Engine.RunUntil(() => battle.CurrentEntityID != heroEntity.ID, 600));
+            Assert.False(Engine.Click(panel.MoveItemList.GetItem(0).gameObject));
+            Assert.True(Engine.RunUntil(() => battle.CurrentEntityID == heroEntity.ID && panel.Container["CommandRoot"].Active, 3000));
 
             // The change-weapon action (after rest; a compete has no halt, escape or surrender),
             // by the hot key its button shows, opens the picker, which holds the battle while open.
