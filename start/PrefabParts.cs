@@ -365,6 +365,12 @@ public static class PrefabParts
         // applies) stand in its enrolment tab and hold his portrait in their scroll view (whose content bears that name too).
         var enrollDetail = Part<PanelMainHall>("PanelMainHall").transform.Find("PanelBuildingRoot/bg/ContentRoot/EnrollRoot/EnrollDetailRoot");
         enrollDetail.Find("EnrrolScrollView").SetParent(Slot<RectTransform>(enrollDetail, "EnrollInfoRoot").transform, false);
+        // His name, description, rank, rows and the answer buttons stand in those details too.
+        var hall = Part<PanelMainHall>("PanelMainHall");
+        foreach (var part in new Component[] { hall.mEnrollTitleText, hall.mBasicDescText, hall.mPropertyList, hall.mCharacteristicList })
+            part.transform.SetParent(enrollDetail.Find("EnrollInfoRoot"), false);
+        foreach (var (part, type) in new[] { ("SkillList", typeof(ItemList)), ("ChrSettings", typeof(ItemList)), ("Rank", typeof(TextMeshProUGUI)), ("EnrollBtn", typeof(Button)), ("RejectBtn", typeof(Button)) })
+            Real(hall.transform.Find(part), type, enrollDetail.Find("EnrollInfoRoot"));
         // PanelEntityDetail: the portrait's frame (CharacterInfo, which the screen finds by name and hides for things) is
         // a part of its info.
         var entityDetail = Part<PanelEntityDetail>("PanelEntityDetail");
@@ -394,6 +400,8 @@ public static class PrefabParts
         var result = Slot<RectTransform>(battleOver, "ResultRoot");
         battleOver.TitleText.transform.SetParent(result, false);
         battleOver.MsgList.transform.SetParent(result, false);
+        // Its switch button, wired by name, is the one whose label it sets by path (root/Buttons/SwitchBtn/Text).
+        Slot<TextMeshProUGUI>(Slot<Button>(battleOver.transform.Find("root/Buttons"), "SwitchBtn"), "Text");
         // PanelQuestMessage: the speaker's name stands in its name bar, which a narrated line hides.
         var questMessage = Part<PanelQuestMessage>("PanelQuestMessage");
         questMessage.EntityName.transform.SetParent(questMessage.EntityNameGO.transform, false);
@@ -403,6 +411,22 @@ public static class PrefabParts
         Slot<TextMeshProUGUI>(skillInfo, "CurMartialLevelText");
         Slot<TextMeshProUGUI>(Slot<RectTransform>(skillInfo, "TipsRoot"), "Tips");
         Slot<TextMeshProUGUI>(Slot<RectTransform>(skillInfo, "Exp"), "CurMartialExpText");
+        // PanelTechTree: the research's cost rows stand in CostRoot, which it hides for a research under way or done.
+        var techTree = Part<PanelTechTree>("PanelTechTree");
+        techTree.mCostItemList.transform.SetParent(Slot<RectTransform>(techTree, "CostRoot"), false);
+        // PanelTrade: the backpack's load and its limit stand in LoadRoot, which a trade from the vault hides.
+        var trade = Part<PanelTrade>("PanelTrade");
+        trade.mLoadText.transform.SetParent(Slot<RectTransform>(trade, "LoadRoot"), false);
+        Slot<TextMeshProUGUI>(trade.mLoadText.transform.parent, "MaxLoad");
+        // Its cancel button, wired by name, is the one whose label (退出交易/重置交易) it sets by path.
+        Slot<TextMeshProUGUI>(Slot<Button>(trade.transform.Find("root/bg/ItemRoot/ExchangeRoot/buttons"), "CancelTradeBtn"), "Text");
+        // PanelBattle: its command bar (root/BottomUI/CommandRoot, which it shows on a player's turn) holds the common actions
+        // and among them the attack button, which the attack's hot key (A) reaches by that path, and the moves with their pages.
+        var battlePanel = Part<PanelBattle>("PanelBattle");
+        var command = Slot<RectTransform>(Slot<RectTransform>(battlePanel.transform.Find("root"), "BottomUI"), "CommandRoot");
+        foreach (var part in new Component[] { battlePanel.CommonActionList, battlePanel.MoveItemList, battlePanel.PageText, Slot<Button>(command, "PreBtn"), Slot<Button>(command, "NextBtn") })
+            part.transform.SetParent(command, false);
+        Slot<Button>(battlePanel.CommonActionList, "AttackAction");
         Choices();
         // Each dynamic list's scroll view scrolls its rows: its content is the list's row holder, pinned to the viewport's
         // top left (DynamicItemList.GetStartIndexByPos reads the scrolled distance from the holder's anchored position).

@@ -35,10 +35,12 @@ public class ShopTests
         Assert.True(Engine.Click(tip.gameObject));
         var trade = BootedGame.Panel<PanelTrade>();
         Assert.NotNull(trade);
+        Assert.False(trade.mLoadText.gameObject.activeInHierarchy); // the vault's trade tells no backpack load (it read 0)
 
         int money = ItemModel.Instance.GetMoney(); // the new game's purse
         int rice = ItemModel.Instance.GetResourceCount(3);
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(trade, "AllBuyBtn").gameObject));
+        Assert.Equal("重置交易", NewGameSetup.ButtonNamed(trade, "CancelTradeBtn").GetComponentInChildren<TMPro.TextMeshProUGUI>(true)?.text); // goods picked: the cancel button resets (its label stood on another object)
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(trade, "ConfirmTradeBtn").gameObject));
         Assert.Equal(rice + 5, ItemModel.Instance.GetResourceCount(3));
         Assert.Equal(money - 5, ItemModel.Instance.GetMoney()); // value 1 at 1.4 less the contact factor
