@@ -45,6 +45,10 @@ public class MapTests
         Assert.False(MapModel.IsTraveling);
         WorldDataTests.Arrive();
         OverviewShowsTheMapThePartyIsOn();
+        // on to the main hall: the map screen tells its region as the hall (was blank), and back to the gate
+        WorldDataTests.WalkTo(MapEntityModel.Instance.GetEntityData(CraftTests.Room(BuildingType.MainHall, "17").EntityID));
+        Assert.Equal("<line-indent=2em>门派议事之所，可研究技艺。", BootedGame.Panel<PanelMap>().Container["RegionDesc"].TextMeshProUGUI.text);
+        WorldDataTests.WalkTo(map.mGameData.HomeMapID, map.mGameData.HomeExitRegionID);
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
     }
 
