@@ -255,6 +255,9 @@ public static class PrefabParts
         Slot<Button>(houseInfo, "CancelOwnerBtn");
         var theatre = Part<PanelSchoolTheatre>("PanelSchoolTheatre");
         theatre.InfoTexts = Enumerable.Range(0, 15).Select(i => Slot<TextMeshProUGUI>(theatre, "InfoText" + i)).ToArray();
+        // Its manager's and lead performer's names stand in their blocks (Item, Item2), which it hides while none is sent.
+        for (int i = 0; i < 2; i++)
+            theatre.InfoTexts[i].transform.SetParent(theatre.transform.Find("PanelBuildingRoot/bg/ContentRoot/MainRoot/ShopInfoRoot/Item" + (i == 0 ? "" : "2") + "/content"), false);
         // The production rooms' PanelProduce lists (DynamicItemList.SetPageSize reads their scroll view's viewport).
         foreach (var room in new[] { "PanelKitchen", "PanelTailorRoom", "PanelHandworkRoom", "PanelWorkshop", "PanelDispensary" })
         {
@@ -343,13 +346,13 @@ public static class PrefabParts
             foreach (var part in parts.Split(' '))
                 Real(Part<PanelBase>(room).transform.Find(part), type, Part<PanelBase>(room).transform.Find("PanelBuildingRoot/" + tab));
         // The other rooms' 设施 and 记录 tabs are their decoration lists and records, as the production rooms' above (the stable, shop and
-        // theatre hold their records in a field; the quiet room, with no 设施 tab, has its decorations in its 信息 tab).
-        foreach (var room in new[] { "PanelWineWorkshop", "PanelFarm", "PanelClinic", "PanelClassRoom", "PanelTrainingRoom", "PanelStope", "PanelForest", "PanelPenaltyRoom", "PanelStable", "PanelSchoolShop", "PanelSchoolTheatre", "PanelQuietroom" })
+        // theatre hold their records in a field; the quiet room and the house, with no 设施 tab, have their decorations in their 信息 tab).
+        foreach (var room in new[] { "PanelWineWorkshop", "PanelFarm", "PanelClinic", "PanelClassRoom", "PanelTrainingRoom", "PanelStope", "PanelForest", "PanelPenaltyRoom", "PanelStable", "PanelSchoolShop", "PanelSchoolTheatre", "PanelQuietroom", "PanelHouse" })
         {
             var root = Resources.Load<GameObject>(room + GameStart.Consts.Suffix).transform;
             var building = root.Find("PanelBuildingRoot");
-            var tabs = Field<string[]>(root.GetComponent<PanelBase>(), "ContentRootTransNames").Append(room == "PanelQuietroom" ? "PanelDecoration" : "");
-            var decorations = room == "PanelQuietroom" ? "MainRoot/" : "";
+            var tabs = Field<string[]>(root.GetComponent<PanelBase>(), "ContentRootTransNames").Append(room is "PanelQuietroom" or "PanelHouse" ? "PanelDecoration" : "");
+            var decorations = room is "PanelQuietroom" or "PanelHouse" ? "MainRoot/" : "";
             var held = root.GetComponent<PanelBase>().GetType().GetField("mBuildingRecord")?.GetValue(root.GetComponent<PanelBase>()) as Component;
             foreach (var (owner, tab, part, type) in new[] { ("PanelDecoration", decorations, "PanelDecoration", typeof(PanelDecoration)), ("PanelBuildingRecord", "", "PanelBuildingRecord", typeof(PanelBuildingRecord)),
                 ("PanelDecoration", decorations + "PanelDecoration", "BuildingPropertyItemList", typeof(ItemList)), ("PanelBuildingRecord", "PanelBuildingRecord", "RecordScrollView", typeof(ScrollRect)),
@@ -371,6 +374,10 @@ public static class PrefabParts
             part.transform.SetParent(enrollDetail.Find("EnrollInfoRoot"), false);
         foreach (var (part, type) in new[] { ("SkillList", typeof(ItemList)), ("ChrSettings", typeof(ItemList)), ("Rank", typeof(TextMeshProUGUI)), ("EnrollBtn", typeof(Button)), ("RejectBtn", typeof(Button)) })
             Real(hall.transform.Find(part), type, enrollDetail.Find("EnrollInfoRoot"));
+        // CharacterUIBasicPanel: its action buttons stand in ButtonRoot, which it hides (see-through, taking no clicks) for all but the school's disciples.
+        var actions = Slot<CanvasGroup>(Part<CharacterUIBasicPanel>("CharacterUIBasicPanel").transform.Find("BasicInfoRoot"), "ButtonRoot");
+        foreach (var button in new[] { "DismissalBtn", "ChangeNameBtn", "ChangeGroupBtn" })
+            Slot<Button>(actions, button);
         // PanelEntityDetail: the portrait's frame (CharacterInfo, which the screen finds by name and hides for things) is
         // a part of its info.
         var entityDetail = Part<PanelEntityDetail>("PanelEntityDetail");
@@ -405,6 +412,10 @@ public static class PrefabParts
         // PanelQuestMessage: the speaker's name stands in its name bar, which a narrated line hides.
         var questMessage = Part<PanelQuestMessage>("PanelQuestMessage");
         questMessage.EntityName.transform.SetParent(questMessage.EntityNameGO.transform, false);
+        // PanelDialog: each speaker's name stands in his portrait's part, which a line without him hides.
+        var dialog = Part<PanelDialog>("PanelDialog");
+        dialog.LeftNameText.transform.SetParent(dialog.transform.Find("root/LeftCharacterImageRoot"), false);
+        dialog.RightNameText.transform.SetParent(dialog.transform.Find("root/RightCharacterImageRoot"), false);
         // PanelTrainingRoom: the picked skill's name, level, tips and experience stand in its detail (CurMaritalInfo), which a new pick of trainee hides.
         var skillInfo = Slot<RectTransform>(Part<PanelTrainingRoom>("PanelTrainingRoom").transform.Find("PanelBuildingRoot/TrainingRoot"), "CurMaritalInfo");
         Slot<TextMeshProUGUI>(skillInfo, "CurMartialNameText");

@@ -187,6 +187,8 @@ public class AllianceContestTests
         Assert.True(Engine.Click(Portrait(panel))); // his portrait opens his detail
         var detail = BootedGame.Panel<PanelCharacterDetailWithList>();
         Assert.All(detail.GetComponentsInChildren<UIPropertyItem>(true), r => Assert.Equal(applicant, r.ChrID));
+        var basic = detail.GetComponentInChildren<CharacterUIBasicPanel>(true); // no disciple yet: his dismiss button is hidden on his page (was left showing)
+        Assert.Contains(basic.transform.Find("BasicInfoRoot/ButtonRoot/DismissalBtn").GetComponentsInParent<CanvasGroup>(true).Intersect(basic.GetComponentsInChildren<CanvasGroup>(true)), g => g.alpha == 0 && !g.blocksRaycasts);
         Engine.Click(NewGameSetup.ButtonNamed(detail, "CloseBtn").gameObject);
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "EnrollBtn").gameObject));
         Assert.Contains(applicant, chars.GetPlayerChrIDList());

@@ -261,6 +261,8 @@ public class BuildingTests
         Engine.RunFrames(1);
         SmithyTests.Tab(panel, "介绍"); // the owner stands in the 信息 tab, not over the house's 介绍
         Assert.False(panel.Container["OwnerNameText"].transform.gameObject.activeInHierarchy);
+        Assert.False(panel.Container["PanelDecoration"].transform.gameObject.activeInHierarchy); // nor its decorations
+        SmithyTests.Tab(panel, "信息"); // they stand in its 信息 tab (the house has no 设施 tab)
         int comfort = house.GetProperty(BuildingProperty.Comfort);
         var decoration = panel.Container["PanelDecoration"].GetComponent<PanelDecoration>();
         var vaultRows = (ItemList)typeof(PanelDecoration).GetField("m_VaultItemList", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(decoration);

@@ -89,6 +89,13 @@ public class JobGapsBTests
         var trigger = triggers.CreateTrigger(id, 0);
         trigger.mEvents.Add(TriggerTests.Function("{\"FuncType\":\"SpecificBuildingDone\",\"ArgList\":[{\"fields\":[1,0,0],\"value\":" + (int)BuildingType.House + "}]}"));
         trigger.mActions.Add(TriggerTests.Function("{\"FuncType\":\"CacheGlobalObj\",\"ArgList\":[{\"fields\":[3,0,0],\"value\":\"" + key + "\"},{\"fields\":[1,1,0],\"value\":42}]}"));
+        // and two dialog lines, the leader's and then one told by no one, each with a button
+        foreach (var line in new[] { "\"CreateDialogWithChrID\",\"ArgList\":[{\"fields\":[3,0,0],\"value\":\"auditB.said\"},{\"fields\":[3,1,0],\"value\":\"落成了\"},{\"fields\":[1,2,0],\"value\":" + CharacterModel.Instance.mUserData.LeaderChrID + "}]",
+            "\"CreateDialog\",\"ArgList\":[{\"fields\":[3,0,0],\"value\":\"auditB.told\"},{\"fields\":[3,1,0],\"value\":\"众人散去\"}]" })
+        {
+            trigger.mActions.Add(TriggerTests.Function("{\"FuncType\":" + line + "}"));
+            trigger.mActions.Add(TriggerTests.Function("{\"FuncType\":\"CreateDialogButtonForLastDialog\",\"ArgList\":[{\"fields\":[1,0,0],\"value\":0},{\"fields\":[3,1,0],\"value\":\"好\"}]}"));
+        }
         BuildingData house = null;
         try
         {
@@ -97,6 +104,12 @@ public class JobGapsBTests
             Assert.Null(triggers.GetCacheObj(key));
             house = BuildingTests.Build((int)BuildingType.House, "25");
             Assert.Equal(42, triggers.GetCacheObj(key));
+            var dialog = BootedGame.Panel<PanelDialog>();
+            Assert.Equal(CharacterModel.Instance.GetLeader().GetName(), dialog.LeftNameText.text);
+            Assert.True(Engine.Click(dialog.ButtonList.GetItem(0).gameObject));
+            Assert.Equal("众人散去", dialog.TitleText.text);
+            Assert.False(dialog.LeftNameText.gameObject.activeInHierarchy, dialog.LeftNameText.text); // told by no one: no name (the leader's was left showing)
+            Assert.True(Engine.Click(dialog.ButtonList.GetItem(0).gameObject));
             Dump();
             Assert.Empty(BootedGame.Errors(Engine.GetLog()));
         }

@@ -195,6 +195,11 @@ public class ShopTheatreTests
         // the manager is recalled and the hands let go: no more visits or wages (later tests see no money from it)
         Assert.True(Engine.Click(panel.RecallProcuressBtn.gameObject));
         Assert.Equal(-1, data.ProcuressChrID);
+        Assert.False(panel.InfoTexts[0].gameObject.activeInHierarchy); // nor the manager's name (was left showing)
+        Assert.True(Engine.Click(panel.DispatchCourtesanBtn.gameObject)); // so with a lead performer sent and recalled
+        BuildingTests.SelectCharacter(CharacterModel.Instance.GetPlayerChrIDList().Last(id => id != CharacterModel.Instance.GetLeader().ID));
+        Assert.True(Engine.Click(panel.RecallCourtesanBtn.gameObject));
+        Assert.False(panel.InfoTexts[1].gameObject.activeInHierarchy, panel.InfoTexts[1].text);
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "RemoveManPowerBtn").gameObject));
         amount = BootedGame.Panel<PanelEditAmount>();
         amount.InputField.text = data.TotalManPower.ToString();
