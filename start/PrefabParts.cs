@@ -208,6 +208,21 @@ public static class PrefabParts
             Template<Dropdown>(edit.PropertyItemList, "EffectDropdown").AddOptions(new System.Collections.Generic.List<string> { "附加", "恢复" });
             Template<Dropdown>(edit.PropertyItemList, "TypeDropdown").AddOptions(new System.Collections.Generic.List<string> { "数值", "公式" });
         }
+        // The trigger picker (PanelSelectTrigger): its trigger data fills its catalog tree.
+        FillsTree(Part<PanelSelectTrigger>("PanelSelectTrigger"), "TreeViewData", "CatalogTree");
+        // PanelEditorItem: its tabs are the children of root/ItemInfoRoot (whose TabGroup shows one by name); the property rows
+        // and equipment effects stand in 属性, the building properties in 装饰, the four poison effects in 毒素, the triggers in 触发器.
+        var itemPanel = Part<PanelEditorItem>("PanelEditorItem").transform;
+        foreach (var tab in new[] { "BasicInfoTab", "PropertyInfoTab", "DecorationTab", "PoisonEffectTab", "TriggerTab" })
+            itemPanel.Find("ItemInfoRoot/" + tab);
+        Real(itemPanel.Find("ItemInfoRoot"), typeof(TabGroup), itemPanel.Find("root"));
+        var itemTabs = itemPanel.Find("root/ItemInfoRoot");
+        foreach (var (tab, part) in new[] { ("PropertyInfoTab", "PropertyEditComponent"), ("PoisonEffectTab", "PoisonEffectList"), ("TriggerTab", "TriggerList") })
+            itemPanel.Find(part).SetParent(itemTabs.Find(tab), false);
+        foreach (var (tab, part, type) in new[] { ("PropertyInfoTab", "PropertyList", typeof(ItemList)), ("PropertyInfoTab", "HitEffectList", typeof(ItemList)),
+            ("PropertyInfoTab", "AddHitEffectBtn", typeof(Button)), ("PropertyInfoTab", "DefenceEffectList", typeof(ItemList)), ("PropertyInfoTab", "AddDefenceEffectBtn", typeof(Button)),
+            ("DecorationTab", "BuildingPropertyItemList", typeof(ItemList)), ("TriggerTab", "AddTriggerBtn", typeof(Dropdown)) })
+            Real(itemPanel.Find(part), type, itemTabs.Find(tab));
         // SearchableDropdown.Show opens its list object (Dropdown) only while that is hidden, and Hide hides it: in every
         // screen's prefab each searchable dropdown's list object starts hidden.
         foreach (var dropdown in InScreens<SearchableDropdown>())

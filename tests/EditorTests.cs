@@ -133,7 +133,10 @@ public class EditorTests
         Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(itemEditor, "保存当前").gameObject));
         var saved = Singleton<DataManager>.Instance.Load<ItemInfo>("ItemInfo/" + id + "/" + id, DataType.ModProject, null, ModEditorSetup.TestModID);
         Assert.Equal(120, saved.GetProperty(ItemProperty.Value));
-        // Its add-property picker lists the properties on its first click.
+        // It is no poison: its four poison-effect rows stand in the hidden 毒素 tab, out of reach.
+        Assert.False(Engine.Click(itemEditor.PoisonEffectList.GetItem(0).Find("Button").gameObject));
+        // Its add-property picker (属性 tab) lists the properties on its first click.
+        Assert.True(Engine.Click(itemEditor.GetComponentsInChildren<Toggle>(true).First(t => t.name == "PropertyTabToggle").gameObject));
         var picker = itemEditor.PropertyEditComponent.PropertyDropdown;
         Assert.True(Engine.Click(picker.gameObject));
         Assert.Equal(picker.options[0].Text, picker.ItemList.GetItem(0)?.Find("Item Label").GetComponent<TMPro.TextMeshProUGUI>().text);
@@ -198,6 +201,18 @@ public class EditorTests
         Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(mapEditor, "打开地图").gameObject));
         EditorScreenTests.PickMap("initialmap0");
         Assert.Equal("山道", mapEditor.RegionItemLists[4].GetItem(0).Find("Name").GetComponent<TMPro.TextMeshProUGUI>().text);
+        // Its exit to 山道 edited: the exit's trigger picker lists the shipped triggers.
+        var exit = mapEditor.GetComponentsInChildren<TMPro.TMP_Text>().First(t => t.name == "ExitRegionText" && t.text.StartsWith("山道")).transform.parent;
+        Assert.True(Engine.Click(exit.Find("EditExitBtn").gameObject));
+        Assert.True(Engine.Click(BootedGame.Panel<PanelEditExitInfo>().TriggerBtn.gameObject));
+        var triggers = BootedGame.Panel<PanelSelectTrigger>();
+        var catalogs = triggers.CatalogTree.GetComponentsInChildren<TreeViewTriggerComponent>().Where(c => c.Node?.Item is TreeViewTriggerCatalog).ToArray();
+        Assert.Equal(new[] { "default" }, catalogs.Select(c => c.TextAdapter.text));
+        catalogs[0].ToggleNode(); // it opens on its triggers
+        Assert.Equal(TriggerModel.Instance.GetAllTriggers().Values.Where(t => t.ModID == 0).Select(t => t.TriggerName).OrderBy(n => n),
+            triggers.CatalogTree.GetComponentsInChildren<TreeViewTriggerComponent>().Where(c => c.Node?.Item is TreeViewTriggerItem).Select(c => c.TextAdapter.text).OrderBy(n => n));
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(triggers, "CloseBtn").gameObject));
+        Assert.True(Engine.Click(BootedGame.Panel<PanelEditExitInfo>().CloseBtn.gameObject));
         UIManager.Instance.Close(mapEditor);
         // 装备随机属性: its 一般属性 catalog opens to rp_ji, which shows a range for each of the five qualities (the fifth 1-5).
         Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(main, "装备随机属性").gameObject));
