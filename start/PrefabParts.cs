@@ -223,6 +223,30 @@ public static class PrefabParts
             ("PropertyInfoTab", "AddHitEffectBtn", typeof(Button)), ("PropertyInfoTab", "DefenceEffectList", typeof(ItemList)), ("PropertyInfoTab", "AddDefenceEffectBtn", typeof(Button)),
             ("DecorationTab", "BuildingPropertyItemList", typeof(ItemList)), ("TriggerTab", "AddTriggerBtn", typeof(Dropdown)) })
             Real(itemPanel.Find(part), type, itemTabs.Find(tab));
+        // Its 基本 tab (BasicInfoTab/InfoRoot, as its paths name it) holds the rest, with the sections it shows by sub type or use: each part
+        // found by name is made real there with its component (by its name's end), and the parts it finds below it (after a colon).
+        var basicInfo = itemTabs.Find("BasicInfoTab/InfoRoot");
+        var itemFields = Part<PanelEditorItem>("PanelEditorItem");
+        foreach (var part in new Component[] { itemFields.mItemUnitDropdown, itemFields.PoisonToggle, itemFields.TreatPoisonCountInput, itemFields.TreatPoisonValueInput, itemFields.TreatPoisonCritInput })
+            part.transform.SetParent(basicInfo, false);
+        foreach (var (section, parts) in new[] { ("", "NameLocalizationIDBtn:Text DescLocalizationIDBtn:Text EquipEffectTextBtn:Text ReadableContentBtn:Text InfoIDEditBtn InfoIDText " +
+            "PriceInputField GradeInputField MaxStackInputField SubTypeDropdown ResourceTypeDropdown ColorBtn FlagList GenderFlagList ProjectileRoot MaleCloth FemaleCloth " +
+            "DisguiseSpriteRoot ContainMartialRoot ContainKnowledgeRoot:Name ContainRecipeRoot PaperRoot UseRoot"), ("ProjectileRoot", "ProjectileBtn ClearProjectileBtn ProjectileNameText"),
+            ("MaleCloth", "MaleClothSpriteBtn:SpName ClearMaleClothSpriteBtn"), ("FemaleCloth", "FemaleClothSpriteBtn:SpName ClearFemaleClothSpriteBtn"),
+            ("DisguiseSpriteRoot", "DisguiseBtn:DisguiseText ClearDisguiseBtn"), ("ContainMartialRoot", "EditMartialBtn:Name ClearMartialBtn"), ("ContainRecipeRoot", "RecipeBtn:Name ClearRecipeBtn"),
+            ("PaperRoot", "PaperMartialTypeDropdown PaperMaxLevelInputField PaperExpInputField"),
+            ("UseRoot", "EffectiveUseDesc:Text PotentialInputField ZhenqiInputField InjuryList AddInjuryBtn CriticalValueInput AddModifierBtn") })
+            foreach (var below in parts.Split(' ').Select(p => p.Split(':')))
+            {
+                foreach (var child in below.Skip(1))
+                    itemPanel.Find(below[0] + "/" + child);
+                var name = below[0];
+                Real(itemPanel.Find(name), name.EndsWith("Btn") || name == "EffectiveUseDesc" ? typeof(Button) : name.EndsWith("Dropdown") ? typeof(Dropdown) : name.EndsWith("List") ? typeof(ItemList)
+                    : name.EndsWith("Text") ? typeof(Text) : name.EndsWith("InputField") || name.EndsWith("Input") ? typeof(InputField) : null, basicInfo.Find(section));
+            }
+        itemFields.mModifierItemList.transform.SetParent(basicInfo.Find("UseRoot"), false);
+        foreach (var cloth in new[] { "MaleCloth/MaleClothSpriteBtn", "FemaleCloth/FemaleClothSpriteBtn" })
+            basicInfo.Find(cloth).gameObject.AddComponent<ToolTip>();
         // SearchableDropdown.Show opens its list object (Dropdown) only while that is hidden, and Hide hides it: in every
         // screen's prefab each searchable dropdown's list object starts hidden.
         foreach (var dropdown in InScreens<SearchableDropdown>())
