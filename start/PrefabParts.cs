@@ -87,6 +87,14 @@ public static class PrefabParts
         // Each part's "+N" gain text (PanelForge.UpdatePart) and its critical-hit label (UpdateCriticalLabel).
         forge.AddPartValueTexts = Enumerable.Range(0, 3).Select(i => Slot<TextMeshProUGUI>(forge, "AddPartValue" + i)).ToArray();
         forge.CritGOs = Enumerable.Range(0, 3).Select(i => Slot<RectTransform>(forge, "Crit" + i).gameObject).ToArray();
+        // Its naming form (EditRoot: the made weapon, its name and description fields and the finish button), which the forge
+        // shows once a weapon is made and whose state its cancel and confirm keys ask, starts hidden.
+        var editRoot = Slot<RectTransform>(forge, "EditRoot");
+        editRoot.gameObject.SetActive(false);
+        forge.EditWeaponText.transform.SetParent(editRoot, false);
+        Slot<InputField>(editRoot, "WeaponNameInputField");
+        Slot<InputField>(editRoot, "WeaponDescInputField");
+        Slot<Button>(editRoot, "FinishEditBtn");
         // PanelEditorKnowledge.Init: three field tooltips.
         var knowledge = Part<PanelEditorKnowledge>("PanelEditorKnowledge");
         knowledge.Tooltips = Enumerable.Range(0, 3).Select(i => Slot<ToolTip>(knowledge, "Tooltip" + i)).ToArray();
@@ -379,9 +387,14 @@ public static class PrefabParts
         entityDetail.FavorDegreeText.transform.SetParent(Slot<RectTransform>(entityDetail, "FavorAndHatredRoot"), false);
         entityDetail.HatredText.transform.SetParent(entityDetail.FavorDegreeText.transform.parent, false);
         // PanelResourceDetail: the upper limit (which the screen hides by its row for every resource but money) stands in a
-        // row of its own.
+        // row of its own, and the school's wealth in WealthGO (hidden alike).
         var resourceDetail = Part<PanelResourceDetail>("PanelResourceDetail");
         resourceDetail.UpperLimitText.transform.SetParent(Slot<RectTransform>(resourceDetail, "UpperLimitRow"), false);
+        resourceDetail.WealthText.transform.SetParent(resourceDetail.WealthGO.transform, false);
+        // PanelBuildingDetail: the research a building waits for (which the detail hides by TechRoot for one that waits for
+        // none) stands in that root.
+        var buildingDetail = Part<PanelBuildingDetail>("PanelBuildingDetail");
+        buildingDetail.TechText.transform.SetParent(Slot<RectTransform>(buildingDetail, "TechRoot"), false);
         // The knowledge detail of the knowledge picker and of PanelKnowledgeInfo: its prerequisite and book (which it hides
         // by their rows while they are empty) stand in rows of their own.
         foreach (var knowledgeDetail in new[] { Part<PanelSelectKnowledge>("PanelSelectKnowledge").KnowledgeDetailUI, Part<PanelKnowledgeInfo>("PanelKnowledgeInfo").KnowledgeDetailUI })

@@ -44,11 +44,17 @@ public class ItemTests
         var vault = ItemModel.Instance.Inventory[InventoryType.Vault];
         ShopTests.Buy(("vase", 1)); // from the island's shopkeeper
         Assert.True(vault.GetItemAmount("wood") > 0); // the new game's
-        // the main screen's 木材 tooltip shows the vault's stock (was hidden with its upper-limit row)
+        // the main screen's 木材 tooltip shows the vault's stock (was hidden with its upper-limit row); hovered after the
+        // silver's, it shows no school wealth (the silver's figure, 1110, stayed)
+        var moneyTip = BootedGame.Panel<PanelMain>().ResourceToolTips[(int)ResourceType.Money - 1];
+        moneyTip.OnPointerEnter(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
+        Engine.RunFrames(1);
+        moneyTip.OnPointerExit(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
         var woodTip = BootedGame.Panel<PanelMain>().ResourceToolTips[(int)ResourceType.Wood - 1];
         woodTip.OnPointerEnter(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
         Engine.RunFrames(1);
         Assert.Equal(vault.GetItemAmount("wood").ToString(), BootedGame.Panel<PanelResourceDetail>()?.StockText.text);
+        Assert.False(BootedGame.Panel<PanelResourceDetail>().WealthText.gameObject.activeInHierarchy);
         woodTip.OnPointerExit(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
         var panel = UIManager.Instance.OpenUnique(PanelEnum.Inventory) as PanelInventory;
         Engine.RunFrames(2);

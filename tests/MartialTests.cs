@@ -76,6 +76,13 @@ public class MartialTests
             Assert.Equal(ResearchStatus.Unlocked, data.status);
             Assert.True(wine.Container["TechRoot"].Active);
             Assert.Equal("需研究" + tech.GetResearchInfoById("research_basic").GetName(), wine.TechText.text);
+            // the pointer moved on to the house's row: its detail names no research (the wine workshop's stayed)
+            var rows = BootedGame.Panel<PanelSelectBuilding>().GetComponentsInChildren<ToolTip>();
+            rows.First(t => t.IsShowing).OnPointerExit(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
+            string house = LocalizationManager.Instance.GetText(BuildingModel.Instance.GetBuildingInfoByID((int)BuildingType.House).NameID);
+            rows.First(t => t.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Any(x => x.text == house)).OnPointerEnter(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
+            Engine.RunFrames(1);
+            Assert.False(BootedGame.Panel<PanelBuildingDetail>().TechText.gameObject.activeInHierarchy);
         }
         BuildingTests.LeaveBuildRow();
         if (researched) return;

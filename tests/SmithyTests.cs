@@ -58,6 +58,8 @@ public class SmithyTests
         // the smithy's forge button opens the forge; a smith is picked, then the recipe
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(smithy, "ForgeBtn").gameObject));
         var forge = BootedGame.Panel<PanelForge>();
+        // its naming form waits for a made weapon (it stood open, so the cancel key did nothing and the confirm key threw)
+        Assert.False(NewGameSetup.ButtonNamed(forge, "FinishEditBtn").gameObject.activeInHierarchy);
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(forge, "DispatchChrBtn").gameObject));
         BuildingTests.SelectCharacter(chrID);
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(forge, "ProductBtn").gameObject));
