@@ -395,6 +395,10 @@ public static class PrefabParts
         // none) stands in that root.
         var buildingDetail = Part<PanelBuildingDetail>("PanelBuildingDetail");
         buildingDetail.TechText.transform.SetParent(Slot<RectTransform>(buildingDetail, "TechRoot"), false);
+        // PanelWineDetail: a vat's yield, time left to ferment and status stand in their rows, which the detail hides.
+        var wineDetail = Part<PanelWineDetail>("PanelWineDetail");
+        foreach (var (text, name) in new[] { (wineDetail.YieldText, "Yield"), (wineDetail.ProgressText, "Progress"), (wineDetail.StatusText, "Status") })
+            text.transform.SetParent(Slot<RectTransform>(wineDetail, name), false);
         // The knowledge detail of the knowledge picker and of PanelKnowledgeInfo: its prerequisite and book (which it hides
         // by their rows while they are empty) stand in rows of their own.
         foreach (var knowledgeDetail in new[] { Part<PanelSelectKnowledge>("PanelSelectKnowledge").KnowledgeDetailUI, Part<PanelKnowledgeInfo>("PanelKnowledgeInfo").KnowledgeDetailUI })

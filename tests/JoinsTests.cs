@@ -83,6 +83,17 @@ public class JoinsTests
         // a disciple with only wine making on works both; the one-time vat stops after its bottle, the cyclic one brews on until the rice is gone
         int chrID = CharacterModel.Instance.GetPlayerChrIDList().First(id => id != CharacterModel.Instance.GetLeader().ID);
         SocialTests.ScheduleOnly(chrID, DispatchType.MakeWine);
+        // once the one-time vat is done, its detail hovered right after the fermenting cyclic one's shows no time left to ferment (the other's stayed)
+        Assert.True(BuildingTests.RunTime(() => vats[0].Wine.Status == (int)WineStatus.Idle && vats[1].Wine.Status == (int)WineStatus.InTheFermentation, 2000, 0.05f));
+        var hover = new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current);
+        ToolTip Vat(int i) => panel.mFieldList.GetItem(i).GetComponentsInChildren<ToolTip>(true).First(t => t.name == "Background");
+        Vat(1).OnPointerEnter(hover);
+        Engine.RunFrames(1);
+        Vat(1).OnPointerExit(hover);
+        Vat(0).OnPointerEnter(hover);
+        Engine.RunFrames(1);
+        Assert.False(BootedGame.Panel<PanelWineDetail>().ProgressText.gameObject.activeInHierarchy);
+        Vat(0).OnPointerExit(hover);
         var warning = panel.mFieldList.GetItem(1).Find("Warning").gameObject;
         Assert.True(BuildingTests.RunTime(() => warning.activeSelf, 20000));
         Assert.Equal(0, vault.GetItemAmount("rice"));
