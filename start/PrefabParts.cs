@@ -95,6 +95,8 @@ public static class PrefabParts
         Slot<InputField>(editRoot, "WeaponNameInputField");
         Slot<InputField>(editRoot, "WeaponDescInputField");
         Slot<Button>(editRoot, "FinishEditBtn");
+        // Its quick-forge quality stands in the quick-forge tooltip, which the forge hides while the smith has no run to repeat.
+        forge.QuickForgeQualityText.transform.SetParent(Slot<ToolTip>(forge, "QuickForgeTooltip").transform, false);
         // PanelEditorKnowledge.Init: three field tooltips.
         var knowledge = Part<PanelEditorKnowledge>("PanelEditorKnowledge");
         knowledge.Tooltips = Enumerable.Range(0, 3).Select(i => Slot<ToolTip>(knowledge, "Tooltip" + i)).ToArray();

@@ -60,6 +60,7 @@ public class SmithyTests
         var forge = BootedGame.Panel<PanelForge>();
         // its naming form waits for a made weapon (it stood open, so the cancel key did nothing and the confirm key threw)
         Assert.False(NewGameSetup.ButtonNamed(forge, "FinishEditBtn").gameObject.activeInHierarchy);
+        Assert.False(forge.QuickForgeQualityText.gameObject.activeInHierarchy); // no run to repeat yet (无 stood on the forge)
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(forge, "DispatchChrBtn").gameObject));
         BuildingTests.SelectCharacter(chrID);
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(forge, "ProductBtn").gameObject));
