@@ -123,6 +123,7 @@ public class StableTests
         UIManager.Instance.CloseUnique(PanelEnum.EscortAgency);
         Assert.Equal(DispatchType.Escort, SchoolModel.Instance.GetWorkData(chr.ID).Dispatch);
         Assert.Equal(manPower - order.ManPower, data.FreeManPower);
+        Assert.NotEqual("home", MapEntityModel.Instance.GetEntityByChrID(chr.ID).LocationID); // gone from home while on the road (stayed at home)
         // the money held the frame before the delivery (the school's own trade goes on meanwhile)
         int before = money;
         Assert.True(BuildingTests.RunTime(() => data.StartedOrderMap.Count == 0 || (before = ItemModel.Instance.GetMoney()) < 0, 600));
@@ -135,6 +136,7 @@ public class StableTests
         Assert.Equal(prestige + 5, SchoolModel.Instance.GetPrestige());
         Assert.Equal(manPower, data.FreeManPower);
         Assert.NotEqual(DispatchType.Escort, SchoolModel.Instance.GetWorkData(chr.ID).Dispatch);
+        Assert.Equal("home", MapEntityModel.Instance.GetEntityByChrID(chr.ID).LocationID); // back home
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
     }
 }
