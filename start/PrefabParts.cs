@@ -236,17 +236,40 @@ public static class PrefabParts
             ("DisguiseSpriteRoot", "DisguiseBtn:DisguiseText ClearDisguiseBtn"), ("ContainMartialRoot", "EditMartialBtn:Name ClearMartialBtn"), ("ContainRecipeRoot", "RecipeBtn:Name ClearRecipeBtn"),
             ("PaperRoot", "PaperMartialTypeDropdown PaperMaxLevelInputField PaperExpInputField"),
             ("UseRoot", "EffectiveUseDesc:Text PotentialInputField ZhenqiInputField InjuryList AddInjuryBtn CriticalValueInput AddModifierBtn") })
-            foreach (var below in parts.Split(' ').Select(p => p.Split(':')))
-            {
-                foreach (var child in below.Skip(1))
-                    itemPanel.Find(below[0] + "/" + child);
-                var name = below[0];
-                Real(itemPanel.Find(name), name.EndsWith("Btn") || name == "EffectiveUseDesc" ? typeof(Button) : name.EndsWith("Dropdown") ? typeof(Dropdown) : name.EndsWith("List") ? typeof(ItemList)
-                    : name.EndsWith("Text") ? typeof(Text) : name.EndsWith("InputField") || name.EndsWith("Input") ? typeof(InputField) : null, basicInfo.Find(section));
-            }
+            RealParts(itemPanel, basicInfo.Find(section), parts);
         itemFields.mModifierItemList.transform.SetParent(basicInfo.Find("UseRoot"), false);
         foreach (var cloth in new[] { "MaleCloth/MaleClothSpriteBtn", "FemaleCloth/FemaleClothSpriteBtn" })
             basicInfo.Find(cloth).gameObject.AddComponent<ToolTip>();
+        // PanelEditorModifier: its EffectRoot (BasicToggle and TriggerToggle switch it) holds the property rows, effects over time and hit and
+        // defence effects in CommonEffectRoot, the triggers in TriggerRoot.
+        var modifierPanel = Part<PanelEditorModifier>("PanelEditorModifier").transform;
+        var modifierTabs = Tabs(modifierPanel, "EffectRoot", modifierPanel, "CommonEffectRoot", "TriggerRoot");
+        foreach (var part in new[] { "PropertyEditComponent", "EffectList", "mAttackEffectList", "mDefenceEffectList" })
+            modifierPanel.Find(part).SetParent(modifierTabs.Find("CommonEffectRoot"), false);
+        RealParts(modifierPanel, modifierTabs.Find("CommonEffectRoot"), "AddEffectBtn AddHitEffectBtn AddDefenceEffectBtn");
+        modifierPanel.Find("TriggerList").SetParent(modifierTabs.Find("TriggerRoot"), false);
+        Real(modifierPanel.Find("AddTriggerBtn"), typeof(Dropdown), modifierTabs.Find("TriggerRoot"));
+        // PanelEditorRandomProperty: its TabGroup is root/BaiscInfoRoot (as its paths name it), one tab a property type (UpdateInfo switches by
+        // the type's name), each holding the rows and choices its Update method of that type fills.
+        var randomPanel = Part<PanelEditorRandomProperty>("PanelEditorRandomProperty");
+        randomPanel.TabGroup = Tabs(randomPanel.transform, "root/BaiscInfoRoot", randomPanel.transform.Find("root"), "Simple", "Martial", "AttackEffect", "DefenceEffect", "Special").GetComponent<TabGroup>();
+        foreach (var (tab, part) in new[] { ("Simple", "PropertyList"), ("Simple", "PropertyDropdown"), ("Simple", "FactorToggle"), ("Martial", "MartialList"),
+            ("AttackEffect", "AttackEffectList"), ("DefenceEffect", "DefenceEffectList"), ("Special", "SpecialList") })
+            randomPanel.transform.Find(part).SetParent(randomPanel.TabGroup.transform.Find(tab), false);
+        randomPanel.transform.Find("MartialButton/Text");
+        Real(randomPanel.transform.Find("MartialButton"), typeof(Button), randomPanel.TabGroup.transform.Find("Martial"));
+        // PanelEditMapEntity: its ContentRoot shows one tab a content toggle (ContentRootTransNames, 基础设置 first), each holding its list and
+        // add button; the 询问列表 its inquiries, answers and question, the 背包物品 its copy and paste buttons, the 时间表 its appear and disappear texts.
+        var entityPanel = Part<PanelEditMapEntity>("PanelEditMapEntity").transform;
+        var entityTabs = Tabs(entityPanel, "ContentRoot", entityPanel, (string[])typeof(PanelEditMapEntity).GetField("ContentRootTransNames", flags).GetValue(entityPanel.GetComponent<PanelEditMapEntity>()));
+        foreach (var (tab, parts) in new[] { ("AttributesRoot", "AttributesList"), ("MapInteractionRoot", "MapInteractionList AddActionBtn"), ("InquiryRoot", "AddInquiryBtn AddAnswerBtn QuestionTextBtn"),
+            ("BackpackRoot", "BackpackList AddItemBtn PasteListBtn CopyBackpackBtn PasteBackpackBtn"), ("TimeTableRoot", "TimeTableList AddTimeTableBtn AppearDescRoot:EditBtn:ClearBtn DisappearDescRoot:EditBtn:ClearBtn") }
+            .Concat(new[] { "AttackText", "Greeting", "ConditionalGreeting", "Dialogue", "ConditionalTalk", "SchoolTalk", "RandomTalk" }.Select(t => (t + "Root", t + "List Add" + t + "Btn"))))
+            RealParts(entityPanel, entityTabs.Find(tab), parts);
+        foreach (var desc in new[] { "AppearDesc", "DisappearDesc" })
+            Real(entityPanel.Find(desc), typeof(InputField), entityTabs.Find("TimeTableRoot"));
+        foreach (var part in new[] { "m_InquiryItemList", "m_AnswerItemList", "m_QuestionText", "m_InquiryVisibilityBtn", "m_InquiryActionBtn" })
+            entityPanel.Find(part).SetParent(entityTabs.Find("InquiryRoot"), false);
         // SearchableDropdown.Show opens its list object (Dropdown) only while that is hidden, and Hide hides it: in every
         // screen's prefab each searchable dropdown's list object starts hidden.
         foreach (var dropdown in InScreens<SearchableDropdown>())
@@ -768,6 +791,29 @@ public static class PrefabParts
         foreach (Transform child in part)
             child.SetParent(real.transform, false);
         Object.DestroyImmediate(part.gameObject);
+    }
+
+    /// <summary>The tab group at the path made real under the parent, with its tabs (placeholders, so the parts its screen finds in them grow).</summary>
+    static Transform Tabs(Transform panel, string path, Transform parent, params string[] tabs)
+    {
+        foreach (var tab in tabs)
+            panel.Find(path + "/" + tab);
+        Real(panel.Find(path), typeof(TabGroup), parent);
+        return parent.Find(path.Split('/').Last());
+    }
+
+    /// <summary>The parts found by name (space-separated) made real under the parent, each with its component (by its name's end), and the
+    /// parts it finds below it (after a colon).</summary>
+    static void RealParts(Transform panel, Transform parent, string parts)
+    {
+        foreach (var below in parts.Split(' ').Select(p => p.Split(':')))
+        {
+            foreach (var child in below.Skip(1))
+                panel.Find(below[0] + "/" + child);
+            var name = below[0];
+            Real(panel.Find(name), name.EndsWith("Btn") || name == "EffectiveUseDesc" ? typeof(Button) : name.EndsWith("Dropdown") ? typeof(Dropdown) : name.EndsWith("List") ? typeof(ItemList)
+                : name.EndsWith("Text") ? typeof(Text) : name.EndsWith("InputField") || name.EndsWith("Input") ? typeof(InputField) : null, parent);
+        }
     }
 
     static T Slot<T>(Component owner, string name) where T : Component

@@ -119,6 +119,7 @@ public class EditorPickerTests
         string id = Custom.Util.CheckInfoID("calm", ModEditorSetup.TestModID);
         Assert.Equal(id, ((TreeViewCustomItem)editor.CatalogTree.SelectedNode.Item).StringID);
         var events = editor.GetComponentsInChildren<Dropdown>(true).Single(d => d.name == "AddTriggerBtn");
+        Assert.False(Engine.Click(events.gameObject)); // it stands in the 触发器 tab (TriggerRoot), not the 基础 one it opens on
         Assert.Equal(new[] { "当前状态效果附加" }, events.options.Select(o => o.text));
         Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(editor, "保存当前").gameObject));
         Assert.Equal(ModEditorSetup.TestModID, Singleton<DataManager>.Instance.Load<ModifierInfo>("ModifierInfo/" + id + "/" + id, DataType.ModProject, null, ModEditorSetup.TestModID).ModID);

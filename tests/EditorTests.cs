@@ -214,6 +214,11 @@ public class EditorTests
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(triggers, "CloseBtn").gameObject));
         Assert.True(Engine.Click(BootedGame.Panel<PanelEditExitInfo>().CloseBtn.gameObject));
         UIManager.Instance.Close(mapEditor);
+        // 地图实体: it opens on its 基础设置 tab; the 交谈文本 tab's add button is hidden with its tab.
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(main, "地图实体").gameObject));
+        var entityEditor = BootedGame.Panel<PanelEditMapEntity>();
+        Assert.False(Engine.Click(NewGameSetup.ButtonNamed(entityEditor, "AddDialogueBtn").gameObject));
+        UIManager.Instance.Close(entityEditor);
         // 装备随机属性: its 一般属性 catalog opens to rp_ji, which shows a range for each of the five qualities (the fifth 1-5).
         Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(main, "装备随机属性").gameObject));
         var randomProperty = BootedGame.Panel<PanelEditorRandomProperty>();
@@ -221,6 +226,7 @@ public class EditorTests
         Assert.True(Engine.Click(Node(randomProperty.CatalogTree, "一般属性").mCollapseToggle.gameObject));
         Assert.True(Engine.Click(Node(randomProperty.CatalogTree, "rp_ji").mContentToggle.gameObject));
         Assert.Equal("5", randomProperty.PropertyList.GetItem(4).Find("MaxInputField").GetComponent<InputField>().text);
+        Assert.False(Engine.Click(NewGameSetup.ButtonNamed(randomProperty, "MartialButton").gameObject)); // in the hidden 武功加成 (Martial) tab
         UIManager.Instance.Close(randomProperty);
         // 帮助: its 基础 catalog opens to its entries (时间).
         Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(main, "帮助").gameObject));
