@@ -270,6 +270,26 @@ public static class PrefabParts
             Real(entityPanel.Find(desc), typeof(InputField), entityTabs.Find("TimeTableRoot"));
         foreach (var part in new[] { "m_InquiryItemList", "m_AnswerItemList", "m_QuestionText", "m_InquiryVisibilityBtn", "m_InquiryActionBtn" })
             entityPanel.Find(part).SetParent(entityTabs.Find("InquiryRoot"), false);
+        // PanelEditorCharacter: its ContentRoot/ContentTabGroup shows one tab a content toggle (ContentRootTransNames, 基础-战斗 first with the
+        // property rows and equipment): the skills in 武功 (MartialRoot), the knowledge in 知識, the settings in 背景 (ChrSettingRoot), the
+        // preset's options in 模板数据 (PresetRoot), the image choices in 形象 (ChrImageRoot, its toggles in ImageToggleGroup).
+        var chrPanel = Part<PanelEditorCharacter>("PanelEditorCharacter").transform;
+        var chrTabs = Tabs(chrPanel, "ContentRoot/ContentTabGroup", chrPanel.Find("ContentRoot"), (string[])typeof(PanelEditorCharacter).GetField("ContentRootTransNames", flags).GetValue(chrPanel.GetComponent<PanelEditorCharacter>()));
+        foreach (var (tab, parts) in new[] { ("MartialRoot", "MartialSkillItemList EquipMartialSkillItemList AddBasicSkillBtn AddPrimarySkillBtn SetAllMartialLevelBtn SetAllMaxMartialLevelBtn " +
+            "CopySkillBtn PasteSkillBtn AddSkillBtn AllMartialLevelInputField AllMartialMaxLevelInputField"), ("KnowledgeRoot", "KnowledgeItemList SetAllKnowledgeLevelBtn CopyKnowledgeBtn " +
+            "PasteKnowledgeBtn AddKnowledgeBtn AllKnowledgeLevelInputField"), ("ChrSettingRoot", "FamilySetting:SelectBtn:Name ExperienceSetting:SelectBtn:Name"), ("PresetRoot", "EditBlock " +
+            "PresetNatureRoot:EditRoot PropertyRoot:EditRoot PresetGenderRoot:EditRoot PresetAgeRoot:EditRoot ExpRoot:EditRoot MoralRoot:EditRoot ClothRoot:EditRoot WeaponRoot:EditRoot " +
+            "ArmorRoot:EditRoot SpecialRoot:EditRoot AddClothBtn AddWeaponBtn AddArmorBtn AddSpecialBtn"), ("ChrImageRoot/ImageToggleGroup", "EditImageBtnRoot"), ("ChrImageRoot", "EditCustomImageBtnRoot") })
+            RealParts(chrPanel, chrTabs.Find(tab), parts);
+        RealParts(chrPanel, chrPanel.Find("EditImageBtnRoot"), "EditImageBtn");
+        RealParts(chrPanel, chrPanel.Find("EditCustomImageBtnRoot"), "EditCustomImageBtn");
+        Real(chrPanel.Find("EquipRoot"), typeof(ItemList), chrTabs.Find("BattleRoot"));
+        foreach (var (tab, parts) in new[] { ("BattleRoot", "mInitialPropertyList"), ("MartialRoot", "MartialLevelToolTip"), ("KnowledgeRoot", "KnowledgeLevelToolTip"),
+            ("ChrSettingRoot", "EnableSettingToggle RandomChrSettingToggle"), ("PresetRoot", "PresetToggle NatureToggle PropertyToggle GenderToggle AgeToggle ExpToggle MoralToggle ClothToggle " +
+            "WeaponToggle ArmorToggle SpecialToggle NatureList GenderList ClothGenderList ClothList WeaponList ArmorList SpecialList EquipQuality0 EquipQuality1 EquipQuality2"),
+            ("ChrImageRoot/ImageToggleGroup", "ShadowToggle RandomImageToggle EditImageToggle CustomImageToggle") })
+            foreach (var part in parts.Split(' '))
+                chrPanel.Find(part).SetParent(chrTabs.Find(tab), false);
         // SearchableDropdown.Show opens its list object (Dropdown) only while that is hidden, and Hide hides it: in every
         // screen's prefab each searchable dropdown's list object starts hidden.
         foreach (var dropdown in InScreens<SearchableDropdown>())

@@ -275,6 +275,7 @@ public class EditorScreenTests
         var row = editor.CatalogTree.GetComponentsInChildren<UIWidgets.TreeViewComponentBase<ITreeViewCustomItem>>(true)
             .First(c => c.Node?.Item is TreeViewCustomItem item && item.StringID == info.ID);
         Assert.True(Engine.Click(row.gameObject));
+        Assert.False(Engine.Click(NewGameSetup.ButtonNamed(editor, "AddPrimarySkillBtn").gameObject)); // in the 武功 tab, not the 基础 one it opens on
 
         Assert.True(Engine.Click(Find(editor, "IDRoot").Find("EditBtn").gameObject));
         JobGapsBTests.EnterString("hermit_sage");

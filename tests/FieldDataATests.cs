@@ -101,7 +101,8 @@ public class FieldDataATests
         var row = editor.CatalogTree.GetComponentsInChildren<UIWidgets.TreeViewComponentBase<ITreeViewCustomItem>>(true)
             .First(c => c.Node?.Item is TreeViewCustomItem item && item.StringID == info.ID);
         Assert.True(Engine.Click(row.gameObject));
-        // its martial page's "main skills" button
+        // its martial page's "main skills" button, on its 武功 tab
+        Assert.True(Engine.Click(editor.GetComponentsInChildren<Toggle>().First(t => t.GetComponentsInChildren<Text>().Any(x => x.text == "武功")).gameObject));
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(editor, "AddPrimarySkillBtn").gameObject));
         var errors = BootedGame.Errors(Engine.GetLog());
         var skills = info.MartialSkillMap?.Keys.ToList();
