@@ -190,16 +190,84 @@ public static class PrefabParts
             .AddOptions(new System.Collections.Generic.List<string> { "伐木", "采药", "狩猎" });
         // PanelEditorQuest.UpdateStageInfo: the stage's trigger dropdown holds one option per QuestTriggerType (indexed by the type).
         Part<PanelEditorQuest>("PanelEditorQuest").TriggerDropdown.AddOptions(new System.Collections.Generic.List<string> { "实体", "位置", "地图", "战斗", "时间" });
+        // Its stage's content tabs (ContentTabGroup, switched by ContentTab's index; its path, by the objective tab's add button, is
+        // ContentRoot/InfoRoot/StageInfoRoot/TextItem/StageContentRoot) hold the messages, the rewards (favor, alliance, items), options,
+        // objectives, entity talk and reset stages, each list with its add button; the messages show first.
+        var questEditor = Part<PanelEditorQuest>("PanelEditorQuest");
+        var questTabs = questEditor.ContentTabGroup.transform;
+        questTabs.name = "StageContentRoot";
+        questTabs.SetParent(questEditor.transform.Find("ContentRoot/InfoRoot/StageInfoRoot/TextItem"), false);
+        questEditor.transform.Find("MessageToggle").GetComponent<Toggle>().isOn = true;
+        foreach (var (tab, parts) in new[] { ("MessageRoot", "MessageList AddMessageBtn"), ("RewardRoot", "FavorList AddFavorBtn AllianceList AddAllianceBtn RewardItemList AddItemBtn"),
+            ("OptionRoot", "OptionList AddOptionBtn"), ("ObjectiveRoot", "ObjectiveList AddBtn"), ("TalkMsgRoot", "EntityTalkList AddEntityTalkBtn"), ("ResetStagesRoot", "ResetStageList AddResetStageBtn") })
+        {
+            var questTab = Slot<RectTransform>(questTabs, tab);
+            questTab.gameObject.SetActive(tab == "MessageRoot");
+            foreach (var part in parts.Split(' '))
+                if (part.EndsWith("Btn"))
+                    Real(questEditor.transform.Find(part), typeof(Button), questTab);
+                else
+                    Field<Component>(questEditor, part).transform.SetParent(questTab, false);
+        }
         // PanelTerrainEffectEditor.OnFxTypeDropdownValueChanged: the effect type dropdown holds the native FX (0) and the FX data (1).
         Part<PanelTerrainEffectEditor>("PanelTerrainEffectEditor").FxTypeDropdown.AddOptions(new System.Collections.Generic.List<string> { "原生特效", "特效数据" });
         // PanelEditorRandomQuest: the entity's gender dropdown holds one option per GenderFlag (0 male, 1 female, 2 either; indexed by the flag).
         ((TMP_Dropdown)typeof(PanelEditorRandomQuest).GetField("m_EntityGenderDropdown", flags).GetValue(Part<PanelEditorRandomQuest>("PanelEditorRandomQuest")))
             .AddOptions(new System.Collections.Generic.List<string> { "男", "女", "任意" });
+        // Its info tabs (InfoRoot/ExtraInfoRoot/InfoTabGroup, whose TabGroup shows one by name; 物品 first) each hold their rows' list with its
+        // add (and copy) button, the picked row's info (found by name, with the parts it finds below it, after a colon) and the weight list with
+        // its buttons; the map region's info switches by the region's type.
+        var randomQuestPanel = Part<PanelEditorRandomQuest>("PanelEditorRandomQuest").transform;
+        var infoTabs = randomQuestPanel.Find("InfoRoot/ExtraInfoRoot/InfoTabGroup");
+        foreach (var (tab, parts) in new[] { ("ItemRoot", "m_RandomItemList AddRandomItemBtn RandomItemInfoRoot m_ItemWeightItemList AddItemWeightBtn CopyItemWeightBtn PasteItemWeightBtn ClearItemWeightBtn"),
+            ("AllianceRoot", "m_RandomAllianceList AddAllianceBtn AllianceInfoRoot:IndexText m_AllianceWeightItemList AddAllianceWeightBtn CopyAllianceWeightBtn PasteAllianceWeightBtn ClearAllianceWeightBtn"),
+            ("EntityRoot", "m_RandomEntityList AddEntityBtn CopyEntityBtn EntityInfoRoot:EntityPropertyRoot:GenderRoot:AllianceRoot:InfoRoot:DataRoot:ContextArgIdx:EntityPosition " +
+                "m_EntityWeightItemList AddEntityWeightBtn CopyEntityWeightBtn PasteEntityWeightBtn ClearEntityWeightBtn"),
+            ("MapRegionRoot", "m_MapRegionItemList AddQuestMapRegionBtn CopyQuestMapRegionBtn MapRegionInfoRoot m_MapRegionWeightItemList AddMapRegionWeightBtn CopyMapRegionWeightBtn PasteMapRegionWeightBtn ClearMapRegionWeightBtn"),
+            ("TriggerRoot", "m_TriggerItemList AddTriggerBtn") })
+        {
+            infoTabs.Find(tab + "/IndexText");
+            Real(infoTabs.Find(tab), null, infoTabs);
+            var infoTab = infoTabs.Find(tab);
+            infoTab.gameObject.SetActive(tab == "ItemRoot");
+            foreach (var below in parts.Split(' ').Select(p => p.Split(':')))
+                if (below[0].StartsWith("m_"))
+                    Field<Component>(randomQuestPanel.GetComponent<PanelEditorRandomQuest>(), below[0]).transform.SetParent(infoTab, false);
+                else
+                {
+                    foreach (var child in below.Skip(1))
+                        randomQuestPanel.Find(below[0] + "/" + child);
+                    Real(randomQuestPanel.Find(below[0]), below[0].EndsWith("Btn") ? typeof(Button) : below[0] == "MapRegionInfoRoot" ? typeof(TabGroup) : null, infoTab);
+                }
+        }
+        Real(infoTabs, typeof(TabGroup), infoTabs.parent);
         // The effect editors: the value, stack and duration dropdowns hold one option per VariableValueType, the condition dropdowns
         // probability (0) or trigger (1), the cooldown dropdowns one per EffectCooldownType (each indexed by its value).
         foreach (var effectEditor in new Component[] { attackEffect, defenceEffect, Part<PanelEditorPerformEffect>("PanelEditorPerformEffect"), Part<PanelEditorPerformModifier>("PanelEditorPerformModifier") })
             foreach (var (name, options) in new[] { ("ValueDropdown", "数值 公式"), ("StackDropdown", "数值 公式"), ("DurationDropdown", "数值 公式"), ("ConditionDropdown", "概率 触发器"), ("CooldownDropdown", "无冷却 按回合冷却 按行动冷却") })
                 (effectEditor.GetType().GetField(name)?.GetValue(effectEditor) as TMP_Dropdown)?.AddOptions(options.Split(' ').ToList());
+        // Their value, stack and condition (the modifier's duration) tab groups, switched by those dropdowns' index, stand in the root their
+        // button is found in: 数值 holds the input, 公式 the formula button and the formula's name; 概率 the probability, 触发器 the trigger button and its name.
+        foreach (var effectEditor in new Component[] { attackEffect, defenceEffect, Part<PanelEditorPerformEffect>("PanelEditorPerformEffect"), Part<PanelEditorPerformModifier>("PanelEditorPerformModifier") })
+            foreach (var tab in new[] { "ValueEditTabGroup ValueRoot ValueInput ValueText FormularID 数值 公式", "ValueEditTabGroup RoundRoot DurationInput DurationText FormularID 数值 公式",
+                "StackEditTabGroup ModifierStackRoot StackInput StackText FormularID 数值 公式", "ConditionTabGroup ConditionRoot ProbabilityInput ConditionText ConditionTriggerBtn 概率 触发器" }.Select(t => t.Split(' ')))
+                if (effectEditor.GetType().GetField(tab[2]) != null)
+                {
+                    var tabs = Field<TabGroup>(effectEditor, tab[0]).transform;
+                    tabs.SetParent(effectEditor.transform.Find(tab[1]), false);
+                    Field<Component>(effectEditor, tab[2]).transform.SetParent(Slot<RectTransform>(tabs, tab[5]), false);
+                    Field<Component>(effectEditor, tab[3]).transform.SetParent(Slot<RectTransform>(tabs, tab[6]), false);
+                    Real(tabs.parent.Find(tab[4]), typeof(Button), tabs.Find(tab[6]));
+                }
+        // PanelEditorEffectOverTime: its value root (root/Content/Value/ValueRoot, as its paths name it; a TabGroup switched by the type
+        // dropdown's index, one option per VariableValueType) holds the value input (数值, its InputField) and the formula button with the formula's name (公式).
+        var overTimeEditor = Part<PanelEditorEffectOverTime>("PanelEditorEffectOverTime");
+        overTimeEditor.TypeDropdown.AddOptions(new System.Collections.Generic.List<string> { "数值", "公式" });
+        var overTimeValue = overTimeEditor.transform.Find("root/Content/Value/ValueRoot");
+        overTimeEditor.ValueInput.name = "InputField";
+        overTimeEditor.ValueInput.transform.SetParent(overTimeValue, false);
+        overTimeValue.Find("FormularIDBtn/FormularIDText");
+        Real(overTimeValue, typeof(TabGroup), overTimeValue.parent);
         // The property rows of the item, modifier and character setting editors: the effect dropdown holds one option per
         // PropertyEffectType, the value dropdown one per VariableValueType (CharacterPropertyEdit.InitPropertyItem; indexed by the type).
         foreach (var edit in new[] { Part<PanelEditorItem>("PanelEditorItem").PropertyEditComponent, Part<PanelEditorModifier>("PanelEditorModifier").PropertyEditComponent,

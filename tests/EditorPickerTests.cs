@@ -120,6 +120,12 @@ public class EditorPickerTests
         Assert.Equal(id, ((TreeViewCustomItem)editor.CatalogTree.SelectedNode.Item).StringID);
         var events = editor.GetComponentsInChildren<Dropdown>(true).Single(d => d.name == "AddTriggerBtn");
         Assert.Equal(new[] { "当前状态效果附加" }, events.options.Select(o => o.text));
+        // An effect over time added and opened holds a number (数值): the 公式 tab's formula button is hidden.
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(editor, "AddEffectBtn").gameObject));
+        Assert.True(Engine.Click(editor.EffectList.GetItem(0).Find("Button").gameObject));
+        var overTime = BootedGame.Panel<PanelEditorEffectOverTime>();
+        Assert.False(Engine.Click(overTime.transform.Find("root/Content/Value/ValueRoot/FormularIDBtn").gameObject));
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(overTime, "CloseBtn").gameObject));
         Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(editor, "保存当前").gameObject));
         Assert.Equal(ModEditorSetup.TestModID, Singleton<DataManager>.Instance.Load<ModifierInfo>("ModifierInfo/" + id + "/" + id, DataType.ModProject, null, ModEditorSetup.TestModID).ModID);
         Dump();

@@ -392,6 +392,7 @@ public class EditorScreenTests
         PickInCatalog(editor.CatalogTree, "q_visit");
         Assert.Equal("位置", editor.TriggerDropdown.captionText.text); // its first stage's trigger type (Region)
         Assert.Equal("有人来拜山，往青峰山的空地6见一见来人。", Find(editor, "StageDesc").GetComponent<TMPro.TextMeshProUGUI>().text); // its first stage's description (was blank)
+        Assert.False(Engine.Click(Find(editor, "AddFavorBtn").gameObject)); // the 奖励 tab's add-favor button is hidden while the messages show
         string file = System.IO.Path.Combine(Application.dataPath, "..", "quest.txt");
         if (System.IO.File.Exists(file)) System.IO.File.Delete(file);
         Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(editor, "导出任务").gameObject));
@@ -434,6 +435,7 @@ public class EditorScreenTests
         var hit = Find(editor, "HitEffectList").GetComponent<ItemList>().GetItem(0);
         Assert.True(Engine.Click(hit.Find("Button").gameObject));
         var effect = BootedGame.Panel<PanelEditorAttackEffect>();
+        Assert.False(Engine.Click(effect.transform.Find("ValueRoot/FormularID").gameObject)); // its value a 数值: the 公式 tab's formula button is hidden
         effect.CooldownDropdown.value = effect.CooldownDropdown.options.FindIndex(o => o.text == "按回合冷却");
         Click(effect, "OKBtn");
         Assert.Equal(EffectCooldownType.Round, MartialSkillModel.Instance.GetSkillInfoByID("changquan").AttackEffectList.Single().CooldownType);
@@ -482,6 +484,8 @@ public class EditorScreenTests
         string id = Custom.Util.CheckInfoID("chore", ModEditorSetup.TestModID);
         Assert.Equal(id, quest.ID);
         Assert.Equal(id, idInput.text);
+        Assert.False(Engine.Click(Find(editor, "AddEntityBtn").gameObject)); // the 实体 tab's add button is hidden while 物品 shows
+        Assert.True(Engine.Click(Field<Toggle>(editor, "m_EntityTabToggle").gameObject));
         Assert.True(Engine.Click(Find(editor, "AddEntityBtn").gameObject)); // a new entity (a random idle man) takes either gender picked
         var gender = Field<TMPro.TMP_Dropdown>(editor, "m_EntityGenderDropdown");
         gender.value = gender.options.FindIndex(o => o.text == "任意");
