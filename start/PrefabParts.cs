@@ -189,6 +189,10 @@ public static class PrefabParts
         // PanelEditorTimePeriod.Show: the unit dropdown holds one option per TimeUnit (indexed by the unit).
         Part<PanelEditorTimePeriod>("PanelEditorTimePeriod").transform.Find("TotalUnitDropdown").GetComponent<Dropdown>()
             .AddOptions(new System.Collections.Generic.List<string> { "秒", "分", "刻", "时", "日" });
+        // PanelEditorTime.ShowTime: beside the days its Init fills, the month, hour and quarter dropdowns hold one option per value
+        // (0: the current one; the hours by the twelve branches, 0 standing for hour 24; a branch's eight quarters).
+        foreach (var (name, options) in new[] { ("Months", "0 春季 夏季 秋季 冬季"), ("Hours", "0 子 丑 寅 卯 辰 巳 午 未 申 酉 戌 亥"), ("Quarters", "初刻 一刻 二刻 三刻 四刻 五刻 六刻 七刻") })
+            Part<PanelEditorTime>("PanelEditorTime").transform.Find(name + "/Dropdown").GetComponent<Dropdown>().AddOptions(options.Split(' ').ToList());
         // PanelEditorCommonRegion.UpdateCurRegionInfo: the type dropdown holds one option per CommonRegionType (indexed by the type).
         Part<PanelEditorCommonRegion>("PanelEditorCommonRegion").transform.Find("RegionInfoRoot/TypeDropdown").GetComponent<Dropdown>()
             .AddOptions(new System.Collections.Generic.List<string> { "森林", "矿场", "店铺", "马厩", "青楼", "医馆" });

@@ -105,6 +105,12 @@ public class AudioDebugTests
             Run("增加声望");
             EnterAmount(10);
             Assert.Equal(prestige + 10, SchoolModel.Instance.GetPrestige());
+
+            Run("设置时间"); // the time screen opens on 子时 (its hour dropdown), its seasons and quarters to pick; closed unchanged
+            var time = BootedGame.Panel<PanelEditorTime>();
+            Dropdown Drop(string name) => time.transform.GetComponentsInChildren<Transform>(true).First(t => t.name == name).Find("Dropdown").GetComponent<Dropdown>();
+            Assert.Equal(("子", 5, 8), (Drop("Hours").captionText.text, Drop("Months").options.Count, Drop("Quarters").options.Count));
+            Assert.True(Engine.Click(NewGameSetup.ButtonNamed(time, "CloseBtn").gameObject));
         }
         finally { TimeModel.Instance.PlayerTimeScale = speed; }
     }

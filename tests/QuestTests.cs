@@ -74,6 +74,7 @@ public class QuestTests
         var records = RecordModel.Instance.mUserData.RecordList;
         Assert.Contains(records, r => r.Text.Contains("后山有猛虎"));
         Assert.Contains(records, r => r.Text.Contains("不攻自破"));
+        Assert.DoesNotContain(records, r => r.Text.StartsWith("几天后")); // told in the same quarter as the rumour
         Assert.DoesNotContain(RandomQuestModel.Instance.GetAllQuestDataMap().Values, q => q.InfoID == "rq_rumor");
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
     }
