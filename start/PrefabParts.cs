@@ -55,6 +55,10 @@ public static class PrefabParts
             group.gameObject.AddComponent<ToolTip>();
             travel.GroupToggles.Add(group);
         }
+        // Its backpack's and default items' lists and type filters stand in their panels, which its two panel toggles show one at a time.
+        foreach (var (panel, parts) in new[] { ("m_BackpackPanel", new[] { "m_BackpackList", "BackpackTypeList" }), ("m_DefaultItemPanel", new[] { "m_DefaultItemList", "m_ItemTypeList" }) })
+            foreach (var part in parts)
+                Field<Component>(travel, part).transform.SetParent(Field<GameObject>(travel, panel).transform, false);
         // PanelTips: one icon per tip importance.
         Part<PanelTips>("PanelTips").Icons = new[] { Resources.Load<Sprite>("TipIcon0") };
         // PanelSchedule: UpdateChrItem/OnItemInstantiate index the character row's job cells, one per
@@ -117,6 +121,15 @@ public static class PrefabParts
             Range(slider, 0, 100);
         Range(settingPanel.transform.Find("SavaIntervalSlider").GetComponent<Slider>(), 1, 60);
         Group(settingPanel.transform.Find("root/Content/HotkeyRoot/Direction"), "FourToggle", "EightToggle");
+        // Its hot key rows stand in HotkeyRoot, the volumes, auto-save, screen mode and resolution in CommonRoot (the tabs its toggle
+        // shows one at a time), the save interval in the auto-save group (see-through, taking no clicks, while auto-save is off).
+        var common = settingPanel.transform.Find("root/Content/CommonRoot");
+        settingPanel.mKeyItemlsit.transform.SetParent(settingPanel.transform.Find("root/Content/HotkeyRoot"), false);
+        foreach (var part in new Component[] { settingPanel.SoundSlider, settingPanel.MusicSlider, settingPanel.SoundText, settingPanel.MusicText, settingPanel.AutoSaveCanvasGroup })
+            part.transform.SetParent(common, false);
+        foreach (var (part, type, parent) in new[] { ("AutoSaveToggle", typeof(Toggle), common), ("FullscreenDropdown", typeof(TMP_Dropdown), common), ("Resolution", typeof(TMP_Dropdown), common),
+            ("ResetResolutionBtn", typeof(Button), common), ("SavaIntervalSlider", typeof(Slider), settingPanel.AutoSaveCanvasGroup.transform), ("IntervalLabel", typeof(TextMeshProUGUI), settingPanel.AutoSaveCanvasGroup.transform) })
+            Real(settingPanel.transform.Find(part), type, parent);
         // PanelMap: the pause and speed toggles are one group (PanelMap.OnPauseToggleValueChanged).
         Group(Part<PanelMap>("PanelMap").transform.Find("root/Image/ControlRoot"), "PauseToggle", "X1Toggle", "X2Toggle", "X6Toggle");
         // PanelGamble: the stake slider counts steps of 50 from the smallest stake, 1.

@@ -39,6 +39,14 @@ public class EntryFieldTests
         {
             Assert.True(Engine.Click(NewGameSetup.ButtonNamed(prepare, "SettingBtn").gameObject));
             SetDefaultTravelItem("salve", 1);
+            // its default items' tab lists the salve; back on its backpack tab, that row stays in its own tab
+            Assert.True(Engine.Click(prepare.transform.Find("DefaultItemToggle").gameObject));
+            Engine.RunFrames(2);
+            Assert.True(Engine.Click(prepare.transform.Find("BackpackToggle").gameObject));
+            var defaults = (DynamicItemList)typeof(PanelTravelPrepare).GetField("m_DefaultItemList", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(prepare);
+            string salve = ItemModel.Instance.GetTempData("salve", 1).GetName();
+            Assert.Contains(Enumerable.Range(0, defaults.Count).Select(defaults.GetItemInList), t => t.gameObject.activeSelf && !t.gameObject.activeInHierarchy
+                && t.Find("Name").GetComponent<TMPro.TextMeshProUGUI>().text == salve);
         });
         Assert.Equal(packed + 1, backpack.GetItemAmount("salve"));
         // home again (the salve back in the vault), the setting is cleared on its screen, so that later trips pack nothing

@@ -295,6 +295,7 @@ public class JobGapsATests
         Engine.ClearLog();
         // the option screen's setting button, then the school overview row's edit button and a key press
         var setting = OpenSetting();
+        Assert.False(setting.MusicSlider.gameObject.activeInHierarchy); // the common tab's volumes stay in their tab
         var rows = (Dictionary<string, TransformContainer>)typeof(PanelSetting).GetField("mKeyUIMap", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(setting);
         Assert.True(Engine.Click(rows[HotkeyType.Travel.ToString()].transform.Find("EditBtn").gameObject));
         Engine.TapKey(KeyCode.F9);
