@@ -96,6 +96,13 @@ public static class PrefabParts
         knowledge.Tooltips = Enumerable.Range(0, 3).Select(i => Slot<ToolTip>(knowledge, "Tooltip" + i)).ToArray();
         // PanelMartialList: rows alternate between two colours.
         Part<PanelMartialList>("PanelMartialList").ItemColors = new[] { Color.white, new Color(0.9f, 0.9f, 0.9f) };
+        // Its art's detail (whose parts it finds by name in InfoRoot) stands in InfoRoot, and so does a character's martial list's (its
+        // detail found by name) in root/bg/InfoRoot: each hides that root until an art is clicked.
+        var martialList = Part<PanelMartialList>("PanelMartialList");
+        martialList.MartialDetailUI.transform.SetParent(martialList.transform.Find("InfoRoot"), false);
+        var chrMartialList = Part<PanelCharacterMartialList>("PanelCharacterMartialList");
+        Real(chrMartialList.MartialDetailUI.transform, typeof(MartialDetailUI), chrMartialList.transform.Find("root/bg/InfoRoot"));
+        chrMartialList.MartialDetailUI = chrMartialList.transform.Find("root/bg/InfoRoot/MartialDetailUI").GetComponent<MartialDetailUI>();
         // The martial lists of a character and of a picker: rows alternate between two colours.
         Part<PanelSelectMartialList>("PanelSelectMartialList").ItemColors = new[] { Color.white, new Color(0.9f, 0.9f, 0.9f) };
         typeof(PanelCharacterMartialList).GetField("m_ItemColors", flags).SetValue(Part<PanelCharacterMartialList>("PanelCharacterMartialList"),

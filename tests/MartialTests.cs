@@ -48,7 +48,8 @@ public class MartialTests
         NewGameSetup.EnsureSchoolConfirmed();
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(BootedGame.Panel<PanelMain>(), "MartialInventoryBtn").gameObject));
         var list = BootedGame.Panel<PanelMartialList>();
-        var detail = list.GetComponentInChildren<MartialDetailUI>();
+        var detail = list.MartialDetailUI;
+        Assert.False(detail.MartialNameText.gameObject.activeInHierarchy); // the detail hides until an art is clicked
         Assert.Equal("<color=#FFFFFF>基本内功</color>", detail.MartialNameText.text); // the first art listed is selected
         Assert.Equal("吐纳调息、积蓄内力的入门功夫。", detail.MartialDescText.text); // was blank
         // the sword tab selects 基本剑法, whose normal move strikes and counters the cell beside (its counter range read 0)

@@ -131,6 +131,7 @@ public class ScreenPartsTests
         Assert.All(martial.mMartialSkillItemList.m_trans_list, t => Assert.NotNull(t.Find("BasicMartial/icon").GetComponent<Image>().sprite));
         var arts = known.transform.Find("MartialSkillList").GetComponent<ItemList>();
         Assert.True(arts.Count > 0);
+        Assert.False(known.MartialDetailUI.MartialNameText.gameObject.activeInHierarchy); // no art's details until a row is clicked
         Assert.True(Engine.Click(arts.GetItem(0).gameObject)); // a row shows the art's details
         Assert.True(known.transform.Find("root/bg/InfoRoot").gameObject.activeSelf);
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(known, "CloseBtn").gameObject));
