@@ -163,6 +163,12 @@ public static class PrefabParts
             lines.m_template = Slot<RectTransform>(lines, "Line");
             return lines;
         }).ToArray();
+        // Its map (scroll view, regions, lines and marks) stands in SmallMap, the overview's locations in MapOverview and the map's name in
+        // TitleRoot: it shows the map's or the overview's as the overview opens or closes.
+        foreach (var part in new Component[] { smallMap.mScrollRect, smallMap.RegionList, smallMap.MapMarkList, Field<ItemList>(smallMap, "m_CustomMarkList") }.Concat(smallMap.LineLists))
+            part.transform.SetParent(smallMap.transform.Find("SmallMap"), false);
+        smallMap.mLocationList.transform.SetParent(smallMap.transform.Find("MapOverview"), false);
+        Real(smallMap.transform.Find("SmalMapTitleText"), typeof(TextMeshProUGUI), smallMap.transform.Find("TitleRoot"));
         // The editors and pickers with a catalog tree: their catalog data fills the catalog tree beside it.
         foreach (var editor in new[] { typeof(PanelTriggerEditor), typeof(PanelEditorCharacter), typeof(PanelEditorQuest), typeof(PanelEditorModifier),
             typeof(PanelEditorMartialSkill), typeof(PanelEditorRecipe), typeof(PanelEditorCrop), typeof(PanelEnvironmentObjEditor),

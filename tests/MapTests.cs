@@ -94,6 +94,10 @@ public class MapTests
         var drawn = small.GetComponentsInChildren<SmallMapUIItem>().Where(i => i.MapID == home.ID).Select(i => i.RegionID).ToList();
         Assert.Equal(home.RegionDataDict.Keys.OrderBy(k => k), drawn.Distinct().OrderBy(k => k));
         Assert.Contains(small.GetComponentsInChildren<SmallMapMark>(), m => m.Type == SmallMapMarkType.PlayerPosition);
+        // the overview shows the locations in the school's map's place
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(small, "MapOverviewBtn").gameObject));
+        Engine.RunFrames(2);
+        Assert.DoesNotContain(small.GetComponentsInChildren<SmallMapUIItem>(), i => i.MapID == home.ID);
         UIManager.Instance.Close(small);
         Engine.RunFrames(2);
         Assert.Null(BootedGame.Panel<PanelSmallMap>());
