@@ -44,6 +44,10 @@ public static class PrefabParts
         props.InventoryToggle.isOn = true;
         props.InventoryToggle.group = stores;
         props.BackpackToggle.group = stores;
+        // Its backpack's load and limit stand in BackpackLoad, which it shows for the backpack only.
+        var backpackLoad = Slot<RectTransform>(props, "BackpackLoad");
+        Slot<TextMeshProUGUI>(backpackLoad, "CurrentLoad");
+        Slot<TextMeshProUGUI>(backpackLoad, "MaxLoad");
         // The travel preparation: its two panel toggles (backpack, default items), one toggle with a
         // tooltip per travel group.
         var travel = Part<PanelTravelPrepare>("PanelTravelPrepare");
@@ -450,6 +454,16 @@ public static class PrefabParts
         // Its favor and hatred (which it hides by FavorAndHatredRoot for all but characters) stand in that root.
         entityDetail.FavorDegreeText.transform.SetParent(Slot<RectTransform>(entityDetail, "FavorAndHatredRoot"), false);
         entityDetail.HatredText.transform.SetParent(entityDetail.FavorDegreeText.transform.parent, false);
+        // Its tabs (ContentTabGroup, switched by name): the description, age, state, rank and equipment stand in BasicInfoRoot, the
+        // experiences in ExperienceRoot.
+        Real(entityDetail.transform.Find("ContentTabGroup"), typeof(TabGroup), entityDetail.transform);
+        var (basicTab, experienceTab) = (Slot<RectTransform>(entityDetail.transform.Find("ContentTabGroup"), "BasicInfoRoot"), Slot<RectTransform>(entityDetail.transform.Find("ContentTabGroup"), "ExperienceRoot"));
+        foreach (var part in new Component[] { entityDetail.RankText, entityDetail.mEquipList })
+            part.transform.SetParent(basicTab, false);
+        foreach (var part in new[] { "Introduction", "Age", "Satus", "EquipList" })
+            Real(entityDetail.transform.Find(part), typeof(TextMeshProUGUI), basicTab);
+        entityDetail.mExperienceScrollRect.transform.SetParent(experienceTab, false);
+        entityDetail.mExperiencetemList.transform.SetParent(experienceTab, false);
         // PanelResourceDetail: the upper limit (which the screen hides by its row for every resource but money) stands in a
         // row of its own.
         var resourceDetail = Part<PanelResourceDetail>("PanelResourceDetail");

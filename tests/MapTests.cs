@@ -16,6 +16,10 @@ public class MapTests
         Engine.ClearLog();
         var detail = WorldDataTests.OpenDetail(MapEntityModel.Instance.GetEntityData("home_cart_driver"));
         Assert.False(detail.Container["NoClothMask"].Active); // he wears his robe (the world's people all read 他未着衣衫)
+        // his 经历 tab shows his experiences in his description's place
+        Assert.True(Engine.Click(detail.Container["SocialToggle"].transform.gameObject));
+        Assert.False(detail.Container["Introduction"].transform.gameObject.activeInHierarchy);
+        Assert.True(Engine.Click(detail.Container["BasicInfoToggle"].transform.gameObject));
         // his rows are numbered for the number keys (NPC交互1-10 of the settings): the ride's key ([8].乘车) offers the location map as its click does
         var ride = detail.GetComponentsInChildren<UIInteraction>().Single(u => u.Type == UIInteractionType.General && u.GeneralInteractionID == (int)GeneralInteractionType.Ride);
         string label = ride.GetComponentsInChildren<TMPro.TMP_Text>().First(t => t.name == "Name").text;

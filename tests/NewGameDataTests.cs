@@ -109,6 +109,7 @@ public class NewGameDataTests
         Assert.Equal("等候医治", BootedGame.Panel<PanelInjuryDetail>().StatusText.text);
         cut.OnPointerExit(new PointerEventData(EventSystem.current));
         var items = detail.GetComponentInChildren<CharacterUIPropPanel>();
+        Assert.DoesNotContain(items.GetComponentsInChildren<TMPro.TextMeshProUGUI>(), t => t.name == "CurrentLoad"); // the vault shows no backpack load
         RightClick(Row(items, "salve").Find("button").gameObject);
         ClickMenuEntry("1034"); // Use
         Assert.Null(disciple.GetInjuryData("cut"));
