@@ -143,6 +143,18 @@ public static class PrefabParts
             Real(settingPanel.transform.Find(part), type, parent);
         // PanelMap: the pause and speed toggles are one group (PanelMap.OnPauseToggleValueChanged).
         Group(Part<PanelMap>("PanelMap").transform.Find("root/Image/ControlRoot"), "PauseToggle", "X1Toggle", "X2Toggle", "X6Toggle");
+        // PanelArchive: the picked slot's details (ArchiveSlotRoot, found by name and as bg/ArchiveSlotRoot, hidden for an empty slot) hold
+        // their texts and the load, mod and delete buttons.
+        var archivePanel = Part<PanelArchive>("PanelArchive").transform;
+        foreach (var part in new[] { "SchoolNameText", "LeaderNameText", "DateTimeText", "SystemTimeText", "VersionText", "Content/buttons/DeleteBtn" })
+            archivePanel.Find("bg/ArchiveSlotRoot/" + part);
+        Real(archivePanel.Find("bg/ArchiveSlotRoot"), null, archivePanel.Find("bg"));
+        foreach (var button in new[] { "LoadBtn", "ModBtn" })
+            Real(archivePanel.Find(button), typeof(Button), archivePanel.Find("bg/ArchiveSlotRoot/Content/buttons"));
+        // PanelPlayMusic: its instrument and score lists stand in the roots it opens them in and hides once one is picked.
+        var playMusic = Part<PanelPlayMusic>("PanelPlayMusic");
+        playMusic.InstrumentList.transform.SetParent(playMusic.InstrumentListRoot.transform, false);
+        playMusic.ScoreList.transform.SetParent(playMusic.ScoreListRoot.transform, false);
         // PanelGamble: the stake slider counts steps of 50 from the smallest stake, 1.
         Range(Part<PanelGamble>("PanelGamble").AmountSlider, 1, 20);
         // PanelEditableAnimEditor: its AnimPlayer is taken from the pool when it opens (InitAnimPlayerView); the

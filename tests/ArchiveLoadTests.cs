@@ -155,6 +155,11 @@ public class ArchiveLoadTests
         GlobalUserSettingManager.Setting.LastLoadTimeMap?.Remove(id);
         var panel = BootedGame.Panel<PanelArchive>();
         Assert.NotNull(panel);
+        // an empty slot picked shows no details nor their buttons; slot 0 picked again shows them
+        var slots = Enumerable.Range(0, panel.SlotItemList.Count).Select(panel.SlotItemList.GetItem).ToList();
+        Assert.True(Engine.Click(slots.First(s => s.gameObject.activeInHierarchy && ArchiveModel.Instance.GetArchive(id).GetSlotData(false, slots.IndexOf(s)) == null).gameObject));
+        Assert.DoesNotContain(panel.GetComponentsInChildren<UnityEngine.UI.Button>(), b => b.name == "LoadBtn");
+        Assert.True(Engine.Click(slots[0].gameObject));
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "LoadBtn").gameObject));
         string tip = null; // the loading screen's tip line while it shows
         Assert.True(Engine.RunUntil(() =>

@@ -272,6 +272,11 @@ public class ShopTheatreTests
         var play = BootedGame.Panel<PanelPlayMusic>();
         Assert.NotNull(play);
         Assert.Equal("瑶琴", play.InstrumentName.text);
+        // its instrument list opens on its button and closes once one is picked
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(play, "InstrumentBtn").gameObject));
+        Engine.RunFrames(1);
+        Assert.True(Engine.Click(play.InstrumentList.GetItem(0).gameObject));
+        Assert.False(play.InstrumentList.GetItem(0).gameObject.activeInHierarchy);
         // the player's row shows the stamina in thousands
         var row = Enumerable.Range(0, play.ChrList.Count).Select(play.ChrList.GetItem).First(t => t.Find("Name").GetComponent<TMPro.TextMeshProUGUI>().text == leader.GetName());
         Assert.Equal((stamina / 1000).ToString(), row.Find("Stamina").GetComponent<TMPro.TextMeshProUGUI>().text);
