@@ -124,7 +124,7 @@ public class DiscipleTalkTests
             }
         };
         EventDispatcher.AddListener(Events.Character.AddContactRecord, listen);
-        UnityEngine.Random.InitState(1); // the disciples' draws the same whichever tests ran before
+        UnityEngine.Random.InitState(1); // the insulter's turn is drawn
         try { Assert.True(AmongTheDisciples(() => insult.insulter != null, () => insult.insulter == null)); }
         finally { EventDispatcher.RemoveListener(Events.Character.AddContactRecord, listen); }
         var told = records.Skip(records.IndexOf(lastRecord) + 1).Select(r => r.Text).ToList();
