@@ -44,6 +44,10 @@ public static class PrefabParts
         props.InventoryToggle.isOn = true;
         props.InventoryToggle.group = stores;
         props.BackpackToggle.group = stores;
+        // Its backpack's load and limit stand in BackpackLoad, which it shows for the backpack only.
+        var backpackLoad = Slot<RectTransform>(props, "BackpackLoad");
+        Slot<TextMeshProUGUI>(backpackLoad, "CurrentLoad");
+        Slot<TextMeshProUGUI>(backpackLoad, "MaxLoad");
         // The travel preparation: its two panel toggles (backpack, default items), one toggle with a
         // tooltip per travel group.
         var travel = Part<PanelTravelPrepare>("PanelTravelPrepare");
@@ -55,6 +59,10 @@ public static class PrefabParts
             group.gameObject.AddComponent<ToolTip>();
             travel.GroupToggles.Add(group);
         }
+        // Its backpack's and default items' lists and type filters stand in their panels, which its two panel toggles show one at a time.
+        foreach (var (panel, parts) in new[] { ("m_BackpackPanel", new[] { "m_BackpackList", "BackpackTypeList" }), ("m_DefaultItemPanel", new[] { "m_DefaultItemList", "m_ItemTypeList" }) })
+            foreach (var part in parts)
+                Field<Component>(travel, part).transform.SetParent(Field<GameObject>(travel, panel).transform, false);
         // PanelTips: one icon per tip importance.
         Part<PanelTips>("PanelTips").Icons = new[] { Resources.Load<Sprite>("TipIcon0") };
         // PanelSchedule: UpdateChrItem/OnItemInstantiate index the character row's job cells, one per
@@ -102,6 +110,13 @@ public static class PrefabParts
         knowledge.Tooltips = Enumerable.Range(0, 3).Select(i => Slot<ToolTip>(knowledge, "Tooltip" + i)).ToArray();
         // PanelMartialList: rows alternate between two colours.
         Part<PanelMartialList>("PanelMartialList").ItemColors = new[] { Color.white, new Color(0.9f, 0.9f, 0.9f) };
+        // Its art's detail (whose parts it finds by name in InfoRoot) stands in InfoRoot, and so does a character's martial list's (its
+        // detail found by name) in root/bg/InfoRoot: each hides that root until an art is clicked.
+        var martialList = Part<PanelMartialList>("PanelMartialList");
+        martialList.MartialDetailUI.transform.SetParent(martialList.transform.Find("InfoRoot"), false);
+        var chrMartialList = Part<PanelCharacterMartialList>("PanelCharacterMartialList");
+        Real(chrMartialList.MartialDetailUI.transform, typeof(MartialDetailUI), chrMartialList.transform.Find("root/bg/InfoRoot"));
+        chrMartialList.MartialDetailUI = chrMartialList.transform.Find("root/bg/InfoRoot/MartialDetailUI").GetComponent<MartialDetailUI>();
         // The martial lists of a character and of a picker: rows alternate between two colours.
         Part<PanelSelectMartialList>("PanelSelectMartialList").ItemColors = new[] { Color.white, new Color(0.9f, 0.9f, 0.9f) };
         typeof(PanelCharacterMartialList).GetField("m_ItemColors", flags).SetValue(Part<PanelCharacterMartialList>("PanelCharacterMartialList"),
@@ -127,8 +142,29 @@ public static class PrefabParts
             Range(slider, 0, 100);
         Range(settingPanel.transform.Find("SavaIntervalSlider").GetComponent<Slider>(), 1, 60);
         Group(settingPanel.transform.Find("root/Content/HotkeyRoot/Direction"), "FourToggle", "EightToggle");
+        // Its hot key rows stand in HotkeyRoot, the volumes, auto-save, screen mode and resolution in CommonRoot (the tabs its toggle
+        // shows one at a time), the save interval in the auto-save group (see-through, taking no clicks, while auto-save is off).
+        var common = settingPanel.transform.Find("root/Content/CommonRoot");
+        settingPanel.mKeyItemlsit.transform.SetParent(settingPanel.transform.Find("root/Content/HotkeyRoot"), false);
+        foreach (var part in new Component[] { settingPanel.SoundSlider, settingPanel.MusicSlider, settingPanel.SoundText, settingPanel.MusicText, settingPanel.AutoSaveCanvasGroup })
+            part.transform.SetParent(common, false);
+        foreach (var (part, type, parent) in new[] { ("AutoSaveToggle", typeof(Toggle), common), ("FullscreenDropdown", typeof(TMP_Dropdown), common), ("Resolution", typeof(TMP_Dropdown), common),
+            ("ResetResolutionBtn", typeof(Button), common), ("SavaIntervalSlider", typeof(Slider), settingPanel.AutoSaveCanvasGroup.transform), ("IntervalLabel", typeof(TextMeshProUGUI), settingPanel.AutoSaveCanvasGroup.transform) })
+            Real(settingPanel.transform.Find(part), type, parent);
         // PanelMap: the pause and speed toggles are one group (PanelMap.OnPauseToggleValueChanged).
         Group(Part<PanelMap>("PanelMap").transform.Find("root/Image/ControlRoot"), "PauseToggle", "X1Toggle", "X2Toggle", "X6Toggle");
+        // PanelArchive: the picked slot's details (ArchiveSlotRoot, found by name and as bg/ArchiveSlotRoot, hidden for an empty slot) hold
+        // their texts and the load, mod and delete buttons.
+        var archivePanel = Part<PanelArchive>("PanelArchive").transform;
+        foreach (var part in new[] { "SchoolNameText", "LeaderNameText", "DateTimeText", "SystemTimeText", "VersionText", "Content/buttons/DeleteBtn" })
+            archivePanel.Find("bg/ArchiveSlotRoot/" + part);
+        Real(archivePanel.Find("bg/ArchiveSlotRoot"), null, archivePanel.Find("bg"));
+        foreach (var button in new[] { "LoadBtn", "ModBtn" })
+            Real(archivePanel.Find(button), typeof(Button), archivePanel.Find("bg/ArchiveSlotRoot/Content/buttons"));
+        // PanelPlayMusic: its instrument and score lists stand in the roots it opens them in and hides once one is picked.
+        var playMusic = Part<PanelPlayMusic>("PanelPlayMusic");
+        playMusic.InstrumentList.transform.SetParent(playMusic.InstrumentListRoot.transform, false);
+        playMusic.ScoreList.transform.SetParent(playMusic.ScoreListRoot.transform, false);
         // PanelGamble: the stake slider counts steps of 50 from the smallest stake, 1.
         Range(Part<PanelGamble>("PanelGamble").AmountSlider, 1, 20);
         // PanelEditableAnimEditor: its AnimPlayer is taken from the pool when it opens (InitAnimPlayerView); the
@@ -153,6 +189,12 @@ public static class PrefabParts
             lines.m_template = Slot<RectTransform>(lines, "Line");
             return lines;
         }).ToArray();
+        // Its map (scroll view, regions, lines and marks) stands in SmallMap, the overview's locations in MapOverview and the map's name in
+        // TitleRoot: it shows the map's or the overview's as the overview opens or closes.
+        foreach (var part in new Component[] { smallMap.mScrollRect, smallMap.RegionList, smallMap.MapMarkList, Field<ItemList>(smallMap, "m_CustomMarkList") }.Concat(smallMap.LineLists))
+            part.transform.SetParent(smallMap.transform.Find("SmallMap"), false);
+        smallMap.mLocationList.transform.SetParent(smallMap.transform.Find("MapOverview"), false);
+        Real(smallMap.transform.Find("SmalMapTitleText"), typeof(TextMeshProUGUI), smallMap.transform.Find("TitleRoot"));
         // The editors and pickers with a catalog tree: their catalog data fills the catalog tree beside it.
         foreach (var editor in new[] { typeof(PanelTriggerEditor), typeof(PanelEditorCharacter), typeof(PanelEditorQuest), typeof(PanelEditorModifier),
             typeof(PanelEditorMartialSkill), typeof(PanelEditorRecipe), typeof(PanelEditorCrop), typeof(PanelEnvironmentObjEditor),
@@ -549,6 +591,16 @@ public static class PrefabParts
         // Its favor and hatred (which it hides by FavorAndHatredRoot for all but characters) stand in that root.
         entityDetail.FavorDegreeText.transform.SetParent(Slot<RectTransform>(entityDetail, "FavorAndHatredRoot"), false);
         entityDetail.HatredText.transform.SetParent(entityDetail.FavorDegreeText.transform.parent, false);
+        // Its tabs (ContentTabGroup, switched by name): the description, age, state, rank and equipment stand in BasicInfoRoot, the
+        // experiences in ExperienceRoot.
+        Real(entityDetail.transform.Find("ContentTabGroup"), typeof(TabGroup), entityDetail.transform);
+        var (basicTab, experienceTab) = (Slot<RectTransform>(entityDetail.transform.Find("ContentTabGroup"), "BasicInfoRoot"), Slot<RectTransform>(entityDetail.transform.Find("ContentTabGroup"), "ExperienceRoot"));
+        foreach (var part in new Component[] { entityDetail.RankText, entityDetail.mEquipList })
+            part.transform.SetParent(basicTab, false);
+        foreach (var part in new[] { "Introduction", "Age", "Satus", "EquipList" })
+            Real(entityDetail.transform.Find(part), typeof(TextMeshProUGUI), basicTab);
+        entityDetail.mExperienceScrollRect.transform.SetParent(experienceTab, false);
+        entityDetail.mExperiencetemList.transform.SetParent(experienceTab, false);
         // PanelResourceDetail: the upper limit (which the screen hides by its row for every resource but money) stands in a
         // row of its own, and the school's wealth in WealthGO (hidden alike).
         var resourceDetail = Part<PanelResourceDetail>("PanelResourceDetail");
