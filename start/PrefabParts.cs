@@ -597,8 +597,10 @@ public static class PrefabParts
         var (basicTab, experienceTab) = (Slot<RectTransform>(entityDetail.transform.Find("ContentTabGroup"), "BasicInfoRoot"), Slot<RectTransform>(entityDetail.transform.Find("ContentTabGroup"), "ExperienceRoot"));
         foreach (var part in new Component[] { entityDetail.RankText, entityDetail.mEquipList })
             part.transform.SetParent(basicTab, false);
-        foreach (var part in new[] { "Introduction", "Age", "Satus", "EquipList" })
+        foreach (var part in new[] { "Introduction", "Age", "Satus" })
             Real(entityDetail.transform.Find(part), typeof(TextMeshProUGUI), basicTab);
+        // The equipment's title stands in its list, which the screen hides for a thing or one with no equipment.
+        Real(entityDetail.transform.Find("EquipList"), typeof(TextMeshProUGUI), entityDetail.mEquipList.transform);
         entityDetail.mExperienceScrollRect.transform.SetParent(experienceTab, false);
         entityDetail.mExperiencetemList.transform.SetParent(experienceTab, false);
         // PanelResourceDetail: the upper limit (which the screen hides by its row for every resource but money) stands in a

@@ -16,6 +16,9 @@ public class MapTests
         Engine.ClearLog();
         var detail = WorldDataTests.OpenDetail(MapEntityModel.Instance.GetEntityData("home_cart_driver"));
         Assert.False(detail.Container["NoClothMask"].Active); // he wears his robe (the world's people all read 他未着衣衫)
+        // the forest's detail, opened over his, shows no equipment title (his 他的装备 stayed)
+        Assert.False(WorldDataTests.OpenDetail(MapEntityModel.Instance.mUserData.mEntityDataDict.Values.First(e => e.InfoID == "building_15")).Container["EquipList"].transform.gameObject.activeInHierarchy);
+        detail = WorldDataTests.OpenDetail(MapEntityModel.Instance.GetEntityData("home_cart_driver"));
         // his 经历 tab shows his experiences in his description's place
         Assert.True(Engine.Click(detail.Container["SocialToggle"].transform.gameObject));
         Assert.False(detail.Container["Introduction"].transform.gameObject.activeInHierarchy);
