@@ -153,6 +153,11 @@ public static class PrefabParts
             Real(settingPanel.transform.Find(part), type, parent);
         // PanelMap: the pause and speed toggles are one group (PanelMap.OnPauseToggleValueChanged).
         Group(Part<PanelMap>("PanelMap").transform.Find("root/Image/ControlRoot"), "PauseToggle", "X1Toggle", "X2Toggle", "X6Toggle");
+        // Its map actions (演奏) stand in root/ActionRoot, which it hides during the overture, and those toggles hold its time group, which it makes
+        // dead then.
+        var map = Part<PanelMap>("PanelMap");
+        map.ActionList.transform.SetParent(map.transform.Find("root/ActionRoot"), false);
+        map.TimeCanvasGroup = map.transform.Find("root/Image/ControlRoot").gameObject.AddComponent<CanvasGroup>();
         // PanelArchive: the picked slot's details (ArchiveSlotRoot, found by name and as bg/ArchiveSlotRoot, hidden for an empty slot) hold
         // their texts and the load, mod and delete buttons.
         var archivePanel = Part<PanelArchive>("PanelArchive").transform;
@@ -663,6 +668,10 @@ public static class PrefabParts
         foreach (var part in new Component[] { battlePanel.CommonActionList, battlePanel.MoveItemList, battlePanel.PageText, Slot<Button>(command, "PreBtn"), Slot<Button>(command, "NextBtn") })
             part.transform.SetParent(command, false);
         Slot<Button>(battlePanel.CommonActionList, "AttackAction");
+        // Its record (the scroll view and its lines) stands in RecordRoot, which its fold toggle hides (see-through, taking no clicks).
+        var record = Slot<CanvasGroup>(battlePanel, "RecordRoot");
+        battlePanel.MsgScrollRect.transform.SetParent(record.transform, false);
+        battlePanel.RecordItemList.transform.SetParent(record.transform, false);
         Choices();
         // Each dynamic list's scroll view scrolls its rows: its content is the list's row holder, pinned to the viewport's
         // top left (DynamicItemList.GetStartIndexByPos reads the scrolled distance from the holder's anchored position).

@@ -308,6 +308,11 @@ public class BattleTests
             Assert.Contains(lines, l => l.StartsWith($"{hero.GetName()}一拳打向{foe.GetName()}的"));
             // the numbers float up over the fighters in their value's colour, white as its code
             Assert.Contains(panel.GetComponentsInChildren<TMPro.TextMeshProUGUI>(true), t => t.name == "Numeric" && t.text.StartsWith("-") && t.color == Color.white);
+            // its fold toggle hides the record: its lines go see-through (they stood beside it), and a second click shows them again
+            var fold = panel.Container["FoldToggle"].transform.gameObject;
+            Assert.True(Engine.Click(fold));
+            Assert.Contains(panel.RecordItemList.GetItem(0).GetComponentsInParent<CanvasGroup>(true), g => g.alpha == 0 && !g.blocksRaycasts);
+            Assert.True(Engine.Click(fold));
             Assert.Empty(BootedGame.Errors(Engine.GetLog()));
         }
         finally

@@ -89,6 +89,13 @@ public class NewGameConfirmTests
         var ids = CharacterModel.Instance.GetPlayerChrIDList();
         Assert.Equal(5, ids.Count);
         Assert.All(ids, id => Assert.True(CharacterModel.Instance.GetChrByID(id).IsJoinedSchool()));
+        // on the opening map the map's actions are hidden and a click on its x6 speed toggle does nothing till the overture ends
+        Assert.True(NewGameSetup.PlayThroughPrologue());
+        var map = BootedGame.Panel<PanelMap>();
+        var x6 = map.transform.Find("root/Image/ControlRoot/X6Toggle").gameObject;
+        Assert.False(map.ActionList.GetItem(0).gameObject.activeInHierarchy);
+        Engine.Click(x6);
+        Assert.NotEqual(6, TimeModel.Instance.PlayerTimeScale);
         Assert.True(NewGameSetup.PlayThroughOverture());
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
         Assert.Equal(MapModel.Instance.mGameData.HomeMapID, MapModel.Instance.mUserData.LocationID);
