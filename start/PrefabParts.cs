@@ -161,11 +161,8 @@ public static class PrefabParts
         // PanelArchive: the picked slot's details (ArchiveSlotRoot, found by name and as bg/ArchiveSlotRoot, hidden for an empty slot) hold
         // their texts and the load, mod and delete buttons.
         var archivePanel = Part<PanelArchive>("PanelArchive").transform;
-        foreach (var part in new[] { "SchoolNameText", "LeaderNameText", "DateTimeText", "SystemTimeText", "VersionText", "Content/buttons/DeleteBtn" })
-            archivePanel.Find("bg/ArchiveSlotRoot/" + part);
-        Real(archivePanel.Find("bg/ArchiveSlotRoot"), null, archivePanel.Find("bg"));
-        foreach (var button in new[] { "LoadBtn", "ModBtn" })
-            Real(archivePanel.Find(button), typeof(Button), archivePanel.Find("bg/ArchiveSlotRoot/Content/buttons"));
+        RealParts(archivePanel, archivePanel.Find("bg"), "bg/ArchiveSlotRoot:SchoolNameText:LeaderNameText:DateTimeText:SystemTimeText:VersionText:Content/buttons/DeleteBtn");
+        RealParts(archivePanel, archivePanel.Find("bg/ArchiveSlotRoot/Content/buttons"), "LoadBtn ModBtn");
         // PanelPlayMusic: its instrument and score lists stand in the roots it opens them in and hides once one is picked.
         var playMusic = Part<PanelPlayMusic>("PanelPlayMusic");
         playMusic.InstrumentList.transform.SetParent(playMusic.InstrumentListRoot.transform, false);
@@ -287,19 +284,16 @@ public static class PrefabParts
             ("MapRegionRoot", "m_MapRegionItemList AddQuestMapRegionBtn CopyQuestMapRegionBtn MapRegionInfoRoot m_MapRegionWeightItemList AddMapRegionWeightBtn CopyMapRegionWeightBtn PasteMapRegionWeightBtn ClearMapRegionWeightBtn"),
             ("TriggerRoot", "m_TriggerItemList AddTriggerBtn") })
         {
-            infoTabs.Find(tab + "/IndexText");
-            Real(infoTabs.Find(tab), null, infoTabs);
+            RealParts(infoTabs, infoTabs, tab + ":IndexText");
             var infoTab = infoTabs.Find(tab);
             infoTab.gameObject.SetActive(tab == "ItemRoot");
-            foreach (var below in parts.Split(' ').Select(p => p.Split(':')))
-                if (below[0].StartsWith("m_"))
-                    Field<Component>(randomQuestPanel.GetComponent<PanelEditorRandomQuest>(), below[0]).transform.SetParent(infoTab, false);
+            foreach (var part in parts.Split(' '))
+                if (part.StartsWith("m_"))
+                    Field<Component>(randomQuestPanel.GetComponent<PanelEditorRandomQuest>(), part).transform.SetParent(infoTab, false);
+                else if (part == "MapRegionInfoRoot")
+                    Tabs(randomQuestPanel, part, infoTab);
                 else
-                {
-                    foreach (var child in below.Skip(1))
-                        randomQuestPanel.Find(below[0] + "/" + child);
-                    Real(randomQuestPanel.Find(below[0]), below[0].EndsWith("Btn") ? typeof(Button) : below[0] == "MapRegionInfoRoot" ? typeof(TabGroup) : null, infoTab);
-                }
+                    RealParts(randomQuestPanel, infoTab, part);
         }
         Real(infoTabs, typeof(TabGroup), infoTabs.parent);
         // The effect editors: the value, stack and duration dropdowns hold one option per VariableValueType, the condition dropdowns
@@ -342,16 +336,12 @@ public static class PrefabParts
         // PanelEditorItem: its tabs are the children of root/ItemInfoRoot (whose TabGroup shows one by name); the property rows
         // and equipment effects stand in 属性, the building properties in 装饰, the four poison effects in 毒素, the triggers in 触发器.
         var itemPanel = Part<PanelEditorItem>("PanelEditorItem").transform;
-        foreach (var tab in new[] { "BasicInfoTab", "PropertyInfoTab", "DecorationTab", "PoisonEffectTab", "TriggerTab" })
-            itemPanel.Find("ItemInfoRoot/" + tab);
-        Real(itemPanel.Find("ItemInfoRoot"), typeof(TabGroup), itemPanel.Find("root"));
-        var itemTabs = itemPanel.Find("root/ItemInfoRoot");
+        var itemTabs = Tabs(itemPanel, "ItemInfoRoot", itemPanel.Find("root"), "BasicInfoTab", "PropertyInfoTab", "DecorationTab", "PoisonEffectTab", "TriggerTab");
         foreach (var (tab, part) in new[] { ("PropertyInfoTab", "PropertyEditComponent"), ("PoisonEffectTab", "PoisonEffectList"), ("TriggerTab", "TriggerList") })
             itemPanel.Find(part).SetParent(itemTabs.Find(tab), false);
-        foreach (var (tab, part, type) in new[] { ("PropertyInfoTab", "PropertyList", typeof(ItemList)), ("PropertyInfoTab", "HitEffectList", typeof(ItemList)),
-            ("PropertyInfoTab", "AddHitEffectBtn", typeof(Button)), ("PropertyInfoTab", "DefenceEffectList", typeof(ItemList)), ("PropertyInfoTab", "AddDefenceEffectBtn", typeof(Button)),
-            ("DecorationTab", "BuildingPropertyItemList", typeof(ItemList)), ("TriggerTab", "AddTriggerBtn", typeof(Dropdown)) })
-            Real(itemPanel.Find(part), type, itemTabs.Find(tab));
+        RealParts(itemPanel, itemTabs.Find("PropertyInfoTab"), "PropertyList HitEffectList AddHitEffectBtn DefenceEffectList AddDefenceEffectBtn");
+        RealParts(itemPanel, itemTabs.Find("DecorationTab"), "BuildingPropertyItemList");
+        Real(itemPanel.Find("AddTriggerBtn"), typeof(Dropdown), itemTabs.Find("TriggerTab"));
         // Its 基本 tab (BasicInfoTab/InfoRoot, as its paths name it) holds the rest, with the sections it shows by sub type or use: each part
         // found by name is made real there with its component (by its name's end), and the parts it finds below it (after a colon).
         var basicInfo = itemTabs.Find("BasicInfoTab/InfoRoot");
@@ -504,7 +494,7 @@ public static class PrefabParts
         Object.DestroyImmediate(schoolShop.BuildingRoot.gameObject);
         schoolShop.BuildingRoot = schoolShop.transform.Find("PanelBuildingRoot").GetComponent<PanelBuildingRoot>();
         // The other rooms' parts stand in the tab that shows them: a part the room holds in a field (named after it) moves there; one it finds
-        // by name is made real there (where a path names it, at that path) with the component its name tells (…Btn, …Toggle, …Text, …List),
+        // by name is made real there (where a path names it, at that path) with the component its name tells (…Btn, …Toggle, …Text as TextMeshProUGUI, …List),
         // or none, with the parts it finds below it (after a colon each); one that only its paths name grows there. A work tab the paths put
         // at bg/ContentRoot (wine workshop, farm, penalty room, shop, theatre, the main hall's enrolment) is made real there.
         foreach (var (room, tab, parts) in new[] { ("PanelWineWorkshop", "bg/ContentRoot/MainRoot", "buttonroot mFieldList mChrList"),
@@ -527,23 +517,18 @@ public static class PrefabParts
             var root = Resources.Load<GameObject>(room + GameStart.Consts.Suffix).transform;
             var building = root.Find("PanelBuildingRoot");
             var panel = root.GetComponent<PanelBase>();
-            System.Type Named(string name) => name.EndsWith("Btn") ? typeof(Button) : name.EndsWith("Toggle") ? typeof(Toggle) : name.EndsWith("Text") ? typeof(TextMeshProUGUI) : name.EndsWith("List") ? typeof(ItemList) : null;
             bool held(string name) => panel.GetType().GetField(name, flags | System.Reflection.BindingFlags.Public) is { } f && (f.IsPublic || f.IsDefined(typeof(SerializeField), false));
-            foreach (var part in parts.Split(' ').Where(p => Named(p) == null && !held(p) && !p.Contains(':')))
+            foreach (var part in parts.Split(' ').Where(p => Named(p, typeof(TextMeshProUGUI)) == null && !held(p) && !p.Contains(':')))
                 building.Find(tab + "/" + part);
             if (tab.Contains('/'))
                 Real(building.Find(tab), null, building.Find(tab).parent);
             foreach (var part in parts.Split(' '))
                 if (held(part))
                     root.Find(part).SetParent(building.Find(tab), false);
-                else if (part.Split(':') is { Length: > 1 } below)
-                {
-                    foreach (var child in below.Skip(1))
-                        root.Find(below[0] + "/" + child);
-                    Real(root.Find(below[0]), Named(below[0]), building.Find(tab));
-                }
-                else if (Named(part) != null)
-                    Real(root.Find(part.Split('/').Last()), Named(part), building.Find(tab + "/" + part.Substring(0, part.LastIndexOf('/') + 1)));
+                else if (part.Contains(':'))
+                    RealParts(root, building.Find(tab), part, typeof(TextMeshProUGUI));
+                else if (Named(part, typeof(TextMeshProUGUI)) is { } type)
+                    Real(root.Find(part.Split('/').Last()), type, building.Find(tab + "/" + part.Substring(0, part.LastIndexOf('/') + 1)));
         }
         // The shop's and theatre's info texts (but those in a runner's block) stand in their 店铺 tab.
         foreach (var shopLike in new PanelBase[] { schoolShop, theatre })
@@ -976,19 +961,22 @@ public static class PrefabParts
         return parent.Find(path.Split('/').Last());
     }
 
-    /// <summary>The parts found by name (space-separated) made real under the parent, each with its component (by its name's end), and the
-    /// parts it finds below it (after a colon).</summary>
-    static void RealParts(Transform panel, Transform parent, string parts)
+    /// <summary>The parts found by name or path (space-separated) made real under the parent, each with its component (by its name's end; a …Text
+    /// is a Text unless another text type is given), and the parts it finds below it (after a colon).</summary>
+    static void RealParts(Transform panel, Transform parent, string parts, System.Type text = null)
     {
         foreach (var below in parts.Split(' ').Select(p => p.Split(':')))
         {
             foreach (var child in below.Skip(1))
                 panel.Find(below[0] + "/" + child);
-            var name = below[0];
-            Real(panel.Find(name), name.EndsWith("Btn") || name == "EffectiveUseDesc" ? typeof(Button) : name.EndsWith("Dropdown") ? typeof(Dropdown) : name.EndsWith("List") ? typeof(ItemList)
-                : name.EndsWith("Text") ? typeof(Text) : name.EndsWith("InputField") || name.EndsWith("Input") ? typeof(InputField) : null, parent);
+            Real(panel.Find(below[0]), Named(below[0], text ?? typeof(Text)), parent);
         }
     }
+
+    /// <summary>The component a part's name tells (…Btn, …Toggle, …Dropdown, …List, …Text as the text type given, …Input or …InputField), or none.</summary>
+    static System.Type Named(string name, System.Type text) =>
+        name.EndsWith("Btn") || name == "EffectiveUseDesc" ? typeof(Button) : name.EndsWith("Toggle") ? typeof(Toggle) : name.EndsWith("Dropdown") ? typeof(Dropdown)
+            : name.EndsWith("List") ? typeof(ItemList) : name.EndsWith("Text") ? text : name.EndsWith("InputField") || name.EndsWith("Input") ? typeof(InputField) : null;
 
     static T Slot<T>(Component owner, string name) where T : Component
     {
