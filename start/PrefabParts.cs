@@ -585,6 +585,12 @@ public static class PrefabParts
             part.transform.SetParent(enrollDetail.Find("EnrollInfoRoot"), false);
         foreach (var (part, type) in new[] { ("SkillList", typeof(ItemList)), ("ChrSettings", typeof(ItemList)), ("Rank", typeof(TextMeshProUGUI)), ("EnrollBtn", typeof(Button)), ("RejectBtn", typeof(Button)) })
             Real(hall.transform.Find(part), type, enrollDetail.Find("EnrollInfoRoot"));
+        // The character detail's pages hide themselves by the CanvasGroup on their root (see-through, taking no clicks), not by one beside their parts.
+        foreach (var page in InScreens<CharacterUISubPanel>().Where(p => p.CanvasGroup.transform != p.transform))
+        {
+            Object.DestroyImmediate(page.CanvasGroup.gameObject);
+            page.CanvasGroup = page.GetComponent<CanvasGroup>() ?? page.gameObject.AddComponent<CanvasGroup>();
+        }
         // CharacterUIBasicPanel: its action buttons stand in ButtonRoot, which it hides (see-through, taking no clicks) for all but the school's disciples.
         var actions = Slot<CanvasGroup>(Part<CharacterUIBasicPanel>("CharacterUIBasicPanel").transform.Find("BasicInfoRoot"), "ButtonRoot");
         foreach (var button in new[] { "DismissalBtn", "ChangeNameBtn", "ChangeGroupBtn" })

@@ -92,6 +92,8 @@ public class CharacterTests
         Assert.True(chr.TryGetEquipItem((int)EquipmentPosition.Weapon, out var worn));
         Assert.Equal(sword.ID, worn.ID);
         Assert.True(Engine.Click(equip.EquipTypeToggleList.GetItem(0).gameObject)); // all gear listed again
+        SchoolLifeTests.Detail(chrID, 1); // on the 武功 tab the equipment page is hidden (see-through, taking no clicks; its slots stayed shown)
+        Assert.Contains(equip.EquipmentItemList.GetItem((int)EquipmentPosition.Weapon).GetComponentsInParent<CanvasGroup>(true), g => g.alpha == 0 && !g.blocksRaycasts);
         UIManager.Instance.Close(detail);
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
     }
