@@ -137,6 +137,8 @@ public class QuestTests
         Assert.Null(BootedGame.Panel<PanelBountyBoard>());
         Assert.Equal("官府张贴悬赏告示的木榜，缉拿的要犯与赏银都写在上面。", // the board's detail tells what it is (it was blank)
             BootedGame.Panel<PanelEntityDetail>().GetComponentsInChildren<TMPro.TextMeshProUGUI>().Single(t => t.name == "Introduction").text);
+        Assert.Equal(new[] { "[1].查看" }, // a notice board, no chest: no 存取 row (it took goods in)
+            BootedGame.Panel<PanelEntityDetail>().mInteractionList.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Where(t => t.name == "Name").Select(t => t.text));
         UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
         WorldDataTests.GoHome(); // by the island's cart driver
