@@ -28,7 +28,8 @@ public class TimeRunningTests
             time.PlayerTimeScale = 1;
             time.TimeStop = 0;
             Assert.True(time.Running());
-            Assert.True(Engine.RunUntil(() => dayChanges > 0, 400));
+            // an autosave falling due pauses the game while its background task writes: frames leave that task time
+            Assert.True(Engine.RunUntil(() => dayChanges > 0, 1000, 1));
             Assert.EndsWith("季" + ((time.TotalDays - 1) % 30 + 1) + "日", BootedGame.Panel<PanelMap>().DateText.text); // the map shows the new day
             Assert.Empty(BootedGame.Errors(Engine.GetLog()));
             Assert.True(gameUpdates > 0);
