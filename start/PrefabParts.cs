@@ -856,6 +856,9 @@ public static class PrefabParts
         Rows(Path<ItemList>(Part<PanelEditorMartialSkill>("PanelEditorMartialSkill"), "ContentRoot/MaritalInfoRoot/BasicInfoRoot/Viewport/Content/AnimRoot/SkillTypeList"));
         var triggerEditor = Part<PanelTriggerEditor>("PanelTriggerEditor");
         Choice(triggerEditor.FilterNameToggle, triggerEditor.FilterFunctionToggle);
+        // Its bulk edit (the folder's trigger list and its Bulk toggles) stands in m_BulkEditRootCanvas, which it fades as it shows a trigger.
+        foreach (var part in new Component[] { triggerEditor.BulkEditItemList, triggerEditor.BulkEnableToggle, triggerEditor.BulkAutoDisableToggle, triggerEditor.BulkIgnoreToggle })
+            part.transform.SetParent(Field<CanvasGroup>(triggerEditor, "m_BulkEditRootCanvas").transform, false);
     }
 
     /// <summary>The field of that name (a serialized private one too).</summary>

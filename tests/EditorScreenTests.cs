@@ -585,6 +585,7 @@ public class EditorScreenTests
         }
 
         Select("newgame0_start");
+        Assert.Contains(editor.BulkEnableToggle.GetComponentsInParent<CanvasGroup>(true), g => g.alpha == 0 && !g.blocksRaycasts); // the folder's bulk edit fades beside a trigger
         var trigger = TriggerModel.Instance.GetTrigger("newgame0_start");
         TreeViewNode Action() => Nodes().Single(n => n.Data.mContent == trigger.mActions[0]);
         Assert.Equal("修改玩家与阵营山贼的关系：设为-600，是否显示消息：不是", Action().mText.text);
