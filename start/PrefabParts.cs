@@ -843,6 +843,11 @@ public static class PrefabParts
         Choice(new[] { "m_ItemTabToggle", "m_AllianceTabToggle", "m_EntityTabToggle", "m_MapRegionTabToggle", "m_TriggerTabToggle" }.Select(n => Field<Toggle>(randomQuest, n)).ToArray());
         Choice(Path<Toggle>(randomQuest, "DungeonRoomRandomToggle"), Path<Toggle>(randomQuest, "DungeonRoomIdxToggle"));
         Rows(Path<ItemList>(randomQuest, "StageItemList"), "Toggle");
+        // Its quest's info (InfoRoot) stands in m_InfoCanvas, its stages (their list, add and copy buttons, the picked stage's info) in
+        // m_StageCanvas: it fades both while a folder is picked.
+        foreach (var (canvas, parts) in new[] { ("m_InfoCanvas", "InfoRoot"), ("m_StageCanvas", "StageItemList AddStageItemBtn CopyStageItemBtn StageInfoRoot") })
+            foreach (var part in parts.Split(' '))
+                randomQuest.transform.Find(part).SetParent(Field<CanvasGroup>(randomQuest, canvas).transform, false);
         Rows(Part<PanelEditorRegionEntity>("PanelEditorRegionEntity").CatalogToggleItemList);
         CustomRows(Path<ItemList>(Part<PanelEditorShop>("PanelEditorShop"), "InfoList"));
         CustomRows(Part<PanelEditorStable>("PanelEditorStable").StableList);

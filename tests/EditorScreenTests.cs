@@ -494,6 +494,9 @@ public class EditorScreenTests
         Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(editor, "删除").gameObject));
         ModEditorSetup.AnswerPrompt("YesBtn");
         Assert.Null(RandomQuestModel.Instance.GetQuestInfo(id));
+        Assert.True(Engine.Click(Field<Component>(editor, "m_CatalogTree").GetComponentsInChildren<TreeViewCustomComponent>().First().gameObject)); // a folder picked
+        foreach (var part in new[] { "AddEntityBtn", "AddStageItemBtn" }) // its quest's info and stages fade
+            Assert.Contains(Find(editor, part).GetComponentsInParent<CanvasGroup>(true), g => g.alpha == 0 && !g.blocksRaycasts);
         Dump();
         Assert.Empty(ModEditorSetup.JobErrors());
         UIManager.Instance.Close(editor);
