@@ -826,6 +826,11 @@ public static class PrefabParts
         Choice(formation.ToggleEnemy, formation.TogglePlayer);
         var functionArg = Part<PanelEditorFunctionArg>("PanelEditorFunctionArg");
         Choice(Path<Toggle>(functionArg, "ValueToggle"), Path<Toggle>(functionArg, "VariableToggle"), Path<Toggle>(functionArg, "FunctionToggle"));
+        // Its value's, variable's and function's parts stand in ValueCanvas, VariableCanvas and FunctionCanvas, dimmed (taking no clicks) but the one picked.
+        foreach (var (canvas, parts) in new[] { (functionArg.ValueCanvas, "ValueText EditValueBtn"), (functionArg.VariableCanvas, "VariableDropdown VariableText VariableTargetText EditVariableBtn"),
+            (functionArg.FunctionCanvas, "CatalogDropdown SearchInput mDescText mItemList") })
+            foreach (var part in parts.Split(' '))
+                functionArg.transform.Find(part).SetParent(canvas.transform, false);
         var itemEditor = Part<PanelEditorItem>("PanelEditorItem");
         Rows(Path<ItemList>(itemEditor, "TypeItemList"), "Toggle");
         Choice(new[] { "BasicTabToggle", "PropertyTabToggle", "DecorationTabToggle", "PoisonEffectTabToggle", "TriggerTabToggle" }.Select(n => Path<Toggle>(itemEditor, n)).ToArray());

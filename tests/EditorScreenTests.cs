@@ -601,6 +601,8 @@ public class EditorScreenTests
             Engine.TapKey(KeyCode.Alpha3); // its third argument
             Engine.RunFrames(2);
             var arg = BootedGame.Panel<PanelEditorFunctionArg>();
+            foreach (var part in new Component[] { arg.VariableDropdown, arg.CatalogDropdown }) // a value's argument dims the variable and function parts
+                Assert.Contains(part.GetComponentsInParent<CanvasGroup>(true), g => g.alpha == 0.5f && !g.blocksRaycasts);
             Click(arg, "EditValueBtn");
             var integer = BootedGame.Panel<PanelEditorInteger>();
             integer.ValueInput.text = value;
