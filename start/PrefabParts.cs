@@ -826,6 +826,11 @@ public static class PrefabParts
         Choice(formation.ToggleEnemy, formation.TogglePlayer);
         var functionArg = Part<PanelEditorFunctionArg>("PanelEditorFunctionArg");
         Choice(Path<Toggle>(functionArg, "ValueToggle"), Path<Toggle>(functionArg, "VariableToggle"), Path<Toggle>(functionArg, "FunctionToggle"));
+        // Its value's, variable's and function's parts stand in ValueCanvas, VariableCanvas and FunctionCanvas, dimmed (taking no clicks) but the one picked.
+        foreach (var (canvas, parts) in new[] { (functionArg.ValueCanvas, "ValueText EditValueBtn"), (functionArg.VariableCanvas, "VariableDropdown VariableText VariableTargetText EditVariableBtn"),
+            (functionArg.FunctionCanvas, "CatalogDropdown SearchInput mDescText mItemList") })
+            foreach (var part in parts.Split(' '))
+                functionArg.transform.Find(part).SetParent(canvas.transform, false);
         var itemEditor = Part<PanelEditorItem>("PanelEditorItem");
         Rows(Path<ItemList>(itemEditor, "TypeItemList"), "Toggle");
         Choice(new[] { "BasicTabToggle", "PropertyTabToggle", "DecorationTabToggle", "PoisonEffectTabToggle", "TriggerTabToggle" }.Select(n => Path<Toggle>(itemEditor, n)).ToArray());
@@ -843,6 +848,11 @@ public static class PrefabParts
         Choice(new[] { "m_ItemTabToggle", "m_AllianceTabToggle", "m_EntityTabToggle", "m_MapRegionTabToggle", "m_TriggerTabToggle" }.Select(n => Field<Toggle>(randomQuest, n)).ToArray());
         Choice(Path<Toggle>(randomQuest, "DungeonRoomRandomToggle"), Path<Toggle>(randomQuest, "DungeonRoomIdxToggle"));
         Rows(Path<ItemList>(randomQuest, "StageItemList"), "Toggle");
+        // Its quest's info (InfoRoot) stands in m_InfoCanvas, its stages (their list, add and copy buttons, the picked stage's info) in
+        // m_StageCanvas: it fades both while a folder is picked.
+        foreach (var (canvas, parts) in new[] { ("m_InfoCanvas", "InfoRoot"), ("m_StageCanvas", "StageItemList AddStageItemBtn CopyStageItemBtn StageInfoRoot") })
+            foreach (var part in parts.Split(' '))
+                randomQuest.transform.Find(part).SetParent(Field<CanvasGroup>(randomQuest, canvas).transform, false);
         Rows(Part<PanelEditorRegionEntity>("PanelEditorRegionEntity").CatalogToggleItemList);
         CustomRows(Path<ItemList>(Part<PanelEditorShop>("PanelEditorShop"), "InfoList"));
         CustomRows(Part<PanelEditorStable>("PanelEditorStable").StableList);
@@ -856,6 +866,9 @@ public static class PrefabParts
         Rows(Path<ItemList>(Part<PanelEditorMartialSkill>("PanelEditorMartialSkill"), "ContentRoot/MaritalInfoRoot/BasicInfoRoot/Viewport/Content/AnimRoot/SkillTypeList"));
         var triggerEditor = Part<PanelTriggerEditor>("PanelTriggerEditor");
         Choice(triggerEditor.FilterNameToggle, triggerEditor.FilterFunctionToggle);
+        // Its bulk edit (the folder's trigger list and its Bulk toggles) stands in m_BulkEditRootCanvas, which it fades as it shows a trigger.
+        foreach (var part in new Component[] { triggerEditor.BulkEditItemList, triggerEditor.BulkEnableToggle, triggerEditor.BulkAutoDisableToggle, triggerEditor.BulkIgnoreToggle })
+            part.transform.SetParent(Field<CanvasGroup>(triggerEditor, "m_BulkEditRootCanvas").transform, false);
     }
 
     /// <summary>The field of that name (a serialized private one too).</summary>

@@ -494,6 +494,9 @@ public class EditorScreenTests
         Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(editor, "删除").gameObject));
         ModEditorSetup.AnswerPrompt("YesBtn");
         Assert.Null(RandomQuestModel.Instance.GetQuestInfo(id));
+        Assert.True(Engine.Click(Field<Component>(editor, "m_CatalogTree").GetComponentsInChildren<TreeViewCustomComponent>().First().gameObject)); // a folder picked
+        foreach (var part in new[] { "AddEntityBtn", "AddStageItemBtn" }) // its quest's info and stages fade
+            Assert.Contains(Find(editor, part).GetComponentsInParent<CanvasGroup>(true), g => g.alpha == 0 && !g.blocksRaycasts);
         Dump();
         Assert.Empty(ModEditorSetup.JobErrors());
         UIManager.Instance.Close(editor);
@@ -585,6 +588,7 @@ public class EditorScreenTests
         }
 
         Select("newgame0_start");
+        Assert.Contains(editor.BulkEnableToggle.GetComponentsInParent<CanvasGroup>(true), g => g.alpha == 0 && !g.blocksRaycasts); // the folder's bulk edit fades beside a trigger
         var trigger = TriggerModel.Instance.GetTrigger("newgame0_start");
         TreeViewNode Action() => Nodes().Single(n => n.Data.mContent == trigger.mActions[0]);
         Assert.Equal("修改玩家与阵营山贼的关系：设为-600，是否显示消息：不是", Action().mText.text);
@@ -597,6 +601,8 @@ public class EditorScreenTests
             Engine.TapKey(KeyCode.Alpha3); // its third argument
             Engine.RunFrames(2);
             var arg = BootedGame.Panel<PanelEditorFunctionArg>();
+            foreach (var part in new Component[] { arg.VariableDropdown, arg.CatalogDropdown }) // a value's argument dims the variable and function parts
+                Assert.Contains(part.GetComponentsInParent<CanvasGroup>(true), g => g.alpha == 0.5f && !g.blocksRaycasts);
             Click(arg, "EditValueBtn");
             var integer = BootedGame.Panel<PanelEditorInteger>();
             integer.ValueInput.text = value;
