@@ -298,12 +298,13 @@ public static class PrefabParts
         Real(infoTabs, typeof(TabGroup), infoTabs.parent);
         // The effect editors: the value, stack and duration dropdowns hold one option per VariableValueType, the condition dropdowns
         // probability (0) or trigger (1), the cooldown dropdowns one per EffectCooldownType (each indexed by its value).
-        foreach (var effectEditor in new Component[] { attackEffect, defenceEffect, Part<PanelEditorPerformEffect>("PanelEditorPerformEffect"), Part<PanelEditorPerformModifier>("PanelEditorPerformModifier") })
+        var effectEditors = new Component[] { attackEffect, defenceEffect, Part<PanelEditorPerformEffect>("PanelEditorPerformEffect"), Part<PanelEditorPerformModifier>("PanelEditorPerformModifier") };
+        foreach (var effectEditor in effectEditors)
             foreach (var (name, options) in new[] { ("ValueDropdown", "数值 公式"), ("StackDropdown", "数值 公式"), ("DurationDropdown", "数值 公式"), ("ConditionDropdown", "概率 触发器"), ("CooldownDropdown", "无冷却 按回合冷却 按行动冷却") })
                 (effectEditor.GetType().GetField(name)?.GetValue(effectEditor) as TMP_Dropdown)?.AddOptions(options.Split(' ').ToList());
         // Their value, stack and condition (the modifier's duration) tab groups, switched by those dropdowns' index, stand in the root their
         // button is found in: 数值 holds the input, 公式 the formula button and the formula's name; 概率 the probability, 触发器 the trigger button and its name.
-        foreach (var effectEditor in new Component[] { attackEffect, defenceEffect, Part<PanelEditorPerformEffect>("PanelEditorPerformEffect"), Part<PanelEditorPerformModifier>("PanelEditorPerformModifier") })
+        foreach (var effectEditor in effectEditors)
             foreach (var tab in new[] { "ValueEditTabGroup ValueRoot ValueInput ValueText FormularID 数值 公式", "ValueEditTabGroup RoundRoot DurationInput DurationText FormularID 数值 公式",
                 "StackEditTabGroup ModifierStackRoot StackInput StackText FormularID 数值 公式", "ConditionTabGroup ConditionRoot ProbabilityInput ConditionText ConditionTriggerBtn 概率 触发器" }.Select(t => t.Split(' ')))
                 if (effectEditor.GetType().GetField(tab[2]) != null)
@@ -380,7 +381,7 @@ public static class PrefabParts
         // PanelEditMapEntity: its ContentRoot shows one tab a content toggle (ContentRootTransNames, 基础设置 first), each holding its list and
         // add button; the 询问列表 its inquiries, answers and question, the 背包物品 its copy and paste buttons, the 时间表 its appear and disappear texts.
         var entityPanel = Part<PanelEditMapEntity>("PanelEditMapEntity").transform;
-        var entityTabs = Tabs(entityPanel, "ContentRoot", entityPanel, (string[])typeof(PanelEditMapEntity).GetField("ContentRootTransNames", flags).GetValue(entityPanel.GetComponent<PanelEditMapEntity>()));
+        var entityTabs = Tabs(entityPanel, "ContentRoot", entityPanel, Field<string[]>(entityPanel.GetComponent<PanelEditMapEntity>(), "ContentRootTransNames"));
         foreach (var (tab, parts) in new[] { ("AttributesRoot", "AttributesList"), ("MapInteractionRoot", "MapInteractionList AddActionBtn"), ("InquiryRoot", "AddInquiryBtn AddAnswerBtn QuestionTextBtn"),
             ("BackpackRoot", "BackpackList AddItemBtn PasteListBtn CopyBackpackBtn PasteBackpackBtn"), ("TimeTableRoot", "TimeTableList AddTimeTableBtn AppearDescRoot:EditBtn:ClearBtn DisappearDescRoot:EditBtn:ClearBtn") }
             .Concat(new[] { "AttackText", "Greeting", "ConditionalGreeting", "Dialogue", "ConditionalTalk", "SchoolTalk", "RandomTalk" }.Select(t => (t + "Root", t + "List Add" + t + "Btn"))))
@@ -393,7 +394,7 @@ public static class PrefabParts
         // property rows and equipment): the skills in 武功 (MartialRoot), the knowledge in 知識, the settings in 背景 (ChrSettingRoot), the
         // preset's options in 模板数据 (PresetRoot), the image choices in 形象 (ChrImageRoot, its toggles in ImageToggleGroup).
         var chrPanel = Part<PanelEditorCharacter>("PanelEditorCharacter").transform;
-        var chrTabs = Tabs(chrPanel, "ContentRoot/ContentTabGroup", chrPanel.Find("ContentRoot"), (string[])typeof(PanelEditorCharacter).GetField("ContentRootTransNames", flags).GetValue(chrPanel.GetComponent<PanelEditorCharacter>()));
+        var chrTabs = Tabs(chrPanel, "ContentRoot/ContentTabGroup", chrPanel.Find("ContentRoot"), Field<string[]>(chrPanel.GetComponent<PanelEditorCharacter>(), "ContentRootTransNames"));
         foreach (var (tab, parts) in new[] { ("MartialRoot", "MartialSkillItemList EquipMartialSkillItemList AddBasicSkillBtn AddPrimarySkillBtn SetAllMartialLevelBtn SetAllMaxMartialLevelBtn " +
             "CopySkillBtn PasteSkillBtn AddSkillBtn AllMartialLevelInputField AllMartialMaxLevelInputField"), ("KnowledgeRoot", "KnowledgeItemList SetAllKnowledgeLevelBtn CopyKnowledgeBtn " +
             "PasteKnowledgeBtn AddKnowledgeBtn AllKnowledgeLevelInputField"), ("ChrSettingRoot", "FamilySetting:SelectBtn:Name ExperienceSetting:SelectBtn:Name"), ("PresetRoot", "EditBlock " +
@@ -484,8 +485,7 @@ public static class PrefabParts
         foreach (var (room, make) in new[] { ("PanelKitchen", "ChefRoot"), ("PanelTailorRoom", "MainRoot"), ("PanelHandworkRoom", "MainRoot"), ("PanelWorkshop", "MainRoot"), ("PanelDispensary", "MainRoot") })
         {
             var root = Resources.Load<GameObject>(room + GameStart.Consts.Suffix).transform;
-            foreach (var (tab, part, type) in new[] { (make, "PanelProduce", typeof(PanelProduce)), ("", "PanelDecoration", typeof(PanelDecoration)), ("", "PanelBuildingRecord", typeof(PanelBuildingRecord)),
-                ("PanelDecoration", "BuildingPropertyItemList", typeof(ItemList)), ("PanelBuildingRecord", "RecordScrollView", typeof(ScrollRect)), ("PanelBuildingRecord", "RecordItemList", typeof(ItemList)) })
+            foreach (var (_, tab, part, type) in DecorationAndRecord("").Prepend(("", make, "PanelProduce", typeof(PanelProduce))))
                 Real(root.Find(part), type, root.Find("PanelBuildingRoot/" + tab));
             Slot<TextMeshProUGUI>(root.Find("PanelBuildingRoot/" + make), "WorkerAmountText");
             Slot<TextMeshProUGUI>(root.Find("PanelBuildingRoot/PanelDecoration"), "NoneText");
@@ -550,9 +550,7 @@ public static class PrefabParts
             var tabs = Field<string[]>(root.GetComponent<PanelBase>(), "ContentRootTransNames").Append(room is "PanelQuietroom" or "PanelHouse" ? "PanelDecoration" : "");
             var decorations = room is "PanelQuietroom" or "PanelHouse" ? "MainRoot/" : "";
             var held = root.GetComponent<PanelBase>().GetType().GetField("mBuildingRecord")?.GetValue(root.GetComponent<PanelBase>()) as Component;
-            foreach (var (owner, tab, part, type) in new[] { ("PanelDecoration", decorations, "PanelDecoration", typeof(PanelDecoration)), ("PanelBuildingRecord", "", "PanelBuildingRecord", typeof(PanelBuildingRecord)),
-                ("PanelDecoration", decorations + "PanelDecoration", "BuildingPropertyItemList", typeof(ItemList)), ("PanelBuildingRecord", "PanelBuildingRecord", "RecordScrollView", typeof(ScrollRect)),
-                ("PanelBuildingRecord", "PanelBuildingRecord", "RecordItemList", typeof(ItemList)) })
+            foreach (var (owner, tab, part, type) in DecorationAndRecord(decorations))
                 if (tabs.Contains(owner) && !(held && part == "PanelBuildingRecord"))
                     Real(root.Find(part), type, building.Find(tab));
             if (held)
@@ -953,6 +951,13 @@ public static class PrefabParts
     static System.Collections.Generic.IEnumerable<T> InScreens<T>() where T : Component =>
         typeof(PanelBase).Assembly.GetTypes().Where(t => (t.IsSubclassOf(typeof(PanelBase)) || t.IsSubclassOf(typeof(CharacterUISubPanel))) && !t.IsAbstract)
             .SelectMany(t => Resources.Load<GameObject>(t.Name + GameStart.Consts.Suffix).GetComponentsInChildren<T>(true));
+
+    /// <summary>A building room's decoration list and record, each with the tab that owns it, where it stands (below PanelBuildingRoot; the
+    /// decorations under the given path), its name and its component.</summary>
+    static (string owner, string tab, string part, System.Type type)[] DecorationAndRecord(string decorations) => new[] {
+        ("PanelDecoration", decorations, "PanelDecoration", typeof(PanelDecoration)), ("PanelBuildingRecord", "", "PanelBuildingRecord", typeof(PanelBuildingRecord)),
+        ("PanelDecoration", decorations + "PanelDecoration", "BuildingPropertyItemList", typeof(ItemList)), ("PanelBuildingRecord", "PanelBuildingRecord", "RecordScrollView", typeof(ScrollRect)),
+        ("PanelBuildingRecord", "PanelBuildingRecord", "RecordItemList", typeof(ItemList)) };
 
     static T Part<T>(string prefab) where T : Component =>
         Resources.Load<GameObject>(prefab + GameStart.Consts.Suffix).GetComponent<T>();
