@@ -13,8 +13,9 @@ public class ClinicFarmTests
     public void AClinicDoctorTreatsAnInjuredDisciple()
     {
         BuildingTests.School();
-        if (ItemModel.Instance.Inventory[InventoryType.Vault].GetItemAmount("salve") == 0) // else the one the dispensary made
-            ShopTests.Buy(("salve", 1)); // the vault's one salve
+        int held = ItemModel.Instance.Inventory[InventoryType.Vault].GetItemAmount("salve"); // the one the dispensary made, or none
+        if (held < 2)
+            ShopTests.Buy(("salve", 2 - held)); // the vault's two salves: one for the doctor, one for the ticked pill
         var clinic = CraftTests.Room(BuildingType.Clinic, "20");
         int salves = ItemModel.Instance.Inventory[InventoryType.Vault].GetItemAmount("salve");
         Engine.ClearLog();
@@ -30,10 +31,11 @@ public class ClinicFarmTests
         // the doctor who takes the cut has it for his work in the character list
         ClinicDoctorData doctor = null;
         Assert.True(BuildingTests.RunTime(() => (doctor = ClinicModel.Instance.mUserData.DoctorDataMap.Values.FirstOrDefault(d => d.PatientID == patient.ID && d.InjuryID == "cut")) != null, 3000));
-        Assert.Equal(0, ItemModel.Instance.Inventory[InventoryType.Vault].GetItemAmount("salve")); // he took the last salve, and he keeps on to treat the cut (he was dropped the same quarter, the salve spent)
+        Assert.Equal(salves - 1, ItemModel.Instance.Inventory[InventoryType.Vault].GetItemAmount("salve")); // he took a salve, and he keeps on to treat the cut
         Assert.Equal("医治" + patient.GetName(), BootedGame.Panel<PanelCharacterList>().GetComponentsInChildren<UIChrItem>().First(r => r.ChrID == doctor.ChrID)
             .GetComponentsInChildren<TMPro.TextMeshProUGUI>().First(t => t.name == "DispatchText").text);
         Assert.True(BuildingTests.RunTime(() => patient.GetInjuryData("cut")?.Status == 2, 3000));
+        Assert.Equal(salves - 1, ItemModel.Instance.Inventory[InventoryType.Vault].GetItemAmount("salve")); // the ticked pill's effect given, the vault's salves left (was one fewer again)
         // hovered in the patient's detail, the cut tells it is treated
         var detail = SchoolLifeTests.Detail(patient.ID, 0);
         var cut = detail.GetComponentsInChildren<ToolTip>().First(t => t.transform.parent.name == "InjuryItemList"

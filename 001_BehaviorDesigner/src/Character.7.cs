@@ -813,7 +813,7 @@ public partial class Character
     }
 
     public bool UseItem(ItemData itemData, int useAmount, bool triggerEvent = true, bool showMsg = false, bool useBeforeBattle = false,
-        bool useFromVault = false)
+        bool useFromVault = false, bool noChangeAmount = false)
     {
         if (itemData == null)
             return false;
@@ -990,7 +990,7 @@ public partial class Character
             }
 
             // Rest items are never consumed even when consumable.
-            if (!itemInfo.CheckAttributes(ItemInfoAttributes.NonConsumable)
+            if (!noChangeAmount && !itemInfo.CheckAttributes(ItemInfoAttributes.NonConsumable)
                 && !itemInfo.Properties.ContainsKey("RestLevel"))
             {
                 if (itemInfo.Properties.ContainsKey("AvailableTimes"))

@@ -380,7 +380,7 @@ public class ClinicModel : ModelBase<ClinicModel>, IBuildingModel, IModel
 					string key = value2.ItemIdList[item];
 					if (mUserData.SpecificPillEnableMap.ContainsKey(key) && SingletonMonoBehaviour<ItemModel>.Instance.Inventory.TryGetItemByInfoId(InventoryType.Vault, key, out var item2))
 					{
-						chrByID2.UseItem(item2, 1, false, false, false, true);
+						chrByID2.UseItem(item2, 1, triggerEvent: false, showMsg: false, useBeforeBattle: false, noChangeAmount: true);
 						break;
 					}
 				}
