@@ -226,6 +226,7 @@ public class EditorTests
         Assert.True(Engine.Click(Node(randomProperty.CatalogTree, "一般属性").mCollapseToggle.gameObject));
         Assert.True(Engine.Click(Node(randomProperty.CatalogTree, "rp_ji").mContentToggle.gameObject));
         Assert.Equal("5", randomProperty.PropertyList.GetItem(4).Find("MaxInputField").GetComponent<InputField>().text);
+        Assert.Equal("无上神品", randomProperty.PropertyList.GetItem(4).Find("Quality").GetComponent<Text>().text); // the fifth quality's name (read 巧夺天工, as the fourth)
         Assert.False(Engine.Click(NewGameSetup.ButtonNamed(randomProperty, "MartialButton").gameObject)); // in the hidden 武功加成 (Martial) tab
         UIManager.Instance.Close(randomProperty);
         // 帮助: its 基础 catalog opens to its entries (时间).
