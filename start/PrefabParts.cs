@@ -163,10 +163,12 @@ public static class PrefabParts
         var archivePanel = Part<PanelArchive>("PanelArchive").transform;
         RealParts(archivePanel, archivePanel.Find("bg"), "bg/ArchiveSlotRoot:SchoolNameText:LeaderNameText:DateTimeText:SystemTimeText:VersionText:Content/buttons/DeleteBtn");
         RealParts(archivePanel, archivePanel.Find("bg/ArchiveSlotRoot/Content/buttons"), "LoadBtn ModBtn");
-        // PanelPlayMusic: its instrument and score lists stand in the roots it opens them in and hides once one is picked.
+        // PanelPlayMusic: its instrument and score lists stand in the roots it opens them in by their buttons (hidden till then) and hides once one is picked.
         var playMusic = Part<PanelPlayMusic>("PanelPlayMusic");
         playMusic.InstrumentList.transform.SetParent(playMusic.InstrumentListRoot.transform, false);
         playMusic.ScoreList.transform.SetParent(playMusic.ScoreListRoot.transform, false);
+        playMusic.InstrumentListRoot.SetActive(false);
+        playMusic.ScoreListRoot.SetActive(false);
         // PanelGamble: the stake slider counts steps of 50 from the smallest stake, 1.
         Range(Part<PanelGamble>("PanelGamble").AmountSlider, 1, 20);
         // PanelEditableAnimEditor: its AnimPlayer is taken from the pool when it opens (InitAnimPlayerView); the
@@ -586,7 +588,7 @@ public static class PrefabParts
         entityDetail.FavorDegreeText.transform.SetParent(Slot<RectTransform>(entityDetail, "FavorAndHatredRoot"), false);
         entityDetail.HatredText.transform.SetParent(entityDetail.FavorDegreeText.transform.parent, false);
         // Its tabs (ContentTabGroup, switched by name): the description, age, state, rank and equipment stand in BasicInfoRoot, the
-        // experiences in ExperienceRoot.
+        // experiences in ExperienceRoot, hidden till its tab is picked (the screen turns on 基本, which is on already).
         Real(entityDetail.transform.Find("ContentTabGroup"), typeof(TabGroup), entityDetail.transform);
         var (basicTab, experienceTab) = (Slot<RectTransform>(entityDetail.transform.Find("ContentTabGroup"), "BasicInfoRoot"), Slot<RectTransform>(entityDetail.transform.Find("ContentTabGroup"), "ExperienceRoot"));
         foreach (var part in new Component[] { entityDetail.RankText, entityDetail.mEquipList })
@@ -597,6 +599,7 @@ public static class PrefabParts
         Real(entityDetail.transform.Find("EquipList"), typeof(TextMeshProUGUI), entityDetail.mEquipList.transform);
         entityDetail.mExperienceScrollRect.transform.SetParent(experienceTab, false);
         entityDetail.mExperiencetemList.transform.SetParent(experienceTab, false);
+        experienceTab.gameObject.SetActive(false);
         // PanelResourceDetail: the upper limit (which the screen hides by its row for every resource but money) stands in a
         // row of its own, and the school's wealth in WealthGO (hidden alike).
         var resourceDetail = Part<PanelResourceDetail>("PanelResourceDetail");

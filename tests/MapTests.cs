@@ -16,6 +16,7 @@ public class MapTests
         Engine.ClearLog();
         var detail = WorldDataTests.OpenDetail(MapEntityModel.Instance.GetEntityData("home_cart_driver"));
         Assert.False(detail.Container["NoClothMask"].Active); // he wears his robe (the world's people all read 他未着衣衫)
+        Assert.False(detail.Container["ExperienceRoot"].Active); // his 基本 page shows without the 经历 list
         // the forest's detail, opened over his, shows no equipment title (his 他的装备 stayed)
         Assert.False(WorldDataTests.OpenDetail(MapEntityModel.Instance.mUserData.mEntityDataDict.Values.First(e => e.InfoID == "building_15")).Container["EquipList"].transform.gameObject.activeInHierarchy);
         detail = WorldDataTests.OpenDetail(MapEntityModel.Instance.GetEntityData("home_cart_driver"));

@@ -272,6 +272,7 @@ public class ShopTheatreTests
         var play = BootedGame.Panel<PanelPlayMusic>();
         Assert.NotNull(play);
         Assert.Equal("瑶琴", play.InstrumentName.text);
+        Assert.False(play.InstrumentListRoot.activeSelf || play.ScoreListRoot.activeSelf); // neither list shows till its button opens it
         // its instrument list opens on its button and closes once one is picked
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(play, "InstrumentBtn").gameObject));
         Engine.RunFrames(1);
