@@ -773,8 +773,10 @@ public static class PrefabParts
         var help = Part<PanelHelp>("PanelHelp");
         Template<Toggle>(Template<ItemList>(help.CatalogList)).group = Slot<ToggleGroup>(help, "EntryGroup");
         // Tabs and two- or three-way switches.
-        foreach (var room in new[] { "PanelSmithy", "PanelWorkshop", "PanelTailorRoom", "PanelHandworkRoom", "PanelDispensary" })
-            Rows(Field<ItemList>(Path<PanelBuildingRoot>(Resources.Load<GameObject>(room + GameStart.Consts.Suffix).transform, "PanelBuildingRoot"), "m_TabItemList"));
+        // Every building screen's tab row (its PanelBuildingRoot, grown above; the garden's, which no part above names, grown here).
+        Part<PanelGarden>("PanelGarden").transform.Find("PanelBuildingRoot");
+        foreach (var building in InScreens<Transform>().Where(t => t.name == "PanelBuildingRoot"))
+            Rows(Field<ItemList>(building.GetComponent<PanelBuildingRoot>(), "m_TabItemList"));
         var entityDetail = Part<PanelEntityDetail>("PanelEntityDetail");
         Choice(Path<Toggle>(entityDetail, "BasicInfoToggle"), Path<Toggle>(entityDetail, "SocialToggle"));
         var classRoom = Part<PanelClassRoom>("PanelClassRoom");

@@ -90,7 +90,8 @@ public class ClinicFarmTests
         var panel = BootedGame.Panel<PanelFarm>();
         SmithyTests.Tab(panel, "介绍"); // the summary tab shows no field list; it stands in the 种植 tab
         Assert.False(panel.Container["FieldList"].transform.gameObject.activeInHierarchy);
-        SmithyTests.Tab(panel, "种植");
+        var sowing = SmithyTests.Tab(panel, "种植");
+        Assert.True(Engine.Click(sowing.gameObject) && sowing.isOn); // clicking the picked tab again leaves it picked
         var fields = FarmModel.Instance.mUserData.Data.FieldDataList;
         var field = fields.First(f => f.Crop == null);
         Assert.True(Engine.Click(panel.Container["FieldList"].ItemList.GetItem(fields.IndexOf(field)).gameObject));

@@ -23,10 +23,12 @@ public class SmithyTests
     }
 
     /// <summary>The building screen's tab of the given name is picked.</summary>
-    internal static void Tab(PanelBase room, string name)
+    internal static UnityEngine.UI.Toggle Tab(PanelBase room, string name)
     {
-        room.GetComponentsInChildren<UnityEngine.UI.Toggle>().First(t => t.GetComponentInChildren<TMPro.TextMeshProUGUI>()?.text == name).isOn = true;
+        var tab = room.GetComponentsInChildren<UnityEngine.UI.Toggle>().First(t => t.GetComponentInChildren<TMPro.TextMeshProUGUI>()?.text == name);
+        tab.isOn = true;
         Engine.RunFrames(1);
+        return tab;
     }
 
     /// <summary>A new piece of equipment of the given quality, put in the vault or backpack (a give: no seller on the island
