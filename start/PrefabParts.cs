@@ -295,6 +295,7 @@ public static class PrefabParts
                 else
                     RealParts(randomQuestPanel, infoTab, part);
         }
+        RealParts(randomQuestPanel, infoTabs.Find("EntityRoot/EntityInfoRoot"), "ActiveAttackToggle"); // shown only with an entity picked
         Real(infoTabs, typeof(TabGroup), infoTabs.parent);
         // The effect editors: the value, stack and duration dropdowns hold one option per VariableValueType, the condition dropdowns
         // probability (0) or trigger (1), the cooldown dropdowns one per EffectCooldownType (each indexed by its value).
@@ -395,6 +396,8 @@ public static class PrefabParts
         // preset's options in 模板数据 (PresetRoot), the image choices in 形象 (ChrImageRoot, its toggles in ImageToggleGroup).
         var chrPanel = Part<PanelEditorCharacter>("PanelEditorCharacter").transform;
         var chrTabs = Tabs(chrPanel, "ContentRoot/ContentTabGroup", chrPanel.Find("ContentRoot"), Field<string[]>(chrPanel.GetComponent<PanelEditorCharacter>(), "ContentRootTransNames"));
+        Real(chrPanel.Find("ContentToggleGroup"), typeof(ItemList), chrPanel.Find("ContentRoot")); // its tab toggles stand in ContentRoot, which shows only with a character picked
+        chrPanel.Find("ContentRoot").gameObject.SetActive(false);
         foreach (var (tab, parts) in new[] { ("MartialRoot", "MartialSkillItemList EquipMartialSkillItemList AddBasicSkillBtn AddPrimarySkillBtn SetAllMartialLevelBtn SetAllMaxMartialLevelBtn " +
             "CopySkillBtn PasteSkillBtn AddSkillBtn AllMartialLevelInputField AllMartialMaxLevelInputField"), ("KnowledgeRoot", "KnowledgeItemList SetAllKnowledgeLevelBtn CopyKnowledgeBtn " +
             "PasteKnowledgeBtn AddKnowledgeBtn AllKnowledgeLevelInputField"), ("ChrSettingRoot", "FamilySetting:SelectBtn:Name ExperienceSetting:SelectBtn:Name"), ("PresetRoot", "EditBlock " +

@@ -487,6 +487,7 @@ public class EditorScreenTests
         Assert.Equal(id, idInput.text);
         Assert.False(Engine.Click(Find(editor, "AddEntityBtn").gameObject)); // the 实体 tab's add button is hidden while 物品 shows
         Assert.True(Engine.Click(Field<Toggle>(editor, "m_EntityTabToggle").gameObject));
+        Assert.False(Find(editor, "ActiveAttackToggle").gameObject.activeInHierarchy); // shown only with an entity picked
         Assert.True(Engine.Click(Find(editor, "AddEntityBtn").gameObject)); // a new entity (a random idle man) takes either gender picked
         var gender = Field<TMPro.TMP_Dropdown>(editor, "m_EntityGenderDropdown");
         gender.value = gender.options.FindIndex(o => o.text == "任意");
@@ -508,6 +509,7 @@ public class EditorScreenTests
     public void TheCharacterEditorDrawsEveryShippedCharactersPage()
     {
         var editor = OpenFromMenu<PanelEditorCharacter>("角色", out var main);
+        Assert.False(editor.GetComponentsInChildren<Text>(true).First(t => t.text == "形象").gameObject.activeInHierarchy); // no tab before a character is picked
         UIWidgets.TreeViewComponentBase<ITreeViewCustomItem>[] Rows() => editor.CatalogTree.GetComponentsInChildren<UIWidgets.TreeViewComponentBase<ITreeViewCustomItem>>(true);
         foreach (var catalog in Rows().Where(c => c.Node?.Nodes != null && !c.Node.IsExpanded))
             catalog.ToggleNode(); // the catalogs open
