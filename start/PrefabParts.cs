@@ -274,7 +274,7 @@ public static class PrefabParts
             .AddOptions(new System.Collections.Generic.List<string> { "男", "女", "任意" });
         // Its info tabs (InfoRoot/ExtraInfoRoot/InfoTabGroup, whose TabGroup shows one by name; 物品 first) each hold their rows' list with its
         // add (and copy) button, the picked row's info (found by name, with the parts it finds below it, after a colon) and the weight list with
-        // its buttons; the map region's info switches by the region's type.
+        // its buttons; the map region's info shows one tab a region type (switched by its index) and, for every type, the trace toggle.
         var randomQuestPanel = Part<PanelEditorRandomQuest>("PanelEditorRandomQuest").transform;
         var infoTabs = randomQuestPanel.Find("InfoRoot/ExtraInfoRoot/InfoTabGroup");
         foreach (var (tab, parts) in new[] { ("ItemRoot", "m_RandomItemList AddRandomItemBtn RandomItemInfoRoot m_ItemWeightItemList AddItemWeightBtn CopyItemWeightBtn PasteItemWeightBtn ClearItemWeightBtn"),
@@ -291,7 +291,11 @@ public static class PrefabParts
                 if (part.StartsWith("m_"))
                     Field<Component>(randomQuestPanel.GetComponent<PanelEditorRandomQuest>(), part).transform.SetParent(infoTab, false);
                 else if (part == "MapRegionInfoRoot")
-                    Tabs(randomQuestPanel, part, infoTab);
+                {
+                    var regionTabs = Tabs(randomQuestPanel, part, infoTab, "Entity", "Random", "DungeonRegion", "RandomCity").GetComponent<TabGroup>();
+                    regionTabs.Tabs = regionTabs.transform.Cast<Transform>().ToArray();
+                    Field<Component>(randomQuestPanel.GetComponent<PanelEditorRandomQuest>(), "m_MapRegionTraceToggle").transform.SetParent(regionTabs.transform, false);
+                }
                 else
                     RealParts(randomQuestPanel, infoTab, part);
         }
@@ -371,12 +375,14 @@ public static class PrefabParts
         modifierPanel.Find("TriggerList").SetParent(modifierTabs.Find("TriggerRoot"), false);
         Real(modifierPanel.Find("AddTriggerBtn"), typeof(Dropdown), modifierTabs.Find("TriggerRoot"));
         // PanelEditorRandomProperty: its TabGroup is root/BaiscInfoRoot (as its paths name it), one tab a property type (UpdateInfo switches by
-        // the type's name), each holding the rows and choices its Update method of that type fills.
+        // the type's name), each holding the rows and choices its Update method of that type fills; beside them, for every type, the item-type toggles.
         var randomPanel = Part<PanelEditorRandomProperty>("PanelEditorRandomProperty");
         randomPanel.TabGroup = Tabs(randomPanel.transform, "root/BaiscInfoRoot", randomPanel.transform.Find("root"), "Simple", "Martial", "AttackEffect", "DefenceEffect", "Special").GetComponent<TabGroup>();
         foreach (var (tab, part) in new[] { ("Simple", "PropertyList"), ("Simple", "PropertyDropdown"), ("Simple", "FactorToggle"), ("Martial", "MartialList"),
             ("AttackEffect", "AttackEffectList"), ("DefenceEffect", "DefenceEffectList"), ("Special", "SpecialList") })
             randomPanel.transform.Find(part).SetParent(randomPanel.TabGroup.transform.Find(tab), false);
+        randomPanel.TabGroup.Tabs = randomPanel.TabGroup.transform.Cast<Transform>().ToArray();
+        randomPanel.AvailableTypeList.transform.SetParent(randomPanel.TabGroup.transform, false);
         randomPanel.transform.Find("MartialButton/Text");
         Real(randomPanel.transform.Find("MartialButton"), typeof(Button), randomPanel.TabGroup.transform.Find("Martial"));
         // PanelEditMapEntity: its ContentRoot shows one tab a content toggle (ContentRootTransNames, 基础设置 first), each holding its list and

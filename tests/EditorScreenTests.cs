@@ -492,6 +492,8 @@ public class EditorScreenTests
         var gender = Field<TMPro.TMP_Dropdown>(editor, "m_EntityGenderDropdown");
         gender.value = gender.options.FindIndex(o => o.text == "任意");
         Assert.Equal(GenderFlag.Either, quest.EntityInfoList.Single().GenderFlag);
+        Assert.True(Engine.Click(Field<Toggle>(editor, "m_MapRegionTabToggle").gameObject));
+        Assert.False(Field<Toggle>(editor, "m_MapRegionTraceToggle").gameObject.activeInHierarchy); // shown only with a region picked
         Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(editor, "删除").gameObject));
         ModEditorSetup.AnswerPrompt("YesBtn");
         Assert.Null(RandomQuestModel.Instance.GetQuestInfo(id));

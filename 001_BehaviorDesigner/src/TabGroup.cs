@@ -1,11 +1,17 @@
 using UnityEngine;
 
 /// <summary>
-/// Shows one direct child at a time; the others are hidden. The first child is the default tab,
-/// shown when no name is given. A name or index that matches no child hides them all.
+/// Shows one tab at a time; the other tabs are hidden. The tabs are those in Tabs, or every direct child
+/// when Tabs is empty; other children are left as they are. The first tab is the default tab,
+/// shown when no name is given. A name or index that matches no tab hides them all.
 /// </summary>
 public class TabGroup : MonoBehaviour
 {
+    public Transform[] Tabs;
+
+    private int TabCount => Tabs?.Length > 0 ? Tabs.Length : transform.childCount;
+    private Transform Tab(int i) => Tabs?.Length > 0 ? Tabs[i] : transform.GetChild(i);
+
     public void Switch(string tabName = null)
     {
         if (string.IsNullOrEmpty(tabName))
@@ -13,27 +19,27 @@ public class TabGroup : MonoBehaviour
             Switch(0);
             return;
         }
-        for (int i = 0; i < transform.childCount; i++)
+        for (int i = 0; i < TabCount; i++)
         {
-            Transform child = transform.GetChild(i);
+            Transform child = Tab(i);
             SetTabActive(child, child.name == tabName);
         }
     }
 
     public void Switch(Transform tab)
     {
-        for (int i = 0; i < transform.childCount; i++)
+        for (int i = 0; i < TabCount; i++)
         {
-            Transform child = transform.GetChild(i);
+            Transform child = Tab(i);
             SetTabActive(child, child == tab);
         }
     }
 
     public void Switch(int index)
     {
-        for (int i = 0; i < transform.childCount; i++)
+        for (int i = 0; i < TabCount; i++)
         {
-            SetTabActive(transform.GetChild(i), i == index);
+            SetTabActive(Tab(i), i == index);
         }
     }
 
