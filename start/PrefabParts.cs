@@ -377,14 +377,17 @@ public static class PrefabParts
         modifierPanel.Find("TriggerList").SetParent(modifierTabs.Find("TriggerRoot"), false);
         Real(modifierPanel.Find("AddTriggerBtn"), typeof(Dropdown), modifierTabs.Find("TriggerRoot"));
         // PanelEditorRandomProperty: its TabGroup is root/BaiscInfoRoot (as its paths name it), one tab a property type (UpdateInfo switches by
-        // the type's name), each holding the rows and choices its Update method of that type fills; beside them, for every type, the item-type toggles.
+        // the type's name), each holding the rows and choices its Update method of that type fills; beside them, for every type, the item-type toggles
+        // and the picked property's ID, group, grades and name button.
         var randomPanel = Part<PanelEditorRandomProperty>("PanelEditorRandomProperty");
         randomPanel.TabGroup = Tabs(randomPanel.transform, "root/BaiscInfoRoot", randomPanel.transform.Find("root"), "Simple", "Martial", "AttackEffect", "DefenceEffect", "Special").GetComponent<TabGroup>();
         foreach (var (tab, part) in new[] { ("Simple", "PropertyList"), ("Simple", "PropertyDropdown"), ("Simple", "FactorToggle"), ("Martial", "MartialList"),
             ("AttackEffect", "AttackEffectList"), ("DefenceEffect", "DefenceEffectList"), ("Special", "SpecialList") })
             randomPanel.transform.Find(part).SetParent(randomPanel.TabGroup.transform.Find(tab), false);
         randomPanel.TabGroup.Tabs = randomPanel.TabGroup.transform.Cast<Transform>().ToArray();
-        randomPanel.AvailableTypeList.transform.SetParent(randomPanel.TabGroup.transform, false);
+        foreach (var part in new[] { "AvailableTypeList", "IDInput", "GroupInput", "MinGradeInput", "MaxGradeInput" })
+            randomPanel.transform.Find(part).SetParent(randomPanel.TabGroup.transform, false);
+        RealParts(randomPanel.transform, randomPanel.TabGroup.transform, "NameIDBtn:Text");
         randomPanel.transform.Find("MartialButton/Text");
         Real(randomPanel.transform.Find("MartialButton"), typeof(Button), randomPanel.TabGroup.transform.Find("Martial"));
         // PanelEditMapEntity: its ContentRoot shows one tab a content toggle (ContentRootTransNames, 基础设置 first), each holding its list and

@@ -230,6 +230,7 @@ public class EditorTests
         Assert.False(Engine.Click(NewGameSetup.ButtonNamed(randomProperty, "MartialButton").gameObject)); // in the hidden 武功加成 (Martial) tab
         Assert.True(Engine.Click(Node(randomProperty.CatalogTree, "一般属性").mContentToggle.gameObject)); // the folder picked
         Assert.False(randomProperty.AvailableTypeList.gameObject.activeInHierarchy); // the item-type toggles hide with rp_ji's info
+        Assert.False(randomProperty.IDInput.gameObject.activeInHierarchy); // and its ID input (its edit read the picked property, none)
         UIManager.Instance.Close(randomProperty);
         // 帮助: its 基础 catalog opens to its entries (时间).
         Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(main, "帮助").gameObject));
