@@ -113,6 +113,15 @@ public class AudioDebugTests
             Assert.True(Engine.Click(NewGameSetup.ButtonNamed(time, "CloseBtn").gameObject));
         }
         finally { TimeModel.Instance.PlayerTimeScale = speed; }
+        EditorSaveTests.SecondStart.Play(typeof(AudioDebugTests), nameof(BuildAll)); // in a world of its own: it fills the school
+    }
+
+    /// <summary>全部建筑 places and finishes each listed building in an empty building region of home, the workshop first.</summary>
+    static void BuildAll()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        Run("全部建筑");
+        Assert.Equal(1, BuildingModel.Instance.GetBuildingCount(19, CityBuildStatus.Finished));
     }
 
     /// <summary>The debug key on the main screen asks once before it opens the menu; the entry runs its command.</summary>
