@@ -659,6 +659,8 @@ public static class PrefabParts
         foreach (var part in new Component[] { battlePanel.CommonActionList, battlePanel.MoveItemList, battlePanel.PageText, Slot<Button>(command, "PreBtn"), Slot<Button>(command, "NextBtn") })
             part.transform.SetParent(command, false);
         Slot<Button>(battlePanel.CommonActionList, "AttackAction");
+        // Its pause backdrop (PauseBg), which it shows only while the battle is paused, starts hidden.
+        Slot<RectTransform>(battlePanel, "PauseBg").gameObject.SetActive(false);
         // Its record (the scroll view and its lines) stands in RecordRoot, which its fold toggle hides (see-through, taking no clicks).
         var record = Slot<CanvasGroup>(battlePanel, "RecordRoot");
         battlePanel.MsgScrollRect.transform.SetParent(record.transform, false);

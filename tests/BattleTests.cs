@@ -242,6 +242,7 @@ public class BattleTests
                 && battle.CurrentEntityID == heroEntity.ID && CommandShown(), 3000));
             Engine.ClearLog();
             var panel = BootedGame.Panel<PanelBattle>();
+            Assert.False(panel.Container["PauseBg"].Active); // the fight runs: no pause backdrop
             BattleEntity foeEntity = battle.GetEntityByChrID(foe.ID);
             // A strike can be dodged or parried (the game's own rolls): the foe then takes its turn, and
             // on the hero's next one he strikes again, as a player would, till one lands (the disciple
