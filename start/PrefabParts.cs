@@ -48,6 +48,12 @@ public static class PrefabParts
         var backpackLoad = Slot<RectTransform>(props, "BackpackLoad");
         Slot<TextMeshProUGUI>(backpackLoad, "CurrentLoad");
         Slot<TextMeshProUGUI>(backpackLoad, "MaxLoad");
+        // Its diet page: a food slot (its pool's template, hidden) has its name and clear button in its NormalRoot, which it hides for an empty slot.
+        var foodTemplate = Field<Transform>(Field<ObjectPool>(Part<CharacterUIDietPanel>("CharacterUIDietPanel"), "SettingPool"), "Template");
+        foodTemplate.gameObject.SetActive(false);
+        var foodSlot = Slot<RectTransform>(foodTemplate, "NormalRoot");
+        Slot<TextMeshProUGUI>(foodSlot, "Name");
+        Slot<Button>(foodSlot, "ClearBtn");
         // The travel preparation: its two panel toggles (backpack, default items), one toggle with a
         // tooltip per travel group.
         var travel = Part<PanelTravelPrepare>("PanelTravelPrepare");

@@ -87,6 +87,10 @@ public class LeftoverTests
         NewGameDataTests.ClickMenuEntry("1034"); // Use
         Assert.True(chr.GetCurrentValue(CharacterPropertyType.Hunger) > hunger);
         Assert.Equal(dishes - 1, vault.GetItemAmount("rice_dish"));
+        // its 进食 tab's food slots are empty yet: they show no clear button (a click on one threw, removing a food the list hasn't)
+        detail.CharacterDetailUI.TabToggleItemList.GetItem(8).GetComponent<UnityEngine.UI.Toggle>().isOn = true;
+        Engine.RunFrames(2);
+        Assert.DoesNotContain(detail.GetComponentsInChildren<UnityEngine.UI.Button>(), b => b.name == "ClearBtn");
         UIManager.Instance.Close(detail);
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
     }
