@@ -518,7 +518,7 @@ public static class PrefabParts
             ("PanelStable", "TravelRoot", "mWorkerInfoList WorkDataRoot:Chr:Status:AreaText:Wallet:Progress mFoodItemList mBackpackItemList ScheduleBtn AddManPowerBtn ManPowerText MoneyBtn MoneyText LowToggle HighToggle"),
             ("PanelMainHall", "bg/ContentRoot/EnrollRoot", "EnrollDetailRoot EnrollList SkillList mEnrollList mSkillList mChrSettingList mPropertyList mCharacteristicList mEnrollTitleText mBasicDescText EnrollBtn RejectBtn OnToggle OffToggle"),
             ("PanelMainHall", "FamilyRoot", "FamilyList mFamilyList mRelationList mFamilyDescText mSelfRelationText mReduceRelationText mDemandText LeaderText MoralText OwnFavorText LeaderPosButtonTrans AllianceShopBtn AllianceGiftBtn"),
-            ("PanelMainHall", "ResearchRoot", "mResearchChrItemList ResearchProgressImage SelectResearchBtn ChangeResearchBtn ResearchNameText ResearchDescText") })
+            ("PanelMainHall", "ResearchRoot", "mResearchChrItemList ResearchProgressImage ResearchInfoRoot/UnSelectRoot/SelectResearchBtn ResearchInfoRoot/SelectedRoot/ChangeResearchBtn ResearchInfoRoot/SelectedRoot/ResearchNameText ResearchInfoRoot/SelectedRoot/ResearchDescText") })
         {
             var root = Resources.Load<GameObject>(room + GameStart.Consts.Suffix).transform;
             var building = root.Find("PanelBuildingRoot");
@@ -544,7 +544,7 @@ public static class PrefabParts
         foreach (var (room, tab, parts, type) in new[] { ("PanelForest", "MainRoot", "MaxBackpack", typeof(TextMeshProUGUI)),
             ("PanelStable", "MainRoot", "ExpendToday ExpendYesterday IncomeToday IncomeYesterday ProfitToday ProfitYesterday", typeof(TextMeshProUGUI)),
             ("PanelMainHall", "bg/ContentRoot/EnrollRoot", "ChrSettings", typeof(ItemList)), ("PanelMainHall", "FamilyRoot", "RelationRoot", typeof(ItemList)),
-            ("PanelMainHall", "FamilyRoot", "mark", typeof(ToolTip)), ("PanelMainHall", "ResearchRoot", "ResearchInfoRoot", typeof(TabGroup)) })
+            ("PanelMainHall", "FamilyRoot", "mark", typeof(ToolTip)), ("PanelMainHall", "ResearchRoot", "PanelBuildingRoot/ResearchRoot/ResearchInfoRoot", typeof(TabGroup)) })
             foreach (var part in parts.Split(' '))
                 Real(Part<PanelBase>(room).transform.Find(part), type, Part<PanelBase>(room).transform.Find("PanelBuildingRoot/" + tab));
         // The other rooms' 设施 and 记录 tabs are their decoration lists and records, as the production rooms' above (the stable, shop and

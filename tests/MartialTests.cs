@@ -21,6 +21,7 @@ public class MartialTests
         SmithyTests.Tab(hall, "介绍"); // the summary tab shows no research buttons; they stand in the 研究 tab
         Assert.False(NewGameSetup.ButtonNamed(hall, "SelectResearchBtn").gameObject.activeInHierarchy);
         SmithyTests.Tab(hall, "研究");
+        Assert.Single(new[] { "SelectResearchBtn", "ChangeResearchBtn" }, n => NewGameSetup.ButtonNamed(hall, n).gameObject.activeInHierarchy); // by whether one is picked
         var research = new[] { "SelectResearchBtn", "ChangeResearchBtn" }.Select(n => NewGameSetup.ButtonNamed(hall, n)).First(b => b.gameObject.activeInHierarchy);
         Assert.True(Engine.Click(research.gameObject));
         return hall;
