@@ -518,7 +518,7 @@ public static class PrefabParts
             ("PanelStable", "TravelRoot", "mWorkerInfoList WorkDataRoot:Chr:Status:AreaText:Wallet:Progress mFoodItemList mBackpackItemList ScheduleBtn AddManPowerBtn ManPowerText MoneyBtn MoneyText LowToggle HighToggle"),
             ("PanelMainHall", "bg/ContentRoot/EnrollRoot", "EnrollDetailRoot EnrollList SkillList mEnrollList mSkillList mChrSettingList mPropertyList mCharacteristicList mEnrollTitleText mBasicDescText EnrollBtn RejectBtn OnToggle OffToggle"),
             ("PanelMainHall", "FamilyRoot", "FamilyList mFamilyList mRelationList mFamilyDescText mSelfRelationText mReduceRelationText mDemandText LeaderText MoralText OwnFavorText LeaderPosButtonTrans AllianceShopBtn AllianceGiftBtn"),
-            ("PanelMainHall", "ResearchRoot", "mResearchChrItemList ResearchProgressImage ResearchInfoRoot/UnSelectRoot/SelectResearchBtn ResearchInfoRoot/SelectedRoot/ChangeResearchBtn ResearchInfoRoot/SelectedRoot/ResearchNameText ResearchInfoRoot/SelectedRoot/ResearchDescText") })
+            ("PanelMainHall", "ResearchRoot/ResearchInfoRoot/SelectedRoot", "ResearchProgressImage"), ("PanelMainHall", "ResearchRoot", "mResearchChrItemList ResearchInfoRoot/UnSelectRoot/SelectResearchBtn ResearchInfoRoot/SelectedRoot/ChangeResearchBtn ResearchInfoRoot/SelectedRoot/ResearchNameText ResearchInfoRoot/SelectedRoot/ResearchDescText") })
         {
             var root = Resources.Load<GameObject>(room + GameStart.Consts.Suffix).transform;
             var building = root.Find("PanelBuildingRoot");

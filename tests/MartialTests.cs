@@ -22,6 +22,7 @@ public class MartialTests
         Assert.False(NewGameSetup.ButtonNamed(hall, "SelectResearchBtn").gameObject.activeInHierarchy);
         SmithyTests.Tab(hall, "研究");
         Assert.Single(new[] { "SelectResearchBtn", "ChangeResearchBtn" }, n => NewGameSetup.ButtonNamed(hall, n).gameObject.activeInHierarchy); // by whether one is picked
+        Assert.Equal(NewGameSetup.ButtonNamed(hall, "ChangeResearchBtn").gameObject.activeInHierarchy, hall.ResearchProgressImage.gameObject.activeInHierarchy); // the picked one's bar with it
         var research = new[] { "SelectResearchBtn", "ChangeResearchBtn" }.Select(n => NewGameSetup.ButtonNamed(hall, n)).First(b => b.gameObject.activeInHierarchy);
         Assert.True(Engine.Click(research.gameObject));
         return hall;
