@@ -48,6 +48,12 @@ public static class PrefabParts
         var backpackLoad = Slot<RectTransform>(props, "BackpackLoad");
         Slot<TextMeshProUGUI>(backpackLoad, "CurrentLoad");
         Slot<TextMeshProUGUI>(backpackLoad, "MaxLoad");
+        // Its diet page: a food slot (its pool's template, hidden) has its name and clear button in its NormalRoot, which it hides for an empty slot.
+        var foodTemplate = Field<Transform>(Field<ObjectPool>(Part<CharacterUIDietPanel>("CharacterUIDietPanel"), "SettingPool"), "Template");
+        foodTemplate.gameObject.SetActive(false);
+        var foodSlot = Slot<RectTransform>(foodTemplate, "NormalRoot");
+        Slot<TextMeshProUGUI>(foodSlot, "Name");
+        Slot<Button>(foodSlot, "ClearBtn");
         // The travel preparation: its two panel toggles (backpack, default items), one toggle with a
         // tooltip per travel group.
         var travel = Part<PanelTravelPrepare>("PanelTravelPrepare");
@@ -526,7 +532,7 @@ public static class PrefabParts
             ("PanelStable", "TravelRoot", "mWorkerInfoList WorkDataRoot:Chr:Status:AreaText:Wallet:Progress mFoodItemList mBackpackItemList ScheduleBtn AddManPowerBtn ManPowerText MoneyBtn MoneyText LowToggle HighToggle"),
             ("PanelMainHall", "bg/ContentRoot/EnrollRoot", "EnrollDetailRoot EnrollList SkillList mEnrollList mSkillList mChrSettingList mPropertyList mCharacteristicList mEnrollTitleText mBasicDescText EnrollBtn RejectBtn OnToggle OffToggle"),
             ("PanelMainHall", "FamilyRoot", "FamilyList mFamilyList mRelationList mFamilyDescText mSelfRelationText mReduceRelationText mDemandText LeaderText MoralText OwnFavorText LeaderPosButtonTrans AllianceShopBtn AllianceGiftBtn"),
-            ("PanelMainHall", "ResearchRoot", "mResearchChrItemList ResearchProgressImage SelectResearchBtn ChangeResearchBtn ResearchNameText ResearchDescText") })
+            ("PanelMainHall", "ResearchRoot/ResearchInfoRoot/SelectedRoot", "ResearchProgressImage"), ("PanelMainHall", "ResearchRoot", "mResearchChrItemList ResearchInfoRoot/UnSelectRoot/SelectResearchBtn ResearchInfoRoot/SelectedRoot/ChangeResearchBtn ResearchInfoRoot/SelectedRoot/ResearchNameText ResearchInfoRoot/SelectedRoot/ResearchDescText") })
         {
             var root = Resources.Load<GameObject>(room + GameStart.Consts.Suffix).transform;
             var building = root.Find("PanelBuildingRoot");
@@ -552,7 +558,7 @@ public static class PrefabParts
         foreach (var (room, tab, parts, type) in new[] { ("PanelForest", "MainRoot", "MaxBackpack", typeof(TextMeshProUGUI)),
             ("PanelStable", "MainRoot", "ExpendToday ExpendYesterday IncomeToday IncomeYesterday ProfitToday ProfitYesterday", typeof(TextMeshProUGUI)),
             ("PanelMainHall", "bg/ContentRoot/EnrollRoot", "ChrSettings", typeof(ItemList)), ("PanelMainHall", "FamilyRoot", "RelationRoot", typeof(ItemList)),
-            ("PanelMainHall", "FamilyRoot", "mark", typeof(ToolTip)), ("PanelMainHall", "ResearchRoot", "ResearchInfoRoot", typeof(TabGroup)) })
+            ("PanelMainHall", "FamilyRoot", "mark", typeof(ToolTip)), ("PanelMainHall", "ResearchRoot", "PanelBuildingRoot/ResearchRoot/ResearchInfoRoot", typeof(TabGroup)) })
             foreach (var part in parts.Split(' '))
                 Real(Part<PanelBase>(room).transform.Find(part), type, Part<PanelBase>(room).transform.Find("PanelBuildingRoot/" + tab));
         // The other rooms' 设施 and 记录 tabs are their decoration lists and records, as the production rooms' above (the stable, shop and
