@@ -667,6 +667,9 @@ public static class PrefabParts
         // PanelTechTree: the research's cost rows stand in CostRoot, which it hides for a research under way or done.
         var techTree = Part<PanelTechTree>("PanelTechTree");
         techTree.mCostItemList.transform.SetParent(Slot<RectTransform>(techTree, "CostRoot"), false);
+        // Its rows' tabs are their backgrounds, an unlocked research's the default; the research's name beside them shows in every state.
+        var researchRow = Template<TabGroup>(Path<ItemList>(techTree, "ResearchItemList"));
+        researchRow.Tabs = new[] { "UnlockedBG", "LockedBG", "CompletedBG", "DevelopingBG" }.Select(researchRow.transform.Find).ToArray();
         // PanelTrade: the backpack's load and its limit stand in LoadRoot, which a trade from the vault hides.
         var trade = Part<PanelTrade>("PanelTrade");
         trade.mLoadText.transform.SetParent(Slot<RectTransform>(trade, "LoadRoot"), false);

@@ -110,6 +110,7 @@ public class MartialTests
         panel = BootedGame.Panel<PanelTechTree>();
         Assert.False(panel.Container["StartBtn"].Active); // the open tree shows it done: no start button (was still shown)
         Assert.False(panel.mCostItemList.gameObject.activeInHierarchy); // nor its cost (the paid 10两 stayed shown)
+        Assert.Contains(panel.GetComponentsInChildren<TMPro.TextMeshProUGUI>(), t => t.name == "ResearchNameText" && t.text == "基础"); // its row still shows its name (its background's switch hid it)
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(panel, "CloseBtn").gameObject));
         TradeAndTripTests.CloseHall(hall);
         Assert.True(RecipeModel.Instance.HasCollected("r_rice_dish")); // the research unlocks its recipes
