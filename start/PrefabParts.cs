@@ -701,10 +701,33 @@ public static class PrefabParts
             scroll.content = rows;
         }
         // The screens that take the cancel and confirm keys (their OnCancel or OnConfirm, which UIManager.ProcessKeyDown
-        // gives the top popup) are popups.
-        foreach (var type in typeof(PanelBase).Assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(PanelBase)) && !t.IsAbstract
-            && (t.GetMethod("OnCancel").DeclaringType != typeof(PanelBase) || t.GetMethod("OnConfirm").DeclaringType != typeof(PanelBase))))
+        // gives the top popup) are popups. So are those whose own code hands their OnCancel (PanelBase's closes the
+        // screen) to a control, as their close button, blocker or editor: the cancel keys close them as that control does.
+        foreach (var type in typeof(PanelBase).Assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(PanelBase)) && !t.IsAbstract && !t.ContainsGenericParameters
+            && (t.GetMethod("OnCancel").DeclaringType != typeof(PanelBase) || t.GetMethod("OnConfirm").DeclaringType != typeof(PanelBase) || HandsOnCancel(t))))
             ((PanelBase)Resources.Load<GameObject>(type.Name + GameStart.Consts.Suffix).GetComponent(type)).panelType = PanelType.Popup;
+    }
+
+    /// <summary>
+    /// Whether a method of the screen's class or of a base below PanelBase (or of their lambdas' classes) takes
+    /// OnCancel as a delegate: its IL loads the method's pointer (ldftn FE 06, ldvirtftn FE 07) by a token that names OnCancel.
+    /// </summary>
+    static bool HandsOnCancel(System.Type type)
+    {
+        if (type == typeof(PanelBase))
+            return false;
+        var own = type.IsGenericType ? type.GetGenericTypeDefinition() : type;
+        var all = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public
+            | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly;
+        return HandsOnCancel(type.BaseType) || own.GetNestedTypes(System.Reflection.BindingFlags.NonPublic).Append(own).SelectMany(t => t.GetMethods(all))
+            .Any(m => m.GetMethodBody()?.GetILAsByteArray() is { } il && Enumerable.Range(0, System.Math.Max(0, il.Length - 5))
+                .Any(i => il[i] == 0xFE && (il[i + 1] == 6 || il[i + 1] == 7) && Resolves(m.Module, System.BitConverter.ToInt32(il, i + 2)) == "OnCancel"));
+    }
+
+    static string Resolves(System.Reflection.Module module, int token)
+    {
+        try { return module.ResolveMethod(token)?.Name; }
+        catch (System.Exception) { return null; }
     }
 
     /// <summary>

@@ -77,6 +77,11 @@ public class BattleScreenTests
             Assert.Equal("全部 手套 剑 刀 长兵", string.Join(" ", Enumerable.Range(0, weapons.EquipTypeToggleList.Count).Select(i => weapons.Container[weapons.EquipTypeToggleList.GetItem(i)]["Name"].TextMeshProUGUI.text)));
             Assert.Equal(0f, Time.timeScale);
             Engine.RunFrames(2);
+            // the auto key does nothing while it is open
+            bool autoOn = battle.mAutoBattle;
+            Engine.TapKey(KeyCode.F);
+            Engine.RunFrames(1);
+            Assert.Equal(autoOn, battle.mAutoBattle);
             Assert.True(Engine.Click(NewGameSetup.ButtonNamed(weapons, "CloseBtn").gameObject));
             Assert.Null(BootedGame.Panel<PanelSelectWeaponInBattle>());
             Assert.Equal(1f, Time.timeScale);

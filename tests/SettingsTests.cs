@@ -31,7 +31,7 @@ public class SettingsTests
     }
 
     /// <summary>
-    /// The cancel and confirm keys answer the top dialog: Escape on the map opens the option screen, under which F3
+    /// The cancel and confirm keys answer the top dialog: Escape closes the help screen; on the map it opens the option screen, under which F3
     /// keeps the game paused; the save screen's delete question is cancelled by Escape and confirmed by the confirm key
     /// (Space by default); Escape then closes the option screen.
     /// </summary>
@@ -46,6 +46,11 @@ public class SettingsTests
         }
         if (TimeModel.Instance.PlayerTimeScale > 0)
             Tap(KeyCode.Space); // the player pauses first: no world event's dialog comes on top
+        // Escape closes the help screen (its button opens it), and only that screen.
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(BootedGame.Panel<PanelMain>(), "HelpBtn").gameObject));
+        Engine.RunFrames(30);
+        Tap(KeyCode.Escape);
+        Assert.Equal((false, false), (BootedGame.Panel<PanelHelp>() != null, BootedGame.Panel<PanelOption>() != null));
         Tap(KeyCode.Escape);
         var option = BootedGame.Panel<PanelOption>();
         Assert.NotNull(option);
