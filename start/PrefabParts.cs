@@ -874,12 +874,21 @@ public static class PrefabParts
         formation.TogglePlayer.isOn = true; // the player's side, as a formation without data shows
         Choice(formation.ToggleEnemy, formation.TogglePlayer);
         var functionArg = Part<PanelEditorFunctionArg>("PanelEditorFunctionArg");
-        Choice(Path<Toggle>(functionArg, "ValueToggle"), Path<Toggle>(functionArg, "VariableToggle"), Path<Toggle>(functionArg, "FunctionToggle"));
-        // Its value's, variable's and function's parts stand in ValueCanvas, VariableCanvas and FunctionCanvas, dimmed (taking no clicks) but the one picked.
-        foreach (var (canvas, parts) in new[] { (functionArg.ValueCanvas, "ValueText EditValueBtn"), (functionArg.VariableCanvas, "VariableDropdown VariableText VariableTargetText EditVariableBtn"),
-            (functionArg.FunctionCanvas, "CatalogDropdown SearchInput mDescText mItemList") })
+        // Its value's, variable's and function's parts stand in ValueCanvas, VariableCanvas and FunctionCanvas, dimmed (taking no clicks) but the one picked;
+        // each canvas and its toggle stand in its root (root/InfoRoot/…Root, the variable's holding its argument's button), shown where the argument takes that kind.
+        functionArg.transform.Find("root/InfoRoot/VariableRoot/VariableContentRoot/EditArgBtn");
+        foreach (var (kind, canvas, parts) in new[] { ("Value", functionArg.ValueCanvas, "ValueText EditValueBtn"), ("Variable", functionArg.VariableCanvas, "VariableDropdown VariableText VariableTargetText EditVariableBtn"),
+            ("Function", functionArg.FunctionCanvas, "CatalogDropdown SearchInput mDescText mItemList") })
+        {
+            var root = functionArg.transform.Find("root/InfoRoot/" + kind + "Root");
             foreach (var part in parts.Split(' '))
                 functionArg.transform.Find(part).SetParent(canvas.transform, false);
+            canvas.transform.SetParent(root, false);
+            RealParts(functionArg.transform, root, kind + "Toggle");
+            Real(root, null, root.parent);
+        }
+        Path<Toggle>(functionArg, "ValueToggle").group = Slot<ToggleGroup>(functionArg.transform.Find("root/InfoRoot"), "ChoiceGroup"); // their group stands beside the roots
+        Choice(Path<Toggle>(functionArg, "ValueToggle"), Path<Toggle>(functionArg, "VariableToggle"), Path<Toggle>(functionArg, "FunctionToggle"));
         var itemEditor = Part<PanelEditorItem>("PanelEditorItem");
         Rows(Path<ItemList>(itemEditor, "TypeItemList"), "Toggle");
         Choice(new[] { "BasicTabToggle", "PropertyTabToggle", "DecorationTabToggle", "PoisonEffectTabToggle", "TriggerTabToggle" }.Select(n => Path<Toggle>(itemEditor, n)).ToArray());

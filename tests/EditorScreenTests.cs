@@ -630,6 +630,84 @@ public class EditorScreenTests
     }
 
     [Fact]
+    public void ATriggerActionSetsAnIntegerVariableThatTheNextActionReadsInANewGame()
+    {
+        var editor = OpenFromMenu<PanelTriggerEditor>("触发器", out var main);
+        UIWidgets.TreeViewComponentBase<ITreeViewTriggerItem>[] Rows() => editor.CatalogTree.GetComponentsInChildren<UIWidgets.TreeViewComponentBase<ITreeViewTriggerItem>>(true);
+        void Select() // newgame0_start, in its opened folder
+        {
+            foreach (var catalog in Rows().Where(c => c.Node?.Nodes != null && !c.Node.IsExpanded))
+                catalog.ToggleNode();
+            Assert.True(Engine.Click(Rows().First(c => c.Node?.Item is TreeViewTriggerItem item && item.ID == "newgame0_start").gameObject));
+        }
+        void Press(string text) => Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(editor, text).gameObject));
+        void Type(string text) { var input = BootedGame.Panel<PanelEditorString>(); input.mInputField.text = text; Click(input, "OKBtn"); }
+        Transform Row(PanelSelectTriggerVariable variables) => variables.GetComponentsInChildren<TMPro.TMP_Text>(true).First(t => t.text == "tests88").transform.parent.parent;
+        PanelEditorFunctionArg Arg(KeyCode key) { Engine.RunFrames(2); Engine.TapKey(key); Engine.RunFrames(2); return BootedGame.Panel<PanelEditorFunctionArg>(); }
+        Toggle VariableToggle(PanelEditorFunctionArg arg) => arg.GetComponentsInChildren<Toggle>(true).First(t => t.name == "VariableToggle");
+        void Pick(PanelEditorFunctionArg arg, string button) // the variable, in the picker the button opens
+        {
+            Click(arg, button);
+            var picker = BootedGame.Panel<PanelSelectTriggerVariable>();
+            Assert.True(Engine.Click(Row(picker).gameObject));
+            Click(picker, "OKBtn");
+            Click(arg, "OKBtn");
+        }
+        PanelTriggerSetting NewAction(string search)
+        {
+            Press("新动作 Alt+3");
+            var action = BootedGame.Panel<PanelTriggerSetting>();
+            action.SearchInput.text = search;
+            return action;
+        }
+        Press("编辑变量");
+        Click(BootedGame.Panel<PanelSelectTriggerVariable>(), "AddBtn");
+        Type("tests88"); // a new variable, of the first type (整数)
+        BootedGame.Panel<PanelSelectTriggerVariable>().OnCancel();
+        Select();
+        var function = NewAction("变量");
+        var arg = Arg(KeyCode.Alpha1);
+        Assert.False(VariableToggle(arg).gameObject.activeInHierarchy); // the variable argument takes no variable: no 变量 toggle
+        Pick(arg, "EditValueBtn");
+        Click(Arg(KeyCode.Alpha2), "EditValueBtn");
+        var integer = BootedGame.Panel<PanelEditorInteger>();
+        integer.ValueInput.text = "-500";
+        integer.ValueInput.onEndEdit.Invoke("-500");
+        Click(integer, "ConfirmBtn");
+        Click(BootedGame.Panel<PanelEditorFunctionArg>(), "OKBtn");
+        Click(function, "OKBtn");
+        function = NewAction("Cache");
+        Click(Arg(KeyCode.Alpha1), "EditValueBtn");
+        Type("tests88.key");
+        Click(BootedGame.Panel<PanelEditorFunctionArg>(), "OKBtn");
+        arg = Arg(KeyCode.Alpha2);
+        Assert.True(Engine.Click(VariableToggle(arg).gameObject));
+        Pick(arg, "EditVariableBtn");
+        Click(function, "OKBtn");
+        Press("保存当前 Ctrl+S");
+        Assert.Equal(new[] { "设置变量新变量为-500", "缓存tests88.key为(新变量)" }, editor.GetComponentsInChildren<TreeViewNode>().Where(n => n.Data != null).TakeLast(2).Select(n => n.mText.text));
+        UIManager.Instance.Close(editor);
+        Click(main, "BackBtn");
+        ModEditorSetup.ToLogin();
+        NewGameSetup.StartFromLogin();
+        NewGameSetup.EnsureSchoolConfirmed(); // the overture's end runs newgame0_start
+        Assert.Equal(-500, TriggerModel.Instance.GetCacheObj("tests88.key"));
+
+        editor = OpenFromMenu<PanelTriggerEditor>("触发器", out main); // the trigger and the variable as shipped again
+        Select();
+        TriggerModel.Instance.GetTrigger("newgame0_start").mActions.RemoveRange(2, 2); // the two actions out (the editor's Delete key finds no selected node on the stand-in's trees)
+        Press("保存当前 Ctrl+S");
+        Press("编辑变量");
+        Click(Row(BootedGame.Panel<PanelSelectTriggerVariable>()), "DeleteBtn");
+        ModEditorSetup.AnswerPrompt("YesBtn");
+        BootedGame.Panel<PanelSelectTriggerVariable>().OnCancel();
+        Dump();
+        Assert.Empty(ModEditorSetup.JobErrors());
+        UIManager.Instance.Close(editor);
+        Click(main, "BackBtn");
+    }
+
+    [Fact]
     public void TheFormationEditorMovesAPositionOnTheGridAndSavesItAndItsCameraMovesAndZooms()
     {
         var editor = OpenInMod<PanelEditorFormation>("战斗阵型");
