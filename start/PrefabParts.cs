@@ -217,8 +217,13 @@ public static class PrefabParts
         foreach (var tree in InScreens<TreeView>())
             NodeTemplate(tree);
         // The trigger editor's event, condition and action trees (found by name) hold their functions' nodes alike.
+        // Their content toggles are one group, TriggerContent's, where the editor finds the selected node (its Delete key).
         foreach (var tree in new[] { "EventTree", "ConditionTree", "ActionTree" })
+        {
             NodeTemplate(Part<PanelTriggerEditor>("PanelTriggerEditor").transform.Find(tree).GetComponent<TreeView>());
+            Part<PanelTriggerEditor>("PanelTriggerEditor").transform.Find(tree + "/Template/Node/Content/ContentToggle").GetComponent<CustomToggle>().group =
+                Path<CustomToggleGroup>(Part<PanelTriggerEditor>("PanelTriggerEditor"), "TriggerContent");
+        }
         // The martial skill editor's move trees alike (turning a skill type on or off adds or removes its roots).
         foreach (var tree in new[] { "NormalMovesTree", "ActiveMovesTree", "PassiveMovesTree" })
             NodeTemplate(Part<PanelEditorMartialSkill>("PanelEditorMartialSkill").transform.Find(tree).GetComponent<TreeView>());

@@ -695,7 +695,13 @@ public class EditorScreenTests
 
         editor = OpenFromMenu<PanelTriggerEditor>("触发器", out main); // the trigger and the variable as shipped again
         Select();
-        TriggerModel.Instance.GetTrigger("newgame0_start").mActions.RemoveRange(2, 2); // the two actions out (the editor's Delete key finds no selected node on the stand-in's trees)
+        foreach (var node in editor.GetComponentsInChildren<TreeViewNode>().Where(n => n.Data != null).TakeLast(2).ToList()) // the two actions out, by the Delete key
+        {
+            Assert.True(Engine.Click(node.mContentToggle.gameObject));
+            Engine.TapKey(KeyCode.Delete);
+            Engine.RunFrames(2);
+        }
+        Assert.Equal(2, TriggerModel.Instance.GetTrigger("newgame0_start").mActions.Count);
         Press("保存当前 Ctrl+S");
         Press("编辑变量");
         Click(Row(BootedGame.Panel<PanelSelectTriggerVariable>()), "DeleteBtn");

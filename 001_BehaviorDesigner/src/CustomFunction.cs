@@ -379,7 +379,7 @@ public class CustomFunction : ITreeViewData
     /// </summary>
     public TreeViewData Convert()
     {
-        var result = TreeViewData.Get(this, true);
+        var result = TreeViewData.Get(this, true, TreeViewAttributes.Remove | TreeViewAttributes.Copy); // the editors' Delete and Ctrl+C take it
 
         var config = FunctionModel.Instance.GetFunctionConfig(FuncType);
         if (config != null)
