@@ -703,8 +703,14 @@ public static class PrefabParts
         // The screens that take the cancel and confirm keys (their OnCancel or OnConfirm, which UIManager.ProcessKeyDown
         // gives the top popup) are popups. So are those whose own code hands their OnCancel (PanelBase's closes the
         // screen) to a control, as their close button, blocker or editor: the cancel keys close them as that control does.
+        // And these, which a popup opens (editor menu, mod editor, item menu, options, small map, battle prepare, an editor's field)
+        // and which their close button closes alone: else the popup beneath takes the cancel keys and the screen stays.
+        var openedByPopups = new[] { "PanelEditorRandomProperty", "PanelEditorForest", "PanelEditorHelp", "PanelEditorBounty", "PanelEditorChrProperty",
+            "PanelEditorCommonRegion", "PanelEditorInjury", "PanelEditorStable", "PanelEditorWeiqi", "PanelTechEditor", "PanelTechModuleEditor", "PanelBook",
+            "PanelArchive", "PanelMapPopMenu", "PanelSelectMedicine", "PanelSelectInjury", "PanelSelectTrailPreset", "PanelEditorAccumulatePoint" };
         foreach (var type in typeof(PanelBase).Assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(PanelBase)) && !t.IsAbstract && !t.ContainsGenericParameters
-            && (t.GetMethod("OnCancel").DeclaringType != typeof(PanelBase) || t.GetMethod("OnConfirm").DeclaringType != typeof(PanelBase) || HandsOnCancel(t))))
+            && (t.GetMethod("OnCancel").DeclaringType != typeof(PanelBase) || t.GetMethod("OnConfirm").DeclaringType != typeof(PanelBase) || HandsOnCancel(t)
+            || openedByPopups.Contains(t.Name))))
             ((PanelBase)Resources.Load<GameObject>(type.Name + GameStart.Consts.Suffix).GetComponent(type)).panelType = PanelType.Popup;
     }
 

@@ -82,7 +82,10 @@ public class BattleScreenTests
             Engine.TapKey(KeyCode.F);
             Engine.RunFrames(1);
             Assert.Equal(autoOn, battle.mAutoBattle);
-            Assert.True(Engine.Click(NewGameSetup.ButtonNamed(weapons, "CloseBtn").gameObject));
+            // it shows (its fade runs on real time, the battle held) and Escape closes it
+            Assert.True(Engine.RunUntil(() => weapons.Container.CanvasGroup.alpha == 1f, 60));
+            Engine.TapKey(KeyCode.Escape);
+            Engine.RunFrames(1);
             Assert.Null(BootedGame.Panel<PanelSelectWeaponInBattle>());
             Assert.Equal(1f, Time.timeScale);
 

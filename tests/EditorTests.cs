@@ -231,7 +231,10 @@ public class EditorTests
         Assert.True(Engine.Click(Node(randomProperty.CatalogTree, "一般属性").mContentToggle.gameObject)); // the folder picked
         Assert.False(randomProperty.AvailableTypeList.gameObject.activeInHierarchy); // the item-type toggles hide with rp_ji's info
         Assert.False(randomProperty.IDInput.gameObject.activeInHierarchy); // and its ID input (its edit read the picked property, none)
-        UIManager.Instance.Close(randomProperty);
+        Engine.RunFrames(15);
+        Engine.TapKey(KeyCode.Escape); // closes the editor alone, the menu beneath stays
+        Engine.RunFrames(1);
+        Assert.Equal((false, true), (randomProperty.isOpen, BootedGame.Panel<PanelEditorMain>() != null));
         // 帮助: its 基础 catalog opens to its entries (时间).
         Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(main, "帮助").gameObject));
         var help = BootedGame.Panel<PanelEditorHelp>();

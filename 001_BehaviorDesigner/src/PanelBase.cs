@@ -199,17 +199,17 @@ public abstract class PanelBase : MonoBehaviour
     #region 状态切换
 
     /// <summary>
-    /// Builds the fade tweens once; they are kept and replayed on every show and hide.
+    /// Builds the fade tweens once, on real time as the game's own fades where time may stop; they are kept and replayed on every show and hide.
     /// </summary>
     public void InitTweener()
     {
         KillTweener();
         CanvasGroup canvasGroup = Container.CanvasGroup;
-        mShowTweener = canvasGroup.DOFade(1f, m_ShowDuration);
+        mShowTweener = canvasGroup.DOFade(1f, m_ShowDuration).SetUpdate(true);
         mShowTweener.SetAutoKill(false);
         mShowTweener.OnComplete(OnShowTweenComplete);
         mShowTweener.Pause();
-        mHideTweener = canvasGroup.DOFade(0f, m_HideDuration);
+        mHideTweener = canvasGroup.DOFade(0f, m_HideDuration).SetUpdate(true);
         mHideTweener.SetAutoKill(false);
         mHideTweener.OnComplete(OnHideTweenComplete);
         mHideTweener.Pause();
