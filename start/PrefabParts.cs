@@ -169,6 +169,10 @@ public static class PrefabParts
         var archivePanel = Part<PanelArchive>("PanelArchive").transform;
         RealParts(archivePanel, archivePanel.Find("bg"), "bg/ArchiveSlotRoot:SchoolNameText:LeaderNameText:DateTimeText:SystemTimeText:VersionText:Content/buttons/DeleteBtn");
         RealParts(archivePanel, archivePanel.Find("bg/ArchiveSlotRoot/Content/buttons"), "LoadBtn ModBtn");
+        // PanelSaveArchive: a slot (its list's template) has its edit and delete buttons in its NormalRoot, which it hides for an empty slot.
+        var saveSlot = Slot<RectTransform>(Part<PanelSaveArchive>("PanelSaveArchive").SlotItemList.m_template, "NormalRoot");
+        Slot<Button>(saveSlot, "EditBtn");
+        Slot<Button>(saveSlot, "DeleteBtn");
         // PanelPlayMusic: its instrument and score lists stand in the roots it opens them in by their buttons (hidden till then) and hides once one is picked.
         var playMusic = Part<PanelPlayMusic>("PanelPlayMusic");
         playMusic.InstrumentList.transform.SetParent(playMusic.InstrumentListRoot.transform, false);

@@ -61,8 +61,18 @@ public class SettingsTests
         var save = BootedGame.Panel<PanelSaveArchive>();
         var archive = ArchiveModel.Instance.CurArchiveData;
         var slot = save.SlotItemList.GetItem(9);
+        Assert.False(NewGameSetup.ButtonNamed(slot, "EditBtn").gameObject.activeInHierarchy); // an empty slot shows no edit button
         Assert.True(Engine.Click(slot.gameObject)); // the empty last slot saves at once
         Assert.True(Engine.RunUntil(() => archive.GetSlotData(false, 9) != null && BootedGame.Panel<PanelAutoSave>() == null, 600, 2));
+        // Its name screen takes two Escapes (the first cancels the typing only); the overwrite question then closes on one.
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(slot, "EditBtn").gameObject));
+        Engine.RunFrames(30);
+        int escapes = 0;
+        for (; escapes < 3 && BootedGame.Panel<PanelEditString>() != null; escapes++) Tap(KeyCode.Escape);
+        Assert.True(Engine.Click(slot.gameObject));
+        Engine.RunFrames(30);
+        Tap(KeyCode.Escape);
+        Assert.Equal((2, false), (escapes, BootedGame.Panel<PanelPrompt>() != null));
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(slot, "DeleteBtn").gameObject));
         Engine.RunFrames(30);
         Tap(KeyCode.Escape);

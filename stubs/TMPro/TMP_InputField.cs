@@ -1,6 +1,6 @@
 // Stand-in for TextMesh Pro: the input field, behaving as the engine's InputField does: text set
 // by code reads back and fires onValueChanged (SetTextWithoutNotify does not); while focused
-// (ActivateInputField, click or select) it takes the frame's typed characters, Return submits
+// (ActivateInputField, click or select; it holds the selection) it takes the frame's typed characters, Return submits
 // (onSubmit, then onEndEdit), Escape cancels (wasCanceled, text restored, onEndEdit).
 using System;
 using System.Text;
@@ -139,6 +139,7 @@ namespace TMPro
             m_WasCanceled = false;
             m_OriginalText = text;
             m_CaretPosition = m_CaretSelectPosition = m_Text.Length;
+            if (EventSystem.current != null && EventSystem.current.currentSelectedGameObject != gameObject) EventSystem.current.SetSelectedGameObject(gameObject);
         }
 
         public void DeactivateInputField(bool clearSelection = false)
@@ -178,10 +179,9 @@ namespace TMPro
             if (!isFocused) ActivateInputField();
         }
 
-        public virtual void OnUpdateSelected(BaseEventData eventData) { }
-
-        /// <summary>Typing while focused: takes this frame's Input.inputString, Backspace, Return and Escape.</summary>
-        protected virtual void LateUpdate()
+        /// <summary>Typing while focused (sent by the EventSystem to the selected field, before the screens' shortcuts): takes this frame's
+        /// Input.inputString, Backspace, Return and Escape.</summary>
+        public virtual void OnUpdateSelected(BaseEventData eventData)
         {
             if (!m_AllowInput || !IsActive() || !IsInteractable()) return;
             if (Input.GetKeyDown(KeyCode.Escape)) { m_WasCanceled = true; DeactivateInputField(); return; }

@@ -177,6 +177,8 @@ namespace UnityEngine.EventSystems
 
         protected override void OnEnable() { base.OnEnable(); if (!s_Systems.Contains(this)) s_Systems.Add(this); }
         protected override void OnDisable() { s_Systems.Remove(this); base.OnDisable(); }
+        /// <summary>Each frame (before the scripts that came after it) the selected object gets its update, as the input module sends it.</summary>
+        protected virtual void Update() => ExecuteEvents.Execute(m_CurrentSelected, new BaseEventData(this), ExecuteEvents.updateSelectedHandler);
 
         public void SetSelectedGameObject(GameObject selected) => SetSelectedGameObject(selected, new BaseEventData(this));
         public void SetSelectedGameObject(GameObject selected, BaseEventData pointer)
@@ -215,6 +217,7 @@ namespace UnityEngine.EventSystems
         public static EventFunction<IPointerClickHandler> pointerClickHandler { get; } = (h, e) => h.OnPointerClick(ValidateEventData<PointerEventData>(e));
         public static EventFunction<ISelectHandler> selectHandler { get; } = (h, e) => h.OnSelect(e);
         public static EventFunction<IDeselectHandler> deselectHandler { get; } = (h, e) => h.OnDeselect(e);
+        public static EventFunction<IUpdateSelectedHandler> updateSelectedHandler { get; } = (h, e) => h.OnUpdateSelected(e);
 
         private static bool ShouldSend<T>(Component c) where T : IEventSystemHandler
             => c is T && (!(c is Behaviour b) || b.isActiveAndEnabled);
