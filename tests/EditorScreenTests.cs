@@ -663,7 +663,7 @@ public class EditorScreenTests
         Press("编辑变量");
         Click(BootedGame.Panel<PanelSelectTriggerVariable>(), "AddBtn");
         Type("tests88"); // a new variable, of the first type (整数)
-        BootedGame.Panel<PanelSelectTriggerVariable>().OnCancel();
+        Click(BootedGame.Panel<PanelSelectTriggerVariable>(), "CloseBtn");
         Select();
         var function = NewAction("变量");
         var arg = Arg(KeyCode.Alpha1);
@@ -706,7 +706,7 @@ public class EditorScreenTests
         Press("编辑变量");
         Click(Row(BootedGame.Panel<PanelSelectTriggerVariable>()), "DeleteBtn");
         ModEditorSetup.AnswerPrompt("YesBtn");
-        BootedGame.Panel<PanelSelectTriggerVariable>().OnCancel();
+        Click(BootedGame.Panel<PanelSelectTriggerVariable>(), "CloseBtn");
         Dump();
         Assert.Empty(ModEditorSetup.JobErrors());
         UIManager.Instance.Close(editor);
