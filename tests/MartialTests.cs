@@ -45,6 +45,27 @@ public class MartialTests
     }
 
     [Fact]
+    public void TheDebugMenusUnlockedSpecialIsLinkedToTheLeadersFistArt() => EditorSaveTests.SecondStart.Play(typeof(MartialTests), nameof(LinkTheSpecial)); // in a world of its own: the leader keeps it
+
+    static void LinkTheSpecial()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        Character hero = CharacterModel.Instance.GetLeader();
+        BattleTests.TakeUpChangquan(hero);
+        AudioDebugTests.Run("解锁全部感悟");
+        Assert.Contains("领悟了奥义「开碑」。", RecordModel.Instance.mUserData.RecordList.Select(r => r.Text));
+        // the martial tab's 奥义 button lists it; its row's picker offers the leader's fist art
+        var detail = SchoolLifeTests.Detail(hero.ID, 1);
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(detail, "MartialSpecialBtn").gameObject));
+        var specials = BootedGame.Panel<PanelMartialSpecial>();
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(specials, "Button").gameObject));
+        LeftoverTests.Pick(BootedGame.Panel<PanelCharacterMartialList>(), "changquan");
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(specials, "CloseBtn").gameObject));
+        var slot = detail.GetComponentInChildren<CharacterUIMartialPanel>().mMartialSkillItemList.GetItem((int)MartialSkillType.Fist).Find("MainMartial");
+        Assert.True(slot.GetComponentsInChildren<Transform>(true).First(t => t.name == "SpecialMark").gameObject.activeSelf);
+    }
+
+    [Fact]
     public void TheMainScreensMartialListTellsTheSelectedArt()
     {
         NewGameSetup.EnsureSchoolConfirmed();

@@ -62,6 +62,30 @@ public class SchoolLifeTests
         UIManager.Instance.Close(detail);
     }
 
+    /// <summary>The debug menu's 触发门派事件 has the next quarter roll the day's school event (a family's demand is declined):
+    /// a disciple's sudden mood is told in the record and shows among his modifiers.</summary>
+    [Fact]
+    public void TheDebugMenusSchoolEventSetsADisciplesMood() => EditorSaveTests.SecondStart.Play(typeof(SchoolLifeTests), nameof(SchoolEvent)); // in a world of its own: a new school's disciples at home
+
+    static void SchoolEvent()
+    {
+        BuildingTests.School();
+        var records = RecordModel.Instance.mUserData.RecordList;
+        string told = null;
+        for (int i = 0; i < 40 && told == null; i++)
+        {
+            int had = records.Count;
+            AudioDebugTests.Run("触发门派事件");
+            BuildingTests.RunTime(() => false, 3);
+            if (BootedGame.Panel<PanelDialog>() is { ButtonList.Count: > 0 } asked)
+                Engine.Click(asked.ButtonList.GetItem(asked.ButtonList.Count - 1).gameObject);
+            told = records.Skip(had).Select(r => r.Text).FirstOrDefault(t => t.EndsWith("近来心情低落。") || t.EndsWith("过得十分舒心。"));
+        }
+        Assert.NotNull(told);
+        var chr = CharacterModel.Instance.GetPlayerChrIDList().Select(CharacterModel.Instance.GetChrByID).First(c => told.StartsWith(c.GetName()));
+        ShowsModifier(chr.ID, told.EndsWith("低落。") ? "school-suddensad" : "school-suddenhappy");
+    }
+
     /// <summary>The kitchen screen and its plan's row of the rice dish.</summary>
     static (PanelBase, Transform) DishRow(int kitchenID)
     {
