@@ -60,6 +60,63 @@ public class MapTests
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
     }
 
+    /// <summary>The map screen's action of the name is clicked.</summary>
+    static void Act(string name)
+    {
+        Engine.RunFrames(2);
+        var actions = BootedGame.Panel<PanelMap>().ActionList;
+        Assert.True(Engine.Click(Enumerable.Range(0, actions.Count).Select(actions.GetItem).First(t => t.Find("Name").GetComponent<TMPro.TextMeshProUGUI>().text == name).gameObject));
+    }
+
+    [Fact]
+    public void TheMapOffersItsActionsAndATreasureMapDugOutWithABoughtShovelPaysItsGradesMoney()
+    {
+        NewGameSetup.EnsureSchoolConfirmed();
+        var map = MapModel.Instance;
+        var leader = CharacterModel.Instance.GetLeader();
+        var backpack = ItemModel.Instance.Inventory[InventoryType.Backpack];
+        var actions = BootedGame.Panel<PanelMap>().ActionList;
+        Assert.Equal(new[] { "跳", "爬", "演练", "挖掘", "演奏" }, Enumerable.Range(0, actions.Count).Select(actions.GetItem).Select(t => t.Find("Name").GetComponent<TMPro.TextMeshProUGUI>().text));
+        // 演练: the leader, picked, practises a skill that can grow
+        int levels = leader.MartialSkills.Values.Sum(s => s.Lvl);
+        Act("演练");
+        BuildingTests.SelectCharacter(leader.ID);
+        Assert.True(Engine.RunUntil(() => BootedGame.Panel<PanelInteractionProgress>() == null, 1200));
+        Assert.True(leader.MartialSkills.Values.Sum(s => s.Lvl) > levels);
+        // a shovel and a treasure map from the island's shopkeeper, packed at home; used from the backpack's item menu, the map shows its place
+        ShopTests.Buy(("tool-shovel", 1), ("treasure_map", 1));
+        ItemTests.Pack("tool-shovel");
+        ItemTests.Pack("treasure_map");
+        Engine.ClearLog();
+        var treasure = backpack.GetInventoryList((int)ItemType.Other).Select(ItemModel.Instance.GetItemDataByID).Single(i => i.InfoID == "treasure_map");
+        Assert.True(treasure.TryGetCustomStringValue(ItemStringValueType.TreasureLocation, out var location));
+        Assert.True(treasure.TryGetCustomStringValue(ItemStringValueType.TreasureRegion, out var region));
+        Assert.Equal("initialmap0", location); // the one 郊外 map
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(BootedGame.Panel<PanelMain>(), "BackpackBtn").gameObject));
+        Engine.RunFrames(3);
+        var detail = BootedGame.Panel<PanelCharacterDetailWithList>();
+        NewGameDataTests.RightClick(NewGameDataTests.Row(detail.GetComponentInChildren<CharacterUIPropPanel>(), "treasure_map").Find("button").gameObject);
+        NewGameDataTests.ClickMenuEntry("1034"); // Use
+        var shown = BootedGame.Panel<PanelTreasureMap>();
+        Assert.Equal(map.GetRegionInfo(location, region).GetName(), shown.RegionList.GetItem(0).Find("Name").GetComponent<TMPro.TextMeshProUGUI>().text);
+        Assert.True(shown.MarkObj.activeSelf);
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(shown, "CloseBtn").gameObject));
+        Engine.Click(NewGameSetup.ButtonNamed(detail, "CloseBtn").gameObject);
+        // on its place 挖掘 offers 照图挖宝, which pays the grade's money (more with luck)
+        WorldDataTests.TravelTo(location, map.GetMapInfo(location).GetName().Substring(0, 1));
+        WorldDataTests.Walk(location, region);
+        int money = ItemModel.Instance.GetMoney();
+        Act("挖掘");
+        var dig = BootedGame.Panel<PanelDialog>().ButtonList.GetItem(0);
+        Assert.Equal("照图挖宝", dig.GetComponentInChildren<TMPro.TMP_Text>().text);
+        Assert.True(Engine.Click(dig.gameObject));
+        Assert.True(Engine.RunUntil(() => BootedGame.Panel<PanelInteractionProgress>() == null, 600));
+        Assert.InRange(ItemModel.Instance.GetMoney(), money + 1000, money + 1200);
+        Assert.Equal(0, backpack.GetItemAmount("treasure_map"));
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+        WorldDataTests.GoHome();
+    }
+
     /// <summary>The map screen's exit towards the given place is clicked, and the party walks there as time runs.</summary>
     static void Walk(string location, string region)
     {
