@@ -223,11 +223,8 @@ public static class PrefabParts
         // The trigger editor's event, condition and action trees (found by name) hold their functions' nodes alike.
         // Their content toggles are one group, TriggerContent's, where the editor finds the selected node (its Delete key).
         foreach (var tree in new[] { "EventTree", "ConditionTree", "ActionTree" })
-        {
-            NodeTemplate(Part<PanelTriggerEditor>("PanelTriggerEditor").transform.Find(tree).GetComponent<TreeView>());
-            Part<PanelTriggerEditor>("PanelTriggerEditor").transform.Find(tree + "/Template/Node/Content/ContentToggle").GetComponent<CustomToggle>().group =
-                Path<CustomToggleGroup>(Part<PanelTriggerEditor>("PanelTriggerEditor"), "TriggerContent");
-        }
+            NodeTemplate(Part<PanelTriggerEditor>("PanelTriggerEditor").transform.Find(tree).GetComponent<TreeView>(),
+                Path<CustomToggleGroup>(Part<PanelTriggerEditor>("PanelTriggerEditor"), "TriggerContent"));
         // The martial skill editor's move trees alike (turning a skill type on or off adds or removes its roots).
         foreach (var tree in new[] { "NormalMovesTree", "ActiveMovesTree", "PassiveMovesTree" })
             NodeTemplate(Part<PanelEditorMartialSkill>("PanelEditorMartialSkill").transform.Find(tree).GetComponent<TreeView>());
@@ -1005,9 +1002,9 @@ public static class PrefabParts
     /// <summary>
     /// The tree's nodes root (TreeView.Template) and its first child, the node: child 0 of a node holds its
     /// collapse toggle, content toggle and text (TreeViewNode), the content toggles share the root's group. The
-    /// node is a template, inactive as the others (the pool activates its copies).
+    /// node is a template, inactive as the others (the pool activates its copies). A group given holds the content toggles instead.
     /// </summary>
-    static void NodeTemplate(TreeView tree)
+    static void NodeTemplate(TreeView tree, CustomToggleGroup group = null)
     {
         var field = typeof(TreeView).GetField("Template", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
         Object.DestroyImmediate(((Transform)field.GetValue(tree)).gameObject);
@@ -1017,7 +1014,7 @@ public static class PrefabParts
         var content = Slot<RectTransform>(node, "Content");
         node.mCollapseToggle = Slot<Toggle>(content, "CollapseToggle");
         node.mContentToggle = Slot<CustomToggle>(content, "ContentToggle");
-        node.mContentToggle.group = nodes;
+        node.mContentToggle.group = group ?? nodes;
         node.mText = Slot<TextMeshProUGUI>(content, "Text");
         node.gameObject.SetActive(false);
     }
