@@ -901,6 +901,8 @@ public static class PrefabParts
         }
         Path<Toggle>(functionArg, "ValueToggle").group = Slot<ToggleGroup>(functionArg.transform.Find("root/InfoRoot"), "ChoiceGroup"); // their group stands beside the roots
         Choice(Path<Toggle>(functionArg, "ValueToggle"), Path<Toggle>(functionArg, "VariableToggle"), Path<Toggle>(functionArg, "FunctionToggle"));
+        var boolEditor = Part<PanelEditorBoolean>("PanelEditorBoolean");
+        boolEditor.TrueToggle.group = boolEditor.FalseToggle.group = boolEditor.mToggleGroup; // 是 and 不是 are one choice, the group that Show sets
         var itemEditor = Part<PanelEditorItem>("PanelEditorItem");
         Rows(Path<ItemList>(itemEditor, "TypeItemList"), "Toggle");
         Choice(new[] { "BasicTabToggle", "PropertyTabToggle", "DecorationTabToggle", "PoisonEffectTabToggle", "TriggerTabToggle" }.Select(n => Path<Toggle>(itemEditor, n)).ToArray());

@@ -613,6 +613,13 @@ public class EditorScreenTests
             integer.ValueInput.onEndEdit.Invoke(value);
             Click(integer, "ConfirmBtn");
             Click(arg, "OKBtn");
+            Engine.TapKey(KeyCode.Alpha4); // its fourth, 是否显示消息: 是 picked, then 不是
+            Engine.RunFrames(2);
+            Click(BootedGame.Panel<PanelEditorFunctionArg>(), "EditValueBtn");
+            var boolean = BootedGame.Panel<PanelEditorBoolean>();
+            Assert.True(Engine.Click(boolean.TrueToggle.gameObject) && Engine.Click(boolean.FalseToggle.gameObject));
+            Click(boolean, "OKBtn");
+            Click(BootedGame.Panel<PanelEditorFunctionArg>(), "OKBtn");
             Click(function, "OKBtn");
             Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(editor, "保存当前 Ctrl+S").gameObject));
         }
@@ -620,6 +627,7 @@ public class EditorScreenTests
         Assert.Equal("修改玩家与阵营山贼的关系：设为-500，是否显示消息：不是", Action().mText.text);
         var saved = Singleton<DataManager>.Instance.Load<Trigger>("Trigger/newgame0_start/newgame0_start", DataType.Game);
         Assert.Equal(-500, saved.mActions[0].ArgList[2].IntValue);
+        Assert.False(saved.mActions[0].ArgList[3].BoolValue); // 不是, picked after 是, saved as False
         Assert.Equal("default", saved.Catalog); // saved back in its folder
         SetValue("-600");
         Assert.Equal(-600, trigger.mActions[0].ArgList[2].IntValue);
