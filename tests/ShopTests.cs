@@ -62,7 +62,7 @@ public class ShopTests
     }
 
     [Fact]
-    public void TheShopkeeperOnTheIslandSellsTwoSalvesAndBuysOneBack()
+    public void TheShopkeeperOnTheIslandSellsThreeSalvesAndBuysOneBack()
     {
         NewGameSetup.EnsureSchoolConfirmed();
         var keeper = ShopTheatreTests.GoTo("shopkeeper");
@@ -75,17 +75,17 @@ public class ShopTests
         var trade = BootedGame.Panel<PanelTrade>();
         Assert.NotNull(trade);
         int shelf = Shelf();
-        // two of his salves, at 1.4 of their value less the contact factor
-        Pick(trade.GoodsList, "salve", 2);
+        // three of his salves, typed into the amount box (which shows 1), at 1.4 of their value less the contact factor
+        Pick(trade.GoodsList, "salve", 3, typed: true);
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(trade, "ConfirmTradeBtn").gameObject));
-        Assert.Equal(salve + 2, backpack.GetItemAmount("salve"));
-        Assert.Equal(money - 2 * 13, ItemModel.Instance.GetMoney());
+        Assert.Equal(salve + 3, backpack.GetItemAmount("salve"));
+        Assert.Equal(money - 3 * 13, ItemModel.Instance.GetMoney());
         // and one sold back, at his price for medicine
         Pick(trade.BackpackList, "salve", 1);
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(trade, "ConfirmTradeBtn").gameObject));
-        Assert.Equal(salve + 1, backpack.GetItemAmount("salve"));
-        Assert.Equal(money - 2 * 13 + 5, ItemModel.Instance.GetMoney());
-        Assert.Equal(shelf - 2 + 1, Shelf()); // the one bought back is on his shelf
+        Assert.Equal(salve + 2, backpack.GetItemAmount("salve"));
+        Assert.Equal(money - 3 * 13 + 5, ItemModel.Instance.GetMoney());
+        Assert.Equal(shelf - 3 + 1, Shelf()); // the one bought back is on his shelf
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(trade, "CancelTradeBtn").gameObject));
         Engine.RunFrames(1);
         Assert.Null(BootedGame.Panel<PanelTrade>());
@@ -96,9 +96,9 @@ public class ShopTests
     /// <summary>
     /// The button of an item list's row (the trade screen's, the backpack screen's) is clicked, once the screen has
     /// drawn (the list lays out the rows its page holds), and the amount dialog, which a single item skips, takes the
-    /// amount.
+    /// amount (typed: its box clicked and the amount typed, as a player does).
     /// </summary>
-    internal static void Pick(ItemList list, string infoID, int amount)
+    internal static void Pick(ItemList list, string infoID, int amount, bool typed = false)
     {
         Engine.RunFrames(1);
         ItemModel.Instance.TryGetItemInfo(infoID, out var info);
@@ -106,7 +106,8 @@ public class ShopTests
         Assert.True(Engine.Click(row.GetComponentInChildren<UnityEngine.UI.Button>().gameObject));
         if (BootedGame.Panel<PanelEditAmount>() is { } edit)
         {
-            edit.InputField.text = amount.ToString();
+            if (!typed) edit.InputField.text = amount.ToString();
+            else { Assert.True(Engine.Click(edit.InputField.gameObject)); Engine.SetInputString(amount.ToString()); Engine.RunFrames(1); }
             Assert.True(Engine.Click(NewGameSetup.ButtonNamed(edit, "ConfirmBtn").gameObject));
         }
     }

@@ -1,6 +1,7 @@
 // Stand-in for TextMesh Pro: the input field, behaving as the engine's InputField does: text set
 // by code reads back and fires onValueChanged (SetTextWithoutNotify does not); while focused
-// (ActivateInputField, click or select; it holds the selection) it takes the frame's typed characters, Return submits
+// (ActivateInputField, click or select; it holds the selection) it selects its whole text and takes the frame's typed characters
+// (a typed character or Backspace replaces the selected text), Return submits
 // (onSubmit, then onEndEdit), Escape cancels (wasCanceled, text restored, onEndEdit).
 using System;
 using System.Text;
@@ -65,7 +66,7 @@ namespace TMPro
                 for (int i = 0; i < n; ++i) { char c = Validate(m_Text, m_Text.Length, value[i]); if (c != 0) m_Text += c; }
             }
             else m_Text = m_CharacterLimit > 0 && value.Length > m_CharacterLimit ? value.Substring(0, m_CharacterLimit) : value;
-            if (m_CaretPosition > m_Text.Length) m_CaretPosition = m_CaretSelectPosition = m_Text.Length;
+            m_CaretPosition = Math.Min(m_CaretPosition, m_Text.Length); m_CaretSelectPosition = Math.Min(m_CaretSelectPosition, m_Text.Length);
             UpdateLabel();
             if (sendCallback) m_OnValueChanged?.Invoke(m_Text);
         }
@@ -138,7 +139,7 @@ namespace TMPro
             m_AllowInput = true;
             m_WasCanceled = false;
             m_OriginalText = text;
-            m_CaretPosition = m_CaretSelectPosition = m_Text.Length;
+            m_CaretPosition = 0; m_CaretSelectPosition = m_Text.Length; // the engine's onFocusSelectAll (true by default)
             if (EventSystem.current != null && EventSystem.current.currentSelectedGameObject != gameObject) EventSystem.current.SetSelectedGameObject(gameObject);
         }
 
@@ -189,15 +190,18 @@ namespace TMPro
             string s = Input.inputString;
             bool changed = false;
             var sb = new StringBuilder(m_Text);
-            if (Input.GetKeyDown(KeyCode.Backspace) && sb.Length > 0) { sb.Length--; changed = true; }
+            bool Cut() { if (m_CaretPosition == m_CaretSelectPosition) return false; sb.Remove(Math.Min(m_CaretPosition, m_CaretSelectPosition), Math.Abs(m_CaretSelectPosition - m_CaretPosition)); m_CaretPosition = m_CaretSelectPosition = sb.Length; return changed = true; }
+            if (Input.GetKeyDown(KeyCode.Backspace) && !Cut() && sb.Length > 0) { sb.Length--; changed = true; }
             bool submit = false;
             foreach (char ch in s)
             {
-                if (ch == '\b') { if (sb.Length > 0) { sb.Length--; changed = true; } continue; }
-                if (ch == '\n' || ch == '\r') { if (m_LineType == LineType.MultiLineNewline) { sb.Append('\n'); changed = true; } else { submit = true; break; } continue; }
-                if (m_CharacterLimit > 0 && sb.Length >= m_CharacterLimit) continue;
+                if (ch == '\b') { if (!Cut() && sb.Length > 0) { sb.Length--; changed = true; } continue; }
+                if (ch == '\n' || ch == '\r') { if (m_LineType == LineType.MultiLineNewline) { Cut(); sb.Append('\n'); changed = true; } else { submit = true; break; } continue; }
                 char c = Validate(sb.ToString(), sb.Length, ch);
-                if (c != 0) { sb.Append(c); changed = true; }
+                if (c == 0) continue;
+                Cut();
+                if (m_CharacterLimit > 0 && sb.Length >= m_CharacterLimit) continue;
+                sb.Append(c); changed = true;
             }
             if (!submit && Input.GetKeyDown(KeyCode.Return) && m_LineType != LineType.MultiLineNewline) submit = true;
             if (changed) { m_Text = sb.ToString(); m_CaretPosition = m_CaretSelectPosition = m_Text.Length; UpdateLabel(); m_OnValueChanged?.Invoke(m_Text); }
