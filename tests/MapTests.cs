@@ -113,6 +113,17 @@ public class MapTests
         Assert.True(Engine.RunUntil(() => BootedGame.Panel<PanelInteractionProgress>() == null, 600));
         Assert.InRange(ItemModel.Instance.GetMoney(), money + 1000, money + 1200);
         Assert.Equal(0, backpack.GetItemAmount("treasure_map"));
+        // the leader has his own 福缘 (each character rolls it), and a plain dig with the shovel finds, at 1 % a point, one of the dig table's items
+        Assert.InRange(leader.GetCurrentValue(CharacterPropertyType.Lucky), 10, 50);
+        int Dug() => ItemModel.Instance.mGameData.Default_Dig_ItemMap.Keys.Sum(id => backpack.GetItemAmount(id));
+        int found = Dug();
+        UnityEngine.Random.InitState(6); // the same draws whichever tests ran before (its first two are below 0.1, under any rolled 福缘)
+        for (int i = 0; i < 3 && Dug() == found; i++)
+        {
+            Act("挖掘");
+            Assert.True(Engine.RunUntil(() => BootedGame.Panel<PanelInteractionProgress>() == null, 600));
+        }
+        Assert.True(Dug() > found);
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
         WorldDataTests.GoHome();
     }
