@@ -68,7 +68,7 @@ public class AllianceContestTests
         var model = BuildingModel.Instance;
         Assert.True(BuildingTests.RunTime(() => houses.All(h => !model.mUserData.constructingBuildings.Contains(h.ID)), 10));
         foreach (var house in houses)
-            model.RemoveBuilding(house.ID);
+            HouseModel.Instance.RemoveHouse(house.ID); // as the map menu's demolish does: the owner loses his house too
         Engine.RunFrames(2);
     }
 

@@ -83,9 +83,9 @@ public class DiscipleTalkTests
 
     /// <summary>
     /// Game time runs until done holds; the disciples walk about the school, and while follow holds the player goes
-    /// where they are when none is with him (a right click on the overview).
+    /// where they (those who may, when given) are when none is with him (a right click on the overview).
     /// </summary>
-    static bool AmongTheDisciples(System.Func<bool> done, System.Func<bool> follow)
+    static bool AmongTheDisciples(System.Func<bool> done, System.Func<bool> follow, System.Func<Character, bool> may = null)
     {
         var chars = CharacterModel.Instance;
         var map = MapModel.Instance.mUserData;
@@ -94,7 +94,7 @@ public class DiscipleTalkTests
         {
             if (done()) return true;
             var mates = chars.GetPlayerChrIDList().Where(id => id != chars.mUserData.LeaderChrID).Select(id => MapEntityModel.Instance.GetEntityByChrID(id))
-                .Where(e => e?.LocationID == map.LocationID).ToList();
+                .Where(e => e?.LocationID == map.LocationID && (may == null || may(e.GetTarget<Character>()))).ToList();
             if (follow() && !MapModel.Instance.IsAnimating() && mates.Count > 0 && mates.All(e => e.RegionID != map.RegionID)
                 && heading != (mates[0].LocationID, mates[0].RegionID))
             {
@@ -125,7 +125,8 @@ public class DiscipleTalkTests
         };
         EventDispatcher.AddListener(Events.Character.AddContactRecord, listen);
         UnityEngine.Random.InitState(1); // the insulter's turn is drawn
-        try { Assert.True(AmongTheDisciples(() => insult.insulter != null, () => insult.insulter == null)); }
+        // the player goes where a disciple of a mean nature is (the schoolmates' morals are alike)
+        try { Assert.True(AmongTheDisciples(() => insult.insulter != null, () => insult.insulter == null, c => c.GetNature() is (int)ChrNature.Sinister or (int)ChrNature.Cunning or (int)ChrNature.Cruel)); }
         finally { EventDispatcher.RemoveListener(Events.Character.AddContactRecord, listen); }
         var told = records.Skip(records.IndexOf(lastRecord) + 1).Select(r => r.Text).ToList();
         // it read <insulter>上下打量着你，嗤笑他不过如此。 (the pronoun of the one insulted, 他 for the leader too)
