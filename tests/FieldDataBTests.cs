@@ -22,8 +22,7 @@ public class FieldDataBTests
         var detail = SchoolLifeTests.Detail(chr.ID, 5);
         for (int i = 0; i < 80 && !records.Skip(before).Any(r => r.Text.Contains(chr.GetName() + "吃了不洁的饭菜")); i++)
         {
-            NewGameDataTests.RightClick(NewGameDataTests.Row(detail.GetComponentInChildren<CharacterUIPropPanel>(), "rice_dish").Find("button").gameObject);
-            NewGameDataTests.ClickMenuEntry("1034"); // Use
+            NewGameDataTests.Use(detail, "rice_dish");
         }
         UIManager.Instance.Close(detail);
         Assert.Contains(records.Skip(before), r => r.Text == chr.GetName() + "吃了不洁的饭菜，上吐下泻。");
@@ -50,8 +49,7 @@ public class FieldDataBTests
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(BootedGame.Panel<PanelMain>(), "BackpackBtn").gameObject));
         Engine.RunFrames(3);
         var detail = BootedGame.Panel<PanelCharacterDetailWithList>();
-        NewGameDataTests.RightClick(NewGameDataTests.Row(detail.GetComponentInChildren<CharacterUIPropPanel>(), "modaoshi").Find("button").gameObject);
-        NewGameDataTests.ClickMenuEntry("1034"); // Use
+        NewGameDataTests.Use(detail, "modaoshi");
         var repair = BootedGame.Panel<PanelRepairEquip>();
         Assert.NotNull(repair);
         EntityFunctionTests.RepairRow(repair, sword);

@@ -83,8 +83,7 @@ public class LeftoverTests
         ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "rice_dish", 1); // a give: no seller sells dishes; the kitchen cooks them in its own test (CraftTests)
         int dishes = vault.GetItemAmount("rice_dish"), hunger = chr.GetCurrentValue(CharacterPropertyType.Hunger);
         var detail = SchoolLifeTests.Detail(chr.ID, 5);
-        NewGameDataTests.RightClick(NewGameDataTests.Row(detail.GetComponentInChildren<CharacterUIPropPanel>(), "rice_dish").Find("button").gameObject);
-        NewGameDataTests.ClickMenuEntry("1034"); // Use
+        NewGameDataTests.Use(detail, "rice_dish");
         Assert.True(chr.GetCurrentValue(CharacterPropertyType.Hunger) > hunger);
         Assert.Equal(dishes - 1, vault.GetItemAmount("rice_dish"));
         // its 进食 tab's food slots are empty yet: they show no clear button (a click on one threw, removing a food the list hasn't)

@@ -95,8 +95,7 @@ public class MapTests
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(BootedGame.Panel<PanelMain>(), "BackpackBtn").gameObject));
         Engine.RunFrames(3);
         var detail = BootedGame.Panel<PanelCharacterDetailWithList>();
-        NewGameDataTests.RightClick(NewGameDataTests.Row(detail.GetComponentInChildren<CharacterUIPropPanel>(), "treasure_map").Find("button").gameObject);
-        NewGameDataTests.ClickMenuEntry("1034"); // Use
+        NewGameDataTests.Use(detail, "treasure_map");
         var shown = BootedGame.Panel<PanelTreasureMap>();
         Assert.Equal(map.GetRegionInfo(location, region).GetName(), shown.RegionList.GetItem(0).Find("Name").GetComponent<TMPro.TextMeshProUGUI>().text);
         Assert.True(shown.MarkObj.activeSelf);

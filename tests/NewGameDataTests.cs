@@ -28,6 +28,13 @@ public class NewGameDataTests
             && list.TryGetItemIndex(t, out int n) && list.TryGetData<ItemData>(n, out var d) && d.InfoID == itemID);
     }
 
+    /// <summary>The item's Use on its row's menu in a character's item tab.</summary>
+    internal static void Use(Component detail, string itemID)
+    {
+        RightClick(Row(detail.GetComponentInChildren<CharacterUIPropPanel>(), itemID).Find("button").gameObject);
+        ClickMenuEntry("1034"); // Use
+    }
+
     internal static void ClickMenuEntry(string textID)
     {
         var menu = BootedGame.Panel<PanelItemPopMenu>();
@@ -110,8 +117,7 @@ public class NewGameDataTests
         cut.OnPointerExit(new PointerEventData(EventSystem.current));
         var items = detail.GetComponentInChildren<CharacterUIPropPanel>();
         Assert.DoesNotContain(items.GetComponentsInChildren<TMPro.TextMeshProUGUI>(), t => t.name == "CurrentLoad"); // the vault shows no backpack load
-        RightClick(Row(items, "salve").Find("button").gameObject);
-        ClickMenuEntry("1034"); // Use
+        Use(detail, "salve");
         Assert.Null(disciple.GetInjuryData("cut"));
         Assert.Equal(salves - 1, vault.GetItemAmount("salve"));
         Engine.Click(NewGameSetup.ButtonNamed(detail, "CloseBtn").gameObject);

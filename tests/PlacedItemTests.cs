@@ -28,8 +28,7 @@ public class PlacedItemTests
             Assert.True(Engine.Click(NewGameSetup.ButtonNamed(BootedGame.Panel<PanelMain>(), "BackpackBtn").gameObject));
             Engine.RunFrames(3);
             var detail = BootedGame.Panel<PanelCharacterDetailWithList>();
-            NewGameDataTests.RightClick(NewGameDataTests.Row(detail.GetComponentInChildren<CharacterUIPropPanel>(), "tent").Find("button").gameObject);
-            NewGameDataTests.ClickMenuEntry("1034"); // Use
+            NewGameDataTests.Use(detail, "tent");
             Engine.Click(NewGameSetup.ButtonNamed(detail, "CloseBtn").gameObject);
             WorldDataTests.Arrive();
             string room = map.mUserData.RegionID;
