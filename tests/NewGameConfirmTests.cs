@@ -79,12 +79,14 @@ public class NewGameConfirmTests
         NewGameSetup.StartFromLogin();
         var create = BootedGame.Panel<PanelCreateSchool>();
         Assert.NotNull(create);
-        create.mSchoolNameInputField.text = "紫竹";
-        create.mSchoolNameInputField.onEndEdit.Invoke("紫竹");
+        Assert.True(Engine.Click(create.mSchoolNameInputField.gameObject)); // the name typed over the one shown, and Return
+        Engine.SetInputString("紫竹\n");
+        Engine.RunFrames(1);
         Engine.ClearLog();
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(create, "ConfirmBtn").gameObject));
         BuildingTests.AnswerYes(); // the founders' talent points left unspent
         Engine.RunFrames(5);
+        Assert.Equal("紫竹", SchoolModel.Instance.mUserData.SchoolName);
         // exactly the five new candidates joined, as the player's school
         var ids = CharacterModel.Instance.GetPlayerChrIDList();
         Assert.Equal(5, ids.Count);

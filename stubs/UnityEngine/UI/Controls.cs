@@ -1,9 +1,10 @@
 // Stand-in for the Unity engine: Slider, Scrollbar, ScrollRect, InputField and Dropdown. Values set by code
 // read back and fire their events as in Unity (the ...WithoutNotify forms do not). ScrollRect works out its
 // normalized positions from the content and viewport rects with Unity's formulas; scroll-wheel and drag
-// events move the content. InputField edits while focused (ActivateInputField): each frame it takes
-// Input.inputString, Backspace, Return (submit) and Escape (cancel, wasCanceled). Dropdown.Show builds a
-// plain list object with one Toggle per option (selecting one sets value and hides the list).
+// events move the content. InputField edits while focused (ActivateInputField, which selects its whole text): each
+// frame it takes Input.inputString, Backspace, Return (submit) and Escape (cancel, wasCanceled); a typed character
+// or Backspace replaces the selected text. Dropdown.Show builds a plain list object with one Toggle per option
+// (selecting one sets value and hides the list).
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -392,7 +393,7 @@ namespace UnityEngine.UI
                 for (int i = 0; i < n; ++i) { char c = validator(m_Text, m_Text.Length, value[i]); if (c != 0) m_Text += c; }
             }
             else m_Text = characterLimit > 0 && value.Length > characterLimit ? value.Substring(0, characterLimit) : value;
-            if (m_CaretPosition > m_Text.Length) m_CaretPosition = m_CaretSelectPosition = m_Text.Length;
+            m_CaretPosition = Math.Min(m_CaretPosition, m_Text.Length); m_CaretSelectPosition = Math.Min(m_CaretSelectPosition, m_Text.Length);
             UpdateLabel();
             if (sendCallback) SendOnValueChanged();
         }
@@ -468,7 +469,7 @@ namespace UnityEngine.UI
             if (m_TextComponent == null && m_Placeholder == null && !IsActive()) return;
             if (!IsActive() || !IsInteractable() || m_AllowInput) return;
             m_AllowInput = true; m_WasCanceled = false; m_OriginalText = text;
-            m_CaretPosition = m_CaretSelectPosition = m_Text.Length;
+            m_CaretPosition = 0; m_CaretSelectPosition = m_Text.Length; // the engine's onFocusSelectAll (true by default)
         }
         public void DeactivateInputField()
         {
@@ -500,15 +501,18 @@ namespace UnityEngine.UI
             string s = Input.inputString;
             bool changed = false;
             var sb = new StringBuilder(m_Text);
-            if (Input.GetKeyDown(KeyCode.Backspace) && sb.Length > 0) { sb.Length--; changed = true; }
+            bool Cut() { if (m_CaretPosition == m_CaretSelectPosition) return false; sb.Remove(Math.Min(m_CaretPosition, m_CaretSelectPosition), Math.Abs(m_CaretSelectPosition - m_CaretPosition)); m_CaretPosition = m_CaretSelectPosition = sb.Length; return changed = true; }
+            if (Input.GetKeyDown(KeyCode.Backspace) && !Cut() && sb.Length > 0) { sb.Length--; changed = true; }
             bool submit = false;
             foreach (char ch in s)
             {
-                if (ch == '\b') { if (sb.Length > 0) { sb.Length--; changed = true; } continue; }
-                if (ch == '\n' || ch == '\r') { if (m_LineType == LineType.MultiLineNewline) { sb.Append('\n'); changed = true; } else { submit = true; break; } continue; }
-                if (characterLimit > 0 && sb.Length >= characterLimit) continue;
+                if (ch == '\b') { if (!Cut() && sb.Length > 0) { sb.Length--; changed = true; } continue; }
+                if (ch == '\n' || ch == '\r') { if (m_LineType == LineType.MultiLineNewline) { Cut(); sb.Append('\n'); changed = true; } else { submit = true; break; } continue; }
                 char c = onValidateInput != null ? onValidateInput(sb.ToString(), sb.Length, ch) : Validate(sb.ToString(), sb.Length, ch);
-                if (c != 0) { sb.Append(c); changed = true; }
+                if (c == 0) continue;
+                Cut();
+                if (characterLimit > 0 && sb.Length >= characterLimit) continue;
+                sb.Append(c); changed = true;
             }
             if (!submit && Input.GetKeyDown(KeyCode.Return) && m_LineType != LineType.MultiLineNewline) submit = true;
             if (changed) { m_Text = sb.ToString(); m_CaretPosition = m_CaretSelectPosition = m_Text.Length; UpdateLabel(); SendOnValueChanged(); }
