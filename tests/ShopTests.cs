@@ -86,6 +86,10 @@ public class ShopTests
         Assert.Equal(salve + 2, backpack.GetItemAmount("salve"));
         Assert.Equal(money - 3 * 13 + 5, ItemModel.Instance.GetMoney());
         Assert.Equal(shelf - 3 + 1, Shelf()); // the one bought back is on his shelf
+        // and two more, Backspace pressed in the box (which shows 1) before the 2 is typed
+        Pick(trade.GoodsList, "salve", 2, typed: true, erased: true);
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(trade, "ConfirmTradeBtn").gameObject));
+        Assert.Equal(salve + 4, backpack.GetItemAmount("salve"));
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(trade, "CancelTradeBtn").gameObject));
         Engine.RunFrames(1);
         Assert.Null(BootedGame.Panel<PanelTrade>());
@@ -96,9 +100,9 @@ public class ShopTests
     /// <summary>
     /// The button of an item list's row (the trade screen's, the backpack screen's) is clicked, once the screen has
     /// drawn (the list lays out the rows its page holds), and the amount dialog, which a single item skips, takes the
-    /// amount (typed: its box clicked and the amount typed, as a player does).
+    /// amount (typed: its box clicked and the amount typed, as a player does; erased: Backspace pressed before).
     /// </summary>
-    internal static void Pick(ItemList list, string infoID, int amount, bool typed = false)
+    internal static void Pick(ItemList list, string infoID, int amount, bool typed = false, bool erased = false)
     {
         Engine.RunFrames(1);
         ItemModel.Instance.TryGetItemInfo(infoID, out var info);
@@ -107,7 +111,7 @@ public class ShopTests
         if (BootedGame.Panel<PanelEditAmount>() is { } edit)
         {
             if (!typed) edit.InputField.text = amount.ToString();
-            else { Assert.True(Engine.Click(edit.InputField.gameObject)); Engine.SetInputString(amount.ToString()); Engine.RunFrames(1); }
+            else { Assert.True(Engine.Click(edit.InputField.gameObject)); if (erased) { Engine.TapKey(KeyCode.Backspace); Engine.RunFrames(1); } Engine.SetInputString(amount.ToString()); Engine.RunFrames(1); }
             Assert.True(Engine.Click(NewGameSetup.ButtonNamed(edit, "ConfirmBtn").gameObject));
         }
     }

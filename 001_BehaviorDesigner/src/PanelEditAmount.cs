@@ -133,6 +133,8 @@ public class PanelEditAmount : PanelBase
             value = Args.MinValue;
         }
         SetValue(value);
+        if (text.Length == 0 && InputField.isFocused) // an emptied box stays empty while it is typed in
+            InputField.SetTextWithoutNotify(text);
     }
 
     /// <summary>
