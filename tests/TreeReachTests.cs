@@ -50,6 +50,8 @@ public class TreeReachTests
             Assert.True(BuildingTests.RunTime(() => Reached(disciple.Concat(needs).ToArray()), 6000),
                 string.Join(" ", disciple.Concat(needs).Except(reached)));
             Assert.True(maps.Count >= 2);
+            // an NPC's chance find names the amount found, also when it joins a stack in the backpack (it read 0件米饭)
+            Assert.DoesNotContain(SocialContactModel.Instance.mUserData.ChrSocialMap.Values.SelectMany(s => s.Records), r => r.Text == ConstText.EntityEncounterGetItem && r.Args.StartsWith("0"));
             Assert.Empty(BootedGame.Errors(Engine.GetLog()));
         }
         finally

@@ -121,8 +121,8 @@ public class EAIActionEncounter : global::BehaviorDesigner.Runtime.Tasks.Action
 					{
 						ItemData itemData = dataList[0];
 						List<int> backpackList = aientity.GetBackpackList(false);
-						SingletonMonoBehaviour<ItemModel>.Instance.MoveItem(itemData, itemData.Amount, null, backpackList, false);
 						SingletonMonoBehaviour<SocialContactModel>.Instance.AddRecord(aichr.ID, ConstText.EntityEncounterGetItem, itemData.GetFullName());
+						SingletonMonoBehaviour<ItemModel>.Instance.MoveItem(itemData, itemData.Amount, null, backpackList, false);
 					}
 				}
 			}
