@@ -45,6 +45,7 @@ public class SmithyTests
     public void TheSmithyForgesASword()
     {
         ShopTests.Buy(("coal", 2), ("hanjing", 1)); // fuel for two runs, and a cold crystal for a better roll
+        MartialTests.ResearchBasic(); // the research that unlocks the sword's recipe
         var smithy = OpenSmithy();
         var vault = ItemModel.Instance.Inventory[InventoryType.Vault];
         ItemModel.Instance.Inventory.AddItem(InventoryType.Vault, "iron_ore", 2); // a give: the island sells no ore (the stope mines it)
