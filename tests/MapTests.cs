@@ -61,7 +61,7 @@ public class MapTests
     }
 
     /// <summary>The map screen's action of the name is clicked.</summary>
-    static void Act(string name)
+    internal static void Act(string name)
     {
         Engine.RunFrames(2);
         var actions = BootedGame.Panel<PanelMap>().ActionList;

@@ -265,9 +265,7 @@ public class ShopTheatreTests
         int mood = ShownMood();
         // the map's Play action asks who plays, then the music screen picks instrument and score
         int stamina = leader.GetCurrentValue(CharacterPropertyType.Stamina); // playing takes 5000 stamina
-        var actions = BootedGame.Panel<PanelMap>().ActionList;
-        string playName = LocalizationManager.Instance.GetText(MapModel.Instance.GetMapAction((int)MapActionType.Play).NameID);
-        Assert.True(Engine.Click(Enumerable.Range(0, actions.Count).Select(actions.GetItem).First(t => t.Find("Name").GetComponent<TMPro.TextMeshProUGUI>().text == playName).gameObject));
+        MapTests.Act(LocalizationManager.Instance.GetText(MapModel.Instance.GetMapAction((int)MapActionType.Play).NameID));
         BuildingTests.SelectCharacter(leader.ID);
         var play = BootedGame.Panel<PanelPlayMusic>();
         Assert.NotNull(play);
