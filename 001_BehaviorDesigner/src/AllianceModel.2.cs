@@ -1013,7 +1013,7 @@ public class AllianceModel : ModelBase<AllianceModel>, IModel
                     }
 
                     childSocialData.AddRelation(chr.ID, "f");
-                    childSocialData.AddRelation(mateChr.ID, "f");
+                    childSocialData.AddRelation(mateChr.ID, "m");
 
                     if (childChr.GetGender() == 0)//儿子
                     {
@@ -1839,7 +1839,7 @@ public class AllianceModel : ModelBase<AllianceModel>, IModel
                  }
                  else
                  {
-                     if (itemInfo1.SubType != itemInfo2.SubType)
+                     if (itemInfo1Exist && itemInfo1.SubType != itemInfo2.SubType)
                      {
                          return itemInfo1.SubType.CompareTo(itemInfo2.SubType);
                      }
