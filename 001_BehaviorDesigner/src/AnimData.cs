@@ -88,6 +88,7 @@ public class AnimData : IEditableData, IEditableAsset
     {
         other.Name = Name;
         other.IsNative = IsNative;
+        other.CirCle = CirCle;
         other.Length = Length;
         other.Speed = Speed;
         SpriteTrans.CopyTo(other.SpriteTrans);

@@ -57,12 +57,13 @@ public class FXData : IEditableData, IEditableAsset
     }
 
     /// <summary>
-    /// IsLoop, SortingOrderOffset and ModId are not copied.
+    /// SortingOrderOffset and ModId are not copied.
     /// </summary>
     public void CopyTo(FXData other)
     {
         other.Name = Name;
         other.IsNative = IsNative;
+        other.IsLoop = IsLoop;
         other.Length = Length;
         other.Speed = Speed;
         SpriteTrans.CopyTo(other.SpriteTrans);
