@@ -33,6 +33,8 @@ public class AuraInfo
 
     public void ApplyEffect(BattleEntity owner, BattleEntity target)
     {
+        if (string.IsNullOrEmpty(AttachedModifierID))
+            return;
         // Tracks which characters already attached this modifier to the target, keyed by modifier
         // ID.
         if (!target.AuraModifierSourceCharacters.TryGetValue(AttachedModifierID, out var sourceList))

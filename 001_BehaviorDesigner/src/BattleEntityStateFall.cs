@@ -95,7 +95,7 @@ public class BattleEntityStateFall : State
 
             foreach (var ck in auras)
             {
-                if (!BattleModel.Instance.TryGetAura(ck, out var auraInfo))
+                if (!BattleModel.Instance.TryGetAura(ck, out var auraInfo) || string.IsNullOrEmpty(auraInfo.AttachedModifierID))
                 {
                     continue;
                 }
