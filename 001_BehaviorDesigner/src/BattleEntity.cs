@@ -2373,7 +2373,7 @@ public class BattleEntity
                 }
             }
 
-            this.EquipedMartialBuffIds.Clear();
+            this.EquipedMartialBuffIds.RemoveAll(id => removeModifierIdList.Contains(id));
             foreach (var infoId in latestIdList)
             {
                 if (existedIdSet.Contains(infoId))
