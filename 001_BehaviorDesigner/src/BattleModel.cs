@@ -621,9 +621,9 @@ public class BattleModel : ModelBase<BattleModel>, IModel
       return;
     templateData.TemplateMap.Remove(id.ID);
     LanguageData languageData;
-    this.TerrainEffectLanguageDataMap.TryGetValue(id.ModID, out languageData);
-    // Throws if the mod has templates but no language map.
-    languageData.ChildMap.Remove(id.ID.ToString());
+    // Skipped if the mod has templates but no language map.
+    if (this.TerrainEffectLanguageDataMap.TryGetValue(id.ModID, out languageData))
+      languageData.ChildMap.Remove(id.ID.ToString());
   }
 
   /// <summary>
