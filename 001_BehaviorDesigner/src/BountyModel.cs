@@ -350,7 +350,7 @@ public class BountyModel : ModelBase<BountyModel>, IModel
         
         int destructTime = TimeModel.Instance.TotalQuarters +
                            UnityEngine.Random.Range(bountyInfo.DurationMin, bountyInfo.DurationMax);
-        int bountyLevel = 0;
+        int bountyLevel = bountyInfo.MinLevel;
 
         int weightSum = 0;
         int leaderRank = CharacterModel.Instance.GetLeader().GetRank();
@@ -377,7 +377,7 @@ public class BountyModel : ModelBase<BountyModel>, IModel
         }
 
         // If every weight in range is 0, Range(0,0) returns 0, no level matches, and bountyLevel
-        // stays at 0.
+        // stays at MinLevel.
         int randomValue = UnityEngine.Random.Range(0, weightSum);
         for (int level = bountyInfo.MinLevel; level <= bountyInfo.MaxLevel; level++)
         {
