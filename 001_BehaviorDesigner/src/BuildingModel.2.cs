@@ -292,7 +292,7 @@ public class BuildingModel : ModelBase<BuildingModel>, IModel
 
     /// <summary>
     /// RemoveBuilding: BuildingRemove is broadcast before the data is deleted, so listeners can
-    /// still look the building up. The ID is not removed from constructingBuildings, which
+    /// still look the building up. The ID is also removed from constructingBuildings, which
     /// GameUpdate relies on when it indexes BuildingDataMap.
     /// </summary>
     public void RemoveBuilding(int buildingId)
@@ -312,6 +312,7 @@ public class BuildingModel : ModelBase<BuildingModel>, IModel
                 mUserData.EntityBuildingMap.Remove(buildingData.EntityID);
             }
             mUserData.BuildingDataMap.Remove(buildingId);
+            mUserData.constructingBuildings.Remove(buildingId);
             List<int> list;
             if (mUserData.BuildingIDMap.TryGetValue(buildingData.InfoID, out list))
             {
