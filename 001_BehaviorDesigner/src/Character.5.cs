@@ -921,8 +921,9 @@ public partial class Character
         {
             var workData = SingletonMonoBehaviour<SchoolModel>.Instance.GetWorkData(this.ID);
             var equipmentTypeInfo = SingletonMonoBehaviour<ItemModel>.Instance.GetEquipmentTypeInfo(itemInfo.GetEquipType());
-            if (EquipMap.TryGetValue(equipmentTypeInfo.equipPos, out result))
+            if (EquipMap.TryGetValue(equipmentTypeInfo.equipPos, out var equippedId))
             {
+                result = equippedId;
                 if (result == itemData.ID)
                 {
                     return result;
