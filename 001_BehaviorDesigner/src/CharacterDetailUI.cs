@@ -388,10 +388,11 @@ public class CharacterDetailUI : MonoBehaviour
         {
             if (kvp.Key == type)
             {
-                if (!kvp.Value.IsShow)
+                if (kvp.Value.IsShow)
                 {
-                    kvp.Value.Show(CurUIAccess);
+                    kvp.Value.Hide();
                 }
+                kvp.Value.Show(CurUIAccess);
                 // Refreshes with the current character even when the page is already showing, so a
                 // tab that was re-selected picks up a character switch.
                 kvp.Value.UpdateUI(mChr);
