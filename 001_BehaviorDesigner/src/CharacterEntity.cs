@@ -447,9 +447,10 @@ public class CharacterEntity : MapEntityData
         {
             if (LocationID != OriginLocationID || RegionID != OriginRegionID)
             {
+                bool isOldPosition = MapModel.Instance.IsPlayerPosition(LocationID, RegionID);
                 MapModel.Instance.MoveEntity(OriginLocationID, OriginRegionID, this);
 
-                if (MapModel.Instance.IsPlayerPosition(LocationID, RegionID))
+                if (isOldPosition)
                 {
                     string text = Singleton<LocalizationManager>.Instance.GetText(ConstText.EntityLeaveMsg);
                     text = text.ReplaceParam("ENTITY", Target.GetName());
