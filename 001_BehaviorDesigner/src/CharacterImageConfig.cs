@@ -85,9 +85,9 @@ public class CharacterImageConfig : ISerializationCallbackReceiver
                     PosRatioYMax = 0,
                     PosRatioYMin = 0,
                 };
-                // Part types missing from a loaded file get only two PartDatas, enough for Gender
-                // 0 and 1, but SaveConfig's write to index 3 will throw for them.
-                for (int i = 0; i < 2; i++)
+                // Part types missing from a loaded file get five PartDatas, matching the padding
+                // applied to loaded parts.
+                for (int i = 0; i < 5; i++)
                 {
                     partConfig.PartDatas.Add(new CharacterImagePartData() { RelatedPosCenter = Vector2.zero });
                 }
