@@ -1074,10 +1074,10 @@ public class CharacterModel : ModelBase<CharacterModel>, IModel
             }
 
             var hp = chr.GetStat(CharacterPropertyType.HP);
-            hp.ChangeCurrentRawValue(1000 );
+            hp.ChangeCurrentRawValue(Mathf.RoundToInt(1000 * deltaTime));
 
             var mp = chr.GetStat(CharacterPropertyType.MP);
-            mp.ChangeCurrentRawValue(1000 );
+            mp.ChangeCurrentRawValue(Mathf.RoundToInt(1000 * deltaTime));
         }
 
         // The bucket index wraps from MaxUpdateID back to 0, so 11 frames make one full pass over
