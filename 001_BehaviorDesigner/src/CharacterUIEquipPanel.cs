@@ -340,7 +340,7 @@ public class CharacterUIEquipPanel : CharacterUISubPanel
 		else
 		{
 			var work = SchoolModel.Instance.GetWorkData(Chr.ID);
-			if (work.Schedule == DispatchType.Travel)
+			if (work.Dispatch == DispatchType.Travel)
 			{
 				ItemModel.Instance.Inventory[InventoryType.Backpack].CopyFilteredItemsByTypeTo((int)ItemType.Equipment, FilterFunc, list);
 			}
