@@ -52,11 +52,12 @@ public class CharacterUIPropPanel : CharacterUISubPanel
         OptionalPropItemList.onDynamicItemInstantiate = OnPropItemInstantiate;
 
         // Switching between backpack and vault always leaves batch mode, so a lock or drop
-        // selection never carries over to the other store. DropingSet is not cleared here.
+        // selection never carries over to the other store. DropingSet is cleared here as well.
         BackpackToggle.onValueChanged.AddListener((isOn) =>
         {
-            UpdatePropList(true);
             BatchMode = 0;
+            DropingSet.Clear();
+            UpdatePropList(true);
             UpdateButtons();
             Container["BackpackLoad"].Active = isOn;
         });
