@@ -142,11 +142,11 @@ public class ClinicModel : ModelBase<ClinicModel>, IBuildingModel, IModel
 				}
 				else
 				{
-					// A doctor survives the reload only if its patient still exists and is still
-					// scheduled to see a doctor.
+					// An idle doctor survives the reload; a busy one only if its patient still exists
+					// and is still scheduled to see a doctor.
 					ClinicPatientData patientData = GetPatientData(value2.PatientID);
 					WorkData workData3 = SingletonMonoBehaviour<SchoolModel>.Instance.GetWorkData(value2.PatientID);
-					if (patientData == null || workData3 == null || workData3.Schedule != DispatchType.SeeDoctor)
+					if (value2.Status != 0 && (patientData == null || workData3 == null || workData3.Schedule != DispatchType.SeeDoctor))
 					{
 						mUserData.DoctorDataMap.Remove(num2);
 						SingletonMonoBehaviour<CharacterModel>.Instance.UnScheduleChr(num2);
@@ -580,6 +580,17 @@ public class ClinicModel : ModelBase<ClinicModel>, IBuildingModel, IModel
 				if (value.Status == 1)
 				{
 					value.Status = 0;
+				}
+			}
+		}
+		if (chrByID.PoisonList != null)
+		{
+			foreach (int poisonID in chrByID.PoisonList)
+			{
+				Poison poison = SingletonMonoBehaviour<PoisonModel>.Instance.GetPoison(poisonID);
+				if (poison != null && poison.Status == 1)
+				{
+					poison.Status = 0;
 				}
 			}
 		}
