@@ -11,12 +11,16 @@ public class ColorToggle : Toggle
     private Graphic m_ColorTarget;
 
     /// <summary>
-    /// Runs after the base effect, so the colour target follows every isOn change; with no target
+    /// Runs each frame after the base effect, so the colour target follows every isOn change; with no target
     /// only the base effect plays.
     /// </summary>
-    protected override void PlayEffect(bool instant)
+    private void LateUpdate()
     {
-        base.PlayEffect(instant);
+        PlayEffect(toggleTransition == ToggleTransition.None);
+    }
+
+    private void PlayEffect(bool instant)
+    {
         ApplyColor(instant);
     }
 
