@@ -238,7 +238,7 @@ public class ComplexCharacterStat : BaseCharacterStat
 		{
 			complexCharacterStat.Value = value.GetInt();
 		}
-		if (input.TryGetData("b", out value))
+		if (input.TryGetData("b", out value) || input.TryGetData("BaseValue", out value))
 		{
 			complexCharacterStat.BaseValue = value.GetInt();
 		}

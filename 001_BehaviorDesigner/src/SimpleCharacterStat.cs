@@ -104,7 +104,7 @@ public class SimpleCharacterStat : BaseCharacterStat
 	{
 		SimpleCharacterStat simpleCharacterStat = new SimpleCharacterStat();
 		simpleCharacterStat.Type = StatType.Simple;
-		if (input.TryGetData("b", out var value))
+		if (input.TryGetData("b", out var value) || input.TryGetData("BaseValue", out value))
 		{
 			simpleCharacterStat.BaseValue = value.GetInt();
 		}
