@@ -28,6 +28,7 @@ namespace Steamworks
 
         public static int GetStatInt(string name) => 0;
         public static bool SetStat(string name, int value) => false;
+        public static bool StoreStats() => false;
         public static bool ResetAll(bool includeAchievements) => false;
     }
 

@@ -82,15 +82,15 @@ namespace Custom.Distribution
                     // path.
                     if (achInfo.CurProgress > 0)
                     {
-                        if (SteamUserStats.SetStat($"{achInfo.Name}_S", achInfo.CurProgress))
+                        if (SteamUserStats.SetStat($"{achInfo.Name}_S", achInfo.CurProgress) && SteamUserStats.StoreStats())
                         {
-                            // Trigger is called here only when Steam already reports the
-                            // achievement as unlocked.
-                            if (achInfo.Target.State)
+                            // Trigger is called here when the entry is marked as achieved.
+                            if (achInfo.Achieved)
                             {
                                 if (!achInfo.Target.Trigger())
                                 {
                                     Debug.LogWarningFormat("Apply Achieve Failed:{0}", achInfo.Name);
+                                    continue;
                                 }
                             }
                             achInfo.Dirty = false;
