@@ -144,14 +144,15 @@ namespace Custom.Distribution
                 if (IsSuccess)
                 {
                     // The copy runs on a worker thread. Data.SyncFromServer stays true until the
-                    // copy ends, and UI listeners hear "UpdateModItem" from that thread.
+                    // copy ends, and UI listeners hear "UpdateModItem" back on the calling thread.
                     var TaskProgress = Task.Run(() =>
                     {
                         FileUtil.CreateDir(Data.EditorFolder);
                         FileUtil.CopyDir(item.Directory, Data.EditorFolder);
-                        Data.SyncFromServer = false;
-                        EventDispatcher.Broadcast("UpdateModItem", Data);
                     });
+                    await TaskProgress;
+                    Data.SyncFromServer = false;
+                    EventDispatcher.Broadcast("UpdateModItem", Data);
                 }
                 else
                 {
