@@ -93,13 +93,21 @@ public class CustomDropdown : Dropdown, IScrollHandler
             {
                 if (eventData.scrollDelta.y > 0)
                 {
-                    value = Mathf.Clamp(value - 1, 0, options.Count - 1);
-                    onValueChanged.Invoke(value);
+                    int previous = Mathf.Clamp(value - 1, 0, options.Count - 1);
+                    if (previous != value)
+                    {
+                        SetValueWithoutNotify(previous);
+                        onValueChanged.Invoke(value);
+                    }
                 }
                 else
                 {
-                    value = Mathf.Clamp(value + 1, 0, options.Count - 1);
-                    onValueChanged.Invoke(value);
+                    int next = Mathf.Clamp(value + 1, 0, options.Count - 1);
+                    if (next != value)
+                    {
+                        SetValueWithoutNotify(next);
+                        onValueChanged.Invoke(value);
+                    }
                 }
             }
         }
