@@ -441,7 +441,7 @@ public class CustomFunction : ITreeViewData
 
     /// <summary>
     /// Changes the list as it checks it: arguments whose ParamIndex is past the config are removed,
-    /// and missing trailing non-Multi parameters get defaults. The walk runs backwards so RemoveAt
+    /// and missing non-Multi parameters get defaults. The walk runs backwards so RemoveAt
     /// does not skip the next entry.
     /// </summary>
     public bool Validate()
@@ -470,9 +470,8 @@ public class CustomFunction : ITreeViewData
             if(param.Attributes.Contains(ParamConfigAttributes.Multi))
                 continue;
 
-            // Compares ArgList.Count with the parameter position, so this fills only when the list
-            // is shorter than i+1, not per ParamIndex. Any argument already present counts.
-            if (this.ArgList.Count <= i)
+            // Fills only when no argument in the list carries this ParamIndex.
+            if (!this.ArgList.Exists(a => a.ParamIndex == i))
             {
                 string argType = param.ArgType;
                 var argConfig = FunctionModel.Instance.GetFunctionArgConfig(argType);
@@ -528,7 +527,7 @@ public class CustomFunction : ITreeViewData
                 {
                     // Arguments whose ParamIndex is past the config are skipped, so stale entries
                     // are neither changed nor walked into.
-                    if (config.ParamList.Count <= arg.ParamIndex)
+                    if (config == null || config.ParamList.Count <= arg.ParamIndex)
                         continue;
                     // Function arguments are only walked into and never compared, even when their
                     // ArgType matches.
@@ -567,7 +566,7 @@ public class CustomFunction : ITreeViewData
                 var config = FunctionModel.Instance.GetFunctionConfig(func.FuncType);
                 foreach (var arg in func.ArgList)
                 {
-                    if (config.ParamList.Count <= arg.ParamIndex)
+                    if (config == null || config.ParamList.Count <= arg.ParamIndex)
                         continue;
                     if (arg.ValueType == (int)FunctionValueType.Function)
                     {
@@ -604,7 +603,7 @@ public class CustomFunction : ITreeViewData
                 var config = FunctionModel.Instance.GetFunctionConfig(func.FuncType);
                 foreach (var arg in func.ArgList)
                 {
-                    if (config.ParamList.Count <= arg.ParamIndex)
+                    if (config == null || config.ParamList.Count <= arg.ParamIndex)
                         continue;
                     if (arg.ValueType == (int)FunctionValueType.Function)
                     {
@@ -642,7 +641,7 @@ public class CustomFunction : ITreeViewData
                 var config = FunctionModel.Instance.GetFunctionConfig(func.FuncType);
                 foreach (var arg in func.ArgList)
                 {
-                    if (config.ParamList.Count <= arg.ParamIndex)
+                    if (config == null || config.ParamList.Count <= arg.ParamIndex)
                         continue;
                     if (arg.ValueType == (int)FunctionValueType.Function)
                     {
