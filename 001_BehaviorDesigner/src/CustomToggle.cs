@@ -75,10 +75,10 @@ public class CustomToggle : Selectable, IPointerClickHandler, ISubmitHandler, IC
         get { return m_Group; }
         set
         {
-            m_Group = value;
             // Unregisters from the old group and registers with the new one; if this toggle is on,
             // the new group switches its other toggles off.
-            SetToggleGroup(m_Group, true);
+            SetToggleGroup(value, true);
+            m_Group = value;
             PlayEffect(true);
         }
     }
