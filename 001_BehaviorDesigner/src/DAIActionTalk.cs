@@ -70,8 +70,8 @@ public class DAIActionTalk : Action
             {
                 //改变自身好感
                 CharacteristicFlags myTalkType = chr.GetCharacteristicFlags();
-                // Both directions scale by the actor's own Cold or Ebullient flag, never the
-                // target's; Cold wins when both are set. CeilToInt rounds a negative half upward,
+                // Each direction scales by the Cold or Ebullient flag of the side whose impression
+                // changes; Cold wins when both are set. CeilToInt rounds a negative half upward,
                 // so -5 * 0.5 gives -2.
                 if ((myTalkType & CharacteristicFlags.Cold) == CharacteristicFlags.Cold) //冷漠
                 {
@@ -87,7 +87,7 @@ public class DAIActionTalk : Action
                 }
 
                 //改变对方好感
-                myTalkType = chr.GetCharacteristicFlags();
+                myTalkType = targetChr.GetCharacteristicFlags();
                 if ((myTalkType & CharacteristicFlags.Cold) == CharacteristicFlags.Cold) //冷漠
                 {
                     SingletonMonoBehaviour<SocialContactModel>.Instance.ChangeImpression(targetChr.ID, chr.ID, UnityEngine.Mathf.CeilToInt(impressionAdd * 0.5f));
