@@ -23,7 +23,7 @@ public class DataManager : Singleton<DataManager>
     /// <summary>
     /// 路径Mod/{0}/{1},{0}表示存档路径 {1}Data/...
     /// </summary>
-    private const string UserPathFormat = "{0}/Manual/{1}/{2}";
+    private const string UserPathFormat = "{0}/Manual/{1}/";
 
     /// <summary>
     /// 数据容器
@@ -435,7 +435,7 @@ public class DataManager : Singleton<DataManager>
             //使用Workshop模式
             if (ModManager.UGCModPageCacheDict.TryGetValue(modID,out ModInfo mMod))
             {
-                string p = mMod.ContentFolder + Prefixs[(int)type] + dir;
+                string p = mMod.ContentFolder + '/' + Prefixs[(int)type] + dir;
                 // The folder check lets a missing folder add nothing instead of failing.
                 if (FileUtil.IsDirectoryExists(p))
                 {
