@@ -150,6 +150,10 @@ public class EAIActionEncounter : global::BehaviorDesigner.Runtime.Tasks.Action
 				if (backpackList2 != null && backpackList2.Count > 10)
 				{
 					ItemData itemDataByID = SingletonMonoBehaviour<ItemModel>.Instance.GetItemDataByID(backpackList2.GetRandomValue<int>());
+					if (itemDataByID == null)
+					{
+						break;
+					}
 					int num2 = 1;
 					if (itemDataByID.Amount > 1)
 					{
