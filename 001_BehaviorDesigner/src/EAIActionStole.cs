@@ -90,7 +90,7 @@ public class EAIActionStole : Action
 					}
 					else if (joinedSchool)
 					{
-						ItemModel.Instance.Inventory.ConsumeItemByDataID(InventoryType.Backpack, itemData.ID, 1, MsgShowType.None);
+						ItemModel.Instance.Inventory.ConsumeItemByDataID(InventoryType.Backpack, itemData.ID, num2, MsgShowType.None);
 					}
 					else
 					{
