@@ -34,7 +34,7 @@ public class EAIActionTravel : BehaviorDesigner.Runtime.Tasks.Action
         //查找该区域附近是否有驿站
         StableRegionID = string.Empty;
         var mapInfo = SingletonMonoBehaviour<MapModel>.Instance.GetMapInfo(entity.LocationID);
-        var regionInfo = SingletonMonoBehaviour<MapModel>.Instance.GetRegionInfo(mapInfo.ID, mapInfo.StartRegionID);
+        var regionInfo = mapInfo != null ? SingletonMonoBehaviour<MapModel>.Instance.GetRegionInfo(mapInfo.ID, mapInfo.StartRegionID) : null;
         if (regionInfo != null)
         {
             foreach (var entityId in regionInfo.EntityIDList)
