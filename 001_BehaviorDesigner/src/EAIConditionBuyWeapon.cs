@@ -31,7 +31,7 @@ public class EAIConditionBuyWeapon : Conditional
         //如果是门派弟子，且门派在城里，就去门派里找武器看
         AllianceInfo allianceInfo = SingletonMonoBehaviour<AllianceModel>.Instance.GetAllianceInfo(chr.Alliance);
         // Sect members standing on their sect's home map shop there and do not travel to a city.
-        if (allianceInfo.FamilyMapID == entity.LocationID)
+        if (allianceInfo != null && allianceInfo.FamilyMapID == entity.LocationID)
         {
             List<string> regionList = SingletonMonoBehaviour<MapModel>.Instance.GetMapRegionsByAttribute(entity.LocationID, RegionAttributes.CanRest);
             if (regionList != null && regionList.Count > 0)
