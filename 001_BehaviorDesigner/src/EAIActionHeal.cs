@@ -19,9 +19,8 @@ public class EAIActionHeal : Action
             var allianceInfo = SingletonMonoBehaviour<AllianceModel>.Instance.GetAllianceInfo(chr.Alliance);
             var consume = 0;
             var medicineLevel = 500;
-            // allianceInfo is dereferenced without a null check, so this relies on every character
-            // having alliance info.
-            if (allianceInfo.FamilyMapID != entity.LocationID)
+            // A character without alliance info pays for a doctor, as off the family map.
+            if (allianceInfo == null || allianceInfo.FamilyMapID != entity.LocationID)
             {
                 consume = SingletonMonoBehaviour<InjuryModel>.Instance.mGameData.SeeDoctorCost;
                 medicineLevel = Random.Range(200, 301);

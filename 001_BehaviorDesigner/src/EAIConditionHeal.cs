@@ -22,7 +22,7 @@ public class EAIConditionHeal : Conditional
 			AllianceInfo allianceInfo = SingletonMonoBehaviour<AllianceModel>.Instance.GetAllianceInfo(chr.Alliance);
 			// The alliance clinic is used only when already standing on the family map; otherwise
 			// the paid doctor route below is tried.
-			if (entity.LocationID == allianceInfo.FamilyMapID)
+			if (allianceInfo != null && entity.LocationID == allianceInfo.FamilyMapID)
 			{
 				List<string> regionList = SingletonMonoBehaviour<MapModel>.Instance.GetMapRegionsByAttribute(entity.LocationID, RegionAttributes.AllianceClinic);
 				if (regionList != null && regionList.Count > 0)
