@@ -240,7 +240,7 @@ public class EditableAnimScaleTool : EditableAnimTool
         // The reported value is a per-event delta, not a total; the receiver must add it to its
         // own scale.
         Vector2 diff = curPos - LastDragPos;
-        diff = Rot * (Vector3)diff;
+        diff = Quaternion.Inverse(Rot) * (Vector3)diff;
         LastDragPos = curPos;
         OnDragTool?.Invoke(diff);
     }
@@ -248,11 +248,11 @@ public class EditableAnimScaleTool : EditableAnimTool
     private void OnDragX(Vector2 mousePos)
     {
         Vector3 worldPos = MousePosToWorldPos(mousePos);
-        Vector2 curPos = new Vector2(worldPos.x, LastDragPos.y);
+        Vector2 curPos = new Vector2(worldPos.x, worldPos.y);
         Vector2 diff = curPos - LastDragPos;
         // Rotating first and zeroing y after keeps only the part of the drag that lies along the
         // rotated x bar.
-        diff = Rot * (Vector3)diff;
+        diff = Quaternion.Inverse(Rot) * (Vector3)diff;
         diff.y = 0;
         LastDragPos = curPos;
         OnDragTool?.Invoke(diff);
@@ -261,9 +261,9 @@ public class EditableAnimScaleTool : EditableAnimTool
     private void OnDragY(Vector2 mousePos)
     {
         Vector3 worldPos = MousePosToWorldPos(mousePos);
-        Vector2 curPos = new Vector2(LastDragPos.x, worldPos.y);
+        Vector2 curPos = new Vector2(worldPos.x, worldPos.y);
         Vector2 diff = curPos - LastDragPos;
-        diff = Rot * (Vector3)diff;
+        diff = Quaternion.Inverse(Rot) * (Vector3)diff;
         diff.x = 0;
         LastDragPos = curPos;
         OnDragTool?.Invoke(diff);
