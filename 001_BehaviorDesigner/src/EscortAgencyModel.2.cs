@@ -733,8 +733,8 @@ public class EscortAgencyModel : ModelBase<EscortAgencyModel>, IBuildingModel, I
         var data = mUserData.Data;
         if (data == null) return;
 
-        // Orders held by a departing disciple are dropped without a reward and without returning
-        // their ManPower to FreeManPower.
+        // Orders held by a departing disciple are dropped without a reward; their ManPower is
+        // returned to FreeManPower.
         using (ListPool<int>.Block(out var watingRemove))
         {
             foreach (var item in data.StartedOrderMap)
@@ -746,6 +746,7 @@ public class EscortAgencyModel : ModelBase<EscortAgencyModel>, IBuildingModel, I
             }
             foreach (var item in watingRemove)
             {
+                data.FreeManPower += data.StartedOrderMap[item].ManPower;
                 data.StartedOrderMap.Remove(item);
             }
         }
