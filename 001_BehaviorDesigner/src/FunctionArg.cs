@@ -1419,7 +1419,7 @@ public class FunctionArg
     private static string BuildingInfoID_Desc(CustomFunction function, FunctionArg arg)
     {
         var info = SingletonMonoBehaviour<BuildingModel>.Instance.GetBuildingInfoByID(arg.IntValue);
-        var desc = Singleton<LocalizationManager>.Instance.GetText(info.NameID);
+        var desc = info != null ? Singleton<LocalizationManager>.Instance.GetText(info.NameID) : null;
         return desc;
     }
 
@@ -1930,9 +1930,10 @@ public class FunctionArg
             //先确保地图ID和地域ID齐全
             var mapID = subStrs[0];
             var regionID = subStrs[1];
-            var mapInfoName = SingletonMonoBehaviour<MapModel>.Instance.GetMapInfo(mapID).GetName();
+            var mapInfo = SingletonMonoBehaviour<MapModel>.Instance.GetMapInfo(mapID);
+            var mapInfoName = mapInfo?.GetName();
             var regionInfo = SingletonMonoBehaviour<MapModel>.Instance.GetRegionInfo(mapID, regionID);
-            if (regionInfo != null)
+            if (mapInfo != null && regionInfo != null)
             {
                 //地域名称可能有颜色要去掉
                 var regionName = regionInfo.GetName().StripColorTags();
