@@ -515,7 +515,7 @@ public partial class FunctionModel : ModelBase<FunctionModel>, IModel
     private FunctionReturnData DisableAllianceInvade(CustomFunction function, Context context)
     {
         var disableInvade = GetArgBoolValue(function, 0, context);
-        SingletonMonoBehaviour<AllianceModel>.Instance.mUserData.DisableInvade = !disableInvade;
+        SingletonMonoBehaviour<AllianceModel>.Instance.mUserData.DisableInvade = disableInvade;
 
         return null;
     }
