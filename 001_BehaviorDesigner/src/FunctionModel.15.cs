@@ -887,7 +887,7 @@ public partial class FunctionModel : ModelBase<FunctionModel>, IModel
 				var itemID = SingletonMonoBehaviour<ItemModel>.Instance.CloneItemData(targetItem, false);
 				var unlock = false;
 					
-				arg = function.GetArg(2).GetValue(context);
+				arg = function.GetArg(2)?.GetValue(context);
 				// Argument 2 is optional; when it gives no value the equipment stays locked off.
 				if(arg != null)
 				{
