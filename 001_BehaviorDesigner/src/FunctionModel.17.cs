@@ -312,7 +312,7 @@ public partial class FunctionModel : ModelBase<FunctionModel>, IModel
         // BattleEntity.
         var battleEntityList = battleEntityListReturnData.ObjectValue as List<object>;
         RecycleReturnData(battleEntityListReturnData);
-        if (battleEntityList.Count > 0)
+        if (battleEntityList != null && battleEntityList.Count > 0)
         {
             var battleEntityListCopy = ListPool<object>.Get();
             battleEntityListCopy.AddRange(battleEntityList);
@@ -429,7 +429,7 @@ public partial class FunctionModel : ModelBase<FunctionModel>, IModel
         var battleEntityList = battleEntityListReturnData.ObjectValue as List<object>;
         RecycleReturnData(battleEntityListReturnData);
 
-        if (battleEntityList.Count > 0)
+        if (battleEntityList != null && battleEntityList.Count > 0)
         {
             var formulaStrReturnData = function.GetArg(1).GetValue(context);
             var formulaStr = formulaStrReturnData.ObjectValue as string;
@@ -468,7 +468,7 @@ public partial class FunctionModel : ModelBase<FunctionModel>, IModel
         var mapEntityList = mapEntityListReturnData.ObjectValue as List<string>;
         RecycleReturnData(mapEntityListReturnData);
 
-        if (mapEntityList.Count > 0)
+        if (mapEntityList != null && mapEntityList.Count > 0)
         {
             var mapEntityListCopy = ListPool<string>.Get();
             foreach (var mapEntity in mapEntityList)
