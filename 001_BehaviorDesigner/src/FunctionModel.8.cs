@@ -996,12 +996,11 @@ public partial class FunctionModel : ModelBase<FunctionModel>, IModel
 
         if (list != null)
         {
-            // Each position swaps only with a later one (Random.Range's int overload excludes the
-            // upper bound), so an element is never swapped with itself. For a 3-element list, i=0
-            // picks 1 or 2, and i=1 must pick 2.
+            // Each position swaps with itself or a later one (Random.Range's int overload excludes the
+            // upper bound). For a 3-element list, i=0 picks 0, 1 or 2, and i=1 picks 1 or 2.
             for (int i = 0; i < list.Count - 1; i++)
             {
-                int randomIndex = UnityEngine.Random.Range(i + 1, list.Count);
+                int randomIndex = UnityEngine.Random.Range(i, list.Count);
                 object temp = list[i];
                 list[i] = list[randomIndex];
                 list[randomIndex] = temp;
