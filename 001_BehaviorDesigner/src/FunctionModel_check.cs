@@ -909,9 +909,9 @@ public partial class FunctionModel : ModelBase<FunctionModel>
         var parsedText = Util.ParseMartialMoveText(text);
 
         var equal = GetArgBoolValue(function, 2, context);
-        // The result is true when the entity's IsMoveDeactive result for the parsed skill and move
+        // The result is true when the negated IsMoveDeactive result for the parsed skill and move
         // matches the flag.
-        result.BoolValue = (be.IsMoveDeactive(parsedText.Item1, parsedText.Item2)) == equal;
+        result.BoolValue = (!be.IsMoveDeactive(parsedText.Item1, parsedText.Item2)) == equal;
         return result;
     }
 
