@@ -756,7 +756,17 @@ public class GlobalManager : SingletonMonoBehaviour<GlobalManager>
             {
                 Task.Run(() =>
                 {
-                    model.LoadModGameData(modInfo);
+                    try
+                    {
+                        model.LoadModGameData(modInfo);
+                    }
+                    catch (Exception e)
+                    {
+                        lock (erorrSb)
+                        {
+                            erorrSb.AppendLine(e.Message).AppendLine(e.StackTrace);
+                        }
+                    }
                     System.Threading.Interlocked.Increment(ref progress);
                 });
                 maxTaskCount++;
@@ -771,7 +781,17 @@ public class GlobalManager : SingletonMonoBehaviour<GlobalManager>
         {
             foreach(IModel model in fewFilesModelList)
             {
-                model.LoadModGameData(modInfo);
+                try
+                {
+                    model.LoadModGameData(modInfo);
+                }
+                catch (Exception e)
+                {
+                    lock (erorrSb)
+                    {
+                        erorrSb.AppendLine(e.Message).AppendLine(e.StackTrace);
+                    }
+                }
             }
             // The few-files task counts once, after all of its models are loaded.
             System.Threading.Interlocked.Increment(ref progress);
