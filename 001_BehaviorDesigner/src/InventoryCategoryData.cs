@@ -83,7 +83,7 @@ public class InventoryCategoryData : IEnumerable<KeyValuePair<int, InventoryList
     /// </summary>
     public void UpdateDataAfterLoaded()
     {
-        foreach (var pair in ItemsByType)
+        foreach (var pair in new List<KeyValuePair<int, InventoryList>>(ItemsByType))
         {                                  
             for(int i = pair.Value.Count - 1; i >= 0; i--)
             {
@@ -98,9 +98,9 @@ public class InventoryCategoryData : IEnumerable<KeyValuePair<int, InventoryList
                 if (info.Type != pair.Key)
                 {
                     pair.Value.RemoveWithoutGroupAt(i);
-                    // Writes into another list of the dictionary being enumerated; the target list
-                    // must already exist or the indexer throws.
-                    ItemsByType[info.Type].AddWithoutGroup(id);
+                    // Writes into another list of the dictionary; a snapshot is enumerated, so the
+                    // target list is created here when missing.
+                    GetInventoryList(info.Type).AddWithoutGroup(id);
                 }       
             }
             pair.Value.UpdateItemIdsByInfoId(); 
