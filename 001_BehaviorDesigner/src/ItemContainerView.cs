@@ -29,7 +29,7 @@ public class ItemContainerView : MonoBehaviour
 
     private ItemFilter Filter;
 
-    private int SelectedType;  //当前选择的物品类型
+    private int SelectedType = -1;  //当前选择的物品类型
 
     private int ParentItemType;
     private InventoryType m_InventoryType;
@@ -74,7 +74,11 @@ public class ItemContainerView : MonoBehaviour
         FilteredItemIdList = ListPool<int>.Get();
 
         Filter = SingletonMonoBehaviour<ItemModel>.Instance.GetItemFilter();
+        Filter.ItemType = SelectedType;
         FilterUI.SetData(Filter, PanelLayer);
+
+        //更新显示列表
+        UpdateOptionalItemList(true);
     }
     public void Hide()
     {
