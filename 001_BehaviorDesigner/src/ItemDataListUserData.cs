@@ -27,6 +27,7 @@ public class ItemDataListUserData
                     // load.
                     var id = int.Parse(item.Key as string);
                     var itemData = (item.Value as IJsonWrapper).ToObject<ItemData>();
+                    itemData.ID = id;
                     // Older items may only carry Properties keyed by name. These are rewritten
                     // into PropertyMap keyed by property info ID, and names that no longer resolve
                     // are dropped.
