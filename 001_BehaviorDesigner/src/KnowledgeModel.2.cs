@@ -523,14 +523,14 @@ public class KnowledgeModel : ModelBase<KnowledgeModel>, IModel
                 {
                     // 需要存档
                     changed = true;
-                    // 删除旧的武技中的知识
-                    characterInfo.MartialSkillMap.Remove(oldID);
+                    // 删除旧的知识
+                    characterInfo.KnowledgeMap.Remove(oldID);
 
                     if (newID != null)
                     {
                         // 两次操作是为了保证顺序性
                         chrKnowledgeInfo.ID = newID;
-                        // The entry under oldID is left in KnowledgeMap.
+                        // The entry under oldID was removed from KnowledgeMap above.
                         characterInfo.KnowledgeMap[newID] = chrKnowledgeInfo;
                     }
                 }
