@@ -809,7 +809,7 @@ public class LocalizationManager : Singleton<LocalizationManager> {
                                 for (int i = 0; i < 8; i++) {
                                     List<string> list = new List<string>();
                                     dic.Add(i, list);
-                                    string valueStr = reader.GetString(i + 1);
+                                    string valueStr = reader.GetString(i + 1) ?? string.Empty;
                                     string[] values = valueStr.Split('|');
                                     foreach (string value in values) {
                                         list.Add(value);
