@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -701,7 +702,7 @@ namespace MGame
             flagList.Clear();
             TechResearchInfo curResearch = TechnologyModel.Instance.CurSelectResearch;
             LanguageData languageData = curResearch.GetLanguageData();
-            foreach (var flagItem in curResearch.FlagList)
+            foreach (var flagItem in curResearch.FlagList.ToList())
             {
                 string itemId = flagItem.ItemId;
                 // Flags that fail validation are dropped from the research instead of being drawn.
@@ -736,9 +737,13 @@ namespace MGame
                 {
                     if (itemDrop.value >= 0)
                     {
-                        // Flag text is not re-keyed here. The description lookup below uses the
-                        // new ID.
+                        // Flag text is moved to the new ID, which the description lookup below
+                        // uses.
+                        LanguageData data = languageData.ChildMap[flagItem.ItemId];
+                        languageData.ChildMap.Remove(flagItem.ItemId);
                         flagItem.ItemId = (itemDrop.options[itemDrop.value] as ItemOption).item.ID;
+                        data.ID = flagItem.ItemId;
+                        languageData.ChildMap[flagItem.ItemId] = data;
                     }
                 });
                 listContainer[UIElement.DeleteBtn].SetButtonOnClick(() =>
