@@ -147,8 +147,8 @@ public class RegionInfo
                 return data;
             }
 
-            // GetEntityData is dereferenced without a null check here, unlike in GetRegionColor.
-            if (data.HasProperty(EntityProperty.Obstacle))
+            // GetEntityData may return null here, as in GetRegionColor.
+            if (data != null && data.HasProperty(EntityProperty.Obstacle))
             {
                 return data;
             }
