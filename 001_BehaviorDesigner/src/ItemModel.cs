@@ -3521,7 +3521,7 @@ public class ItemModel : ModelBase<ItemModel>, IModel
                             {
                                 // Rows whose first cell is not a number are skipped. Treasures are
                                 // grouped by grade.
-                                if (int.TryParse(reader.GetValue(0).ToString(), out int grade))
+                                if (int.TryParse(reader.GetValue(0)?.ToString(), out int grade))
                                 {
                                     if (!dataMap.TryGetValue(grade, out var list))
                                     {

@@ -160,6 +160,7 @@ public class MapEntityModel : ModelBase<MapEntityModel>, IModel
 		FollowerSet.Clear();
 		AssistantSet.Clear();
 		mMapFunctionEntityDict.Clear();
+		mMapEntitiesMap.Clear();
 		
 		// A null path starts a new game with empty collections and NextTeamID 1.
 		if (path != null)
@@ -183,6 +184,10 @@ public class MapEntityModel : ModelBase<MapEntityModel>, IModel
 				{
 					FollowerSet.Add(entityID);
 				}
+			}
+			else
+			{
+				mUserData.FollowerList = new List<string>();
 			}
 
 			if (mUserData.AssistantList != null)
@@ -433,6 +438,10 @@ public class MapEntityModel : ModelBase<MapEntityModel>, IModel
 						CreateEntityData(spawnEntityInfo.OptionalEntityInfoIDList.GetRandomValue(), 1, entityList);
 						// CreateEntityData returns false for an unknown info ID or a count of 0.
 						// In that case entityList would be empty.
+						if (entityList.Count == 0)
+						{
+							continue;
+						}
 						var entityData = entityList[0];
 						if (entityData is CharacterEntity characterEntity)
 						{
@@ -1461,10 +1470,14 @@ public class MapEntityModel : ModelBase<MapEntityModel>, IModel
 							var entityData = GetEntityData(entityID);
 							if (entityData == null)
 							{
-								isCreate = true;
 								using (ListPool<MapEntityData>.Block(out var entityList))
 								{
 									CreateEntityData(spawnEntityInfo.OptionalEntityInfoIDList.GetRandomValue(), 1, entityList);
+									if (entityList.Count == 0)
+									{
+										continue;
+									}
+									isCreate = true;
 									entityData = entityList[0];
 									if (entityData is CharacterEntity characterEntity)
 									{
@@ -2621,7 +2634,7 @@ public class MapEntityModel : ModelBase<MapEntityModel>, IModel
 					spawnDataMap = new Dictionary<int, SpawnInfo>();
 					while (excelReader.Read())
 					{
-						if (int.TryParse(excelReader.GetValue(0).ToString(), out var id))
+						if (int.TryParse(excelReader.GetValue(0)?.ToString(), out var id))
 						{
 							var spawnInfo = new SpawnInfo
 							{
@@ -2648,7 +2661,7 @@ public class MapEntityModel : ModelBase<MapEntityModel>, IModel
 					excelReader.Read(); // 忽略第一行
 					while (excelReader.Read())
 					{
-						if (int.TryParse(excelReader.GetValue(0).ToString(), out var id))
+						if (int.TryParse(excelReader.GetValue(0)?.ToString(), out var id))
 						{
 							if (spawnDataMap.TryGetValue(id, out var spawnData))
                             {

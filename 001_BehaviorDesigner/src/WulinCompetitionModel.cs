@@ -2754,7 +2754,7 @@ public class WulinCompetitionModel : ModelBase<WulinCompetitionModel>, IModel
                             map = new Dictionary<int, Stratagem>();
                             while (reader.Read())
                             {
-                                if (int.TryParse(reader.GetValue(0).ToString(), out int id))
+                                if (int.TryParse(reader.GetValue(0)?.ToString(), out int id))
                                 {
                                     var data = new Stratagem()
                                     {
