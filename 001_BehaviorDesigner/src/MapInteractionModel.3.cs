@@ -284,7 +284,7 @@ public partial class MapInteractionModel : ModelBase<MapInteractionModel>, IMode
             string id = $"{funName}_{targetEntity.ID}";
             System.Action<int> callback = (result) =>
             {
-                if (result == 0)
+                if (result == 1)
                 {
                     // Accepting the grudge lowers impression by hatred*1500 (hatred 3 gives -4500)
                     // and pays the target money, and both hatred and impression are reset to 0.
@@ -299,7 +299,7 @@ public partial class MapInteractionModel : ModelBase<MapInteractionModel>, IMode
 
                     ItemModel.Instance.AddMoney(-money, MsgShowType.All);
                 }
-                else if (result == 1)
+                else if (result == 0)
                 {
                     // Paying with prestige charges the flat cost and then a percentage loss on
                     // top.
