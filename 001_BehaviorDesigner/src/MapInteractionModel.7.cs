@@ -417,9 +417,9 @@ public partial class MapInteractionModel : ModelBase<MapInteractionModel>, IMode
                             while (excelReader.Read())
                             {
                                 // The first row whose first cell is not an integer ends the
-                                // import, so rows after a blank line are ignored. This code never
-                                // checks the cell for null.
-                                if (!int.TryParse(excelReader.GetValue(0).ToString(), out int id))  // 空行
+                                // import, so rows after a blank line are ignored. An empty cell
+                                // reads as null and also ends the import.
+                                if (!int.TryParse(excelReader.GetValue(0)?.ToString(), out int id))  // 空行
                                     break;
                                 GeneralInteraction data = new GeneralInteraction
                                 {
