@@ -125,10 +125,9 @@ public partial class MapInteractionModel : ModelBase<MapInteractionModel>, IMode
                 if (method != null)
                 {
                     var newFunc = (Action<SpecialInteractionContext>)Delegate.CreateDelegate(typeof(Action<SpecialInteractionContext>), SingletonMonoBehaviour<MapInteractionModel>.Instance, method);
-                    // Add throws if two interactions share a FunctionName, or if this runs twice
-                    // without clearing the map. Several interactions may not point at the same
-                    // method.
-                    SpecialInteractionFunctionMap.Add(info.Value.FunctionName, newFunc);
+                    // Several interactions may share a FunctionName and point at the same method.
+                    // Running this again rebinds each name to its method.
+                    SpecialInteractionFunctionMap[info.Value.FunctionName] = newFunc;
                 }
             }
         }
