@@ -3376,7 +3376,7 @@ public class MapModel : ModelBase<MapModel>, IModel
                     }
                     foreach (var kvp in mGameData.stableInfoMap)
                     {
-                        if (kvp.Value.Region.Equals(srcID))
+                        if (string.Equals(kvp.Value.Location, mapID) && kvp.Value.Region.Equals(srcID))
                         {
                             kvp.Value.Region = targetID;
                         }
@@ -3617,15 +3617,15 @@ public class MapModel : ModelBase<MapModel>, IModel
                 
                 if (srcMapInfo.StartRegionID == srcRegionID)
                 {
-                    var enumerator = this.mMapInfoDict.GetEnumerator();
+                    var enumerator = srcMapInfo.RegionDataDict.GetEnumerator();
                     enumerator.MoveNext();
-                    srcMapInfo.StartRegionID = enumerator.Current.Value.ID;
+                    srcMapInfo.StartRegionID = enumerator.Current.Key;
                 }
                 if (srcMapInfo.MapCenterID == srcRegionID)
                 {
-                    var enumerator = this.mMapInfoDict.GetEnumerator();
+                    var enumerator = srcMapInfo.RegionDataDict.GetEnumerator();
                     enumerator.MoveNext();
-                    srcMapInfo.MapCenterID = enumerator.Current.Value.ID;
+                    srcMapInfo.MapCenterID = enumerator.Current.Key;
                 }
 
                 //刷新地图位置相关数据
