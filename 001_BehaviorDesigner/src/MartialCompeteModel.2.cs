@@ -590,7 +590,24 @@ public partial class MartialCompeteModel : ModelBase<MartialCompeteModel>, IMode
                         var winner = mFightingCompetitors[winnerIndex];
                         var loser = mFightingCompetitors[1 - winnerIndex];
                         PromotionChrIDList.Add(winner.ChrID);
-                        RoundEnd(winner, loser, false);
+                        if (chr0 != null && chr1 != null)
+                        {
+                            RoundEnd(winner, loser, false);
+                        }
+                        else
+                        {
+                            // 对手已不存在则直接晋级
+                            RoundState = 0;
+                            winner.Score++;
+                            var chatTextBuilder = Custom.Util.GetStringBuilder();
+                            chatTextBuilder.Append(Singleton<LocalizationManager>.Instance.GetText(703));
+                            chatTextBuilder.ReplaceParam("ENTITY", (chr0 ?? chr1).GetName());
+                            var questMessageData = PanelQuestMessage.GetQuestMessageData(QuestMessageType.Common);
+                            questMessageData.OnFinish = NextStep;
+                            questMessageData.AddMessage(string.Empty, chatTextBuilder.ToString());
+                            Custom.Util.RecycleStringBuiler(chatTextBuilder);
+                            RecordModel.Instance.ShowQuestMessage(questMessageData);
+                        }
                     }
                     else
                     {
