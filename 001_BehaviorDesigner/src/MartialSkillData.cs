@@ -460,6 +460,10 @@ public class MartialSkillData
         usedPotential = 0;
         for (int i = 0; i < maxIncreaseLvl; i++)
         {
+            if (this.lvl >= 500)
+            {
+                break;
+            }
             int missingExp = this.GetRemainingExpForNextLevel();
             int pointsRequired = Mathf.CeilToInt(missingExp / (float)improvePerPoint);
 
@@ -495,6 +499,10 @@ public class MartialSkillData
         this.Exp += amount;
         for (int i = 0; i < maxIncreaseLvl; i++)
         {
+            if (this.lvl >= 500)
+            {
+                break;
+            }
             int requiredExp = this.GetRequireExp();
             if (this.Exp >= requiredExp)
             {
