@@ -420,9 +420,9 @@ public class MartialSkillInfo : IFormularIDCheck, IModifierIDCheck
 		int num = (int)animType;
 		if (CommonAnimIDsMap.TryGetValue(skillType, out var value) && num < value.Count)
 		{
-			// Slots filled by InitCommonAnim or SetAnimID start at 0, which counts as present;
-			// only a negative ID is treated as absent.
-			return value[num] >= 0;
+			// Slots filled by InitCommonAnim or SetAnimID start at 0, which counts as absent;
+			// only a positive ID is treated as present.
+			return value[num] > 0;
 		}
 		return false;
 	}
@@ -645,8 +645,8 @@ public class MartialSkillInfo : IFormularIDCheck, IModifierIDCheck
 	}
 
 	/// <summary>
-	/// IDs start from 0 here, so the first anim gets ID 1; CopyAnim starts from -1, so a first copy
-	/// gets ID 0.
+	/// IDs start from 0 here, so the first anim gets ID 1; CopyAnim starts from 0 too, so a first copy
+	/// also gets ID 1.
 	/// </summary>
 	public AvatarAnimInfo AddAnim()
 	{
@@ -678,7 +678,7 @@ public class MartialSkillInfo : IFormularIDCheck, IModifierIDCheck
 		{
 			AnimInfoMap = new Dictionary<int, AvatarAnimInfo>();
 		}
-		int num = -1;
+		int num = 0;
 		foreach (KeyValuePair<int, AvatarAnimInfo> item in AnimInfoMap)
 		{
 			int key = item.Key;
