@@ -48,9 +48,9 @@ public class ModFixer
         foreach (var pair in martialSkillInfos)
         {
             var skillInfo = pair.Value;
-            // Skills are filtered on a ModID of 0 rather than on the given modID, so this step
-            // touches every skill that has any ModID.
-            if (skillInfo.ModID == 0 || skillInfo.ActiveMovesListMap == null)
+            // Skills are filtered on the given modID, so this step touches only the skills of
+            // that pack.
+            if (skillInfo.ModID != modID || skillInfo.ActiveMovesListMap == null)
             {
                 continue;
             }
@@ -536,13 +536,13 @@ public class ModFixer
     {
         foreach (var kv in RandomQuestModel.Instance.mQuestInfoMap)
         {
-            if (kv.Value.ModID != modID)
+            if (kv.Value.ModID != modID || kv.Value.QuestStages == null)
             {
                 continue;
             }
 
-            // QuestStages is iterated without a null check, so every quest of the pack must have a
-            // stage list here.
+            // Quests of the pack without a stage list are skipped above, so QuestStages is
+            // non-null here.
             foreach (var stage in kv.Value.QuestStages)
             {
                 // A stage that already has a list is left as is. Otherwise the single traced
