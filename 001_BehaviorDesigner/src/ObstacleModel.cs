@@ -310,7 +310,7 @@ public class ObstacleModel : ModelBase<ObstacleModel>, IModel
         }
 
         // 随机获取要创建障碍实体的区域
-        while (regionList.Count >= this.mGameData.InitObstacleAmount)
+        while (regionList.Count > this.mGameData.InitObstacleAmount)
         {
             int index = UnityEngine.Random.Range(0, regionList.Count);
             regionList.RemoveAt(index);
