@@ -566,7 +566,7 @@ public class PanelArchive : PanelBase
     /// </summary>
     private void OnClearModBtn()
     {
-        foreach (var modID in SelectedSlotData.ModList)
+        foreach (var modID in SelectedSlotData.ModList ?? Enumerable.Empty<ulong>())
         {
             var modInfo = ModManager.GetModInfo(modID);
             if (modInfo != null)
