@@ -20,6 +20,8 @@ public class PanelCharacterDetailWithList : PanelBase
 
     UIAccess UIType;
 
+    float? TimeScaleBeforeShow;
+
     /// <summary>
     /// Maps a recycled list item's transform instance ID to the character it currently shows. The
     /// toggle handler is attached once per item, and this map lets it find the item's current
@@ -45,6 +47,7 @@ public class PanelCharacterDetailWithList : PanelBase
         if (!RuntimeSetting.IsSettingEffective(PanelSettingFlags.ShowRecord))
         {
             mContainer["root/CharacterDetailUI/EmptyRoot"].Active = true;
+            TimeScaleBeforeShow = Time.timeScale;
             Time.timeScale = 0;
         }
         else
@@ -102,10 +105,15 @@ public class PanelCharacterDetailWithList : PanelBase
         EventDispatcher.RemoveListener<int>("Character.OnNameChanged", OnNameChanged);
         if (BattleManager.Instance.BattleState != BattleState.Exited)
         {
-            // timeScale is restored only if a battle has not exited. Otherwise the value set in
-            // Show stays in effect.
+            // timeScale is restored from the battle state if a battle has not exited. Otherwise the
+            // value from before Show is restored if Show paused time.
             Time.timeScale = BattleManager.Instance.Paused ? 0 : (int)BattleManager.Instance.PlaySpeed; ;
         }
+        else if (TimeScaleBeforeShow.HasValue)
+        {
+            Time.timeScale = TimeScaleBeforeShow.Value;
+        }
+        TimeScaleBeforeShow = null;
 
         //停止所有的协程，防止tween打断
         this.StopAllCoroutines();
