@@ -74,8 +74,9 @@ public class PanelCropDetail : PanelBase
                     EventText.text = LocalizationManager.Instance.GetText(40345.ToString());
                 }
             }
-            // The Event container is never toggled in this branch, only the EventText object. The
-            // empty-field branch below hides the container itself.
+            // The Event container is always shown in this branch; the EventText object decides
+            // visibility. The empty-field branch below hides the container itself.
+            mContainer["Event"].Active = true;
             mContainer["Status"].Active = true;
             if (fieldData.Crop.Products != null && fieldData.Crop.Products.Count > 0)
             {
