@@ -528,9 +528,11 @@ public class PanelEditMapEntity : PanelBase
         // Passing an empty name to Switch is used here to reset ContentRoot before a tab is
         // chosen.
         mContainer["ContentRoot"].Switch(string.Empty);
-        // Turning on the first catalog toggle loads its tree. If that catalog was already current,
-        // no reload happens, because of the check in the toggle handler.
-        mContainer[mCatalogToggleItemList.GetItem(0)].Toggle.isOn = true;
+        // Turning on the first catalog toggle loads its tree. The current type is reset and the
+        // handler is invoked by hand, so the tree is rebuilt even when that catalog was current.
+        mCatalogType = -1;
+        mContainer[mCatalogToggleItemList.GetItem(0)].Toggle.SetIsOnWithoutNotify(true);
+        mContainer[mCatalogToggleItemList.GetItem(0)].Toggle.onValueChanged.Invoke(true);
     }
 
     public override void Refresh(params object[] args)
