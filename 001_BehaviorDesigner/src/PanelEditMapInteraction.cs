@@ -453,7 +453,7 @@ public class PanelEditMapInteraction : PanelBase
 					}
 					specialInteraction.Catalog = treeNode.Item.GetName();
 					CatalogTree.CreateNode(TreeViewCustomItemType.MapInteraction, specialInteraction.ModID, specialInteraction.ID, specialInteraction.Name, treeNode);
-					SingletonMonoBehaviour<MapInteractionModel>.Instance.SaveSpecialInteracion(interaction);
+					SingletonMonoBehaviour<MapInteractionModel>.Instance.SaveSpecialInteracion(specialInteraction);
 				}
 				else
 				{
