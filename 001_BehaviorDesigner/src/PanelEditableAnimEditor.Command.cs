@@ -243,6 +243,10 @@ public partial class PanelEditableAnimEditor
             {
                 RemoveValueFromData(CurAnimData.ColorCurve, index);
             }
+            if (inEditFrame.Events.Changed)
+            {
+                RemoveValueFromData(CurAnimData.EventCurve, index);
+            }
             if (inEditFrame.SpriteTrans.Position.Changed)
             {
                 RemoveValueFromData(CurAnimData.SpriteTrans.PositionCurve, index);
