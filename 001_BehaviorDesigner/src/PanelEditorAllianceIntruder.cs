@@ -104,18 +104,20 @@ public class PanelEditorAllianceIntruder : PanelBase
                 container["LevelInputField"].InputField.text = chrIntruder.Level.ToString();
                 container["CountInputField"].SetInputFieldOnEndEdit(value =>
                 {
+                    if (!int.TryParse(value, out int count)) return;
                     var data = type.IntruderDataMap[chrInfo.ID];
                     type.IntruderDataMap[chrInfo.ID] = new IntruderData()
                     {
-                        Count = int.Parse(value), Level = data.Level,
+                        Count = count, Level = data.Level,
                     };
                 });
                 container["LevelInputField"].SetInputFieldOnEndEdit(value =>
                 {
+                    if (!int.TryParse(value, out int level)) return;
                     var data = type.IntruderDataMap[chrInfo.ID];
                     type.IntruderDataMap[chrInfo.ID] = new IntruderData()
                     {
-                        Level = int.Parse(value), Count = data.Count
+                        Level = level, Count = data.Count
                     };
                 });
                 container["DeleteBtn"].SetButtonOnClick(() =>
