@@ -727,10 +727,10 @@ public class PanelEditorCharacter : PanelBase
 			mContainer["ClothRoot"]["EditRoot"].Active = isOn;
 			if (isOn)
 			{
-				// The first cloth gender is selected without notify, so the cloth list is only
-				// cleared, not filled, until a gender toggle changes.
+				// The first cloth gender is selected without notify, and its list is refreshed
+				// directly so the add button targets that gender.
 				mContainer[ClothGenderList.GetItem(0)].CustomToggle.SetIsOnWithoutNotify(true);
-				ClothList.Clear(true);
+				UpdatePresetClothList(0);
 			}
 			else
 			{
@@ -2582,7 +2582,7 @@ public class PanelEditorCharacter : PanelBase
 			TreeNode<ITreeViewCustomItem> selectedNode = CatalogTree.SelectedNode;
 			// F2 renames a non-default catalog of the side being edited, mod or base; a name
 			// already used by a catalog of the same side is rejected.
-			if (selectedNode.Item is TreeViewCustomCatalog catalog && !catalog.IsDefault && catalog.IsMod == (mModID != 0))
+			if (selectedNode != null && selectedNode.Item is TreeViewCustomCatalog catalog && !catalog.IsDefault && catalog.IsMod == (mModID != 0))
 			{
 				Action<string> callback = (value) => {
 					if (string.IsNullOrEmpty(value))

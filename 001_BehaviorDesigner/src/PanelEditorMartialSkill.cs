@@ -3245,7 +3245,7 @@ public class PanelEditorMartialSkill : PanelBase
                 var selectedNode = CatalogTree.SelectedNode;
                 // F2 renames a catalog. The default catalog and catalogs of the other kind, mod or
                 // base, cannot be renamed.
-                if (selectedNode.Item is TreeViewCustomCatalog catalog && !catalog.IsDefault && catalog.IsMod == (mModID != 0))
+                if (selectedNode != null && selectedNode.Item is TreeViewCustomCatalog catalog && !catalog.IsDefault && catalog.IsMod == (mModID != 0))
                 {
                     Action<string> cb = (value) =>
                     {
