@@ -346,6 +346,7 @@ public class PanelEditorCharacterAvatar : PanelBase
                 // chosen skill with the same keys, so animation IDs stay as in the source.
                 mMartialInfo.AnimInfoMap.Clear();
                 mMartialInfo.CommonAnimIDsMap.Clear();
+                mCurAnimInfo = null;
                 foreach(var pair in otherMartial.AnimInfoMap)
                 {
                     //考虑到copyanim也会clone效果表导致ID不固定，所以另外写
