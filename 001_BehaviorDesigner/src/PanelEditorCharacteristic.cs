@@ -400,9 +400,9 @@ public class PanelEditorCharacteristic : PanelBase
                     TransformContainer trans = mContainer[MutexList.InstantiateItem()];
                     trans["Name"].Text.text = insCharacteristic.Name;
                     // An emptied list is set back to null rather than left empty. This matches the
-                    // null-means-none convention checked elsewhere. Only this trait's side is
-                    // removed here; the other trait keeps its entry.
-                    trans["DeleteBtn"].SetButtonOnClick(() => { mCharacteristic.MutexList.Remove(id); if (mCharacteristic.MutexList.Count == 0) { mCharacteristic.MutexList = null; } UpdateMutexList();});
+                    // null-means-none convention checked elsewhere. Both sides are removed here,
+                    // so the other trait drops its entry too.
+                    trans["DeleteBtn"].SetButtonOnClick(() => { mCharacteristic.MutexList.Remove(id); if (mCharacteristic.MutexList.Count == 0) { mCharacteristic.MutexList = null; } insCharacteristic.MutexList?.Remove(mCharacteristic.ID); if (insCharacteristic.MutexList != null && insCharacteristic.MutexList.Count == 0) { insCharacteristic.MutexList = null; } UpdateMutexList();});
                 }
             }
         }
@@ -486,6 +486,10 @@ public class PanelEditorCharacteristic : PanelBase
                 foreach (var key in mCharacteristic.MutexList)
                 {
                     var insCharacteristic = SingletonMonoBehaviour<CharacterModel>.Instance.GetCharacteristic(key);
+                    if (insCharacteristic == null)
+                    {
+                        continue;
+                    }
                     insCharacteristic.MutexList?.Remove(mCharacteristic.ID);
                     if (insCharacteristic.MutexList != null && insCharacteristic.MutexList.Count == 0)
                     {
