@@ -247,9 +247,9 @@ public class PanelEditorFormularList : PanelBase
                 // shown.
                 if (formular != null)
                 {
-                    // Copy always uses the selected node's parent, so it assumes a formula node is
-                    // selected; a selected root catalog has no parent.
-                    var targetNode = CatalogTree.SelectedNode.Parent;
+                    // A selected formula node copies into its parent catalog; a selected catalog
+                    // node without a parent copies into itself.
+                    var targetNode = CatalogTree.SelectedNode.Parent != null ? CatalogTree.SelectedNode.Parent : CatalogTree.SelectedNode;
 
                     // Mod公式增加在非Mod节点处
                     if (formular.ModID > 0 && !targetNode.Item.IsModCatalog())
@@ -287,7 +287,7 @@ public class PanelEditorFormularList : PanelBase
 
     void OnRemoveFormularBtnClick()
     {
-        if (mFormular == null || mFormular.ModID != ModManager.CurModID)
+        if (mFormular == null || mFormular.ModID != ModManager.CurModID || !(CatalogTree.SelectedNode?.Item is TreeViewCustomItem))
         {
             return;
         }
@@ -300,6 +300,7 @@ public class PanelEditorFormularList : PanelBase
                 FormularModel.Instance.RemoveFormular(mFormular);
                 var parentNode = CatalogTree.SelectedNode.Parent;
                 parentNode.Nodes.Remove(CatalogTree.SelectedNode);
+                mFormular = null;
             }
         };
         var content = LocalizationManager.Instance.Format("删除后将无法恢复，是否确实要删除{0}？", mFormular.ID);
