@@ -154,6 +154,7 @@ public class PanelEditorGoods : PanelBase
             {
                 if (QualityMinDropdown.value != -1)
                 {
+                    DirtyMap.Add(nameof(MinQuality));
                     MinQuality = MaxQuality;
                     QualityMinDropdown.SetValueWithoutNotify(MinQuality);
                 }
@@ -469,11 +470,15 @@ public class PanelEditorGoods : PanelBase
     /// <param name="value"></param>
     void OnEndEditStock(string value)
     {
-        // A canceled edit drops the dirty mark so confirm leaves stock untouched. CanCancel is
+        // A canceled edit drops the dirty mark, unless the restored text still shows an earlier
+        // committed value, so confirm leaves stock untouched. CanCancel is
         // cleared, likely so the same cancel key does not also close the panel.
         if (StockInput.wasCanceled)
         {
-            DirtyMap.Remove(nameof(Stock));
+            if (value != Stock.ToString())
+            {
+                DirtyMap.Remove(nameof(Stock));
+            }
             GameTempValue.CanCancel = false;
         }
         else
@@ -511,7 +516,10 @@ public class PanelEditorGoods : PanelBase
     {
         if (PointInput.wasCanceled)
         {
-            DirtyMap.Remove(nameof(Point));
+            if (value != Point.ToString())
+            {
+                DirtyMap.Remove(nameof(Point));
+            }
             GameTempValue.CanCancel = false;
         }
         else

@@ -266,8 +266,12 @@ public class PanelEditorShopItem : PanelBase
     {
         if (ProbabilityInput.wasCanceled)
         {
-            DirtyMap.Remove("Probability");
-            // A cancelled edit keeps the old value and is not counted as a change; CanCancel is
+            if (value != Probability.ToString())
+            {
+                DirtyMap.Remove("Probability");
+            }
+            // A cancelled edit keeps the old value and is not counted as a change, unless the
+            // restored text still shows an earlier committed value; CanCancel is
             // cleared, presumably so the same Escape does not also close the panel.
             GameTempValue.CanCancel = false;
             return;
@@ -292,7 +296,10 @@ public class PanelEditorShopItem : PanelBase
     {
         if (MaxInput.wasCanceled)
         {
-            DirtyMap.Remove("MaxAmount");
+            if (value != Max.ToString())
+            {
+                DirtyMap.Remove("MaxAmount");
+            }
             GameTempValue.CanCancel = false;
             return;
         }
@@ -324,7 +331,10 @@ public class PanelEditorShopItem : PanelBase
     {
         if (MinInput.wasCanceled)
         {
-            DirtyMap.Remove("MinAmount");
+            if (value != Min.ToString())
+            {
+                DirtyMap.Remove("MinAmount");
+            }
             GameTempValue.CanCancel = false;
             return;
         }
