@@ -76,7 +76,7 @@ public class PanelEditorHelp : PanelBase
     /// <summary>
     /// 当前帮助信息ID
     /// </summary>
-    private int CurID;
+    private int CurID = -1;
     public override void Init(params object[] args)
     {
         mContainer["CloseBtn"].SetButtonOnClick(OnCloseBtn);
@@ -285,6 +285,8 @@ public class PanelEditorHelp : PanelBase
                     var helpRoot = CatalogTree.GetSelectedNode().Parent.Data.mContent as EditorHelpRoot;
                     helpRoot.IDList.Remove(CurID);
                     CatalogTree.RemoveNode(CatalogTree.GetSelectedNode());
+                    CurID = -1;
+                    mContainer["ContentRoot"].Active = false;
                 }
             };
             UIManager.Instance.OpenUnique(PanelEnum.Prompt, new PromptData()
