@@ -282,6 +282,7 @@ public class PanelEditorInjury : PanelBase
                 // The list is rebuilt so the new injury gets a row; UpdateCurInjuryInfo then shows
                 // the new injury instead of the first row that the rebuild selected.
                 UpdateInjuryList();
+                mInjuryID = injuryInfo.ID;
                 UpdateCurInjuryInfo();
             }
         });
