@@ -383,9 +383,13 @@ public class PanelEditorKnowledge : PanelBase
                 if (_result == null)
                 {
                     KnowledgeSkillInfo martialInfo = SingletonMonoBehaviour<KnowledgeModel>.Instance.CloneKnowledgeInfo(mKnowledgeInfo, newID, mModID);
-                    // This assumes a skill node, not a catalog, is selected, since its parent is
-                    // used as the catalog.
+                    // With a skill node selected its parent is used as the catalog; a selected
+                    // catalog node is used directly.
                     TreeViewNode catalogNode = CatalogTree.GetSelectedNode().Parent;
+                    if (catalogNode == null)
+                    {
+                        catalogNode = CatalogTree.GetSelectedNode();
+                    }
 
                     // idx stays 0 when the parent is not a catalog root, so the first child gets
                     // selected.
@@ -468,7 +472,7 @@ public class PanelEditorKnowledge : PanelBase
     private void OnDeleteBtn()
     {
         if (!CanEdit()) return;
-        if (mKnowledgeInfo != null)
+        if (mKnowledgeInfo != null && CatalogTree.GetSelectedNode().Parent != null)
         {
             // Inside a mod, built-in skills (ModID 0) are silently skipped. CanEdit has already
             // shown a prompt when a mod is active.
