@@ -254,6 +254,7 @@ public class PanelEditorLanguageData : PanelBase
                 string text = TextInput.text;
                 // The placeholder is inserted at the last recorded caret. For example, with caret
                 // 3 in "abcdef", ENTITY gives "abc[ENTITY]def".
+                mLastCaretPos = Mathf.Clamp(mLastCaretPos, 0, text.Length);
                 TextInput.SetTextWithoutNotify(text.Insert(mLastCaretPos, "["+ str + "]"));
                 TextInput.ActivateInputField();
             });
