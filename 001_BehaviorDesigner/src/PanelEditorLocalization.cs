@@ -327,9 +327,13 @@ public class PanelEditorLocalization : PanelBase
 
     public void OnAddBtnClick()
     {
-        // New texts always take the next ID after the range's highest one, e.g. texts 1000-1004
-        // give 1005; the ID may fall outside the range's capacity.
+        // New texts take the next unused ID after the range's highest one, e.g. texts 1000-1004
+        // give 1005; the ID may fall outside the range's capacity, where used IDs are skipped.
         mLastTextID += 1;
+        while (Singleton<LocalizationManager>.Instance.ContainsText(mLastTextID.ToString()))
+        {
+            mLastTextID += 1;
+        }
         Singleton<LocalizationManager>.Instance.SetText(mLastTextID, string.Empty);
         CurrentTextID = mLastTextID;
         UpdateLocalizationTexts();
