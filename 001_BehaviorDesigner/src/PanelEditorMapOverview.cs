@@ -346,6 +346,9 @@ public class PanelEditorMapOverview : PanelBase
     /// </summary>
     void MoveMap(int direction)
     {
+        if (CurMapInfo == null)
+            return;
+
         // DirectionArray is indexed 0-7; the arrow keys pass 1, 6, 3 and 4.
         Direction dir = SingletonMonoBehaviour<MapModel>.Instance.mGameData.DirectionArray[direction];
         // Moving shifts every region's stored coordinates, not the view, so the grid is resized
