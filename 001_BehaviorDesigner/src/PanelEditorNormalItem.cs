@@ -62,6 +62,7 @@ public class PanelEditorNormalItem : PanelBase
 
         mMaxAmountInput.text = mItem.MaxAmount.ToString();
 
+        mDropdown.SetValueWithoutNotify(0);
         OnSelectItemType(0);
     }
 
