@@ -229,10 +229,11 @@ public class PanelEditorPerformModifier : PanelBase
             case VariableValueType.Value:
                 int intValue;
                 // In Value mode the stack shows at least 1. A null, empty, non-numeric or below-1
-                // value displays "1", but the data only changes on the next end-edit.
+                // value displays "1", and the data is set to match.
                 if (string.IsNullOrEmpty(CurrentData.Stack.value) || !int.TryParse(CurrentData.Stack.value, out intValue) || intValue < 1)
                 {
                     StackInput.SetTextWithoutNotify("1");
+                    CurrentData.Stack.value = "1";
                 }
                 else
                 {
