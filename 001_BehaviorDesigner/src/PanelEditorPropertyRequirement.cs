@@ -61,8 +61,14 @@ public class PanelEditorPropertyRequirement : PanelBase
     }
     public override void OnConfirm()
     {
-        // The value field must hold an integer, since int.Parse throws on other text.
-        Callback((CharacterPropertyType)PropertyValues[PropertyDropdown.value], CompareTypeDropdown.value, int.Parse(ValueInputField.text));
+        // The value field must hold an integer; other text keeps the dialog open for correction.
+        int value;
+        if (!int.TryParse(ValueInputField.text, out value))
+        {
+            ValueInputField.ActivateInputField();
+            return;
+        }
+        Callback((CharacterPropertyType)PropertyValues[PropertyDropdown.value], CompareTypeDropdown.value, value);
         UIManager.Instance.Close(this);
     }
 
