@@ -1748,7 +1748,7 @@ public class PanelEditorQuest : PanelBase
 			if (!string.IsNullOrEmpty(CurStage.LocationID) && !string.IsNullOrEmpty(CurStage.RegionID))
 			{
 				// The text stays empty unless both IDs are set and the region resolves.
-				var mapName = SingletonMonoBehaviour<MapModel>.Instance.GetMapInfo(CurStage.LocationID).GetName();
+				var mapName = SingletonMonoBehaviour<MapModel>.Instance.GetMapInfo(CurStage.LocationID)?.GetName();
 				var region = SingletonMonoBehaviour<MapModel>.Instance.GetRegionInfo(CurStage.LocationID, CurStage.RegionID);
 				if (region != null)
 				{
