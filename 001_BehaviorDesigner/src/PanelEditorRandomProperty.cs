@@ -22,7 +22,7 @@ public class PanelEditorRandomProperty : PanelBase
 
     List<int> ItemSubTypeList = new List<int>();
     List<CharacterPropertyType> SelectablePropertyList = new List<CharacterPropertyType>();
-    string CurID;
+    string CurID = string.Empty;
 
     /// <summary>
     /// Builds every editor widget and binds its handler once. Each handler looks up the entry under
@@ -135,6 +135,7 @@ public class PanelEditorRandomProperty : PanelBase
                     parent.Data.mChildren[i].mContent = SingletonMonoBehaviour<ItemModel>.Instance.mGameData.RandomPropertyMap[root.RandomPropertyIDList[i]];
                 }
             }
+            CurID = value;
             CatalogTree.RefreshNode(parent);
             // The selected node keeps its position while its content changes. Setting the toggle
             // again reloads the detail pane for the renamed entry.
@@ -773,6 +774,8 @@ public class PanelEditorRandomProperty : PanelBase
         {
             SingletonMonoBehaviour<ItemModel>.Instance.mGameData.RandomPropertyMap.Remove(CurID);
             ((CatalogTree.GetSelectedNode().Parent.Data.mContent as EditorRandomPropertyRoot).RandomPropertyIDList).Remove(CurID);
+            CurID = string.Empty;
+            mContainer["BaiscInfoRoot"].Active = false;
             CatalogTree.RemoveNode(CatalogTree.GetSelectedNode());
         }
     }
