@@ -2807,9 +2807,9 @@ public class PanelEditorRandomQuest : PanelBase
             {
                 foreach (KeyValuePair<string, RandomQuestItemWeightItem> pairs in mItemClipBoard)
                 {
-                    // Pasted entries are the clipboard objects themselves, so pasting twice puts
-                    // the same objects in both places.
-                    m_SelectedRandomItem.WeightItemMap[pairs.Key] = pairs.Value;
+                    // Pasted entries are copies of the clipboard objects, so each item owns its
+                    // own weights.
+                    m_SelectedRandomItem.WeightItemMap[pairs.Key] = pairs.Value.CloneObject(true);
                 }
             }
 
@@ -2937,8 +2937,18 @@ public class PanelEditorRandomQuest : PanelBase
                 }
                 UpdateSelectedMapRegion();
             }
-            // Entity, item and stage references to map regions by index are not adjusted here.
+            // Entity and item references to map regions by index are shifted to follow the removal;
+            // stage references are not adjusted here.
             mCurQuest.MapRegionList.RemoveAt(mapRegionIdx);
+            foreach (RandomQuestEntityInfo entityInfo in mCurQuest.EntityInfoList)
+            {
+                entityInfo.MapRegionIdx = RemapRemovedRegionIdx(entityInfo.MapRegionIdx, mapRegionIdx);
+                entityInfo.MovePositionIdx = RemapRemovedRegionIdx(entityInfo.MovePositionIdx, mapRegionIdx);
+            }
+            foreach (RandomQuestItemInfo itemInfo in mCurQuest.RandomItemList)
+            {
+                itemInfo.PlaceMapRegionIdx = RemapRemovedRegionIdx(itemInfo.PlaceMapRegionIdx, mapRegionIdx);
+            }
             UpdateMapRegionItemList(false);
         });
         container.SetToggleOnValueChanged(delegate (bool isOn)
@@ -2979,9 +2989,32 @@ public class PanelEditorRandomQuest : PanelBase
             m_MapRegionItemList.TryGetItemIndex(transform, out int currentIndex);
             // Dragging swaps the two regions in place.
             mCurQuest.MapRegionList.Swap(currentIndex, target.Index);
+            foreach (RandomQuestEntityInfo entityInfo in mCurQuest.EntityInfoList)
+            {
+                entityInfo.MapRegionIdx = SwapRegionIdx(entityInfo.MapRegionIdx, currentIndex, target.Index);
+                entityInfo.MovePositionIdx = SwapRegionIdx(entityInfo.MovePositionIdx, currentIndex, target.Index);
+            }
+            foreach (RandomQuestItemInfo itemInfo in mCurQuest.RandomItemList)
+            {
+                itemInfo.PlaceMapRegionIdx = SwapRegionIdx(itemInfo.PlaceMapRegionIdx, currentIndex, target.Index);
+            }
 
             UpdateMapRegionItemList(false);
         };
+    }
+
+    private static int RemapRemovedRegionIdx(int idx, int removedIdx)
+    {
+        if (idx > removedIdx)
+            return idx - 1;
+        return idx == removedIdx ? 0 : idx;
+    }
+
+    private static int SwapRegionIdx(int idx, int a, int b)
+    {
+        if (idx == a)
+            return b;
+        return idx == b ? a : idx;
     }
 
     public void OnAddQuestMapRegionBtn()
@@ -3133,7 +3166,7 @@ public class PanelEditorRandomQuest : PanelBase
         if (m_SelectedMapRegion != null)
         {
             if (mMapRegionClipboard != null)
-                m_SelectedMapRegion.MapRegionWeightList.AddRange(mMapRegionClipboard);
+                m_SelectedMapRegion.MapRegionWeightList.AddRange(mMapRegionClipboard.CloneObject(true));
             UpdateMapRegionWeightItemList(false);
         }
     }
