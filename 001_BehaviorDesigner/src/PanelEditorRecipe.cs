@@ -285,9 +285,9 @@ public class PanelEditorRecipe : PanelBase
 
     public void OnEndEditMaterialAmount(RecipeMaterial material, string value)
     {
-        // Empty or below-1 amounts become 1. The int.Parse here throws on non-numeric text;
-        // parsing continues only for valid numbers.
-        if (value.Length == 0 || int.Parse(value) < 1)
+        // Empty, non-numeric or below-1 amounts become 1, so parsing below always sees
+        // a valid number.
+        if (value.Length == 0 || !int.TryParse(value, out int parsedAmount) || parsedAmount < 1)
         {
             value = "1";
         }
@@ -364,7 +364,7 @@ public class PanelEditorRecipe : PanelBase
         if (mCurRecipeInfo != null)
         {
             // Minimum product amount is 1; empty or lower input is saved and shown as "1".
-            if (value.Length == 0 || int.Parse(value) < 1)
+            if (value.Length == 0 || !int.TryParse(value, out int productAmount) || productAmount < 1)
             {
                 value = "1";
             }
@@ -393,7 +393,7 @@ public class PanelEditorRecipe : PanelBase
         if (mCurRecipeInfo != null)
         {
             // Skill level may be 0 but never negative.
-            if (value.Length == 0 || int.Parse(value) < 0)
+            if (value.Length == 0 || !int.TryParse(value, out int level) || level < 0)
             {
                 value = "0";
             }
@@ -478,7 +478,7 @@ public class PanelEditorRecipe : PanelBase
             if (recipeInfo != null)
             {
                 //处理父节点,如果为空的话则需要找到或创建ROOT下的一个分类
-                TreeNode<ITreeViewCustomItem> fatherNode = parentNode.Parent ?? parentNode;
+                TreeNode<ITreeViewCustomItem> fatherNode = parentNode.Item is TreeViewCustomItem ? parentNode.Parent : parentNode;
                 //如果是Mod的ID，父结点有可能是官方ID则需要找Mod下的同名分类
                 if (recipeInfo.ModID > 0 && !fatherNode.Item.IsModCatalog())
                 {
