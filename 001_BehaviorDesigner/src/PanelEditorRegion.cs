@@ -20,6 +20,8 @@ public class PanelEditorRegion : PanelBase
     public Sprite CheckMarkSprite;
     private bool m_IsNameDirty;
     private bool m_IsDescDirty;
+    private bool m_IsNameCommitted;
+    private bool m_IsDescCommitted;
     private List<RegionInfo> Regions;
     private List<RegionAttributes> AttributeValues;
     private Dictionary<int, int> PropertyMap;
@@ -46,6 +48,8 @@ public class PanelEditorRegion : PanelBase
     {
         m_IsNameDirty = false;
         m_IsDescDirty = false;
+        m_IsNameCommitted = false;
+        m_IsDescCommitted = false;
         // Regions is appended to, not replaced, so it relies on Hide having cleared it. A second
         // Show without a Hide would add the regions twice.
         Regions.AddRange(args[0] as List<RegionInfo>);
@@ -164,8 +168,12 @@ public class PanelEditorRegion : PanelBase
     {
         if (NameInput.wasCanceled)
         {
-            m_IsNameDirty = false;
+            m_IsNameDirty = m_IsNameCommitted;
             GameTempValue.CanCancel = false;
+        }
+        else
+        {
+            m_IsNameCommitted = m_IsNameDirty;
         }
     }
 
@@ -173,8 +181,12 @@ public class PanelEditorRegion : PanelBase
     {
         if (DescInput.wasCanceled)
         {
-            m_IsDescDirty = false;
+            m_IsDescDirty = m_IsDescCommitted;
             GameTempValue.CanCancel = false;
+        }
+        else
+        {
+            m_IsDescCommitted = m_IsDescDirty;
         }
     }
 
