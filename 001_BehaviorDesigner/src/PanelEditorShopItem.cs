@@ -315,9 +315,10 @@ public class PanelEditorShopItem : PanelBase
         // corrected in OnConfirm instead.
         if (Max < Min && MinInput.text != "-")
         {
-            // This changes the Min variable but does not mark MinAmount as changed, so the lowered
-            // Min is not written back unless Min was edited too.
+            // This changes the Min variable and marks MinAmount as changed, so the lowered Min is
+            // written back.
             Min = Max;
+            DirtyMap.Add("MinAmount");
             MinInput.SetTextWithoutNotify(Min.ToString());
         }
     }
