@@ -387,7 +387,31 @@ public class PanelEditorShopItemList : PanelBase {
                 return;
             }
             // Refreshes and re-sorts all rows, because edited fields can change the type order.
-            System.Action callback = () => { UpdateList(false); };
+            // Checked items are remapped to their new indexes after the sort.
+            System.Action callback = () =>
+            {
+                using (ListPool<ShopItem>.Block(out var checkedItems))
+                {
+                    foreach (var checkedIndex in BatchMap)
+                    {
+                        checkedItems.Add(EditingList[checkedIndex]);
+                    }
+                    UpdateList(false);
+                    BatchMap.Clear();
+                    foreach (var item in checkedItems)
+                    {
+                        BatchMap.Add(EditingList.IndexOf(item));
+                    }
+                }
+                for (int i = 0; i < ShopItemList.Count; i++)
+                {
+                    var container = mContainer[ShopItemList.GetItemInList(i)];
+                    if (UIIndexMap.TryGetValue(container.transform.GetInstanceID(), out int rowIndex))
+                    {
+                        container["Checkmark"].Active = BatchMap.Contains(rowIndex);
+                    }
+                }
+            };
             UIManager.Instance.OpenUnique(PanelEnum.EditorShopItem, list, callback);
         }
     }
