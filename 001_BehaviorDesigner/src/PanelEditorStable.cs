@@ -100,7 +100,15 @@ public class PanelEditorStable : PanelBase
         container["Name"].Text.text = Singleton<LocalizationManager>.Instance.Format("{0}（{1}）", mapInfo.GetName(), stableInfo.Location);
         container["RemoveBtn"].SetButtonOnClick(() =>
         {
-            // Removing a stable leaves entries pointing to it in other stables' cost maps.
+            // Removing a stable also drops the entries pointing to it in linked stables' cost maps.
+            foreach (string linkedID in new List<string>(stableInfo.CostMap.Keys))
+            {
+                StableInfo linkedInfo = MapModel.Instance.GetStableInfo(linkedID);
+                if (linkedInfo != null)
+                {
+                    linkedInfo.CostMap.Remove(stableInfo.Location);
+                }
+            }
             MapModel.Instance.mGameData.stableInfoMap.Remove(stableInfo.Location);
             UpdateStableList();
         });
