@@ -247,8 +247,11 @@ public class PanelEditorWeiqi : PanelBase
 
     private void OnOKBtnClick()
     {
-        // With no kifu selected, mCurKifu is null and the ID read throws.
-        mCallback?.Invoke(mCurKifu.ID);
+        // With no kifu selected, mCurKifu is null and the callback is skipped.
+        if (mCurKifu != null)
+        {
+            mCallback?.Invoke(mCurKifu.ID);
+        }
         SingletonMonoBehaviour<UIManager>.Instance.Close(this);
     }
 
@@ -286,6 +289,11 @@ public class PanelEditorWeiqi : PanelBase
         else
         {
             mCurrentPlayer = 1;
+        }
+        if (mCurKifu != null)
+        {
+            mCurKifu.CurrentPlayer = mCurrentPlayer;
+            UpdateAnswerStoneList();
         }
     }
 
