@@ -50,12 +50,14 @@ public class PanelForestAreaDetail : PanelBase
 
         mContainer["AreaName"].TextMeshProUGUI.SetText(areaInfo.GetName());
         mContainer["DescText"].TextMeshProUGUI.SetText(areaInfo.GetDesc());
-        for (int i = 0; i < objMaps.Count; i++)
+        for (int i = 0; i < mObjItemLists.Count; i++)
         {
             ItemList objItemList = mObjItemLists[i];
-            // Each group is cleared before it is refilled, but groups past objMaps.Count keep
-            // whatever an earlier Show put in them.
+            // Each group is cleared before it is refilled; groups past objMaps.Count are left
+            // empty.
             objItemList.Clear();
+            if (i >= objMaps.Count)
+                continue;
             var map = objMaps[i];
             foreach (var kvp in map)
             {
