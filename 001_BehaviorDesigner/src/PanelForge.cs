@@ -499,6 +499,11 @@ public class PanelForge : PanelBase
             }
         }
 
+        if (CurrentChr == null)
+        {
+            return;
+        }
+
         // Remembers the coal used for this recipe; SetCoalAmountAutomatic presumably reads it back
         // later.
         ItemModel.Instance.mUserData.ForgeCoalAmountMap[recipeInfo.ID] = SmithyData.CoalCount;
