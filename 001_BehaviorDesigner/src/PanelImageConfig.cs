@@ -265,7 +265,9 @@ public class PanelImageConfig : PanelBase
 
 	public override void UnInit()
 	{
-
+		if (lineTexture != null)
+			Destroy(lineTexture);
+		lineTexture = null;
 	}
 
 	private void OnSearch()
@@ -470,6 +472,8 @@ public class PanelImageConfig : PanelBase
 
 	private float length;
 
+	private Texture2D lineTexture;
+
 	void setLinePoints(GUILine line) {
 		line.startPt = setPoint(line.startPt);
 		line.endPt = setPoint(line.endPt);
@@ -483,7 +487,9 @@ public class PanelImageConfig : PanelBase
 		pointA = setPoint(pointA);
 		pointB = setPoint(pointB);
 		//定义一张图贴
-		Texture2D texture = new Texture2D(1, 1);
+		if (lineTexture == null)
+			lineTexture = new Texture2D(1, 1);
+		Texture2D texture = lineTexture;
 		Matrix4x4 matrixBackup = GUI.matrix;
 		float width = 1;
 		GUI.color = color;
