@@ -61,6 +61,7 @@ public class PanelInputAmount : PanelBase
             InputField.text = Args.MinValue.ToString();
         });
         InputField.onValueChanged.AddListener(OnInputValueChanged);
+        InputField.onEndEdit.AddListener(OnInputValueChanged);
     }
 
     public override void Show(params object[] args)
@@ -94,16 +95,16 @@ public class PanelInputAmount : PanelBase
     
     private void OnInputValueChanged(string value)
     {
-        // Unparsable or empty input snaps to MinValue at once, so Value is always within
-        // [MinValue, MaxValue].
+        // Unparsable, empty or too small input counts as MinValue, so Value is always within
+        // [MinValue, MaxValue]; the text snaps to MinValue once editing ends.
         if (!int.TryParse(value, out Value))
         {
             Value = Args.MinValue;
-            InputField.SetTextWithoutNotify(Value.ToString());
+            if (!InputField.isFocused) InputField.SetTextWithoutNotify(Value.ToString());
         }else if (Value < Args.MinValue)
         {
             Value = Args.MinValue;
-            InputField.SetTextWithoutNotify(Value.ToString());
+            if (!InputField.isFocused) InputField.SetTextWithoutNotify(Value.ToString());
         }else if (Value > Args.MaxValue)
         {
             Value = Args.MaxValue;
