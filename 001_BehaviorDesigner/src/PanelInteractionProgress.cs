@@ -120,9 +120,9 @@ public class PanelInteractionProgress : PanelBase
             ElapsedTime+= Time.deltaTime;
             mSlider.value = ElapsedTime/mArgs.Duration;
             
-            // At most one step fires per frame, so after a long frame the steps catch up over
-            // later frames.
-            if (ElapsedTime >= TimeSlice *CurStep)
+            // Every step whose time has passed fires this frame, so a long frame skips no
+            // steps.
+            while (CurStep <= mArgs.Step && ElapsedTime >= TimeSlice *CurStep)
             {
                 if (mArgs.Texts.Count > CurStep)
                 {
