@@ -118,8 +118,8 @@ public class PanelItemSorter : PanelBase
 
             // The option is removed first and then inserted at the target index, so a move down
             // lands at the target's position in the shortened list.
-            m_SortOptionList.RemoveAt(currentIndex);
-            m_SortOptionList.Insert(targetItem.Index, sortOption);
+            m_SortOptionList.RemoveAt(ToListIndex(currentIndex));
+            m_SortOptionList.Insert(ToListIndex(targetItem.Index), sortOption);
             UpdateOptionList();
         };
         container["SortDirectionBtn"].SetButtonOnClick(delegate
@@ -130,10 +130,23 @@ public class PanelItemSorter : PanelBase
             // Flips the direction between values 0 and 1. This assumes SortDirection has exactly
             // two values.
             sortOption.Direction = (SortDirection)(1 - (int)sortOption.Direction);
-            m_SortOptionList[currentIndex] = sortOption;
+            m_SortOptionList[ToListIndex(currentIndex)] = sortOption;
             m_SortOptionItemList.SetDataAtIndex(currentIndex, sortOption);
             UpdateOptionItem(container, sortOption);
         });
+    }
+
+    // Maps a display index to its index in m_SortOptionList, skipping Amount options.
+    private int ToListIndex(int displayIndex)
+    {
+        int listIndex = 0;
+        for (int i = 0; i < m_SortOptionList.Count; i++)
+        {
+            if (m_SortOptionList[i].SortBy == ItemSortBy.Amount) continue;
+            if (displayIndex-- == 0) return i;
+            listIndex = i + 1;
+        }
+        return listIndex;
     }
 
     private void UpdateOptionItem(TransformContainer container, ItemSortOption sortOption)
