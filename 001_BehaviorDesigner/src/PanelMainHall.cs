@@ -744,7 +744,7 @@ public class PanelMainHall : PanelBase
 
             // This is the same ratio Update writes every frame. Setting it here makes the bar
             // right straight away when the research changes.
-            float progress = researchData.Progress / researchInfo.TotalProgress;
+            float progress = researchData != null ? researchData.Progress / researchInfo.TotalProgress : 0f;
             ResearchProgressImage.fillAmount = progress;
         }
     }   
