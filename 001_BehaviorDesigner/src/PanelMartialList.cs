@@ -72,7 +72,7 @@ public class PanelMartialList : PanelBase
 
         InitTypeToggles();
 
-        // Switching the scope re-fires the first type toggle so the list is rebuilt from the new
+        // Switching the scope re-fires the first visible type toggle so the list is rebuilt from the new
         // source. The first toggle may be hidden when only some types have sect techniques.
         mContainer["root/bg/ShowAllToggle"].SetToggleOnValueChanged((isOn) =>
         {
@@ -87,7 +87,16 @@ public class PanelMartialList : PanelBase
 
             if (this.mTypeList.Count > 0)
             {
-                TransformContainer container = mContainer[this.mTypeList.GetItem(0)];
+                int firstIndex = 0;
+                for (int i = 0; i < this.mTypeList.Count; i++)
+                {
+                    if (mContainer[this.mTypeList.GetItem(i)].transform.gameObject.activeSelf)
+                    {
+                        firstIndex = i;
+                        break;
+                    }
+                }
+                TransformContainer container = mContainer[this.mTypeList.GetItem(firstIndex)];
                 // Set silently first, then invoke by hand, because a toggle that is already on
                 // would not raise onValueChanged again.
                 container.Toggle.SetIsOnWithoutNotify(true);
