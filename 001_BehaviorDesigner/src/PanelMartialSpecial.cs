@@ -151,6 +151,7 @@ public class PanelMartialSpecial : PanelBase
                             // Clearing SpecialID on the technique data is what stores the unlink;
                             // removing the map entry alone only changes the display.
                             m.SpecialID = 0;
+                            UpdateList();
                             // For Change, the link is dropped before the picker opens. If the
                             // player cancels the picker, the move stays unlinked.
                             OnMartialBtn(spid);
