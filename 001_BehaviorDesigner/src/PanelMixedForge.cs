@@ -428,16 +428,19 @@ public class PanelMixedForge : PanelBase
         if (itemData.RandomPropertyList == null || itemData.RandomPropertyList.Count == 0)
             return false;
 
-        // Only a piece whose single bonus is special is excluded; a piece with other bonuses
+        // A piece whose bonuses are all special is excluded; a piece with other bonuses
         // besides a special one still qualifies.
-        if (itemData.RandomPropertyList.Count == 1)
+        bool allSpecial = true;
+        for (int i = 0; i < itemData.RandomPropertyList.Count; ++i)
         {
-            var randomProperty = itemData.RandomPropertyList[0];
+            var randomProperty = itemData.RandomPropertyList[i];
             var baseData = SingletonMonoBehaviour<ItemModel>.Instance.GetRandomProperty(randomProperty.ID);
-            // 传奇词缀装备不能作为主体
-            if (baseData.Type == RandomPropertyType.Special)
-                return false;
+            if (baseData.Type != RandomPropertyType.Special)
+                allSpecial = false;
         }
+        // 传奇词缀装备不能作为主体
+        if (allSpecial)
+            return false;
 
         return true;
     }
@@ -633,8 +636,7 @@ public class PanelMixedForge : PanelBase
                 var itemRandomProperty = m_SecondEquip.RandomPropertyList[index];
                 var baseData = SingletonMonoBehaviour<ItemModel>.Instance.GetRandomProperty(itemRandomProperty.ID);
 
-                if (baseData.Type == RandomPropertyType.Special)
-                    continue;
+                bool isSpecial = baseData.Type == RandomPropertyType.Special;
 
                 int currIdx = index;
 
@@ -642,8 +644,8 @@ public class PanelMixedForge : PanelBase
 
                 TransformContainer container;
                 // Rows are reused by index and surplus rows trimmed afterwards, so a row's
-                // position always equals its index in the donor's bonus list, including skipped
-                // special bonuses.
+                // position always equals its index in the donor's bonus list, including
+                // special bonuses, which get a disabled row.
                 if (m_SecondPropertyList.Count > index)
                 {
                     container = mContainer[m_SecondPropertyList.GetItem(index)];
@@ -670,7 +672,7 @@ public class PanelMixedForge : PanelBase
                 // A donor bonus whose group matches any bonus the main piece keeps is disabled, so
                 // the mixed piece never holds two bonuses of one group. The main piece's chosen
                 // bonus is left out of the excluded set because it is the one being replaced.
-                if (m_ExcludedGroups.Contains(baseData.GroupID))
+                if (isSpecial || m_ExcludedGroups.Contains(baseData.GroupID))
                 {
                     // If the bonus already chosen becomes disabled, the choice is dropped so the
                     // loop below picks the first enabled row instead.
