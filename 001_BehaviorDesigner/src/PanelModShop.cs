@@ -192,6 +192,7 @@ public class PanelModShop: PanelBase
 		mContentRoot.Active = false;
 		EnablePageButtons(false);
 		//加载商城Mod
+		QueryID++;
 		ModManager.UpdateUGCMods(QueryID, false, (ModSortType)mCurSortType, mCurPage, CurTags);
 	}
 
