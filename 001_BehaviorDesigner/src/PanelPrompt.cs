@@ -86,6 +86,7 @@ public class PanelPrompt : PanelBase
         EventDispatcher.RemoveListener("UnloadUserData", UnLoadUserData);
         // Closing drops every prompt still waiting, and their callbacks never run.
         mDataQueue.Clear();
+        EndGame = false;
     }
 
     private void UnLoadUserData()
