@@ -80,9 +80,9 @@ public class PanelSelectAllianceList : PanelBase
 
     void OnOKBtn()
     {
-        // With nothing ticked, the caller's list is left as it was, not emptied. A list created
+        // With nothing ticked, the caller's list is emptied. A list created
         // here when none was passed is not visible to the caller.
-        if (mTempValues.Count > 0)
+        if (mValues != null || mTempValues.Count > 0)
         {
             if (mValues == null)
             {
