@@ -223,17 +223,17 @@ public class PanelSelectColor : PanelBase
     {
 
         // Clamps each channel to 0..255 before the three fields are combined into a hex string;
-        // text that is not a whole number throws in int.Parse.
-        if (inputField.text.Length == 0 || int.Parse(inputField.text) < 0)
+        // text that is not a number throws in float.Parse.
+        if (inputField.text.Length == 0 || float.Parse(inputField.text) < 0)
         {
             inputField.text = "0";
         }
-        else if (int.Parse(inputField.text) > 255)
+        else if (float.Parse(inputField.text) > 255)
         {
             inputField.text = "255";
         }
 
-        string color = string.Format("#{0:x2}{1:x2}{2:x2}", int.Parse(RedInputField.text), int.Parse(GreenInputField.text), int.Parse(BlueInputField.text));
+        string color = string.Format("#{0:x2}{1:x2}{2:x2}", Mathf.RoundToInt(float.Parse(RedInputField.text)), Mathf.RoundToInt(float.Parse(GreenInputField.text)), Mathf.RoundToInt(float.Parse(BlueInputField.text)));
         if (ColorUtility.TryParseHtmlString(color, out Color endColor))
         {
             UpdateSwatches(endColor);
