@@ -70,11 +70,11 @@ public class PanelSelectCrop : PanelBase
         {
             foreach (var modData in FarmModel.Instance.ModGameDataMap)
             {
-                // A mod without crops returns from the whole method, so no crops from any mod are
+                // A mod without crops is skipped, so crops from the other mods are still
                 // listed.
                 if (modData.Value.CropInfoMap == null)
                 {
-                    return;
+                    continue;
                 }
 
                 foreach (var item in modData.Value.CropInfoMap)
