@@ -73,7 +73,7 @@ public class PanelSelectDataWithIntID : PanelBase
         container["Name"].TextMeshProUGUI.text = Args.TextFunc(id);
         // Items are recycled by the dynamic list, so interactable and checked state are reapplied
         // from SelectedIDMap each time.
-        container.Toggle.interactable = SelectedIDMap.Count < Args.MaxCount;
+        container.Toggle.interactable = SelectedIDMap.Count < Args.MaxCount || SelectedIDMap.Contains(id);
         container.Toggle.SetIsOnWithoutNotify(SelectedIDMap.Contains(id));
 
         container.SetToggleOnValueChanged((isOn) =>
