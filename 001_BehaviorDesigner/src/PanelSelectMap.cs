@@ -174,6 +174,7 @@ public class PanelSelectMap : PanelBase
                         {
                             if (!SelectedList.Contains(tempID))
                             {
+                                if (MaxCount > 1 && SelectedList.Count >= MaxCount) return;
                                 SelectedList.Add(tempID);
                                 UpdateLocationListCheckmark();
                             }
