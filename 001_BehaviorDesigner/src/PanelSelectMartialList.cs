@@ -415,9 +415,9 @@ public class PanelSelectMartialList : PanelBase
                         var t = MartialSkillList.GetItem(i);
                         if (t != null)
                         {
-                            // This sweep ignores learnability, unlike InitItem. It only sets the
-                            // cap-based state on visible rows.
-                            mContainer[t].Toggle.interactable = SelectedMap.Contains(results[i].ID) || SelectedMap.Count < Arg.MaxCount;
+                            // This sweep applies the same learnability and cap rule as InitItem on
+                            // visible rows.
+                            mContainer[t].Toggle.interactable = !mContainer[t]["UnableToLearnIcon"].Active && (SelectedMap.Contains(results[i].ID) || SelectedMap.Count < Arg.MaxCount);
                         }
                     }
                 }
