@@ -95,6 +95,7 @@ public class PanelSelectMartialSkill : PanelBase
     {
         SearchBar.Reset();
 
+        SelectedIDList.Clear();
         UpdateTypeList();
         UpdateSelectedList();
         mContainer["SelectedRoot"].Active = Args.MaxCount > 1;
