@@ -154,6 +154,10 @@ public class PanelSelectMartialSkill : PanelBase
             // first, then by ID.
             idList.Sort((skillID1, skillID2) =>
             {
+                if (skillID1.Equals(skillID2))
+                {
+                    return 0;
+                }
                 if (skillID1.Equals(basicSkillID))
                 {
                     return -1;

@@ -99,6 +99,11 @@ public class PanelSelectMove : PanelBase
         // then by ID.
         SkillIDList.Sort((skillID1, skillID2) =>
         {
+            if (skillID1.Equals(skillID2))
+            {
+                return 0;
+            }
+
             if (skillID1.Equals(basicSkillID))
             {
                 return -1;
