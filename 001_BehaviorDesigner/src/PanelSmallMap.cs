@@ -314,7 +314,10 @@ public class PanelSmallMap : PanelBase
         randomQuestModel.GetQuestMapInLocation(Args.MapID, RandomQuestMap);
         var bountyModel = SingletonMonoBehaviour<BountyModel>.Instance;
         bountyModel.GetBountyDatasByMapId(Args.MapID, BountyMap);
-        ((RegionList.transform) as RectTransform).anchoredPosition = Vector2.zero;
+        if (reset)
+        {
+            ((RegionList.transform) as RectTransform).anchoredPosition = Vector2.zero;
+        }
 
         SingletonMonoBehaviour<MapModel>.Instance.TryGetMapData(Args.MapID, out var mapData);
         (int w, int h) = mapData.GetMapSize(100, 50, 20);
