@@ -389,8 +389,8 @@ public class PanelSocialDetail : MonoBehaviour
             var socialData = SingletonMonoBehaviour<SocialContactModel>.Instance.GetSocialData(chr.ID);
             // This shows how the contact feels about this character, which is the opposite
             // direction from the values above.
-            int targetImpression = socialData.GetImpression(m_Chr.ID);
-            int targetHatred = socialData.GetHatred(m_Chr.ID);
+            int targetImpression = socialData != null ? socialData.GetImpression(m_Chr.ID) : 0;
+            int targetHatred = socialData != null ? socialData.GetHatred(m_Chr.ID) : 0;
             if (targetHatred > 0)
             {
                 trans["TargetImpression"].TextMeshProUGUI.text =
