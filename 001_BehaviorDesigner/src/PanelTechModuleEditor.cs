@@ -177,13 +177,12 @@ public class PanelTechModuleEditor : PanelBase
             container[UIElement.ValueName].InputField.text = item.ID;
             container[UIElement.ValueName].InputField.onEndEdit.AddListener((value) =>
             {
-                // An empty name is ignored, which keeps the item under its old key.
-                if (String.IsNullOrEmpty(value))
+                // An empty name, or one another value already uses, is ignored, which keeps the
+                // item under its old key.
+                if (String.IsNullOrEmpty(value) || (value != item.ID && SingletonMonoBehaviour<TechnologyModel>.Instance.mGameData.ValueMap.ContainsKey(value)))
                     return;
 
-                // The item is re-keyed by removing the old ID before adding the new one. Renaming
-                // to a name another value already uses makes Add throw after the remove, which
-                // leaves this item out of the map.
+                // The item is re-keyed by removing the old ID before adding the new one.
                 SingletonMonoBehaviour<TechnologyModel>.Instance.mGameData.ValueMap.Remove(item.ID);
                 item.ID = value;
                 SingletonMonoBehaviour<TechnologyModel>.Instance.mGameData.ValueMap.Add(item.ID, item);
@@ -221,7 +220,7 @@ public class PanelTechModuleEditor : PanelBase
             container[UIElement.FlagName].InputField.text = item.ID;
             container[UIElement.FlagName].InputField.onValueChanged.AddListener((value) =>
             {
-                if (String.IsNullOrEmpty(value))
+                if (String.IsNullOrEmpty(value) || (value != item.ID && SingletonMonoBehaviour<TechnologyModel>.Instance.mGameData.FlagMap.ContainsKey(value)))
                     return;
                 SingletonMonoBehaviour<TechnologyModel>.Instance.mGameData.FlagMap.Remove(item.ID);
                 item.ID = value;
