@@ -258,6 +258,10 @@ public class PanelTrainingRoom : PanelBase
 	/// </summary>
 	private int MartialSort(MartialSkillData a, MartialSkillData b)
 	{
+		if (a.ID == b.ID)
+		{
+			return 0;
+		}
 		if (a.ID == this.TrainingMartialID)
 		{
 			return -1;
