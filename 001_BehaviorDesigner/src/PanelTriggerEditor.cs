@@ -974,6 +974,8 @@ public class PanelTriggerEditor : PanelBase
                     // Setting the id to null removes the trigger from the model. The tree node is
                     // then removed, and the folder is validated again so its marker updates.
                     TriggerModel.Instance.SetTriggerID(mCurID, null);
+                    mCurID = string.Empty;
+                    mContainer["RightRoot"].Active = false;
                     
                     TreeNode<ITreeViewTriggerItem> categoryNode = CatalogTree.SelectedNode.Parent;
                     categoryNode.Nodes.Remove(CatalogTree.SelectedNode);
