@@ -267,7 +267,7 @@ public class PanelTriggerFunctionList : PanelBase
 
     public override void OnConfirm()
     {
-        if(mContainer["bg/InfoRoot/ConfirmBtm"].Active)
+        if(mContainer["bg/InfoRoot/ConfirmBtm"].Active && FuncType != null)
         {
             Callback(FuncType);
             SingletonMonoBehaviour<UIManager>.Instance.Close(this);
