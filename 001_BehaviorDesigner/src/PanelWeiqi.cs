@@ -118,7 +118,7 @@ public class PanelWeiqi : PanelBase
         mContainer["LastHandFlag"].Active = false;
         mContainer["ExitBtn"].Active = false;
 
-        // InitBoard reads mCurKifu.Size, so it needs a kifu even though mCurKifu can be null when
+        // InitBoard reads mCurKifu.Size only when a kifu is given, since mCurKifu can be null when
         // Show gets no arguments.
         InitBoard();
         StartGame();
@@ -138,11 +138,14 @@ public class PanelWeiqi : PanelBase
     {
         mBoardLineHorizonItemList.Clear(true);
         mBoardLineVerticalItemList.Clear(true);
-        mBoardLineHorizonItemList.InstantiateItemList(mCurKifu.Size - 1);
-        mBoardLineVerticalItemList.InstantiateItemList(mCurKifu.Size - 1);
-        // Size lines leave Size - 1 gaps across the stone root width; for example a 9-line board
-        // 400 units wide gives a grid step of 50.
-        mGridSize = mStoneRootTrans.rect.width / (mCurKifu.Size - 1);
+        if (mCurKifu != null)
+        {
+            mBoardLineHorizonItemList.InstantiateItemList(mCurKifu.Size - 1);
+            mBoardLineVerticalItemList.InstantiateItemList(mCurKifu.Size - 1);
+            // Size lines leave Size - 1 gaps across the stone root width; for example a 9-line board
+            // 400 units wide gives a grid step of 50.
+            mGridSize = mStoneRootTrans.rect.width / (mCurKifu.Size - 1);
+        }
         mStoneMap.Clear();
         mStoneItemList.Clear(true);
     }
@@ -165,7 +168,7 @@ public class PanelWeiqi : PanelBase
 
     private void OnBoardMaskClick(GameObject go, PointerEventData eventData)
     {
-        if(!mIsOver)
+        if(!mIsOver && !mWaitingAnswer)
         {
             Vector2 localPos;
             RectTransformUtility.ScreenPointToLocalPointInRectangle(mStoneRootTrans, eventData.pressPosition, null, out localPos);
@@ -173,8 +176,8 @@ public class PanelWeiqi : PanelBase
             Debug.Log("mask click: " + eventData.pressPosition + "---rect pos: " + localPos);
             int stonePos = GetStonePos(localPos);
             Debug.Log("stone pos:" + stonePos);
-            // Every click during play goes to the model; OnDoMove then decides whether the move
-            // matches the solution.
+            // Every click during play, outside the reply delay, goes to the model; OnDoMove then
+            // decides whether the move matches the solution.
             SingletonMonoBehaviour<WeiqiModel>.Instance.DoMove(stonePos, 0);
         }
         
