@@ -185,6 +185,11 @@ public class ProduceModel : ModelBase<ProduceModel>, IModel
         };
         produceData.Validate();
         mUserData.ProduceDataMap[buildingID] = produceData;
+        BuildingData buildingDataByID = BuildingModel.Instance.GetBuildingDataByID(buildingID);
+        if (buildingDataByID != null)
+        {
+            m_BuldingIdMap[buildingDataByID.InfoID] = buildingDataByID.ID;
+        }
         return produceData;
     }
 
