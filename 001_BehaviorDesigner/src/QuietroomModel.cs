@@ -226,6 +226,8 @@ public class QuietroomModel : ModelBase<QuietroomModel>, IBuildingModel, IModel
         {
             UnScheduleChr(buildingID, data.ChrID);
         }
+
+        mUserData.QuietroomDataMap.Remove(buildingID);
     }
 
     int IBuildingModel.GetChrCount(int buildingID)
