@@ -576,10 +576,9 @@ public class RandomQuestModel : ModelBase<RandomQuestModel>, IModel
 					if (this.TryGenerateQuestData(randomByWeight, null, out randomQuestData))
 					{
 						value.ModifyCount(randomByWeight.ID, 1);
-						// The group cooldown is only set for real groups (GroupId > 0) and after a
-						// successful generation; randomQuestGroup is then the one found above,
-						// because a positive GroupId gives a key that TryGetGroup resolves.
-						if (randomByWeight.GroupId > 0 && randomQuestGroup.GenerateInterval > 0)
+						// The group cooldown is only set for real groups (GroupId > 0) that have a
+						// group definition, and after a successful generation.
+						if (randomByWeight.GroupId > 0 && randomQuestGroup != null && randomQuestGroup.GenerateInterval > 0)
 						{
 							Dictionary<int, int> dictionary2;
 							if (!this.mUserData.GroupNextTimeMap.TryGetValue(key.ModID, out dictionary2))
