@@ -534,24 +534,24 @@ public class RecipeModel : ModelBase<RecipeModel>, IModel
                                     break;
                                 recipeInfo.ID = id;
 
-                                string typeValue = reader.GetValue(1).ToString();
+                                string typeValue = reader.GetValue(1)?.ToString();
                                 // An unparsed type falls back to the enum default, and unparsed
                                 // numbers fall back to 0, so bad cells import silently.
                                 Enum.TryParse(typeValue, out RecipeType type);
                                 recipeInfo.RecipeType = (int)type;
 
-                                int.TryParse(reader.GetValue(2).ToString(), out int recipeSkill);
+                                int.TryParse(reader.GetValue(2)?.ToString(), out int recipeSkill);
                                 recipeInfo.RequiredSkillLevel = recipeSkill;
 
-                                recipeInfo.ItemInfoID = reader.GetValue(3).ToString();
+                                recipeInfo.ItemInfoID = reader.GetValue(3)?.ToString() ?? string.Empty;
                                 recipeInfo.Catalog = type.ToChinese();
 
                                 // 加工数量
-                                int.TryParse(reader.GetValue(4).ToString(), out int amount);
+                                int.TryParse(reader.GetValue(4)?.ToString(), out int amount);
                                 recipeInfo.Amount = amount;
 
                                 // 制作时间
-                                int.TryParse(reader.GetValue(5).ToString(), out int getWork);
+                                int.TryParse(reader.GetValue(5)?.ToString(), out int getWork);
                                 recipeInfo.WorkToMake = getWork;
 
                                 // 材料 form:[infoID]:[amount]|[infoID]:[amount]
