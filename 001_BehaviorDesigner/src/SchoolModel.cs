@@ -662,6 +662,7 @@ public class SchoolModel : ModelBase<SchoolModel>, IModel
         }
 
         mUserData.EnrollChrIDList.Clear();
+        EnrollChrIDSet.Clear();
         if (!mUserData.DisableEnroll)
         {
             int count = 0;
