@@ -74,6 +74,10 @@ public class SchoolShopModel : ModelBase<SchoolShopModel>, IBuildingModel, IMode
                     ShopDataMap = new Dictionary<Int32, SchoolShopData>(),
                 };
             }
+            if (this.mUserData.ShopDataMap == null)
+            {
+                this.mUserData.ShopDataMap = new Dictionary<Int32, SchoolShopData>();
+            }
             return;
         }
         this.mUserData = new SchoolShopUserData()
@@ -105,6 +109,10 @@ public class SchoolShopModel : ModelBase<SchoolShopModel>, IBuildingModel, IMode
 
             // Goods whose item data no longer exists are pruned after loading. The loop runs
             // backwards so RemoveAt does not skip entries.
+            if (shopData.GoodsList == null)
+            {
+                shopData.GoodsList = new List<int>();
+            }
             for (int i = shopData.GoodsList.Count - 1; i >= 0; i--)
             {
                 int itemID = shopData.GoodsList[i];
