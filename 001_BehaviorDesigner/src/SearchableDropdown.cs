@@ -286,7 +286,7 @@ public class SearchableDropdown : Selectable, IPointerClickHandler, ICancelHandl
         uiBinding["Item Label"].TextMeshProUGUI.text = data.Text;
 
         // If there's a check mark, set its visibility based on if it is current value.
-        uiBinding["Checkmark"].Image.enabled = CaptionText != null && data.ID == DataList[CurrentValue].ID;
+        uiBinding["Checkmark"].Image.enabled = CaptionText != null && DataList.Count > CurrentValue && data.ID == DataList[CurrentValue].ID;
 
         // Add data's content script.
         int instanceId = transform.GetInstanceID();
