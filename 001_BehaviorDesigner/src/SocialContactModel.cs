@@ -537,7 +537,7 @@ public class SocialContactModel : ModelBase<SocialContactModel>, IModel
             list.Add(mGameData.RelationNameMap[s][0]);
         }
 
-        return string.Join("的", relations);
+        return string.Join("的", list);
     }
 
     public string GetRelationName(string relation)
