@@ -988,11 +988,11 @@ public class StableModel : ModelBase<StableModel>, IBuildingModel, IModel
             gameData = JsonMapper.ToObject<StableGameData>(path);
         }
 
-        gameData.StableEvents.Clear();
-
         string selectedFilePath = WindowsUtil.OpenFilePanel("打开Excel文件", Application.persistentDataPath, "*.xlsx;*.xls", "Excel文件");
         if (selectedFilePath.Length > 0)
         {
+            gameData.StableEvents.Clear();
+
             using (FileStream stream = File.Open(selectedFilePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
                 using (IExcelDataReader excelReader = ExcelReaderFactory.CreateReader(stream)) 
@@ -1029,7 +1029,7 @@ public class StableModel : ModelBase<StableModel>, IBuildingModel, IModel
                                     // A non-numeric trigger cell leaves ResultTrigger at 0 rather
                                     // than -1, so such a row still gets a result trigger with key
                                     // 0.
-                                    int.TryParse(excelReader.GetValue(11).ToString(), out eventItem.ResultTrigger);
+                                    int.TryParse(excelReader.GetValue(11)?.ToString(), out eventItem.ResultTrigger);
                                     if (eventItem.ResultTrigger != -1)
                                     {
                                         // A placeholder trigger with empty conditions and actions
@@ -1040,11 +1040,11 @@ public class StableModel : ModelBase<StableModel>, IBuildingModel, IModel
                                             gameData.StableTriggers[eventItem.ResultTrigger] = new Trigger() { ID = string.Empty, mConditions = new List<CustomFunction>(), mActions = new List<CustomFunction>() };
                                         }
                                     }
-                                    int.TryParse(excelReader.GetValue(12).ToString(), out eventItem.MoralFlag);
+                                    int.TryParse(excelReader.GetValue(12)?.ToString(), out eventItem.MoralFlag);
 
                                     sameIDEvents.Add(eventItem);
                                     
-                                    eventItem.Desc = excelReader.GetValue(1).ToString();
+                                    eventItem.Desc = excelReader.GetValue(1)?.ToString() ?? string.Empty;
                                     string locationRequirements = excelReader.GetValue(2)?.ToString();
                                     if (!string.IsNullOrEmpty(locationRequirements))
                                     {
