@@ -294,7 +294,7 @@ public class TechnologyModel : ModelBase<TechnologyModel>, IModel
 		for (int i = 0; i < research.ValueList.Count; i++)
 		{
 			sb.Append(resData.ChildMap[research.ValueList[i].ItemId].GetText("Desc"));
-			if (i != research.ValueList.Count - 1)
+			if (i != research.ValueList.Count - 1 || research.FlagList.Count > 0)
 			{
 				sb.Append("\n");
 			}
