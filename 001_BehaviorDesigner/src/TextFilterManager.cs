@@ -24,7 +24,8 @@ public static class TextFilterManager {
         if(string.IsNullOrEmpty(json)){
             filterTable = new FilterTable() { WordList = new List<string>() };
         }else{
-            filterTable = JsonUtility.FromJson<FilterTable>(json);
+            try { filterTable = JsonUtility.FromJson<FilterTable>(json); }
+            catch (System.ArgumentException) { filterTable = null; }
             if(filterTable == null) filterTable = new FilterTable() { WordList = new List<string>() };
         }
         // Set only after filterTable is assigned, so ApplyFilter never runs with a null table.
