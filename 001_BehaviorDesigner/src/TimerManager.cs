@@ -96,10 +96,17 @@ public class TimerManager : SingletonMonoBehaviour<TimerManager>
         {
 
             List<int> removes;
+            List<KeyValuePair<int, Timer>> snapshot;
             using (ListPool<int>.Block(out removes))
+            using (ListPool<KeyValuePair<int, Timer>>.Block(out snapshot))
             {
-                foreach (KeyValuePair<int, Timer> kv in m_timerDict)
+                snapshot.AddRange(m_timerDict);
+                foreach (KeyValuePair<int, Timer> kv in snapshot)
                 {
+                    if (!m_timerDict.ContainsKey(kv.Key))
+                    {
+                        continue;
+                    }
                     Timer value = kv.Value;
 
                     // A true result marks the timer as finished; it goes back to the pool after
@@ -113,8 +120,12 @@ public class TimerManager : SingletonMonoBehaviour<TimerManager>
                 // changed while it is being enumerated.
                 foreach (int remove in removes)
                 {
-                    m_timerQueue.Enqueue(m_timerDict[remove]);
-                    m_timerDict.Remove(remove);
+                    Timer finished;
+                    if (m_timerDict.TryGetValue(remove, out finished))
+                    {
+                        m_timerQueue.Enqueue(finished);
+                        m_timerDict.Remove(remove);
+                    }
                 }
             }
         }
