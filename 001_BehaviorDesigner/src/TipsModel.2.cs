@@ -12,7 +12,7 @@ public class TipsModel : ModelBase<TipsModel>, IModel
 {
     /// <summary>
     /// The ints below are tip-type keys into mGameData.TipInfos, so each must match a configured
-    /// entry or GetTipInfo throws.
+    /// entry or GetTipInfo returns null.
     /// </summary>
     private const int NoHouseTip = 0;
     private const int LackingHungerTip = 3;
@@ -96,8 +96,8 @@ public class TipsModel : ModelBase<TipsModel>, IModel
             foreach (KeyValuePair<int, TipData> item in mUserData.TipDataMap)
             {
                 TipInfo tipInfo = GetTipInfo(item.Key);
-                // The indexer in GetTipInfo throws on a missing key rather than returning null, so
-                // this branch only runs if the table stores null for that type.
+                // GetTipInfo returns null for a type missing from the table, so such entries are
+                // removed here.
                 if (tipInfo == null)
                 {
                     removeTypeList.Add(item.Key);
@@ -147,8 +147,8 @@ public class TipsModel : ModelBase<TipsModel>, IModel
 
     public TipInfo GetTipInfo(int type)
     {
-        // Indexer lookup: an unknown type throws KeyNotFoundException instead of returning null.
-        return mGameData.TipInfos[type];
+        // An unknown type returns null.
+        return type >= 0 && type < mGameData.TipInfos.Length ? mGameData.TipInfos[type] : null;
     }
 
     public Dictionary<int, TipData> GetAllTipMap()
