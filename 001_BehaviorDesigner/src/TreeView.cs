@@ -177,6 +177,10 @@ public class TreeView : UIBehaviour
     {
         var node = go.transform.parent.parent.GetComponent<TreeViewNode>();
         UIManager.Instance.SetSystemCursor();
+        if (!node.Data.CheckAttributes(TreeViewAttributes.Drag))
+        {
+            return;
+        }
         var dropNode = FindDropTarget(eventData);
 
         if (dropNode != null && dropNode.mTreeView == this)
@@ -634,6 +638,11 @@ public class TreeView : UIBehaviour
             // The index is the position among the new parent's children; roots are counted in the
             // root list.
             onNodeDragEnd.Invoke(node.Data, originParent, endParentData, index);
+        }
+        else if (originParentNode == null && !mRootNodeList.Contains(node))
+        {
+            // The node stayed where it was under NodesRoot, so it returns to its root list slot.
+            mRootNodeList.Insert(node.mTransform.GetSiblingIndex(), node);
         }
     }
 
