@@ -40,8 +40,8 @@ public class TreeViewCustomComponent : TreeViewComponentBase<ITreeViewCustomItem
             UpdateView();
             UpdateWarning();
 
-            // The tooltip is set up only once per component, from the first item assigned. Later
-            // items reuse it, but the callback reads the current item when it runs.
+            // The tooltip is set up only once per component. Later items reuse it, and the
+            // callback reads the current item and its type when it runs.
             if (!TooltipInitialized && Tooltip)
             {
                 TooltipInitialized = true;
@@ -52,14 +52,11 @@ public class TreeViewCustomComponent : TreeViewComponentBase<ITreeViewCustomItem
 
     public void InitTooltip()
     {
-        TreeViewCustomItemType type = item.GetItemType();
-
-        // Only collected recipe entries get a hover panel.
-        if (type != TreeViewCustomItemType.CollectedRecipe)
-            return;
-
         System.Func<PanelBase> func = () =>
         {
+            // Only collected recipe entries get a hover panel.
+            if (item == null || item.GetItemType() != TreeViewCustomItemType.CollectedRecipe)
+                return null;
             // A recipe node that is not a TreeViewCustomItem opens no panel and returns null.
             if (item is TreeViewCustomItem)
             {
