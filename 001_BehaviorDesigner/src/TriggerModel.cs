@@ -2002,7 +2002,8 @@ public class TriggerModel : ModelBase<TriggerModel>, IModel
         using var _ = ListPool<CustomFunction>.Block(out var events);
         if(extraEvents != null)
             events.AddRange(extraEvents);
-        events.AddRange(trigger.mEvents);
+        if (trigger.mEvents != null)
+            events.AddRange(trigger.mEvents);
 
         if (events.Count > 0)
         {
