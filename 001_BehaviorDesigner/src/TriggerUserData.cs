@@ -319,7 +319,7 @@ public class TriggerUserData
                     foreach (DictionaryEntry valueMapPair in valueMap)
                     {
                         var valueMapPair_key = valueMapPair.Key as string;
-                        CharacterFlags[valueMapPair_key] = 1;
+                        CharacterFlags[valueMapPair_key] = (valueMapPair.Value as IJsonWrapper).GetBoolean() ? 1 : 0;
                     }
                 }
             }
