@@ -542,7 +542,7 @@ public class WeiqiGameState
         copygame.mKomi = this.mKomi;
         copygame.mCurPlayer = this.mCurPlayer;
         copygame.mKo = this.mKo;
-        copygame.mHandicaps = new List<int>(mHandicaps);
+        copygame.mHandicaps = mHandicaps == null ? null : new List<int>(mHandicaps);
         copygame.mHistory = new List<int>(mHistory);
         copygame.mNumBlackPrisoners = this.mNumBlackPrisoners;
         copygame.mNumWhitePrisoners = this.mNumWhitePrisoners;
@@ -550,13 +550,20 @@ public class WeiqiGameState
         copygame.mPassesWhite = this.mPassesWhite;
         copygame.mPassesBlack = this.mPassesBlack;
         copygame.mEnforceSuperko = this.mEnforceSuperko;
+        copygame.mStoneAges = new Dictionary<int, int>(mStoneAges);
+        copygame.mNeighborsCache = this.mNeighborsCache;
         //存储所有棋子的气
         copygame.mLibertySets = new Dictionary<int, List<int>>();
-        // Each position gets its own list copy, so in the copy the positions of one group no
-        // longer share a list instance.
+        // Each group gets one list copy, so in the copy the positions of one group still share a
+        // list instance.
         foreach (int pos in mLibertySets.Keys)
         {
-            copygame.mLibertySets[pos] = new List<int>(mLibertySets[pos]);
+            if (copygame.mLibertySets.ContainsKey(pos)) continue;
+            List<int> libertyCopy = new List<int>(mLibertySets[pos]);
+            copygame.mLibertySets[pos] = libertyCopy;
+            List<int> srcGroup;
+            if (mGroupSets.TryGetValue(pos, out srcGroup))
+                foreach (int go in srcGroup) copygame.mLibertySets[go] = libertyCopy;
         }
 
         copygame.mLibertyCounts = new Dictionary<int, int>(mLibertyCounts);
@@ -564,7 +571,10 @@ public class WeiqiGameState
         copygame.mGroupSets = new Dictionary<int, List<int>>();
         foreach (int pos in mGroupSets.Keys)
         {
-            copygame.mGroupSets[pos] = new List<int>(mGroupSets[pos]);
+            if (copygame.mGroupSets.ContainsKey(pos)) continue;
+            List<int> groupCopy = new List<int>(mGroupSets[pos]);
+            copygame.mGroupSets[pos] = groupCopy;
+            foreach (int go in mGroupSets[pos]) copygame.mGroupSets[go] = groupCopy;
         }
 
         return copygame;
@@ -856,6 +866,8 @@ public class WeiqiGameState
         if (IsLegal(position))
         {
             mKo = -1;
+            mLegalMoveCache = null;
+            mLegalEyesCache = null;
 
             //已有棋子的年龄增加
             for (int x = 0; x < mSize; x++)
