@@ -395,7 +395,7 @@ public class WudaoModel : ModelBase<WudaoModel>, IModel
             }
             // Picks the totem weight table by five-floor block, e.g. stage 7 gives 7/5 = 1,
             // clamped to the table's last entry.
-            int flagIdx=Mathf.Clamp(mUserData.CurrentStage/5, 0, mGameData.TutengProbabilityList.Count-1);
+            int flagIdx=Mathf.Clamp(stage/5, 0, mGameData.TutengProbabilityList.Count-1);
             var probabilityList=mGameData.TutengProbabilityList[flagIdx];
             for(int i=4;i<volumeTwoRoomList.Count;i++)
             {
@@ -600,7 +600,7 @@ public class WudaoModel : ModelBase<WudaoModel>, IModel
                 if(mapInfo!=null)
                 {
                     // Options map to stage 0, 5 or 10. GenerateStage runs before CurrentStage is
-                    // assigned, so its totem table lookup still sees the previous CurrentStage.
+                    // assigned, so its totem table lookup uses the chosen stage passed to it.
                     var stage=id*5;
                     GenerateStage(stage);
                     MapModel.Instance.MoveTo(mapInfo.ID,mapInfo.StartRegionID);
