@@ -225,7 +225,7 @@ public class ZipThread : System.IDisposable {
 					
 					read.Read(Result, 0, Result.Length);
 					
-					string Name = curFile.Replace(RootDirectory, string.Empty);
+					string Name = curFile.Replace(RootDirectory, string.Empty).TrimStart(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
 					
 					ZipEntry Entry = new ZipEntry(Name);
 					
@@ -268,8 +268,8 @@ public class ZipThread : System.IDisposable {
 		{
 			lock(os) {
 				try {
-					// Example: root "C:\src" and empty folder "C:\src\e" give the entry "\e/".
-					string Name = CurDirectory.Replace(RootDirectory, string.Empty)+"/";
+					// Example: root "C:\src" and empty folder "C:\src\e" give the entry "e/".
+					string Name = CurDirectory.Replace(RootDirectory, string.Empty).TrimStart(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar)+"/";
 					
 					ZipEntry Entry = new ZipEntry(Name);
 					
