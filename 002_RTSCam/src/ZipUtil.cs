@@ -59,9 +59,9 @@ public static class ZipUtil {
 			
 			Stream.Read(Result, 0, Result.Length);
 			
-			// The entry name is the file path with the root removed. Example: root "C:\a" and file
-			// "C:\a\b\c.txt" give "\b\c.txt".
-			string Name = File.Replace(SrcRootPath, string.Empty);
+			// The entry name is the file path with the root and leading separators removed. Example:
+			// root "C:\a" and file "C:\a\b\c.txt" give "b\c.txt".
+			string Name = File.Replace(SrcRootPath, string.Empty).TrimStart(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
 			
 			ZipEntry Entry = new ZipEntry(Name);
 			
