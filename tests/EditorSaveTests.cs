@@ -222,6 +222,20 @@ public class EditorSaveTests
         var saved = Singleton<DataManager>.Instance.Load<Formular>("Formulars/" + formula.ID + "/" + formula.ID, DataType.ModProject, null, ModEditorSetup.TestModID);
         Assert.Equal("7", saved.SortID);
 
+        // with its catalog selected instead, Copy puts the copy in that catalog and saves it
+        TreeViewComponentBase<ITreeViewCustomItem> Row(Func<ITreeViewCustomItem, bool> match) =>
+            editor.CatalogTree.GetComponentsInChildren<TreeViewComponentBase<ITreeViewCustomItem>>(true).First(c => c.Node?.Item is { } item && match(item));
+        Assert.True(Engine.Click(Row(item => item is TreeViewCustomCatalog c && c.IsMod && c.Name == formula.Catalog).gameObject));
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(editor, "复制").gameObject));
+        JobGapsBTests.EnterString("sorted_copy");
+        string copyID = Custom.Util.CheckInfoID("sorted_copy", ModEditorSetup.TestModID);
+        Assert.Equal(formula.Catalog, Singleton<DataManager>.Instance.Load<Formular>("Formulars/" + copyID + "/" + copyID, DataType.ModProject, null, ModEditorSetup.TestModID)?.Catalog);
+        Assert.True(Engine.Click(Row(item => item is TreeViewCustomItem f && f.StringID == copyID).gameObject));
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(editor, "删除").gameObject));
+        ModEditorSetup.AnswerPrompt("YesBtn");
+        Assert.Null(FormularModel.Instance.GetFormula(copyID));
+
+        Assert.True(Engine.Click(Row(item => item is TreeViewCustomItem f && f.StringID == formula.ID).gameObject));
         Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(editor, "删除").gameObject));
         ModEditorSetup.AnswerPrompt("YesBtn");
         Assert.Null(FormularModel.Instance.GetFormula(formula.ID));
