@@ -113,6 +113,16 @@ public class ItemTests
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(box, "PutInAllBtn").gameObject));
         Assert.Equal(0, backpack.GetItemAmount("herb"));
         Assert.Contains(chest.GetBackpackList(true), id => ItemModel.Instance.GetItemDataByID(id).InfoID == "herb");
+        // money put in through the amount box, erased with Backspace and 5 typed as a player does: 5 goes in (was 15:
+        // the emptied box snapped to its minimum 1 before the 5)
+        int money = ItemModel.Instance.GetMoney();
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(box, "PutMoneyBtn").gameObject));
+        var amount = BootedGame.Panel<PanelInputAmount>();
+        Assert.True(Engine.Click(amount.InputField.gameObject));
+        Engine.TapKey(KeyCode.Backspace); Engine.RunFrames(1);
+        Engine.SetInputString("5"); Engine.RunFrames(1);
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(amount, "ConfirmBtn").gameObject));
+        Assert.Equal(money - 5, ItemModel.Instance.GetMoney());
         // Pick All takes everything into the backpack, and the box is closed
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(box, "PickAllBtn").gameObject));
         Assert.Empty(chest.GetBackpackList(true));
