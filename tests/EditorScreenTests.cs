@@ -631,6 +631,20 @@ public class EditorScreenTests
         Assert.Equal("default", saved.Catalog); // saved back in its folder
         SetValue("-600");
         Assert.Equal(-600, trigger.mActions[0].ArgList[2].IntValue);
+        // the function filter's list, searched for a name no function has, lists none: the confirm key picks nothing
+        Engine.ClearLog();
+        Assert.True(Engine.Click(editor.FilterFunctionToggle.gameObject));
+        Assert.True(Engine.Click(editor.Container["LeftRoot/FilterRoot/FilterFunctionRoot/SearchBtn"].transform.gameObject));
+        var functions = BootedGame.Panel<PanelTriggerFunctionList>();
+        Assert.True(Engine.RunUntil(() => functions.Interactable, 300)); // its fade-in done
+        functions.SearchInput.text = "无此功能";
+        functions.SearchInput.onEndEdit.Invoke("无此功能");
+        Engine.TapKey(KeyCode.Space); // the confirm key
+        Engine.RunFrames(2);
+        Assert.True(functions.isOpen);
+        Assert.Empty(BootedGame.Errors(Engine.GetLog()));
+        UIManager.Instance.Close(functions);
+        Assert.True(Engine.Click(editor.FilterNameToggle.gameObject));
         Dump();
         Assert.Empty(ModEditorSetup.JobErrors());
         UIManager.Instance.Close(editor);
