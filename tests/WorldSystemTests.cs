@@ -28,6 +28,17 @@ public class WorldSystemTests
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(book, "CloseBtn").gameObject));
         Engine.RunFrames(1);
         Assert.Null(BootedGame.Panel<PanelBook>());
+        // the book ticked for 丢弃 in the vault's list, then the backpack shown: the tick stays behind, and 丢弃 there has
+        // nothing to confirm (the vault's book was dropped on the map from the backpack as well, and kept in the vault)
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(tab, "DropBtn").gameObject));
+        var list = tab.OptionalPropItemList; // the book's type still picked from reading it
+        Enumerable.Range(0, list.Count).Select(list.GetItem).First(t => t.gameObject.activeSelf && list.TryGetItemIndex(t, out int n)
+            && list.TryGetData<ItemData>(n, out var d) && d.ID == letter.ID).Find("Toggle").GetComponent<UnityEngine.UI.Toggle>().isOn = true;
+        Assert.True(Engine.Click(tab.BackpackToggle.gameObject));
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(tab, "DropBtn").gameObject));
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(tab, "ConfirmDropBtn").gameObject));
+        Assert.Null(BootedGame.Panel<PanelPrompt>());
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(tab, "CancelBtn").gameObject));
         Engine.Click(NewGameSetup.ButtonNamed(detail, "CloseBtn").gameObject);
         Engine.RunFrames(3);
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
