@@ -118,7 +118,8 @@ public class SchoolLifeTests
         var vault = ItemModel.Instance.Inventory[InventoryType.Vault];
         var produce = ProduceModel.Instance.GetProduceData(kitchen.ID);
         CraftTests.Plan(kitchen, "r_rice_dish");
-        // the kitchen screen's row of the dish: its plan type 重复 hides the amount, 保持库存 shows it, set to three dishes
+        // the kitchen screen's row of the dish: its plan type 重复 hides the amount, 保持库存 shows it, set to five dishes:
+        // a meal in store for each of the five at home, which tides them over a night when the cook sleeps
         var (panel, row) = DishRow(kitchen.ID);
         SmithyTests.Tab(panel, "介绍"); // the summary tab shows no worker count
         Assert.False(panel.Container["WorkerAmountText"].transform.gameObject.activeInHierarchy);
@@ -130,10 +131,10 @@ public class SchoolLifeTests
         PickPlan(row, "保持库存");
         Assert.True(row.Find("InputRoot").gameObject.activeSelf);
         var amount = row.Find("InputField").GetComponent<TMP_InputField>();
-        amount.text = "3";
+        amount.text = "5";
         amount.onEndEdit.Invoke(amount.text);
         UIManager.Instance.Close(panel);
-        Assert.Equal((ProducePlanType.Remain, 3), (dish.PlanType, dish.PlannedAmount));
+        Assert.Equal((ProducePlanType.Remain, 5), (dish.PlanType, dish.PlannedAmount));
         var school = CharacterModel.Instance.GetPlayerChrIDList().Select(CharacterModel.Instance.GetChrByID).Where(c => c.IsInSchool()).ToList();
         int hungry = CharacterModel.Instance.GetConstantValue(PlayerConstantProperty.HungerUseUpThreshold);
         int lack = CharacterModel.Instance.GetConstantValue(PlayerConstantProperty.StaminaLackThreshold);
@@ -183,7 +184,7 @@ public class SchoolLifeTests
         ShowsModifier(fed.ID, "meal0");
         ShowsModifier(fed.ID, MoodLevel(fed));
         Assert.Single(CharacterModel.Instance.mGameData.MoodsModifierList, fed.HasModifier); // one level at a time
-        Assert.Equal(3, stock); // the cooks kept the vault at three dishes, no more
+        Assert.Equal(5, stock); // the cooks kept the vault at five dishes, no more
         // on 重复 the cooks go on cooking past that
         (panel, row) = DishRow(kitchen.ID);
         PickPlan(row, "重复");
@@ -193,7 +194,7 @@ public class SchoolLifeTests
         {
             bool cooked = vault.GetItemAmount("rice_dish") > dishes;
             dishes = vault.GetItemAmount("rice_dish");
-            return cooked && dishes > 3;
+            return cooked && dishes > 5;
         }, 600));
         // a cook whose 烹饪 cell is clicked off on the schedule screen leaves the kitchen at the schedule's next check; on again after
         Assert.True(BuildingTests.RunTime(() => school.Any(c => SchoolModel.Instance.GetWorkData(c.ID).Schedule == DispatchType.Cooking), 600));
