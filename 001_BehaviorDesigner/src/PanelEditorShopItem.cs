@@ -266,8 +266,12 @@ public class PanelEditorShopItem : PanelBase
     {
         if (ProbabilityInput.wasCanceled)
         {
-            DirtyMap.Remove("Probability");
-            // A cancelled edit keeps the old value and is not counted as a change; CanCancel is
+            if (value != Probability.ToString())
+            {
+                DirtyMap.Remove("Probability");
+            }
+            // A cancelled edit keeps the old value and is not counted as a change, unless the
+            // restored text still shows an earlier committed value; CanCancel is
             // cleared, presumably so the same Escape does not also close the panel.
             GameTempValue.CanCancel = false;
             return;
@@ -292,7 +296,10 @@ public class PanelEditorShopItem : PanelBase
     {
         if (MaxInput.wasCanceled)
         {
-            DirtyMap.Remove("MaxAmount");
+            if (value != Max.ToString())
+            {
+                DirtyMap.Remove("MaxAmount");
+            }
             GameTempValue.CanCancel = false;
             return;
         }
@@ -308,9 +315,10 @@ public class PanelEditorShopItem : PanelBase
         // corrected in OnConfirm instead.
         if (Max < Min && MinInput.text != "-")
         {
-            // This changes the Min variable but does not mark MinAmount as changed, so the lowered
-            // Min is not written back unless Min was edited too.
+            // This changes the Min variable and marks MinAmount as changed, so the lowered Min is
+            // written back.
             Min = Max;
+            DirtyMap.Add("MinAmount");
             MinInput.SetTextWithoutNotify(Min.ToString());
         }
     }
@@ -324,7 +332,10 @@ public class PanelEditorShopItem : PanelBase
     {
         if (MinInput.wasCanceled)
         {
-            DirtyMap.Remove("MinAmount");
+            if (value != Min.ToString())
+            {
+                DirtyMap.Remove("MinAmount");
+            }
             GameTempValue.CanCancel = false;
             return;
         }
