@@ -664,7 +664,7 @@ public class EditorScreenTests
         }
         void Press(string text) => Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(editor, text).gameObject));
         void Type(string text) { var input = BootedGame.Panel<PanelEditorString>(); input.mInputField.text = text; Click(input, "OKBtn"); }
-        Transform Row(PanelSelectTriggerVariable variables) => variables.GetComponentsInChildren<TMPro.TMP_Text>(true).First(t => t.text == "tests88").transform.parent.parent;
+        Transform Row(PanelSelectTriggerVariable variables) => variables.GetComponentsInChildren<TMPro.TMP_Text>(true).First(t => t.text == "EditorScreenTests").transform.parent.parent;
         PanelEditorFunctionArg Arg(KeyCode key) { Engine.RunFrames(2); Engine.TapKey(key); Engine.RunFrames(2); return BootedGame.Panel<PanelEditorFunctionArg>(); }
         Toggle VariableToggle(PanelEditorFunctionArg arg) => arg.GetComponentsInChildren<Toggle>(true).First(t => t.name == "VariableToggle");
         void Pick(PanelEditorFunctionArg arg, string button) // the variable, in the picker the button opens
@@ -684,7 +684,7 @@ public class EditorScreenTests
         }
         Press("编辑变量");
         Click(BootedGame.Panel<PanelSelectTriggerVariable>(), "AddBtn");
-        Type("tests88"); // a new variable, of the first type (整数)
+        Type("EditorScreenTests"); // a new variable, of the first type (整数)
         Click(BootedGame.Panel<PanelSelectTriggerVariable>(), "CloseBtn");
         Select();
         var function = NewAction("变量");
@@ -700,20 +700,20 @@ public class EditorScreenTests
         Click(function, "OKBtn");
         function = NewAction("Cache");
         Click(Arg(KeyCode.Alpha1), "EditValueBtn");
-        Type("tests88.key");
+        Type("EditorScreenTests.key");
         Click(BootedGame.Panel<PanelEditorFunctionArg>(), "OKBtn");
         arg = Arg(KeyCode.Alpha2);
         Assert.True(Engine.Click(VariableToggle(arg).gameObject));
         Pick(arg, "EditVariableBtn");
         Click(function, "OKBtn");
         Press("保存当前 Ctrl+S");
-        Assert.Equal(new[] { "设置变量新变量为-500", "缓存tests88.key为(新变量)" }, editor.GetComponentsInChildren<TreeViewNode>().Where(n => n.Data != null).TakeLast(2).Select(n => n.mText.text));
+        Assert.Equal(new[] { "设置变量新变量为-500", "缓存EditorScreenTests.key为(新变量)" }, editor.GetComponentsInChildren<TreeViewNode>().Where(n => n.Data != null).TakeLast(2).Select(n => n.mText.text));
         UIManager.Instance.Close(editor);
         Click(main, "BackBtn");
         ModEditorSetup.ToLogin();
         NewGameSetup.StartFromLogin();
         NewGameSetup.EnsureSchoolConfirmed(); // the overture's end runs newgame0_start
-        Assert.Equal(-500, TriggerModel.Instance.GetCacheObj("tests88.key"));
+        Assert.Equal(-500, TriggerModel.Instance.GetCacheObj("EditorScreenTests.key"));
 
         editor = OpenFromMenu<PanelTriggerEditor>("触发器", out main); // the trigger and the variable as shipped again
         Select();

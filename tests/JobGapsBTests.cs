@@ -85,13 +85,13 @@ public class JobGapsBTests
         NewGameSetup.EnsureSchoolConfirmed();
         Engine.ClearLog();
         var triggers = TriggerModel.Instance;
-        const string id = "auditB.HouseDone", key = "auditB.house.done";
+        const string id = "HouseDone.Trigger", key = "HouseDone.result";
         var trigger = triggers.CreateTrigger(id, 0);
         trigger.mEvents.Add(TriggerTests.Function("{\"FuncType\":\"SpecificBuildingDone\",\"ArgList\":[{\"fields\":[1,0,0],\"value\":" + (int)BuildingType.House + "}]}"));
         trigger.mActions.Add(TriggerTests.Function("{\"FuncType\":\"CacheGlobalObj\",\"ArgList\":[{\"fields\":[3,0,0],\"value\":\"" + key + "\"},{\"fields\":[1,1,0],\"value\":42}]}"));
         // and two dialog lines, the leader's and then one told by no one, each with a button
-        foreach (var line in new[] { "\"CreateDialogWithChrID\",\"ArgList\":[{\"fields\":[3,0,0],\"value\":\"auditB.said\"},{\"fields\":[3,1,0],\"value\":\"落成了\"},{\"fields\":[1,2,0],\"value\":" + CharacterModel.Instance.mUserData.LeaderChrID + "}]",
-            "\"CreateDialog\",\"ArgList\":[{\"fields\":[3,0,0],\"value\":\"auditB.told\"},{\"fields\":[3,1,0],\"value\":\"众人散去\"}]" })
+        foreach (var line in new[] { "\"CreateDialogWithChrID\",\"ArgList\":[{\"fields\":[3,0,0],\"value\":\"HouseDone.said\"},{\"fields\":[3,1,0],\"value\":\"落成了\"},{\"fields\":[1,2,0],\"value\":" + CharacterModel.Instance.mUserData.LeaderChrID + "}]",
+            "\"CreateDialog\",\"ArgList\":[{\"fields\":[3,0,0],\"value\":\"HouseDone.told\"},{\"fields\":[3,1,0],\"value\":\"众人散去\"}]" })
         {
             trigger.mActions.Add(TriggerTests.Function("{\"FuncType\":" + line + "}"));
             trigger.mActions.Add(TriggerTests.Function("{\"FuncType\":\"CreateDialogButtonForLastDialog\",\"ArgList\":[{\"fields\":[1,0,0],\"value\":0},{\"fields\":[3,1,0],\"value\":\"好\"}]}"));

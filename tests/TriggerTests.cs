@@ -22,8 +22,8 @@ public class TriggerTests
     {
         Assert.True(game.DataLoaded);
         TriggerModel triggers = SingletonMonoBehaviour<TriggerModel>.Instance;
-        const string key = "tests3.trigger.result";
-        Trigger trigger = triggers.CreateTrigger("tests3.Trigger", 0);
+        const string key = "TriggerTests.result";
+        Trigger trigger = triggers.CreateTrigger("TriggerTests.Trigger", 0);
         Assert.NotNull(trigger);
         trigger.mConditions.Add(CompareInts(5, CompareType.Greater, 3));
         // CacheGlobalObj(key string, value int): an action writing to the trigger model's global cache.
@@ -35,7 +35,7 @@ public class TriggerTests
         Context context = SingletonMonoBehaviour<ContextModel>.Instance.GetContext();
         try
         {
-            Assert.True(triggers.CheckCondition("tests3.Trigger", false, context));
+            Assert.True(triggers.CheckCondition("TriggerTests.Trigger", false, context));
             triggers.ExecuteAction(trigger, context);
             Assert.Equal(42, triggers.GetCacheObj(key));
 
@@ -55,7 +55,7 @@ public class TriggerTests
         finally
         {
             triggers.RemoveCacheObj(key);
-            triggers.GetAllTriggers().Remove("tests3.Trigger");
+            triggers.GetAllTriggers().Remove("TriggerTests.Trigger");
             SingletonMonoBehaviour<ContextModel>.Instance.Recycle(context);
         }
     }
