@@ -10,7 +10,7 @@ public class DiscipleTalkTests
     readonly ITestOutputHelper output;
     public DiscipleTalkTests(BootedGame game, ITestOutputHelper output) { this.output = output; }
 
-    // Job 33, the disciples' tree (DAI*): with game time running, a disciple whose interaction is due
+    // The disciples' tree (DAI*): with game time running, a disciple whose interaction is due
     // draws a joke on its own tree (DAIActionJoke) and jokes with a schoolmate in the player's region:
     // the cooldown starts, both think better of each other, both keep a record of it, the player
     // reads it, and the joker gains in 'contact' (School.EnrollActionList[Talk], nature factors).
@@ -105,7 +105,7 @@ public class DiscipleTalkTests
         }, 3000);
     }
 
-    // Job 33: a disciple of a mean nature (or at odds with a schoolmate's morals) whose interaction is due insults a
+    // A disciple of a mean nature (or at odds with a schoolmate's morals) whose interaction is due insults a
     // schoolmate in the player's region (DAIActionInsult): the record tells who scoffed and who mocked whom.
     [Fact]
     public void ADisciplesInsultIsToldWithTheInsulterMockingTheOneInsulted()

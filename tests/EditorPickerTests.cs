@@ -5,7 +5,7 @@ using UnityEngine.UI;
 using Xunit;
 using Xunit.Abstractions;
 
-/// <summary>The editors whose trees, pickers and menu entries issue 24 joins up.</summary>
+/// <summary>The editors whose trees, pickers and menu entries are joined up.</summary>
 [Collection("Game")]
 public class EditorPickerTests
 {

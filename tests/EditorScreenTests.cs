@@ -4,7 +4,7 @@ using UnityEngine.UI;
 using Xunit;
 using Xunit.Abstractions;
 
-/// <summary>The editor screens whose buttons, fields and dropdowns issue 32 binds.</summary>
+/// <summary>The editor screens whose buttons, fields and dropdowns are bound.</summary>
 [Collection("Game")]
 public class EditorScreenTests
 {

@@ -3,7 +3,7 @@ using System.Reflection;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Fields of the game data's entries that the jobs read (issue 48, part 3), played as a player plays them.</summary>
+/// <summary>Fields of the game data's entries that the jobs read, played as a player plays them.</summary>
 [Collection("Game")]
 public class EntryFieldTests
 {

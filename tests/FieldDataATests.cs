@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Issue 43, part A: the game-data fields of the social, character, school, martial and alliance sections
+/// <summary>The game-data fields of the social, character, school, martial and alliance sections
 /// that a job's path reads, played as the player meets them.</summary>
 [Collection("Game")]
 public class FieldDataATests

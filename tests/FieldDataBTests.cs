@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Game-data fields that the jobs read (issue 43, part B), played as a player plays them.</summary>
+/// <summary>Game-data fields that the jobs read, played as a player plays them.</summary>
 [Collection("Game")]
 public class FieldDataBTests
 {

@@ -8,7 +8,7 @@ public class GardenTests
 {
     public GardenTests(BootedGame game) { }
 
-    // Job 16, the garden: once one stands finished, a disciple whose interaction is due and who draws
+    // The garden: once one stands finished, a disciple whose interaction is due and who draws
     // entertainment (MapEntityAI.DiscipleInteractionWeightMap, DAIConditionInteraction) walks to its
     // region (DAIConditionVisitGarden, EAIActionMoveTo), stays 45 minutes (DAIActionVisitGarden), and
     // then has a record of the visit and 4 hours before the next one.

@@ -7,7 +7,7 @@ using UnityEngine.UI;
 using Xunit;
 using Xunit.Abstractions;
 
-/// <summary>Sub-purposes of jobs 4-15 that no other test drove: hot keys rebound on the setting screen, the calendar, the map
+/// <summary>Sub-purposes of the jobs that no other test drives: hot keys rebound on the setting screen, the calendar, the map
 /// overview, the main city, the inventory's filter and sorter, recipe collection and the produce screen, poisoning, plastic surgery.</summary>
 [Collection("Game")]
 public class JobGapsATests

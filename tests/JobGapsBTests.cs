@@ -7,7 +7,7 @@ using UnityEngine;
 using Xunit;
 using Xunit.Abstractions;
 
-/// <summary>Sub-purposes of jobs 24, 33, 35 and 37 that no other test drives.</summary>
+/// <summary>Sub-purposes of the jobs that no other test drives: events, the disciples' tree, the character editor, a mod's language data, formatting.</summary>
 [Collection("Game")]
 public class JobGapsBTests
 {
@@ -25,7 +25,7 @@ public class JobGapsBTests
         Engine.RunFrames(2);
     }
 
-    // Job 35 (another editor kind than items) and 37 (a mod's language data written out): the
+    // Another editor kind than items, and a mod's language data written out: the
     // character editor makes a character, names it and saves it with its text into the mod project.
     [Fact]
     public void TheCharacterEditorSavesANewNamedCharacterAndItsTextIntoTheModProject()
@@ -77,7 +77,7 @@ public class JobGapsBTests
         ModEditorSetup.ToLogin();
     }
 
-    // Job 24, events: a switched-on trigger waits on the event "building of type 8 (house) done";
+    // Events: a switched-on trigger waits on the event "building of type 8 (house) done";
     // a disciple finishes building a house and the trigger runs its action.
     [Fact]
     public void ATriggerWaitingOnAHouseBeingDoneRunsItsActionWhenADiscipleFinishesOne()
@@ -126,7 +126,7 @@ public class JobGapsBTests
         }
     }
 
-    // Job 33, the disciples' tree (DAI*), ticked as MapEntityAIManager.LateGameUpdate ticks it: a
+    // The disciples' tree (DAI*), ticked as MapEntityAIManager.LateGameUpdate ticks it: a
     // disciple whose interaction is not due strolls on to a neighbouring region and the record says
     // where (CharacterEntity.MoveTo); one whose interaction is due goes to the schoolmate they like
     // best (DAIActionChase), the record tells of it and of the answer, and the cooldown starts.
@@ -201,7 +201,7 @@ public class JobGapsBTests
         finally { social.SetTime(SocialTimeEnum.NextWooLeader, wooLeader); }
     }
 
-    // Job 37, formatting: numbers in Chinese words (records of winnings, ages, dates), a unit per
+    // Formatting: numbers in Chinese words (records of winnings, ages, dates), a unit per
     // place, one zero for a run of zeros, none at the end, and no leading one before ten.
     [Fact]
     public void NumbersAreWrittenInChineseWordsWithTheirPlaceUnits()

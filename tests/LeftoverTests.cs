@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Paths of jobs 7 and 9 that wanted other issues' data first, played from a new game.</summary>
+/// <summary>Paths of the jobs through a character's item tab and a mod's editors, played from a new game.</summary>
 [Collection("Game")]
 public class LeftoverTests
 {

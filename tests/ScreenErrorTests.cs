@@ -5,7 +5,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// Issue 40: screens a player opens from a new game with no gives draw without an error: the character detail's
+/// Screens a player opens from a new game with no gives draw without an error: the character detail's
 /// 经脉 tab, the school list with a warehouse and a garden, a battle's result closed with the confirm key.
 /// </summary>
 [Collection("Game")]

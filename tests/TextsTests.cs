@@ -8,7 +8,7 @@ using TMPro;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Job 37: the screens a player meets ask the shipped language data only for texts it holds.</summary>
+/// <summary>The screens a player meets ask the shipped language data only for texts it holds.</summary>
 [Collection("Game")]
 public class TextsTests
 {
@@ -70,7 +70,7 @@ public class TextsTests
     }
 
     /// <summary>
-    /// The lister's rule (../shared/gaps/missing-texts): every text ID that the game's code names, a
+    /// Every text ID that the game's code names, a
     /// literal ID given to LocalizationManager's GetText, Format or FormatTextID, or a ConstText /
     /// ConstTextID member, is in the shipped language data.
     /// </summary>

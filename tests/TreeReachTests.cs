@@ -10,7 +10,7 @@ public class TreeReachTests
 {
     public TreeReachTests(BootedGame game) { }
 
-    // Job 33, the behaviour trees: with game time running from a new game, the disciples' tree reaches
+    // The behaviour trees: with game time running from a new game, the disciples' tree reaches
     // every one of its tasks at school (a garden standing for the visit), and the NPCs of the shipped
     // maps (MapEntityAI) meet encounters, eat, sleep, work, walk and travel between their maps, with
     // no error.
@@ -116,7 +116,7 @@ public class TreeReachTests
         return found;
     }
 
-    // Job 33, the NPCs of the shipped world: from a new game the leader rides to the island with two
+    // The NPCs of the shipped world: from a new game the leader rides to the island with two
     // disciples and stays in its hall while game time runs. The island's shops, gambling house,
     // brothel, temple and clinic, its wanderers, monks and family disciples and the party give every
     // task of the NPCs' tree (MapEntityAI) its place: each runs, and the ones that look for a place,
