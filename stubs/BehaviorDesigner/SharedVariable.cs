@@ -16,8 +16,7 @@ namespace BehaviorDesigner.Runtime
         /// <summary>A new variable of the same type, name and value.</summary>
         internal SharedVariable Copy()
         {
-            var copy = (SharedVariable)MemberwiseClone();
-            return copy;
+            return (SharedVariable)MemberwiseClone();
         }
     }
 

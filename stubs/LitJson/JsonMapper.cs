@@ -110,7 +110,7 @@ namespace LitJson
 
             switch (obj)
             {
-                case null: writer.Write((string)null); return;
+                case null: writer.Write(null); return;
                 case JsonData node: WriteNode(node, writer, depth); return;
                 case string s: writer.Write(s); return;
                 case bool b: writer.Write(b); return;
@@ -187,7 +187,7 @@ namespace LitJson
         {
             if (node == null)
             {
-                writer.Write((string)null);
+                writer.Write(null);
                 return;
             }
             switch (node.GetJsonType())

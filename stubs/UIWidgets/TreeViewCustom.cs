@@ -156,7 +156,7 @@ namespace UIWidgets
             {
                 if (i >= components.Count)
                 {
-                    TComponent component = Instantiate(DefaultItem, Container != null ? (Transform)Container : transform);
+                    TComponent component = Instantiate(DefaultItem, Container != null ? Container : transform);
                     component.Owner = this;
                     components.Add(component);
                 }
