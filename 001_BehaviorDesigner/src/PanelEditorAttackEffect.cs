@@ -65,7 +65,7 @@ public class PanelEditorAttackEffect : PanelBase
         TypeDropdown.Init();
         foreach (var effect in SingletonMonoBehaviour<MartialSkillModel>.Instance.mGameData.SortedAttackEffectTypes)
         {
-            TypeDropdown.options.Add(new SearchableDropdown.OptionData((int)effect, ((AttackEffectType)effect).ToChinese()));
+            TypeDropdown.options.Add(new SearchableDropdown.OptionData((int)effect, effect.ToChinese()));
         }
 
         TypeDropdown.onValueChanged.AddListener(OnTypeDropdownValueChanged);
