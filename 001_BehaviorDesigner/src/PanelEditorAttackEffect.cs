@@ -168,7 +168,7 @@ public class PanelEditorAttackEffect : PanelBase
                 UpdateActionText();
             };
 
-            SingletonMonoBehaviour<UIManager>.Instance.OpenUnique(PanelEnum.TriggerEditor, ModManager.CurInEditMod == null ? 0UL : (ulong)ModManager.CurInEditMod.Id, CurrentEffect.ActionTrigger, callback);
+            SingletonMonoBehaviour<UIManager>.Instance.OpenUnique(PanelEnum.TriggerEditor, ModManager.CurModID, CurrentEffect.ActionTrigger, callback);
         });
 
         ActionTriggerButton.SetOnClearBtn(() =>
@@ -779,7 +779,7 @@ public class PanelEditorAttackEffect : PanelBase
             UpdateConditionText();
         };
 
-        SingletonMonoBehaviour<UIManager>.Instance.OpenUnique(PanelEnum.TriggerEditor, ModManager.CurInEditMod == null ? 0UL : (ulong)ModManager.CurInEditMod.Id, CurrentEffect.ConditionTrigger, callback);
+        SingletonMonoBehaviour<UIManager>.Instance.OpenUnique(PanelEnum.TriggerEditor, ModManager.CurModID, CurrentEffect.ConditionTrigger, callback);
     }
 
     void OnStackDropdownValueChanged(int value)
