@@ -60,7 +60,7 @@ public class ScreenErrorTests
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(tab, "ChongxueBtn").gameObject));
         Assert.Equal(zhenqi - acupoint.TotalProgress, root.Zhenqi, 3);
         Assert.True(channels.GetAcupointData(chr.ID, acupointID).IsOn);
-        Assert.Equal(LocalizationManager.Instance.GetText("831"), tab.GetComponentsInChildren<TextMeshProUGUI>(true).First(t => t.name == "AcupointStatusText").text);
+        Assert.Equal(LocalizationManager.Instance.GetText(ConstText.ChannelStatusOn), tab.GetComponentsInChildren<TextMeshProUGUI>(true).First(t => t.name == "AcupointStatusText").text);
         Assert.Equal(value + acupoint.Properties[0].Value.GetFloatValue(), chr.GetCurrentValue(property));
         UIManager.Instance.Close(detail);
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));

@@ -84,8 +84,8 @@ namespace UnityEngine
         {
             var f = fromDirection.normalized; var t = toDirection.normalized;
             float d = Vector3.Dot(f, t);
-            if (d >= 1f - 1e-6f) return identity;
-            if (d <= -1f + 1e-6f)
+            if (d >= 1f - kEpsilon) return identity;
+            if (d <= -1f + kEpsilon)
             {
                 var axis = Vector3.Cross(Vector3.right, f); if (axis.sqrMagnitude < 1e-6f) axis = Vector3.Cross(Vector3.up, f);
                 return AngleAxis(180f, axis);
