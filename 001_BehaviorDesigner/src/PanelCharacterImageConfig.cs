@@ -33,20 +33,20 @@ public class PanelCharacterImageConfig : PanelBase {
 
     public override void Show(params object[] args)
     {
-        int sex = 0;
-        // Two or more arguments mean (image set, callback, sex), and args[2] is read too, so all
+        int age = 0;
+        // Two or more arguments mean (image set, callback, age), and args[2] is read too, so all
         // three must be given. A single argument is the sex used to roll a random set.
         if (args.Length > 1)
         {
             mImageSet = args[0] as CharacterImageSet;
             mCallback = args[1] as Action<CharacterImageSet>;
-            sex = (int)args[2];
+            age = (int)args[2];
         }
         else
         {
             mImageSet = CharacterImageSet.GetRandom((int)args[0]);
         }
-        ConfigUI.Show(mImageSet, sex);
+        ConfigUI.Show(mImageSet, age);
     }
 
     public override void Refresh(params object[] args)
