@@ -1577,9 +1577,10 @@ public class MartialSkillModel : ModelBase<MartialSkillModel>, IModel
 	}
 
 	/// <summary>
-	/// The skill itself is copied shallowly (false), while the text is copied deeply. The clone can
-	/// share inner collections with the source, so editing the clone's moves can change the
-	/// original. Add throws if targetID already exists.
+	/// The skill is cloned without its private fields (false): every public field, collections and
+	/// moves included, is copied deeply, so editing the clone's moves leaves the original alone. The
+	/// one private field, the text, is then set to a deep copy of the source's text under the new ID.
+	/// Add throws if targetID already exists.
 	/// </summary>
 	public MartialSkillInfo CloneMartial(MartialSkillInfo targetSkillInfo, string targetID, ulong modID)
 	{
