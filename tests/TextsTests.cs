@@ -81,12 +81,12 @@ public class TextsTests
         var texts = JsonDocument.Parse(File.ReadAllText(Path.Combine(root, "data/game_data/Game/Localizations/Chinese.json"))).RootElement.GetProperty("Map");
         var consts = new Dictionary<string, string>();
         foreach (var name in new[] { "ConstText.cs", "ConstTextID.cs" })
-            foreach (Match m in Regex.Matches(File.ReadAllText(Path.Combine(root, "001_BehaviorDesigner/src", name)), @"(?:static string|const string)\s+(\w+)\s*=\s*""(\d+)"""))
+            foreach (Match m in Regex.Matches(File.ReadAllText(Path.Combine(root, "src", name)), @"(?:static string|const string)\s+(\w+)\s*=\s*""(\d+)"""))
                 consts[m.Groups[1].Value] = m.Groups[2].Value;
         var literal = new Regex(@"LocalizationManager>?(?:\.Instance)?\.(?:GetText|FormatTextID|Format)\(\s*""?(\d+)""?\s*[,)]");
         var member = new Regex(@"(?:ConstText|ConstTextID)\.(\w+)");
         var missing = new List<string>();
-        foreach (var file in new[] { "001_BehaviorDesigner", "002_RTSCam" }.SelectMany(d => Directory.EnumerateFiles(Path.Combine(root, d), "*.cs", SearchOption.AllDirectories)))
+        foreach (var file in Directory.EnumerateFiles(Path.Combine(root, "src"), "*.cs", SearchOption.AllDirectories))
         {
             if (Path.GetFileName(file) is "ConstText.cs" or "ConstTextID.cs")
                 continue;
