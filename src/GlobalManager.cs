@@ -748,6 +748,22 @@ public class GlobalManager : SingletonMonoBehaviour<GlobalManager>
 
         List<IModel> fewFilesModelList = new List<IModel>();
 
+        // A model that throws is noted in the error log, so its task still counts as done.
+        void LoadModGameData(IModel model)
+        {
+            try
+            {
+                model.LoadModGameData(modInfo);
+            }
+            catch (Exception e)
+            {
+                lock (erorrSb)
+                {
+                    erorrSb.AppendLine(e.Message).AppendLine(e.StackTrace);
+                }
+            }
+        }
+
         foreach (IModel model in ModelList)
         {
             // Models with 50 or more mod files for this mod get their own task. The rest share one
@@ -756,17 +772,7 @@ public class GlobalManager : SingletonMonoBehaviour<GlobalManager>
             {
                 Task.Run(() =>
                 {
-                    try
-                    {
-                        model.LoadModGameData(modInfo);
-                    }
-                    catch (Exception e)
-                    {
-                        lock (erorrSb)
-                        {
-                            erorrSb.AppendLine(e.Message).AppendLine(e.StackTrace);
-                        }
-                    }
+                    LoadModGameData(model);
                     System.Threading.Interlocked.Increment(ref progress);
                 });
                 maxTaskCount++;
@@ -781,17 +787,7 @@ public class GlobalManager : SingletonMonoBehaviour<GlobalManager>
         {
             foreach(IModel model in fewFilesModelList)
             {
-                try
-                {
-                    model.LoadModGameData(modInfo);
-                }
-                catch (Exception e)
-                {
-                    lock (erorrSb)
-                    {
-                        erorrSb.AppendLine(e.Message).AppendLine(e.StackTrace);
-                    }
-                }
+                LoadModGameData(model);
             }
             // The few-files task counts once, after all of its models are loaded.
             System.Threading.Interlocked.Increment(ref progress);
