@@ -2940,15 +2940,7 @@ public class PanelEditorRandomQuest : PanelBase
             // Entity and item references to map regions by index are shifted to follow the removal;
             // stage references are not adjusted here.
             mCurQuest.MapRegionList.RemoveAt(mapRegionIdx);
-            foreach (RandomQuestEntityInfo entityInfo in mCurQuest.EntityInfoList)
-            {
-                entityInfo.MapRegionIdx = RemapRemovedRegionIdx(entityInfo.MapRegionIdx, mapRegionIdx);
-                entityInfo.MovePositionIdx = RemapRemovedRegionIdx(entityInfo.MovePositionIdx, mapRegionIdx);
-            }
-            foreach (RandomQuestItemInfo itemInfo in mCurQuest.RandomItemList)
-            {
-                itemInfo.PlaceMapRegionIdx = RemapRemovedRegionIdx(itemInfo.PlaceMapRegionIdx, mapRegionIdx);
-            }
+            RemapRegionIdx(idx => RemapRemovedRegionIdx(idx, mapRegionIdx));
             UpdateMapRegionItemList(false);
         });
         container.SetToggleOnValueChanged(delegate (bool isOn)
@@ -2989,18 +2981,25 @@ public class PanelEditorRandomQuest : PanelBase
             m_MapRegionItemList.TryGetItemIndex(transform, out int currentIndex);
             // Dragging swaps the two regions in place.
             mCurQuest.MapRegionList.Swap(currentIndex, target.Index);
-            foreach (RandomQuestEntityInfo entityInfo in mCurQuest.EntityInfoList)
-            {
-                entityInfo.MapRegionIdx = SwapRegionIdx(entityInfo.MapRegionIdx, currentIndex, target.Index);
-                entityInfo.MovePositionIdx = SwapRegionIdx(entityInfo.MovePositionIdx, currentIndex, target.Index);
-            }
-            foreach (RandomQuestItemInfo itemInfo in mCurQuest.RandomItemList)
-            {
-                itemInfo.PlaceMapRegionIdx = SwapRegionIdx(itemInfo.PlaceMapRegionIdx, currentIndex, target.Index);
-            }
+            RemapRegionIdx(idx => SwapRegionIdx(idx, currentIndex, target.Index));
 
             UpdateMapRegionItemList(false);
         };
+    }
+
+    // Points every entity and item reference to a map region of the current quest by index at
+    // the region's new index.
+    private void RemapRegionIdx(Func<int, int> remap)
+    {
+        foreach (RandomQuestEntityInfo entityInfo in mCurQuest.EntityInfoList)
+        {
+            entityInfo.MapRegionIdx = remap(entityInfo.MapRegionIdx);
+            entityInfo.MovePositionIdx = remap(entityInfo.MovePositionIdx);
+        }
+        foreach (RandomQuestItemInfo itemInfo in mCurQuest.RandomItemList)
+        {
+            itemInfo.PlaceMapRegionIdx = remap(itemInfo.PlaceMapRegionIdx);
+        }
     }
 
     private static int RemapRemovedRegionIdx(int idx, int removedIdx)
