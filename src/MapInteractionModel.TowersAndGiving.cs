@@ -759,8 +759,14 @@ public partial class MapInteractionModel : ModelBase<MapInteractionModel>, IMode
         }
         else
         {
-            // Money is taken from the player first, then turned into a money item of the same
-            // amount and moved into the container.
+            // A container with no backpack takes no money. Otherwise money is taken from the
+            // player first, then turned into a money item of the same amount and moved into the
+            // container.
+            List<int> target = entity.GetBackpackList(false);
+            if (target == null)
+            {
+                return;
+            }
             SingletonMonoBehaviour<ItemModel>.Instance.AddMoney(-amount, MsgShowType.All);
             List<ItemData> result;
             using (ListPool<ItemData>.Block(out result))
@@ -770,11 +776,7 @@ public partial class MapInteractionModel : ModelBase<MapInteractionModel>, IMode
                 // item; the first one is used.
                 itemData = result[0];
             }
-            List<int> target = entity.GetBackpackList(false);
-            if (target != null)
-            {
-                SingletonMonoBehaviour<ItemModel>.Instance.MoveItem(itemData, amount, null, target, true);
-            }
+            SingletonMonoBehaviour<ItemModel>.Instance.MoveItem(itemData, amount, null, target, true);
         }
         EventDispatcher.Broadcast(Events.EventType.PutInItem_UpdateList);
     }
