@@ -458,7 +458,7 @@ public class ItemData
             if (plist.Count > 0)
             {
                 int quality = GetProperty(ItemProperty.Quality);
-                for (int i = 0; i < count; ++i)
+                for (int i = 0; i < count && plist.Count > 0; ++i)
                 {
                     BaseRandomProperty property = plist.GetRandomValue();
                     //剔除重名词条
