@@ -524,7 +524,7 @@ public class ItemData
         }
         //随机生成另一条
         SingletonMonoBehaviour<ItemModel>.Instance.GetRandomPropertyList(itemInfo, null, plist);
-        if (plist.Count > 0)
+        if (plist.Exists(item => !set.Contains(item.GroupID)))
         {
             int quality = GetProperty(ItemProperty.Quality);
             //剔除重名词条
