@@ -230,7 +230,7 @@ public class WeiqiModel : ModelBase<WeiqiModel>, IModel
     public int GetMapEntityKifu(string mapEntityID)
     {
         int kifuID;
-        if (!mGameData.MapEntityKifuMap.TryGetValue(mapEntityID.ToString(), out kifuID))
+        if (mGameData.MapEntityKifuMap == null || !mGameData.MapEntityKifuMap.TryGetValue(mapEntityID.ToString(), out kifuID))
         {
             // -1 means no kifu is assigned to this map entity.
             kifuID = -1;
@@ -253,7 +253,7 @@ public class WeiqiModel : ModelBase<WeiqiModel>, IModel
     public void RemoveMapEntity(string mapEntityID)
     {
         var idStr = mapEntityID.ToString();
-        if (mGameData.MapEntityKifuMap.ContainsKey(idStr))
+        if (mGameData.MapEntityKifuMap != null && mGameData.MapEntityKifuMap.ContainsKey(idStr))
         {
             mGameData.MapEntityKifuMap.Remove(idStr);
         }
