@@ -458,7 +458,7 @@ public class ItemData
             if (plist.Count > 0)
             {
                 int quality = GetProperty(ItemProperty.Quality);
-                for (int i = 0; i < count; ++i)
+                for (int i = 0; i < count && plist.Count > 0; ++i)
                 {
                     BaseRandomProperty property = plist.GetRandomValue();
                     //剔除重名词条
@@ -524,7 +524,7 @@ public class ItemData
         }
         //随机生成另一条
         SingletonMonoBehaviour<ItemModel>.Instance.GetRandomPropertyList(itemInfo, null, plist);
-        if (plist.Count > 0)
+        if (plist.Exists(item => !set.Contains(item.GroupID)))
         {
             int quality = GetProperty(ItemProperty.Quality);
             //剔除重名词条
