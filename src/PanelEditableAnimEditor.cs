@@ -195,7 +195,8 @@ public partial class PanelEditableAnimEditor : PanelBase
 
     public override void UnInit()
     {
-
+        EditableAssetsManager.AnimPool.Recycle(AnimPlayer);
+        EditableAssetsManager.FXPool.Recycle(FXPlayer);
     }
 
     /// <summary>
@@ -321,8 +322,8 @@ public partial class PanelEditableAnimEditor : PanelBase
     }
 
     /// <summary>
-    /// Recycles the preview players into their shared pools. The players themselves are created
-    /// only in Init.
+    /// Hides the preview players. They are taken from their shared pools only in Init, so they go
+    /// back to the pools in UnInit, when the panel is destroyed, not here.
     /// </summary>
     public override void Hide()
     {
@@ -330,8 +331,8 @@ public partial class PanelEditableAnimEditor : PanelBase
         FrameItemDict.RecycleAll();
         FrameDict.Clear();
 
-        EditableAssetsManager.AnimPool.Recycle(AnimPlayer);
-        EditableAssetsManager.FXPool.Recycle(FXPlayer);
+        AnimPlayerGO.SetActive(false);
+        FXPlayerGO.SetActive(false);
 
         ViewCameraGO.SetActive(false);
     }
