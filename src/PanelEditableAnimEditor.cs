@@ -1662,7 +1662,7 @@ public partial class PanelEditableAnimEditor : PanelBase
             IInEditFrame newFrame = CreateNewFrameAtCurLocating();
             PasteFrameData.Overwrite(newFrame);
             //Write Edited Frame Into AnimData
-            WriteFrameIntoData(newFrame);
+            WriteFrameIntoData(newFrame, true);
             //Make Sure InspectorPanel is correct
             UpdateInspectorPanel();
             UpdateToolPanel();
@@ -1672,7 +1672,7 @@ public partial class PanelEditableAnimEditor : PanelBase
         {
             PasteFrameData.Overwrite(CurFrame);
             //Write Edited Frame Into AnimData
-            WriteFrameIntoData(CurFrame);
+            WriteFrameIntoData(CurFrame, true);
             //Make Sure InspectorPanel is correct
             UpdateInspectorPanel();
             UpdateToolPanel();

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using Custom.Distribution;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 [Collection("Game")]
@@ -68,12 +69,36 @@ public class AnimEditorTests
         Assert.Contains("wave", mod.FileList.SimpleNameAnimDict.Keys);
         Assert.Empty(ModEditorSetup.JobErrors());
 
+        // Frame 0 gets the event "hit" and is copied and pasted at frame 10: the pasted frame is in
+        // the anim.
+        var wave = EditableAssetsManager.EditLongNameAnims.Values.Single(a => a.Name == "wave");
+        var eventInput = Child(Child(animEditor, "EventField").transform, "ValueField").GetComponent<TMPro.TMP_InputField>();
+        void SetEvent(string name) { eventInput.text = name; eventInput.onEndEdit.Invoke(name); }
+        SetEvent("hit");
+        Assert.True(Engine.Click(Child(animEditor, "CopyFrameBtn")));
+        AtFrame(animEditor, animEditor.FrameBar.transform.gameObject, 10);
+        Assert.True(Engine.Click(Child(animEditor, "PasteFrameBtn")));
+        Assert.Contains(wave.SpriteCurve.FrameList, k => k.FrameIndex == 10);
+
         // Closing it (answer No to saving again) brings the mod editor back.
         animEditor.OnCancel();
         ModEditorSetup.AnswerPrompt("NoBtn");
         Assert.Null(BootedGame.Panel<PanelEditableAnimEditor>());
         Assert.NotNull(BootedGame.Panel<PanelModEditor>());
         ModEditorSetup.ToLogin();
+    }
+
+    /// <summary>A left click on the frame bar at the frame index, or a right drag of target to it.</summary>
+    static void AtFrame(PanelEditableAnimEditor editor, GameObject target, int index, bool rightDrag = false)
+    {
+        Rect bar = PanelUtil.GetWorldRect(editor.FrameBar.rectTransform);
+        var e = new PointerEventData(EventSystem.current)
+        {
+            button = rightDrag ? PointerEventData.InputButton.Right : PointerEventData.InputButton.Left,
+            position = new Vector2(bar.xMin + index * bar.width / 121f, bar.center.y),
+        };
+        if (rightDrag) ExecuteEvents.Execute<IDragHandler>(target, e, (h, d) => h.OnDrag((PointerEventData)d));
+        else ExecuteEvents.Execute(target, e, ExecuteEvents.pointerClickHandler);
     }
 
     static GameObject Child(Component panel, string name) =>
