@@ -2897,9 +2897,7 @@ public partial class PanelEditableAnimEditor : PanelBase
         }
 
         /// <summary>
-        /// Sprite, colour and events are assigned by reference, so afterwards the target shares
-        /// those objects with this frame and later edits to one show in both. The transform groups
-        /// are copied by value.
+        /// All groups are copied by value, so the target stays independent of this frame.
         /// </summary>
         public void Overwrite(IInEditFrame other)
         {
@@ -2908,12 +2906,12 @@ public partial class PanelEditableAnimEditor : PanelBase
 
             if (SpriteValue.Changed)
             {
-                otherAnimFrame.SpriteValue = this.SpriteValue;
+                this.SpriteValue.Overwrite(otherAnimFrame.SpriteValue);
                 otherAnimFrame.SpriteValue.Changed = true;
             }
             if (SpriteColor.Changed)
             {
-                otherAnimFrame.SpriteColor = this.SpriteColor;
+                this.SpriteColor.Overwrite(otherAnimFrame.SpriteColor);
                 otherAnimFrame.SpriteColor.Changed = true;
             }
             if (!SpriteTrans.IsEmpty())
@@ -2942,7 +2940,7 @@ public partial class PanelEditableAnimEditor : PanelBase
             }
             if (this.Events.Changed)
             {
-                otherAnimFrame.Events = this.Events;
+                this.Events.Overwrite(otherAnimFrame.Events);
                 otherAnimFrame.Events.Changed = true;
             }
         }
@@ -2985,7 +2983,7 @@ public partial class PanelEditableAnimEditor : PanelBase
         }
 
         /// <summary>
-        /// All groups are copied by value here, so unlike InEditAnimFrame.Overwrite, the target
+        /// All groups are copied by value here, as in InEditAnimFrame.Overwrite, so the target
         /// stays independent of this frame.
         /// </summary>
         public void Overwrite(IInEditFrame other)

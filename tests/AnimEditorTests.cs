@@ -69,8 +69,8 @@ public class AnimEditorTests
         Assert.Contains("wave", mod.FileList.SimpleNameAnimDict.Keys);
         Assert.Empty(ModEditorSetup.JobErrors());
 
-        // Frame 0 gets the event "hit" and is copied and pasted at frame 10: the pasted frame is in
-        // the anim.
+        // Frame 0 gets the event "hit", is copied and pasted at frame 10, whose event becomes "kick":
+        // frame 0 keeps "hit", and the pasted frame is in the anim.
         var wave = EditableAssetsManager.EditLongNameAnims.Values.Single(a => a.Name == "wave");
         var eventInput = Child(Child(animEditor, "EventField").transform, "ValueField").GetComponent<TMPro.TMP_InputField>();
         void SetEvent(string name) { eventInput.text = name; eventInput.onEndEdit.Invoke(name); }
@@ -79,6 +79,9 @@ public class AnimEditorTests
         AtFrame(animEditor, animEditor.FrameBar.transform.gameObject, 10);
         Assert.True(Engine.Click(Child(animEditor, "PasteFrameBtn")));
         Assert.Contains(wave.SpriteCurve.FrameList, k => k.FrameIndex == 10);
+        SetEvent("kick");
+        AtFrame(animEditor, animEditor.FrameBar.transform.gameObject, 0);
+        Assert.Equal("hit", eventInput.text);
 
         // Closing it (answer No to saving again) brings the mod editor back.
         animEditor.OnCancel();
