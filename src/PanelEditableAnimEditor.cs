@@ -2399,14 +2399,14 @@ public partial class PanelEditableAnimEditor : PanelBase
         {
             RemoveFrameInData(frame);
             // When the target index already has a frame, the dragged values are merged into it and
-            // the dragged frame is dropped. The merge casts to InEditAnimFrame, so it only merges
-            // anim frames.
+            // the dragged frame is dropped; the merged frame is the one written below.
             if (FrameDict.TryGetValue(CurFrameIndex, out IInEditFrame tempFrame))
             {
-                InEditAnimFrame _tempFrame = tempFrame as InEditAnimFrame;
-                frame.Overwrite(_tempFrame);
+                frame.Overwrite(tempFrame);
                 FrameDict.Remove(frame.Index);
                 FrameItemDict.Recycle(frame);
+                if (CurFrame == frame) { CurFrame = tempFrame; }
+                frame = tempFrame;
             }
             else
             {

@@ -82,6 +82,15 @@ public class AnimEditorTests
         SetEvent("kick");
         AtFrame(animEditor, animEditor.FrameBar.transform.gameObject, 0);
         Assert.Equal("hit", eventInput.text);
+        // Frame 10, picked and right-dragged onto frame 0, merges into it: frame 0 now has "kick" and
+        // is the one edited next; frame 10 is gone.
+        AtFrame(animEditor, animEditor.FrameBar.transform.gameObject, 10);
+        var item10 = animEditor.FrameBar.transform.GetComponentsInChildren<RectTransform>().First(r => r.parent == animEditor.FrameBar.transform && r.anchoredPosition.x > 0);
+        AtFrame(animEditor, item10.gameObject, 0, rightDrag: true);
+        Assert.Equal(new[] { (0, "kick") }, wave.EventCurve.FrameList.Select(k => (k.FrameIndex, k.Value)));
+        Assert.Equal(new[] { 0 }, wave.SpriteCurve.FrameList.Select(k => k.FrameIndex));
+        SetEvent("jab");
+        Assert.Equal(new[] { (0, "jab") }, wave.EventCurve.FrameList.Select(k => (k.FrameIndex, k.Value)));
 
         // Closing it (answer No to saving again) brings the mod editor back.
         animEditor.OnCancel();
