@@ -306,6 +306,9 @@ public class PanelEditorPerformEffect : PanelBase
         UpdateActionText();
         PerformEffectConfig config = MartialSkillModel.Instance.GetPerformEffectConfig(CurrentEffect.EffectType);
         TypeDropdown.SetValue(config.SortId, sendCallback: false);
+        // The dropdown was set without notify, so its handler is called directly; it fills in the
+        // trigger types, value root and description for this effect's type.
+        OnTypeDropdownValueChanged((int)CurrentEffect.EffectType);
         ValueDropdown.SetValueWithoutNotify((int)CurrentEffect.Value.Type);
         // This is called directly because the dropdown was set without notify; it fills in the
         // value tab.

@@ -442,6 +442,15 @@ public class EditorScreenTests
         Assert.Equal(EffectCooldownType.Round, MartialSkillModel.Instance.GetSkillInfoByID("changquan").AttackEffectList.Single().CooldownType);
         Assert.True(Engine.Click(hit.Find("RemoveBtn").gameObject));
         Assert.Null(MartialSkillModel.Instance.GetSkillInfoByID("changquan").AttackEffectList); // none left, as the editor keeps it
+        // A move effect added and opened offers its type's trigger types and shows its description; then it is removed.
+        Click(editor, "AddEffectBtn");
+        var moveEffect = editor.PerformEffectList.GetItem(0);
+        Assert.True(Engine.Click(moveEffect.Find("EffectBtn").gameObject));
+        var perform = BootedGame.Panel<PanelEditorPerformEffect>();
+        Assert.NotEqual(0, perform.TriggerTypeList.Count);
+        Assert.Equal("目标气势清零", Find(perform, "Comment").GetComponent<TMPro.TextMeshProUGUI>().text);
+        Click(perform, "CloseBtn");
+        Assert.True(Engine.Click(moveEffect.Find("RemoveBtn").gameObject));
         Dump();
         Assert.Empty(ModEditorSetup.JobErrors());
         UIManager.Instance.Close(editor);
