@@ -195,7 +195,8 @@ public partial class PanelEditableAnimEditor : PanelBase
 
     public override void UnInit()
     {
-
+        EditableAssetsManager.AnimPool.Recycle(AnimPlayer);
+        EditableAssetsManager.FXPool.Recycle(FXPlayer);
     }
 
     /// <summary>
@@ -321,8 +322,8 @@ public partial class PanelEditableAnimEditor : PanelBase
     }
 
     /// <summary>
-    /// Recycles the preview players into their shared pools. The players themselves are created
-    /// only in Init.
+    /// Hides the preview players. They are taken from their shared pools only in Init, so they go
+    /// back to the pools in UnInit, when the panel is destroyed, not here.
     /// </summary>
     public override void Hide()
     {
@@ -330,8 +331,8 @@ public partial class PanelEditableAnimEditor : PanelBase
         FrameItemDict.RecycleAll();
         FrameDict.Clear();
 
-        EditableAssetsManager.AnimPool.Recycle(AnimPlayer);
-        EditableAssetsManager.FXPool.Recycle(FXPlayer);
+        AnimPlayerGO.SetActive(false);
+        FXPlayerGO.SetActive(false);
 
         ViewCameraGO.SetActive(false);
     }
@@ -1661,7 +1662,7 @@ public partial class PanelEditableAnimEditor : PanelBase
             IInEditFrame newFrame = CreateNewFrameAtCurLocating();
             PasteFrameData.Overwrite(newFrame);
             //Write Edited Frame Into AnimData
-            WriteFrameIntoData(newFrame);
+            WriteFrameIntoData(newFrame, true);
             //Make Sure InspectorPanel is correct
             UpdateInspectorPanel();
             UpdateToolPanel();
@@ -1671,7 +1672,7 @@ public partial class PanelEditableAnimEditor : PanelBase
         {
             PasteFrameData.Overwrite(CurFrame);
             //Write Edited Frame Into AnimData
-            WriteFrameIntoData(CurFrame);
+            WriteFrameIntoData(CurFrame, true);
             //Make Sure InspectorPanel is correct
             UpdateInspectorPanel();
             UpdateToolPanel();
@@ -2398,14 +2399,14 @@ public partial class PanelEditableAnimEditor : PanelBase
         {
             RemoveFrameInData(frame);
             // When the target index already has a frame, the dragged values are merged into it and
-            // the dragged frame is dropped. The merge casts to InEditAnimFrame, so it only merges
-            // anim frames.
+            // the dragged frame is dropped; the merged frame is the one written below.
             if (FrameDict.TryGetValue(CurFrameIndex, out IInEditFrame tempFrame))
             {
-                InEditAnimFrame _tempFrame = tempFrame as InEditAnimFrame;
-                frame.Overwrite(_tempFrame);
+                frame.Overwrite(tempFrame);
                 FrameDict.Remove(frame.Index);
                 FrameItemDict.Recycle(frame);
+                if (CurFrame == frame) { CurFrame = tempFrame; }
+                frame = tempFrame;
             }
             else
             {
@@ -2896,9 +2897,7 @@ public partial class PanelEditableAnimEditor : PanelBase
         }
 
         /// <summary>
-        /// Sprite, colour and events are assigned by reference, so afterwards the target shares
-        /// those objects with this frame and later edits to one show in both. The transform groups
-        /// are copied by value.
+        /// All groups are copied by value, so the target stays independent of this frame.
         /// </summary>
         public void Overwrite(IInEditFrame other)
         {
@@ -2907,12 +2906,12 @@ public partial class PanelEditableAnimEditor : PanelBase
 
             if (SpriteValue.Changed)
             {
-                otherAnimFrame.SpriteValue = this.SpriteValue;
+                this.SpriteValue.Overwrite(otherAnimFrame.SpriteValue);
                 otherAnimFrame.SpriteValue.Changed = true;
             }
             if (SpriteColor.Changed)
             {
-                otherAnimFrame.SpriteColor = this.SpriteColor;
+                this.SpriteColor.Overwrite(otherAnimFrame.SpriteColor);
                 otherAnimFrame.SpriteColor.Changed = true;
             }
             if (!SpriteTrans.IsEmpty())
@@ -2941,7 +2940,7 @@ public partial class PanelEditableAnimEditor : PanelBase
             }
             if (this.Events.Changed)
             {
-                otherAnimFrame.Events = this.Events;
+                this.Events.Overwrite(otherAnimFrame.Events);
                 otherAnimFrame.Events.Changed = true;
             }
         }
@@ -2984,7 +2983,7 @@ public partial class PanelEditableAnimEditor : PanelBase
         }
 
         /// <summary>
-        /// All groups are copied by value here, so unlike InEditAnimFrame.Overwrite, the target
+        /// All groups are copied by value here, as in InEditAnimFrame.Overwrite, so the target
         /// stays independent of this frame.
         /// </summary>
         public void Overwrite(IInEditFrame other)

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using Custom.Distribution;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 [Collection("Game")]
@@ -68,12 +69,48 @@ public class AnimEditorTests
         Assert.Contains("wave", mod.FileList.SimpleNameAnimDict.Keys);
         Assert.Empty(ModEditorSetup.JobErrors());
 
+        // Frame 0 gets the event "hit", is copied and pasted at frame 10, whose event becomes "kick":
+        // frame 0 keeps "hit", and the pasted frame is in the anim.
+        var wave = EditableAssetsManager.EditLongNameAnims.Values.Single(a => a.Name == "wave");
+        var eventInput = Child(Child(animEditor, "EventField").transform, "ValueField").GetComponent<TMPro.TMP_InputField>();
+        void SetEvent(string name) { eventInput.text = name; eventInput.onEndEdit.Invoke(name); }
+        SetEvent("hit");
+        Assert.True(Engine.Click(Child(animEditor, "CopyFrameBtn")));
+        AtFrame(animEditor, animEditor.FrameBar.transform.gameObject, 10);
+        Assert.True(Engine.Click(Child(animEditor, "PasteFrameBtn")));
+        Assert.Contains(wave.SpriteCurve.FrameList, k => k.FrameIndex == 10);
+        SetEvent("kick");
+        AtFrame(animEditor, animEditor.FrameBar.transform.gameObject, 0);
+        Assert.Equal("hit", eventInput.text);
+        // Frame 10, picked and right-dragged onto frame 0, merges into it: frame 0 now has "kick" and
+        // is the one edited next; frame 10 is gone.
+        AtFrame(animEditor, animEditor.FrameBar.transform.gameObject, 10);
+        var item10 = animEditor.FrameBar.transform.GetComponentsInChildren<RectTransform>().First(r => r.parent == animEditor.FrameBar.transform && r.anchoredPosition.x > 0);
+        AtFrame(animEditor, item10.gameObject, 0, rightDrag: true);
+        Assert.Equal(new[] { (0, "kick") }, wave.EventCurve.FrameList.Select(k => (k.FrameIndex, k.Value)));
+        Assert.Equal(new[] { 0 }, wave.SpriteCurve.FrameList.Select(k => k.FrameIndex));
+        SetEvent("jab");
+        Assert.Equal(new[] { (0, "jab") }, wave.EventCurve.FrameList.Select(k => (k.FrameIndex, k.Value)));
+
         // Closing it (answer No to saving again) brings the mod editor back.
         animEditor.OnCancel();
         ModEditorSetup.AnswerPrompt("NoBtn");
         Assert.Null(BootedGame.Panel<PanelEditableAnimEditor>());
         Assert.NotNull(BootedGame.Panel<PanelModEditor>());
         ModEditorSetup.ToLogin();
+    }
+
+    /// <summary>A left click on the frame bar at the frame index, or a right drag of target to it.</summary>
+    static void AtFrame(PanelEditableAnimEditor editor, GameObject target, int index, bool rightDrag = false)
+    {
+        Rect bar = PanelUtil.GetWorldRect(editor.FrameBar.rectTransform);
+        var e = new PointerEventData(EventSystem.current)
+        {
+            button = rightDrag ? PointerEventData.InputButton.Right : PointerEventData.InputButton.Left,
+            position = new Vector2(bar.xMin + index * bar.width / 121f, bar.center.y),
+        };
+        if (rightDrag) ExecuteEvents.Execute<IDragHandler>(target, e, (h, d) => h.OnDrag((PointerEventData)d));
+        else ExecuteEvents.Execute(target, e, ExecuteEvents.pointerClickHandler);
     }
 
     static GameObject Child(Component panel, string name) =>
