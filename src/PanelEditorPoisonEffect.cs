@@ -86,8 +86,8 @@ public class PanelEditorPoisonEffect : PanelBase
                 if (mPoisonEffect != null)
                 {
                     mPoisonEffect.TextureName = fileName;
+                    UpdateTexture();
                 }
-                UpdateTexture();
             }
         });
         IconNameInputField.onEndEdit.AddListener((string value) =>

@@ -247,6 +247,10 @@ public class EditorScreenTests
         Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(main, "毒性").gameObject));
         var poison = BootedGame.Panel<PanelEditorPoisonEffect>();
         Assert.All(poison.CatalogTree.GetComponentsInChildren<TreeViewNode>(), row => Assert.NotEqual("", row.mText.text));
+        // A texture name typed while a catalog (no effect) is selected only completes the name.
+        Assert.True(Engine.Click(poison.CatalogTree.GetComponentsInChildren<TreeViewNode>().First(n => n.Data.mContent is EditorPoisonEffectRoot).mContentToggle.gameObject));
+        poison.TextureNameInputField.onEndEdit.Invoke("frog");
+        Assert.Equal("frog.png", poison.TextureNameInputField.text);
         UIManager.Instance.Close(poison);
         Click(main, "BackBtn");
     }
