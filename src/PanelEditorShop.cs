@@ -109,7 +109,6 @@ public class PanelEditorShop : PanelBase
                 return keyValuePair1.Key.CompareTo(keyValuePair2.Key);
             }
         });
-        ShopList.SetDynamicTotalCount(ShopInfoList.Count);
         if (ShopInfoList.Count > 0)
         {
             // The current selection is kept when one exists, so adding or copying a shop does not
@@ -127,6 +126,9 @@ public class PanelEditorShop : PanelBase
         {
             mContainer["RightRoot"].SetActive(false);
         }
+        // The rows are filled after the selection is settled, so the row of the shop being edited
+        // is the one highlighted.
+        ShopList.SetDynamicTotalCount(ShopInfoList.Count);
     }
 
     void InitShopItem(Transform itemTransform, int index)

@@ -180,6 +180,8 @@ public class EditorPickerTests
         Assert.Null(BootedGame.Panel<PanelSelectMapEntity>());
         var shop = ShopModel.Instance.GetShopInfo("wulin_host");
         Assert.Equal(ModEditorSetup.TestModID, shop.ModID);
+        // Its row, the shop being edited, is the one highlighted.
+        Assert.EndsWith("（wulin_host）", editor.GetComponentsInChildren<Text>().Single(t => t.name == "IDText" && t.GetComponentInParent<Toggle>().isOn).text);
 
         // Its goods: the shop's extra goods row opens the goods list, whose Add picks an item.
         var goodsRow = editor.GetComponentsInChildren<Text>(true).Single(t => t.name == "Name" && t.text == "额外出售商品").transform.parent;
