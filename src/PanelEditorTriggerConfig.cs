@@ -203,8 +203,8 @@ public class PanelEditorTriggerConfig : PanelBase
 
             item["EditBtn"].SetButtonOnClick(() =>
             {
-                // An edit only relabels this one row. The param object itself is handed to the
-                // sub-panel, so any change it makes lands in the list directly.
+                // The sub-panel edits a copy of the param, so on OK the copy takes the param's
+                // place in the list and the rows are rebuilt to hold it.
                 Action<FunctionParamConfig> callback = (newConfig) =>
                 {
                     if (!string.IsNullOrEmpty(newConfig.Name))
@@ -215,6 +215,8 @@ public class PanelEditorTriggerConfig : PanelBase
                     {
                         item["Text"].TextMeshProUGUI.text = newConfig.ArgType;
                     }
+                    Config.ParamList[Config.ParamList.IndexOf(param)] = newConfig;
+                    UpdateArgList();
                 };
 
                 SingletonMonoBehaviour<UIManager>.Instance.OpenUnique(PanelEnum.FunctionParamConfig, param, callback);

@@ -43,7 +43,7 @@ public class PanelFunctionParamConfig : PanelBase
             };
         }
         else
-            Config = args[0] as FunctionParamConfig;
+            Config = (args[0] as FunctionParamConfig).CloneObject(true);
 
         Callback = args[1] as Action<FunctionParamConfig>;
         ShowContent();
@@ -120,8 +120,8 @@ public class PanelFunctionParamConfig : PanelBase
 
     public override void OnConfirm()
     {
-        // Config is handed back as the same object edited in the form, including an existing
-        // config passed in.
+        // Config is handed back as the object edited in the form: for an existing config passed
+        // in, a deep copy of it, so a cancel leaves the caller's config unchanged.
         Callback(Config);
         SingletonMonoBehaviour<UIManager>.Instance.Close(this);
     }

@@ -151,6 +151,20 @@ public class EditorPickerTests
         var editor = BootedGame.Panel<PanelEditorTriggerConfig>();
         editor.CommentInput.text = "改过的说明";
         editor.CommentInput.onEndEdit.Invoke("改过的说明");
+        // A parameter added and its name edited: a cancelled edit is dropped, a confirmed one kept; then removed.
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(editor, "AddBtn").gameObject));
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(BootedGame.Panel<PanelFunctionParamConfig>(), "OKBtn").gameObject));
+        foreach (var (typed, button, shown) in new[] { ("丢弃的名字", "CloseBtn", ""), ("改过的参数", "OKBtn", ""), ("改过的参数", "CloseBtn", "改过的参数") })
+        {
+            Assert.True(Engine.Click(editor.ArgItemList.GetItem(0).Find("EditBtn").gameObject));
+            var param = BootedGame.Panel<PanelFunctionParamConfig>();
+            Assert.Equal(shown, param.NameInput.text ?? "");
+            param.NameInput.text = typed;
+            param.NameInput.onEndEdit.Invoke(typed);
+            Assert.True(Engine.Click(NewGameSetup.ButtonNamed(param, button).gameObject));
+        }
+        Assert.True(Engine.Click(editor.ArgItemList.GetItem(0).Find("RemoveBtn").gameObject));
+        Assert.Equal(0, editor.ArgItemList.Count);
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(editor, "OKBtn").gameObject));
         Assert.True(Engine.Click(NewGameSetup.ButtonNamed(configs, "SaveBtn").gameObject));
         var saved = Singleton<DataManager>.Instance.Load<FunctionGameData>("Function", DataType.Game);
