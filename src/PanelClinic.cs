@@ -251,11 +251,11 @@ public class PanelClinic : PanelBase
         TransformContainer tran;
         if (mPatientUIMap.TryGetValue(chrID, out tran))
         {
-            // The selection is cleared for any removed patient. The injury rows are cleared only
-            // if the removed row was the toggled one.
-            mCurPatientID = -1;
+            // The selection and the injury rows are cleared only if the removed row was the
+            // toggled one.
             if (tran.Toggle.isOn)
             {
+                mCurPatientID = -1;
                 // 删除正在显示的病人
                 mInjuryItemList.Clear(true);
                 mInjuryUIMap.Clear();

@@ -36,6 +36,17 @@ public class ClinicFarmTests
             .GetComponentsInChildren<TMPro.TextMeshProUGUI>().First(t => t.name == "DispatchText").text);
         Assert.True(BuildingTests.RunTime(() => patient.GetInjuryData("cut")?.Status == 2, 3000));
         Assert.Equal(salves - 1, ItemModel.Instance.Inventory[InventoryType.Vault].GetItemAmount("salve")); // the ticked pill's effect given, the vault's salves left (was one fewer again)
+        // on the 病人 tab the patient picked stays picked while another patient leaves the clinic (the pick was dropped)
+        BuildingTests.OpenBuilding(clinic.ID);
+        var screen = BootedGame.Panel<PanelClinic>();
+        Assert.True(Engine.Click(screen.GetComponentsInChildren<UnityEngine.UI.Toggle>().First(t => t.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Any(x => x.text == "病人")).gameObject));
+        int other = CharacterModel.Instance.GetPlayerChrIDList().First(id => id != patient.ID && id != CharacterModel.Instance.mUserData.LeaderChrID && SchoolModel.Instance.GetWorkData(id).Schedule == DispatchType.None);
+        ClinicModel.Instance.SchedulePatient(other, clinic.ID);
+        Engine.RunFrames(1); // the rows rebuilt
+        Assert.True(Engine.Click(screen.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Single(t => t.name == "PatientNameText" && t.text == patient.GetName()).GetComponentInParent<UnityEngine.UI.Toggle>().gameObject));
+        ClinicModel.Instance.UnSchedulePatient(other);
+        Assert.Equal(patient.ID, typeof(PanelClinic).GetField("mCurPatientID", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(screen));
+        UIManager.Instance.Close(screen);
         // hovered in the patient's detail, the cut tells it is treated
         var detail = SchoolLifeTests.Detail(patient.ID, 0);
         var cut = detail.GetComponentsInChildren<ToolTip>().First(t => t.transform.parent.name == "InjuryItemList"
