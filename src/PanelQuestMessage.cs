@@ -507,8 +507,8 @@ public class PanelQuestMessage : PanelBase
                 }
 
                 optionData.OnClick.Invoke();
-                OnMessageDataProcessingComplete(messageData);
                 OptionItemList.Clear(true);
+                OnMessageDataProcessingComplete(messageData);
             });
 
             // A conditional option stays visible but cannot be clicked when its trigger condition
