@@ -57,13 +57,13 @@ public class PanelSelectAccumulatePoint : PanelBase
         {
             PointInfos.Add(kv.Value);
         }
-        PointsList.SetDynamicTotalCount(PointInfos.Count);
-        // The first pool is selected by default when nothing is selected. This is set after
-        // SetDynamicTotalCount, so it takes effect only on rows filled after this point.
+        // The first pool is selected by default when nothing is selected. This is set before
+        // SetDynamicTotalCount, so the rows filled there show it.
         if (SelectedID == null && PointInfos.Count > 0)
         {
             SelectedID = PointInfos[0].ID;
         }
+        PointsList.SetDynamicTotalCount(PointInfos.Count);
     }
 
     /// <summary>

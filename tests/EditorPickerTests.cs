@@ -167,6 +167,19 @@ public class EditorPickerTests
             { button = UnityEngine.EventSystems.PointerEventData.InputButton.Left, clickCount = 2 }, UnityEngine.EventSystems.ExecuteEvents.pointerClickHandler);
 
     [Fact]
+    public void ThePointStoreEditorsCurrencyPickerShowsThePoolItReturns()
+    {
+        var editor = OpenEditor<PanelEditorPointStore>("兑换商店");
+        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(editor, "PointBtn").gameObject));
+        var picker = BootedGame.Panel<PanelSelectAccumulatePoint>();
+        Assert.True(picker.PointsList.GetItemInList(0).GetComponent<Toggle>().isOn); // the first pool, which OK returns, is ticked (no row was)
+        UIManager.Instance.Close(picker);
+        Assert.Empty(ModEditorSetup.JobErrors());
+        UIManager.Instance.Close(editor);
+        ModEditorSetup.ToLogin();
+    }
+
+    [Fact]
     public void TheShopEditorMakesAShopForAMapEntityPickedInItsPickerAndSavesItsGoods()
     {
         var editor = OpenEditor<PanelEditorShop>("商店");
