@@ -159,6 +159,8 @@ public class PanelCreateSchool : PanelBase
                         RandomChrSetting();
                         RandomCharacteristic();
                         UpdateCharacteristic();
+                        UpdateSkill();
+                        UpdateProperty();
                     }
                     UpdateChrSettingDesc();
                 }
@@ -190,6 +192,8 @@ public class PanelCreateSchool : PanelBase
                         RandomChrSetting();
                         RandomCharacteristic();
                         UpdateCharacteristic();
+                        UpdateSkill();
+                        UpdateProperty();
                     }
 
                     UpdateChrSettingDesc();
