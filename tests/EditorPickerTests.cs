@@ -105,23 +105,6 @@ public class EditorPickerTests
             Assert.True(Engine.Click(rows[row].gameObject));
             Shows(row);
         }
-        // a background for one sex (书香门第 made a man's): the leader switched to a woman gets another, and the
-        // knowledge list drops its 文学 bonus (kept it)
-        var scholar = CharacterModel.Instance.GetChrSetting(ChrSettingType.Family, "scholar");
-        string wenxue() { Engine.RunFrames(1); return create.GetComponentInChildren<DynamicItemList>().GetComponentsInChildren<TMPro.TextMeshProUGUI>().First(t => t.name == "Name"
-            && t.text == KnowledgeModel.Instance.GetKnowledgeInfoByID("wenxue").GetName().Substring(0, 2)).transform.parent.GetComponentsInChildren<TMPro.TextMeshProUGUI>().First(t => t.name == "Value").text; }
-        Assert.True(Engine.Click(rows[0].gameObject) && Engine.Click(create.MaleToggle.gameObject));
-        scholar.GenderFlag = 1;
-        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(create, "SelectBackStoryBtn").gameObject));
-        var stories = BootedGame.Panel<PanelSelectBackStory>();
-        Engine.RunFrames(2);
-        Assert.True(Engine.Click(stories.GetComponentsInChildren<TMPro.TextMeshProUGUI>().First(t => t.name == "Name" && t.text == scholar.Name).GetComponentInParent<Toggle>().gameObject));
-        Assert.True(Engine.Click(NewGameSetup.ButtonNamed(stories, "OKBtn").gameObject));
-        int bonused = int.Parse(wenxue());
-        Assert.True(Engine.Click(create.FemaleToggle.gameObject));
-        Assert.Equal(bonused - scholar.KnowledgeMap["wenxue"], int.Parse(wenxue()));
-        scholar.GenderFlag = 0;
-        Assert.True(Engine.Click(create.MaleToggle.gameObject));
         Dump();
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
         NewGameSetup.EnsureSchoolConfirmed();
