@@ -12,13 +12,13 @@ public class BattleTests
 
     /// <summary>
     /// A disciple at home up for a spar: awake (the detail turns asleep or meditating people away) and not yet
-    /// sparred today (he says no until the next day); game time runs till one is.
+    /// sparred today (he says no until the next day), and not the one given; game time runs till one is.
     /// </summary>
-    internal static CharacterEntity SparringDisciple()
+    internal static CharacterEntity SparringDisciple(int besides = -1)
     {
         CharacterEntity found = null;
         bool Free() => (found = MapEntityModel.Instance.mUserData.mEntityDataDict.Values.OfType<CharacterEntity>().FirstOrDefault(e =>
-            e.TargetID != CharacterModel.Instance.mUserData.LeaderChrID && CharacterModel.Instance.GetPlayerChrIDList().Contains(e.TargetID)
+            e.TargetID != CharacterModel.Instance.mUserData.LeaderChrID && e.TargetID != besides && CharacterModel.Instance.GetPlayerChrIDList().Contains(e.TargetID)
             && e.LocationID == MapModel.Instance.mUserData.LocationID && e.CheckState(EntityState.Normal) && !e.TryGetTempValue(EntityTempValue.CompeteFlag, out _)
             && SchoolModel.Instance.GetWorkData(e.TargetID) is not { Dispatch: DispatchType.Sleeping or DispatchType.Introspection })) != null;
         if (!Free())
@@ -29,15 +29,15 @@ public class BattleTests
     /// <summary>
     /// The leader asks a disciple at home for a spar: the party walks to him and his detail's compete
     /// interaction is clicked; the battle prepare panel opens (one who went to sleep meanwhile turns the
-    /// leader away, and another is asked). Returns the disciple's character.
+    /// leader away, and another is asked); not the one given. Returns the disciple's character.
     /// </summary>
-    internal static Character Spar()
+    internal static Character Spar(int besides = -1)
     {
         NewGameSetup.EnsureSchoolConfirmed();
         WorldDataTests.GoHome();
         for (int i = 0; i < 5; i++)
         {
-            var disciple = SparringDisciple();
+            var disciple = SparringDisciple(besides);
             WorldDataTests.WalkTo(disciple);
             WorldDataTests.Interact(disciple, GeneralInteractionType.Compete);
             UIManager.Instance.CloseUnique(PanelEnum.EntityDetail);

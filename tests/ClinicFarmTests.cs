@@ -36,17 +36,6 @@ public class ClinicFarmTests
             .GetComponentsInChildren<TMPro.TextMeshProUGUI>().First(t => t.name == "DispatchText").text);
         Assert.True(BuildingTests.RunTime(() => patient.GetInjuryData("cut")?.Status == 2, 3000));
         Assert.Equal(salves - 1, ItemModel.Instance.Inventory[InventoryType.Vault].GetItemAmount("salve")); // the ticked pill's effect given, the vault's salves left (was one fewer again)
-        // on the 病人 tab the patient picked stays picked while another patient leaves the clinic (the pick was dropped)
-        BuildingTests.OpenBuilding(clinic.ID);
-        var screen = BootedGame.Panel<PanelClinic>();
-        Assert.True(Engine.Click(screen.GetComponentsInChildren<UnityEngine.UI.Toggle>().First(t => t.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Any(x => x.text == "病人")).gameObject));
-        int other = CharacterModel.Instance.GetPlayerChrIDList().First(id => id != patient.ID && id != CharacterModel.Instance.mUserData.LeaderChrID && SchoolModel.Instance.GetWorkData(id).Schedule == DispatchType.None);
-        ClinicModel.Instance.SchedulePatient(other, clinic.ID);
-        Engine.RunFrames(1); // the rows rebuilt
-        Assert.True(Engine.Click(screen.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Single(t => t.name == "PatientNameText" && t.text == patient.GetName()).GetComponentInParent<UnityEngine.UI.Toggle>().gameObject));
-        ClinicModel.Instance.UnSchedulePatient(other);
-        Assert.Equal(patient.ID, typeof(PanelClinic).GetField("mCurPatientID", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(screen));
-        UIManager.Instance.Close(screen);
         // hovered in the patient's detail, the cut tells it is treated
         var detail = SchoolLifeTests.Detail(patient.ID, 0);
         var cut = detail.GetComponentsInChildren<ToolTip>().First(t => t.transform.parent.name == "InjuryItemList"
@@ -67,10 +56,32 @@ public class ClinicFarmTests
         Assert.Equal(clinic.ID, ClinicModel.Instance.GetPatientData(patient.ID).BuildingID);
         Assert.True(patient.GetInjuryData("cut").TreatEffect > 0);
         Assert.True(ItemModel.Instance.Inventory[InventoryType.Vault].GetItemAmount("salve") < salves);
+        // another disciple cut in a spar while the first heals is picked on the 病人 tab, and his wound's row shows its level
+        Assert.True(BuildingTests.RunTime(() => patient.GetInjuryData("cut").GetLevel() < 2, 3000));
+        var other = JoinsTests.Compete(patient.ID);
+        Assert.True(BuildingTests.RunTime(() => ClinicModel.Instance.GetPatientData(other.ID)?.BuildingID == clinic.ID, 300));
+        BuildingTests.OpenBuilding(clinic.ID);
+        var screen = BootedGame.Panel<PanelClinic>();
+        Assert.True(Engine.Click(screen.GetComponentsInChildren<UnityEngine.UI.Toggle>().First(t => t.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Any(x => x.text == "病人")).gameObject));
+        bool Listed(Character c) => screen.mPatientItemList.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Any(t => t.name == "PatientNameText" && t.text == c.GetName());
+        Assert.True(Engine.Click(screen.mPatientItemList.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Single(t => t.name == "PatientNameText" && t.text == other.GetName()).GetComponentInParent<UnityEngine.UI.Toggle>().gameObject));
+        string[] Shown() => screen.mInjuryItemList.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Where(t => t.name == "NameText").Select(t => t.text).ToArray();
+        string Level() => "刀伤（" + other.GetInjuryData("cut").GetLevelText() + "）";
+        Assert.Equal(new[] { Level() }, Shown());
         // the treated wound heals as time passes, and the healed disciple leaves the clinic
         Assert.True(BuildingTests.RunTime(() => patient.GetInjuryData("cut") == null, 3000));
         Assert.Equal(0, ((ComplexCharacterStat)patient.GetStat(CharacterPropertyType.HP)).GetInjuryFactor()); // healed, his 气血 is whole again
-        Assert.True(BuildingTests.RunTime(() => ClinicModel.Instance.GetPatientData(patient.ID) == null, 300));
+        Assert.True(BuildingTests.RunTime(() => !Listed(patient), 300));
+        Assert.Null(ClinicModel.Instance.GetPatientData(patient.ID));
+        // the picked one's row still follows his wound as it heals a level (the pick went with the row that left: the row kept the old level)
+        string left = Level();
+        Assert.True(BuildingTests.RunTime(() => Level() != left, 3000));
+        Engine.RunFrames(1);
+        Assert.Equal(new[] { Level() }, Shown());
+        // and healed, he leaves the clinic and his rows with him
+        Assert.True(BuildingTests.RunTime(() => !Listed(other), 3000));
+        Assert.Empty(Shown());
+        UIManager.Instance.Close(screen);
         // the pill is still ticked on the tab, and is unticked there
         pill = Pill(clinic);
         Assert.True(pill.GetComponent<UnityEngine.UI.Toggle>().isOn);

@@ -127,8 +127,8 @@ public class JoinsTests
         Assert.Empty(BootedGame.Errors(Engine.GetLog()));
     }
 
-    /// <summary>The leader spars with a disciple at home (his compete interaction) on auto battle and the result panel is closed; returns the disciple.</summary>
-    internal static Character Compete()
+    /// <summary>The leader spars with a disciple at home (his compete interaction) on auto battle and the result panel is closed; returns the disciple (not the one given).</summary>
+    internal static Character Compete(int besides = -1)
     {
         var battle = BattleManager.Instance;
         var clock = TimeModel.Instance;
@@ -136,7 +136,7 @@ public class JoinsTests
         (Time.timeScale, clock.TimeStop, clock.PlayerTimeScale) = (1f, 0, 1);
         try
         {
-            Character foe = BattleTests.Spar();
+            Character foe = BattleTests.Spar(besides);
             var prepare = BootedGame.Panel<PanelBattlePrepare>();
             prepare.GetComponentsInChildren<Toggle>(true).First(t => t.gameObject.name == "Toggle").isOn = true;
             Assert.True(Engine.Click(NewGameSetup.ButtonNamed(prepare, "PrepareDoneBtn").gameObject));
