@@ -382,9 +382,9 @@ public class AllianceContestTests
         ShopTests.Buy((data.KeyID, 1));
         ItemTests.Pack(data.KeyID);
         int stones = backpack.GetItemAmount(data.KeyID);
-        // the party travels to the island, where the tower's stone stand is: the leader takes along those of the school
-        // at full 气血, as many as go (the tower's bouts are fought one after another, the wounds carried)
-        WorldDataTests.TravelTo(data.EntranceMapID, "轩", id => CharacterModel.Instance.GetChrByID(id) is var c && c.GetCurrentValue(CharacterPropertyType.HP) == c.GetMaxValue(CharacterPropertyType.HP));
+        // the leader travels alone to the island, where the tower's stone stand is (a trap's poison, which nothing in a
+        // new school cures, would keep the disciples abed, and the main hall's builders with them)
+        WorldDataTests.TravelTo(data.EntranceMapID, "轩", id => id == CharacterModel.Instance.mUserData.LeaderChrID);
         WorldDataTests.WalkTo(data.EntranceMapID, data.EntranceRegionID);
         int points = PointStoreModel.Instance.mUserData.PointMap.GetValueOrDefault(data.PointID);
         Engine.ClearLog();
