@@ -103,7 +103,7 @@ public class CommonRegionModel : ModelBase<CommonRegionModel>, IModel
 
     public CommonRegionInfo GetRegionInfo(string ID)
     {
-        mGameData.RegionInfoMap.TryGetValue(ID, out var info);
+        mGameData.RegionInfoMap.TryGetValue(ID ?? "", out var info);
         return info;
     }
 

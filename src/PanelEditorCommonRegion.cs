@@ -151,7 +151,10 @@ public class PanelEditorCommonRegion : PanelBase
         if (int.TryParse(content, out var price))
         {
             var regionInfo = CommonRegionModel.Instance.GetRegionInfo(mCurRegionID);
-            regionInfo.Price = price;
+            if (regionInfo != null)
+            {
+                regionInfo.Price = price;
+            }
 
         }
     }
@@ -159,19 +162,28 @@ public class PanelEditorCommonRegion : PanelBase
     private void OnForestInputFieldEndEdit(string content)
     {
         var regionInfo = CommonRegionModel.Instance.GetRegionInfo(mCurRegionID);
-        regionInfo.ForestAreaID = content;
+        if (regionInfo != null)
+        {
+            regionInfo.ForestAreaID = content;
+        }
     }
 
     private void OnStopeInputFieldEndEdit(string content)
     {
         var regionInfo = CommonRegionModel.Instance.GetRegionInfo(mCurRegionID);
-        regionInfo.StopeAreaID = content;
+        if (regionInfo != null)
+        {
+            regionInfo.StopeAreaID = content;
+        }
     }
 
     private void OnStableInputFieldEndEdit(string content)
     {
         var regionInfo = CommonRegionModel.Instance.GetRegionInfo(mCurRegionID);
-        regionInfo.StableAreaID = content;
+        if (regionInfo != null)
+        {
+            regionInfo.StableAreaID = content;
+        }
     }
 
     private void OnTypeDropdownValueChanged(int index)

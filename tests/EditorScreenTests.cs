@@ -198,6 +198,9 @@ public class EditorScreenTests
         // Removed again (shop and region), the shipped regions stay as they were.
         Assert.True(Engine.Click(shop.Find("RemoveBtn").gameObject));
         Assert.True(Engine.Click(editor.GetComponentsInChildren<TMPro.TMP_Text>().First(t => t.name == "IDText" && t.text == id).transform.parent.Find("RemoveBtn").gameObject));
+        Engine.RunFrames(1); // the removed region's fields stay shown; typed in again, they throw nothing
+        foreach (var input in info.GetComponentsInChildren<InputField>().Where(f => f.name is "PriceInputField" or "ForestInputField" or "StopeInputField" or "StableInputField"))
+            input.onEndEdit.Invoke(input.text = "600");
         Click(editor, "SaveBtn");
         Assert.Equal(shipped, regions.Keys);
         Click(editor, "CloseBtn");
