@@ -436,8 +436,8 @@ public partial class PanelEditableAnimEditor : PanelBase
                 {
                     i = AllAnims.Count - 1;
                 }
-                // When the list becomes empty, i is -1. CurAnimData then keeps the removed object
-                // and SelectAnim still receives it.
+                // When the list becomes empty, i is -1 and nothing is selected.
+                CurAnimData = null;
                 if (i >= 0)
                 {
                     CurAnimData = AllAnims[i] as AnimData;
@@ -478,6 +478,7 @@ public partial class PanelEditableAnimEditor : PanelBase
                 {
                     i = AllFXs.Count - 1;
                 }
+                CurFXData = null;
                 if (i >= 0)
                 {
                     CurFXData = AllFXs[i] as FXData;
@@ -3382,6 +3383,7 @@ public partial class PanelEditableAnimEditor : PanelBase
             Vector3 scale = (frame != null && frame.Scale.Changed) ? frame.Scale.Value : trans.localScale;
             ScaleX.text = scale.x.ToString();
             ScaleY.text = scale.y.ToString();
+            PosX_ = PosY_ = RotZ_ = ScaleX_ = ScaleY_ = false;
         }
 
         private void OnEditPos(float x, float y)

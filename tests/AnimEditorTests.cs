@@ -91,6 +91,32 @@ public class AnimEditorTests
         Assert.Equal(new[] { 0 }, wave.SpriteCurve.FrameList.Select(k => k.FrameIndex));
         SetEvent("jab");
         Assert.Equal(new[] { (0, "jab") }, wave.EventCurve.FrameList.Select(k => (k.FrameIndex, k.Value)));
+        // Frame 0, picked on the time line, loads the inspector; the picture's X position focused and
+        // left with Enter, nothing typed, sets no position key.
+        AtFrame(animEditor, animEditor.FrameBar.transform.gameObject, 0);
+        var posX = Child(Child(Child(animEditor, "SpriteTransField").transform, "Position").transform, "ValueX").GetComponent<UnityEngine.UI.InputField>();
+        Assert.True(Engine.Click(posX.gameObject));
+        Assert.True(posX.isFocused);
+        Engine.TapKey(KeyCode.Return);
+        Engine.RunFrames(2);
+        Assert.False(posX.isFocused);
+        Assert.Empty(wave.SpriteTrans.PositionCurve.FrameList);
+
+        // 转换 with the anim list shown turns the only anim into an FX: nothing stays selected, so
+        // 保存当前 doesn't write the removed anim back. The same back with the FX list shown.
+        string animFile = Path.Combine(mod.EditorFolder, "Anim", "wave.canim");
+        string fxFile = Path.Combine(mod.EditorFolder, "FX", "wave.cfx");
+        Assert.Equal(new[] { "wave" }, EditableAssetsManager.EditLongNameAnims.Values.Select(a => a.Name));
+        Assert.Empty(EditableAssetsManager.EditLongNameFX);
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(animEditor, "转换").gameObject));
+        Assert.True(File.Exists(fxFile));
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(animEditor, "保存当前").gameObject));
+        Assert.False(File.Exists(animFile));
+        animEditor.DataSwitcher.value = 1;
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(animEditor, "转换").gameObject));
+        Assert.True(File.Exists(animFile));
+        Assert.True(Engine.Click(ModEditorSetup.ButtonWithText(animEditor, "保存当前").gameObject));
+        Assert.False(File.Exists(fxFile));
 
         // Closing it (answer No to saving again) brings the mod editor back.
         animEditor.OnCancel();
