@@ -477,7 +477,7 @@ public class PanelSelectBackStory : PanelBase
         m_selectedModName.text = m_selectedModGroup.Name;
         // The label switches between a match count and a total count depending on whether any
         // search text, including only spaces, is present.
-        if (m_searchInput.text.Length > 0)
+        if (m_searchInput != null && m_searchInput.text.Length > 0)
         {
             m_itemCountText.text = Singleton<LocalizationManager>.Instance.Format("匹配 {0} 项", m_storyList.DataCount);
         }
