@@ -1646,7 +1646,7 @@ public class ItemData
             return string.Empty;
         }
         var subTypeInfo = SingletonMonoBehaviour<ItemModel>.Instance.GetSubItemTypeInfo(itemInfo.SubType);
-        if (subTypeInfo.DetailNameID != null)
+        if (subTypeInfo?.DetailNameID != null)
         {
             result = Singleton<LocalizationManager>.Instance.GetText(subTypeInfo.DetailNameID);
         }

@@ -939,7 +939,7 @@ public class ItemInfo : IModifierIDCheck, IFormularIDCheck
         string detailName = string.Empty;
 
         SubItemTypeInfo subItemTypeInfo = SingletonMonoBehaviour<ItemModel>.Instance.GetSubItemTypeInfo(SubType);
-        if (subItemTypeInfo.DetailNameID != null)
+        if (subItemTypeInfo?.DetailNameID != null)
         {
             detailName = Singleton<LocalizationManager>.Instance.GetText(subItemTypeInfo.DetailNameID);
         }

@@ -583,7 +583,7 @@ public class ItemModel : ModelBase<ItemModel>, IModel
         {
             var subTypeInfo = GetSubItemTypeInfo(itemInfo.SubType);
             var qualityInfo = GetQualityInfo(itemData.GetProperty(ItemProperty.Quality));
-            image.sprite = Util.GetSprite(subTypeInfo.Icon);
+            image.sprite = Util.GetSprite(subTypeInfo?.Icon);
             image.color = qualityInfo.NameColor;
             if (!image.enabled)
             {
